@@ -1,0 +1,10 @@
+namespace FendeVio.Models;
+
+/// <summary>
+/// Explicit numbers fix the stored values, so keep them when renaming members.
+/// </summary>
+public enum ColorDisplay
+{
+    TrueColor = 0,
+    BlackAndWhite = 1
+}

@@ -1,0 +1,13 @@
+namespace FendeVio.Fabricate.Models
+{
+    /// <summary>
+    /// Values follow declaration order, so reordering changes the serialized numbers.
+    /// </summary>
+    public enum HowFabricationApplied
+    {
+        AtJoint,
+        DloPoint,
+        Spaced,
+        DloSpaced
+    }
+}

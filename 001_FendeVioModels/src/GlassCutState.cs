@@ -1,0 +1,13 @@
+using MongoDB.Bson.Serialization.Attributes;
+
+namespace FendeVio.Models {
+    /// <summary>
+    /// Values follow declaration order, and Unmodified is the unset default.
+    /// </summary>
+    public enum GlassCutState {
+        Unmodified,
+        Modified,
+        Added,
+        Excluded
+    }
+}

@@ -1,0 +1,9 @@
+namespace FendeVio.Models.Json
+{
+    /// <summary>
+    /// Empty class with no members.
+    /// </summary>
+    internal class ModelChangeConverter
+    {
+    }
+}

@@ -1,0 +1,16 @@
+using System.ComponentModel;
+
+namespace FendeVio.Models
+{
+    public enum OperableWindowTemplateType
+    {
+        /// <summary>
+        /// Only Standard has a Description and shows as "Hinged"; the other members show by their
+        /// names.
+        /// </summary>
+        [Description("Hinged")]
+        Standard,
+        Hung,
+        Sliding
+    }
+}

@@ -1,0 +1,23 @@
+namespace FendeVio.Models
+{
+    /// <summary>
+    /// Specifies the handling and size rules for a particular part.
+    /// </summary>
+    public enum PartHandling
+    {
+        /// <summary>
+        /// Count items
+        /// </summary>
+        Count,
+
+        /// <summary>
+        /// Measured by length
+        /// </summary>
+        Measure,
+
+        /// <summary>
+        /// Standardizes length
+        /// </summary>
+        Optimize
+    }
+}

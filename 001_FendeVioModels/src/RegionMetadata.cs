@@ -1,0 +1,15 @@
+namespace FendeVio.Models
+{
+    /// <summary>
+    /// Bounding box and region area information suitable for determining a unique region within a set of similar regions.
+    /// </summary>
+    public record RegionMetadata
+    {
+        /// <summary>
+        /// As a record with init-only members, equality compares all three doubles exactly.
+        /// </summary>
+        public double Area { get; init; }
+        public double BoundingBoxWidth { get; init; }
+        public double BoundingBoxHeight { get; init; }
+    }
+}

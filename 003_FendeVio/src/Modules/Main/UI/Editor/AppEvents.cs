@@ -1,0 +1,35 @@
+using Prism.Events;
+using FendeVio.Models;
+
+namespace FendeVio.Modules.Main.UI.Editor;
+
+public class PartAddedEvent : PubSubEvent;
+
+public class AvailableVendorsChangedEvent : PubSubEvent;
+
+public class FractionDecimalChangedEvent : PubSubEvent<bool>;
+
+/// <summary>
+/// Succeeded is true only through the job constructor. The failure constructor leaves Job null and
+/// Succeeded false.
+/// </summary>
+internal class OpenJobResult {
+	public OpenJobResult(Job job) {
+		Succeeded = true;
+		Job = job;
+	}
+
+	public OpenJobResult(string failureType, string failureMessage) {
+		FailureType = failureType;
+		FailureMessage = failureMessage;
+	}
+
+	public Job? Job { get; set; }
+	public bool Succeeded { get; set; }
+	/// <summary>
+	/// Neither constructor sets this; it stays false unless assigned.
+	/// </summary>
+	public bool WasAlreadyOpen { get; set; }
+	public string? FailureType { get; set; }
+	public string? FailureMessage { get; set; }
+}

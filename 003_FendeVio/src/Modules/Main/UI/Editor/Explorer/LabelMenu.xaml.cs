@@ -1,0 +1,107 @@
+using System.ComponentModel;
+using System.Windows;
+using System.Windows.Controls;
+using FendeVio.CommonModels;
+using FendeVio.Models;
+using FendeVio.UI.ViewModels;
+using Prism.Commands;
+using Prism.Events;
+using Prism.Mvvm;
+using FendeVio.Core.Infrastructure;
+using FendeVio.Core;
+using FendeVio.Settings;
+using FendeVio.Utilities.UserNotificationServices;
+
+namespace FendeVio.Modules.Main.UI.Editor.Explorer;
+
+public class ActiveElevationFilterNavigationSuppressedEvent : PubSubEvent<bool>;
+
+/// <summary>
+/// Interaction logic for LabelMenu.xaml
+/// </summary>
+public partial class LabelMenu : UserControl
+{
+    public LabelMenu()
+    {
+        InitializeComponent();
+
+        // The XAML creates a LabelMenuViewModel as the DataContext, so this cast holds only after
+        // InitializeComponent has run; before it, DataContext is still null.
+        var viewModel = (LabelMenuViewModel)DataContext;
+    }
+}
+
+/// <summary>
+/// Carries no payload; subscribers must read the new job state from elsewhere.
+/// </summary>
+public class NewJobEvent : PubSubEvent
+{
+    
+}
+
+public class NewElevationEvent : PubSubEvent
+{
+    
+}
+
+public class CloseJobEvent : PubSubEvent
+{
+    
+}
+
+public class NextElevation : PubSubEvent
+{
+    
+}
+
+
+public class PrevElevation : PubSubEvent
+{
+    
+}
+
+public class OperableWindowsPurgedEvent : PubSubEvent;
+
+/// <summary>
+/// Publishes the changed Elevation itself, so subscribers need no separate lookup.
+/// </summary>
+public class ElevationDetailsChangedEvent : PubSubEvent<Elevation>;
+
+public class ElevationLaborConfigsChangedEvent : PubSubEvent;
+
+/// <summary>
+/// A dropdown item that includes a LabelField when selected.
+/// </summary>
+public class LabelFieldDropdownItem(LabelField field) : DropdownItem(GetDisplayName(field))
+{
+    /// <summary>
+    /// Keeps the enum value so a selection maps back to a field without parsing the display text.
+    /// </summary>
+    public LabelField Field { get; } = field;
+
+    /// <summary>
+    /// Enum values not listed fall back to their member name, so a newly added LabelField still
+    /// shows in the dropdown instead of throwing.
+    /// </summary>
+    private static string GetDisplayName(LabelField field) => field switch
+    {
+        LabelField.None => "(None)",
+        LabelField.Assembly => "Assembly",
+        LabelField.PartNum => "Part #",
+        LabelField.PartDescription => "Part Description",
+        LabelField.StockNumber => "Stock Number",
+        LabelField.JobName => "Job Name",
+        LabelField.CutLabel => "Cut Label",
+        LabelField.IndividualElevDesc => "Elevation Mark",
+        LabelField.ElevationDescription => "Elevation Description (legacy)",
+        LabelField.StockFinishName => "Stock Finish Name",
+        LabelField.AddedDrop => "Added Drop (if exists)",
+        LabelField.MiterAngle => "Miter Angles (if exists)",
+        LabelField.CutLength => "Cut Length",
+        LabelField.JobElevFullLabel => "Job: Elev. Mark (Full)",
+        LabelField.JobElevShortLabel => "Job: Elev. Mark (Short)",
+        LabelField.AltPartCodeWithFinishCode => "Alt Part # (w/Finish Code)",
+        LabelField.PartNumWithDashesAndSpaces => "Part # (w/Dashes & Spaces)",
+        _ => field.ToString()
+    };
+}

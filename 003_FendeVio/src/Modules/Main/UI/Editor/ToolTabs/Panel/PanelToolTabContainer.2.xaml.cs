@@ -1,0 +1,17 @@
+using System.Windows.Controls;
+
+namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Panel;
+
+/// <summary>
+/// Interaction logic for PanelToolTabContainer.xaml
+/// </summary>
+public partial class PanelToolTabContainer : UserControl
+{
+    /// <summary>
+    /// Code-behind only loads the XAML; the view model is bound elsewhere.
+    /// </summary>
+    public PanelToolTabContainer()
+    {
+        InitializeComponent();
+    }
+}

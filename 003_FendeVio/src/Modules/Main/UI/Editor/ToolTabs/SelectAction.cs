@@ -1,0 +1,11 @@
+namespace FendeVio.Modules.Main.UI.Editor.ToolTabs
+{
+    public enum SelectAction
+    {
+        /// <summary>
+        /// Whether a pick adds items to the selection or removes them.
+        /// </summary>
+        Select,
+        Deselect
+    }
+}

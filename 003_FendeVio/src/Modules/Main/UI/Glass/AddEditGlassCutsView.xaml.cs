@@ -1,0 +1,11 @@
+using System.Windows.Controls;
+
+namespace FendeVio.Modules.Main.UI.Glass;
+
+public partial class AddEditGlassCutsView : UserControl
+{
+    public AddEditGlassCutsView()
+    {
+        InitializeComponent();
+    }
+}

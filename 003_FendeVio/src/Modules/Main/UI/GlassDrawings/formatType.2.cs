@@ -1,0 +1,23 @@
+namespace FendeVio.Modules.Main.UI.GlassDrawings;
+
+/// <summary>
+/// Designates the format used when printing the glass cuts.
+/// </summary>
+public enum formatType
+{
+    /// <summary>
+    /// Sheet size for glass-cut printouts; the LANDSCAPE entries turn that sheet sideways.
+    /// </summary>
+    A0_ISO,
+    A1_ISO,
+    A2_ISO,
+    A3_ISO,
+    A4_ISO,
+    A4_LANDSCAPE_ISO,
+    A_ANSI,
+    A_LANDSCAPE_ANSI,
+    B_ANSI,
+    C_ANSI,
+    D_ANSI,
+    E_ANSI,
+}

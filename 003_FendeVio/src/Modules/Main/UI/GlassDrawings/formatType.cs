@@ -1,0 +1,29 @@
+using devDept.Eyeshot.Translators;
+
+namespace FendeVio.Modules.Main.UI.GlassDrawings;
+
+/// <summary>
+/// This page-format list is also kept in the shop-drawings namespace; keep both in the same order
+/// if either changes.
+/// </summary>
+public enum formatType
+{
+    /// <summary>   
+    /// ISO drawings sizes
+    /// </summary>
+    A0_ISO,
+    A1_ISO,
+    A2_ISO,
+    A3_ISO,
+    A4_ISO,
+    A4_LANDSCAPE_ISO,
+    /// <summary>
+    /// ANSI Engineering drawing sizes
+    /// </summary>
+    A_ANSI,
+    A_LANDSCAPE_ANSI,
+    B_ANSI,
+    C_ANSI,
+    D_ANSI,
+    E_ANSI
+};

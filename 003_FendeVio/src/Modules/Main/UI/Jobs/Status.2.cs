@@ -1,0 +1,10 @@
+namespace FendeVio.Modules.Main.UI.Jobs;
+
+public enum Status
+{
+    /// <summary>
+    /// Bid state of a job.
+    /// </summary>
+    Bidding,
+    Accepted,
+}

@@ -1,0 +1,156 @@
+using System;
+using Prism.Commands;
+using Prism.Mvvm;
+using FendeVio.Models;
+
+namespace FendeVio.Modules.Main.UI.Labor
+{
+    /// <summary>
+    /// Represents a merged view of a line item that can come from either the template
+    /// or be a job-specific addition. This abstraction allows the same UI controls to
+    /// work seamlessly with both sources.
+    /// </summary>
+    public class ElevationLaborLineItemViewModel : BindableBase
+    {
+        private string _label = string.Empty;
+        private LaborCategory _category;
+        private LaborApplication _application;
+        private double? _minutes;
+        private LaborLineItemState _lineItemState;
+        private DelegateCommand _restoreCommand;
+        private DelegateCommand _deleteCommand;
+
+        public ElevationLaborLineItemViewModel()
+        {
+        }
+
+        public string Label
+        {
+            get => _label;
+            set => SetProperty(ref _label, value);
+        }
+
+        public LaborCategory Category
+        {
+            get => _category;
+            set => SetProperty(ref _category, value);
+        }
+
+        public LaborApplication Application
+        {
+            get => _application;
+            set => SetProperty(ref _application, value);
+        }
+
+        /// <summary>
+        /// The labor minutes for this line item. May be overridden per elevation.
+        /// </summary>
+        public double? Minutes
+        {
+            get => _minutes;
+            set
+            {
+                // Any real change to the minutes on an untouched template item marks it
+                // Overridden, while New and Deleted items keep their state.
+                if (SetProperty(ref _minutes, value))
+                {
+                    RaisePropertyChanged(nameof(HasNegativeMinutes));
+                    if (LineItemState == LaborLineItemState.Original)
+                    {
+                        LineItemState = LaborLineItemState.Overridden;
+                    }
+                }
+            }
+        }
+
+        public bool HasNegativeMinutes =>
+            Minutes.HasValue && Minutes.Value < 0;
+
+        /// <summary>
+        /// Every state except New comes from the template, including Deleted items.
+        /// </summary>
+        public bool IsTemplateItem => LineItemState != LaborLineItemState.New;
+
+        /// <summary>
+        /// Original minutes loaded from the template before any per-elevation override.
+        /// </summary>
+        public double? OriginalMinutes { get; init; }
+
+        public bool IsDeleted => LineItemState == LaborLineItemState.Deleted;
+
+        public bool IsActive => LineItemState != LaborLineItemState.Deleted;
+
+        /// <summary>
+        /// A Deleted template item counts as overridden, so Restore can bring it back.
+        /// </summary>
+        public bool IsOverridden => IsTemplateItem && (LineItemState == LaborLineItemState.Overridden || LineItemState == LaborLineItemState.Deleted);
+
+        public LaborLineItemState LineItemState 
+        { 
+            get => _lineItemState; 
+            set
+            {
+                if (SetProperty(ref _lineItemState, value))
+                {
+                    RaisePropertyChanged(nameof(IsDeleted));
+                    RaisePropertyChanged(nameof(IsActive));
+                    RaisePropertyChanged(nameof(IsOverridden));
+                    RaisePropertyChanged(nameof(State));
+                }
+            }
+        }
+
+        public string State => LineItemState.ToString();
+
+        public string DeleteTooltip =>
+            IsTemplateItem ? "Remove this line item (can be restored)" : "Delete this line item";
+
+        /// <summary>
+        /// Nothing here calls RaiseCanExecuteChanged, so the enabled state is refreshed only when
+        /// the command manager or the view asks again.
+        /// </summary>
+        public DelegateCommand RestoreCommand => _restoreCommand ??=
+            new DelegateCommand(Restore, CanRestore);
+
+        private bool CanRestore() => IsTemplateItem && IsOverridden;
+
+        /// <summary>
+        /// The state must be set back to Original before the minutes. Otherwise the Minutes setter
+        /// would see Original and switch the item straight back to Overridden.
+        /// </summary>
+        private void Restore()
+        {
+            LineItemState = LaborLineItemState.Original;
+            Minutes = OriginalMinutes;
+            OnRestored?.Invoke(this);
+        }
+
+        public DelegateCommand DeleteCommand => _deleteCommand ??=
+            new DelegateCommand(Delete, CanDelete);
+
+        private bool CanDelete() => !IsDeleted;
+
+        /// <summary>
+        /// A template item is only marked Deleted so it can be restored later. A New item keeps its
+        /// state, and removing it is left to the OnDeleted handler.
+        /// </summary>
+        private void Delete()
+        {
+            if (IsTemplateItem)
+                LineItemState = LaborLineItemState.Deleted;
+
+            // This is raised for both kinds of item, after the state has changed.
+            OnDeleted?.Invoke(this);
+        }
+
+        /// <summary>
+        /// Called when the user deletes this line item.
+        /// </summary>
+        public Action<ElevationLaborLineItemViewModel> OnDeleted { get; set; }
+
+        /// <summary>
+        /// Called after this line item is restored to its original template state.
+        /// </summary>
+        public Action<ElevationLaborLineItemViewModel> OnRestored { get; set; }
+    }
+}

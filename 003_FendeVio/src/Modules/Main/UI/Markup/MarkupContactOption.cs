@@ -1,0 +1,30 @@
+using FendeVio.CommonModels;
+using FendeVio.Models;
+
+namespace FendeVio.Modules.Main.UI.Markup
+{
+    public sealed class MarkupContactOption
+    {
+        public MarkupContactOption(MarkupContactSource source, string label, Contact? contact)
+        {
+            Source = source;
+            Label = label;
+            Contact = contact;
+        }
+
+        public MarkupContactSource Source { get; }
+        public string Label { get; }
+        public Contact? Contact { get; }
+
+        /// <summary>
+        /// Only a Sales option needs a contact to be selectable; free text and any other source are
+        /// always enabled.
+        /// </summary>
+        public bool IsEnabled => Source switch
+        {
+            MarkupContactSource.FreeText => true,
+            MarkupContactSource.Sales => Contact != null,
+            _ => true,
+        };
+    }
+}

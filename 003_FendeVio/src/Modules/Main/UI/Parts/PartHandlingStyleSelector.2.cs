@@ -1,0 +1,37 @@
+using System.Windows;
+using System.Windows.Controls;
+
+namespace FendeVio.Modules.Main.UI.Parts
+{
+    /// <summary>
+    /// Same mapping as the combo box selector: unknown items or values get null.
+    /// </summary>
+    public class PartHandlingStyleSelector : StyleSelector
+    {
+
+        public Style OptimizeStyle { get; set; }
+        public Style CountStyle { get; set; }
+        public Style MeasureStyle { get; set; }
+
+        public override Style SelectStyle(object item, DependencyObject container)
+        {
+            if (item is FendeVio.Models.PartHandling handling)
+            {
+                if (handling == FendeVio.Models.PartHandling.Count)
+                {
+                    return CountStyle;
+                }
+                else if (handling == FendeVio.Models.PartHandling.Optimize)
+                {
+                    return OptimizeStyle;
+                }
+                else if (handling == FendeVio.Models.PartHandling.Measure)
+                {
+                    return MeasureStyle;
+                }
+            }
+
+            return null;
+        }
+    }
+}

@@ -1,0 +1,24 @@
+using System.Windows;
+using System.Windows.Controls;
+using FendeVio.Models;
+
+namespace FendeVio.Modules.Main.UI.Parts
+{
+    /// <summary>
+    /// Picks a style for a boxed PartHandling value. Any other item or handling value returns null.
+    /// </summary>
+    public class PartHandlingStyleSelector : StyleSelector
+    {
+        public Style OptimizeStyle { get; set; }
+        public Style CountStyle { get; set; }
+        public Style MeasureStyle { get; set; }
+
+        public override Style SelectStyle(object item, DependencyObject container)
+        {
+            if (item is PartHandling && (PartHandling)item == PartHandling.Count) return CountStyle;
+            else if (item is PartHandling && (PartHandling)item == PartHandling.Optimize) return OptimizeStyle;
+            else if (item is PartHandling && (PartHandling)item == PartHandling.Measure) return MeasureStyle;
+            return null;
+        }
+    }
+}

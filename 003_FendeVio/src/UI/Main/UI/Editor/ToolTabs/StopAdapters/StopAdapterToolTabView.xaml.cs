@@ -1,0 +1,20 @@
+using System.IO.IsolatedStorage;
+using System.Windows;
+using System.Windows.Controls;
+using Telerik.Windows.Controls;
+using Telerik.Windows.Controls.GridView;
+using FendeVio.Models;
+using FendeVio.UI.Main.UI.FramingSystems;
+using Telerik.Windows;
+
+namespace FendeVio.UI.Main.UI.Editor.ToolTabs.StopAdapters
+{
+    public partial class StopAdapterToolTabView : UserControl
+    {
+
+        public StopAdapterToolTabView()
+        {
+            InitializeComponent();
+        }
+    }
+}

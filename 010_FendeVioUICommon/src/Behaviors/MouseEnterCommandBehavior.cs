@@ -1,0 +1,53 @@
+using System.Windows;
+using System.Windows.Input;
+
+namespace FendeVio.UI.Common.Behaviors
+{
+    /// <summary>
+    /// Attached property that runs a command each time the mouse enters the element. It passes no
+    /// parameter and does not check CanExecute.
+    /// </summary>
+    public class MouseEnterCommandBehavior
+    {
+        public static readonly DependencyProperty OnMouseEnterCommandProperty =
+            DependencyProperty.RegisterAttached("OnMouseEnterCommand", typeof(ICommand), typeof(MouseEnterCommandBehavior),
+                new PropertyMetadata(OnCommandChanged));
+        public static ICommand GetOnMouseEnterCommand(DependencyObject obj)
+        {
+            return (ICommand)obj.GetValue(OnMouseEnterCommandProperty);
+        }
+        public static void SetOnMouseEnterCommand(DependencyObject obj, ICommand value)
+        {
+            obj.SetValue(OnMouseEnterCommandProperty, value);
+        }
+        /// <summary>
+        /// Every change adds a new MouseEnter handler and never removes the old one, so after the
+        /// command is set twice both commands run on hover.
+        /// </summary>
+        private static void OnCommandChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            if (d is UIElement el)
+            {
+                // A RoutedCommand is run with the element as its target, so the command routes
+                // from the element that was hovered, not from the focused element.
+                var cmd = e.NewValue as RoutedCommand; // for RoutedCommand case
+                if (cmd != null)
+                {
+                    el.MouseEnter += (s, args) =>
+                    {
+                        cmd.Execute(null, el);
+                    };
+                    // Returning here keeps a RoutedCommand from also matching the ICommand branch
+                    // below and running twice.
+                    return;
+                }
+
+                var cmd2 = e.NewValue as ICommand;     // for ICommand case
+                if (cmd2 != null)
+                {
+                    el.MouseEnter += (s, args) => cmd2.Execute(null);
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,117 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Collections.Specialized;
+using System.Windows;
+using Telerik.Windows.Controls;
+using Telerik.Windows.Controls.GridView;
+using FendeVio.UI.Common.Extensions;
+
+namespace FendeVio.UI.Common.Behaviors
+{
+	/// <summary>
+	/// Attached property that mirrors a view model's column collection into the grid, on top of any
+	/// columns declared in XAML.
+	/// </summary>
+	public class RadGridViewColumnsBehavior
+	{
+		public static readonly DependencyProperty BindableColumnsProperty =
+			DependencyProperty.RegisterAttached("BindableColumns",
+				typeof(ObservableCollection<GridViewColumn>),
+				typeof(RadGridViewColumnsBehavior),
+				new UIPropertyMetadata(null, BindableColumnsPropertyChanged));
+
+		private static void BindableColumnsPropertyChanged(DependencyObject source, DependencyPropertyChangedEventArgs e)
+		{
+			RadGridView dataGrid = source as RadGridView;
+			if (!(e.NewValue is ObservableCollection<GridViewColumn> columns))
+				return;
+
+			foreach (GridViewColumn col in columns)
+			{
+				// The "Added" tag marks bound columns so a Reset removes them and leaves the
+				// XAML-declared ones in place.
+				col.Tag = "Added";
+				col.MinWidth = 100;
+                // A non-RadGridView source makes dataGrid null, and this line then throws. Each
+                // time the property is set, another CollectionChanged handler is added.
+                dataGrid.Columns.Add(col);
+            }
+
+			columns.CollectionChanged += (sender, e2) =>
+			{
+				var args = e2 as NotifyCollectionChangedEventArgs;
+
+				if (args.Action == NotifyCollectionChangedAction.Reset)
+				{
+                    // Reset events from ObservableCollection carry no NewItems, so after a Clear
+                    // the grid is left with only its original columns.
+                    dataGrid.Columns.RemoveAll(x => (string)x.Tag == "Added"); //Removes all except the original columns.
+
+					if (args.NewItems != null)
+					{
+						foreach (GridViewColumn col in args.NewItems)
+						{
+							// Columns re-added here get no "Added" tag, so a later Reset would not
+							// remove them.
+							col.MinWidth = 100;
+							dataGrid.Columns.Add(col);
+						}
+					}
+					return;
+				}
+
+				if (args.Action == NotifyCollectionChangedAction.Add)
+				{
+					if (args.NewItems != null)
+					{
+						foreach (GridViewColumn col in args.NewItems)
+						{
+							col.Tag = "Added";
+							col.MinWidth = 100;
+							dataGrid.Columns.Add(col);
+						}
+					}
+					return;
+				}
+
+				if (args.Action == NotifyCollectionChangedAction.Move)
+				{
+                    // The indexes come from the bound collection. They match the grid only when
+                    // the grid has no XAML columns ahead of the bound ones.
+                    dataGrid.Columns.Move(args.OldStartingIndex, args.NewStartingIndex);
+					return;
+				}
+
+				if (args.Action == NotifyCollectionChangedAction.Remove)
+				{
+					if (args.OldItems != null)
+					{
+						foreach (GridViewColumn col in args.OldItems)
+						{
+                            dataGrid.Columns.Remove(col);
+						}
+					}
+					return;
+				}
+
+				if (args.Action == NotifyCollectionChangedAction.Replace)
+				{
+                    // Only the first new item is used. The replacement gets no "Added" tag and no
+                    // MinWidth, and the index is subject to the same offset as a Move.
+                    dataGrid.Columns[args.NewStartingIndex] = args.NewItems[0] as GridViewColumn;
+					return;
+				}
+			};
+		}
+		public static void SetBindableColumns(DependencyObject element, ObservableCollection<GridViewColumn> value)
+		{
+			element.SetValue(BindableColumnsProperty, value);
+		}
+
+		public static ObservableCollection<GridViewColumn> GetBindableColumns(DependencyObject element)
+		{
+			return (ObservableCollection<GridViewColumn>)element.GetValue(BindableColumnsProperty);
+		}
+	}
+}

@@ -1,0 +1,1 @@
+namespace FendeVio.UI.Common.UI{public enum ModificationMode{Create,Edit,ReadOnly}}

@@ -1,0 +1,3 @@
+namespace FendeVio.Services.Exports
+{
+}

@@ -1,0 +1,7 @@
+namespace FendeVio.Services.Settings
+{
+    public class AppSettings
+    {
+        public bool AcceptedEULA { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+public static class ViewNameConstants
+{
+    /// <summary>
+    /// The value is identical to the constant's name.
+    /// </summary>
+    public const string EntranceBuilderView = "EntranceBuilderView";
+}

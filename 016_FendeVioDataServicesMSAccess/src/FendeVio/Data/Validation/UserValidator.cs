@@ -1,0 +1,40 @@
+using System.Collections.Generic;
+using FendeVio.Entities;
+using FendeVio.Utilities.Extensions;
+using System;
+
+namespace FendeVio.Data.Validation
+{
+    [System.Runtime.InteropServices.ComVisible(false)]
+    public class UserValidator : Validator<User>
+    {
+        /// <summary>
+        /// Every failing field yields its own result, so callers receive all the missing fields at
+        /// once.
+        /// </summary>
+        protected override IEnumerable<ValidationResult> Validate(User entity)
+        {
+            // Trim runs on FirstName directly, so a null FirstName throws instead of yielding a
+            // result.
+            if (entity.FirstName.Trim().Length == 0)
+            {
+                yield return new ValidationResult(nameof(User.FirstName), "Name is Required");
+            }
+
+            if (String.IsNullOrWhiteSpace(entity.LicenseEmail))
+            {
+                yield return new ValidationResult(nameof(User.LicenseEmail), "License Email is Required");
+            }
+
+            if (String.IsNullOrWhiteSpace(entity.Uid))
+            {
+                yield return new ValidationResult(nameof(User.Uid), "UID is Required");
+            }
+
+            if (String.IsNullOrWhiteSpace(entity.UserName))
+            {
+                yield return new ValidationResult(nameof(User.UserName), "UserName is Required");
+            }
+        }
+    }
+}

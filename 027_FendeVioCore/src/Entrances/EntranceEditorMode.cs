@@ -1,0 +1,12 @@
+namespace FendeVio.Core.Entrances
+{
+    /// <summary>
+    /// Which part of an entrance is being edited: frame alone, leaf alone or the whole entrance.
+    /// </summary>
+    public enum EntranceEditorMode
+    {
+        Frame,
+        Leaf,
+        Entrance
+    }
+}

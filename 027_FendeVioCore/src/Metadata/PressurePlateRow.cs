@@ -1,0 +1,12 @@
+namespace FendeVio.Core.Metadata
+{
+	/// <summary>
+	/// Has no members; it only exists as an empty type.
+	/// </summary>
+	public class PressurePlateRow
+	{
+		public PressurePlateRow()
+		{
+		}
+	}
+}

@@ -1,0 +1,106 @@
+using System;
+using System.Collections.Generic;
+using FendeVio.Core.Metadata;
+using FendeVio.Models;
+
+namespace FendeVio.Core.Processing
+{
+    /// <summary>
+    /// Per-elevation working data. Generated cut, glass and window lists start empty and are
+    /// cleared in place rather than replaced, so references held elsewhere see the clears.
+    /// </summary>
+    public class ElevationDataCache
+    {
+        public ElevationDataCache(Elevation elevation)
+        {
+            // An elevation is required because ElevationId reads Model.Id.
+            if (elevation == null)
+                throw new ArgumentNullException();
+            Model = elevation;
+        }
+        public Elevation Model { get; }
+        public string ElevationId { get { return Model.Id; } }
+        public ElevationMetadata Metadata { get; set; }
+        public List<CutListItem> CutList { get; internal set; } = new List<CutListItem>();
+        public List<GlassCut> GlassCuts { get; internal set; } = new List<GlassCut>();
+        public List<GlassCut> GeneratedGlassCuts { get; internal set; } = new List<GlassCut>();
+        public List<OperableWindowItem> GeneratedOperableWindows { get; internal set; } = new List<OperableWindowItem>();
+        public List<CutListItem> GeneratedCutListItems { get; internal set; } = new List<CutListItem>();
+        public List<MiscPartListItem> GeneratedMiscPartListItems { get; internal set; } = new List<MiscPartListItem>();
+
+        /// <summary>
+        /// Called when either the framing system or calculation algorithm changes. Clears everything
+        /// rendered by the engine.
+        /// </summary>
+        public void ClearMetadata()
+        {
+            // Clearing metadata clears every generated list and the labour summary. Joints is kept
+            // as it is.
+            this.Metadata = null;
+            ClearCutsAndMiscParts();
+            ClearGlassCuts();
+            ClearOperableWindows();
+        }
+        /// <summary>
+        /// Called when an edit occurs to the cut and miscs lists but not the glass or windows
+        /// </summary>
+        public void ClearCutsAndMiscParts()
+        {
+            this.GeneratedCutListItems.Clear();
+            this.GeneratedMiscPartListItems.Clear();
+            this.CutList.Clear();
+
+            // Any change to cuts, glass or windows invalidates labour, so each Clear method resets
+            // it.
+            ClearLabor();
+        }
+        /// <summary>
+        /// Called when the listing IGU command is set
+        /// </summary>
+        public void ClearGlassCuts()
+        {
+            this.GeneratedGlassCuts.Clear();
+            this.GlassCuts.Clear();
+
+            ClearLabor();
+        }
+        /// <summary>
+        /// Called when a Add or Remove Window message is received
+        /// </summary>
+        public void ClearOperableWindows()
+        {
+            this.GeneratedOperableWindows.Clear();
+            ClearLabor();
+        }
+
+        // Labor calculation related properties
+        public int Joints { get; set; } 
+
+        public ElevationLaborSummary LaborSummary { get; set; } = new ElevationLaborSummary();
+
+        /// <summary>
+        /// Note that this does not clear the joints since the joints cannot be calculated and set during
+        /// the first part of the calculation engine run(s). They are calculated afterwards.
+        /// </summary>
+        private void ClearLabor()
+        {
+            // A new summary is assigned rather than each field being zeroed, so a summary object a
+            // caller already holds keeps its old totals.
+            this.LaborSummary = new ElevationLaborSummary();
+        }
+    }
+
+    public class ElevationLaborSummary
+    {
+        public double InstallMinutes { get; set; }
+        public double FabMinutes { get; set; }
+        /// <summary>
+        /// MiscMinutes counts towards fab time, so take care not to add it to FabMinutes twice in
+        /// totals.
+        /// </summary>
+        public double MiscMinutes { get; set; } // This is part of fab time
+        public double GlazingMinutes { get; set; }
+        public double EntranceInstallMinutes { get; set; }
+        public double EntranceFabMinutes { get; set; }
+    }
+}

@@ -1,0 +1,780 @@
+using FendeVio.Core.Events;
+using FendeVio.Core.Extensions;
+using FendeVio.Core.Infrastructure;
+using FendeVio.Core.Metadata;
+using FendeVio.Core.Metadata.Editors;
+using FendeVio.Core.Metadata.Generators;
+using FendeVio.Core.Util;
+using FendeVio.Models;
+using FendeVio.Models.Commands;
+using FendeVio.Models.Labor;
+using devDept.Eyeshot.Entities;
+using MongoDB.Bson;
+using Newtonsoft.Json;
+using Prism.Events;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Linq.Expressions;
+using System.Threading;
+using System.Threading.Tasks;
+using AssemblyType = FendeVio.Models.Assemblies.AssemblyType;
+using Elevation = FendeVio.Models.Elevation;
+using FramingSystem = FendeVio.Models.FramingSystem;
+using FramingSystemComponent = FendeVio.Models.Assemblies.FramingSystemComponent;
+
+
+namespace FendeVio.Core.Processing;
+
+public class JobProcessingEngine : IJobProcessingEngine
+{
+    private readonly IEventAggregator _eventAggregator;
+    private readonly IErrorListService _errorListService;
+    private readonly ICutListGenerator _cutListGenerator;
+    private readonly IOptimizerService _optimizerService;
+    private readonly IErrorLogger _errorLogger;
+
+    public const double Tolerance = 1e-05;
+
+    private Dictionary<string, CancellationTokenSource> CurrentTasks { get; } = new();
+
+    public JobProcessingEngine(IEventAggregator eventAggregator, IErrorListService errorListService, ICutListGenerator cutListGenerator, IOptimizerService optimizerService, IErrorLogger errorLogger)
+    {
+        _eventAggregator = eventAggregator;
+        _errorListService = errorListService;
+        _cutListGenerator = cutListGenerator;
+        _optimizerService = optimizerService;
+        _errorLogger = errorLogger;
+    }
+
+    public PartListGenerationResult[] UpdateCutListsForMultipleElevations(IList<ElevationDataCache> elevationDataCaches, JobDataCache jobCacheObject)
+    {
+        // This is deferred. It is enumerated once by the updating event and again by the updated
+        // event, each time over the current caches.
+        var elevationIds = elevationDataCaches.Select(cache => cache.Model.Id);
+
+        _eventAggregator.GetEvent<CutListUpdatingEvent>().Publish(new CutListUpdatingEventArgs(jobCacheObject, elevationIds, null));
+
+        var parts = jobCacheObject.Model.Parts.ToDictionary(p => p.PartNumber);
+        var generatedResults = new PartListGenerationResult[elevationDataCaches.Count];
+
+        // Store modifications in dictionaries for easier access
+        var modsByElevationId = jobCacheObject.Model.CutListModifications
+            .GroupBy(cli => cli.ElevationId)
+            .ToDictionary(g => g.Key, g => g.ToList());
+
+        for (var i = 0; i < elevationDataCaches.Count; i++)
+        {
+            var dataCache = elevationDataCaches[i];
+            // An elevation without metadata still gets an empty result. That way the loop below
+            // resets its cached lists instead of keeping old ones.
+            if (dataCache.Metadata == null)
+            {
+                generatedResults[i] = new PartListGenerationResult(dataCache.Model.Id, new List<CutListItem>(), new List<MiscPartListItem>(), new List<CutListItem>());
+                continue;
+            }
+
+            try
+            {
+                (var result, var miscResult) = _cutListGenerator.CreateElevationPartListsFromMetadata(jobCacheObject.Model, parts, dataCache.Metadata, dataCache.Model);
+
+                // Apply modifications
+                var cutListClone = result;
+                if (modsByElevationId.TryGetValue(dataCache.ElevationId, out var mods))
+                {
+                    // The raw generated list is kept separately from the merged list. This lets
+                    // user changes be re-applied on the next regeneration.
+                    cutListClone = _cutListGenerator.MergeGeneratedCutsWithUserChangesSync(result, mods, dataCache.Model);
+                }
+
+                generatedResults[i] = new PartListGenerationResult(dataCache.Model.Id, result, miscResult, cutListClone);
+            }
+            catch (Exception ex)
+            {
+                generatedResults[i] = new PartListGenerationResult(dataCache.Model.Id, ex);
+            }
+        }
+
+        foreach (var elevationResult in generatedResults)
+        {
+            var elevationId = elevationResult.ElevationId;
+            // Results are written back through the job's own cache dictionary, not the passed-in
+            // list. Every elevation id must exist there or the indexer throws.
+            var dataCache = jobCacheObject.Elevations[elevationId];
+
+            dataCache.GeneratedCutListItems = elevationResult.GeneratedCutListItems.ToList();
+            dataCache.GeneratedMiscPartListItems = elevationResult.GeneratedMiscPartListItems.ToList();
+            dataCache.CutList = elevationResult.MergedCutList;
+
+            if (elevationResult.Exception != null)
+            {
+                _errorListService.AddElevationError(elevationId, "E501");
+            }
+        }
+
+        _eventAggregator.GetEvent<CutListUpdatedEvent>().Publish(new CutListUpdatedEventArgs(jobCacheObject, elevationDataCaches.SelectMany(c => c.CutList), elevationIds, new List<string>()));
+
+        return generatedResults;
+    }
+
+    private void ApplyGlassModificationsToElevationGlassCuts(ElevationDataCache elevationDataCache, JobDataCache jobCacheObject)
+    {
+        var elevationGlassCuts = elevationDataCache.GlassCuts;
+        // Cuts are deep-copied so that the modifications below change GlassCuts only.
+        // GeneratedGlassCuts stays as generated.
+        elevationGlassCuts.AddRange(elevationDataCache.GeneratedGlassCuts.Select(c => c.DeepCopy()));
+
+        var elevationId = elevationDataCache.Model.Id;
+        var glassListModifications = jobCacheObject.Model.GlassListModifications
+            .Where(cli => cli.ElevationId == elevationId);
+
+        if (glassListModifications.Any())
+        {
+            // the list of glass cuts we're about to create might be a mix of generated glass cuts
+            // and user-made glass cuts, the user-made cuts having to replace similar generated ones
+
+            var generatedGlassCuts = elevationGlassCuts.ToDictionary(x => x.Key );
+            var elevation = elevationDataCache.Model;
+
+            // user-made glass cuts must replace generated ones
+            foreach(var modification in glassListModifications)
+            {
+                if (modification.State == GlassCutState.Added)
+                {
+                    var glassCut = new GlassCut(modification.Id, elevation.Code, elevation.Id, "Not specified", modification.ProductId, new GlassCutDimension { Width = modification.Width, Height = modification.Height })
+                    {
+                        // A user-added cut's quantity is per elevation unit, so it is multiplied
+                        // by the elevation's Quantity.
+                        Quantity = modification.Quantity * elevation.Quantity,
+                        State = GlassCutState.Added
+                    };
+                    elevationGlassCuts.Add(glassCut);
+                }
+                else
+                {
+                    // A modification whose key matches no cut is ignored.
+                    generatedGlassCuts.TryGetValue(modification.Key, out var generatedCut);
+
+                    if (generatedCut != null)
+                    {
+                        generatedCut.Id = modification.Id;
+                        generatedCut.GlassCutDimension.Width = modification.Width;
+                        generatedCut.GlassCutDimension.Height = modification.Height;
+                        generatedCut.State = GlassCutState.Modified;
+                    }
+                }
+            }
+        }
+    }
+
+    private void GenerateGlassCuts(ElevationDataCache elevationCache, JobDataCache jobCacheObject)
+    {
+        var md = elevationCache.Metadata;
+        if (md == null)
+            return;
+
+        foreach(var lite in md.Lites)
+        {
+            var elevation = elevationCache.Model;
+            if (lite.ProductId == null)
+                continue;
+
+            var ptList = lite.LitePoints;
+            double areaOrigin = 0;
+            CompositeCurve liteOutline = null;
+
+            if (lite.LiteRegion != null)
+            {
+                areaOrigin = lite.LiteRegionArea;
+                liteOutline = new CompositeCurve();
+                liteOutline.CurveList.Add(new LinearPath(lite.LiteRegion.GetOutline()));
+
+                // The points are read in order: index 0 is the origin, 1 gives the height, and 3
+                // gives the width. LitePoints must hold at least four points.
+                var glassCut = new GlassCut(ObjectId.GenerateNewId().ToString(), elevation.Code, elevation.Id, lite.LocationLabel, lite.ProductId, new GlassCutDimension { Width = ptList[3].X - ptList[0].X, Height = ptList[1].Y - ptList[0].Y })
+                {
+                    X = ptList[0].X,
+                    Y = ptList[0].Y,
+                    PanelNumbers = lite.PanelNumbers,
+                    RowIndex = lite.RowIndex,
+                    PanelIndex = lite.PanelNumbers.FirstOrDefault(),
+                    DoorLeafLiteIndex = lite.DoorLeafLiteIndex,
+                    Quantity = elevation.Quantity,
+                    IsSpecialShape = lite.IsNonRectangular,
+                    GlassShapeArea = areaOrigin,
+                    Contour = liteOutline
+                };
+
+                elevationCache.GeneratedGlassCuts.Add(glassCut);
+            }
+        }
+    }
+
+    public async Task GenerateElevationMetadata(ElevationDataCache elevationDataCache, FramingSystem framingSystem, Job job)
+    {
+        if (elevationDataCache == null) throw new ArgumentNullException(nameof(elevationDataCache));
+        if (job == null) throw new ArgumentNullException(nameof(job));
+
+        var generator = new ElevationMetadataGenerator(_errorLogger);
+        // 60000 ms equals the one-minute timeoutTask below. Both must change together, or a run
+        // could be cancelled before the timeout fires, or keep running after it.
+        var cts = new CancellationTokenSource(60000 * 1);
+        // The generator runs on a thread-pool thread, so it is given deep copies of the job and
+        // framing system. Edits made to the live objects while it runs do not reach it.
+        var jobCopy = job.DeepCopy();
+        var fsCopy = framingSystem?.DeepCopy();
+        var elevationId = elevationDataCache.ElevationId;
+
+        // A second request for the same elevation cancels the earlier run's token and takes over
+        // its slot in CurrentTasks. The earlier caller still awaits its own task and timeout.
+        CurrentTasks.TryGetValue(elevationId, out var existingCts);
+
+        if (existingCts != null)
+        {
+            CurrentTasks.Remove(elevationId);
+            existingCts.Cancel();
+        }
+
+        var processingTask = Task.Run(() => generator.GenerateMetadata(elevationId, fsCopy, jobCopy, cts.Token), cts.Token);  // Add the CancellationToken to Task.Run
+
+        CurrentTasks.Add(elevationId, cts);
+
+        var timeoutTask = Task.Delay(60000 * 1); // Wait for 1 minute
+
+        var completedTask = await Task.WhenAny(processingTask, timeoutTask);
+
+        // Task.WhenAny only returns a task that has finished, and the delay task never ends
+        // cancelled, so in practice the entry is always removed here. A newer call for the same
+        // elevation may have replaced it by now, and that newer entry is removed as well.
+        if (completedTask.IsCanceled == false)
+        {
+            CurrentTasks.Remove(elevationId);
+        }
+
+        // Stale metadata and joints are cleared before the outcome is checked. On a fault, a
+        // timeout or a cancellation the cache is left with null Metadata and zero Joints. The
+        // other steps then treat the elevation as having no metadata.
+        elevationDataCache.Metadata = null;
+        elevationDataCache.Joints = 0;
+
+        if (completedTask == processingTask)
+        {
+            // Task completed within the timeout
+            if (processingTask.IsFaulted)
+            {
+                // Handle exception or faulted task
+                try
+                {
+                    await processingTask;  // This will throw the exception
+                }
+                catch (Exception ex)
+                {
+                    // e is looked up in the original job, not the copy. If the id is missing, the
+                    // Data.Add calls below dereference null.
+                    var e = job.Elevations.Where(e => e.Id == elevationId).FirstOrDefault();
+
+                    var newException = new Exception("Error generating metadata for an elevation.", ex);
+                    newException.Data.Add("Number Of Panels", e.NumberOfPanels);
+                    newException.Data.Add("Height", e.OriginalHeight);
+                    newException.Data.Add("Width", e.OriginalWidth);
+
+                    if (framingSystem != null)
+                    {                        
+                        var fsSerializedString = JsonConvert.SerializeObject(framingSystem);
+                        newException.Data.Add("Framing System", fsSerializedString);
+                    }
+                    else
+                    {
+                        // Metadata was set to null just above, so this value is always null here.
+                        var poSerializedString = JsonConvert.SerializeObject(elevationDataCache.Metadata?.Entrances);
+                        newException.Data.Add("PO", poSerializedString);
+                    }
+
+                    var i = 0;
+
+                    foreach (var command in e.Commands)
+                    {
+                        i++;
+                        var commandSerializedString = JsonConvert.SerializeObject(command);
+                        newException.Data.Add($"Command{i}", commandSerializedString);
+                    }
+
+                    newException.Data.Add("ElevationId", e.Id);
+
+                    throw newException;
+                }
+            }
+
+            // A cancelled task is neither faulted nor given a result. Reading Result on it would
+            // throw, so nothing is stored.
+            if (!processingTask.IsCanceled)
+            {
+                var result = processingTask.Result;
+
+                elevationDataCache.Metadata = result;
+                elevationDataCache.Joints = result.Joints;
+
+                foreach (var error in result.Errors)
+                {
+                    if (error.Distinction != null)
+                    {
+                        _errorListService.AddElevationErrorWithExtraDistinction(elevationId, error.Code, error.Severity, error.Distinction, error.Data);
+                    }
+                    else
+                    {
+                        _errorListService.AddElevationError(elevationId, error.Code, error.Severity, error.Data);
+                    }
+                }
+            }
+        }
+        else
+        {
+            // Timeout occurred
+            var elevation = elevationDataCache.Model;
+
+            // Reached when the one-minute delay wins. The generation task is not awaited here;
+            // only its token source, created with the same 60000 ms, cancels it.
+            var newException = new Exception("Elevation metadata generation timed out");
+            newException.Data.Add("Number Of Panels", elevation.NumberOfPanels);
+
+            if (framingSystem != null)
+            {
+                var fsSerializedString = JsonConvert.SerializeObject(framingSystem);
+                newException.Data.Add("Framing System", fsSerializedString);
+            }
+
+            var i = 0;
+
+            foreach (var command in elevation.Commands)
+            {
+                i++;
+                newException.Data.Add($"Command{i}", command.CommandName);
+            }
+
+            newException.Data.Add("ElevationId", elevationDataCache.Model.Id);
+
+            throw newException;
+        }
+    }
+
+    public void OptimizeAll(JobDataCache jobDataCache)
+    {
+        _eventAggregator.GetEvent<OptimizingEvent>().Publish();
+
+        try
+        {
+            var originalCuts = jobDataCache.Elevations.Values
+            .SelectMany(e => e.CutList)
+            .Where(c => c.IsExcluded == false) // Exclude the parts not to include in the optimization
+            .ToList();
+
+            _optimizerService.SawBladeThickness = jobDataCache.Model.SawBladeThickness;
+            var parts = jobDataCache.Model.Parts.ToDictionary(p => p.PartNumber);
+            var stock = jobDataCache.Model.Inventory;
+
+            jobDataCache.StockList = _optimizerService.OptimizeAll(originalCuts, stock, parts, jobDataCache);
+        }
+        catch (Exception ex)
+        {
+            throw new Exception("Error while optimizing cuts for the job.", ex);
+        }
+
+        _eventAggregator.GetEvent<OptimizedEvent>().Publish();
+    }
+
+    public void OptimizePart(string partNumber, JobDataCache jobDataCache)
+    {
+        _eventAggregator.GetEvent<OptimizingEvent>().Publish();
+
+        try
+        {
+            var originalCuts = jobDataCache.Elevations.Values
+                .SelectMany(e => e.CutList)
+                .Where(cli => cli.PartNumber == partNumber && cli.IsExcluded == false); // Exclude the parts not to include in the optimization
+
+            _optimizerService.SawBladeThickness = jobDataCache.Model.SawBladeThickness;
+            var parts = jobDataCache.Model.Parts.ToDictionary(p => p.PartNumber);
+            var stock = jobDataCache.Model.Inventory;
+
+            var partStockList = _optimizerService.OptimizeAll(originalCuts, stock, parts, jobDataCache);
+
+            // Remove existing stock items related to the given part number and add the new optimized stock items
+            jobDataCache.StockList.RemoveAll(s => s.PartNumber == partNumber);
+            jobDataCache.StockList.AddRange(partStockList);
+        }
+        catch (Exception ex)
+        {
+            throw new Exception("Error while optimizing cuts for the job.", ex);
+        }
+
+        _eventAggregator.GetEvent<OptimizedEvent>().Publish();
+    }
+
+    public void UpdateElevationLaborSummaries(IEnumerable<ElevationDataCache> cachesToPopulate, JobLaborConfiguration jobLaborConfig)
+    {
+        foreach (var cache in cachesToPopulate)
+        {
+            cache.LaborSummary = new ElevationLaborSummary();
+
+            var laborConfig = cache.Model.Labor;
+            if (laborConfig == null)
+                continue;
+
+            var metadata = cache.Metadata;
+
+            foreach (var item in laborConfig.LineItems)
+            {
+                if (item.Minutes is null)
+                    continue;
+
+                double minutes = 0;
+
+                // Without metadata, every line item is still applied with 0 minutes.
+                if (metadata != null)
+                {
+                    switch (item.Application)
+                    {
+                        case LaborApplication.Generic:
+                            minutes = item.Minutes.Value;
+                            break;
+
+                        case LaborApplication.Panel:
+                            minutes = item.Minutes.Value * metadata.Panels.Count;
+                            break;
+
+                        case LaborApplication.Entrance:
+                            minutes = item.Minutes.Value * metadata.Entrances.Count;
+                            break;
+
+                        case LaborApplication.Door:
+                            // An entrance whose frame hand is LHR counts double. All other
+                            // entrances with a first leaf count once. Entrances without DoorLeaf1
+                            // are not counted.
+                            var doorLeaveSingle = metadata.Entrances.Count(d => d.DoorLeaf1 != null && d.DoorFrame.Hand == Hand.LHR);
+                            var doorLeaveDouble = metadata.Entrances.Count(d => d.DoorLeaf1 != null && d.DoorFrame.Hand != Hand.LHR);
+                            minutes = item.Minutes.Value * ((doorLeaveSingle * 2) + doorLeaveDouble);
+                            break;
+
+                        case LaborApplication.ElevationPlusRegion:
+                            // The perimeters are in inches, so dividing by 12 gives lineal feet.
+                            // The line-item minutes are therefore per foot. The same applies to
+                            // the Pressure and Lite cases.
+                            minutes = item.Minutes.Value * metadata.ElevationMinusCaulkRegionPerimeter / 12;
+                            break;
+
+                        case LaborApplication.Pressure:
+                            var plateLinealMeasure = CalculateTotalPressurePlateLinealMeasure(metadata);
+                            minutes = item.Minutes.Value * (plateLinealMeasure / 12);
+                            break;
+
+                        case LaborApplication.Glass:
+                            minutes = item.Minutes.Value * cache.CutList.Count;
+                            break;
+
+                        case LaborApplication.Joint:
+                            minutes = item.Minutes.Value * cache.Joints;
+                            break;
+
+                        case LaborApplication.Lite:
+                            var totalPerimeter = metadata.Lites.Sum(p => p.LiteRegionPerimeter);
+                            minutes = item.Minutes.Value * (totalPerimeter / 12);
+                            break;
+
+                        case LaborApplication.VMember:
+                            minutes = item.Minutes.Value * metadata.Verticals.Count(x => x.BackMemberFragments.Count > 0);
+                            break;
+
+                        case LaborApplication.VMemberFabbing:
+                            minutes = item.Minutes.Value * metadata.Verticals.Where(x => x.Assembly != null && (x.Assembly.Type == AssemblyType.InternalVertical || x.Assembly.Type == AssemblyType.InternalVerticalOffset)).Sum(x => x.BackMemberFragments.Count);
+                            break;
+
+                        case LaborApplication.HMember:
+                            // A horizontal group can appear under several panels. Distinct on
+                            // HorizontalGroupId makes sure each group's fragments are counted
+                            // once.
+                            var hsi = metadata.Panels.SelectMany(p => p.Horizontals).Where(h => h.Assembly.Type == AssemblyType.SingleStackInsert).Distinct(new MetaHorizontalEqualityComparer());
+                            minutes = item.Minutes.Value * hsi.Sum(h => h.BackMemberFragments.Count);
+                            break;
+
+                        case LaborApplication.HeadInner:
+                            var hdri = metadata.Panels.SelectMany(p => p.Horizontals).Where(h => h.Assembly.Type == AssemblyType.Head).Distinct(new MetaHorizontalEqualityComparer());
+                            minutes = item.Minutes.Value * hdri.Sum(h => Math.Max(h.BackMemberFragments.Count, h.BackMemberRevealedFragments.Count));
+                            break;
+
+                        case LaborApplication.HeadSimpleInner:
+                            var sill = metadata.Panels.SelectMany(p => p.Horizontals).Where(h => h.Assembly.Type == AssemblyType.Sill).Distinct(new MetaHorizontalEqualityComparer());
+                            minutes = item.Minutes.Value * sill.Sum(h => Math.Max(h.BackMemberFragments.Count, h.BackMemberRevealedFragments.Count));
+                            break;
+                    }
+                }
+
+                ApplyLaborMinutes(cache, item, minutes);
+            }
+
+            // Iterate through the glass cuts to calculate glazing minutes
+            var glazingMinutes = 0.0;
+
+            // This returns from the whole method, not just this cache. Any remaining caches keep
+            // the empty summary assigned at the top of their loop and never get line items or
+            // glazing.
+            if (jobLaborConfig == null)
+            {
+                _errorListService.EnsureJobError("L001");
+                return;
+            }
+
+            if (jobLaborConfig.WeightLimitPerLaborer <= 0)
+            {
+                _errorListService.EnsureJobError("L002");
+                return;
+            }
+
+            var glazingLineItems = cache.Model.Labor.LineItems.Where(li => li.Application == LaborApplication.Glazing && li.Minutes.HasValue);
+
+            foreach (var lite in cache.GlassCuts)
+            {
+                // Product is null when the glass product was not resolved. Such a lite is not
+                // reported here, but it is still weighed as 0 thickness.
+                if (lite.Product?.TotalMaterialThickness == 0)
+                {
+                    if (_errorListService.JobErrors.FirstOrDefault(err => err.ElevationId == lite.ElevationId && err.Code == "L003") == null)
+                    {
+                        _errorListService.AddElevationError(lite.ElevationId, "L003");
+                    }
+                }
+
+                var totalMaterialThickness = lite.Product?.TotalMaterialThickness ?? 0;
+
+                // This value is really pounds per square foot of glass face. It scales the
+                // 1/8-inch weight by thickness. Example: 0.25 in gives 0.25 / 0.125 * 1.635 =
+                // 3.27.
+                var poundsPerCubicFoot = totalMaterialThickness / 0.125 * POUNDS_PER_SQUARE_FOOT_OF_EIGTH_INCH_GLASS;
+                // Width times height in square inches, divided by 144 to give square feet, then
+                // times weight per square foot. The result is the lite's weight in pounds,
+                // whatever its name says. Example: 48 x 72 in is 24 sq ft, times 3.27, which is
+                // about 78.5 lb.
+                var poundsPerSquareFoot = lite.GlassCutDimension.Width * lite.GlassCutDimension.Height / 144 * poundsPerCubicFoot;
+
+                foreach (var item in glazingLineItems)
+                {
+                    if (item.Minutes.HasValue)
+                    {
+                        // At or above the machinery threshold, a fixed crew size is charged. Below
+                        // it, one laborer is charged per started WeightLimitPerLaborer pounds.
+                        // Example: 78.5 lb with a 50 lb limit gives Ceiling(1.57) = 2 laborers. A
+                        // zero-thickness product gives weight 0 and so 0 laborers.
+                        if (poundsPerSquareFoot >= jobLaborConfig.MachineryRequiredAtWeight)
+                            glazingMinutes += item.Minutes.Value * jobLaborConfig.LaborersWhenUsingMachinery;
+                        else
+                            glazingMinutes += item.Minutes.Value * Math.Ceiling(poundsPerSquareFoot / jobLaborConfig.WeightLimitPerLaborer);
+                    }
+                }
+            }
+
+            cache.LaborSummary.GlazingMinutes += glazingMinutes;
+        }
+    }
+
+    private static double CalculateTotalPressurePlateLinealMeasure(ElevationMetadata metadata)
+    {
+        if (metadata.FramingSystem == null || metadata.FramingSystem.HasPressurePlates == false)
+            return 0;
+
+        double totalLinealMeasure = 0;
+
+        // Horizontal Pressure Plates
+        foreach (var horizontalRow in metadata.HorizontalRows.SelectMany(r => r.PressurePlateRuns))
+        {
+            foreach(var frag in horizontalRow.Fragments)
+            {
+                // A fragment missing either end cannot be measured, so it is skipped rather than
+                // letting Max or Min throw on an empty list.
+                if (frag.LeftPoints.Count == 0 || frag.RightPoints.Count == 0)
+                    continue;
+
+                var rightMostPoint = frag.RightPoints.Max(p => p.X);
+                var leftMostPoint = frag.LeftPoints.Min(p => p.X);
+                var hLinealMeasure = rightMostPoint - leftMostPoint;
+                totalLinealMeasure += hLinealMeasure;
+            }
+        }
+
+        // Vertical Splines
+        foreach (var variation in metadata.Verticals)
+        {
+            // Verticals whose component is marked SSG add no pressure-plate length. Any other
+            // assembly type is counted.
+            if (variation.Assembly is not FramingSystemComponent fsComponent || fsComponent.IsSsg == false)
+            {
+                foreach (var frag in variation.PressurePlateFragments)
+                {
+                    if (frag.TopPoints.Count == 0 || frag.BottomPoints.Count == 0)
+                        continue;
+
+                    var topMostPoint = frag.TopPoints.Max(p => p.Y);
+                    var bottomMostPoint = frag.BottomPoints.Min(p => p.Y);
+
+                    var vLinealMeasure = topMostPoint - bottomMostPoint;
+                    totalLinealMeasure += vLinealMeasure;
+                }
+            }
+        }
+
+        return totalLinealMeasure;
+    }
+
+    /// <summary>
+    /// Two horizontals count as equal when they share HorizontalGroupId. The hash uses the same
+    /// key, so Distinct and Equals agree.
+    /// </summary>
+    private class MetaHorizontalEqualityComparer : IEqualityComparer<MetaHorizontal>
+    {
+        public bool Equals(MetaHorizontal h1, MetaHorizontal h2)
+        {
+            return h1.HorizontalGroupId == h2.HorizontalGroupId;
+        }
+
+        public int GetHashCode(MetaHorizontal obj)
+        {
+            return obj.HorizontalGroupId.GetHashCode();
+        }
+    }
+
+    /// <summary>
+    /// Entrance and Door items are kept apart from general fabrication and installation time. Any
+    /// category not listed here goes to MiscMinutes.
+    /// </summary>
+    private static void ApplyLaborMinutes(ElevationDataCache cache, LaborConfigurationLineItem item, double minutes)
+    {
+        if (item.Category == LaborCategory.Fabrication)
+        {
+            if (item.Application == LaborApplication.Entrance || item.Application == LaborApplication.Door)
+                cache.LaborSummary.EntranceFabMinutes += minutes;
+            else
+                cache.LaborSummary.FabMinutes += minutes;
+        }
+        else if (item.Category == LaborCategory.Installation)
+        {
+            if (item.Application == LaborApplication.Entrance || item.Application == LaborApplication.Door)
+                cache.LaborSummary.EntranceInstallMinutes += minutes;
+            else
+                cache.LaborSummary.InstallMinutes += minutes;
+        }
+        else if (item.Category == LaborCategory.Glazing)
+        {
+            cache.LaborSummary.GlazingMinutes += minutes;
+        }
+        else
+        {
+            cache.LaborSummary.MiscMinutes += minutes;
+        }
+    }
+
+    private const int MINUTES_TO_GLAZE_ONE_LITE = 20;
+    private const int MAX_LB_PER_GLAZIER = 50;
+    private const double POUNDS_PER_SQUARE_FOOT_OF_EIGTH_INCH_GLASS = 1.635;
+
+    public GlassCutsGenerationResult[] GenerateGlassCutsForElevations(List<ElevationDataCache> elevationCaches, JobDataCache jobDataCache)
+    {
+        var generatedResults = new GlassCutsGenerationResult[elevationCaches.Count];
+
+        for (var i = 0; i < elevationCaches.Count; i++)
+        {
+            var elevationCache = elevationCaches[i];
+            try
+            {
+                GenerateGlassCuts(elevationCache, jobDataCache);
+                ApplyGlassModificationsToElevationGlassCuts(elevationCache, jobDataCache);
+                generatedResults[i] = new GlassCutsGenerationResult(elevationCache.ElevationId, null); // No exception
+            }
+            catch (Exception ex)
+            {
+                generatedResults[i] = new GlassCutsGenerationResult(elevationCache.ElevationId, ex);
+            }
+        }
+
+        // This runs after every elevation, so products are resolved across all cuts in the job. An
+        // unknown ProductId adds one G001 error per cut.
+        ApplyGlassProductsToAssignedGlass(jobDataCache);
+        _eventAggregator.GetEvent<ElevationGlassUpdatedEvent>().Publish();
+        return generatedResults;
+    }
+
+    private void ApplyGlassProductsToAssignedGlass(JobDataCache jobDataCache)
+    {
+        if (jobDataCache == null)
+            throw new InvalidOperationException("Job must be set first.");
+
+        var glassCuts = jobDataCache.Elevations.Values.SelectMany(g => g.GlassCuts).ToList();
+
+        foreach (var cut in glassCuts)
+        {
+            cut.Product = jobDataCache.Model.GlassProducts.FirstOrDefault(g => g.Id == cut.ProductId);
+
+            if (cut.Product == null)
+            {
+                _errorListService.AddJobError("G001", ErrorSeverity.Error, cut.ProductId);
+            }
+        }
+    }
+
+    public OperableWindowGenerationResult[] GenerateOperableWindowsForElevations(List<ElevationDataCache> elevationCaches, JobDataCache jobDataCache)
+    {
+        var generatedResults = new OperableWindowGenerationResult[elevationCaches.Count];
+
+        for (var i = 0; i < elevationCaches.Count; i++)
+        {
+            var elevationCache = elevationCaches[i];
+            try
+            {
+                GenerateOperableWindows(elevationCache, jobDataCache);
+                generatedResults[i] = new OperableWindowGenerationResult(elevationCache.ElevationId, null); // No exception
+            }
+            catch (Exception ex)
+            {
+                generatedResults[i] = new OperableWindowGenerationResult(elevationCache.ElevationId, ex);
+            }
+        }
+
+        _eventAggregator.GetEvent<ElevationGlassUpdatedEvent>().Publish();
+        return generatedResults;
+    }
+
+    private void GenerateOperableWindows(ElevationDataCache elevationCache, JobDataCache jobDataCache)
+    {
+        var md = elevationCache.Metadata;
+        if (md == null)
+            return;
+
+        // Windows with the same width, height and template description are merged into one row,
+        // and the group size becomes the quantity.
+        var processed = md.OperableWindows
+            .GroupBy(w => new
+            {
+                w.Width,
+                w.Height,
+                w.WindowTemplate.Description
+            }
+            );
+
+        foreach (var wi in processed)
+        {
+            var elevation = elevationCache.Model;
+
+            if (wi.Key.Description == null)
+                continue;
+
+            var opWindow = new OperableWindowItem()
+            {
+                Description = wi.Key.Description,
+                Width = MathEx.RoundDownToPrecision(wi.Key.Width, elevationCache.Model.Settings.Precision),
+                Height = MathEx.RoundDownToPrecision(wi.Key.Height, elevationCache.Model.Settings.Precision),
+                Quantity = wi.Count(),
+                ElevationId = elevation.Id,
+                ElevationName = elevation.Name
+            };
+
+            elevationCache.GeneratedOperableWindows.Add(opWindow);
+        }
+    }
+}

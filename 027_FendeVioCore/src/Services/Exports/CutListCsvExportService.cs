@@ -1,0 +1,37 @@
+using System.Collections.Generic;
+using System.IO;
+using FendeVio.Models;
+
+namespace FendeVio.Core.Services.Exports
+{
+    /// <summary>
+    /// Creates the target file and its folder, leaving the column layout to subclasses.
+    /// </summary>
+    public abstract class CutListCsvExportService
+    {
+
+        protected abstract void WriteNonOptimizedCutsToStream(Job job, List<CutListItem> items, TextWriter textWriter);
+
+        protected abstract void WriteOptimizedCutListToStream(Job job, List<StockListItem> optimizedStocks, TextWriter textWriter);
+
+        public virtual void ExportNonOptimizedCutListToFile(Job job, List<CutListItem> items, string filePath)
+        {
+            // Creates any missing folders, and File.CreateText overwrites an existing file.
+            Directory.CreateDirectory(Path.GetDirectoryName(filePath));
+            var sw = File.CreateText(filePath);
+            // The writer is handed to the subclass, which is responsible for flushing and closing
+            // it.
+            WriteNonOptimizedCutsToStream(job, items, sw);
+        }   
+
+        public virtual void ExportOptimizedCutListToFile(Job job, List<StockListItem> optimizedStocks, string filePath)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(filePath));
+            var sw = File.CreateText(filePath);
+            WriteOptimizedCutListToStream(job, optimizedStocks, sw);
+
+        }
+
+
+    }
+}

@@ -1,0 +1,11 @@
+namespace FendeVioCore.Errors
+{
+	/// <summary>
+	/// Fault outranks Warning; keep this order if values are compared.
+	/// </summary>
+	public enum Severity
+	{
+		Fault,
+		Warning
+	}
+}

@@ -1,0 +1,62 @@
+using System.Resources;
+using System.Windows.Forms;
+namespace vdVersionInfo
+{
+	/// <summary>
+	/// strings containing the version, build and contracts ids of the components.
+	/// </summary>
+	internal static class Constants
+	{
+		// major	
+		private const string Major = "8";
+		/// <summary>
+		/// minor version; also used as the second part of Converter4, so changing it moves both
+		/// version strings.
+		/// </summary>
+		private const string Minor = "8003";
+		// revision version
+		private const string RevisionMajor = "0";
+		private const string RevisionBuild = "4";
+
+		/// <summary>
+		/// Four dotted parts, major.minor.revision.build; with the current values this gives
+		/// "8.8003.0.4".
+		/// </summary>
+		internal const string Standard = Major + "." + Minor + "." + RevisionMajor + "." + RevisionBuild;
+		/// <summary>
+		/// Same as Standard except the first part is fixed to "4", giving "4.8003.0.4".
+		/// </summary>
+		internal const string Converter4 = "4" + "." + Minor + "." + RevisionMajor + "." + RevisionBuild;
+		
+		// build number
+		internal const string build = "8003";
+
+		// contracts strings
+		internal const string VDFRAMECONTROL_WRAPPER    = "_vdFrameComWrapper (8.x)";
+		internal const string VDGRIDCONTROL_WRAPPER		= "_vdGripComWrapper (8.x)";
+		internal const string VDPROCONTROL_WRAPPER		= "_vdProComWrapper (8.x)";
+		internal const string VDCOMMANDLINECONTROL_WRAPPER = "VectorDraw CommandLine Control (8.x)";
+		/// <summary>
+		/// Same text as the AssemblyProduct attribute of the scrollable control assembly.
+		/// </summary>
+		internal const string VDRAWCOMPONENTS				= "VectorDraw Components (8.x)";
+
+
+		// GUIDs of the .NET assemblies
+		internal const string GUID_VECTRODRAW_ACTIONS_LIB      = "963BC29C-6F91-433a-88ED-59F08D1C7141";
+		internal const string GUID_VECTRODRAW_GEOMETRY_LIB     = "97F70494-3355-4d25-8A9B-26E5CD846E50";
+		internal const string GUID_VECTRODRAW_RENDER_LIB       = "977F5B5D-8198-4f41-B2CB-25B742DF61ED";
+		internal const string GUID_VECTRODRAW_SERIALIZE_LIB    = "729F1920-2308-4618-BB59-AA1B14342BE3";
+		internal const string GUID_VECTRODRAW_PROFESSIONAL_LIB = "CFF8A530-61BE-4416-8EB3-047160921536";
+		internal const string GUID_VECTRODRAW_VDRAWPRO5_LIB	   = "A30F13D7-6CF3-4a55-B871-C5450A3EB5AE";
+		internal const string GUID_VECTRODRAW_VDPROCONTROL_LIB = "9999A075-5AF6-4E1C-8942-FBF0FFFEC282";
+		internal const string GUID_VECTRODRAW_VDCOMMANDLINE_LIB = "bc0af5af-4600-4e90-910c-adda88e55613";
+		/// <summary>
+		/// Must match the Guid assembly attribute of the scrollable control assembly, which uses
+		/// this same value.
+		/// </summary>
+		internal const string GUID_VECTRODRAW_VDSCROLLABLE_LIB  = "146d8567-ab40-4a82-8fbb-ac2e92448ff5";
+		internal const string GUID_VECTRODRAW_VDROPERTYGRID_LIB = "3aeb0489-57c7-44ca-8728-1b0e590a7cad";
+		internal const string GUID_VECTRODRAW_VDRAY_LIB = "88f8ac51-c77d-43f0-a815-df89f35962fb";
+	}
+}
