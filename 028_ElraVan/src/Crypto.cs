@@ -94,7 +94,8 @@ namespace ElraVan
                     crystream = new CryptoStream(mem, transform, CryptoStreamMode.Read);
 
                     byte[] tmp1 = new byte[tmp.Length];
-                    crystream.Read(tmp1, 0, tmp1.Length);
+                    int read, total = 0;
+                    while ((read = crystream.Read(tmp1, total, tmp1.Length - total)) > 0) total += read;
 
                     return this.stripNulls(ASCIIEncoding.ASCII.GetString(tmp1));
 
