@@ -1,0 +1,9 @@
+// The converter's resources: the AutoCAD plot-style table it hands to the native converter when
+// exporting print styles. The table itself is not in the tree, so it is empty here.
+namespace vdxFcnv.Properties
+{
+    internal static class Resources
+    {
+        internal static byte[] acad_ctb => new byte[0];
+    }
+}
