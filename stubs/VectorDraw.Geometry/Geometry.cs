@@ -32,6 +32,12 @@ namespace VectorDraw.Geometry
         {
         }
 
+        /// <summary>A point on the x axis.</summary>
+        public gPoint(double x)
+        {
+            this.x = x;
+        }
+
         public gPoint(double x, double y)
         {
             this.x = x;
@@ -116,6 +122,9 @@ namespace VectorDraw.Geometry
         public double Bottom { get; set; }
         public double Top { get; set; }
 
+        public double ZMin { get; set; }
+        public double ZMax { get; set; }
+
         public double Width => IsEmpty ? 0 : Right - Left;
         public double Height => IsEmpty ? 0 : Top - Bottom;
         public gPoint MidPoint => new gPoint((Left + Right) / 2, (Bottom + Top) / 2);
@@ -130,6 +139,7 @@ namespace VectorDraw.Geometry
             {
                 Left = Right = point.x;
                 Bottom = Top = point.y;
+                ZMin = ZMax = point.z;
                 IsEmpty = false;
                 return;
             }
@@ -137,14 +147,16 @@ namespace VectorDraw.Geometry
             Right = Math.Max(Right, point.x);
             Bottom = Math.Min(Bottom, point.y);
             Top = Math.Max(Top, point.y);
+            ZMin = Math.Min(ZMin, point.z);
+            ZMax = Math.Max(ZMax, point.z);
         }
 
         public void AddBox(Box box)
         {
             if (box == null || box.IsEmpty)
                 return;
-            AddPoint(box.LowerLeft);
-            AddPoint(box.UpperRight);
+            AddPoint(new gPoint(box.Left, box.Bottom, box.ZMin));
+            AddPoint(new gPoint(box.Right, box.Top, box.ZMax));
         }
     }
 
@@ -155,6 +167,11 @@ namespace VectorDraw.Geometry
 
         public Matrix()
         {
+        }
+
+        public Matrix(Matrix other)
+        {
+            m = (double[,])other.m.Clone();
         }
 
         private static double[,] Identity()
@@ -188,6 +205,15 @@ namespace VectorDraw.Geometry
                     for (int k = 0; k < 4; k++)
                         result[i, j] += m[i, k] * other[k, j];
             m = result;
+        }
+
+        /// <summary>Writes the transformed source point into destination.</summary>
+        public void TransformPt(gPoint source, gPoint destination)
+        {
+            var result = Transform(source);
+            destination.x = result.x;
+            destination.y = result.y;
+            destination.z = result.z;
         }
 
         public gPoint Transform(gPoint p)

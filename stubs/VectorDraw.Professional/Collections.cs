@@ -21,6 +21,8 @@ namespace VectorDraw.Professional.vdCollections
 
         public bool RemoveItem(vdFigure figure) => Remove(figure);
 
+        public void InsertAt(int index, vdFigure figure) => Insert(index, figure);
+
         public void RemoveAll() => Clear();
 
         /// <summary>The extents of all entities.</summary>

@@ -10,3 +10,11 @@ namespace VectorDraw.Professional.Components
         public vdDocument Document { get; } = new vdDocument();
     }
 }
+
+namespace VectorDraw.Professional.vdDatabaseObjects
+{
+    /// <summary>Named values stored with a drawing (the tree only imports this namespace).</summary>
+    public class vdXProperties : System.Collections.Generic.Dictionary<string, object>
+    {
+    }
+}

@@ -29,7 +29,11 @@ namespace VectorDraw.Professional.vdObjects
         {
             None = 0,
             OF_FORCE_HATCH_FILL = 1,
-            OF_FORCE_LINEWEIGHT = 2
+            OF_FORCE_LINEWEIGHT = 2,
+            Opensilentnoerror = 4,
+            Opennohide = 8,
+            FlagVectorDrawObjectsClipBoundary = 16,
+            FlagGenerateRegenParameter = 32
         }
 
         public vdDocument()
@@ -172,6 +176,14 @@ namespace VectorDraw.Professional.vdObjects
             }
             FileName = fileName;
             return true;
+        }
+
+        /// <summary>Saves in the given file version.</summary>
+        public bool SaveAs(string fileName, object options, string version)
+        {
+            if (!string.IsNullOrEmpty(version))
+                Version = version;
+            return SaveAs(fileName);
         }
 
         public void RaiseGenericError(string memberName, string errorMessage)

@@ -199,6 +199,14 @@ namespace VectorDraw.Professional.vdFigures
             Height = height;
         }
 
+        public vdText(vdDocument document, string text, gPoint insertionPoint, double height, VdConstHorJust horJustify, VdConstVerJust verJustify, vdTextstyle style)
+            : this(document, text, insertionPoint, height)
+        {
+            HorJustify = horJustify;
+            VerJustify = verJustify;
+            Style = style;
+        }
+
         public string TextString { get; set; }
         public gPoint InsertionPoint { get; set; } = new gPoint();
         public double Height { get; set; } = 1.0;
@@ -332,6 +340,27 @@ namespace VectorDraw.Professional.vdFigures
 
         public vdBlock Block { get; set; }
         public gPoint InsertionPoint { get; set; } = new gPoint();
+
+        /// <summary>A copy of the insert (same block, same attribute values) for a document.</summary>
+        public object Clone(vdDocument document)
+        {
+            var copy = new vdInsert(document, Block, new gPoint(InsertionPoint), Rotation, Xscale, Yscale, Zscale)
+            {
+                Layer = Layer,
+                PenColor = PenColor,
+                LineType = LineType,
+                Label = Label
+            };
+            foreach (var attribute in attributes)
+                copy.attributes[attribute.Key] = attribute.Value;
+            return copy;
+        }
+
+        public void Dispose()
+        {
+            Block = null;
+            attributes.Clear();
+        }
         public double Rotation { get; set; }
         public double Xscale { get; set; } = 1.0;
         public double Yscale { get; set; } = 1.0;
@@ -376,7 +405,7 @@ namespace VectorDraw.Professional.vdFigures
             get
             {
                 var box = new Box();
-                var blockBox = Block?.BoundingBox;
+                var blockBox = Block?.BoundingBox();
                 if (blockBox == null || blockBox.IsEmpty)
                     return box;
                 box.AddPoint(new gPoint(InsertionPoint.x + blockBox.Left * Xscale, InsertionPoint.y + blockBox.Bottom * Yscale));
@@ -412,6 +441,17 @@ namespace VectorDraw.Professional.vdFigures
         public VdConstDimTextMovement TextMovement { get; set; }
         public bool ExtLineVisible { get; set; } = true;
         public vdDimstyle Style { get; set; }
+
+        /// <summary>The measured length: between the points when aligned, along Rotation when rotated.</summary>
+        public double DimLength
+        {
+            get
+            {
+                if (dimType == VdConstDimType.vdDimTypeAligned)
+                    return DefPoint1.Distance2D(DefPoint2);
+                return Math.Abs((DefPoint2.x - DefPoint1.x) * Math.Cos(Rotation) + (DefPoint2.y - DefPoint1.y) * Math.Sin(Rotation));
+            }
+        }
 
         public override void Transformby(Matrix matrix)
         {

@@ -33,7 +33,7 @@ namespace VectorDraw.Professional.vdPrimaries
         {
             DEFAULT = 0,
             BYLAYER = 1,
-            BYBLOCK = 2
+            vdcByBlock = 2
         }
 
         public vdColor()
@@ -62,6 +62,36 @@ namespace VectorDraw.Professional.vdPrimaries
         public short ColorIndex { get; set; }
         public Color SystemColor { get; set; }
         public ColorType Type { get; set; }
+
+        /// <summary>The colour index of the standard palette (as the drawing file stores it).</summary>
+        public short OldColorIndex
+        {
+            get => ColorIndex;
+            set
+            {
+                ColorIndex = value;
+                SystemColor = FromIndex(value);
+                ByColorIndex = true;
+            }
+        }
+
+        public bool ByColorIndex { get; set; }
+
+        public bool ByLayer
+        {
+            get => Type == ColorType.BYLAYER;
+            set => Type = value ? ColorType.BYLAYER : ColorType.DEFAULT;
+        }
+
+        /// <summary>Opacity, 0 (clear) to 255.</summary>
+        public int AlphaBlending { get; set; } = 255;
+
+        public void FromRGB(int red, int green, int blue)
+        {
+            SystemColor = Color.FromArgb(red, green, blue);
+            ColorIndex = -1;
+            ByColorIndex = false;
+        }
 
         public void FromSystemColor(Color color)
         {
@@ -97,6 +127,14 @@ namespace VectorDraw.Professional.vdPrimaries
             SetUnRegisterDocument(document);
         }
 
+        public vdLineType(vdDocument document, string name)
+        {
+            SetUnRegisterDocument(document);
+            Name = name;
+        }
+
+        public bool IsByLayer() => string.Equals(Name, "BYLAYER", StringComparison.OrdinalIgnoreCase);
+
         public string Name { get; set; }
         public string Comment { get; set; }
         public LineTypeSegments Segments { get; set; } = new LineTypeSegments();
@@ -119,7 +157,29 @@ namespace VectorDraw.Professional.vdPrimaries
 
     public class LineTypeSegments : List<LineTypeSegment>
     {
+        public LineTypeSegments()
+        {
+        }
+
+        /// <summary>Segments from dash lengths: positive a dash, negative a gap, zero a dot.</summary>
+        public LineTypeSegments(double[] dashLengths)
+        {
+            foreach (var length in dashLengths)
+                Add(new LineTypeSegment(length));
+            UpdateLength();
+        }
+
+        /// <summary>The length of one repeat of the pattern.</summary>
+        public double PatternLength { get; private set; }
+
         public void AddItem(LineTypeSegment segment) => Add(segment);
+
+        public void UpdateLength()
+        {
+            PatternLength = 0;
+            foreach (var segment in this)
+                PatternLength += Math.Abs(segment.DashLen);
+        }
     }
 
     public class vdLayer : vdBaseObject
@@ -247,16 +307,19 @@ namespace VectorDraw.Professional.vdPrimaries
                 OverLink
             }
 
-            public FigureMouseEventArgs(FigureMouseAction action, vdFigure figure, vdRender render)
+            public FigureMouseEventArgs(FigureMouseAction mouseAction, vdFigure entity, vdRender render)
             {
-                Action = action;
-                Figure = figure;
+                MouseAction = mouseAction;
+                Entity = entity;
                 ActionRender = render;
             }
 
-            public FigureMouseAction Action { get; }
-            public vdFigure Figure { get; }
+            public FigureMouseAction MouseAction { get; }
+            public vdFigure Entity { get; }
             public vdRender ActionRender { get; }
+
+            /// <summary>Set by a handler to stop the default handling.</summary>
+            public bool Cancel { get; set; }
         }
 
         public delegate void FigureMouseEventHandler(object sender, FigureMouseEventArgs args);
@@ -284,7 +347,7 @@ namespace VectorDraw.Professional.vdPrimaries
         public vdEntities Entities { get; } = new vdEntities();
         public gPoint Origin { get; set; } = new gPoint();
 
-        public Box BoundingBox => Entities.GetBoundingBox(false, false);
+        public Box BoundingBox() => Entities.GetBoundingBox(false, false);
     }
 
     /// <summary>Model space or a paper-space layout: entities, printer and view.</summary>
@@ -301,6 +364,12 @@ namespace VectorDraw.Professional.vdPrimaries
             SetUnRegisterDocument(document);
         }
 
+        public vdLayout(vdDocument document, string name)
+            : this(document)
+        {
+            Name = name;
+        }
+
         public override void SetUnRegisterDocument(vdDocument document)
         {
             base.SetUnRegisterDocument(document);
@@ -314,6 +383,7 @@ namespace VectorDraw.Professional.vdPrimaries
         public bool ShowUCSAxis { get; set; }
         public bool DisableShowPrinterPaper { get; set; }
         public VdConstSpaceMode SpaceMode { get; set; }
+        public vdRender.ColorDisplay ColorPalette { get; set; }
         public vdRender Render { get; } = new vdRender();
         public ActionUtility ActionUtility { get; } = new ActionUtility();
 
@@ -343,22 +413,10 @@ namespace VectorDraw.Professional.vdPrimaries
     /// <summary>Interactive picks; with no user at a screen, none is made.</summary>
     public class ActionUtility
     {
-        public StatusCode getUserPoint(out gPoint point)
-        {
-            point = null;
-            return StatusCode.Cancel;
-        }
+        /// <summary>The point the user picks (a gPoint), or null when none is picked.</summary>
+        public object getUserPoint() => null;
 
-        public StatusCode getUserDist(gPoint from, out double distance)
-        {
-            distance = 0;
-            return StatusCode.Cancel;
-        }
-    }
-
-    public enum StatusCode
-    {
-        Success = 0,
-        Cancel = 1
+        /// <summary>The distance the user measures from a point (a double), or null when none is measured.</summary>
+        public object getUserDist(gPoint from) => null;
     }
 }

@@ -19,6 +19,8 @@ namespace VectorDraw.Render
 
         /// <summary>A pen that overrides entity colours while set.</summary>
         public vdGdiPenStyle LockPenStyle { get; set; }
+
+        public vdRenderGlobalProperties GlobalProperties { get; } = new vdRenderGlobalProperties();
     }
 
     /// <summary>A pen colour with alpha.</summary>
@@ -46,6 +48,9 @@ namespace VectorDraw.Render
         }
 
         public SelectionPreviewFlags SelectionPreview { get; set; }
+
+        /// <summary>The pick aperture in pixels.</summary>
+        public int PickSize { get; set; } = 5;
     }
 }
 
