@@ -312,6 +312,7 @@ namespace OnlineQuotesObjectsLibrary_CALVOBEX
 			{
 				this.isTestMode = false;
 			}
+			this.commitQuoteUrl = Environment.GetEnvironmentVariable(Customer.custRetrUrlEnvVar) ?? "";
 
 		}
 		private void initialValidation(string AccountNumber)

@@ -109,8 +109,8 @@ namespace OnlineQuotes_CALVOBEX
 
 			m_IsInternalAccount = false;
 
-			commitQuoteUrl = "";
-			creditcardUrl = "";
+			commitQuoteUrl = System.Environment.GetEnvironmentVariable(commitQuoteUrlEnvVar) ?? "";
+			creditcardUrl = System.Environment.GetEnvironmentVariable(creditcardUrlEnvVar) ?? "";
 
 			loadStoredCC();
 
@@ -130,8 +130,8 @@ namespace OnlineQuotes_CALVOBEX
 
 			loadCCExpDateYear();
 
-			commitQuoteUrl = "";
-			creditcardUrl = "";
+			commitQuoteUrl = System.Environment.GetEnvironmentVariable(commitQuoteUrlEnvVar) ?? "";
+			creditcardUrl = System.Environment.GetEnvironmentVariable(creditcardUrlEnvVar) ?? "";
 
 			loadStoredCC();
 
@@ -158,8 +158,8 @@ namespace OnlineQuotes_CALVOBEX
 
 			loadCCExpDateYear();
 
-			commitQuoteUrl = "";
-			creditcardUrl = "";
+			commitQuoteUrl = System.Environment.GetEnvironmentVariable(commitQuoteUrlEnvVar) ?? "";
+			creditcardUrl = System.Environment.GetEnvironmentVariable(creditcardUrlEnvVar) ?? "";
 
 			loadStoredCC();
 

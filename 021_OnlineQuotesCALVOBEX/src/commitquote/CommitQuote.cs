@@ -12,7 +12,7 @@ namespace OnlineQuotes_CALVOBEX.commitquote {
     [System.ComponentModel.DesignerCategoryAttribute("code")]
     [System.Web.Services.WebServiceBindingAttribute(Name="CommitQuoteSoap", Namespace="http://dravinor.com/")]
     [System.Xml.Serialization.XmlIncludeAttribute(typeof(object[]))]
-    public abstract class CommitQuote : System.Web.Services.Protocols.SoapHttpClientProtocol {
+    public abstract class CommitQuote0 : System.Web.Services.Protocols.SoapHttpClientProtocol {
         
         private System.Threading.SendOrPostCallback SetTakenByOperationCompleted;
         
@@ -75,7 +75,7 @@ namespace OnlineQuotes_CALVOBEX.commitquote {
         [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://dravinor.com/CancelQuote", RequestNamespace="http://dravinor.com/", ResponseNamespace="http://dravinor.com/", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
         public abstract Quote CancelQuote(string QuoteNo, string LoginName, string ApplicationExe);
         
-        public CommitQuote() {
+        public CommitQuote0() {
             this.Url = global::OnlineQuotes_CALVOBEX.Properties.Settings.Default.OnlineQuotes_SOL_commitquote_CommitQuote;
             if ((this.IsLocalFileSystemWebService(this.Url) == true)) {
                 this.UseDefaultCredentials = true;
