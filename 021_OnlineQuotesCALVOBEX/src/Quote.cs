@@ -206,6 +206,8 @@ namespace OnlineQuotes_CALVOBEX
 				// the account's address is only a prefill
 			}
 			shipForm.selectShipInfo(string.IsNullOrEmpty(quote.Address1) ? ShipForm.InfoType.itAccount : ShipForm.InfoType.itQuote);
+			// OK and Cancel set the status; a dialog closed any other way stays unknown.
+			shipForm.m_Status = ShipForm.ReturnCode.sfUnknown;
 			shipForm.ShowDialog();
 			if (shipForm.m_Status != ShipForm.ReturnCode.sfOK)
 			{
@@ -216,6 +218,7 @@ namespace OnlineQuotes_CALVOBEX
 			if (shipForm.m_AccTypeCode == "CBC")
 			{
 				cardForm = new CreditCardForm(quote.IsInternalAccount, shipForm, quote);
+				cardForm.m_CCStatus = CreditCardForm.ReturnCode.ccUnknown;
 				cardForm.ShowDialog();
 				if (cardForm.m_CCStatus != CreditCardForm.ReturnCode.ccOK)
 				{
