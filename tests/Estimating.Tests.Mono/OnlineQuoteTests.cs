@@ -20,6 +20,7 @@ namespace Estimating.Tests.Mono
             yield return Test("InternalLookupOfAnUnknownAccountIsNotFound", InternalLookupOfAnUnknownAccountIsNotFound);
             yield return Test("QuoteWithTwoLinesCommitsWithTheServicePrices", QuoteWithTwoLinesCommitsWithTheServicePrices);
             yield return Test("LineWithoutQuantityIsRefused", LineWithoutQuantityIsRefused);
+            yield return Test("ShipToIsCheckedAndCompletedByTheService", ShipToIsCheckedAndCompletedByTheService);
             yield return Test("CardPaymentIsDeclined", delegate { CardPaymentIsDeclined(baseUrl); });
         }
 
@@ -67,6 +68,26 @@ namespace Estimating.Tests.Mono
 
             Equal(Quote.ReturnCode.WBP_OQ_INVALID_LINE_ITEM, quote.AddLineItem("ALU-2000", 0, "Mullion"), "AddLineItem");
             Equal(0, quote.LineItems.Length, "lines");
+        }
+
+        /// <summary>
+        /// The shipping dialog's OK: the service checks the ship-to and gives branch and currency.
+        /// </summary>
+        private static void ShipToIsCheckedAndCompletedByTheService()
+        {
+            ShipForm form = new ShipForm(false, Account);
+            form.setShipInfo(ShipForm.InfoType.itAccount, "Example Glass Co", "Pat Example", "pat@glass.example",
+                "100 Main Street", "", "Springfield", "IL", "62701", "UP", "");
+            form.selectShipInfo(ShipForm.InfoType.itAccount);
+
+            form.btnOK_Click(null, EventArgs.Empty);
+
+            Equal(ShipForm.ReturnCode.sfOK, form.m_Status, "status");
+            Equal("01", form.m_Branch, "branch");
+            Equal("USD", form.m_Currency, "currency");
+            Equal("UP", form.m_ShipCode, "ship code");
+            Equal("OPEN", form.m_AccTypeCode, "payment terms");
+            form.Dispose();
         }
 
         /// <summary>

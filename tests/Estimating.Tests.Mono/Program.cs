@@ -16,12 +16,15 @@ namespace Estimating.Tests.Mono
         [STAThread]
         private static int Main(string[] args)
         {
-            if (args.Length > 0 && args[0] == "--show-form")
-            {
-                // Mono can stall at shutdown once WinForms has run: leave at once.
-                Environment.Exit(ShowForm.Run(args.Length > 1 ? int.Parse(args[1]) : 0));
-            }
+            // Mono can stall at shutdown once WinForms has run: leave at once.
+            Environment.Exit(args.Length > 0 && args[0] == "--show-form"
+                ? ShowForm.Run(args.Length > 1 ? int.Parse(args[1]) : 0)
+                : RunTests());
+            return 0;
+        }
 
+        private static int RunTests()
+        {
             Process service = null;
             int passed = 0, failed = 0;
             try
