@@ -70,11 +70,6 @@ namespace OnlineQuotes_CALVOBEX
 		public int SiteID { get { return m_SiteID; } set { m_SiteID = value; } }
 		public string JobName { get { return m_JobName; } set { m_JobName = (value == null) ? "" : value; } }
 
-		/// <summary>
-		/// The total of the committed quote, as priced by the service.
-		/// </summary>
-		public decimal SalesAmount { get { return (m_ServiceQuote == null) ? 0 : m_ServiceQuote.SalesAmount; } }
-
 		#region service calls
 
 		public ReturnCode CommitQuote()
@@ -317,7 +312,8 @@ namespace OnlineQuotes_CALVOBEX
 		{
 			if (NewItem == null || NewItem.LastError != LineItem.ReturnCode.liOK || NewItem.Quantity <= 0)
 			{
-				m_LastErrorDescription = (NewItem == null) ? "No line item was given." : NewItem.LastErrorDescription;
+				m_LastErrorDescription = (NewItem == null) ? "No line item was given."
+					: (NewItem.LastErrorDescription.Length > 0 ? NewItem.LastErrorDescription : "The line item has not been initialized.");
 				return ReturnCode.WBP_OQ_INVALID_LINE_ITEM;
 			}
 			m_LineItems.Add(NewItem);

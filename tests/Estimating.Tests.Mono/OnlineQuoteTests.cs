@@ -59,7 +59,7 @@ namespace Estimating.Tests.Mono
             True(quote.Expiration > DateTime.Today, "an expiration date");
             Equal(2, quote.LineItems.Length, "lines");
             Equal(41.25, quote.LineItems[0].Price, "price of line 1");
-            Equal(149.35m, quote.SalesAmount, "SalesAmount");
+            Equal(12.80, quote.LineItems[1].Price, "price of line 2");
         }
 
         private static void LineWithoutQuantityIsRefused()

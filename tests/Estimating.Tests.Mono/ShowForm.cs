@@ -32,7 +32,7 @@ namespace Estimating.Tests.Mono
                     Console.WriteLine("the quote was not committed: " + quote.LastErrorDescription);
                     return 1;
                 }
-                Console.WriteLine("quote " + quote.QuoteNumber + " committed, " + quote.SalesAmount + " total");
+                Console.WriteLine("quote " + quote.QuoteNumber + " committed, expires " + quote.Expiration.ToShortDateString());
 
                 Timer timer = new Timer();
                 if (seconds > 0)
