@@ -49,6 +49,9 @@ public class ApiClient : IApiClient
 
     public ILaborRulesetsService LaborRulesets { get; }
     public IDefaultLaborSettingsService DefaultLaborSettings { get; }
+    public ILaborRulesetsService LaborConfigurations => LaborRulesets;
+    public IDefaultLaborSettingsService DefaultJobLaborConfigurations => DefaultLaborSettings;
+    public IAdminFlagsClient AdminFlags { get; }
     public IRoamingUserSettingsService RoamingUserSettings { get; }
     public IJobPatchClient JobPatchClient { get; }
     public HttpClient HttpClient { get; }
@@ -135,6 +138,7 @@ public class ApiClient : IApiClient
         LaborRulesets = new LaborRulesetsService(baseUrl, httpClient);
         DefaultLaborSettings = new DefaultLaborSettingsService(baseUrl, httpClient);
         LatestUpdates = new LatestUpdatesService(baseUrl, httpClient);
+        AdminFlags = new AdminFlagsClient(baseUrl, httpClient);
         // The dispatcher receives this ApiClient while the constructor is still running, so any
         // members assigned after this line are not yet set if it reads them during its own
         // construction.

@@ -45,7 +45,7 @@ public class AuthenticationDelegatingHandler : DelegatingHandler
                 // the access token is about to expire, get a new one
                 RefreshTokenResult accessToken = await oidcClient.RefreshTokenAsync(refreshToken);
 
-                accessTokenExpiration = accessToken.AccessTokenExpiration;
+                accessTokenExpiration = accessToken.AccessTokenExpiration.LocalDateTime;
                 // The new refresh token replaces the old one, since the server may issue a fresh
                 // one on each renewal.
                 refreshToken = accessToken.RefreshToken;

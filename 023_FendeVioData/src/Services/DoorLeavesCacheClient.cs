@@ -108,8 +108,8 @@ public class DoorLeavesCacheClient : IDoorLeavesService
 
         try {
             update = await _latestUpdatesService.GetLatestPredefinedUpdateAsync(
-                collectionName: PREDEFINED_DOOR_LEAVES_COLLECTION_NAME,
-                parentVendorId: parentVendorId);
+                collection: PREDEFINED_DOOR_LEAVES_COLLECTION_NAME,
+                vendorId: parentVendorId);
         }
         catch (ApiException ex) {
             if (ex.StatusCode != 204) {

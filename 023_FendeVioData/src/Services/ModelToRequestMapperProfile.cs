@@ -15,16 +15,16 @@ public class ModelToRequestMapperProfile : Profile
 	public ModelToRequestMapperProfile()
 	{
 		CreateMap<DoorLeaf, CreateDoorLeafRequest>()
-			.ForSourceMember(static df => df.Id, static o => o.Ignore());
+			.ForSourceMember(static df => df.Id, static o => o.DoNotValidate());
 
 		CreateMap<DoorFrame, CreateDoorFrameRequest>()
-			.ForSourceMember(static df => df.Id, static o => o.Ignore());
+			.ForSourceMember(static df => df.Id, static o => o.DoNotValidate());
 
 		CreateMap<Entrance, CreateEntranceRequest>()
-			.ForSourceMember(static e => e.Id, static o => o.Ignore())
-			.ForSourceMember(static e => e.DoorFrame, static o => o.Ignore())
-			.ForSourceMember(static e => e.DoorLeaf1, static o => o.Ignore())
-			.ForSourceMember(static e => e.DoorLeaf2, static o => o.Ignore());
+			.ForSourceMember(static e => e.Id, static o => o.DoNotValidate())
+			.ForSourceMember(static e => e.DoorFrame, static o => o.DoNotValidate())
+			.ForSourceMember(static e => e.DoorLeaf1, static o => o.DoNotValidate())
+			.ForSourceMember(static e => e.DoorLeaf2, static o => o.DoNotValidate());
 
 		// Converts JsonDiffPatch operations into ASP.NET Core JsonPatch operations by matching
 		// member names.

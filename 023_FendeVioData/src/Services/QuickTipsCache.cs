@@ -50,4 +50,10 @@ public class QuickTipsCache : IQuickTipsService
 	}
 
 	public async Task UpdateAsync(QuickTip quickTipPost) => await _quickTips.UpdateAsync(quickTipPost);
+
+	public async Task CreateAsync(QuickTip quickTipPost, CancellationToken cancellationToken) => await _quickTips.CreateAsync(quickTipPost, cancellationToken);
+
+	public async Task UpdateAsync(QuickTip quickTipPost, CancellationToken cancellationToken) => await _quickTips.UpdateAsync(quickTipPost, cancellationToken);
+
+	public async Task DeleteAsync(QuickTip qt, CancellationToken cancellationToken) => await _quickTips.DeleteAsync(qt, cancellationToken);
 }

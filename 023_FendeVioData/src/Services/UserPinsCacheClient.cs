@@ -88,4 +88,23 @@ public class UserPinsCacheClient : IUserPinsService
 
 		return UserPinsCache.FirstOrDefault(p => p.ObjectId == objectId);
 	}
+
+	public async Task DeleteAsync(string pinId)
+	{
+		await _userPinsService.DeleteAsync(pinId);
+		UserPinsCache?.RemoveAll(p => p.Id == pinId);
+	}
+
+	// The overloads with a token go through the cache like the ones above.
+	public Task<UserPin> CreateAsync(UserPin userPin, CancellationToken cancellationToken) => CreateAsync(userPin);
+
+	public Task<List<UserPin>> GetByCategoryAsync(GridCategory? gridCategory, CancellationToken cancellationToken) => GetByCategoryAsync(gridCategory);
+
+	public Task DeleteAsync(string pinId, CancellationToken cancellationToken) => DeleteAsync(pinId);
+
+	public Task DeleteByObjectIdAsync(string objectId, CancellationToken cancellationToken) => DeleteByObjectIdAsync(objectId);
+
+	public Task<UserPin?> GetByObjectIdAsync(string objectId, CancellationToken cancellationToken) => GetByObjectIdAsync(objectId);
+
+	public Task<List<UserPin>> GetByUserAsync(CancellationToken cancellationToken) => GetByUserAsync();
 }

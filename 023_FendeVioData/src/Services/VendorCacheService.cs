@@ -183,4 +183,13 @@ public class VendorCacheService : IVendorsService
 		_memoryCache.Set(VendorCacheKeyPrefix + vendor.Id, vendor, CacheExpiration);
 		_memoryCache.Remove(AllVendorsCacheKey);
 	}
+
+	/// <summary>
+	/// Looked up by short name, so never cached.
+	/// </summary>
+	[Obsolete]
+	public Task<Vendor> GetByShortNameAsync(string shortName) => _vendorsService.GetByShortNameAsync(shortName);
+
+	[Obsolete]
+	public Task<Vendor> GetByShortNameAsync(string shortName, CancellationToken cancellationToken) => _vendorsService.GetByShortNameAsync(shortName, cancellationToken);
 }
