@@ -1,6 +1,5 @@
 using MongoDB.Bson.Serialization.Attributes;
 using Newtonsoft.Json;
-using FendeVio.Models.SimpleTypes.Entities;
 using MongoDB.Bson;
 
 namespace FendeVio.Models;

@@ -8,6 +8,6 @@ namespace FendeVio.Models
     /// </summary>
     public sealed record CalvobexCounterpart(
         CalvobexCounterpartMatch Match,
-        Finish              Finish,
-        IReadOnlyList<Finish> Conflicts);
+        Finish              Finish = null,
+        IReadOnlyList<Finish> Conflicts = null);
 }

@@ -12,5 +12,11 @@ public enum DimensionFormat
   Fractional,
 
   /// <summary>feet and inches.</summary>
-  Architectural
+  Architectural,
+
+  /// <summary>decimal inches (the same format as Decimal).</summary>
+  DecimalInches = Decimal,
+
+  /// <summary>fractional inches (the same format as Fractional).</summary>
+  MixedFractionInches = Fractional
 }

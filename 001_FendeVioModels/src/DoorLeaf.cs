@@ -417,11 +417,11 @@ public class DoorLeaf : MongoModel, IVendorObject, ISystemOfParts, ISupportIniti
     {
         if (midRail == null || Assemblies == null) return null;
 
-        var match = Assemblies.FirstOrDefault(a => a.Type == FendeVio.Models.AssemblyType.MidRail
+        var match = Assemblies.FirstOrDefault(a => a.Type == FendeVio.Models.Assemblies.AssemblyType.MidRail
                                                    && a.Id == midRail.AssemblyId);
         // Falls back when AssemblyId is null or stale, which is the case for rails created by the
         // version 4 upgrade when no mid rail assembly existed.
-        return match ?? Assemblies.FirstOrDefault(a => a.Type == FendeVio.Models.AssemblyType.MidRail);
+        return match ?? Assemblies.FirstOrDefault(a => a.Type == FendeVio.Models.Assemblies.AssemblyType.MidRail);
     }
 
 }

@@ -451,10 +451,10 @@ public static class ElevationMirror
 
         splice.RelativeLocations = splice.RelativeLocations.Select(location =>
         {
-            // A vertical target is remapped by the panel rule and any other target by the vertical
+            // A panel target is remapped by the panel rule and a vertical target by the vertical
             // rule, and the parameter T is measured from the opposite end. A location at T = 0.25
             // on panel 1 of 4 becomes T = 0.75 on panel 4.
-            int mirroredTarget = location.Target == RelativeLocation.TargetType.Vertical
+            int mirroredTarget = location.Target == RelativeLocationTarget.Panel
                 ? RemapPanel((int)location.TargetNumber, panelCount)
                 : RemapVertical((int)location.TargetNumber, panelCount);
             return location with { TargetNumber = mirroredTarget, T = 1.0 - location.T };

@@ -3,7 +3,6 @@ using MongoDB.Bson.Serialization.Attributes;
 using System;
 using System.Linq;
 using FendeVio.Models;
-using FendeVio.Models.Global;
 
 namespace FendeVio.Models;
 

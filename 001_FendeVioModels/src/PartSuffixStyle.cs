@@ -20,5 +20,10 @@ namespace FendeVio.Models
         /// Suffix is the Finish Code and Fixed Finish Length
         /// </summary>
         ObeFinishAndLength,
+
+        /// <summary>
+        /// Suffix is the Finish Code, on optimized parts only.
+        /// </summary>
+        SazFinishOnlyAfterNumeric,
     }
 }

@@ -15,5 +15,7 @@ public enum JoineryOptionType
     [Description("Screw Spline")]
     ScrewSpline,
     [Description("Shear Block")]
-    ShearBlock
+    ShearBlock,
+    [Description("Custom")]
+    Custom
 }

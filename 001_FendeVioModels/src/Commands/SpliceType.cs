@@ -14,4 +14,6 @@ public enum SpliceType
     Horizontal, // Glass stops.
     Receptor, // Receptor
     SillHead, // Sillhead joint.
+    Stock, // Splices of stock lengths at the selected verticals.
+    Sections, // Splices between sections at the selected verticals.
 }

@@ -27,7 +27,7 @@ public class AssemblyPartConverter : JsonConverter
         jObject.TryGetValue(propertyName: "assemblyType", comparison: StringComparison.InvariantCultureIgnoreCase, out JToken? jAssemblyType);
 
         // Create target object based on JObject
-        var target = AssemblyPartFactory.Create(type: (AssemblyType)jAssemblyType.Value<int>());
+        var target = AssemblyPartFactory.Create(assemblyType: (AssemblyType)jAssemblyType.Value<int>());
 
         // Populate the object properties
         serializer.Populate(jObject.CreateReader(), target);

@@ -88,17 +88,4 @@ namespace FendeVio.Fabricate.Models
         [BsonIgnoreIfNull]
         public double? MaxDloLength { get; set; }
     }
-
-    /// <summary>
-    /// Maps an assembly key to a single fabrication rule.
-    /// </summary>
-    public class FramingSystemFabrications
-    {
-        public FramingSystemFabrications()
-        {
-            AssemblyFabrications = new Dictionary<string, FabRuleBase>();
-        }
-
-        public Dictionary<string, FabRuleBase> AssemblyFabrications { get; set; }
-    }
 }
