@@ -1,5 +1,3 @@
-using Microsoft.AspNetCore.Components.Forms;
-using Microsoft.AspNetCore.StaticFiles;
 using System.CodeDom.Compiler;
 using System.Text.Json;
 using System.Web;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using FendeVio.Data.Services.Interfaces;
 using FendeVio.Models;
 
 namespace FendeVio.Data.Services
