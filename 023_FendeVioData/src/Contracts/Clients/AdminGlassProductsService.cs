@@ -1,6 +1,4 @@
 using System.Net.Http;
-using FendeVio.Api.Models;
-using FendeVio.Models;
 
 namespace FendeVio.Data.Contracts;
 
@@ -9,5 +7,4 @@ public class AdminGlassProductsService : ApiServiceBase, IAdminGlassProductsServ
     public AdminGlassProductsService(string baseUrl, HttpClient httpClient) : base(baseUrl, httpClient)
     {
     }
-
 }

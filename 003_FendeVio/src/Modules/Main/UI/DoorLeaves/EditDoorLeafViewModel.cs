@@ -1087,7 +1087,7 @@ namespace FendeVio.Modules.Main.UI.DoorLeaves
 
                     // Predefined leaves are looked up by the vendor's ParentId, not the vendor's
                     // own Id.
-                    door = await _apiClient.DoorLeaves.GetPredefinedAsync(id: request.DoorLeafId, vendorParentId: Vendor.ParentId);
+                    door = await _apiClient.DoorLeaves.GetPredefinedAsync(id: request.DoorLeafId, vendorId: Vendor.ParentId);
                 }
                 else
                 {

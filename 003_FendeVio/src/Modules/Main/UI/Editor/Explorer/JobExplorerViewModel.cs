@@ -1284,7 +1284,7 @@ namespace FendeVio.Modules.Main.UI.Editor.Explorer
 
                         continue;
                     }
-                    else if (!(await _apiClient.Jobs.GetByDatasetIdJobMetadataAsync(includeManualOrder: true)).Any(j => j.Name == jobCopyName.First().Value))
+                    else if (!(await _apiClient.Jobs.GetByDatasetIdJobMetadataAsync(includeArchived: true)).Any(j => j.Name == jobCopyName.First().Value))
                     {
                         inputIsVerified = true;
 
@@ -1390,7 +1390,7 @@ namespace FendeVio.Modules.Main.UI.Editor.Explorer
 
                         continue;
                     }
-                    else if(!(await _apiClient.Jobs.GetByDatasetIdJobMetadataAsync(includeManualOrder: true)).Any(j => j.Name == jobCopyName.First().Value))
+                    else if(!(await _apiClient.Jobs.GetByDatasetIdJobMetadataAsync(includeArchived: true)).Any(j => j.Name == jobCopyName.First().Value))
                     {
                         inputIsVerified = true;
 
