@@ -240,6 +240,19 @@ namespace FendeVio.Models
         }
 
         /// <summary>
+        /// Newtonsoft settings for a framing system document: property names as declared, with the
+        /// converters for the polymorphic assembly, part and fabrication types.
+        /// </summary>
+        public static JsonSerializerSettings CreateJsonSerializerSettings()
+        {
+            var settings = new JsonSerializerSettings();
+            settings.Converters.Add(new AssemblyPartConverter());
+            settings.Converters.Add(new AssemblyBaseConverter());
+            settings.Converters.Add(new FabricationBaseConverter());
+            return settings;
+        }
+
+        /// <summary>
         /// Round-trips through JSON so nested lists and options are fresh objects. The converters
         /// are needed so polymorphic assembly, part and fabrication types come back as their
         /// concrete types.

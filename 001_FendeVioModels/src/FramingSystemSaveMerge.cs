@@ -41,7 +41,7 @@ namespace FendeVio.Models
 
             // Uses the same settings as Merge uses for mine and latest, so formatting differences
             // between the three texts never look like edits.
-            return JsonConvert.SerializeObject(system, Json.JsonSettings.CreateJsonSettings());
+            return JsonConvert.SerializeObject(system, FramingSystem.CreateJsonSerializerSettings());
         }
 
         /// <summary>
@@ -64,7 +64,7 @@ namespace FendeVio.Models
 
             // These must match the settings Snapshot used, or every property would seem changed on
             // one side.
-            var settings = Json.JsonSettings.CreateJsonSettings();
+            var settings = FramingSystem.CreateJsonSerializerSettings();
             var baseline = Parse(baselineSnapshot);
             var mineToken = Parse(JsonConvert.SerializeObject(mine, settings));
             var latestToken = Parse(JsonConvert.SerializeObject(latest, settings));
