@@ -18,7 +18,19 @@ namespace FendeVio.Entities
         /// <summary>
         /// CutListOnly Elevation with only dimensions
         /// </summary>
-        CutListOnly = 1
+        CutListOnly = 1,
+        /// <summary>
+        /// Elevation of a framing system only
+        /// </summary>
+        Frame = 2,
+        /// <summary>
+        /// Elevation drawn in CAD
+        /// </summary>
+        Cad = 3,
+        /// <summary>
+        /// Elevation that is not of the standard commands
+        /// </summary>
+        NonStandard = 4
     }
 
     /// <summary>

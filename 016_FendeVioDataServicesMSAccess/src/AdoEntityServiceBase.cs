@@ -23,7 +23,7 @@ namespace FendeVio.Data.Services.MSAccess
         /// </summary>
         protected virtual T FindOneWithQuery(string query)
         {
-            if (Connection == null || Connection.State == ObjectStateEnum.adStateClosed)
+            if (Connection == null || Connection.State == (int)ObjectStateEnum.adStateClosed)
             {
                 throw new InvalidOperationException(string.Format(InvalidConnectionErrorMessage, "FindOneWithQuery"));
             }
@@ -53,7 +53,7 @@ namespace FendeVio.Data.Services.MSAccess
         /// </summary>
         public virtual IEnumerable<T> FindManyWithQuery(string query)
         {
-            if (Connection == null || Connection.State == ObjectStateEnum.adStateClosed)
+            if (Connection == null || Connection.State == (int)ObjectStateEnum.adStateClosed)
             {
                 throw new InvalidOperationException(string.Format(InvalidConnectionErrorMessage, "FindManyWithQuery"));
             }

@@ -6,11 +6,8 @@ using System.Runtime.InteropServices;
 using System.Text;
 using System.Text.RegularExpressions;
 using ADODB;
-using FendeVio.Data.Factories;
-using FendeVio.Data.Services.MSAccess.Updates;
 using FendeVio.Entities;
 using FendeVio.Utilities;
-using FendeVio.Entities.Extensions;
 using Fields = ADODB.Fields;
 using Path = System.IO.Path;
 

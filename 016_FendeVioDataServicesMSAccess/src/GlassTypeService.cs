@@ -119,5 +119,16 @@ namespace FendeVio.Data.Services.MSAccess
                 );
             }
         }
+
+        /// <summary>
+        /// Removes every GlassType with the given name.
+        /// </summary>
+        public void DeleteOne(string typeName)
+        {
+            var command = new ADODB.Command { ActiveConnection = Connection, CommandText = $"DELETE FROM [{TableName}] WHERE [{TypeNameFieldName}] = ?" };
+            command.Parameters.Append(command.CreateParameter(TypeNameFieldName, ADODB.DataTypeEnum.adVarWChar, ADODB.ParameterDirectionEnum.adParamInput, 255, typeName));
+            _logger.Debug(command.CommandText);
+            command.Execute(out _);
+        }
     }
 }

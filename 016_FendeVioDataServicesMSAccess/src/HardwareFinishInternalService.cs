@@ -23,7 +23,7 @@ namespace FendeVio.Data.Services.MSAccess
 
         public void Insert(Finish finish)
         {
-            if (Connection == null || Connection.State == ObjectStateEnum.adStateClosed)
+            if (Connection == null || Connection.State == (int)ObjectStateEnum.adStateClosed)
             {
                 throw new InvalidOperationException(string.Format(InvalidConnectionErrorMessage, "Insert"));
             }
@@ -69,7 +69,7 @@ namespace FendeVio.Data.Services.MSAccess
 
         public void UpdateName(string oldName, string newName)
         {
-            if (Connection == null || Connection.State == ObjectStateEnum.adStateClosed)
+            if (Connection == null || Connection.State == (int)ObjectStateEnum.adStateClosed)
             {
                 throw new InvalidOperationException(string.Format(InvalidConnectionErrorMessage, "UpdateName"));
             }

@@ -76,7 +76,7 @@ namespace FendeVio.Data.Services.MSAccess
         /// </summary>
         public void Insert(Finishes finish)
         {
-            if (Connection == null || Connection.State == ObjectStateEnum.adStateClosed)
+            if (Connection == null || Connection.State == (int)ObjectStateEnum.adStateClosed)
             {
                 throw new InvalidOperationException(string.Format(InvalidConnectionErrorMessage, "Insert"));
             }
@@ -182,7 +182,7 @@ namespace FendeVio.Data.Services.MSAccess
         /// </summary>
         public void Update(Finishes finish)
         {
-            if (Connection == null || Connection.State == ObjectStateEnum.adStateClosed)
+            if (Connection == null || Connection.State == (int)ObjectStateEnum.adStateClosed)
             {
                 throw new InvalidOperationException(string.Format(InvalidConnectionErrorMessage, "Update"));
             }

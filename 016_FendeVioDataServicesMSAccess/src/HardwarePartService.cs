@@ -5,7 +5,6 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using System.Text;
 using log4net;
-using FendeVio.Data.MSAccess;
 using FendeVio.Entities;
 
 namespace FendeVio.Data.Services.MSAccess
@@ -324,34 +323,34 @@ namespace FendeVio.Data.Services.MSAccess
 			sqlBuilder.Append(Price0FieldName);
 			// With updateClause the helper supplies its own assignment operator, which is why no "
 			// = " is appended before each price.
-			sqlBuilder.Append(ValueOrNull(part.GetPrice(0), updateClause: true));
+			sqlBuilder.Append(ValueOrNull(part.GetPrice(0), prefixWithOperatorForUpdate: true));
 			sqlBuilder.AppendLine(", ");
 			sqlBuilder.Append(Price1FieldName);
-			sqlBuilder.Append(ValueOrNull(part.GetPrice(1), updateClause: true));
+			sqlBuilder.Append(ValueOrNull(part.GetPrice(1), prefixWithOperatorForUpdate: true));
 			sqlBuilder.AppendLine(", ");
 			sqlBuilder.Append(Price2FieldName);
-			sqlBuilder.Append(ValueOrNull(part.GetPrice(2), updateClause: true));
+			sqlBuilder.Append(ValueOrNull(part.GetPrice(2), prefixWithOperatorForUpdate: true));
 			sqlBuilder.AppendLine(", ");
 			sqlBuilder.Append(Price3FieldName);
-			sqlBuilder.Append(ValueOrNull(part.GetPrice(3), updateClause: true));
+			sqlBuilder.Append(ValueOrNull(part.GetPrice(3), prefixWithOperatorForUpdate: true));
 			sqlBuilder.AppendLine(", ");
 			sqlBuilder.Append(Price4FieldName);
-			sqlBuilder.Append(ValueOrNull(part.GetPrice(4), updateClause: true));
+			sqlBuilder.Append(ValueOrNull(part.GetPrice(4), prefixWithOperatorForUpdate: true));
 			sqlBuilder.AppendLine(", ");
 			sqlBuilder.Append(Price5FieldName);
-			sqlBuilder.Append(ValueOrNull(part.GetPrice(5), updateClause: true));
+			sqlBuilder.Append(ValueOrNull(part.GetPrice(5), prefixWithOperatorForUpdate: true));
 			sqlBuilder.AppendLine(", ");
 			sqlBuilder.Append(Price6FieldName);
-			sqlBuilder.Append(ValueOrNull(part.GetPrice(6), updateClause: true));
+			sqlBuilder.Append(ValueOrNull(part.GetPrice(6), prefixWithOperatorForUpdate: true));
 			sqlBuilder.AppendLine(", ");
 			sqlBuilder.Append(Price7FieldName);
-			sqlBuilder.Append(ValueOrNull(part.GetPrice(7), updateClause: true));
+			sqlBuilder.Append(ValueOrNull(part.GetPrice(7), prefixWithOperatorForUpdate: true));
 			sqlBuilder.AppendLine(", ");
 			sqlBuilder.Append(Price8FieldName);
-			sqlBuilder.Append(ValueOrNull(part.GetPrice(8), updateClause: true));
+			sqlBuilder.Append(ValueOrNull(part.GetPrice(8), prefixWithOperatorForUpdate: true));
 			sqlBuilder.AppendLine(", ");
 			sqlBuilder.Append(Price9FieldName);
-			sqlBuilder.Append(ValueOrNull(part.GetPrice(9), updateClause: true));
+			sqlBuilder.Append(ValueOrNull(part.GetPrice(9), prefixWithOperatorForUpdate: true));
 			sqlBuilder.AppendLine(", ");
 			sqlBuilder.Append(StockLengthFieldName);
 			sqlBuilder.Append(" = ");

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using System.Text;
 using log4net;
-using FendeVio.Data.MSAccess;
 using FendeVio.Entities;
 
 namespace FendeVio.Data.Services.MSAccess

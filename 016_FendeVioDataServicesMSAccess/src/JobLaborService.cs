@@ -5,7 +5,6 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using System.Text;
 using log4net;
-using FendeVio.Data.MSAccess;
 using FendeVio.Entities;
 using FendeVio.Utilities;
 

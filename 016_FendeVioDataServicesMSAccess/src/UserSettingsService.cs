@@ -3,7 +3,6 @@ using System.Globalization;
 using System.Runtime.InteropServices;
 using ADODB;
 using FendeVio.Utilities;
-using FendeVio.Utilities.Extensions;
 
 namespace FendeVio.Data.Services.MSAccess
 {

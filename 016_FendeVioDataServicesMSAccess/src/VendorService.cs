@@ -5,7 +5,6 @@ using ADODB;
 using FendeVio.Data.Services.MSAccess;
 using FendeVio.Entities;
 using FendeVio.Utilities;
-using FendeVio.Utilities.Extensions;
 
 namespace FendeVio.Data.Services.MSAccess
 {

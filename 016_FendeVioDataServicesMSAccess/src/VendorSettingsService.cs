@@ -6,7 +6,6 @@ using ADODB;
 using Newtonsoft.Json;
 using FendeVio.Data.Services.MSAccess;
 using FendeVio.Entities;
-using FendeVio.Utilities.Extensions;
 
 namespace FendeVio.Data.Services.MSAccess
 {

@@ -30,6 +30,7 @@ namespace ADODB
         string keyColumn;
         LockTypeEnum lockType = LockTypeEnum.adLockReadOnly;
         Fields fields;
+        Action<SqliteCommand> bind;
 
         internal sealed class Row
         {
@@ -70,8 +71,9 @@ namespace ADODB
             OpenRewritten(jet, JetSql.ToSqlite(jet), conn, CursorType, LockType);
         }
 
-        internal void OpenRewritten(string jet, string sql, Connection conn, CursorTypeEnum cursorType, LockTypeEnum lockTypeGiven)
+        internal void OpenRewritten(string jet, string sql, Connection conn, CursorTypeEnum cursorType, LockTypeEnum lockTypeGiven, Action<SqliteCommand> bind = null)
         {
+            this.bind = bind;
             if (open) throw new InvalidOperationException("Operation is not allowed when the object is open.");
             connection = conn;
             if (cursorType != CursorTypeEnum.adOpenUnspecified) CursorType = cursorType;
@@ -96,6 +98,8 @@ namespace ADODB
         void Read(string sql, bool firstIsRowId)
         {
             using (var command = connection.CreateCommand(sql))
+            {
+                bind?.Invoke(command);
             using (var reader = command.ExecuteReader())
             {
                 int first = firstIsRowId ? 1 : 0;
@@ -127,6 +131,7 @@ namespace ADODB
                     Rows.Add(new Row { Values = values, RowId = firstIsRowId ? reader.GetValue(0) : null });
                     firstRow = false;
                 }
+            }
             }
         }
 

@@ -1,6 +1,5 @@
 using System;
 using ADODB;
-using FendeVio.Utilities.Extensions;
 
 namespace FendeVio.Data.Services.MSAccess.Migration
 {

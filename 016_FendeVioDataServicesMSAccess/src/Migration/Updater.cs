@@ -11,14 +11,12 @@ using FendeVio.Entities;
 using FendeVio.Services;
 using FendeVio.Services.Data;
 using FendeVio.Utilities;
-using DbMigration = FendeVio.Data.Services.MSAccess.Migration.Migrations.DbMigration;
-using FendeVio.Services.Migration.Migrations;
+using FendeVio.Data.Services.MSAccess.Migration.Migrations;
 using System.Windows;
 using System.Runtime.InteropServices;
 
 namespace FendeVio.Data.Services.MSAccess.Migration
 {
-  using Migration = FendeVio.Entities.Migration;
 
   // | ======================================================================================================================
   //  /
@@ -2240,7 +2238,7 @@ namespace FendeVio.Data.Services.MSAccess.Migration
       foreach (var userID in userIDs)
       { 
         // Check for stored elevation print scale settings
-        var setting = service.FindStringSetting(userID, "ElevationPrintScale");
+        var setting = service.FindStringSetting(userID, "ElevationPrintScale", null);
         if (setting == null)
         {
           // Migrate the settings for this userID

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using FendeVio.Entities;
-using FendeVio.Utilities.Extensions;
 using System;
 
 namespace FendeVio.Data.Validation

@@ -1,6 +1,5 @@
 using System.Runtime.InteropServices;
 using FendeVio.Entities;
-using FendeVio.Utilities.Extensions;
 
 namespace FendeVio.Services.Data.Validation
 {
