@@ -49,12 +49,14 @@ namespace Estimating.Tests.V15Data
             var resultType = result.CreateType();
 
             var messageBox = module.DefineType("System.Windows.MessageBox", TypeAttributes.Public | TypeAttributes.Abstract | TypeAttributes.Sealed);
-            var show = messageBox.DefineMethod("Show", MethodAttributes.Public | MethodAttributes.Static, resultType,
-                new[] { typeof(string), typeof(string), buttonType });
-            var il = show.GetILGenerator();
-            il.Emit(OpCodes.Ldarg_0);
-            il.Emit(OpCodes.Newobj, typeof(NotSupportedException).GetConstructor(new[] { typeof(string) }));
-            il.Emit(OpCodes.Throw);
+            foreach (var parameters in new[] { new[] { typeof(string) }, new[] { typeof(string), typeof(string), buttonType } })
+            {
+                var show = messageBox.DefineMethod("Show", MethodAttributes.Public | MethodAttributes.Static, resultType, parameters);
+                var il = show.GetILGenerator();
+                il.Emit(OpCodes.Ldarg_0);
+                il.Emit(OpCodes.Newobj, typeof(NotSupportedException).GetConstructor(new[] { typeof(string) }));
+                il.Emit(OpCodes.Throw);
+            }
             messageBox.CreateType();
 
             var image = new System.IO.MemoryStream();
