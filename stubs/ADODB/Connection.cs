@@ -62,6 +62,7 @@ namespace ADODB
 
         static Connection()
         {
+            NativeSqlite.LoadForMono();
             SQLitePCL.raw.SetProvider(new SQLitePCL.SQLite3Provider_e_sqlite3());
         }
 
