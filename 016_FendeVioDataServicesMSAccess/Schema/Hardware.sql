@@ -16,9 +16,12 @@ CREATE TABLE [Suppliers] (
 );
 
 CREATE TABLE [Finish] (
-    [FinishID] SMALLINT, [sFinish0] VARCHAR(25), [sFinish1] VARCHAR(25), [sFinish2] VARCHAR(25), [sFinish3] VARCHAR(25), [sFinish4] VARCHAR(25),
+    [FinishID] SMALLINT DEFAULT 0, [sFinish0] VARCHAR(25), [sFinish1] VARCHAR(25), [sFinish2] VARCHAR(25), [sFinish3] VARCHAR(25), [sFinish4] VARCHAR(25),
     [sFinish5] VARCHAR(25), [sFinish6] VARCHAR(25), [sFinish7] VARCHAR(25), [sFinish8] VARCHAR(25), [sFinish9] VARCHAR(25)
 );
+
+-- The ten finish slots live in the one row of Finish; an empty slot is free.
+INSERT INTO [Finish] ([FinishID]) VALUES (0);
 
 CREATE TABLE [Finishes] ([Name] VARCHAR(25) CONSTRAINT PK_Finish PRIMARY KEY, [Index] INTEGER NOT NULL DEFAULT 0);
 

@@ -77,6 +77,7 @@ namespace ADODB
             var connection = new SqliteConnection(builder.ToString());
             connection.Open();
             connection.CreateFunction("CAST_TEXT", (object v) => v == null || v is DBNull ? null : Convert.ToString(v, CultureInfo.InvariantCulture));
+            connection.CreateFunction("JET_ISNULL", (object v) => v == null || v is DBNull ? -1L : 0L);
             return connection;
         }
 

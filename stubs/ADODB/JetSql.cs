@@ -22,6 +22,8 @@ namespace ADODB
             text = Regex.Replace(text, @"\bTrue\b", "-1", RegexOptions.IgnoreCase);
             text = Regex.Replace(text, @"\bFalse\b", "0", RegexOptions.IgnoreCase);
             text = Regex.Replace(text, @"\bCStr\s*\(", "CAST_TEXT(", RegexOptions.IgnoreCase);
+            // IsNull(x) is a function in Jet; in SQLite ISNULL is an operator.
+            text = Regex.Replace(text, @"\bISNULL\s*\(", "JET_ISNULL(", RegexOptions.IgnoreCase);
             text = Regex.Replace(text, @"\s&\s", " || ");
             text = RewriteTop(text);
             text = RewriteDelete(text);

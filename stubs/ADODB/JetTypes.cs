@@ -69,7 +69,8 @@ namespace ADODB
         /// <summary>A value read from SQLite, as the CLR type Jet gives for the column's type.</summary>
         public static object ToClr(object raw, DataTypeEnum type)
         {
-            if (raw == null || raw is DBNull) return DBNull.Value;
+            // A Yes/No field is never Null in Jet: an unset one reads as No.
+            if (raw == null || raw is DBNull) return type == DataTypeEnum.adBoolean ? (object)false : DBNull.Value;
             var inv = CultureInfo.InvariantCulture;
             try
             {

@@ -131,6 +131,12 @@ namespace Estimating.Tests.V15Data
             var to = V15Databases.Open(toPath);
             try
             {
+                foreach (var catalog in new[] { from, to })
+                {
+                    var finishes = new FinishService(new VendorConnectionProvider(catalog));
+                    finishes.Insert(new Finish { Name = "Clear" });
+                    finishes.Insert(new Finish { Name = "Bronze" });
+                }
                 var fromParts = new PartService(new VendorConnectionProvider(from));
                 fromParts.Insert(NewPart("A-100", 10m, 11m));
                 fromParts.Insert(NewPart("B-200", 20m, null));
@@ -150,7 +156,9 @@ namespace Estimating.Tests.V15Data
             var target = V15Databases.Open(toPath);
             try
             {
-                var parts = new PartService(new VendorConnectionProvider(target)).FindAll().ToDictionary(p => p.PartNumber);
+                var targetProvider = new VendorConnectionProvider(target);
+                Assert.Equal(new[] { "Clear:0", "Bronze:1" }, new FinishService(targetProvider).Find().Select(f => f.Name + ":" + f.Index));
+                var parts = new PartService(targetProvider).FindAll().ToDictionary(p => p.PartNumber);
                 Assert.Equal(new[] { "A-100", "B-200", "Z-900" }, parts.Keys.OrderBy(k => k));
                 Assert.Equal(10m, parts["A-100"].GetPrice(0));
                 Assert.Equal(11m, parts["A-100"].GetPrice(3));
