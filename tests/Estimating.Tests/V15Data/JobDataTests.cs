@@ -144,5 +144,25 @@ namespace Estimating.Tests.V15Data
                 master.Close();
             }
         }
+
+        [Fact]
+        public void AJobLockedByOneUserIsRefusedToAnotherUnlessForced()
+        {
+            var job = NewJob("Locked job");
+            new JobService(provider).Insert(job);
+            var locks = new JobLockService(provider);
+
+            Assert.True(locks.ObtainJobLock(job.Id, "user-a"));
+            Assert.False(locks.ObtainJobLock(job.Id, "user-b"));
+            Assert.Equal("user-a", locks.GetUidOfUserWithLock(job.Id));
+
+            Assert.True(locks.ObtainJobLock(job.Id, "user-b", force: true));
+            locks.ReleaseJobLock(job.Id, "user-a");
+            Assert.Equal("user-b", locks.GetUidOfUserWithLock(job.Id));
+            locks.ReleaseJobLock(job.Id, "user-b");
+            Assert.Null(locks.GetUidOfUserWithLock(job.Id));
+
+            Assert.Throws<InvalidOperationException>(() => locks.ObtainJobLock(job.Id + 1, "user-a"));
+        }
     }
 }
