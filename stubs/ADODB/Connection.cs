@@ -39,8 +39,6 @@ namespace ADODB
 
         public int State => sqlite != null && sqlite.State == System.Data.ConnectionState.Open ? (int)ObjectStateEnum.adStateOpen : (int)ObjectStateEnum.adStateClosed;
 
-        public int CursorLocation { get; set; } = (int)CursorLocationEnum.adUseServer;
-
         /// <summary>"Data Source" (and, open, "Data Source Name") give the database file.</summary>
         public Properties Properties => new Properties(new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase)
         {

@@ -11,11 +11,7 @@ using Microsoft.Data.Sqlite;
 
 namespace ADODB
 {
-    public interface _Recordset
-    {
-    }
-
-    public class Recordset : _Recordset, IEnumerable
+    public class Recordset
     {
         const string RowIdColumn = "__adodb_rowid";
 
@@ -41,8 +37,6 @@ namespace ADODB
         }
 
         public CursorLocationEnum CursorLocation { get; set; } = CursorLocationEnum.adUseServer;
-        public CursorTypeEnum CursorType { get; set; } = CursorTypeEnum.adOpenForwardOnly;
-        public LockTypeEnum LockType { get => lockType; set => lockType = value; }
 
         /// <summary>The connection the recordset writes through; set to null to disconnect it.</summary>
         public object ActiveConnection
@@ -56,11 +50,8 @@ namespace ADODB
         public bool EOF { get { CheckOpen(); return position >= Rows.Count; } }
         public bool BOF { get { CheckOpen(); return position < 0 || Rows.Count == 0; } }
         public int RecordCount { get { CheckOpen(); return Rows.Count; } }
-        public int AbsolutePosition => position + 1;
 
         public Fields Fields { get { CheckOpen(); return fields; } }
-
-        public IEnumerator GetEnumerator() => Fields.GetEnumerator();
 
         public void Open(object Source, object ActiveConnection, CursorTypeEnum CursorType = CursorTypeEnum.adOpenUnspecified,
             LockTypeEnum LockType = LockTypeEnum.adLockUnspecified, int Options = -1)
@@ -76,7 +67,6 @@ namespace ADODB
             this.bind = bind;
             if (open) throw new InvalidOperationException("Operation is not allowed when the object is open.");
             connection = conn;
-            if (cursorType != CursorTypeEnum.adOpenUnspecified) CursorType = cursorType;
             if (lockTypeGiven != LockTypeEnum.adLockUnspecified) lockType = lockTypeGiven;
             Names.Clear(); Types.Clear(); Sizes.Clear(); Rows.Clear();
 
@@ -211,9 +201,7 @@ namespace ADODB
         }
 
         public void MoveNext() { CheckOpen(); if (position >= Rows.Count) throw new InvalidOperationException("Either BOF or EOF is True."); Flush(false); position++; }
-        public void MovePrevious() { CheckOpen(); Flush(false); position = Math.Max(-1, position - 1); }
         public void MoveFirst() { CheckOpen(); Flush(false); position = 0; }
-        public void MoveLast() { CheckOpen(); Flush(false); position = Math.Max(0, Rows.Count - 1); }
 
         /// <summary>Adds a row at the end and makes it current; it is written by Update (or the next move).</summary>
         public void AddNew(object FieldList = null, object Values = null)
@@ -235,12 +223,6 @@ namespace ADODB
         {
             CheckOpen();
             Flush(true);
-        }
-
-        public void CancelUpdate()
-        {
-            CheckOpen();
-            if (position >= 0 && position < Rows.Count && Rows[position].IsNew) { Rows.RemoveAt(position); position = Rows.Count; }
         }
 
         /// <summary>Writes pending rows: the current one at once, or all of them with UpdateBatch (or on a batch recordset).</summary>
@@ -389,7 +371,5 @@ namespace ADODB
                 row.Changed.Add(index);
             }
         }
-
-        public object OriginalValue => Value;
     }
 }
