@@ -146,7 +146,11 @@ namespace ADODB
         static string RewriteDdl(string text)
         {
             if (!Regex.IsMatch(text, @"^\s*(CREATE|ALTER)\s+TABLE\b", RegexOptions.IgnoreCase)) return text;
-            text = Regex.Replace(text, @"\b(COUNTER|AUTOINCREMENT)(\s*\(\s*[0-9]+\s*,\s*[0-9]+\s*\))?(\s+(NOT\s+NULL\s+)?PRIMARY\s+KEY)?", "INTEGER PRIMARY KEY AUTOINCREMENT", RegexOptions.IgnoreCase);
+            // SQLite adds no key column to a table that exists: there it is a plain INTEGER.
+            var autoNumber = Regex.IsMatch(text, @"^\s*CREATE\b", RegexOptions.IgnoreCase) ? "INTEGER PRIMARY KEY AUTOINCREMENT" : "INTEGER";
+            text = Regex.Replace(text, @"\b(COUNTER|AUTOINCREMENT)(\s*\(\s*[0-9]+\s*,\s*[0-9]+\s*\))?(\s*CONSTRAINT\s+\w+)?(\s+(NOT\s+NULL\s+)?PRIMARY\s+KEY)?", autoNumber, RegexOptions.IgnoreCase);
+            // A Memo column keeps text as text (SQLite would take "1.50" in a MEMO column for a number).
+            text = Regex.Replace(text, @"\bMEMO\b", "LONGTEXT", RegexOptions.IgnoreCase);
             // Jet's REAL is a 4-byte Single.
             text = Regex.Replace(text, @"\bREAL\b", "SINGLE", RegexOptions.IgnoreCase);
             return text;
