@@ -39,8 +39,6 @@ namespace ADODB
 
         public int State => sqlite != null && sqlite.State == System.Data.ConnectionState.Open ? (int)ObjectStateEnum.adStateOpen : (int)ObjectStateEnum.adStateClosed;
 
-        public int CursorLocation { get; set; } = (int)CursorLocationEnum.adUseServer;
-
         /// <summary>"Data Source" (and, open, "Data Source Name") give the database file.</summary>
         public Properties Properties => new Properties(new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase)
         {
@@ -62,6 +60,7 @@ namespace ADODB
 
         static Connection()
         {
+            NativeSqlite.LoadForMono();
             SQLitePCL.raw.SetProvider(new SQLitePCL.SQLite3Provider_e_sqlite3());
         }
 
@@ -76,6 +75,7 @@ namespace ADODB
             var connection = new SqliteConnection(builder.ToString());
             connection.Open();
             connection.CreateFunction("CAST_TEXT", (object v) => v == null || v is DBNull ? null : Convert.ToString(v, CultureInfo.InvariantCulture));
+            connection.CreateFunction("JET_ISNULL", (object v) => v == null || v is DBNull ? -1L : 0L);
             return connection;
         }
 
