@@ -50,7 +50,7 @@ namespace FendeVio.Entities
 	/// <summary>
 	/// Lookup of the known component types.
 	/// </summary>
-	public class ComponentTypes
+	public partial class ComponentTypes
 	{
 		// A place to store our known collection of ComponentTypes
         static ComponentTypeIdsDictionary _componentTypesById = new ComponentTypeIdsDictionary();

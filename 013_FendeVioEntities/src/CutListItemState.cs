@@ -8,6 +8,6 @@ namespace FendeVio.Entities
         /// <summary>
         /// Records whether a cut line was produced automatically, edited, or entered by hand.
         /// </summary>
-        Generated, Modified, Added
+        Generated, Modified, Added, Deleted
     }
 }

@@ -21,7 +21,15 @@ namespace FendeVio.Entities
         /// <summary>
         /// Optimized, only amount of stock
         /// </summary>
-        Optimized
+        Optimized,
+        /// <summary>
+        /// A generated misc part taken by length (stored in feet)
+        /// </summary>
+        Length,
+        /// <summary>
+        /// A generated misc part taken by count
+        /// </summary>
+        Count
     }
 
 

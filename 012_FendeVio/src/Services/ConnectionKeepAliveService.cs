@@ -3,7 +3,6 @@ using System.Runtime.InteropServices;
 using System.Windows.Threading;
 using ADODB;
 using log4net;
-using FendeVio.Entities.Interfaces.Services;
 
 namespace FendeVio.Services
 {

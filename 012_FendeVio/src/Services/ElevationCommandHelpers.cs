@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Runtime.InteropServices;
 using FendeVio.Entities;
-using IElevationCommandHelpers = FendeVio.Entities.Interfaces.Services.IElevationCommandHelpers;
 
 namespace FendeVio.Services
 {

@@ -3,7 +3,6 @@ using System.Globalization;
 using System.Runtime.InteropServices;
 using Newtonsoft.Json;
 using FendeVio.Entities;
-using FendeVio.Entities.Interfaces.Services;
 
 namespace FendeVio.Services
 {

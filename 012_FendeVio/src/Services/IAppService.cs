@@ -1,7 +1,6 @@
 using ADODB;
 using FendeVio.Entities;
 using FendeVio.Services.Processing;
-using FendeVio.Services.Processing.Interfaces;
 
 namespace FendeVio.Services
 {

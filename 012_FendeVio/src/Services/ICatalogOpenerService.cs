@@ -3,8 +3,6 @@ using System.Runtime.InteropServices;
 using ADODB;
 using Ninject.Activation;
 using FendeVio.Entities;
-using FendeVio.Services.Messaging.Notifications;
-using FendeVio.Services.Services;
 using Connection = ADODB.Connection;
 
 namespace FendeVio.Services

@@ -101,7 +101,7 @@ namespace FendeVio.Services
 
             // load all labor
             var elevationDictionary = job.Elevations.ToDictionary(e => e.Id);
-            IList<FrameLabor> allLabor = frameLaborService.FindByJobId(job.Id);
+            IList<FrameLabor> allLabor = frameLaborService.FindByJobId(job.Id).ToList();
 
             // Labor rows for elevations not in the job are dropped.
             foreach(FrameLabor labor in allLabor)

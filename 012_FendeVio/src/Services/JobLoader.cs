@@ -1,7 +1,6 @@
 using System.Runtime.InteropServices;
 using FendeVio.Data.Services.MSAccess;
 using FendeVio.Entities;
-using FendeVio.Entities.Interfaces.Services;
 using FendeVio.Services.Mappers;
 
 namespace FendeVio.Services

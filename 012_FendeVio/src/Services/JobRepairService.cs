@@ -6,7 +6,6 @@ using FendeVio.Data.Services.MSAccess;
 using FendeVio.Entities;
 using FendeVio.Services.Mappers;
 using FendeVio.UIFramework.Dialogs;
-using IJobRepairService = FendeVio.Entities.Interfaces.Services.IJobRepairService;
 
 namespace FendeVio.Services
 {
@@ -95,7 +94,7 @@ namespace FendeVio.Services
 
         private void UpdateTheJob(Job job)
         {
-            var jobModel = jobMapper.MapToModel(job, cleanModel: true);
+            var jobModel = jobMapper.MapToModel(job, ignoreNestedModels: true);
             jobService.Update(jobModel);
         }
 

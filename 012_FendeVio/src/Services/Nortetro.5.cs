@@ -7,7 +7,6 @@ using FendeVio.UIFramework;
 using FendeVio.Utilities;
 using FendeVio.Entities;
 using FendeVio.Data.Services.MSAccess;
-using FendeVio.Services.Extensions;
 
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -16,10 +15,6 @@ using Ninject;
 
 using ADODB;
 
-using VectorDraw.Professional.vdPrimaries;
-using VectorDraw.Professional.vdObjects;
-using VectorDraw.Geometry;
-using VectorDraw.Professional.vdCollections;
 using OnlineQuotes_CALVOBEX;
 
 namespace FendeVio.Services

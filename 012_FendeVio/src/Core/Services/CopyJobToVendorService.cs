@@ -11,15 +11,6 @@ using FendeVio.Services;
 namespace FendeVio.Core.Services
 {
     /// <summary>
-    /// Copies a job into the vendor catalog held by the parameters and returns the new job's id in
-    /// that catalog.
-    /// </summary>
-    public interface ICopyJobToVendorService
-    {
-        int Copy(CopyToVendorParameters parameters);
-    }
-
-    /// <summary>
     /// Carries the copy inputs across COM. Null framing, frames or doors mean the source job's own
     /// ones are kept.
     /// </summary>

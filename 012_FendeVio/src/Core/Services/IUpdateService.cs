@@ -7,6 +7,8 @@ namespace FendeVio.Core.Services
     [ComVisible(true)]
     public interface IUpdateService
     {
+        event UpdateService.ReadyToShutdownHandler ReadyToShutdown;
+
         /// <summary>
         /// Hidden from COM because a Task cannot be marshalled to COM clients; only .NET callers
         /// can await it.
@@ -15,6 +17,9 @@ namespace FendeVio.Core.Services
         Task UpdateIfAvailable();
 
         void Shutdown();
+
+        [ComVisible(false)]
+        Task WaitForUpdatesOnShutdown();
     }
 
     /// <summary>

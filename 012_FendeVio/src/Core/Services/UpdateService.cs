@@ -9,14 +9,6 @@ using FendeVio.UIFramework.Dialogs;
 
 namespace FendeVio.Core.Services
 {
-    [System.Runtime.InteropServices.Guid("B2DB2115-B7C7-4A9E-AE4A-D2B8804C36BA")]
-    public interface IUpdateService
-    {
-        event UpdateService.ReadyToShutdownHandler ReadyToShutdown;
-        Task UpdateIfAvailable();
-        void Shutdown();
-        Task WaitForUpdatesOnShutdown();
-    }
     [System.Runtime.InteropServices.ComVisible(true)]
     [System.Runtime.InteropServices.ClassInterface(System.Runtime.InteropServices.ClassInterfaceType.None)]
     [System.Runtime.InteropServices.Guid("DD36CF55-6830-49D0-8A24-E1C90146C8CA")]

@@ -7,7 +7,6 @@ using System.Linq;
 using System.Text;
 using FendeVio.Data.Services.MSAccess;
 using FendeVio.Entities;
-using FendeVio.Services.Importers.Framing;
 using Directory = System.IO.Directory;
 using File = System.IO.File;
 

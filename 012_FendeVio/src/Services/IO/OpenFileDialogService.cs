@@ -4,7 +4,6 @@ using System.Runtime.InteropServices;
 using log4net;
 using Microsoft.Win32;
 using FendeVio.Utilities;
-using FendeVio.DataModel;
 using Ookii.Dialogs.Wpf;
 using System.IO;
 

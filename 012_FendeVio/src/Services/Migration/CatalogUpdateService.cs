@@ -22,7 +22,7 @@ namespace FendeVio.Services.Migration
         public bool UpdateIfApprovedByUser(Connection connection, string appVersion)
         {
             var updater = new Updater(new MigrationLogger("Updater"));
-            updater.EnsureVendorIsUpToDate(connection, appVersion, displayMessage: false);
+            updater.EnsureVendorIsUpToDate(connection, appVersion);
             return true;
         }
     }

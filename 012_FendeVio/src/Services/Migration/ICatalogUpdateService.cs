@@ -4,7 +4,6 @@ using System.Runtime.InteropServices;
 using ADODB;
 
 using FendeVio.Entities;
-using FendeVio.Services.Migration.Steps;
 using FendeVio.Utilities;
 
 namespace FendeVio.Services.Migration

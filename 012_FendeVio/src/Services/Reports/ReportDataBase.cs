@@ -2,7 +2,6 @@ using System.Windows;
 using log4net;
 using FendeVio.Utilities;
 using FendeVio.Data.Services;
-using FendeVio.Visitors;
 using FendeVio.Entities;
 
 namespace FendeVio.Services.Reports

@@ -12,5 +12,7 @@ namespace FendeVio.UI.Controls
         int PanelNumber { get; set; }
 
         bool IsSelected { get; set; }
+
+        event System.ComponentModel.PropertyChangedEventHandler? PropertyChanged;
     }
 }

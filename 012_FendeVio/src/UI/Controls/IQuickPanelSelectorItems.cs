@@ -7,14 +7,14 @@ namespace FendeVio.UI.Controls
     /// </summary>
     [Guid("9A6CFD1A-63B4-46BA-85EE-5751B914ADD3")]
     [ComVisible(true)]
-    public interface IQuickPanelSelectorItems
+    public interface IQuickPanelSelectorItems : System.Collections.Generic.IList<QuickPanelSelectorItem>
     {
-        QuickPanelSelectorItem this[int index] { get; set; }
-        int Count { get; }
-        void Add(QuickPanelSelectorItem value);
-        void RemoveAt(int index);
-        bool Remove(QuickPanelSelectorItem value);
+        new QuickPanelSelectorItem this[int index] { get; set; }
+        new int Count { get; }
+        new void Add(QuickPanelSelectorItem value);
+        new void RemoveAt(int index);
+        new bool Remove(QuickPanelSelectorItem value);
         [DispId(-4)]
-        System.Collections.IEnumerator GetEnumerator();
+        new System.Collections.IEnumerator GetEnumerator();
     }
 }

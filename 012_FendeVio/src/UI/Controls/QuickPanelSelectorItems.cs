@@ -7,22 +7,6 @@ using FendeVio.Entities;
 namespace FendeVio.UI.Controls
 {
     [ComVisible(true)]
-    [Guid("3317C94A-2C5F-40B0-B70B-982746EBC1DA")]
-    public interface IQuickPanelSelectorItem
-    {
-        int PanelNumber { get; set; }
-        bool IsSelected { get; set; }
-        event PropertyChangedEventHandler? PropertyChanged;
-    }
-    /// <summary>
-    /// Redeclares the non-generic enumerator so that COM callers can enumerate the list.
-    /// </summary>
-    public interface IQuickPanelSelectorItems: IList<QuickPanelSelectorItem>
-    {
-        new System.Collections.IEnumerator GetEnumerator();
-    }
-
-    [ComVisible(true)]
     [ClassInterface(ClassInterfaceType.None)]
     [Guid("D5D8C129-224C-4178-A015-D0963B9C91DD")]
     public class QuickPanelSelectorItem : IQuickPanelSelectorItem, INotifyPropertyChanged

@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using FendeVio.Entities;
-using FendeVio.Entities.Calculation;
 
 namespace FendeVio.Services.Exports.CutLists
 {

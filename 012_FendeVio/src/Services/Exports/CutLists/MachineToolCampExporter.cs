@@ -8,11 +8,7 @@ namespace FendeVio.Services.Exports.CutLists
     using System.Text;
     using System.IO;
     using FendeVio.Entities;
-    using FendeVio.Entities.Calculation;
     using FendeVio.Entities.Lists;
-    using FendeVio.Resources.Resources.Strings;
-    using FendeVio.Services.Extensions;
-    using FendeVio.Utilities.Enumerables;
 
     /// <summary>
     /// Exports a <see cref="StockListItem"/> to files that Machine Tool Camp's GText program can use.

@@ -3,8 +3,6 @@ using System.IO;
 using System.Linq;
 using CsvHelper;
 using FendeVio.Entities;
-using FendeVio.Entities.Calculation;
-using FendeVio.Resources.Resources.Strings;
 
 namespace FendeVio.Services.Exports.CutLists
 {
