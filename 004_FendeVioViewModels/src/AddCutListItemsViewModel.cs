@@ -7,13 +7,6 @@ using FendeVio.Services.Mappers;
 
 namespace FendeVio.ViewModels
 {
-    public interface IAddCutListItemsViewModel
-    {
-        void Activate(int jobId);
-        ElevationDictionary ElevationsById { get; }
-        ElevationList Elevations { get; }
-    }
-
     /// <summary>
     /// COM clients reach this class only through IAddCutListItemsViewModel, since no class
     /// interface is generated.
