@@ -15,6 +15,10 @@ using Ninject;
 
 using ADODB;
 
+using VectorDraw.Professional.vdPrimaries;
+using VectorDraw.Professional.vdObjects;
+using VectorDraw.Geometry;
+using VectorDraw.Professional.vdCollections;
 using OnlineQuotes_CALVOBEX;
 
 namespace FendeVio.Services
