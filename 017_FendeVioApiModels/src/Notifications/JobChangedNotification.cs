@@ -19,5 +19,9 @@ public sealed class JobChangedNotification
     public string CorrelationId { get; set; } = "";
     public string Command { get; set; } = "";
     public DateTime OccurredAt { get; set; }
+    /// <summary>
+    /// The job's token after the change (what a save by this session would have answered).
+    /// </summary>
+    public int Token { get; set; }
     public List<string>? AffectedElevationIds { get; set; } = null;
 }

@@ -1,0 +1,248 @@
+// Stand-in for the program's REST API: the in-memory store, the caller's identity and the shape of
+// each route's answer (read from FendeVio.Data's service interfaces).
+using System.Collections;
+using System.Reflection;
+using System.Text;
+using FendeVio.Data.Contracts;
+using MongoDB.Bson;
+using Newtonsoft.Json.Linq;
+
+namespace ApiServer;
+
+/// <summary>
+/// Everything the server holds: one collection per area (items as camelCase JSON keyed by id),
+/// job tokens and reports, team subscriptions and the hub's sessions, locks and team links.
+/// All access goes through <see cref="Gate"/>.
+/// </summary>
+public sealed class Store
+{
+    public readonly object Gate = new();
+
+    private readonly Dictionary<string, OrderedDictionary<string, JObject>> _collections = new(StringComparer.OrdinalIgnoreCase);
+
+    public Dictionary<string, int> JobTokens { get; } = new();
+    /// <summary>The stored job report per job: its content and the job token it was accepted at.</summary>
+    public Dictionary<string, (JObject Content, int Token)> JobReports { get; } = new();
+    public bool JobReportsEnabled { get; set; } = true;
+    /// <summary>Subscription status per team id, set only through the test route. Missing means unpaid.</summary>
+    public Dictionary<string, string> Subscriptions { get; } = new();
+    public Dictionary<string, Session> Sessions { get; } = new();
+    public List<FendeVio.Models.Teams.TeamLinkInvite> TeamLinkInvites { get; } = [];
+    public List<FendeVio.Models.Teams.TeamLink> TeamLinks { get; } = [];
+    /// <summary>Each team's link code, by team id.</summary>
+    public Dictionary<string, FendeVio.Models.Teams.TeamLinkCode> TeamLinkCodes { get; } = [];
+    /// <summary>Job id to the hub connection holding its lock.</summary>
+    public Dictionary<string, string> JobLocks { get; } = new();
+
+    public OrderedDictionary<string, JObject> Collection(string name)
+    {
+        if (!_collections.TryGetValue(name, out var collection))
+        {
+            collection = new OrderedDictionary<string, JObject>(StringComparer.Ordinal);
+            _collections[name] = collection;
+        }
+        return collection;
+    }
+
+    public List<string> CollectionNames() => _collections.Keys.ToList();
+
+    public static string NewId() => ObjectId.GenerateNewId().ToString();
+
+    /// <summary>
+    /// Stores a copy of the item under its id (a new id when it has none) and moves the latest
+    /// update marker of its collection and vendor.
+    /// </summary>
+    public JObject Put(string collectionName, JObject item)
+    {
+        var stored = (JObject)item.DeepClone();
+        var id = stored.Value<string>("id");
+        if (string.IsNullOrEmpty(id))
+        {
+            id = NewId();
+            stored["id"] = id;
+        }
+        Collection(collectionName)[id] = stored;
+        Touch(collectionName, stored);
+        return stored;
+    }
+
+    public bool Remove(string collectionName, string id)
+    {
+        var collection = Collection(collectionName);
+        if (!collection.Remove(id, out var removed))
+        {
+            return false;
+        }
+        Touch(collectionName, removed);
+        return true;
+    }
+
+    private DateTime _lastUpdate;
+
+    /// <summary>
+    /// The latest update marker ("LatestUpdates") of a collection and vendor moves on every write,
+    /// so cache clients keyed on it read again.
+    /// </summary>
+    private void Touch(string collectionName, JObject item)
+    {
+        if (string.Equals(collectionName, "LatestUpdates", StringComparison.OrdinalIgnoreCase))
+        {
+            return;
+        }
+        var now = DateTime.UtcNow;
+        _lastUpdate = now > _lastUpdate ? now : _lastUpdate.AddMilliseconds(1);
+        var vendorId = item.Value<string>("vendorId");
+        var updates = Collection("LatestUpdates");
+        var marker = updates.Values.FirstOrDefault(u =>
+            string.Equals(u.Value<string>("collectionName"), collectionName, StringComparison.OrdinalIgnoreCase)
+            && u.Value<string>("vendorId") == vendorId);
+        if (marker == null)
+        {
+            marker = new JObject { ["id"] = NewId(), ["collectionName"] = collectionName, ["vendorId"] = vendorId, ["datasetId"] = item.Value<string>("datasetId") };
+            updates[marker.Value<string>("id")!] = marker;
+        }
+        marker["lastUpdated"] = _lastUpdate;
+    }
+
+    /// <summary>The dataset record (from Dataset/InitializeDataset) of an id, if any.</summary>
+    public JObject? Dataset(string? datasetId)
+        => datasetId != null && Collection("Dataset").TryGetValue(datasetId, out var dataset) ? dataset : null;
+
+    /// <summary>The hub sessions of a team, except one connection.</summary>
+    public List<string> TeamConnections(string? teamId, string? exceptConnectionId = null)
+        => Sessions.Values.Where(s => s.TeamId == teamId && s.ConnectionId != exceptConnectionId).Select(s => s.ConnectionId).ToList();
+}
+
+/// <summary>One hub connection: who opened it, for which dataset and team.</summary>
+public sealed record Session(string ConnectionId, Caller Caller)
+{
+    public string? DeviceName { get; set; }
+    public string? TeamId => Caller.TeamId;
+}
+
+/// <summary>
+/// Who calls: read from the bearer token (a JWT whose payload is read, not checked: the sign-in
+/// stand-in signs nothing), the Dataset header and the SessionId header. The team is the dataset's
+/// team when the dataset is known, else the token's.
+/// </summary>
+public sealed record Caller(string UserId, string Email, string TeamId, string TeamName, string CompanyId, string CompanyName, string? DatasetId, string? SessionId)
+{
+    public static Caller Of(HttpContext context, Store store)
+    {
+        var token = context.Request.Headers.Authorization.ToString();
+        token = token.StartsWith("Bearer ", StringComparison.OrdinalIgnoreCase) ? token[7..] : context.Request.Query["access_token"].ToString();
+        var claims = ReadPayload(token);
+        string Claim(string name, string fallback) => claims?.Value<string>(name) is { Length: > 0 } value ? value : fallback;
+
+        var userId = Claim("sub", "local-user");
+        var caller = new Caller(
+            userId,
+            Claim("email", userId + "@localhost"),
+            Claim("team_id", "team-" + userId),
+            Claim("team_name", "Team"),
+            Claim("company_id", "company-" + userId),
+            Claim("company_name", "Company"),
+            Header(context, "Dataset"),
+            Header(context, "SessionId"));
+
+        lock (store.Gate)
+        {
+            if (store.Dataset(caller.DatasetId) is { } dataset)
+            {
+                caller = caller with
+                {
+                    TeamId = dataset.Value<string>("teamId") ?? caller.TeamId,
+                    TeamName = dataset.Value<string>("teamName") ?? caller.TeamName,
+                    CompanyId = dataset.Value<string>("companyId") ?? caller.CompanyId,
+                    CompanyName = dataset.Value<string>("companyName") ?? caller.CompanyName,
+                };
+            }
+        }
+        return caller;
+    }
+
+    private static string? Header(HttpContext context, string name)
+        => context.Request.Headers.TryGetValue(name, out var value) && !string.IsNullOrEmpty(value.ToString()) ? value.ToString() : null;
+
+    private static JObject? ReadPayload(string token)
+    {
+        var parts = token.Split('.');
+        if (parts.Length < 2)
+        {
+            return null;
+        }
+        try
+        {
+            var payload = parts[1].Replace('-', '+').Replace('_', '/');
+            payload = payload.PadRight(payload.Length + (4 - payload.Length % 4) % 4, '=');
+            return JObject.Parse(Encoding.UTF8.GetString(Convert.FromBase64String(payload)));
+        }
+        catch (Exception)
+        {
+            return null;
+        }
+    }
+}
+
+public enum ShapeKind { None, Object, List, Bool, Int, File, Map }
+
+/// <summary>What a route answers with: read once from the return types of FendeVio.Data's service
+/// interfaces, whose names give the route (I&lt;Area&gt;Service.&lt;Operation&gt;Async).</summary>
+public readonly record struct Shape(ShapeKind Kind, bool StringItems)
+{
+    private static readonly Dictionary<string, Shape> Shapes = Read();
+
+    public static Shape Of(string area, string operation)
+    {
+        if (Shapes.TryGetValue(area + "/" + operation, out var shape)
+            || Shapes.TryGetValue(area + "/" + operation.TrimEnd("0123456789".ToCharArray()), out shape))
+        {
+            return shape;
+        }
+        return new Shape(ShapeKind.Object, false);
+    }
+
+    private static Dictionary<string, Shape> Read()
+    {
+        var shapes = new Dictionary<string, Shape>(StringComparer.OrdinalIgnoreCase);
+        foreach (var type in typeof(ApiServiceBase).Assembly.GetTypes())
+        {
+            if (!type.IsInterface || type.Namespace != typeof(ApiServiceBase).Namespace || !type.Name.StartsWith('I') || !type.Name.EndsWith("Service"))
+            {
+                continue;
+            }
+            var area = type.Name[1..^"Service".Length];
+            foreach (var method in type.GetMethods(BindingFlags.Public | BindingFlags.Instance))
+            {
+                if (method.Name.EndsWith("Async"))
+                {
+                    shapes[area + "/" + method.Name[..^"Async".Length]] = FromType(method.ReturnType);
+                }
+            }
+        }
+        return shapes;
+    }
+
+    private static Shape FromType(Type type)
+    {
+        if (!type.IsGenericType)
+        {
+            return new Shape(ShapeKind.None, false);
+        }
+        var result = type.GetGenericArguments()[0];
+        if (type.GetGenericTypeDefinition() == typeof(IAsyncEnumerable<>))
+        {
+            return new Shape(ShapeKind.List, false);
+        }
+        if (result == typeof(FileResponse)) return new Shape(ShapeKind.File, false);
+        if (result == typeof(bool)) return new Shape(ShapeKind.Bool, false);
+        if (result == typeof(int)) return new Shape(ShapeKind.Int, false);
+        if (typeof(IDictionary).IsAssignableFrom(result)) return new Shape(ShapeKind.Map, false);
+        if (result != typeof(string) && typeof(IEnumerable).IsAssignableFrom(result))
+        {
+            var item = result.IsGenericType ? result.GetGenericArguments()[0] : typeof(object);
+            return new Shape(ShapeKind.List, item == typeof(string));
+        }
+        return new Shape(ShapeKind.Object, false);
+    }
+}
