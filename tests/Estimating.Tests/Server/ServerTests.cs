@@ -1,0 +1,165 @@
+using Xunit;
+using FendeVio.Api.Models;
+using FendeVio.Api.Models.Hubs;
+using FendeVio.Api.Models.Notifications;
+using FendeVio.Data.Contracts;
+using FendeVio.Data.Services;
+using FendeVio.Data.Services.SignalR;
+using FendeVio.Models;
+using Microsoft.AspNetCore.SignalR.Client;
+
+namespace Estimating.Tests.Server;
+
+/// <summary>
+/// The program's data jobs against the API stand-in: each test starts its own server.
+/// </summary>
+public class ServerTests
+{
+    private static readonly TimeSpan PushWait = TimeSpan.FromSeconds(15);
+
+    private static async Task<(JobModel Job, JobUpdateDispatcher Dispatcher)> OpenJobAsync(ApiClient api, string jobId)
+    {
+        var model = await api.Jobs.GetByJobIdAsync(jobId);
+        var dispatcher = (JobUpdateDispatcher)api.JobPatchClient;
+        dispatcher.SetSavedJobState(model);
+        return (model, dispatcher);
+    }
+
+    [Fact]
+    public async Task Job_created_changed_and_saved_by_patch_reads_back_changed()
+    {
+        await using var server = await StandIn.StartAsync();
+        var (api, dataset) = await server.SessionAsync("team-a", "session-1");
+
+        var created = await api.Jobs.CreateAsync(new Job { Name = "Lobby storefront" });
+        var (model, dispatcher) = await OpenJobAsync(api, created.Id);
+        var edited = model.Job.DeepCopy();
+        edited.Name = "Lobby storefront, rev B";
+
+        Assert.True(await dispatcher.SaveNowAsync(edited));
+
+        var saved = await api.Jobs.GetByJobIdAsync(created.Id);
+        Assert.Equal("Lobby storefront, rev B", saved.Job.Name);
+        Assert.Equal(dataset.Id, saved.Job.DatasetId);
+        Assert.Equal(dispatcher.Token, saved.Token);
+        Assert.NotEqual(model.Token, saved.Token);
+        Assert.Contains(await api.Jobs.GetByDatasetIdAsync(), j => j.Id == created.Id && j.Name == "Lobby storefront, rev B");
+    }
+
+    [Fact]
+    public async Task A_save_from_a_stale_token_is_refused_and_leaves_the_job_as_saved()
+    {
+        await using var server = await StandIn.StartAsync();
+        var (first, _) = await server.SessionAsync("team-a", "session-1");
+        var (second, _) = await server.SessionAsync("team-a", "session-2");
+        var created = await first.Jobs.CreateAsync(new Job { Name = "Clinic" });
+        var (firstModel, firstDispatcher) = await OpenJobAsync(first, created.Id);
+        var (secondModel, secondDispatcher) = await OpenJobAsync(second, created.Id);
+        JobUpdateFailedEventArgs? failure = null;
+        secondDispatcher.JobUpdateFailed += (_, e) => failure = e;
+
+        var firstEdit = firstModel.Job.DeepCopy();
+        firstEdit.Name = "Clinic, first";
+        Assert.True(await firstDispatcher.SaveNowAsync(firstEdit));
+        var secondEdit = secondModel.Job.DeepCopy();
+        secondEdit.Name = "Clinic, second";
+        Assert.False(await secondDispatcher.SaveNowAsync(secondEdit));
+
+        var refused = Assert.IsType<ApiException<ProblemDetails>>(failure!.OriginalException);
+        Assert.Equal(409, refused.StatusCode);
+        Assert.Equal(secondModel.Token, secondDispatcher.Token);
+        var saved = await first.Jobs.GetByJobIdAsync(created.Id);
+        Assert.Equal("Clinic, first", saved.Job.Name);
+        Assert.Equal(firstDispatcher.Token, saved.Token);
+    }
+
+    [Fact]
+    public async Task A_saved_patch_is_pushed_as_JobChanged_to_the_other_session_only()
+    {
+        await using var server = await StandIn.StartAsync();
+        var (api, dataset) = await server.SessionAsync("team-a", "session-1");
+        var created = await api.Jobs.CreateAsync(new Job { Name = "School" });
+        var own = new List<JobChangedNotification>();
+        var other = new TaskCompletionSource<JobChangedNotification>(TaskCreationOptions.RunContinuationsAsynchronously);
+        await server.HubAsync(dataset.Id, "session-1", h => h.On<JobChangedNotification>("JobChanged", own.Add));
+        await server.HubAsync(dataset.Id, "session-2", h => h.On<JobChangedNotification>("JobChanged", n => other.TrySetResult(n)));
+        var (model, dispatcher) = await OpenJobAsync(api, created.Id);
+        var edited = model.Job.DeepCopy();
+        edited.Name = "School, phase 2";
+
+        Assert.True(await dispatcher.SaveNowAsync(edited));
+
+        var change = await other.Task.WaitAsync(PushWait);
+        Assert.Equal(created.Id, change.JobId);
+        Assert.Equal(dataset.Id, change.DatasetId);
+        Assert.Equal("session-1", change.SessionId);
+        Assert.Equal(dispatcher.Token, change.Token);
+        Assert.Empty(own);
+        // The processed overlay the receiving session fetches is there at the pushed token, and
+        // refused (409) at the token before it.
+        using var current = await api.HttpClient.GetAsync($"{server.Url}/api/Jobs/{created.Id}/processed/{change.Token}");
+        using var stale = await api.HttpClient.GetAsync($"{server.Url}/api/Jobs/{created.Id}/processed/{model.Token}");
+        Assert.Equal(System.Net.HttpStatusCode.OK, current.StatusCode);
+        Assert.Equal(System.Net.HttpStatusCode.Conflict, stale.StatusCode);
+    }
+
+    [Fact]
+    public async Task Parts_of_a_vendor_come_through_the_data_cache_and_a_second_read_is_served_from_it()
+    {
+        await using var server = await StandIn.StartAsync();
+        var requests = new RecordingHandler();
+        var (api, dataset) = await server.SessionAsync("team-a", "session-1", requests);
+        var vendor = await api.Vendors.CreateAsync(new Vendor(null, "Northline Glass"));
+        await api.Parts.CreateAsync(new Part(null, vendor.Id) { DisplayPartNumber = "NL-100", Description = "Head" });
+        await api.Parts.CreateAsync(new Part(null, vendor.Id) { DisplayPartNumber = "NL-200", Description = "Sill" });
+        IDataCacheClient cache = new DataCacheClient(api);
+        int PartReads() => requests.Paths.Count(p => p.EndsWith("/api/Parts/GetAllByVendorId"));
+
+        var first = await cache.GetParts(vendor.Id, dataset.Id);
+        var second = await cache.GetParts(vendor.Id, dataset.Id);
+
+        Assert.Equal(["NL100", "NL200"], first.Select(p => p.PartNumber).Order());
+        Assert.Equal(["NL100", "NL200"], second.Select(p => p.PartNumber).Order());
+        Assert.Equal(1, PartReads());
+        Assert.NotSame(first[0], second[0]);
+
+        // A part saved since moves the collection's update marker, so the next read goes to the server.
+        await api.Parts.CreateAsync(new Part(null, vendor.Id) { DisplayPartNumber = "NL-300", Description = "Jamb" });
+        var third = await cache.GetParts(vendor.Id, dataset.Id);
+        Assert.Equal(3, third.Count);
+        Assert.Equal(2, PartReads());
+    }
+
+    [Fact]
+    public async Task A_team_link_invite_sent_by_one_team_shows_for_the_other_and_accepting_links_both()
+    {
+        await using var server = await StandIn.StartAsync();
+        var (_, datasetA) = await server.SessionAsync("team-a", "session-a");
+        var (_, datasetB) = await server.SessionAsync("team-b", "session-b");
+        var pushed = new TaskCompletionSource<TeamLinkInviteChange>(TaskCreationOptions.RunContinuationsAsynchronously);
+        var linked = new TaskCompletionSource<TeamLinkChange>(TaskCreationOptions.RunContinuationsAsynchronously);
+        var hubA = await server.HubAsync(datasetA.Id, "session-a", h => h.On<TeamLinkChange>("TeamLinkChanged", c => linked.TrySetResult(c)));
+        var hubB = await server.HubAsync(datasetB.Id, "session-b", h => h.On<TeamLinkInviteChange>("TeamLinkInviteChanged", c => pushed.TrySetResult(c)));
+        ITeamLinkService teamA = new TeamLinkService(hubA);
+        ITeamLinkService teamB = new TeamLinkService(hubB);
+
+        var codeB = await teamB.GetLinkCode();
+        var sent = await teamA.SendInvite(new TeamLinkSendInviteRequest(codeB.Code));
+
+        Assert.True(sent.Success);
+        var change = await pushed.Task.WaitAsync(PushWait);
+        Assert.Equal(TeamLinkInviteChangeType.Added, change.Type);
+        Assert.Equal(sent.Invite.Id, change.InviteId);
+        var invite = Assert.Single(await teamB.GetInvites());
+        Assert.Equal(("team-a", "team-b"), (invite.SourceTeamId, invite.TargetTeamId));
+
+        // The same invite again is refused while it is pending; accepting it links the teams.
+        var again = await teamA.SendInvite(new TeamLinkSendInviteRequest(codeB.Code));
+        Assert.Equal(TeamLinkSendInviteResult.ErrorTypeInviteAlreadyPending, again.Error.Type);
+        Assert.True((await teamB.AcceptInvite(new TeamLinkAcceptInviteRequest(invite.Id))).Success);
+        Assert.Equal(TeamLinkChangeType.Added, (await linked.Task.WaitAsync(PushWait)).Type);
+        Assert.Equal("team-b", Assert.Single(await teamA.GetLinks()).TargetTeamId);
+        Assert.Equal("team-a", Assert.Single(await teamB.GetLinks()).TargetTeamId);
+        Assert.Empty(await teamB.GetInvites());
+    }
+}
