@@ -7,7 +7,6 @@ using FendeVio.UIFramework;
 using FendeVio.Utilities;
 using FendeVio.Entities;
 using FendeVio.Data.Services.MSAccess;
-using FendeVio.Services.Extensions;
 
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
