@@ -1,0 +1,16 @@
+// Stand-in for devDept Eyeshot 2026 (devDept.Eyeshot.Translators): a plain reader that reads nothing.
+using devDept.Eyeshot.Entities;
+
+namespace devDept.Eyeshot.Translators
+{
+    /// <summary>Reads a DWG/DXF file into entities; the stand-in has no reader, so it gives none.</summary>
+    public class ReadAutodesk
+    {
+        public ReadAutodesk(string fileName, string password = null, bool fixErrors = false, bool skipProxies = false) { }
+        public ReadAutodesk(Stream stream, string password = null, bool fixErrors = false, bool skipProxies = false) { }
+
+        public Entity[] Entities { get; } = Array.Empty<Entity>();
+
+        public void DoWork() { }
+    }
+}
