@@ -428,7 +428,7 @@ namespace FendeVio.UI.Common.Behaviors
 			{
 				GridViewExportOptions options = new GridViewExportOptions
 				{
-					Format = ExportFormat.Csv,
+					Format = ExportFormat.CSV,
 					ShowColumnFooters = gridView.ShowColumnFooters,
 					ShowColumnHeaders = true,
 					ShowGroupFooters = gridView.ShowGroupFooters,

@@ -440,7 +440,7 @@ public class WindowNavigationService : IWindowNavigationService
 			MarkStayInteractive(window, item);
 
 			// Return the new tuple that contains the window manager and the new window reference.
-			return Tuple.Create(windowManager, window);
+			return Tuple.Create(windowManager, (Window)window);
 		}
 		catch (Exception)
 		{

@@ -13,6 +13,7 @@ using System.Data;
 using System.Windows.Controls;
 using System.Windows;
 using System.Windows.Data;
+using GridViewColumn = Telerik.Windows.Controls.GridViewColumn;
 
 namespace FendeVio.UI.Common.UI
 {

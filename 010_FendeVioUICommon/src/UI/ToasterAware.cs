@@ -19,7 +19,7 @@ namespace FendeVio.UI.Common.UI
         /// that implements IToasterAware; otherwise they are built and left unassigned. Any
         /// exception is swallowed, so a window never fails to open over toasts.
         /// </summary>
-        public static void CreateAndSetToaster(Window window)
+        public static void CreateAndSetToaster(this Window window)
         {
             try
             {
@@ -94,7 +94,7 @@ namespace FendeVio.UI.Common.UI
         /// Disposes whichever notifiers the DataContext holds; unassigned ones are skipped and
         /// errors are swallowed. The properties are not cleared afterwards.
         /// </summary>
-        public static void TryDisposeToaster(Window window)
+        public static void TryDisposeToaster(this Window window)
         {
             try
             {
@@ -122,7 +122,7 @@ namespace FendeVio.UI.Common.UI
         /// Removes every visible message from all four notifiers but keeps them usable, unlike
         /// TryDisposeToaster.
         /// </summary>
-        public static void ClearToasterMessages(Window window)
+        public static void ClearToasterMessages(this Window window)
         {
             try
             {

@@ -37,10 +37,10 @@ namespace FendeVio.UI.Common.Utils
                 }
 
                 // Only an exact ordinal match after trimming counts as high performance. Any other
-                // casing or any other number reads as OtherOrUnset.
+                // casing or any other number reads as Custom.
                 var state = string.Equals(rawValue.Trim(), HighPerformanceValue, StringComparison.Ordinal)
                     ? UserGpuPreferenceState.HighPerformance
-                    : UserGpuPreferenceState.OtherOrUnset;
+                    : UserGpuPreferenceState.Custom;
                 return new UserGpuPreferenceSnapshot
                 {
                     State = state,

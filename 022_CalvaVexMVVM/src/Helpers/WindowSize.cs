@@ -3,7 +3,7 @@ using System.Windows;
 namespace CalvaVex.MVVM.Helpers
 {
     /// <summary>
-    /// Attached doubles that only store a width and height. They have no change callback and read
+    /// Attached doubles that only store a width and height, and their minimums. They have no change callback and read
     /// 0.0 until set.
     /// </summary>
     public class WindowSize : DependencyObject
@@ -12,6 +12,10 @@ namespace CalvaVex.MVVM.Helpers
             DependencyProperty.RegisterAttached("WindowWidth", typeof(double), typeof(WindowSize), new FrameworkPropertyMetadata(0.0));
         public static readonly DependencyProperty WindowHeightProperty =
             DependencyProperty.RegisterAttached("WindowHeight", typeof(double), typeof(WindowSize), new FrameworkPropertyMetadata(0.0));
+        public static readonly DependencyProperty WindowMinWidthProperty =
+            DependencyProperty.RegisterAttached("WindowMinWidth", typeof(double), typeof(WindowSize), new FrameworkPropertyMetadata(0.0));
+        public static readonly DependencyProperty WindowMinHeightProperty =
+            DependencyProperty.RegisterAttached("WindowMinHeight", typeof(double), typeof(WindowSize), new FrameworkPropertyMetadata(0.0));
 
         public static void SetWindowWidth(UIElement element, double value)
         {
@@ -31,6 +35,26 @@ namespace CalvaVex.MVVM.Helpers
         public static double GetWindowHeight(UIElement element)
         {
             return (double)element.GetValue(WindowHeightProperty);
+        }
+
+        public static void SetWindowMinWidth(UIElement element, double value)
+        {
+            element.SetValue(WindowMinWidthProperty, value);
+        }
+
+        public static double GetWindowMinWidth(UIElement element)
+        {
+            return (double)element.GetValue(WindowMinWidthProperty);
+        }
+
+        public static void SetWindowMinHeight(UIElement element, double value)
+        {
+            element.SetValue(WindowMinHeightProperty, value);
+        }
+
+        public static double GetWindowMinHeight(UIElement element)
+        {
+            return (double)element.GetValue(WindowMinHeightProperty);
         }
     }
 }

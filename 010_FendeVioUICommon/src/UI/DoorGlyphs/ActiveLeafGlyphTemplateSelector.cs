@@ -19,7 +19,7 @@ namespace FendeVio.UI.Common.UI.DoorGlyphs
                 : item is ActiveLeaf raw ? raw
                 : (ActiveLeaf?)null;
 
-            if (!activeLeaf.HasValue || activeLeaf.Value == ActiveLeaf.Unknown)
+            if (!activeLeaf.HasValue || !System.Enum.IsDefined(activeLeaf.Value))
             {
                 return (container as FrameworkElement)?.TryFindResource("DoorGlyph_Placeholder") as DataTemplate;
             }

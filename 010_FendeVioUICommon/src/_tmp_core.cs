@@ -1,0 +1,1 @@
+namespace FendeVio.Core.Infrastructure { public interface IErrorLogger {} public sealed class AppUpdateInfo {} }
