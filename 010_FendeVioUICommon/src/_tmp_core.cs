@@ -1,1 +1,0 @@
-namespace FendeVio.Core.Infrastructure { public interface IErrorLogger {} public sealed class AppUpdateInfo {} }
