@@ -82,7 +82,7 @@ namespace ValvoTec.Controls.Input
             {
                 // Whole inches are split into feet and leftover inches. Example: 30 gives 2 feet
                 // and Whole = 6.
-                Int32 feet = Math.Abs((int)Math.Floor(Whole / 12.0));
+                Int32 feet = Math.Abs(Whole / 12);
                 Whole = Whole % 12;
                 if (feet < 1)
                 {
