@@ -4,6 +4,7 @@ using Microsoft.ApplicationInsights.DataContracts;
 using Microsoft.ApplicationInsights.Extensibility;
 using System;
 using FendeVio.Core.Infrastructure;
+using ITelemetry = FendeVio.Core.Infrastructure.ITelemetry;
 
 namespace FendeVio.Core
 {

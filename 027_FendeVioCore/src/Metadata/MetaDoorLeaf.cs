@@ -1,3 +1,4 @@
+using DoorLeafComponent = FendeVio.Models.Assemblies.DoorLeafAssembly;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using System;

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using FendeVio.Models;
 using FendeVio.Models.Assemblies;
 using FendeVio.Models.Commands;
 using Point = devDept.Geometry.Point2D;

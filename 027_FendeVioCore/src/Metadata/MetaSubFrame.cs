@@ -1,8 +1,8 @@
 using System.Collections.Generic;
 using devDept.Eyeshot.Entities;
 using system = devDept.Geometry;
+using FendeVio.Models;
 using FendeVio.Models.Assemblies;
-using FendeVio.Core.Metadata.Splicers;
 using FendeVio.Core.Metadata.Generators;
 using System;
 using System.Linq;
@@ -102,17 +102,6 @@ namespace FendeVio.Core.Metadata
 
 
             return new Region(inner);
-        }
-    }
-    public class SubFrameRegion
-    {
-        public AssemblyBase Assembly { get; set; }
-        public Region Region { get; set; }
-
-        public SubFrameRegion(AssemblyBase assembly, Region region)
-        {
-            Assembly = assembly;
-            Region = region;
         }
     }
 }

@@ -1,9 +1,8 @@
+using FramingSystemComponent = FendeVio.Models.Assemblies.FramingSystemAssembly;
 using MongoDB.Bson;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using FendeVio.Core.Infrustructure;
-using FendeVio.Core.Manufacturing;
 using FendeVio.Core.Metadata;
 using FendeVio.Models;
 using FendeVio.Models.Assemblies;

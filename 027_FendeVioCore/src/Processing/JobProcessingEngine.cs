@@ -1,13 +1,10 @@
-using FendeVio.Core.Events;
 using FendeVio.Core.Extensions;
 using FendeVio.Core.Infrastructure;
 using FendeVio.Core.Metadata;
-using FendeVio.Core.Metadata.Editors;
 using FendeVio.Core.Metadata.Generators;
 using FendeVio.Core.Util;
 using FendeVio.Models;
 using FendeVio.Models.Commands;
-using FendeVio.Models.Labor;
 using devDept.Eyeshot.Entities;
 using MongoDB.Bson;
 using Newtonsoft.Json;
@@ -21,7 +18,9 @@ using System.Threading.Tasks;
 using AssemblyType = FendeVio.Models.Assemblies.AssemblyType;
 using Elevation = FendeVio.Models.Elevation;
 using FramingSystem = FendeVio.Models.FramingSystem;
-using FramingSystemComponent = FendeVio.Models.Assemblies.FramingSystemComponent;
+using FramingSystemComponent = FendeVio.Models.Assemblies.FramingSystemAssembly;
+using JobLaborConfiguration = FendeVio.Models.LaborSettings;
+using LaborConfigurationLineItem = FendeVio.Models.LaborRuleModification;
 
 
 namespace FendeVio.Core.Processing;

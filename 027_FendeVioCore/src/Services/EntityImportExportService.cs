@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using devDept.Eyeshot.Entities;
 using CalvaVex.MVVM.IO;
-using CalvaVex.MVVM.ViewModel;
 using Newtonsoft.Json;
 using FendeVio.Core.Services;
 

@@ -3,7 +3,6 @@ using System.IO;
 using CalvaVex.MVVM.IO;
 using Newtonsoft.Json;
 using System.Windows;
-using CalvaVex.MVVM.ViewModel;
 using FendeVio.Models;
 using Window = System.Windows.Window;
 

@@ -1,6 +1,5 @@
 using System.IO;
 using CalvaVex.MVVM.IO;
-using CalvaVex.MVVM.ViewModel;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
 using FendeVio.Models;

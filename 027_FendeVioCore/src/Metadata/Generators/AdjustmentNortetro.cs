@@ -2,7 +2,6 @@ using devDept.Geometry;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using FendeVio.Core.Models;
 using FendeVio.Models.Assemblies;
 using FendeVio.Models;
 using devDept.Eyeshot.Entities;

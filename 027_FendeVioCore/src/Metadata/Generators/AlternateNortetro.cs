@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using FendeVio.Models;
 using FendeVio.Models.Commands;
-using FendeVio.Models.Serializable;
 
 namespace FendeVio.Core.Metadata.Generators
 {

@@ -1,10 +1,8 @@
+using DoorFrameComponent = FendeVio.Models.Assemblies.DoorFrameAssembly;
 using System;
 using System.Collections.Generic;
 using System.Threading;
 using FendeVio.Core.Infrastructure;
-using FendeVio.Core.Metadata.ComponentExcludes;
-using FendeVio.Core.Metadata.FrameComponents;
-using FendeVio.Core.Metadata.PanelComponents;
 using FendeVio.Models;
 using FendeVio.Models.Assemblies;
 using FendeVio.Models.Commands;

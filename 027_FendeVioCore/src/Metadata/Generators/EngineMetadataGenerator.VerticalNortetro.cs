@@ -1,3 +1,4 @@
+using FramingSystemComponent = FendeVio.Models.Assemblies.FramingSystemAssembly;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 
@@ -7,13 +8,10 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using FendeVio.Core.Infrastructure;
-using FendeVio.Core.Metadata.Types;
-using FendeVio.Core.Metadata.VisibilityMaps;
 using FendeVio.Core.Util;
 using FendeVio.Models;
 using FendeVio.Models.Assemblies;
 using FendeVio.Models.Commands;
-using FendeVio.Models.DoorFinishes;
 
 namespace FendeVio.Core.Metadata.Generators
 {

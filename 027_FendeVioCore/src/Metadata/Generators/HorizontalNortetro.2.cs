@@ -1,14 +1,12 @@
 using FendeVio.Models;
 using FendeVio.Models.Assemblies;
 using FendeVio.Models.Commands;
-using FendeVio.Models.Extensions;
-using FendeVio.Models.InteralObjects;
 using devDept.Geometry;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using devDept.Eyeshot.Entities;
-using FramingSystemComponent = FendeVio.Models.Assemblies.FramingSystemComponent;
+using FramingSystemComponent = FendeVio.Models.Assemblies.FramingSystemAssembly;
 using FendeVio.Core.Util;
 using PointOnCurveData = FendeVio.Core.Metadata.Generators.HorizontalCommandPreprocessor.PointOnCurveData;
 namespace FendeVio.Core.Metadata.Generators

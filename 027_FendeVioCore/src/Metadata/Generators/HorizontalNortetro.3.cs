@@ -1,3 +1,4 @@
+using DoorFrameComponent = FendeVio.Models.Assemblies.DoorFrameAssembly;
 using devDept.Geometry;
 using MongoDB.Bson;
 using System;

@@ -1,10 +1,11 @@
+using FramingSystemComponent = FendeVio.Models.Assemblies.FramingSystemAssembly;
+using DoorFrameComponent = FendeVio.Models.Assemblies.DoorFrameAssembly;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using FendeVio.Core.Metadata.Generators;
-using FendeVio.Core.Nortetro.Generators;
 using FendeVio.Core.Util;
 using FendeVio.Models;
 using FendeVio.Models.Assemblies;

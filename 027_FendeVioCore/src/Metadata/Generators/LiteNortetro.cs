@@ -1,3 +1,5 @@
+using FramingSystemComponent = FendeVio.Models.Assemblies.FramingSystemAssembly;
+using DoorFrameComponent = FendeVio.Models.Assemblies.DoorFrameAssembly;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using System;

@@ -1,3 +1,4 @@
+using FramingSystemComponent = FendeVio.Models.Assemblies.FramingSystemAssembly;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using System;

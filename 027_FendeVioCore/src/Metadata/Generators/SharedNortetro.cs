@@ -1,3 +1,6 @@
+using FramingSystemComponent = FendeVio.Models.Assemblies.FramingSystemAssembly;
+using DoorFrameComponent = FendeVio.Models.Assemblies.DoorFrameAssembly;
+using DoorLeafComponent = FendeVio.Models.Assemblies.DoorLeafAssembly;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,4 +1,5 @@
-using CalvaVex.Core.BaseModels;
+using FramingSystemComponent = FendeVio.Models.Assemblies.FramingSystemAssembly;
+using DoorFrameComponent = FendeVio.Models.Assemblies.DoorFrameAssembly;
 using devDept.Eyeshot.Entities;
 using FendeVio.Models;
 using FendeVio.Models.Assemblies;

@@ -57,7 +57,7 @@ namespace FendeVio.Core.Metadata.Generators
             }
         }
 
-        private Models.Assemblies.DoorFrameComponent GetAssemblyPunchOpening(Models.Assemblies.AssemblyType assemblyType)
+        private Models.Assemblies.DoorFrameAssembly GetAssemblyPunchOpening(Models.Assemblies.AssemblyType assemblyType)
         {
             var helper = new SharedNortetro();
             // Both jambs come from a single entrance's door frame, so zero or several entrances

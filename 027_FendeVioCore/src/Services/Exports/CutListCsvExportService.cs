@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using FendeVio.Models;
+using FendeVio.Core.Processing;
 
 namespace FendeVio.Core.Services.Exports
 {

@@ -7,6 +7,7 @@ using System.Linq;
 using System.IO;
 using System.IO.Compression;
 using FendeVio.Models;
+using FendeVio.Core.Processing;
 
 namespace FendeVio.Core.Services.Exports
 {

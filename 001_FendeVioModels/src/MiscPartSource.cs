@@ -1,0 +1,19 @@
+namespace FendeVio.Models
+{
+    /// <summary>
+    /// Where a misc part line came from: generated from the elevations, or added by the user, an
+    /// adjustment, inventory or a product.
+    /// </summary>
+    public enum MiscPartSource
+    {
+        Generated,
+        Computed,
+        UserAdded,
+        AddedByUser,
+        Manual,
+        AdditionalPart,
+        Adjustment,
+        Inventory,
+        Product
+    }
+}

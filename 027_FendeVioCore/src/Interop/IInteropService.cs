@@ -1,0 +1,9 @@
+using System;
+
+namespace FendeVio.Core.Interop
+{
+    public interface IInteropService
+    {
+        bool OpenBrowser(Uri uri);
+    }
+}

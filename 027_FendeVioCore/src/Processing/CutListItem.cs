@@ -1,0 +1,151 @@
+using System.Collections.Generic;
+using System.Linq;
+using devDept.Geometry;
+using FendeVio.Models;
+using FendeVio.Models.Assemblies;
+
+namespace FendeVio.Core.Processing
+{
+    /// <summary>
+    /// One line of an elevation's cut list: a part cut to a length, how many, for which
+    /// component and label. Generated from the metadata, or made from a user's change
+    /// (<see cref="CutListModification"/>); <see cref="Key"/> matches the two.
+    /// </summary>
+    public class CutListItem
+    {
+        public CutListItem(string partNumber, string elevationId, string label)
+        {
+            PartNumber = partNumber;
+            ElevationId = elevationId;
+            Label = label;
+            State = CutListItemState.Generated;
+        }
+
+        /// <summary>A cut list line made from a user's change of one.</summary>
+        public CutListItem(CutListModification modification)
+            : this(modification.PartNumber, modification.ElevationId, modification.Label)
+        {
+            Id = modification.Id;
+            Quantity = modification.Quantity;
+            Length = modification.Length;
+            ShowLabel = modification.ShowLabel;
+            AssemblyType = modification.AssemblyType;
+            State = modification.State;
+        }
+
+        public string Id { get; set; }
+        public string PartNumber { get; set; }
+        public string ElevationId { get; set; }
+        public Elevation Elevation { get; set; }
+        public string Label { get; set; }
+        public string ShowLabel { get; set; }
+        public int Quantity { get; set; }
+        public double Length { get; set; }
+
+        /// <summary>Decimal places the length was rounded to (4 for 1/16", 5 for 1/32").</summary>
+        public int Precision { get; set; } = 4;
+
+        public AssemblyType AssemblyType { get; set; }
+        public CutListItemState State { get; set; }
+        public Part Part { get; set; }
+
+        /// <summary>The member's bounding box in elevation space, for fabrication.</summary>
+        public Point3D BoxMin { get; set; }
+        public Point3D BoxMax { get; set; }
+        public List<FabricationData> Fabrications { get; set; }
+
+        public bool IsExcluded => State == CutListItemState.Excluded;
+        public bool IsAddedByUser => State == CutListItemState.Added;
+        public bool IsModified => State == CutListItemState.Modified;
+
+        /// <summary>
+        /// Identity used to match a user's change to its line, the same form as
+        /// <see cref="CutListModification.Key"/>.
+        /// </summary>
+        public string Key => $"{ElevationId}:{PartNumber}:{Label}";
+
+        /// <summary>A copy with its own box corners and fabrications; the part and elevation are shared.</summary>
+        public CutListItem DeepCopy()
+        {
+            var copy = (CutListItem)MemberwiseClone();
+            copy.BoxMin = (Point3D)BoxMin?.Clone();
+            copy.BoxMax = (Point3D)BoxMax?.Clone();
+            copy.Fabrications = Fabrications?.Select(f => f.DeepCopy()).ToList();
+            return copy;
+        }
+    }
+
+    /// <summary>
+    /// One machining operation on a member (a hole, slot or notch): its type, tool, where it sits
+    /// and which way it cuts, in the member's own space.
+    /// </summary>
+    public class FabricationData
+    {
+        public string FabType { get; set; }
+        public string ToolName { get; set; }
+        public double ToolDiameter { get; set; }
+        public double Depth { get; set; }
+        public Point3D Center { get; set; }
+        public Vector3D Direction { get; set; }
+        public Vector3D BoxSize { get; set; }
+
+        public FabricationData DeepCopy()
+        {
+            var copy = (FabricationData)MemberwiseClone();
+            copy.Center = (Point3D)Center?.Clone();
+            copy.Direction = (Vector3D)Direction?.Clone();
+            copy.BoxSize = (Vector3D)BoxSize?.Clone();
+            return copy;
+        }
+    }
+
+    /// <summary>
+    /// One stock length of a part and the cuts the optimizer placed on it. Drop is what is left
+    /// after the cuts and the saw blade's kerf for each.
+    /// </summary>
+    public class StockListItem
+    {
+        public StockListItem(Part part)
+        {
+            Part = part;
+            PartNumber = part.PartNumber;
+            Description = part.Description;
+            Length = part.Length;
+            Drop = part.Length;
+        }
+
+        public Part Part { get; set; }
+        public string PartNumber { get; set; }
+        public string Description { get; set; }
+        public double Length { get; set; }
+        public double Drop { get; set; }
+        public int StockNumber { get; set; }
+        public int StockNumberOf { get; set; }
+        public List<CutListItem> Cuts { get; } = new List<CutListItem>();
+
+        /// <summary>The cuts' lengths as text, in the order they were placed, e.g. "72, 48.5".</summary>
+        public string CutPieces { get; set; } = "";
+
+        /// <summary>The clean-up cut at the start of the bar, when there is one.</summary>
+        public double HeadCleanup => Cuts.Where(c => c.Label == "CleanUpCut").Sum(c => c.Length);
+
+        /// <summary>What is left at the end of the bar after the last cut.</summary>
+        public double TailCleanup => Drop;
+
+        /// <summary>Places a cut on this bar: the drop shrinks by the cut and one kerf.</summary>
+        public void AddCut(CutListItem cut, double sawBladeThickness)
+        {
+            Cuts.Add(cut);
+            Drop -= cut.Length + sawBladeThickness;
+            CutPieces = string.Join(", ", Cuts.Select(c => c.Length));
+        }
+
+        public void PutCutsInOrderLongestToShortest()
+        {
+            var ordered = Cuts.OrderByDescending(c => c.Length).ToList();
+            Cuts.Clear();
+            Cuts.AddRange(ordered);
+            CutPieces = string.Join(", ", Cuts.Select(c => c.Length));
+        }
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace FendeVio.Core.Util
+{
+    public static class MathHelper
+    {
+        public const double HalfPI = Math.PI / 2;
+    }
+}
