@@ -15,4 +15,14 @@ public enum AccessoryType
 	PerDoorLeaf = 6,
 	PerDoorLite = 7,
 	PerEntrance = 8,
+	// Members the v16 engine (027) uses.
+	Closer,
+	DOOR_INTERIOR,
+	DoorClosure,
+	DoorGlass,
+	DoorPush,
+	DoorThreshold,
+	FRAME,
+	ProvidedByGlassShop,
+	Threshold,
 }

@@ -7,6 +7,8 @@ namespace FendeVio.Models
         /// Horizontal is zero, so it is the value an unset field reads as.
         /// </summary>
         Horizontal,
-        Vertical
+        Vertical,
+        // Members the v16 engine (027) uses.
+        Independent
     }
 }

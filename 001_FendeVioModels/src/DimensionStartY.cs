@@ -12,6 +12,9 @@ namespace FendeVio.Models
 		[Description("Above Caulk")]
 		TopOfBottomCaulk,
 		[Description("Above Sub Sill (vertical trim)")]
-        TopOfSubSill
+        TopOfSubSill,
+		// Members the v16 engine (027) uses.
+		Caulk,
+		RoughOpeningFromSill,
 	}
 }

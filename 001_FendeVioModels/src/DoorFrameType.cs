@@ -12,6 +12,17 @@ namespace FendeVio.Models
         FrameWithoutTransomHeader,
         [Description("Transom (w/ Transom Header)")]
         FrameWithTransomHeader,
-        Subframe
+        Subframe,
+        // Members the v16 engine (027) uses.
+        UpAndOver,
+        DoubleSwing,
+        Matted,
+        NORMAL,
+        NonFramed,
+        None,
+        OHeavyDuty,
+        Transom,
+        TransomFramed,
+        TransomSidelite,
     }
 }

@@ -130,6 +130,12 @@ public class DoorLeaf : MongoModel, IVendorObject, ISystemOfParts, ISupportIniti
     public double ThresholdHeight { get; set; }
 
     public double BottomGap { get; set; }
+    /// <summary>How much narrower and shorter the leaf is than its opening, the gap under it and
+    /// the height of the mid-rail centre above the bottom of the leaf, as the door metadata uses them.</summary>
+    public double DoorWidthDeduct { get; set; }
+    public double DoorHeightDeduct { get; set; }
+    public double BottomDoorGap { get; set; }
+    public double RailCenter { get; set; }
     public double TopGap { get; set; }
     public double HingeSideGap { get; set; }
 

@@ -10,6 +10,9 @@ namespace FendeVio.Models
         /// </summary>
         Standard,
         PunchedOpening,
-        PunchedOpeningWithTransom
+        PunchedOpeningWithTransom,
+        // Members the v16 engine (027) uses.
+        Storefront,
+        Transom,
     }
 }

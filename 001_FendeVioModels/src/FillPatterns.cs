@@ -18,6 +18,13 @@ namespace FendeVio.Models
 		[Description("Dotted")]
 		Dotted = 4,
 		[Description("Outline")]
-		Outline = 5
+		Outline = 5,
+		// Members the v16 engine (027) uses.
+		Cross,
+		Dot,
+		Dots,
+		FromGlazingOption,
+		NotAssigned,
+		OutlineOnly,
 	}
 }

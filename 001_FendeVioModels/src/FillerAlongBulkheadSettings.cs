@@ -12,6 +12,9 @@ namespace FendeVio.Models
         [Description("Continue Side Lite Filler")]
         ContinueSideLiteFiller = 1,
         [Description("No Filler")]
-        NoFiller = 2
+        NoFiller = 2,
+        // Members the v16 engine (027) uses.
+        CutFillerAlongBulkhead,
+        DontCut,
     }
 }

@@ -122,6 +122,8 @@ namespace FendeVio.Models
 
 
         public bool HasFaceCovers { get; set; }
+        /// <summary>Whether the joints of verticals at the sill and head count as member-to-member joints.</summary>
+        public bool IncludeVerticalJointsAtSillAndHead { get; set; }
 
         public bool HasPressurePlates { get; set; }
 

@@ -8,6 +8,8 @@ namespace FendeVio.Models {
         Unmodified,
         Modified,
         Added,
-        Excluded
+        Excluded,
+        // Members the v16 engine (027) uses.
+        Preserved,
     }
 }

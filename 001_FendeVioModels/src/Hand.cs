@@ -15,5 +15,10 @@ public enum Hand
     [Description("Pair")]
     Pair = 2,
     [Description("Other")]
-    Other = 3
+    Other = 3,
+    // Members the v16 engine (027) uses.
+    Double,
+    LH,
+    LHR,
+    RH,
 }

@@ -58,6 +58,22 @@ namespace FendeVio.Models
         PerLite,
         PerEdgeJoint,
         PerReceptorJoint,
-        PerBridge
+        PerBridge,
+        // Members the v16 engine (027) uses.
+        Door,
+        ElevationPlusRegion,
+        Entrance,
+        Generic,
+        Glass,
+        Glazing,
+        HMember,
+        HeadInner,
+        HeadSimpleInner,
+        Joint,
+        Lite,
+        Panel,
+        Pressure,
+        VMember,
+        VMemberFabbing,
     }
 }

@@ -26,7 +26,10 @@ namespace FendeVio.Models
         /// <summary>
         /// The main body of a frame, including both the perimeter of the frame and the end caps on the elvation, splines and bridges.
         /// </summary>
-        FramePerimeter = 5
-
+        FramePerimeter = 5,
+        // Members the v16 engine (027) uses.
+        GLAZING_GASKET,
+        Glazing,
+        PERIMETER_DESIGN_SPACER,
     }
 }

@@ -57,6 +57,13 @@ public class OperableWindowItem
 		set;
 	}
 
+	/// <summary>The name of the elevation the window is in, for schedules.</summary>
+	public string ElevationName
+	{
+		get;
+		set;
+	}
+
 	/// <summary>
 	/// The Elevation.Mark (e.g. "D1") for this operable window item. Copied alongside ElevationId
 	/// so downstream code grouping by elevation can use the mark directly without an Id-to-Mark

@@ -11,6 +11,8 @@ namespace FendeVio.Models
         [Description("Hinged")]
         Standard,
         Hung,
-        Sliding
+        Sliding,
+        // Members the v16 engine (027) uses.
+        SlidingWindow,
     }
 }

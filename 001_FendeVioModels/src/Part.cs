@@ -127,6 +127,19 @@ namespace FendeVio.Models
         [BsonIgnoreIfDefault]
         public bool DoNotCleanupEnds { get; set; }
 
+        /// <summary>
+        /// The clean-up cut at the start and end of a stock length of this part: the job finish's
+        /// values, else the vendor's defaults; none when the part keeps its ends.
+        /// </summary>
+        public (double start, double end) GetCleanUpCuts(Job job)
+        {
+            if (DoNotCleanupEnds)
+                return (0, 0);
+            var start = job?.Finish?.CleanUpCutStart ?? job?.Vendor?.DefaultCleanUpCutStart ?? 0;
+            var end = job?.Finish?.CleanUpCutEnd ?? job?.Vendor?.DefaultCleanUpCutEnd ?? 0;
+            return (start, end);
+        }
+
         [Range(0.0, 1000.0)]
         public float Weight { get; set; }
 

@@ -18,6 +18,9 @@ namespace FendeVio.Models
         /// <summary>
         /// Standardizes length
         /// </summary>
-        Optimize
+        Optimize,
+        // Members the v16 engine (027) uses.
+        PAINT,
+        SCREEN,
     }
 }

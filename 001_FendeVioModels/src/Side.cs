@@ -35,6 +35,10 @@ namespace FendeVio.Models
         /// Indicates the bottom of an object
         /// </summary>
         [Description("Bottom")]
-        Bottom
+        Bottom,
+        // Members the v16 engine (027) uses.
+        East,
+        South,
+        West,
     }
 }

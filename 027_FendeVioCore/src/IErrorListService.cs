@@ -9,10 +9,10 @@ namespace FendeVio.Core
     {
         IReadOnlyList<JobError> JobErrors { get; }
         bool JobHasErrorsPrompt();
-        void EnsureJobError(string code, ErrorSeverity severity, params object[] data);
+        void EnsureJobError(string code, ErrorSeverity severity = ErrorSeverity.Error, params object[] data);
         void AddJobError(JobError error);
         void AddJobError(string code, ErrorSeverity severity, params object[] data);
-        void AddElevationError(string elevationId, string code, ErrorSeverity severity, params object[] data);
+        void AddElevationError(string elevationId, string code, ErrorSeverity severity = ErrorSeverity.Error, params object[] data);
         void RemoveErrorsByCode(string code);
         void AddElevationErrorWithExtraDistinction(string elevationId, string code, ErrorSeverity severity, string distinction, params object[] data);
         bool ElevationAlreadyContainsThisError(string elevationId, string code, string distinction = null);

@@ -131,6 +131,11 @@ namespace devDept.Eyeshot.Entities
         public LinearPath(IList<Point3D> points) => Vertices = points.ToArray();
         public LinearPath(IEnumerable<Point3D> points) => Vertices = points.ToArray();
         public LinearPath(List<Point3D> points) => Vertices = points.ToArray();
+        public LinearPath(params Point2D[] points) => Vertices = points.Select(p => p as Point3D ?? new Point3D(p.X, p.Y)).ToArray();
+
+        /// <summary>A closed rectangle with its lower left corner at (x, y).</summary>
+        public LinearPath(double x, double y, double width, double height)
+            => Vertices = new[] { new Point3D(x, y), new Point3D(x + width, y), new Point3D(x + width, y + height), new Point3D(x, y + height), new Point3D(x, y) };
 
         public Point3D[] Vertices { get; set; }
 

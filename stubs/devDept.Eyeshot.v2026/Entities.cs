@@ -3,22 +3,55 @@
 // user data, and moves, turns and scales the points it holds.
 using System.Drawing;
 using devDept.Geometry;
+using devDept.Eyeshot.Entities;
 
 namespace devDept.Eyeshot
 {
-    public enum colorMethodType { byLayer, byEntity, byParent }
+    /// <summary>A named layer: the colour, line type and weight its entities take by default.</summary>
+    public class Layer
+    {
+        public Layer(string name) : this(name, Color.Black) { }
+        public Layer(string name, Color color) : this(name, color, "Continuous") { }
+        public Layer(string name, Color color, string lineTypeName)
+        {
+            Name = name;
+            Color = color;
+            LineTypeName = lineTypeName;
+        }
 
-    public enum linearUnitsType { Unitless, Millimeters, Centimeters, Meters, Kilometers, Inches, Feet, Miles, Microinches, Mils, Yards }
+        public string Name { get; set; }
+        public Color Color { get; set; }
+        public string LineTypeName { get; set; }
+        public float LineWeight { get; set; }
+        public bool Visible { get; set; } = true;
+    }
+
+    /// <summary>A named group of entities that block references place.</summary>
+    public class Block
+    {
+        public Block(string name) : this(name, linearUnitsType.Inches) { }
+        public Block(string name, linearUnitsType units)
+        {
+            Name = name;
+            Units = units;
+        }
+
+        public string Name { get; set; }
+        public linearUnitsType Units { get; set; }
+        public List<Entities.Entity> Entities { get; } = new();
+    }
+}
+
+namespace devDept.Eyeshot.Entities
+{
+    public enum colorMethodType { byLayer, byEntity, byParent }
 
     public enum arrowheadType { ArrowFilled, ArrowClosed, ArrowOpen, ArrowTick, ArchitecturalTick, Dot, None }
 
     public enum elementPositionType { Automatic, Inside, Outside, Left, Right }
 
     public enum linearDimensionUnitsType { Decimal, Architectural, Engineering, Fractional, decimalFeetInchFraction }
-}
 
-namespace devDept.Eyeshot.Entities
-{
     /// <summary>Base of all entities: layer, colour, line style and user data.</summary>
     public abstract class Entity : ICloneable
     {
@@ -66,6 +99,9 @@ namespace devDept.Eyeshot.Entities
 
         /// <summary>Brings derived data (vertices, box) up to date; plain entities have none.</summary>
         public virtual void Regen(double chordalErr) { }
+
+        /// <summary>Regen with the default tolerance.</summary>
+        public void Regen() => Regen(0.01);
 
         public virtual void TransformBy(Transformation transform)
         {

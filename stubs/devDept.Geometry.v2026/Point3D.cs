@@ -2,15 +2,17 @@
 // real maths. Points and vectors are mutable reference types, as the code expects.
 namespace devDept.Geometry
 {
+    public enum linearUnitsType { Unitless, Millimeters, Centimeters, Meters, Kilometers, Inches, Feet, Miles, Microinches, Mils, Yards }
+
     public class Point2D : ICloneable
     {
-        public double X;
-        public double Y;
+        public double X { get; set; }
+        public double Y { get; set; }
 
         public Point2D() { }
         public Point2D(double x, double y) { X = x; Y = y; }
 
-        public static Point2D Origin => new(0, 0);
+        public static Point2D Origin2D => new(0, 0);
 
         public double DistanceTo(Point2D other) => Math.Sqrt((X - other.X) * (X - other.X) + (Y - other.Y) * (Y - other.Y));
         public virtual object Clone() => new Point2D(X, Y);
@@ -23,10 +25,9 @@ namespace devDept.Geometry
         public override string ToString() => $"{X}, {Y}";
     }
 
-    public class Point3D : ICloneable, IEquatable<Point3D>
+    /// <summary>A point in space; a 2D point with a Z.</summary>
+    public class Point3D : Point2D, IEquatable<Point3D>
     {
-        public double X { get; set; }
-        public double Y { get; set; }
         public double Z { get; set; }
 
         public Point3D() { }
@@ -68,7 +69,7 @@ namespace devDept.Geometry
             X = p.x; Y = p.y; Z = p.z;
         }
 
-        public virtual object Clone() => new Point3D(X, Y, Z);
+        public override object Clone() => new Point3D(X, Y, Z);
 
         public static Point3D operator +(Point3D a, Point3D b) => new(a.X + b.X, a.Y + b.Y, a.Z + b.Z);
         public static Point3D operator +(Point3D a, Vector3D b) => new(a.X + b.X, a.Y + b.Y, a.Z + b.Z);

@@ -23,5 +23,7 @@ public enum MemberType
     /// Indicates a face cap, or part of the frame that can't be represented by one of the above groups.
     /// </summary>
     [Description("Face Cap")]
-    FC
+    FC,
+    // Members the v16 engine (027) uses.
+    M1_M2,
 }

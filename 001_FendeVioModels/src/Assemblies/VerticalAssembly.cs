@@ -20,6 +20,8 @@ public class VerticalAssembly: FramingSystemAssembly
     public bool? VerticalLeftPart { get; set; }
     public bool? VerticalRightPart { get; set; }
     public bool DoesNotInterruptHead { get; set; }
+    /// <summary>When set, the sill runs on past this vertical instead of stopping at it.</summary>
+    public bool ShouldVerticalNotInterruptSill { get; set; }
     public bool DoesNotInterruptSill { get; set; }
 
     /// <summary>

@@ -15,5 +15,8 @@ public enum SpliceType
     Receptor, // Receptor
     SillHead, // Sillhead joint.
     Stock, // Splices of stock lengths at the selected verticals.
-    Sections, // Splices between sections at the selected verticals.
+    Sections, // Splices between sections at the selected verticals.,
+    // Members the v16 engine (027) uses.
+    Mullion,
+    Occurance,
 }

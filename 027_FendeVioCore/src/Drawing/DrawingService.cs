@@ -186,7 +186,7 @@ namespace FendeVio.Core.Drawing
                             var fontSize = textNote.FontSize;
                             var textEntity = new MultilineText(new Point3D(note.OriginX, note.OriginY), textNote.Note, 0, fontSize, fontSize + 1)
                             {
-                                Color = textNote.IsRed ? Color.Red : Color.White,
+                                Color = textNote.IsRed == true ? Color.Red : Color.White,
                                 ColorMethod = colorMethodType.byEntity,
                                 Alignment = Text.alignmentType.BaselineLeft,
                                 EntityData = note,
@@ -208,7 +208,7 @@ namespace FendeVio.Core.Drawing
                             var fontSize = leaderNote.FontSize;
                             var textEntity = new MultilineText(new Point3D(note.OriginX, note.OriginY), leaderNote.Note, 0, fontSize, fontSize + 1)
                             {
-                                Color = leaderNote.IsRed ? Color.Red : Color.White,
+                                Color = leaderNote.IsRed == true ? Color.Red : Color.White,
                                 ColorMethod = colorMethodType.byEntity,
                                 Alignment = wobblySide == Side.Left ? Text.alignmentType.MiddleRight : Text.alignmentType.MiddleLeft,
                                 EntityData = note,
@@ -220,7 +220,7 @@ namespace FendeVio.Core.Drawing
                             var leaderEntity = new Leader(Plane.XY, points)
                             {
                                 ColorMethod = colorMethodType.byEntity,
-                                Color = leaderNote.IsRed ? Color.Red : Color.White,
+                                Color = leaderNote.IsRed == true ? Color.Red : Color.White,
                                 LayerName = "WBP_Note",
                                 LineWeight = 1,
                                 ArrowheadSize = ARROW_SIZE,

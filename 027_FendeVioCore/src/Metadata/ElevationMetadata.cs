@@ -67,9 +67,17 @@ namespace FendeVio.Core.Metadata
         /// <summary>Member-to-member joints (two for each horizontal group and each back-member run).</summary>
         public int Joints { get; set; }
         public int JointCount => Joints;
-        public int ReceptorJointCount => (SillReceptor?.Runs.Count ?? 0) * 2 + (HeadReceptor?.Runs.Count ?? 0) * 2;
-        public int EdgeJointCount => Verticals.Count(v => v.VerticalNumber == 0 || v.VerticalNumber == Verticals.Count - 1) * 2;
-        public int BridgeCount => Panels.Sum(p => p.Horizontals?.Count(h => h.IsBridge) ?? 0);
+        /// <summary>Two joints at the ends of each sill and head receptor run.</summary>
+        public int ReceptorJointCount => ((SillReceptor?.ReceptorRuns.Count ?? 0) + (HeadReceptor?.ReceptorRuns.Count ?? 0)) * 2;
+        /// <summary>Two joints for each back-member run of the two jambs at the frame's edges.</summary>
+        public int EdgeJointCount => Verticals.Where(v => v.VerticalNumber == 0 || v.VerticalNumber == Verticals.Count - 1).Sum(v => v.BackMemberRuns.Count * 2);
+        /// <summary>Horizontals that bridge a vertical: one member running over more than one panel.</summary>
+        public int BridgeCount => Panels.Where(p => p.Horizontals != null).SelectMany(p => p.Horizontals)
+            .Where(h => h.StartPanel != null && h.EndPanel != null && h.StartPanel.Number != h.EndPanel.Number)
+            .Select(h => h.HorizontalGroupId).Distinct().Count();
+
+        /// <summary>The job's glass products the lites may use.</summary>
+        public List<GlassProduct> JobGlass { get; set; } = new List<GlassProduct>();
 
         /// <summary>Errors found while the metadata was made; the engine hands them to the error list.</summary>
         public List<MetadataError> Errors { get; } = new List<MetadataError>();
@@ -109,6 +117,34 @@ namespace FendeVio.Core.Metadata
         public MetaEntrance Entrance { get; set; }
         public bool IsPartOfEntrance => Entrance != null;
         public bool IsRaked { get; set; }
+
+        /// <summary>Whether a rake ends at this column.</summary>
+        public bool IsRakeEnd { get; set; }
+
+        /// <summary>Whether this column is part of an entrance only because the entrance reaches into it.</summary>
+        public bool IsExtendingEntrance { get; set; }
+
+        /// <summary>Caulk joint widths below and above the column.</summary>
+        public double BottomCaulkJoint { get; set; }
+        public double TopCaulkJoint { get; set; }
+
+        /// <summary>The right edge: a panel's X plus its width, a vertical's X plus its profile.</summary>
+        public double MaxX => this switch
+        {
+            MetaPanel panel => panel.X + panel.Width,
+            MetaVertical vertical => vertical.X + vertical.Profile,
+            _ => X
+        };
+
+        /// <summary>Indexes of the rake commands whose regions cross this panel.</summary>
+        public List<int> RakeCommandIndexes { get; set; } = new List<int>();
+
+        /// <summary>Whether a panel height command sets this panel's top.</summary>
+        public bool PanelHasHeightCommand { get; set; }
+
+        /// <summary>The vertical's assembly name and id (null for a panel).</summary>
+        public string AssemblyName => (this as MetaVertical)?.Assembly?.Name;
+        public string AssemblyId => (this as MetaVertical)?.Assembly?.Id;
 
         /// <summary>Whether this column is the first (left-most) of its entrance.</summary>
         public abstract bool IsFirstInEntrance { get; }

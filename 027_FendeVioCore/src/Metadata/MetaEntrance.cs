@@ -1,5 +1,6 @@
 using devDept.Eyeshot.Entities;
 using Newtonsoft.Json;
+using System.Collections.Generic;
 using System.Linq;
 using MongoDB.Bson.Serialization.Attributes;
 using FendeVio.Models;
@@ -29,6 +30,20 @@ namespace FendeVio.Core.Metadata
         /// </summary>
         [JsonIgnore, BsonIgnore]
         public DoorFrame DoorFrame => System.DoorFrame;
+
+        /// <summary>The panels the entrance takes up, left to right.</summary>
+        [JsonIgnore, BsonIgnore]
+        public List<MetaPanel> Panels { get; } = new List<MetaPanel>();
+
+        /// <summary>The left edge of the entrance's panels, and their width together.</summary>
+        [JsonIgnore, BsonIgnore]
+        public double X => Panels.Count == 0 ? 0 : Panels.Min(p => p.X);
+        [JsonIgnore, BsonIgnore]
+        public double Width => Panels.Count == 0 ? 0 : Panels.Max(p => p.MaxX) - X;
+
+        /// <summary>UpAndOver for an up-and-over door frame; otherwise uncategorized.</summary>
+        [JsonIgnore, BsonIgnore]
+        public AssemblyType Type => DoorFrame?.FrameType == DoorFrameType.UpAndOver ? AssemblyType.UpAndOver : AssemblyType.UNCATEGORIZED;
 
         [JsonIgnore, BsonIgnore]
         public DoorLeaf DoorLeaf1 => System.DoorLeaf1;

@@ -511,7 +511,7 @@ namespace FendeVio.Core.Processing
 						glazingOption.InteriorAdaptor,
 						"Interior Adapter");
 				}
-				else if (jobPart.Handling == PartHandling.Cut)
+				else if (jobPart.Handling == PartHandling.Optimize)
 				{
 					var lite = edge.Lite;
 					var cutListItem = CreateCutListItem(AssemblyType.UNCATEGORIZED,
@@ -537,7 +537,7 @@ namespace FendeVio.Core.Processing
 					return;
 				}
 
-				if (jobPart.Handling == PartHandling.Cut)
+				if (jobPart.Handling == PartHandling.Optimize)
 				{
 					var lite = edge.Lite;
 					var cutListItem = CreateCutListItem(AssemblyType.UNCATEGORIZED,
@@ -667,7 +667,7 @@ namespace FendeVio.Core.Processing
 				// plates give "h.pp-r2#0_0". Count parts fall through to the fragment loop.
 				if (ap.ExactLength.HasValue && ap.SpacingPartEveryDistance <= 0)
 				{
-					if (partInfo!.Handling == PartHandling.Cut || partInfo.Handling == PartHandling.Measure)
+					if (partInfo!.Handling == PartHandling.Optimize || partInfo.Handling == PartHandling.Measure)
 					{
 						var label = string.Format(labelFormat, rowIndex, 0) + string.Format(EXACT_CUT_INDEX_FORMAT, 0);
 						var cutListItem = CreateCutListItem(ap,
@@ -691,7 +691,7 @@ namespace FendeVio.Core.Processing
 					{
 						CalculateQuantityForCountTypeAndCreatePart(length, miscParts, ap, partInfo);
 					}
-					else if (partInfo.Handling == PartHandling.Cut)
+					else if (partInfo.Handling == PartHandling.Optimize)
 					{
 						if (ap.ExactLength.HasValue)
 						{
@@ -901,7 +901,7 @@ namespace FendeVio.Core.Processing
 						ap,
 						partInfo);
 				}
-				else if (partInfo.Handling == PartHandling.Cut)
+				else if (partInfo.Handling == PartHandling.Optimize)
 				{
 					var baseLabel = string.Format(VERTICAL_LABEL_FORMAT, verticalIndex);
 					var fragments = metaVertical.BackMemberFragments;
@@ -1012,7 +1012,7 @@ namespace FendeVio.Core.Processing
 						ap,
 						partInfo);
 				}
-				else if (partInfo.Handling == PartHandling.Cut)
+				else if (partInfo.Handling == PartHandling.Optimize)
 				{
 					var baseLabel = string.Format(VERTICAL_LABEL_FORMAT, verticalIndex);
 					var fragment = metaVertical.PressurePlateFragments!;
@@ -1066,7 +1066,7 @@ namespace FendeVio.Core.Processing
 						ap,
 						partInfo);
 				}
-				else if (partInfo.Handling == PartHandling.Cut)
+				else if (partInfo.Handling == PartHandling.Optimize)
 				{
 					var baseLabel = string.Format(VERTICAL_LABEL_FORMAT, verticalIndex);
 					var fragment = metaVertical.FaceCoverFragments!;
@@ -1281,7 +1281,7 @@ namespace FendeVio.Core.Processing
 				{
 					var length = metaHorizontal.Length + ap.LengthAdjustment.GetValueOrDefault();
 
-					if (partInfo.Handling == PartHandling.Cut)
+					if (partInfo.Handling == PartHandling.Optimize)
 					{
 						CreateCutsForHorizontalBackMembers(elevationMetadata, metaHorizontal, cuts, label, ap, partInfo);
 					}
@@ -1565,7 +1565,7 @@ namespace FendeVio.Core.Processing
 			var length = lengthUnadjusted + assemblyPart.LengthAdjustment.GetValueOrDefault();
 			// Non-cut parts become misc items. Counted parts use the quantity or spacing rules.
 			// Other parts put length × quantity into Quantity.
-			if (partInfo.Handling != PartHandling.Cut)
+			if (partInfo.Handling != PartHandling.Optimize)
 			{
 				if (partInfo.Handling == PartHandling.Count)
 				{
@@ -2097,7 +2097,7 @@ namespace FendeVio.Core.Processing
 		{
 			var cutListItemLengths = new List<double>();
 
-			if (partInfo.Handling != PartHandling.Cut)
+			if (partInfo.Handling != PartHandling.Optimize)
 			{
 				if (partInfo.Handling == PartHandling.Count)
 				{
@@ -2203,7 +2203,7 @@ namespace FendeVio.Core.Processing
 					// inside the loop.
 					while (i < metaReceptor.ReceptorRuns.Sum(r => r.ReceptorFragments.Count))
 					{
-						if (partInfo.Handling == PartHandling.Cut)
+						if (partInfo.Handling == PartHandling.Optimize)
 						{
 							var cutListItem = CreateCutListItem(ap,
 								partInfo.PartNumber,
@@ -2238,7 +2238,7 @@ namespace FendeVio.Core.Processing
 						{
 							var receptorExactLength = ap.ExactLength.Value;
 							var spacingQuantity = GetQuantityForSpacedPart(ap, length) * ap.Quantity;
-							if (partInfo.Handling == PartHandling.Cut)
+							if (partInfo.Handling == PartHandling.Optimize)
 							{
 								var cutListItem = CreateCutListItem(ap,
 									partInfo.PartNumber,
@@ -2257,7 +2257,7 @@ namespace FendeVio.Core.Processing
 												));
 							}
 						}
-						else if (partInfo.Handling == PartHandling.Cut)
+						else if (partInfo.Handling == PartHandling.Optimize)
 						{
 							var cutListItem = CreateCutListItem(ap,
 								partInfo.PartNumber,

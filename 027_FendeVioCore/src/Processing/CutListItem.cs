@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using devDept.Geometry;
@@ -48,6 +49,9 @@ namespace FendeVio.Core.Processing
         public AssemblyType AssemblyType { get; set; }
         public CutListItemState State { get; set; }
         public Part Part { get; set; }
+
+        /// <summary>The finish the member is made in.</summary>
+        public Finish Finish { get; set; }
 
         /// <summary>The member's bounding box in elevation space, for fabrication.</summary>
         public Point3D BoxMin { get; set; }
@@ -114,14 +118,34 @@ namespace FendeVio.Core.Processing
             Drop = part.Length;
         }
 
+        /// <summary>A bar held in inventory: its part number and length, no part details.</summary>
+        public StockListItem(InventoryItem inventoryItem)
+        {
+            PartNumber = inventoryItem.PartNumber;
+            Length = inventoryItem.Length;
+            Drop = inventoryItem.Length;
+        }
+
+        /// <summary>One bar for each unit of each inventory line.</summary>
+        public static List<StockListItem> FromInventory(IEnumerable<InventoryItem> inventory)
+        {
+            return inventory?.SelectMany(i => Enumerable.Range(0, Math.Max(i.Units, 0)).Select(_ => new StockListItem(i))).ToList()
+                ?? new List<StockListItem>();
+        }
+
         public Part Part { get; set; }
         public string PartNumber { get; set; }
         public string Description { get; set; }
+        /// <summary>The finish the bar comes in (the job's finish, as the optimizer's parts carry none).</summary>
+        public string FinishName { get; set; }
         public double Length { get; set; }
         public double Drop { get; set; }
         public int StockNumber { get; set; }
         public int StockNumberOf { get; set; }
         public List<CutListItem> Cuts { get; } = new List<CutListItem>();
+
+        /// <summary>The pieces cut from this bar (the same list as <see cref="Cuts"/>).</summary>
+        public List<CutListItem> Pieces => Cuts;
 
         /// <summary>The cuts' lengths as text, in the order they were placed, e.g. "72, 48.5".</summary>
         public string CutPieces { get; set; } = "";

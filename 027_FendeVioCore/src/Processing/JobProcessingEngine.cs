@@ -20,7 +20,7 @@ using Elevation = FendeVio.Models.Elevation;
 using FramingSystem = FendeVio.Models.FramingSystem;
 using FramingSystemComponent = FendeVio.Models.Assemblies.FramingSystemAssembly;
 using JobLaborConfiguration = FendeVio.Models.LaborSettings;
-using LaborConfigurationLineItem = FendeVio.Models.LaborRuleModification;
+using LaborConfigurationLineItem = FendeVio.Models.LaborRuleModification; // Minutes is 0 where unset
 
 
 namespace FendeVio.Core.Processing;
@@ -369,7 +369,7 @@ public class JobProcessingEngine : IJobProcessingEngine
 
             _optimizerService.SawBladeThickness = jobDataCache.Model.SawBladeThickness;
             var parts = jobDataCache.Model.Parts.ToDictionary(p => p.PartNumber);
-            var stock = jobDataCache.Model.Inventory;
+            var stock = StockListItem.FromInventory(jobDataCache.Model.Inventory);
 
             jobDataCache.StockList = _optimizerService.OptimizeAll(originalCuts, stock, parts, jobDataCache);
         }
@@ -393,7 +393,7 @@ public class JobProcessingEngine : IJobProcessingEngine
 
             _optimizerService.SawBladeThickness = jobDataCache.Model.SawBladeThickness;
             var parts = jobDataCache.Model.Parts.ToDictionary(p => p.PartNumber);
-            var stock = jobDataCache.Model.Inventory;
+            var stock = StockListItem.FromInventory(jobDataCache.Model.Inventory);
 
             var partStockList = _optimizerService.OptimizeAll(originalCuts, stock, parts, jobDataCache);
 
@@ -423,7 +423,7 @@ public class JobProcessingEngine : IJobProcessingEngine
 
             foreach (var item in laborConfig.LineItems)
             {
-                if (item.Minutes is null)
+                if (item.Minutes == 0)
                     continue;
 
                 double minutes = 0;
@@ -434,15 +434,15 @@ public class JobProcessingEngine : IJobProcessingEngine
                     switch (item.Application)
                     {
                         case LaborApplication.Generic:
-                            minutes = item.Minutes.Value;
+                            minutes = item.Minutes;
                             break;
 
                         case LaborApplication.Panel:
-                            minutes = item.Minutes.Value * metadata.Panels.Count;
+                            minutes = item.Minutes * metadata.Panels.Count;
                             break;
 
                         case LaborApplication.Entrance:
-                            minutes = item.Minutes.Value * metadata.Entrances.Count;
+                            minutes = item.Minutes * metadata.Entrances.Count;
                             break;
 
                         case LaborApplication.Door:
@@ -451,40 +451,40 @@ public class JobProcessingEngine : IJobProcessingEngine
                             // are not counted.
                             var doorLeaveSingle = metadata.Entrances.Count(d => d.DoorLeaf1 != null && d.DoorFrame.Hand == Hand.LHR);
                             var doorLeaveDouble = metadata.Entrances.Count(d => d.DoorLeaf1 != null && d.DoorFrame.Hand != Hand.LHR);
-                            minutes = item.Minutes.Value * ((doorLeaveSingle * 2) + doorLeaveDouble);
+                            minutes = item.Minutes * ((doorLeaveSingle * 2) + doorLeaveDouble);
                             break;
 
                         case LaborApplication.ElevationPlusRegion:
                             // The perimeters are in inches, so dividing by 12 gives lineal feet.
                             // The line-item minutes are therefore per foot. The same applies to
                             // the Pressure and Lite cases.
-                            minutes = item.Minutes.Value * metadata.ElevationMinusCaulkRegionPerimeter / 12;
+                            minutes = item.Minutes * metadata.ElevationMinusCaulkRegionPerimeter / 12;
                             break;
 
                         case LaborApplication.Pressure:
                             var plateLinealMeasure = CalculateTotalPressurePlateLinealMeasure(metadata);
-                            minutes = item.Minutes.Value * (plateLinealMeasure / 12);
+                            minutes = item.Minutes * (plateLinealMeasure / 12);
                             break;
 
                         case LaborApplication.Glass:
-                            minutes = item.Minutes.Value * cache.CutList.Count;
+                            minutes = item.Minutes * cache.CutList.Count;
                             break;
 
                         case LaborApplication.Joint:
-                            minutes = item.Minutes.Value * cache.Joints;
+                            minutes = item.Minutes * cache.Joints;
                             break;
 
                         case LaborApplication.Lite:
                             var totalPerimeter = metadata.Lites.Sum(p => p.LiteRegionPerimeter);
-                            minutes = item.Minutes.Value * (totalPerimeter / 12);
+                            minutes = item.Minutes * (totalPerimeter / 12);
                             break;
 
                         case LaborApplication.VMember:
-                            minutes = item.Minutes.Value * metadata.Verticals.Count(x => x.BackMemberFragments.Count > 0);
+                            minutes = item.Minutes * metadata.Verticals.Count(x => x.BackMemberFragments.Count > 0);
                             break;
 
                         case LaborApplication.VMemberFabbing:
-                            minutes = item.Minutes.Value * metadata.Verticals.Where(x => x.Assembly != null && (x.Assembly.Type == AssemblyType.InternalVertical || x.Assembly.Type == AssemblyType.InternalVerticalOffset)).Sum(x => x.BackMemberFragments.Count);
+                            minutes = item.Minutes * metadata.Verticals.Where(x => x.Assembly != null && (x.Assembly.Type == AssemblyType.InternalVertical || x.Assembly.Type == AssemblyType.InternalVerticalOffset)).Sum(x => x.BackMemberFragments.Count);
                             break;
 
                         case LaborApplication.HMember:
@@ -492,17 +492,17 @@ public class JobProcessingEngine : IJobProcessingEngine
                             // HorizontalGroupId makes sure each group's fragments are counted
                             // once.
                             var hsi = metadata.Panels.SelectMany(p => p.Horizontals).Where(h => h.Assembly.Type == AssemblyType.SingleStackInsert).Distinct(new MetaHorizontalEqualityComparer());
-                            minutes = item.Minutes.Value * hsi.Sum(h => h.BackMemberFragments.Count);
+                            minutes = item.Minutes * hsi.Sum(h => h.BackMemberFragments.Count);
                             break;
 
                         case LaborApplication.HeadInner:
                             var hdri = metadata.Panels.SelectMany(p => p.Horizontals).Where(h => h.Assembly.Type == AssemblyType.Head).Distinct(new MetaHorizontalEqualityComparer());
-                            minutes = item.Minutes.Value * hdri.Sum(h => Math.Max(h.BackMemberFragments.Count, h.BackMemberRevealedFragments.Count));
+                            minutes = item.Minutes * hdri.Sum(h => Math.Max(h.BackMemberFragments.Count, h.BackMemberRevealedFragments.Count));
                             break;
 
                         case LaborApplication.HeadSimpleInner:
                             var sill = metadata.Panels.SelectMany(p => p.Horizontals).Where(h => h.Assembly.Type == AssemblyType.Sill).Distinct(new MetaHorizontalEqualityComparer());
-                            minutes = item.Minutes.Value * sill.Sum(h => Math.Max(h.BackMemberFragments.Count, h.BackMemberRevealedFragments.Count));
+                            minutes = item.Minutes * sill.Sum(h => Math.Max(h.BackMemberFragments.Count, h.BackMemberRevealedFragments.Count));
                             break;
                     }
                 }
@@ -528,7 +528,7 @@ public class JobProcessingEngine : IJobProcessingEngine
                 return;
             }
 
-            var glazingLineItems = cache.Model.Labor.LineItems.Where(li => li.Application == LaborApplication.Glazing && li.Minutes.HasValue);
+            var glazingLineItems = cache.Model.Labor.LineItems.Where(li => li.Application == LaborApplication.Glazing && li.Minutes != 0);
 
             foreach (var lite in cache.GlassCuts)
             {
@@ -556,16 +556,16 @@ public class JobProcessingEngine : IJobProcessingEngine
 
                 foreach (var item in glazingLineItems)
                 {
-                    if (item.Minutes.HasValue)
+                    if (item.Minutes != 0)
                     {
                         // At or above the machinery threshold, a fixed crew size is charged. Below
                         // it, one laborer is charged per started WeightLimitPerLaborer pounds.
                         // Example: 78.5 lb with a 50 lb limit gives Ceiling(1.57) = 2 laborers. A
                         // zero-thickness product gives weight 0 and so 0 laborers.
                         if (poundsPerSquareFoot >= jobLaborConfig.MachineryRequiredAtWeight)
-                            glazingMinutes += item.Minutes.Value * jobLaborConfig.LaborersWhenUsingMachinery;
+                            glazingMinutes += item.Minutes * jobLaborConfig.LaborersWhenUsingMachinery;
                         else
-                            glazingMinutes += item.Minutes.Value * Math.Ceiling(poundsPerSquareFoot / jobLaborConfig.WeightLimitPerLaborer);
+                            glazingMinutes += item.Minutes * Math.Ceiling(poundsPerSquareFoot / jobLaborConfig.WeightLimitPerLaborer);
                     }
                 }
             }

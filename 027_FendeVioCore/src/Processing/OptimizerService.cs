@@ -41,7 +41,7 @@ namespace FendeVio.Core.Processing
 
         // Only purchased parts are fitted to stock; any other handling raises E033 and the group
         // is skipped.
-        if (part.Handling != PartHandling.Purchased) {
+        if (part.Handling != PartHandling.Optimize) {
           string cutSource = grouping.All(cli => cli.State == CutListItemState.Added) ? "Cut List (Added)" : "Unknown Source";
           _errorList.AddJobError("E033", ErrorSeverity.Error, part.PartNumber, cutSource, part.Handling);
           continue;

@@ -132,14 +132,14 @@ namespace FendeVio.Core.Util
         /// </summary>
         /// <param name="a">Double a</param>
         /// <param name="b">Double b</param>
-        public static bool AreApproximatelySame(double a, double b)
+        public static bool AreApproximatelySame(this double a, double b)
         {
             // The bound is strict, so values exactly 1/64 apart count as different.
             return Math.Abs(a - b) < (1.0 / 64.0);
         }
 
         // Helper to group numbers
-        public static IEnumerable<IEnumerable<int>> GroupConsecutiveNumbers(int[] numbers)
+        public static IEnumerable<IEnumerable<int>> GroupConsecutiveNumbers(this int[] numbers)
         {
             List<List<int>> segments = new List<List<int>>();
             List<int> segment = new List<int>();

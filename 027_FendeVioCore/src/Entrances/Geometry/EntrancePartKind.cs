@@ -28,6 +28,13 @@ namespace FendeVio.Core.Entrances.Geometry
         PlanJamb,
         PlanLeaf,
         PlanLeafOpen,
-        PlanSwingArc
+        PlanSwingArc,
+        // Members the v16 engine (027) uses.
+        PlanFixedPanel,
+        PlanLeafPanel,
+        WrapLeft,
+        WrapLeftInner,
+        WrapRight,
+        WrapRightInner,
     }
 }

@@ -62,7 +62,7 @@ namespace FendeVio.Core.Metadata.Generators
 
                         _elevation.OriginalWidth = entranceSystem.DoorFrame.Width + (leftJamb?.Profile ?? 0) + (rightJamb?.Profile ?? 0) + leftCaulkJ + rightCaulkJ;
 
-                        if (entranceSystem.DoorFrame.FrameType == DoorFrameType.SUBFRAME)
+                        if (entranceSystem.DoorFrame.FrameType == DoorFrameType.Subframe)
                         {
                             if (_framingSystem == null)
                             {
@@ -70,7 +70,7 @@ namespace FendeVio.Core.Metadata.Generators
                             }
                             var leftVert = shared.GeVerticalAssemblyByTypeOrDefault(_framingSystem, _elevation, Models.Assemblies.AssemblyType.FramingSystemVertical, _metadata, 0);
                             var rightVert = shared.GeVerticalAssemblyByTypeOrDefault(_framingSystem, _elevation, Models.Assemblies.AssemblyType.VerticalSegment2, _metadata, 1);
-                            var topHoriz = shared.GetHorizontalAssemblyOrDefault(_framingSystem, _elevation, Models.Assemblies.AssemblyType.FramingSystemHorizontal, _metadata, columnNumber: 1);
+                            var topHoriz = shared.GetHorizontalAssemblyOrDefault(_framingSystem, _elevation, Models.Assemblies.AssemblyType.FramingSystemHorizontal, _metadata, panelNumber: 1);
                             var norm = shared.GetDefaultDoorFrameAssemblyByType(entranceSystem.DoorFrame, Models.Assemblies.AssemblyType.EntranceHead);
 
                             _elevation.OriginalWidth += (leftVert?.Profile ?? 0) + (rightVert?.Profile ?? 0);
@@ -110,7 +110,7 @@ namespace FendeVio.Core.Metadata.Generators
                             }
                             else
                             {
-                                if (entranceSystem.DoorFrame.FrameType != DoorFrameType.SUBFRAME)
+                                if (entranceSystem.DoorFrame.FrameType != DoorFrameType.Subframe)
                                 {
                                     if (_framingSystem.HasPressurePlates)
                                     {
@@ -129,7 +129,7 @@ namespace FendeVio.Core.Metadata.Generators
                             }
                         }
                         // A profile mismatch between door frame and framing only warns.
-                        if (entranceSystem.DoorFrame.FrameType != DoorFrameType.SUBFRAME && entranceSystem.DoorFrame.DefaultProfile != _framingSystem.Profile)
+                        if (entranceSystem.DoorFrame.FrameType != DoorFrameType.Subframe && entranceSystem.DoorFrame.DefaultProfile != _framingSystem.Profile)
                         {
                             _metadata.AddElevationError(_elevation.Id, "E028", ErrorSeverity.Warning, command.StartPanel, entranceSystem.DoorFrame.DefaultProfile, _framingSystem.Profile);
                         }
@@ -175,6 +175,7 @@ namespace FendeVio.Core.Metadata.Generators
                         for (int i = panelStart.Number; i <= entranceEndPanel; i++)
                         {
                             originalPanels[i - 1].Entrance = entrance;
+                            entrance.Panels.Add(originalPanels[i - 1]);
                         }
 
                         // Vertical n-1 is left of panel n and vertical n is right of it, so the
@@ -189,7 +190,7 @@ namespace FendeVio.Core.Metadata.Generators
                         var jambRight = shared.GetDoorJambAssembly(entranceSystem.DoorFrame, Models.Assemblies.AssemblyType.EntranceRightJamb, _elevation);
                         // Subframe entrances keep the framing mullions here; their jambs are built
                         // separately in DefineSubframeJambs.
-                        if (entranceSystem.DoorFrame.FrameType != DoorFrameType.SUBFRAME)
+                        if (entranceSystem.DoorFrame.FrameType != DoorFrameType.Subframe)
                         {
                             rightMember.Assembly = jambRight;
                             leftMember.Assembly = jambLeft;
@@ -213,7 +214,7 @@ namespace FendeVio.Core.Metadata.Generators
                             }
 
 
-                            if (entranceSystem.DoorFrame.FrameType == DoorFrameType.SUBFRAME)
+                            if (entranceSystem.DoorFrame.FrameType == DoorFrameType.Subframe)
                             {
                                 _elevation.OriginalWidth += leftProfileWithCJ + rightProfileWithCJ;
                                 // A subframe adds the jamb and head profiles again for the
@@ -238,7 +239,7 @@ namespace FendeVio.Core.Metadata.Generators
         {
             var originalPanels = _metadata.Panels;
             var shared = new SharedNortetro();
-            var entrances = _metadata.Entrances.Where(e => e.DoorFrame.FrameType == DoorFrameType.SUBFRAME);
+            var entrances = _metadata.Entrances.Where(e => e.DoorFrame.FrameType == DoorFrameType.Subframe);
 
             foreach (MetaEntrance entrance in entrances)
             {

@@ -299,20 +299,20 @@ namespace FendeVio.Core.Metadata.Generators
                     {
                         if (!_framingSystem.WallJambsInterruptSill)
                         {
-                            AdjustmentNortetro.ExtendHorizontalRight(vertical, leftPanel.Horizontals.FirstOrDefault(h => h is Sill), _metadata);
+                            AdjustmentNortetro.ExtendHorizontalRight(vertical, leftPanel.Horizontals.FirstOrDefault(h => h.Assembly?.Type == AssemblyType.Sill), _metadata);
                         }
                     }
                     else if (leftPanel.BulkheadHeight > rightPanel.BulkheadHeight)
                     {
                         if (!_framingSystem.WallJambsInterruptSill)
                         {
-                            AdjustmentNortetro.ExtendHorizontalLeft(vertical, rightPanel.Horizontals.FirstOrDefault(h => h is Sill), _metadata);
+                            AdjustmentNortetro.ExtendHorizontalLeft(vertical, rightPanel.Horizontals.FirstOrDefault(h => h.Assembly?.Type == AssemblyType.Sill), _metadata);
                         }
 
                     }
                     else
                     {
-                        var sillHorizontallsToMerge = panelsToMerge.SelectMany(p => p.Horizontals).Where(h => h.Assembly is Sill).ToList();
+                        var sillHorizontallsToMerge = panelsToMerge.SelectMany(p => p.Horizontals).Where(h => h.Assembly.Type == AssemblyType.Sill).ToList();
                         // A merge needs sills on both sides. With fewer than two, the panels stay
                         // as they are.
                         if (sillHorizontallsToMerge.Count > 1)

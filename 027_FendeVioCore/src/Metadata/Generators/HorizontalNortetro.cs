@@ -471,7 +471,7 @@ public partial class HorizontalNortetro
                     HorizontalGroupId = ObjectId.GenerateNewId().ToString()
                 };
                 var bottomHorizontalPoints = panel.RegionMinusReceptors.GetTopBottomPoints().Item2;
-                bottomHorizontalPoints.RemoveIntermediatePointsWithSameVector();
+                NortetroHelpers.RemoveIntermediatePointsWithSameVector(bottomHorizontalPoints);
                 CreateSillFragments(bottomHorizontalPoints, sillAssembly, bottomHorizontal);
                 panel.Horizontals.Add(bottomHorizontal);
                 continue;

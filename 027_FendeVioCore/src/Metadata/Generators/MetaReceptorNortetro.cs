@@ -198,7 +198,7 @@ namespace FendeVio.Core.Metadata.Generators
                     var polygon = new Region(new LinearPath(pointTopLeft, pointTopRight, caulkPointTopRight, caulkPointTopLeft, pointTopLeft));
 
                     // Remove the extra shaved caulk region that is created based on the framing system's setting
-                    _metadata.CaulkRegions.RemoveRegionFromCaulkRegions(polygon);
+                    RegionNortetro.RemoveRegionFromCaulkRegions(_metadata.CaulkRegions, polygon);
                     continue;
                 }
 

@@ -28,7 +28,7 @@ namespace FendeVio.Core.Metadata.Generators
             outlinePoints.Add((Point3D)vertices[0].Clone());
             return outlinePoints.ToArray();
         }
-        public static Tuple<List<Point3D>, List<Point3D>> GetTopBottomPoints(this Region region)
+        public static (List<Point3D> top, List<Point3D> bottom) GetTopBottomPoints(this Region region)
         {
             region.Regen(0.01);
             List<Point3D> topPoints = new();
@@ -153,7 +153,7 @@ namespace FendeVio.Core.Metadata.Generators
                         bottomPoints.Add(topPoints.Last());
                 }
             }
-            return Tuple.Create(topPoints, bottomPoints);
+            return (topPoints, bottomPoints);
         }
 
         /// <summary>
@@ -243,6 +243,16 @@ namespace FendeVio.Core.Metadata.Generators
         /// point at the end to close the path. With one point or fewer in either list, the region
         /// comes back unchanged.
         /// </summary>
+        /// <summary>
+        /// The same, called on a fragment's region with the region to come back unchanged when an
+        /// edge has one point or fewer.
+        /// </summary>
+        public static Region CreateRegionFromLeftRightPoints(this Region current, Region region, List<Point3D> leftPoints, List<Point3D> rightPoints)
+            => region.CreateRegionFromLeftRightPoints(leftPoints, rightPoints);
+
+        public static Region CreateRegionFromTopBottomPoints(this Region current, Region region, List<Point3D> topPoints, List<Point3D> bottomPoints)
+            => region.CreateRegionFromTopBottomPoints(topPoints, bottomPoints);
+
         public static Region CreateRegionFromLeftRightPoints(this Region region, List<Point3D> leftPoints, List<Point3D> rightPoints)
         {
             if (leftPoints.Count <= 1 || rightPoints.Count <= 1)

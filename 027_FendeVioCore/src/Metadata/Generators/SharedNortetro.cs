@@ -317,6 +317,16 @@ namespace FendeVio.Core.Metadata.Generators
         /// The leaf's default profile is applied only to a factory-made part. A part found on the
         /// leaf keeps its own profile, even when that profile is zero.
         /// </summary>
+        /// <summary>
+        /// The assembly a mid-rail is cut from: the leaf's assembly the mid-rail names, else the
+        /// leaf's default mid-rail.
+        /// </summary>
+        public DoorLeafComponent GetMidRailAssembly(DoorLeaf doorLeaf, MidRail midRail)
+        {
+            var assembly = doorLeaf.Assemblies.FirstOrDefault(a => a.Id != null && a.Id == midRail?.AssemblyId);
+            return assembly ?? GetDefaultDoorLeafAssemblyByType(doorLeaf, AssemblyType.MidRail);
+        }
+
         public DoorLeafComponent GetDefaultDoorLeafAssemblyByType(DoorLeaf doorLeaf, AssemblyType assemblyType)
         {
             var assembly = doorLeaf.Assemblies.FirstOrDefault(a => a.Type == assemblyType);

@@ -180,7 +180,7 @@ namespace FendeVio.Core.Metadata.Generators
                 // Independent, top and bottom are cut first and run the full width, and the side
                 // stops fit between them. Otherwise the sides are cut first and run the full
                 // height, and top and bottom fit between them.
-                if(stops.ContinuousType == FendeVio.Models.Commands.ContinuousType.Independent) 
+                if(stops.ContinuousType == FendeVio.Models.ContinuousType.Independent) 
                 {
                     if (stops.HasTop)
                         CreateTopStopRegion(metaLite);

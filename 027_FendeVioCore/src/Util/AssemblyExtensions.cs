@@ -1,0 +1,6 @@
+namespace FendeVio.Core.Util
+{
+    public static class AssemblyExtensions
+    {
+    }
+}
