@@ -8,6 +8,8 @@ namespace FendeVio.Entities
         /// <summary>
         /// Records whether a cut line was produced automatically, edited, or entered by hand.
         /// </summary>
-        Generated, Modified, Added, Deleted
+        Generated, Modified, Added, Deleted,
+        // The state 005's cut list views give a row being inserted.
+        Insert
     }
 }

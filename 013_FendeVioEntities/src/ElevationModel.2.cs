@@ -30,7 +30,14 @@ namespace FendeVio.Entities
         /// <summary>
         /// Elevation that is not of the standard commands
         /// </summary>
-        NonStandard = 4
+        NonStandard = 4,
+        // Members the v15 dialogs (005) use.
+        Unknown = 5,
+        CutList = 6,
+        Basic = 7,
+        Framed = 8,
+        SingleDoor = 9,
+        AddAndUpgrade = 10
     }
 
     /// <summary>

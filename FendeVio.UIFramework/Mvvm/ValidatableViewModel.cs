@@ -67,6 +67,15 @@ namespace FendeVio.UIFramework.Mvvm
         }
 
         /// <summary>
+        /// Checks the data annotations of every property (before a save), so HasErrors covers them all.
+        /// </summary>
+        public void ValidateAllProperties()
+        {
+            foreach (var property in GetType().GetProperties())
+                ValidateProperty(property.Name);
+        }
+
+        /// <summary>
         /// Checks the data annotations of one property against its current value.
         /// </summary>
         private void ValidateProperty(string propertyName)

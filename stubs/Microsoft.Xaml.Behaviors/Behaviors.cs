@@ -120,3 +120,25 @@ namespace Microsoft.Xaml.Behaviors
         }
     }
 }
+
+namespace Microsoft.Xaml.Behaviors
+{
+    /// <summary>A trigger on a named event of its source (the stand-in fires nothing).</summary>
+    public class EventTrigger
+    {
+        public EventTrigger() { }
+
+        public EventTrigger(string eventName)
+        {
+            EventName = eventName;
+        }
+
+        public string EventName { get; set; }
+    }
+}
+
+namespace Microsoft.Xaml.Behaviors.Layout
+{
+    /// <summary>Lets the user drag the element it is attached to (the stand-in moves nothing).</summary>
+    public class MouseDragElementBehavior : Behavior<FrameworkElement> { }
+}

@@ -41,7 +41,7 @@ namespace Telerik.Windows.Controls
 
         public override bool Equals(object obj) => obj is GridViewLength other && Equals(other);
 
-        public override int GetHashCode() => HashCode.Combine(Value, UnitType);
+        public override int GetHashCode() => Value.GetHashCode() ^ (int)UnitType;
 
         public static bool operator ==(GridViewLength a, GridViewLength b) => a.Equals(b);
 
@@ -198,6 +198,13 @@ namespace Telerik.Windows.Controls
 
         public Binding DataMemberBinding { get; set; }
 
+        /// <summary>The editor's property the edited value is read from.</summary>
+        public DependencyProperty BindingTarget { get; set; }
+
+        /// <summary>The value an editor holds (its BindingTarget property, if the column names one).</summary>
+        public virtual object GetNewValueFromEditor(object editor) =>
+            BindingTarget != null && editor is DependencyObject element ? element.GetValue(BindingTarget) : null;
+
         public string DataFormatString
         {
             get => (string)GetValue(DataFormatStringProperty);
@@ -340,11 +347,12 @@ namespace Telerik.Windows.Controls.GridView
         FilterCompositionLogicalOperator LogicalOperator { get; set; }
     }
 
-    public interface IColumnFilterDescriptor : IFilterDescriptor
+    public interface IColumnFilterDescriptor : IFilterDescriptor, ISuspendNotifications
     {
         GridViewColumn Column { get; }
         IFieldFilterDescriptor FieldFilter { get; }
         bool IsActive { get; }
+        void Clear();
     }
 
     internal sealed class FieldFilterDescriptor : IFieldFilterDescriptor
@@ -369,6 +377,10 @@ namespace Telerik.Windows.Controls.GridView
 
         public bool IsActive => _fieldFilter.Filter1.IsActive || _fieldFilter.Filter2.IsActive;
 
+        public void SuspendNotifications() { }
+
+        public void ResumeNotifications() { }
+
         public void Clear()
         {
             _fieldFilter = new FieldFilterDescriptor();
@@ -379,10 +391,7 @@ namespace Telerik.Windows.Controls.GridView
     /// <summary>The header row of a grid (a placeholder element: the stand-in draws no headers).</summary>
     public class GridViewHeaderRow : System.Windows.Controls.Control { }
 
-    public class GridViewRow : System.Windows.Controls.ContentControl
-    {
-        public object Item => Content;
-    }
+    public class GridViewRow : Telerik.Windows.Controls.RadRowItem { }
 
     public class GridViewCell : System.Windows.Controls.ContentControl
     {

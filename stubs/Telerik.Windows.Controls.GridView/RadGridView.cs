@@ -12,7 +12,7 @@ using Telerik.Windows.Data;
 
 namespace Telerik.Windows.Controls.GridView
 {
-    public class GridViewDataControl : ListBox
+    public partial class GridViewDataControl : ListBox
     {
         public static readonly DependencyProperty ShowColumnFootersProperty =
             DependencyProperty.Register(nameof(ShowColumnFooters), typeof(bool), typeof(GridViewDataControl));
@@ -140,7 +140,7 @@ namespace Telerik.Windows.Controls.GridView
 
 namespace Telerik.Windows.Controls
 {
-    public class RadGridView : GridViewDataControl
+    public partial class RadGridView : GridViewDataControl
     {
         public ControlPanelItemCollection ControlPanelItems { get; } = new ControlPanelItemCollection();
     }

@@ -1,5 +1,6 @@
 // Stand-in for Telerik UI for WPF (Telerik.Windows.Controls.Navigation): only the members this tree calls.
 // Plain WPF menus.
+using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Markup;
@@ -48,4 +49,49 @@ namespace Telerik.Windows.Controls.Navigation
         SubmenuItem,
         Separator
     }
+}
+
+namespace Telerik.Windows.Controls
+{
+    /// <summary>A plain tree view that also reports clicks on items (ItemClick), selected or not.</summary>
+    public class RadTreeView : System.Windows.Controls.TreeView
+    {
+        public static readonly RoutedEvent ItemClickEvent =
+            EventManager.RegisterRoutedEvent("ItemClick", RoutingStrategy.Bubble, typeof(EventHandler<RadRoutedEventArgs>), typeof(RadTreeView));
+
+        public event EventHandler<RadRoutedEventArgs> ItemClick;
+
+        /// <summary>Opens every item that is a tree item, at every level.</summary>
+        public void ExpandAll() => Expand(Items);
+
+        private static void Expand(ItemCollection items)
+        {
+            foreach (var item in items)
+            {
+                if (item is TreeViewItem treeItem)
+                {
+                    treeItem.IsExpanded = true;
+                    Expand(treeItem.Items);
+                }
+            }
+        }
+
+        protected override void OnPreviewMouseLeftButtonUp(System.Windows.Input.MouseButtonEventArgs e)
+        {
+            base.OnPreviewMouseLeftButtonUp(e);
+            var item = (e.OriginalSource as DependencyObject)?.ParentOfType<RadTreeViewItem>();
+            if (item != null)
+            {
+                ItemClick?.Invoke(this, new RadRoutedEventArgs(ItemClickEvent, item));
+            }
+        }
+    }
+
+    public class RadTreeViewItem : TreeViewItem { }
+}
+
+namespace Telerik.Windows.Controls.TreeView
+{
+    /// <summary>The panel the tree lays its items out in.</summary>
+    public class TreeViewPanel : VirtualizingStackPanel { }
 }

@@ -205,4 +205,12 @@ namespace Telerik.Windows.Data
     public class SortDescriptorCollection : RadObservableCollection<ISortDescriptor> { }
 
     public class GroupDescriptorCollection : RadObservableCollection<IGroupDescriptor> { }
+
+    /// <summary>Something whose change notifications can be held back (the stand-in sends none while held).</summary>
+    public interface ISuspendNotifications
+    {
+        void SuspendNotifications();
+
+        void ResumeNotifications();
+    }
 }

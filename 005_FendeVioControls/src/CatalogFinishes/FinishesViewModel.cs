@@ -187,7 +187,7 @@ namespace FendeVio.Controls.CatalogFinishes
                 {
                     // The count already includes the row being inserted, so the check uses more
                     // than 10 rather than 10 or more.
-                    if (Finishes.Count > 10 && e.EditOperationType == GridView.GridViewEditOperationType.Insert)
+                    if (Finishes.Count > 10 && e.EditOperationType == Telerik.Windows.Controls.GridView.GridViewEditOperationType.Insert)
                     {
                         e.IsValid = false;
                         e.ValidationResults.Add(new GridViewCellValidationResult

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Controls.GridView;
+using AutoSuggestBox = Telerik.Windows.Controls.AutoSuggestBox;
 using System.Windows;
 using System.Windows.Controls;
 using FendeVio.Entities;

@@ -178,7 +178,7 @@ namespace FendeVio.Controls.Doors
             else
             {
                 InEditMode = true;
-                door = doorService.FindOne(doorId, isDeepLoad: true);
+                door = doorService.FindOne(doorId, includeComponents: true);
 
                 if (door == null)
                 {
@@ -521,7 +521,7 @@ namespace FendeVio.Controls.Doors
             // NOTE: We have to re-query in order to get the db-generated ComponentID's
             //       for any newly-inserted components, so we can set the ComponentId automatically
             //       to match the correct current known value for all types, new parts or not.
-            Door freshDoor = doorService.FindOne(door.Id, isDeepLoad: true);
+            Door freshDoor = doorService.FindOne(door.Id, includeComponents: true);
 
             // reset all component part's foreign keys for components
 

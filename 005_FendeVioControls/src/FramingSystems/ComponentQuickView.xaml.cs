@@ -3,6 +3,7 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Threading;
 using FendeVio.Controls.Common;
+using FendeVio.UIFramework;
 
 namespace FendeVio.Controls.FramingSystems
 {

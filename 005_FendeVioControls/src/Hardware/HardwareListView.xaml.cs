@@ -111,7 +111,7 @@ namespace FendeVio.Controls.Hardware
 
                 try
                 {
-                    GridViewColumnCollection columns = HardwareGrid.Columns;
+                    Telerik.Windows.Controls.GridViewColumnCollection columns = HardwareGrid.Columns;
                     GridViewDataColumn column = new GridViewDataColumn();
                     column.Header = name;
                     column.Tag = i;

@@ -6,6 +6,7 @@ using GalaSoft.MvvmLight.CommandWpf;
 using log4net;
 using log4net.Config;
 using Telerik.Windows.Controls;
+using Telerik.Windows.Controls.GridView;
 using FendeVio.Data.Services.MSAccess;
 using FendeVio.UIFramework.Dialogs;
 using FendeVio.UIFramework.Mvvm;

@@ -13,7 +13,7 @@ namespace FendeVio.Services
     {
         event EventAggregator.EventFiredHandler EventFired;
         event EventAggregator.EventPublishedHandler EventPublished;
-        void Publish(string eventName, object data);
+        void Publish(string eventName, object data = null);
     }
 
     

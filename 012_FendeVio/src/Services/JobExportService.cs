@@ -155,7 +155,7 @@ namespace FendeVio.Services
                 if(laborFrameType == null)
                 {
                     // The whole export fails instead of writing a file without a labor frame type.
-                    throw new Exception("Missing frame type '" + frameType + "'. One or more elevations reference this frame type but it does not exist in the master database.");
+                    throw new JobExportException("Missing frame type '" + frameType + "'. One or more elevations reference this frame type but it does not exist in the master database.");
                 }
 
                 job.LaborFrameTypes.Add(laborFrameType);
