@@ -567,9 +567,9 @@ namespace FendeVio.App.Views.ShopDrawings
 
             var pageNumber = 0;
             var totalPages = ElevationDrawings.Count;
-            // Four_per_Sheet still builds one page per elevation here. Other distributions let the
-            // service group several drawings onto each page.
-            if (ShopDrawingSettingsViewModel.ElevationDistribution == ElevationDistribution.Four_per_Sheet)
+            // One page per elevation here. Other distributions let the service group several
+            // drawings onto each page.
+            if (ShopDrawingSettingsViewModel.ElevationDistribution == DrawingDistribution.OnePerPage)
             {
                 var elevationPages = new List<ElevationShopDrawingPage>();
                 foreach (var elevationDrawing in ElevationDrawings)
