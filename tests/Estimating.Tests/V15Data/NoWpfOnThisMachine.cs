@@ -10,7 +10,7 @@ namespace Estimating.Tests.V15Data
     /// before going on). Those methods cannot even be compiled here, where WPF does not exist. Tests
     /// that run such a method call <see cref="Install"/> first: PresentationFramework then resolves to
     /// an assembly whose MessageBox refuses to show (throws), so a test passes only if the code never
-    /// needed to ask.
+    /// needed to ask. It also holds the FrameworkElement and Window types that generic constraints name.
     /// </summary>
     internal static class NoWpfOnThisMachine
     {
@@ -58,6 +58,12 @@ namespace Estimating.Tests.V15Data
                 il.Emit(OpCodes.Throw);
             }
             messageBox.CreateType();
+
+            // The types the dialog framework's generic constraints name (IFormNavigationService), so view
+            // models that take it can be loaded; nothing here creates one.
+            var frameworkElement = module.DefineType("System.Windows.FrameworkElement", TypeAttributes.Public);
+            frameworkElement.CreateType();
+            module.DefineType("System.Windows.Window", TypeAttributes.Public, frameworkElement).CreateType();
 
             var image = new System.IO.MemoryStream();
             assembly.Save(image);
