@@ -23,6 +23,7 @@ namespace Estimating.Tests.V15Screens
         public readonly StandardKernel Kernel = new StandardKernel();
         public readonly ADODB.Connection Vendor, Master;
         public readonly AppService App;
+        public readonly System.Collections.Generic.List<string> Shown = new System.Collections.Generic.List<string>();
 
         public V15Kernel()
         {
@@ -55,6 +56,16 @@ namespace Estimating.Tests.V15Screens
             Kernel.Bind<IElevationMapper>().ToMethod(ctx => new ElevationMapper(null, null));
             Kernel.Bind<IMapper>().ToMethod(ctx => new MapperConfiguration(cfg => cfg.AddProfile<ControlsMappingProfile>()).CreateMapper());
 
+            // The WPF message box is no option here: the dialogs get one that records what it is shown.
+            Kernel.Unbind<FendeVio.UIFramework.Dialogs.IMessageDialog>();
+            Kernel.Bind<FendeVio.UIFramework.Dialogs.IMessageDialog>().ToConstant(V15Screen.Dialog("No", Shown));
+            // Each configurator edits the component parts of its own kind (Container binds them by ancestor).
+            Kernel.Bind<ComponentPartService>().To<FramingComponentPartService>()
+                .WhenAnyAncestorMatches(ctx => ctx.Request.Service == typeof(FendeVio.Controls.FramingSystems.FramingSystemConfiguratorViewModel));
+            Kernel.Bind<ComponentPartService>().To<DoorComponentPartService>()
+                .WhenAnyAncestorMatches(ctx => ctx.Request.Service == typeof(FendeVio.Controls.Doors.DoorConfiguratorViewModel));
+            Kernel.Bind<ComponentPartService>().To<DoorFrameComponentPartService>()
+                .WhenAnyAncestorMatches(ctx => ctx.Request.Service == typeof(FendeVio.Controls.DoorFrames.DoorFrameConfiguratorViewModel));
             Kernel.Bind<IConnectionManager>().ToConstant(new ConnectionManager(Kernel));
 
             App = new AppService
