@@ -20,7 +20,7 @@ namespace Estimating.Tests.V15Logic
     /// The v15 services joined as 027's Container joins them (the same interface-to-class bindings and
     /// mappers, in a Ninject kernel), over a master and a vendor catalog made from the shipped schema.
     /// Like the Container, it is the IConnectionManager. A job with one elevation is put in the catalog
-    /// by <see cref="AddJob"/>: 96 x 84, two panels and a horizontal at 40 across both, on a 2" x 4.5"
+    /// by <see cref="AddJob"/>: 102 x 84, two panels and a horizontal at 40 across both, on a 2" x 4.5"
     /// storefront system whose parts are cut from 288" stock.
     /// </summary>
     public sealed class V15Root : IConnectionManager, IDisposable
@@ -90,7 +90,7 @@ namespace Estimating.Tests.V15Logic
             kernel.Bind<ICompanyService>().To<CompanyService>();
             kernel.Bind<IUserDefaultsService>().To<UserDefaultsService>();
             kernel.Bind<IStockListItemService>().To<StockListItemService>();
-            kernel.Bind<IAppService>().ToConstant(new AppService());
+            kernel.Bind<IAppService>().ToConstant(new AppService { AppVersion = AppVersion, CatalogConnection = Vendor, MasterConnection = Master });
             kernel.Bind<INortetroService>().To<Nortetro>();
             kernel.Bind<MachineToolCampExporter>().ToSelf();
 
@@ -115,6 +115,7 @@ namespace Estimating.Tests.V15Logic
         /// <summary>The storefront system in the catalog (a master system) with its parts.</summary>
         public FramingSystem AddMasterSystem()
         {
+            Get<IFinishService>().ReplaceAll(new[] { new Finish { Name = "Clear", Index = 0, PartSuffix = "C" } });
             var partService = Get<IPartService>();
             foreach (var component in new[] { 1, 2, 3, 4, 5, 6, 27, 24 })
             {
@@ -157,7 +158,7 @@ namespace Estimating.Tests.V15Logic
         }
 
         /// <summary>A job with one elevation on the master system, as the program saves it; returns the job id.</summary>
-        public int AddJob(string name = "Main St. Storefront")
+        public int AddJob(string name = "Main St. Storefront", int quantity = 1)
         {
             if (MasterSystem == null) AddMasterSystem();
             var job = new JobModel { Name = name, Status = "Bid", Estimator = "Pat", DefaultFinish = "Clear", BidDate = DateTime.Today, LastModified = DateTime.Today };
@@ -165,7 +166,7 @@ namespace Estimating.Tests.V15Logic
 
             var elevation = new ElevationModel
             {
-                JobId = job.Id, Name = "Front", Code = "A", Quantity = 1, NumberOfPanels = 2, OriginalWidth = 96, OriginalHeight = 84,
+                JobId = job.Id, Name = "Front", Code = "A", Quantity = quantity, NumberOfPanels = 2, OriginalWidth = 102, OriginalHeight = 84,
                 SortIndex = 1, FinishColor = "Clear", FinishColumn = 0, Type = ElevationType.Standard, LastModified = DateTime.Today,
             };
             Get<IElevationFramingSystemService>().InsertElevationWithMasterFrame(elevation, MasterSystem, new PartDictionary());
