@@ -66,9 +66,9 @@ namespace FendeVio.Entities
 		[ComVisible(false)]
 		public static Dictionary<int, ComponentType> ComponentTypesById
 		{
-			// The first read fills both maps; the empty check and the fill are not locked, so two
-			// threads reading at once could both try to fill them.
-			get { if (_componentTypesById.Count == 0) { Initialize(); } return _componentTypesById; }
+			// The first read fills both maps; Initialize locks, so a read made while another thread
+			// fills them waits for the whole table.
+			get { Initialize(); return _componentTypesById; }
 		}
 
 		///<summary>
@@ -78,7 +78,7 @@ namespace FendeVio.Entities
 		public static Dictionary<string, ComponentType> ComponentTypesByName
 		{
 			// Triggers the same lazy fill as the by-id map, so either property can be read first.
-			get { if (_componentTypesByName.Count == 0) { Initialize(); } return _componentTypesByName; }
+			get { Initialize(); return _componentTypesByName; }
 		}
 
 		#region Constructor and Initialization tasks
@@ -101,6 +101,7 @@ namespace FendeVio.Entities
 		{
 			// Only the id map is checked, so a failure partway through could leave the name map
 			// filled while the id map is not.
+			lock (_componentTypesById)
 			if (_componentTypesById.Count == 0)
 			{
 				// Builds the full list first, then adds each type to both maps under the same
