@@ -28,7 +28,7 @@ namespace FendeVio.Models.Assemblies
                 return typeof(VerticalAssembly);
             }
 
-			if (type == AssemblyType.Receptor || type == AssemblyType.SloanChannel)
+			if (type == AssemblyType.Receptor || type == AssemblyType.SloanChannel || type == AssemblyType.HeadReceptor || type == AssemblyType.SillReceptor)
 				return typeof(ReceptorAssembly);
 
 			if (AssemblyBase.IsFramingSystemFiller(type))
@@ -58,7 +58,7 @@ namespace FendeVio.Models.Assemblies
             {
                 assembly = new VerticalAssembly();
             }
-			else if (type == AssemblyType.Receptor || type == AssemblyType.SloanChannel)
+			else if (type == AssemblyType.Receptor || type == AssemblyType.SloanChannel || type == AssemblyType.HeadReceptor || type == AssemblyType.SillReceptor)
 			{
 				// Setting BackMemberGap to 0 here repeats what the ReceptorAssembly constructor
 				// already does.

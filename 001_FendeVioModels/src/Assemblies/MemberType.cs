@@ -24,6 +24,4 @@ public enum MemberType
     /// </summary>
     [Description("Face Cap")]
     FC,
-    // Members the v16 engine (027) uses.
-    M1_M2,
 }

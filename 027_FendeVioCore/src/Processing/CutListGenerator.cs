@@ -880,7 +880,7 @@ namespace FendeVio.Core.Processing
 			{
 				throw new NullReferenceException("metaVertical.Assembly is unexpectedly null.");
 			}
-			foreach (var ap in metaVertical.Assembly.AssemblyParts.Where(ap => ap.Member == MemberType.M1_M2))
+			foreach (var ap in metaVertical.Assembly.AssemblyParts.Where(ap => ap.Member == MemberType.B))
 			{
 				var found = jobParts.TryGetValue(ap.PartNumber, out var partInfo);
 				if (!found)
@@ -1258,7 +1258,7 @@ namespace FendeVio.Core.Processing
 		{
 			var member = metaHorizontal.Assembly;
 
-			var backMemberParts = member.AssemblyParts.Where(ap => ap.Member == MemberType.M1_M2);
+			var backMemberParts = member.AssemblyParts.Where(ap => ap.Member == MemberType.B);
 			foreach (var ap in backMemberParts)
 			{
 				if (ap == null) continue;
@@ -2183,7 +2183,7 @@ namespace FendeVio.Core.Processing
 			}
 			var elevationId = elevationMetadata.ElevationId;
 
-			foreach (var ap in receptorAssembly.AssemblyParts.Where(ap => ap.Member == MemberType.M1_M2))
+			foreach (var ap in receptorAssembly.AssemblyParts.Where(ap => ap.Member == MemberType.B))
 			{
 				var found = jobParts.TryGetValue(ap.PartNumber, out var partInfo);
 				if (!found)

@@ -72,8 +72,8 @@ namespace FendeVio.Core.Metadata.Generators
             }
 
             //Before proceeding, we need to compensate for varying test method requirements to Verifications
-            ReceptorAssembly headReceptor = (ReceptorAssembly)GetDefaultAssemblyByType(_framingSystem!, AssemblyType.Head);
-            ReceptorAssembly sillReceptor = (ReceptorAssembly)GetDefaultAssemblyByType(_framingSystem!, AssemblyType.Sill);
+            ReceptorAssembly headReceptor = (ReceptorAssembly)GetDefaultAssemblyByType(_framingSystem!, AssemblyType.HeadReceptor);
+            ReceptorAssembly sillReceptor = (ReceptorAssembly)GetDefaultAssemblyByType(_framingSystem!, AssemblyType.SillReceptor);
 
             // Trim applies only when the head or sill is continuous. A missing default receptor
             // gives zero trim.

@@ -112,7 +112,7 @@ public partial class HorizontalNortetro
                 var rowWithHorizontal = metaHorizontalRows.FirstOrDefault(r => r.Horizontals.Contains(horizontal));
                 if (rowWithHorizontal != null)
                 {
-                    if (horizontal.Assembly.Type == AssemblyType.Top || horizontal.Assembly.Type == AssemblyType.Bottom)
+                    if (horizontal.Assembly.Type == AssemblyType.Head || horizontal.Assembly.Type == AssemblyType.Sill)
                     {
                         rowWithHorizontal.Horizontals.Remove(horizontal);
                         if (rowWithHorizontal.Horizontals.Count == 0)
@@ -210,7 +210,7 @@ public partial class HorizontalNortetro
                 throw new MetadataException("Expected _framingSystem to be set.");
             }
             var metaDataSharedMethods = new SharedNortetro();
-            AssemblyBaseWithProfile headAssembly = metaDataSharedMethods.GetHorizontalAssemblyOrDefault(_framingSystem, _elevation, AssemblyType.Top, _metadata, panel.Number);
+            AssemblyBaseWithProfile headAssembly = metaDataSharedMethods.GetHorizontalAssemblyOrDefault(_framingSystem, _elevation, AssemblyType.Head, _metadata, panel.Number);
             // The assembly is looked up before the width check. A zero-width panel gets no head
             // and uses no label number.
             if (panel.Width == 0)
@@ -452,7 +452,7 @@ public partial class HorizontalNortetro
                 throw new MetadataException("Expected _framingSystem to be set.");
             }
             var metaDataSharedMethods = new SharedNortetro();
-            AssemblyBaseWithProfile sillAssembly = metaDataSharedMethods.GetHorizontalAssemblyOrDefault(_framingSystem, _elevation, AssemblyType.Bottom, _metadata, panel.Number);
+            AssemblyBaseWithProfile sillAssembly = metaDataSharedMethods.GetHorizontalAssemblyOrDefault(_framingSystem, _elevation, AssemblyType.Sill, _metadata, panel.Number);
             if (!panel.IsPartOfEntrance)
             {
                 if (panel.Width == 0)

@@ -53,14 +53,14 @@ namespace FendeVio.Core.Metadata.Generators
             {
                 // The cast assumes the shared lookup returns a ReceptorAssembly for continuous
                 // head types. Any other type throws here.
-                var headReceptorAssembly = (ReceptorAssembly)_sharedNortetro.GetReceptorAssemblyOrDefault(_framingSystem, _elevation, AssemblyType.HeadContinuous, _metadata);
+                var headReceptorAssembly = (ReceptorAssembly)_sharedNortetro.GetReceptorAssemblyOrDefault(_framingSystem, _elevation, AssemblyType.HeadReceptor, _metadata);
                 DefineHeadReceptors(headReceptorAssembly);
             }
 
             // Define/build the sill meta receptor
             if (_framingSystem.HasContinuousSill)
             {
-                var sillReceptorAssembly = (ReceptorAssembly)_sharedNortetro.GetReceptorAssemblyOrDefault(_framingSystem, _elevation, AssemblyType.SillContinuous, _metadata);
+                var sillReceptorAssembly = (ReceptorAssembly)_sharedNortetro.GetReceptorAssemblyOrDefault(_framingSystem, _elevation, AssemblyType.SillReceptor, _metadata);
                 DefineSillReceptors(sillReceptorAssembly);
             }
         }

@@ -32,15 +32,15 @@ namespace FendeVio.Core.Metadata.Generators
                     {
                         if (index == 0)
                         {
-                            vertical.Assembly = new SharedNortetro().GeVerticalAssemblyByTypeOrDefault(_framingSystem, _elevation, Models.Assemblies.AssemblyType.FirstPanel, _metadata, index);
+                            vertical.Assembly = new SharedNortetro().GeVerticalAssemblyByTypeOrDefault(_framingSystem, _elevation, Models.Assemblies.AssemblyType.LeftJamb, _metadata, index);
                         }
                         else if (index == _elevation.NumberOfPanels)
                         {
-                            vertical.Assembly = new SharedNortetro().GeVerticalAssemblyByTypeOrDefault(_framingSystem, _elevation, Models.Assemblies.AssemblyType.LastPanel, _metadata, index);
+                            vertical.Assembly = new SharedNortetro().GeVerticalAssemblyByTypeOrDefault(_framingSystem, _elevation, Models.Assemblies.AssemblyType.RightJamb, _metadata, index);
                         }
                         else
                         {
-                            vertical.Assembly = new SharedNortetro().GeVerticalAssemblyByTypeOrDefault(_framingSystem, _elevation, Models.Assemblies.AssemblyType.MiddlePanel, _metadata, index);
+                            vertical.Assembly = new SharedNortetro().GeVerticalAssemblyByTypeOrDefault(_framingSystem, _elevation, Models.Assemblies.AssemblyType.Vertical, _metadata, index);
                         }
                     }
                 }

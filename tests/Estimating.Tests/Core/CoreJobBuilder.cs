@@ -1,0 +1,87 @@
+using FendeVio.Core;
+using FendeVio.Core.Infrastructure;
+using FendeVio.Core.Processing;
+using FendeVio.Models;
+using FendeVio.Models.Assemblies;
+using FendeVio.Models.Commands;
+using Prism.Events;
+
+namespace Estimating.Tests.Core;
+
+/// <summary>
+/// Builds the job the engine tests work on: a storefront framing system (jambs, mullions, head,
+/// sill and intermediate horizontal, each cut from a part), one elevation 120" x 100" of three
+/// panels with a horizontal at 30" and a door in the first panel.
+/// </summary>
+internal static class CoreJobBuilder
+{
+    public const string Mullion = "M100";
+    public const string Head = "H200";
+    public const string Sill = "S300";
+    public const string Horizontal = "I400";
+    public const string Jamb = "J500";
+
+    public static Job BuildJob(bool withDoor = true, bool withHorizontal = true)
+    {
+        var system = new FramingSystem { Id = "fs1", Description = "Storefront 451", DefaultHorizontalGlassBite = 0.5, DefaultVerticalGlassBite = 0.5 };
+        system.Assemblies.Add(Assembly(AssemblyType.LeftJamb, Jamb, 1.75));
+        system.Assemblies.Add(Assembly(AssemblyType.Vertical, Mullion, 1.75));
+        system.Assemblies.Add(Assembly(AssemblyType.RightJamb, Jamb, 1.75));
+        system.Assemblies.Add(Assembly(AssemblyType.Head, Head, 1.75));
+        system.Assemblies.Add(Assembly(AssemblyType.Sill, Sill, 1.75));
+        system.Assemblies.Add(Assembly(AssemblyType.Horizontal, Horizontal, 1.75));
+
+        var elevation = new Elevation
+        {
+            Id = "e1", Name = "E1", Code = "A", Quantity = 1, NumberOfPanels = 3,
+            OriginalWidth = 120, OriginalHeight = 100, FrameId = system.Id,
+            ElevationType = ElevationTypesEnum.Storefront,
+            CaulkJoints = new QuartetValue<double?>(0, 0, 0, 0)
+        };
+        if (withHorizontal)
+        {
+            elevation.Commands.Add(new HorizontalCommand { Panels = new[] { 2, 3 }, Y = 30 });
+        }
+
+        var job = new Job { Id = "j1", Name = "Lobby", SawBladeThickness = 0.125 };
+        job.Finish = new Finish("f1", "v1", "Clear Anodized");
+        job.FramingSystems.Add(system);
+        job.Elevations.Add(elevation);
+        foreach (var number in new[] { Mullion, Head, Sill, Horizontal, Jamb })
+        {
+            job.Parts.Add(new Part(number, "v1") { DisplayPartNumber = number, Description = number + " extrusion", Handling = PartHandling.Optimize, Length = 288 });
+        }
+        return job;
+    }
+
+    private static FramingSystemAssembly Assembly(AssemblyType type, string partNumber, double profile)
+    {
+        var assembly = (FramingSystemAssembly)AssemblyFactory.Create(type);
+        assembly.Id = type.ToString();
+        assembly.Name = type.ToString();
+        assembly.Profile = profile;
+        var part = AssemblyPartFactory.Create(type);
+        part.PartNumber = partNumber;
+        part.Quantity = 1;
+        part.Member = MemberType.B;
+        assembly.AssemblyParts = new List<AssemblyPart> { part };
+        return assembly;
+    }
+
+    public static (JobProcessingEngine engine, ErrorListService errors, EventAggregator events) Engine()
+    {
+        var events = new EventAggregator();
+        var errors = new ErrorListService(events, null);
+        var engine = new JobProcessingEngine(events, errors, new CutListGenerator(errors), new OptimizerService(errors, events), new NullErrorLogger());
+        return (engine, errors, events);
+    }
+
+    private sealed class NullErrorLogger : IErrorLogger
+    {
+        public Task Catch(Exception e, bool showMessage = true) => Task.CompletedTask;
+        public Task Log(Exception e, Dictionary<string, object> data = null) => Task.CompletedTask;
+        public void LogSync(Exception e, Dictionary<string, object> data = null) { }
+        public void Catch2(Exception e, bool showMessage = true, Dictionary<string, object> data = null) { }
+        public Task LogEventForAnalysis(string message, Dictionary<string, object> data = null) => Task.CompletedTask;
+    }
+}
