@@ -126,7 +126,13 @@ public abstract class AssemblyBase : MongoModel, ISupportInitialize
 		       assemblyType == AssemblyType.BottomRail || 
 		       assemblyType == AssemblyType.MeetingStile ||
 		       assemblyType == AssemblyType.MidRail || 
-		       assemblyType == AssemblyType.LeafStop;
+		       assemblyType == AssemblyType.LeafStop ||
+		       // The door leaf members the v16 engine (027) asks for.
+		       assemblyType == AssemblyType.Stile ||
+		       assemblyType == AssemblyType.OpeningLeft ||
+		       assemblyType == AssemblyType.OpeningRight ||
+		       assemblyType == AssemblyType.DoorFrameRail ||
+		       assemblyType == AssemblyType.DoorFrameFoot;
 	}
 	
 	public static bool IsFramingSystemFiller(AssemblyType assemblyType)
@@ -190,7 +196,22 @@ public abstract class AssemblyBase : MongoModel, ISupportInitialize
 		       assemblyType == AssemblyType.Astragal || 
 		       assemblyType == AssemblyType.SsgLiteGlassStop || 
 		       assemblyType == AssemblyType.DoorGlassStabilizing || 
-		       assemblyType == AssemblyType.H_Reinforcement;
+		       assemblyType == AssemblyType.H_Reinforcement ||
+		       // The door frame members the v16 engine (027) asks for.
+		       assemblyType == AssemblyType.EntranceLeftJamb ||
+		       assemblyType == AssemblyType.EntranceRightJamb ||
+		       assemblyType == AssemblyType.EntranceHead ||
+		       assemblyType == AssemblyType.EntranceSill ||
+		       assemblyType == AssemblyType.LeftDoorJamb ||
+		       assemblyType == AssemblyType.RightDoorJamb ||
+		       assemblyType == AssemblyType.DoorFrameHead ||
+		       assemblyType == AssemblyType.DoorTopFrame ||
+		       assemblyType == AssemblyType.HeaderSection ||
+		       assemblyType == AssemblyType.SecondHeaderSection ||
+		       assemblyType == AssemblyType.DoorFaceCover ||
+		       assemblyType == AssemblyType.RemovableMullion ||
+		       assemblyType == AssemblyType.TransomStop ||
+		       assemblyType == AssemblyType.SubframeHeader;
 	}
 
     public abstract AssemblyBase DeepCopy();

@@ -44,14 +44,47 @@ internal static class CoreJobBuilder
         }
 
         var job = new Job { Id = "j1", Name = "Lobby", SawBladeThickness = 0.125 };
+        if (withDoor)
+        {
+            job.Entrances.Add(Entrance());
+            elevation.Commands.Add(new EntranceCommand { EntranceId = "en1", Code = "D1", StartPanel = 1, EndPanel = 1 });
+        }
         job.Finish = new Finish("f1", "v1", "Clear Anodized");
         job.FramingSystems.Add(system);
         job.Elevations.Add(elevation);
-        foreach (var number in new[] { Mullion, Head, Sill, Horizontal, Jamb })
+        foreach (var number in new[] { Mullion, Head, Sill, Horizontal, Jamb, DoorJamb, DoorHead })
         {
             job.Parts.Add(new Part(number, "v1") { DisplayPartNumber = number, Description = number + " extrusion", Handling = PartHandling.Optimize, Length = 288 });
         }
         return job;
+    }
+
+    public const string DoorJamb = "DJ600";
+    public const string DoorHead = "DH700";
+    public const string Stile = "ST800";
+
+    public static Entrance Entrance()
+    {
+        var frame = new DoorFrame("3'0 x 7'0 single") { Id = "df1", Width = 36, Height = 84, DefaultProfile = 1.75, Hand = Hand.Left, FrameType = DoorFrameType.FrameWithoutTransomHeader };
+        frame.Assemblies.Add(DoorFrameAssembly(AssemblyType.EntranceLeftJamb, DoorJamb));
+        frame.Assemblies.Add(DoorFrameAssembly(AssemblyType.EntranceRightJamb, DoorJamb));
+        frame.Assemblies.Add(DoorFrameAssembly(AssemblyType.EntranceHead, DoorHead));
+        var leaf = new DoorLeaf { Id = "dl1", Description = "Medium stile", Hand = Hand.Left, DefaultProfile = 3.5, OpeningWidth = 36, OpeningHeight = 84 };
+        return new Entrance { Id = "en1", Description = "Front door", DoorFrame = frame, DoorFrameId = frame.Id, DoorLeaf1 = leaf, DoorLeaf1Id = leaf.Id };
+    }
+
+    private static DoorFrameAssembly DoorFrameAssembly(AssemblyType type, string partNumber)
+    {
+        var assembly = (DoorFrameAssembly)AssemblyFactory.Create(type);
+        assembly.Id = type.ToString();
+        assembly.Name = type.ToString();
+        assembly.Profile = 1.75;
+        var part = AssemblyPartFactory.Create(type);
+        part.PartNumber = partNumber;
+        part.Quantity = 1;
+        part.Member = MemberType.B;
+        assembly.AssemblyParts = new List<AssemblyPart> { part };
+        return assembly;
     }
 
     private static FramingSystemAssembly Assembly(AssemblyType type, string partNumber, double profile)

@@ -16,7 +16,7 @@ public class ScratchTests(ITestOutputHelper output)
         try { await engine.GenerateElevationMetadata(ec, job.FramingSystems[0], job); }
         catch (Exception ex) { output.WriteLine(ex.ToString()); throw; }
         var md = ec.Metadata;
-        output.WriteLine($"panels {md.Panels.Count} verticals {md.Verticals.Count} lites {md.Lites.Count} rows {md.HorizontalRows.Count}");
+        output.WriteLine($"panels {md.Panels.Count} verticals {md.Verticals.Count} lites {md.Lites.Count} rows {md.HorizontalRows.Count} entrances {md.Entrances.Count} door {md.Entrances.FirstOrDefault()?.MetaDoorLeaf?.GetType().Name}"); foreach (var l in md.Lites) output.WriteLine($"lite {l.LocationLabel} {l.Width} x {l.Height} door {l.IsDoorLeafLite}"); foreach (var v in md.Verticals) output.WriteLine($"vert {v.VerticalNumber} {v.Assembly?.Type} x {v.X} jamb {v.IsDoorJamb}");
         foreach (var er in errors.JobErrors) output.WriteLine($"{er.Code} {er.Error}");
         engine.UpdateCutListsForMultipleElevations(new List<ElevationDataCache> { ec }, cache);
         foreach (var c in ec.CutList) output.WriteLine($"{c.PartNumber} {c.Label} {c.Length} x{c.Quantity}");
