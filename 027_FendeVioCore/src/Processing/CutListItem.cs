@@ -153,8 +153,8 @@ namespace FendeVio.Core.Processing
         /// <summary>The clean-up cut at the start of the bar, when there is one.</summary>
         public double HeadCleanup => Cuts.Where(c => c.Label == "CleanUpCut").Sum(c => c.Length);
 
-        /// <summary>What is left at the end of the bar after the last cut.</summary>
-        public double TailCleanup => Drop;
+        /// <summary>The clean-up cut kept at the end of the bar (the optimizer leaves room for it in the drop).</summary>
+        public double TailCleanup { get; set; }
 
         /// <summary>Places a cut on this bar: the drop shrinks by the cut and one kerf.</summary>
         public void AddCut(CutListItem cut, double sawBladeThickness)

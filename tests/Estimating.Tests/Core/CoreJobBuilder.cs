@@ -23,7 +23,7 @@ internal static class CoreJobBuilder
 
     public static Job BuildJob(bool withDoor = true, bool withHorizontal = true)
     {
-        var system = new FramingSystem { Id = "fs1", Description = "Storefront 451", DefaultHorizontalGlassBite = 0.5, DefaultVerticalGlassBite = 0.5 };
+        var system = new FramingSystem { Id = "fs1", Description = "Storefront 451", Profile = 1.75, DefaultHorizontalGlassBite = 0.5, DefaultVerticalGlassBite = 0.5 };
         system.Assemblies.Add(Assembly(AssemblyType.LeftJamb, Jamb, 1.75));
         system.Assemblies.Add(Assembly(AssemblyType.Vertical, Mullion, 1.75));
         system.Assemblies.Add(Assembly(AssemblyType.RightJamb, Jamb, 1.75));

@@ -1,0 +1,136 @@
+using FendeVio.Core;
+using FendeVio.Core.Metadata;
+using FendeVio.Core.Processing;
+using FendeVio.Models;
+using FendeVio.Models.Assemblies;
+using Xunit;
+
+namespace Estimating.Tests.Core;
+
+/// <summary>
+/// The engine as JobProcessingEngine joins it: elevation metadata, then cut lists, then the
+/// optimizer, on the job CoreJobBuilder makes.
+/// </summary>
+public class JobProcessingEngineTests
+{
+    private static async Task<(JobDataCache cache, ElevationDataCache elevation, JobProcessingEngine engine, ErrorListService errors)> Process(Job job)
+    {
+        var (engine, errors, _) = CoreJobBuilder.Engine();
+        var cache = new JobDataCache(job);
+        var elevation = cache.Elevations["e1"];
+        await engine.GenerateElevationMetadata(elevation, job.FramingSystems[0], job);
+        engine.UpdateCutListsForMultipleElevations(new List<ElevationDataCache> { elevation }, cache);
+        return (cache, elevation, engine, errors);
+    }
+
+    [Fact]
+    public async Task MetadataHasThePanelsLitesMembersAndDoorTheElevationImplies()
+    {
+        var (_, elevation, _, errors) = await Process(CoreJobBuilder.BuildJob());
+        var metadata = elevation.Metadata;
+
+        Assert.Equal(new[] { 1, 2, 3 }, metadata.Panels.Select(p => p.Number));
+        Assert.Equal(4, metadata.Verticals.Count);
+        // The door takes panel 1: its jambs are the first two verticals, 36" apart.
+        var entrance = Assert.Single(metadata.Entrances);
+        Assert.IsType<StandardDoor>(entrance.MetaDoorLeaf);
+        Assert.Equal(AssemblyType.EntranceLeftJamb, metadata.Verticals[0].Assembly.Type);
+        Assert.Equal(AssemblyType.EntranceRightJamb, metadata.Verticals[1].Assembly.Type);
+        Assert.Equal(1.75 + 36, metadata.Verticals[1].X, 3);
+        // Sill, the horizontal at 30" and the head make three rows; panels 2 and 3 each get a
+        // lite below and above the horizontal.
+        Assert.Equal(3, metadata.HorizontalRows.Count);
+        Assert.Equal(4, metadata.Lites.Count);
+        Assert.Equal(2, metadata.Lites.Count(l => l.Height.AreClose(28.25)));
+        Assert.Equal(2, metadata.Lites.Count(l => l.Height.AreClose(66.5)));
+        Assert.DoesNotContain(errors.JobErrors, e => e.Severity == ErrorSeverity.Error);
+    }
+
+    [Fact]
+    public async Task CutListHasThePartsAndLengthsOfTheFrame()
+    {
+        var (_, elevation, _, _) = await Process(CoreJobBuilder.BuildJob(withDoor: false));
+
+        var cuts = elevation.CutList.Select(c => (c.PartNumber, c.Length, c.Quantity)).OrderBy(c => c.PartNumber).ThenBy(c => c.Length).ToList();
+        // 120" x 100", three panels, 1.75" members: the sill runs the full width, the jambs sit on
+        // it under the head, the mullions run to the head and the head and horizontal run between
+        // the verticals (the head over the jambs). Lengths are to 1/16".
+        Assert.Equal(new (string, double, int)[]
+        {
+            (CoreJobBuilder.Head, 37.625, 1), (CoreJobBuilder.Head, 39.375, 1), (CoreJobBuilder.Head, 39.5, 1),
+            (CoreJobBuilder.Horizontal, 37.625, 1), (CoreJobBuilder.Horizontal, 37.75, 1),
+            (CoreJobBuilder.Jamb, 96.5, 1), (CoreJobBuilder.Jamb, 96.5, 1),
+            (CoreJobBuilder.Mullion, 98.25, 1), (CoreJobBuilder.Mullion, 98.25, 1),
+            (CoreJobBuilder.Sill, 120, 1),
+        }, cuts);
+        Assert.All(elevation.CutList, c => Assert.Equal("e1", c.ElevationId));
+    }
+
+    [Fact]
+    public async Task OptimizerPacksCutsOntoStockLengths()
+    {
+        var job = CoreJobBuilder.BuildJob(withDoor: false);
+        var (cache, _, engine, _) = await Process(job);
+
+        engine.OptimizeAll(cache);
+
+        // Two mullions of 98.25" share one 288" bar, each taking the 1/8" kerf as well.
+        var mullionBar = Assert.Single(cache.StockList, s => s.PartNumber == CoreJobBuilder.Mullion);
+        Assert.Equal(2, mullionBar.Cuts.Count);
+        Assert.Equal(288 - 2 * (98.25 + 0.125), mullionBar.Drop, 6);
+        // Every cut of the elevation is placed once.
+        Assert.Equal(10, cache.StockList.Sum(s => s.Cuts.Count));
+        Assert.All(cache.StockList, s => Assert.True(s.Drop >= 0));
+        Assert.Equal(Enumerable.Range(1, cache.StockList.Count(s => s.PartNumber == CoreJobBuilder.Head)),
+            cache.StockList.Where(s => s.PartNumber == CoreJobBuilder.Head).Select(s => s.StockNumber));
+    }
+
+    [Fact]
+    public async Task OptimizerReportsACutLongerThanTheStock()
+    {
+        var job = CoreJobBuilder.BuildJob(withDoor: false);
+        job.Parts.Single(p => p.PartNumber == CoreJobBuilder.Sill).Length = 100;
+        var (cache, _, engine, errors) = await Process(job);
+
+        engine.OptimizeAll(cache);
+
+        var error = Assert.Single(errors.JobErrors, e => e.Code == "E003");
+        Assert.Equal("e1", error.ElevationId);
+        Assert.Contains(CoreJobBuilder.Sill, error.Error);
+        Assert.DoesNotContain(cache.StockList, s => s.PartNumber == CoreJobBuilder.Sill);
+    }
+
+    [Fact]
+    public async Task OptimizerRefusesAPartThatIsNotOptimized()
+    {
+        var job = CoreJobBuilder.BuildJob(withDoor: false);
+        var (cache, elevation, engine, errors) = await Process(job);
+        job.Parts.Single(p => p.PartNumber == CoreJobBuilder.Mullion).Handling = PartHandling.Measure;
+
+        engine.OptimizeAll(cache);
+
+        Assert.Contains(errors.JobErrors, e => e.Code == "E033" && e.Error.Contains(CoreJobBuilder.Mullion));
+        Assert.DoesNotContain(cache.StockList, s => s.PartNumber == CoreJobBuilder.Mullion);
+    }
+
+    [Fact]
+    public async Task ErrorListCollectsTheElevationErrorsOfMetadata()
+    {
+        // A horizontal command naming a panel that does not exist is reported on the elevation.
+        var job = CoreJobBuilder.BuildJob(withDoor: false);
+        job.Elevations[0].Commands.Add(new FendeVio.Models.Commands.MergeCommand { FromPanel = 2, ToPanel = 7, FromHorizontal = 0, ToHorizontal = 1 });
+
+        var (_, elevation, _, errors) = await Process(job);
+
+        var error = Assert.Single(errors.JobErrors, e => e.Code == "E006");
+        Assert.Equal("e1", error.ElevationId);
+        Assert.Equal(ErrorSeverity.Warning, error.Severity);
+        Assert.Contains("panel 2 to panel 7", error.Error);
+        Assert.NotNull(elevation.Metadata);
+    }
+}
+
+internal static class DoubleExtensions
+{
+    public static bool AreClose(this double a, double b) => Math.Abs(a - b) < 1e-6;
+}
