@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using CalvaVex.MVVM.IO;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Serialization;
 using System.Windows;
 using FendeVio.Models;
 using Window = System.Windows.Window;
@@ -59,11 +60,10 @@ namespace FendeVio.Core.Services
         {
             var jsonSerializerSettings = new JsonSerializerSettings()
             {
-               
-                
+                ContractResolver = new CamelCasePropertyNamesContractResolver()
             };
-            // Property names are written as declared. The importer's camel-case resolver still
-            // reads them, because Json.NET matches names without regard to case.
+            // Property names are written in camel case, as the importer's resolver and its type
+            // converters (which look up "commandName" and the like by exact name) read them.
             return JsonConvert.SerializeObject(new JobExport(job, applicationVersion), jsonSerializerSettings);
         }
     }
