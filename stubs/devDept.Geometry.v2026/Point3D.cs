@@ -146,8 +146,9 @@ namespace devDept.Geometry
             }
         }
 
-        /// <summary>The angle of the vector's projection on the XY plane from the X axis, in radians (-π, π].</summary>
-        public double Angle => Math.Atan2(Y, X);
+        /// <summary>The angle of the vector's projection on the XY plane from the X axis, in radians (-π, π]
+        /// (a -0 Y counts as 0, so a leftward vector is always π).</summary>
+        public double Angle => Math.Atan2(Y == 0 ? 0.0 : Y, X);
 
         public bool IsZero => X == 0 && Y == 0 && Z == 0;
 

@@ -13,7 +13,6 @@ using FendeVio.Models.Assemblies;
 using FendeVio.Models.Commands;
 using MongoDB.Bson;
 using Point = System.Windows.Point;
-using static FendeVio.Core.Util.AssemblyExtensions;
 using Vector3D = devDept.Geometry.Vector3D;
 using Point3D = devDept.Geometry.Point3D;
 using Line = devDept.Eyeshot.Entities.Line;

@@ -1,6 +1,0 @@
-namespace FendeVio.Core.Util
-{
-    public static class AssemblyExtensions
-    {
-    }
-}
