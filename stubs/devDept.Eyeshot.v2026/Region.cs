@@ -117,7 +117,8 @@ namespace devDept.Eyeshot.Entities
             clipper.Execute(clipType, FillRule.EvenOdd, tree);
             var result = new List<Region>();
             Collect(tree, result);
-            return result.ToArray();
+            // The largest piece comes first, so callers that keep the first piece keep the main one.
+            return result.OrderByDescending(r => r.GetArea()).ToArray();
         }
 
         // Each outer polygon of the tree becomes a region with its holes; islands inside holes are

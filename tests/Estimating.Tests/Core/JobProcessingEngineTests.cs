@@ -67,6 +67,28 @@ public class JobProcessingEngineTests
     }
 
     [Fact]
+    public async Task RakedHeadCutsTheVerticalsAndLitesToTheSlope()
+    {
+        // The top falls from 100" at the left to 70" at the right: 1/4" per inch.
+        var job = CoreJobBuilder.BuildJob(withDoor: false);
+        job.Elevations[0].Commands.Add(new FendeVio.Models.Commands.NewRakeCommand { StartX = 0, StartY = 100, EndX = 120, EndY = 70, IsTopRake = true });
+
+        var (_, elevation, _, _) = await Process(job);
+
+        var verticals = elevation.Metadata.Verticals.OrderBy(v => v.X).ToList();
+        var cuts = verticals.Select((v, i) => elevation.CutList.Single(c => c.Label == $"v{i}#1").Length).ToList();
+        // A member is shorter than the like member left of it (jamb and jamb, mullion and mullion)
+        // by the slope times the distance between them, to the 1/16" the cut list rounds to.
+        Assert.Equal(0.25 * (verticals[3].X - verticals[0].X), cuts[0] - cuts[3], 0.07);
+        Assert.Equal(0.25 * (verticals[2].X - verticals[1].X), cuts[1] - cuts[2], 0.07);
+        // The lites under the head take its slope; those under the horizontal stay rectangles.
+        Assert.Equal(3, elevation.Metadata.Lites.Count(l => l.IsNonRectangular));
+        Assert.Equal(2, elevation.Metadata.Lites.Count(l => !l.IsNonRectangular && l.Height.AreClose(28.25)));
+        // The sloped head pieces are longer than the flat runs between the verticals.
+        Assert.All(elevation.CutList.Where(c => c.PartNumber == CoreJobBuilder.Head), c => Assert.True(c.Length > 39));
+    }
+
+    [Fact]
     public async Task OptimizerPacksCutsOntoStockLengths()
     {
         var job = CoreJobBuilder.BuildJob(withDoor: false);
