@@ -1,6 +1,7 @@
-// Stand-in for the program's REST API and SignalR hub: a small working replacement that stores in
-// memory what the clients of FendeVio.Data send and answers from what is stored. Bind it to this
-// machine only, e.g. --urls http://127.0.0.1:5080.
+// Stand-in for the program's servers on one address: the REST API (api/...) and SignalR hub (/hub),
+// a small working replacement that stores in memory what the clients of FendeVio.Data send and
+// answers from what is stored, and a plain sign-in service (/signin/). Bind it to this machine
+// only, e.g. --urls http://127.0.0.1:5080.
 using Microsoft.AspNetCore.Hosting.Server;
 using Microsoft.AspNetCore.Hosting.Server.Features;
 
@@ -23,6 +24,7 @@ public class Program
         var app = builder.Build();
         app.MapHub<ApiHub>("/hub");
         RestApi.Map(app);
+        SignIn.Map(app);
         return app;
     }
 

@@ -40,12 +40,13 @@ public static class RestApi
     private static readonly HashSet<string> PagingArguments = new(StringComparer.OrdinalIgnoreCase) { "take", "skip", "beforeTimestamp", "beforeId", "includeOlder", "since", "until", "request" };
 
     /// <summary>Query arguments named otherwise than the property they pick by.</summary>
-    private static readonly Dictionary<string, string> Aliases = new(StringComparer.OrdinalIgnoreCase) { ["collection"] = "collectionName", ["glassTypeName"] = "name" };
+    private static readonly Dictionary<string, string> Aliases = new(StringComparer.OrdinalIgnoreCase) { ["collection"] = "collectionName", ["glassTypeName"] = "name", ["key"] = "fendeVioResourceName" };
 
     private static readonly Dictionary<string, Func<Call, IResult>> Special = new(StringComparer.OrdinalIgnoreCase)
     {
         ["Jobs/Create"] = CreateJob,
         ["Jobs/GetByJobId"] = GetJob,
+        ["Jobs/GetByDatasetIdJobMetadata"] = GetJobMetadata,
         ["Jobs/Patch"] = PatchJob,
         ["Jobs/PatchReport"] = PatchJobReport,
         ["Jobs/GetReport"] = GetJobReport,
@@ -58,6 +59,11 @@ public static class RestApi
         ["Transfers/CancelTransfer"] = c => EndTransfer(c, accept: false),
         ["Vendors/CopyPredefined"] = CopyPredefined,
         ["GlassProducts/CopyPredefined"] = CopyPredefined,
+        ["StoredResources/Create"] = c => Json(StoreResource(c, "StoredResources", c.Body as JObject), 201),
+        ["CadDetails/Create"] = c => Json(StoreResource(c, "CadDetails", c.Body as JObject), 201),
+        ["StoredResources/UploadThumbnailsBatch"] = c => UploadResources(c, c.Body?["items"] as JArray),
+        ["StoredResources/UploadThumbnailsBatchStreaming"] = c => UploadResources(c, c.Body as JArray),
+        ["StoredResources/DownloadThumbnailsBatchStreaming"] = DownloadResources,
     };
 
     public static void Map(WebApplication app)
@@ -187,7 +193,8 @@ public static class RestApi
             return Create(c, name, false);
         }
         var found = c.Store.Collection(name).Values
-            .Where(i => Matches(i, c.Query) && i.Value<string>("partNumber") is { } number && numbers.Contains(number))
+            .Where(i => Matches(i, c.Query) && (StringOf(i, "partNumber") is { } number && numbers.Contains(number)
+                || i["partNumbers"] is JArray listed && listed.Any(n => numbers.Contains(n.ToString()))))
             .ToList();
         return List(c, found);
     }
@@ -426,6 +433,14 @@ public static class RestApi
             return Results.NoContent();
         }
         return Json(new JObject { ["job"] = job, ["token"] = c.Store.JobTokens[id], ["isArchived"] = job.Value<bool?>("isArchived") ?? false });
+    }
+
+    /// <summary>The dataset's jobs as the models' own JobMetadata makes them.</summary>
+    private static IResult GetJobMetadata(Call c)
+    {
+        var jobs = c.Store.Collection("Jobs").Values.Where(j => Matches(j, c.Query) && InScope(c, j, false));
+        var metadata = jobs.Select(j => new JobMetadata(new JobModel(j.ToObject<Job>(Serializer)!) { IsArchived = j.Value<bool?>("isArchived") ?? false }));
+        return Json(JArray.FromObject(metadata, Serializer));
     }
 
     /// <summary>
@@ -773,6 +788,60 @@ public static class RestApi
         return c.Store.Put(collection, copy);
     }
 
+    /// <summary>
+    /// Stores an uploaded file under its resource name and answers its header (the fields of both
+    /// StoredResourceHeader and CadDetailHeader).
+    /// </summary>
+    private static JObject StoreResource(Call c, string collection, JObject? request)
+    {
+        var name = request == null ? null : StringOf(request, "fendeVioResourceName");
+        if (name == null)
+        {
+            throw new ArgumentException("The upload names no resource.");
+        }
+        var size = StringOf(request!, "fileBytes") is { } data ? Convert.FromBase64String(data).LongLength : 0;
+        var header = new JObject
+        {
+            ["id"] = name,
+            ["wrn"] = name,
+            ["fileName"] = name,
+            ["fendeVioResourceName"] = name,
+            ["type"] = request!["fileType"],
+            ["contentType"] = request["contentType"],
+            ["fileSizeBytes"] = size,
+            ["size"] = size,
+            ["vendorId"] = FendeVioResourceName.TryParse(name, out var parsed) ? parsed.VendorId : null,
+            ["datasetId"] = c.Caller.DatasetId,
+            ["uploadedAt"] = DateTime.UtcNow,
+            ["uploadedBy"] = c.Caller.UserId,
+        };
+        var item = (JObject)header.DeepClone();
+        item["fileBytes"] = request["fileBytes"];
+        item["metadata"] = request["metadata"];
+        c.Store.Put(collection, item);
+        return header;
+    }
+
+    private static IResult UploadResources(Call c, JArray? items)
+    {
+        var results = (items ?? []).OfType<JObject>().Select(i => new JObject
+        {
+            ["key"] = i["fendeVioResourceName"],
+            ["status"] = 200,
+            ["header"] = StoreResource(c, "StoredResources", i),
+        });
+        return c.Shape.Kind == ShapeKind.None ? Results.NoContent() : Json(new JArray(results));
+    }
+
+    private static IResult DownloadResources(Call c)
+    {
+        var resources = c.Store.Collection("StoredResources");
+        var results = (c.Body as JArray ?? []).Select(k => k.ToString()).Select(key => resources.TryGetValue(key, out var item)
+            ? new JObject { ["key"] = key, ["status"] = 200, ["contentType"] = item["contentType"], ["data"] = item["fileBytes"] }
+            : new JObject { ["key"] = key, ["status"] = 404 });
+        return Json(new JArray(results));
+    }
+
     #endregion
 
     #region Answers
@@ -794,7 +863,7 @@ public static class RestApi
     /// <summary>A stored file: its base64 content when the record holds one, else the record itself.</summary>
     private static IResult FileOf(JObject item)
     {
-        foreach (var name in new[] { "data", "content", "bytes", "file" })
+        foreach (var name in new[] { "fileBytes", "data", "content", "bytes", "file" })
         {
             if (item[name] is JValue { Type: JTokenType.String } value)
             {

@@ -74,6 +74,38 @@ public class ServerTests
     }
 
     [Fact]
+    public async Task Job_reports_go_whole_then_as_a_patch_and_read_back_at_the_saved_token()
+    {
+        await using var server = await StandIn.StartAsync();
+        var requests = new RecordingHandler();
+        var (api, _) = await server.SessionAsync("team-a", "session-1", requests);
+        var created = await api.Jobs.CreateAsync(new Job { Name = "Tower" });
+        var (model, dispatcher) = await OpenJobAsync(api, created.Id);
+        dispatcher.CaptureJobReport = job => new JobReport { Details = new JobDetails { Name = job.Name, Notes = new string('n', 400) } };
+        Exception? reportFailure = null;
+        dispatcher.JobReportFailed += (_, e) => reportFailure = e.OriginalException;
+        List<string> ReportBodies() => requests.Bodies.Where(b => b.Path.EndsWith("/api/Jobs/PatchReport")).Select(b => b.Body).ToList();
+
+        var edited = model.Job.DeepCopy();
+        edited.Name = "Tower, north";
+        Assert.True(await dispatcher.SaveNowAsync(edited));
+        var first = await api.Jobs.GetReportAsync(created.Id);
+        edited = edited.DeepCopy();
+        edited.Name = "Tower, south";
+        Assert.True(await dispatcher.SaveNowAsync(edited));
+        var second = await api.Jobs.GetReportAsync(created.Id);
+
+        Assert.Null(reportFailure);
+        Assert.Equal("Tower, north", first.Report.Details.Name);
+        Assert.Equal("Tower, south", second.Report.Details.Name);
+        Assert.True(second.Report.MatchesToken(dispatcher.Token));
+        var sent = ReportBodies();
+        Assert.Equal(2, sent.Count);
+        Assert.Contains("\"report\":{", sent[0]);
+        Assert.Contains("\"patch\":{", sent[1]);
+    }
+
+    [Fact]
     public async Task A_saved_patch_is_pushed_as_JobChanged_to_the_other_session_only()
     {
         await using var server = await StandIn.StartAsync();

@@ -75,19 +75,22 @@ internal sealed class StandIn : IAsyncDisposable
     }
 }
 
-/// <summary>Records the paths of the requests an HttpClient sends.</summary>
+/// <summary>Records the paths and bodies of the requests an HttpClient sends.</summary>
 internal sealed class RecordingHandler : DelegatingHandler
 {
     public List<string> Paths { get; } = [];
+    public List<(string Path, string Body)> Bodies { get; } = [];
 
     public RecordingHandler() : base(new HttpClientHandler()) { }
 
-    protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
+    protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
     {
+        var body = request.Content == null ? "" : await request.Content.ReadAsStringAsync(cancellationToken);
         lock (Paths)
         {
             Paths.Add(request.RequestUri!.AbsolutePath);
+            Bodies.Add((request.RequestUri!.AbsolutePath, body));
         }
-        return base.SendAsync(request, cancellationToken);
+        return await base.SendAsync(request, cancellationToken);
     }
 }
