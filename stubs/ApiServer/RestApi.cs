@@ -131,6 +131,10 @@ public static class RestApi
         {
             return Problem(400, "Bad request", ex.Message);
         }
+        catch (Exception ex) when (ex is not OutOfMemoryException)
+        {
+            return Problem(500, "Server error", ex.GetType().Name + ": " + ex.Message);
+        }
     }
 
     #region Convention
@@ -681,7 +685,7 @@ public static class RestApi
             ["canceled"] = false,
             ["accepted"] = false,
             ["description"] = request.Notes ?? job["name"],
-            ["vendorName"] = job["vendor"]?["name"],
+            ["vendorName"] = (job["vendor"] as JObject)?["name"],
         });
         c.Store.Collection("TransferJobs")[StringOf(transfer, "id")!] = (JObject)job.DeepClone();
         PushTransfer(c, transfer, TransferChangeType.Created);

@@ -163,6 +163,32 @@ public class ServerTests
     }
 
     [Fact]
+    public async Task A_job_sent_to_another_team_is_pushed_to_it_and_accepting_copies_it_into_its_dataset()
+    {
+        await using var server = await StandIn.StartAsync();
+        var (sender, datasetA) = await server.SessionAsync("team-a", "session-a");
+        var (recipient, datasetB) = await server.SessionAsync("team-b", "session-b");
+        var pushed = new TaskCompletionSource<TransferChange>(TaskCreationOptions.RunContinuationsAsynchronously);
+        await server.HubAsync(datasetA.Id, "session-a");
+        await server.HubAsync(datasetB.Id, "session-b", h => h.On<TransferChange>("TransferChanged", c => pushed.TrySetResult(c)));
+        var job = await sender.Jobs.CreateAsync(new Job { Name = "Warehouse" });
+        var vendor = await recipient.Vendors.CreateAsync(new Vendor(null, "Southline Metals"));
+
+        Assert.True(await sender.Transfers.SendJobAsync(new SendJobRequest(job.Id, "team-b"), CancellationToken.None));
+
+        var change = await pushed.Task.WaitAsync(PushWait);
+        Assert.Equal(TransferChangeType.Created, change.Type);
+        var transfer = Assert.Single(await recipient.Transfers.GetJobsAsync());
+        Assert.Equal((change.Transfer.Id, "team-a", "Warehouse"), (transfer.Id, transfer.FromTeamId, transfer.Description));
+        using (await recipient.Transfers.AcceptTransferAsync(transfer.Id, vendor.Id, CancellationToken.None)) { }
+        var copy = Assert.Single(await recipient.Jobs.GetByDatasetIdAsync());
+        Assert.Equal(("Warehouse", vendor.Id, datasetB.Id), (copy.Name, copy.VendorId, copy.DatasetId));
+        Assert.NotEqual(job.Id, copy.Id);
+        Assert.Empty(await recipient.Transfers.GetJobsAsync());
+        Assert.Equal(job.Id, Assert.Single(await sender.Jobs.GetByDatasetIdAsync()).Id);
+    }
+
+    [Fact]
     public async Task A_team_link_invite_sent_by_one_team_shows_for_the_other_and_accepting_links_both()
     {
         await using var server = await StandIn.StartAsync();
