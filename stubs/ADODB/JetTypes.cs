@@ -69,7 +69,8 @@ namespace ADODB
         /// <summary>A value read from SQLite, as the CLR type Jet gives for the column's type.</summary>
         public static object ToClr(object raw, DataTypeEnum type)
         {
-            if (raw == null || raw is DBNull) return DBNull.Value;
+            // A Yes/No field is never Null in Jet: an unset one reads as No.
+            if (raw == null || raw is DBNull) return type == DataTypeEnum.adBoolean ? (object)false : DBNull.Value;
             var inv = CultureInfo.InvariantCulture;
             try
             {
@@ -103,7 +104,9 @@ namespace ADODB
 
         internal static DateTime ParseDate(string s)
         {
-            var formats = new[] { "yyyy-MM-dd HH:mm:ss", "yyyy-MM-dd HH:mm:ss.FFFFFFF", "yyyy-MM-dd", "yyyy-MM-ddTHH:mm:ss", "yyyy-MM-ddTHH:mm:ss.FFFFFFF", "HH:mm:ss" };
+            // A time alone is a time on Jet's day zero, as Access keeps it.
+            if (TimeSpan.TryParseExact(s, @"hh\:mm\:ss", CultureInfo.InvariantCulture, out var time)) return new DateTime(1899, 12, 30).Add(time);
+            var formats = new[] { "yyyy-MM-dd HH:mm:ss", "yyyy-MM-dd HH:mm:ss.FFFFFFF", "yyyy-MM-dd", "yyyy-MM-ddTHH:mm:ss", "yyyy-MM-ddTHH:mm:ss.FFFFFFF" };
             if (DateTime.TryParseExact(s, formats, CultureInfo.InvariantCulture, DateTimeStyles.None, out var d)) return d;
             return DateTime.Parse(s, CultureInfo.InvariantCulture);
         }
