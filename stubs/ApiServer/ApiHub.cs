@@ -64,7 +64,7 @@ public sealed class ApiHub(Store store) : Hub
             var me = store.Sessions[Context.ConnectionId];
             me.DeviceName = request!.DeviceName;
             others = store.Sessions.Values
-                .Where(s => s.Caller.UserId == me.Caller.UserId && s.DeviceName != null && s.DeviceName != me.DeviceName)
+                .Where(s => me.Caller.SignedIn && s.Caller.UserId == me.Caller.UserId && s.DeviceName != null && s.DeviceName != me.DeviceName)
                 .Select(s => s.ConnectionId)
                 .ToList();
         }

@@ -40,7 +40,7 @@ public static class RestApi
     private static readonly HashSet<string> PagingArguments = new(StringComparer.OrdinalIgnoreCase) { "take", "skip", "beforeTimestamp", "beforeId", "includeOlder", "since", "until", "request" };
 
     /// <summary>Query arguments named otherwise than the property they pick by.</summary>
-    private static readonly Dictionary<string, string> Aliases = new(StringComparer.OrdinalIgnoreCase) { ["collection"] = "collectionName", ["glassTypeName"] = "name", ["key"] = "fendeVioResourceName" };
+    private static readonly Dictionary<string, string> Aliases = new(StringComparer.OrdinalIgnoreCase) { ["collection"] = "collectionName", ["glassTypeName"] = "name", ["key"] = "fendeVioResourceName", ["gridCategory"] = "category" };
 
     private static readonly Dictionary<string, Func<Call, IResult>> Special = new(StringComparer.OrdinalIgnoreCase)
     {
@@ -115,7 +115,7 @@ public static class RestApi
             Method = context.Request.Method.ToUpperInvariant(),
             Caller = Caller.Of(context, store),
             Body = body,
-            Query = context.Request.Query.SelectMany(q => q.Value.Select(v => (q.Key, v ?? ""))).ToList(),
+            Query = context.Request.Query.SelectMany(q => q.Value.Select(v => (q.Key, Shape.Argument(area, operation, q.Key, v ?? "")))).ToList(),
             Shape = Shape.Of(area, operation),
             Store = store,
             Hub = hub,
@@ -171,7 +171,8 @@ public static class RestApi
 
     private static IResult Read(Call c, string name, bool predefined)
     {
-        var found = c.Store.Collection(name).Values.Where(i => Matches(i, c.Query) && InScope(c, i, predefined)).ToList();
+        var found = c.Store.Collection(name).Values.Where(i => Matches(i, c.Query) && InScope(c, i, predefined)
+            && (!c.Operation.EndsWith("ByUser", StringComparison.Ordinal) || StringOf(i, "userId") == c.Caller.UserId)).ToList();
         switch (c.Shape.Kind)
         {
             case ShapeKind.List:
@@ -212,6 +213,11 @@ public static class RestApi
             {
                 item["datasetId"] = c.Caller.DatasetId;
             }
+            // A user's own record (e.g. a pin) is the caller's.
+            if (item.TryGetValue("userId", out var user) && user.Type == JTokenType.Null)
+            {
+                item["userId"] = c.Caller.UserId;
+            }
             created.Add(c.Store.Put(name, item));
         }
         return c.Shape.Kind switch
@@ -241,7 +247,11 @@ public static class RestApi
         }
         if (c.Body is JArray strings && strings.All(t => t.Type == JTokenType.String))
         {
-            collection.Clear();
+            // A list of names replaces the dataset's list.
+            foreach (var old in collection.Values.Where(i => InScope(c, i, false)).ToList())
+            {
+                collection.Remove(StringOf(old, "id")!);
+            }
         }
         var updated = new List<JObject>();
         foreach (var item in BodyItems(c))
@@ -374,9 +384,7 @@ public static class RestApi
         JTokenType.Null => value.Length == 0,
         JTokenType.String => string.Equals((string?)token, value, StringComparison.OrdinalIgnoreCase),
         JTokenType.Boolean => bool.TryParse(value, out var b) && (bool)token == b,
-        JTokenType.Integer or JTokenType.Float => double.TryParse(value, System.Globalization.CultureInfo.InvariantCulture, out var d) && (double)token == d
-            // An enum sent by name in the query, stored as its number.
-            || !double.TryParse(value, out _),
+        JTokenType.Integer or JTokenType.Float => double.TryParse(value, System.Globalization.CultureInfo.InvariantCulture, out var d) && (double)token == d,
         _ => string.Equals(token.ToString(Formatting.None).Trim('"'), value, StringComparison.OrdinalIgnoreCase),
     };
 

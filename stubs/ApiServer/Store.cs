@@ -61,6 +61,10 @@ public sealed class Store
             id = NewId();
             stored["id"] = id;
         }
+        if (string.Equals(collectionName, "LatestUpdates", StringComparison.OrdinalIgnoreCase) && stored["lastUpdated"] == null)
+        {
+            stored["lastUpdated"] = DateTime.UtcNow;
+        }
         Collection(collectionName)[id] = stored;
         Touch(collectionName, stored);
         return stored;
@@ -127,6 +131,9 @@ public sealed record Session(string ConnectionId, Caller Caller)
 /// </summary>
 public sealed record Caller(string UserId, string Email, string TeamId, string TeamName, string CompanyId, string CompanyName, string? DatasetId, string? SessionId)
 {
+    /// <summary>Whether a token named the user (requests without one all act as "local-user").</summary>
+    public bool SignedIn { get; init; }
+
     public static Caller Of(HttpContext context, Store store)
     {
         var token = context.Request.Headers.Authorization.ToString();
@@ -143,7 +150,7 @@ public sealed record Caller(string UserId, string Email, string TeamId, string T
             Claim("company_id", "company-" + userId),
             Claim("company_name", "Company"),
             Header(context, "Dataset"),
-            Header(context, "SessionId"));
+            Header(context, "SessionId")) { SignedIn = claims?.Value<string>("sub") != null };
 
         lock (store.Gate)
         {
@@ -190,7 +197,28 @@ public enum ShapeKind { None, Object, List, Bool, Int, File, Map }
 /// interfaces, whose names give the route (I&lt;Area&gt;Service.&lt;Operation&gt;Async).</summary>
 public readonly record struct Shape(ShapeKind Kind, bool StringItems)
 {
-    private static readonly Dictionary<string, Shape> Shapes = Read();
+    private static readonly Dictionary<string, Shape> Shapes;
+
+    static Shape()
+    {
+        Shapes = Read();
+    }
+
+    private static readonly Dictionary<string, Type> EnumArguments = new(StringComparer.OrdinalIgnoreCase);
+
+    /// <summary>
+    /// A query argument as the store holds it: an enum argument (sent by name) as its number.
+    /// </summary>
+    public static string Argument(string area, string operation, string name, string value)
+    {
+        if ((EnumArguments.TryGetValue(area + "/" + operation + "/" + name, out var type)
+                || EnumArguments.TryGetValue(area + "/" + operation.TrimEnd("0123456789".ToCharArray()) + "/" + name, out type))
+            && Enum.TryParse(type, value, true, out var parsed))
+        {
+            return Convert.ToInt64(parsed).ToString(System.Globalization.CultureInfo.InvariantCulture);
+        }
+        return value;
+    }
 
     public static Shape Of(string area, string operation)
     {
@@ -216,7 +244,16 @@ public readonly record struct Shape(ShapeKind Kind, bool StringItems)
             {
                 if (method.Name.EndsWith("Async"))
                 {
-                    shapes[area + "/" + method.Name[..^"Async".Length]] = FromType(method.ReturnType);
+                    var operation = method.Name[..^"Async".Length];
+                    shapes[area + "/" + operation] = FromType(method.ReturnType);
+                    foreach (var parameter in method.GetParameters())
+                    {
+                        var argumentType = Nullable.GetUnderlyingType(parameter.ParameterType) ?? parameter.ParameterType;
+                        if (argumentType.IsEnum)
+                        {
+                            EnumArguments[area + "/" + operation + "/" + parameter.Name] = argumentType;
+                        }
+                    }
                 }
             }
         }
