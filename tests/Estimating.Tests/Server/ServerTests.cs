@@ -74,6 +74,38 @@ public class ServerTests
     }
 
     [Fact]
+    public async Task Job_reports_go_whole_then_as_a_patch_and_read_back_at_the_saved_token()
+    {
+        await using var server = await StandIn.StartAsync();
+        var requests = new RecordingHandler();
+        var (api, _) = await server.SessionAsync("team-a", "session-1", requests);
+        var created = await api.Jobs.CreateAsync(new Job { Name = "Tower" });
+        var (model, dispatcher) = await OpenJobAsync(api, created.Id);
+        dispatcher.CaptureJobReport = job => new JobReport { Details = new JobDetails { Name = job.Name, Notes = new string('n', 400) } };
+        Exception? reportFailure = null;
+        dispatcher.JobReportFailed += (_, e) => reportFailure = e.OriginalException;
+        List<string> ReportBodies() => requests.Bodies.Where(b => b.Path.EndsWith("/api/Jobs/PatchReport")).Select(b => b.Body).ToList();
+
+        var edited = model.Job.DeepCopy();
+        edited.Name = "Tower, north";
+        Assert.True(await dispatcher.SaveNowAsync(edited));
+        var first = await api.Jobs.GetReportAsync(created.Id);
+        edited = edited.DeepCopy();
+        edited.Name = "Tower, south";
+        Assert.True(await dispatcher.SaveNowAsync(edited));
+        var second = await api.Jobs.GetReportAsync(created.Id);
+
+        Assert.Null(reportFailure);
+        Assert.Equal("Tower, north", first.Report.Details.Name);
+        Assert.Equal("Tower, south", second.Report.Details.Name);
+        Assert.True(second.Report.MatchesToken(dispatcher.Token));
+        var sent = ReportBodies();
+        Assert.Equal(2, sent.Count);
+        Assert.Contains("\"report\":{", sent[0]);
+        Assert.Contains("\"patch\":{", sent[1]);
+    }
+
+    [Fact]
     public async Task A_saved_patch_is_pushed_as_JobChanged_to_the_other_session_only()
     {
         await using var server = await StandIn.StartAsync();
@@ -128,6 +160,32 @@ public class ServerTests
         var third = await cache.GetParts(vendor.Id, dataset.Id);
         Assert.Equal(3, third.Count);
         Assert.Equal(2, PartReads());
+    }
+
+    [Fact]
+    public async Task A_job_sent_to_another_team_is_pushed_to_it_and_accepting_copies_it_into_its_dataset()
+    {
+        await using var server = await StandIn.StartAsync();
+        var (sender, datasetA) = await server.SessionAsync("team-a", "session-a");
+        var (recipient, datasetB) = await server.SessionAsync("team-b", "session-b");
+        var pushed = new TaskCompletionSource<TransferChange>(TaskCreationOptions.RunContinuationsAsynchronously);
+        await server.HubAsync(datasetA.Id, "session-a");
+        await server.HubAsync(datasetB.Id, "session-b", h => h.On<TransferChange>("TransferChanged", c => pushed.TrySetResult(c)));
+        var job = await sender.Jobs.CreateAsync(new Job { Name = "Warehouse" });
+        var vendor = await recipient.Vendors.CreateAsync(new Vendor(null, "Southline Metals"));
+
+        Assert.True(await sender.Transfers.SendJobAsync(new SendJobRequest(job.Id, "team-b"), CancellationToken.None));
+
+        var change = await pushed.Task.WaitAsync(PushWait);
+        Assert.Equal(TransferChangeType.Created, change.Type);
+        var transfer = Assert.Single(await recipient.Transfers.GetJobsAsync());
+        Assert.Equal((change.Transfer.Id, "team-a", "Warehouse"), (transfer.Id, transfer.FromTeamId, transfer.Description));
+        using (await recipient.Transfers.AcceptTransferAsync(transfer.Id, vendor.Id, CancellationToken.None)) { }
+        var copy = Assert.Single(await recipient.Jobs.GetByDatasetIdAsync());
+        Assert.Equal(("Warehouse", vendor.Id, datasetB.Id), (copy.Name, copy.VendorId, copy.DatasetId));
+        Assert.NotEqual(job.Id, copy.Id);
+        Assert.Empty(await recipient.Transfers.GetJobsAsync());
+        Assert.Equal(job.Id, Assert.Single(await sender.Jobs.GetByDatasetIdAsync()).Id);
     }
 
     [Fact]
