@@ -23,5 +23,5 @@ public enum MemberType
     /// Indicates a face cap, or part of the frame that can't be represented by one of the above groups.
     /// </summary>
     [Description("Face Cap")]
-    FC
+    FC,
 }

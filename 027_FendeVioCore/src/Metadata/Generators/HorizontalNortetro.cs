@@ -5,22 +5,17 @@ using devDept.Geometry;
 using devDept.Eyeshot.Entities;
 using devDept.Eyeshot.Translators;
 using MongoDB.Bson.Serialization.Conventions;
-using FendeVio.Core.Alerts;
 using FendeVio.Core.Util;
 using FendeVio.Core.Infrastructure;
-using PointEx = FendeVio.Models.PointEx;
 using System.Windows;
 using FendeVio.Models;
 using FendeVio.Models.Assemblies;
 using FendeVio.Models.Commands;
 using MongoDB.Bson;
 using Point = System.Windows.Point;
-using static FendeVio.Core.Util.AssemblyExtensions;
 using Vector3D = devDept.Geometry.Vector3D;
 using Point3D = devDept.Geometry.Point3D;
 using Line = devDept.Eyeshot.Entities.Line;
-using HorizontalPlacement = FendeVio.Models.Option.HorizontalPlacement;
-using FendeVio.Core.Metadata.Messages;
 using Vector2D = devDept.Geometry.Vector2D;
 
 namespace FendeVio.Core.Metadata.Generators;
@@ -116,7 +111,7 @@ public partial class HorizontalNortetro
                 var rowWithHorizontal = metaHorizontalRows.FirstOrDefault(r => r.Horizontals.Contains(horizontal));
                 if (rowWithHorizontal != null)
                 {
-                    if (horizontal.Assembly.Type == AssemblyType.Top || horizontal.Assembly.Type == AssemblyType.Bottom)
+                    if (horizontal.Assembly.Type == AssemblyType.Head || horizontal.Assembly.Type == AssemblyType.Sill)
                     {
                         rowWithHorizontal.Horizontals.Remove(horizontal);
                         if (rowWithHorizontal.Horizontals.Count == 0)
@@ -214,7 +209,7 @@ public partial class HorizontalNortetro
                 throw new MetadataException("Expected _framingSystem to be set.");
             }
             var metaDataSharedMethods = new SharedNortetro();
-            AssemblyBaseWithProfile headAssembly = metaDataSharedMethods.GetHorizontalAssemblyOrDefault(_framingSystem, _elevation, AssemblyType.Top, _metadata, panel.Number);
+            AssemblyBaseWithProfile headAssembly = metaDataSharedMethods.GetHorizontalAssemblyOrDefault(_framingSystem, _elevation, AssemblyType.Head, _metadata, panel.Number);
             // The assembly is looked up before the width check. A zero-width panel gets no head
             // and uses no label number.
             if (panel.Width == 0)
@@ -456,7 +451,7 @@ public partial class HorizontalNortetro
                 throw new MetadataException("Expected _framingSystem to be set.");
             }
             var metaDataSharedMethods = new SharedNortetro();
-            AssemblyBaseWithProfile sillAssembly = metaDataSharedMethods.GetHorizontalAssemblyOrDefault(_framingSystem, _elevation, AssemblyType.Bottom, _metadata, panel.Number);
+            AssemblyBaseWithProfile sillAssembly = metaDataSharedMethods.GetHorizontalAssemblyOrDefault(_framingSystem, _elevation, AssemblyType.Sill, _metadata, panel.Number);
             if (!panel.IsPartOfEntrance)
             {
                 if (panel.Width == 0)
@@ -475,7 +470,7 @@ public partial class HorizontalNortetro
                     HorizontalGroupId = ObjectId.GenerateNewId().ToString()
                 };
                 var bottomHorizontalPoints = panel.RegionMinusReceptors.GetTopBottomPoints().Item2;
-                bottomHorizontalPoints.RemoveIntermediatePointsWithSameVector();
+                NortetroHelpers.RemoveIntermediatePointsWithSameVector(bottomHorizontalPoints);
                 CreateSillFragments(bottomHorizontalPoints, sillAssembly, bottomHorizontal);
                 panel.Horizontals.Add(bottomHorizontal);
                 continue;

@@ -32,15 +32,15 @@ namespace FendeVio.Core.Metadata.Generators
                     {
                         if (index == 0)
                         {
-                            vertical.Assembly = new SharedNortetro().GeVerticalAssemblyByTypeOrDefault(_framingSystem, _elevation, Models.Assemblies.AssemblyType.FirstPanel, _metadata, index);
+                            vertical.Assembly = new SharedNortetro().GeVerticalAssemblyByTypeOrDefault(_framingSystem, _elevation, Models.Assemblies.AssemblyType.LeftJamb, _metadata, index);
                         }
                         else if (index == _elevation.NumberOfPanels)
                         {
-                            vertical.Assembly = new SharedNortetro().GeVerticalAssemblyByTypeOrDefault(_framingSystem, _elevation, Models.Assemblies.AssemblyType.LastPanel, _metadata, index);
+                            vertical.Assembly = new SharedNortetro().GeVerticalAssemblyByTypeOrDefault(_framingSystem, _elevation, Models.Assemblies.AssemblyType.RightJamb, _metadata, index);
                         }
                         else
                         {
-                            vertical.Assembly = new SharedNortetro().GeVerticalAssemblyByTypeOrDefault(_framingSystem, _elevation, Models.Assemblies.AssemblyType.MiddlePanel, _metadata, index);
+                            vertical.Assembly = new SharedNortetro().GeVerticalAssemblyByTypeOrDefault(_framingSystem, _elevation, Models.Assemblies.AssemblyType.Vertical, _metadata, index);
                         }
                     }
                 }
@@ -57,7 +57,7 @@ namespace FendeVio.Core.Metadata.Generators
             }
         }
 
-        private Models.Assemblies.DoorFrameComponent GetAssemblyPunchOpening(Models.Assemblies.AssemblyType assemblyType)
+        private Models.Assemblies.DoorFrameAssembly GetAssemblyPunchOpening(Models.Assemblies.AssemblyType assemblyType)
         {
             var helper = new SharedNortetro();
             // Both jambs come from a single entrance's door frame, so zero or several entrances
