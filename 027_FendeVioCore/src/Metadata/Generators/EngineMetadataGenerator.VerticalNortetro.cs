@@ -1,3 +1,4 @@
+using FramingSystemComponent = FendeVio.Models.Assemblies.FramingSystemAssembly;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 
@@ -7,13 +8,10 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using FendeVio.Core.Infrastructure;
-using FendeVio.Core.Metadata.Types;
-using FendeVio.Core.Metadata.VisibilityMaps;
 using FendeVio.Core.Util;
 using FendeVio.Models;
 using FendeVio.Models.Assemblies;
 using FendeVio.Models.Commands;
-using FendeVio.Models.DoorFinishes;
 
 namespace FendeVio.Core.Metadata.Generators
 {
@@ -74,8 +72,8 @@ namespace FendeVio.Core.Metadata.Generators
             }
 
             //Before proceeding, we need to compensate for varying test method requirements to Verifications
-            ReceptorAssembly headReceptor = (ReceptorAssembly)GetDefaultAssemblyByType(_framingSystem!, AssemblyType.Head);
-            ReceptorAssembly sillReceptor = (ReceptorAssembly)GetDefaultAssemblyByType(_framingSystem!, AssemblyType.Sill);
+            ReceptorAssembly headReceptor = (ReceptorAssembly)GetDefaultAssemblyByType(_framingSystem!, AssemblyType.HeadReceptor);
+            ReceptorAssembly sillReceptor = (ReceptorAssembly)GetDefaultAssemblyByType(_framingSystem!, AssemblyType.SillReceptor);
 
             // Trim applies only when the head or sill is continuous. A missing default receptor
             // gives zero trim.

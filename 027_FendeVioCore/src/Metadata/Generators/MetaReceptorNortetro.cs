@@ -1,3 +1,4 @@
+using FramingSystemComponent = FendeVio.Models.Assemblies.FramingSystemAssembly;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using System;
@@ -52,14 +53,14 @@ namespace FendeVio.Core.Metadata.Generators
             {
                 // The cast assumes the shared lookup returns a ReceptorAssembly for continuous
                 // head types. Any other type throws here.
-                var headReceptorAssembly = (ReceptorAssembly)_sharedNortetro.GetReceptorAssemblyOrDefault(_framingSystem, _elevation, AssemblyType.HeadContinuous, _metadata);
+                var headReceptorAssembly = (ReceptorAssembly)_sharedNortetro.GetReceptorAssemblyOrDefault(_framingSystem, _elevation, AssemblyType.HeadReceptor, _metadata);
                 DefineHeadReceptors(headReceptorAssembly);
             }
 
             // Define/build the sill meta receptor
             if (_framingSystem.HasContinuousSill)
             {
-                var sillReceptorAssembly = (ReceptorAssembly)_sharedNortetro.GetReceptorAssemblyOrDefault(_framingSystem, _elevation, AssemblyType.SillContinuous, _metadata);
+                var sillReceptorAssembly = (ReceptorAssembly)_sharedNortetro.GetReceptorAssemblyOrDefault(_framingSystem, _elevation, AssemblyType.SillReceptor, _metadata);
                 DefineSillReceptors(sillReceptorAssembly);
             }
         }
@@ -197,7 +198,7 @@ namespace FendeVio.Core.Metadata.Generators
                     var polygon = new Region(new LinearPath(pointTopLeft, pointTopRight, caulkPointTopRight, caulkPointTopLeft, pointTopLeft));
 
                     // Remove the extra shaved caulk region that is created based on the framing system's setting
-                    _metadata.CaulkRegions.RemoveRegionFromCaulkRegions(polygon);
+                    RegionNortetro.RemoveRegionFromCaulkRegions(_metadata.CaulkRegions, polygon);
                     continue;
                 }
 

@@ -1,4 +1,5 @@
-using CalvaVex.Core.BaseModels;
+using FramingSystemComponent = FendeVio.Models.Assemblies.FramingSystemAssembly;
+using DoorFrameComponent = FendeVio.Models.Assemblies.DoorFrameAssembly;
 using devDept.Eyeshot.Entities;
 using FendeVio.Models;
 using FendeVio.Models.Assemblies;
@@ -179,7 +180,7 @@ namespace FendeVio.Core.Metadata.Generators
                 // Independent, top and bottom are cut first and run the full width, and the side
                 // stops fit between them. Otherwise the sides are cut first and run the full
                 // height, and top and bottom fit between them.
-                if(stops.ContinuousType == FendeVio.Models.Commands.ContinuousType.Independent) 
+                if(stops.ContinuousType == FendeVio.Models.ContinuousType.Independent) 
                 {
                     if (stops.HasTop)
                         CreateTopStopRegion(metaLite);
