@@ -22,7 +22,7 @@ namespace FendeVio.Services.Exports
         /// </summary>
         public void ExportCsv(FinalPartsReportItems items, string vendorName, string jobName, TextWriter textWriter)
         {
-            using (var csv = new CsvWriter(textWriter))
+            using (var csv = new CsvWriter(textWriter, System.Globalization.CultureInfo.CurrentCulture))
             {
                 // This goes straight to the writer, so the header is never quoted or escaped by
                 // CsvWriter.
@@ -48,11 +48,10 @@ namespace FendeVio.Services.Exports
 
         public void ExportTruliteCsv(Job job, FinalPartsReportItems items, TextWriter textWriter)
         {            
-            using (var csv = new CsvWriter(textWriter))
+            using (var csv = new CsvWriter(textWriter, new CsvConfiguration(System.Globalization.CultureInfo.CurrentCulture) { Delimiter = "|" }))
             {
                 // Pipe-delimited with no header row; the trailing empty field gives each row a
                 // final blank column.
-                csv.Configuration.Delimiter = "|";
 
                 // write data
                 foreach (FinalPartsReportItem item in items)
@@ -85,7 +84,7 @@ namespace FendeVio.Services.Exports
 
         public void ExportYkkCsv(Job job, FinalPartsReportItems items, TextWriter textWriter)
         {
-            using (var csv = new CsvWriter(textWriter))
+            using (var csv = new CsvWriter(textWriter, System.Globalization.CultureInfo.CurrentCulture))
             {
                 // write data
                 foreach (FinalPartsReportItem item in items)
@@ -146,9 +145,8 @@ namespace FendeVio.Services.Exports
 
         public void ExportGtsCsv(Job job, FinalPartsReportItems items, TextWriter textWriter)
         {
-            using (var csv = new CsvWriter(textWriter))
+            using (var csv = new CsvWriter(textWriter, new CsvConfiguration(System.Globalization.CultureInfo.CurrentCulture) { Delimiter = "|" }))
             {
-                csv.Configuration.Delimiter = "|";
                 // write data
                 foreach (FinalPartsReportItem item in items)
                 {

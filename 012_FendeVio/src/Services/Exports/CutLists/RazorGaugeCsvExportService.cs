@@ -47,7 +47,7 @@ namespace FendeVio.Services.Exports.CutLists
 
         private void WriteNonOptimizedCutsToCsvRows(Job job, IEnumerable<CutListExportItem> exportItems, TextWriter textWriter)
         {
-            using (var csvWriter = new CsvWriter(textWriter))
+            using (var csvWriter = new CsvWriter(textWriter, System.Globalization.CultureInfo.CurrentCulture))
             {
                 // The header goes straight to the TextWriter rather than through CsvWriter, so its
                 // text is not quoted or escaped and must stay in step with the field order below.
@@ -103,7 +103,7 @@ namespace FendeVio.Services.Exports.CutLists
 
         private static void WriteOptimizedCutsToCsvRows(Job job, TextWriter textWriter, List<OptimizedStockExportItem> exportItems)
         {
-            using (var csvWriter = new CsvWriter(textWriter))
+            using (var csvWriter = new CsvWriter(textWriter, System.Globalization.CultureInfo.CurrentCulture))
             {
                 // This header has eleven columns and must match the eleven fields written for each
                 // row below.

@@ -14,7 +14,7 @@ namespace FendeVio.Services.Exports.CutLists
     {
         protected override void WriteNonOptimizedCutListToStream(Job job, CutListItems items, TextWriter textWriter)
         {
-            using (var csvWriter = new CsvWriter(textWriter))
+            using (var csvWriter = new CsvWriter(textWriter, System.Globalization.CultureInfo.CurrentCulture))
             {
                 foreach (var item in items)
                 {

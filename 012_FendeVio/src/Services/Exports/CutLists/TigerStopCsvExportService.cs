@@ -48,7 +48,7 @@ namespace FendeVio.Services.Exports.CutLists
         private void WriteNonOptimizedCutsToCsvRows(Job job, IEnumerable<CutListExportItem> exportItems, TextWriter textWriter)
         {
             // Disposing the CsvWriter flushes and closes the file writer passed in.
-            using (var csv = new CsvWriter(textWriter))
+            using (var csv = new CsvWriter(textWriter, System.Globalization.CultureInfo.CurrentCulture))
             {
                 // The header goes straight to the writer, before any field is written, so it stays
                 // the first line.
@@ -114,7 +114,7 @@ namespace FendeVio.Services.Exports.CutLists
         /// <param name="exportItems">The cuts to write.</param>
         private static void WriteOptimizedCutsToCsvRows(Job job, TextWriter textWriter, List<OptimizedStockExportItem> exportItems)
         {
-            using (var csv = new CsvWriter(textWriter))
+            using (var csv = new CsvWriter(textWriter, System.Globalization.CultureInfo.CurrentCulture))
             {
                 textWriter.WriteLine(@"Quantity,CutLength,PartType,PartNumber,PartStockNum,Elevation,JobName,FinishColor,ElevationCode,Label");
 
