@@ -67,7 +67,7 @@ namespace FendeVioCore
                 // is added. This assumes the new document contains a style with that name.
                 vdDimstyle dimStyle = doc.DimStyles.FindName("STANDARD");
                 dimStyle.TextHeight = 0.125;
-                dimStyle.DimLunit = LUnits.LUnitType.ARCHITECTURAL;
+                dimStyle.DimLunit = VectorDraw.Geometry.LUnits.LUnitType.ARCHITECTURAL;
                 dimStyle.Update();
 
                 // The 22x36 template is used when coverIs11x17 is false; the else branch handles
