@@ -17,6 +17,10 @@ namespace Estimating.Tests.Mono
         private static int Main(string[] args)
         {
             // Mono can stall at shutdown once WinForms has run: leave at once.
+            if (args.Length > 0 && args[0] == "--show-v15")
+            {
+                Environment.Exit(V15WinForms.ShowControls.Run(args.Length > 1 ? int.Parse(args[1]) : 0));
+            }
             Environment.Exit(args.Length > 0 && args[0] == "--show-form"
                 ? ShowForm.Run(args.Length > 1 ? int.Parse(args[1]) : 0)
                 : RunTests());
@@ -60,6 +64,22 @@ namespace Estimating.Tests.Mono
                 {
                     service.Kill();
                     service.WaitForExit(5000);
+                }
+            }
+
+            // The v15 WinForms controls (007) and forms, filled from jobs the tests build.
+            foreach (KeyValuePair<string, Action> test in V15WinForms.StockListControlTests.All())
+            {
+                try
+                {
+                    test.Value();
+                    passed++;
+                    Console.WriteLine("PASS " + test.Key);
+                }
+                catch (Exception ex)
+                {
+                    failed++;
+                    Console.WriteLine("FAIL " + test.Key + ": " + ex);
                 }
             }
 
