@@ -5,10 +5,8 @@ using devDept.Geometry;
 using devDept.Eyeshot.Entities;
 using devDept.Eyeshot.Translators;
 using MongoDB.Bson.Serialization.Conventions;
-using FendeVio.Core.Alerts;
 using FendeVio.Core.Util;
 using FendeVio.Core.Infrastructure;
-using PointEx = FendeVio.Models.PointEx;
 using System.Windows;
 using FendeVio.Models;
 using FendeVio.Models.Assemblies;
@@ -19,8 +17,6 @@ using static FendeVio.Core.Util.AssemblyExtensions;
 using Vector3D = devDept.Geometry.Vector3D;
 using Point3D = devDept.Geometry.Point3D;
 using Line = devDept.Eyeshot.Entities.Line;
-using HorizontalPlacement = FendeVio.Models.Option.HorizontalPlacement;
-using FendeVio.Core.Metadata.Messages;
 using Vector2D = devDept.Geometry.Vector2D;
 
 namespace FendeVio.Core.Metadata.Generators;
@@ -475,7 +471,7 @@ public partial class HorizontalNortetro
                     HorizontalGroupId = ObjectId.GenerateNewId().ToString()
                 };
                 var bottomHorizontalPoints = panel.RegionMinusReceptors.GetTopBottomPoints().Item2;
-                bottomHorizontalPoints.RemoveIntermediatePointsWithSameVector();
+                NortetroHelpers.RemoveIntermediatePointsWithSameVector(bottomHorizontalPoints);
                 CreateSillFragments(bottomHorizontalPoints, sillAssembly, bottomHorizontal);
                 panel.Horizontals.Add(bottomHorizontal);
                 continue;
