@@ -29,7 +29,11 @@ namespace FendeVio.Entities
         /// <summary>
         /// A generated misc part taken by count
         /// </summary>
-        Count
+        Count,
+        /// <summary>
+        /// An added hardware or misc part priced by the unit, prorated by length (the final parts list)
+        /// </summary>
+        ProrateLinearFt
     }
 
 

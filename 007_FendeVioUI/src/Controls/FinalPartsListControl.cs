@@ -574,6 +574,17 @@ namespace FendeVio.UI.Controls
             }
         }
 
+        /// <summary>
+        /// An edit on a child row: saved rows (manual adjustments and added parts) are stored and the
+        /// totals rebuilt; generated rows are not stored, they are made again by every compile.
+        /// </summary>
+        private void SaveManualEditToFinalPartRow(string columnName, GridViewCellEventArgs e, MiscPart finalPartListItem) {
+            if (!finalPartListItem.Save) return;
+
+            this.MiscJobPartService.InsertOrReplace(finalPartListItem);
+            this.RefreshFinalPartsSumItems();
+        }
+
         private void UpdateAJobPartProperty(MiscPart miscPartSumItem, string columnName) {
         var finalPartsInSum = this.MiscPartList;
 
