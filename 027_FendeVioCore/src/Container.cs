@@ -61,7 +61,6 @@ using FendeVio.Services.Reports.JobPartList;
 using FendeVio.Services.Reports.LinealReport;
 using FendeVio.Services.Reports.MetalRecap;
 using FendeVio.Services.Settings;
-using FendeVio.Services.Validators.Catalog;
 using FendeVio.UI;
 using FendeVio.UI.Controls;
 using FendeVio.UIFramework.Dialogs;
