@@ -308,7 +308,8 @@ namespace FendeVio.Core
             kernel.Bind<IDoorFrameExportService>().To<DoorFrameExportService>();
             kernel.Bind<IDoorFrameCopyService>().To<DoorFrameCopyService>();
 
-            kernel.Bind<Data.Services.MSAccess.ILogger>().To<MigrationLogger>();
+            // MigrationLogger takes the logger's name: the class it is injected into, as its other users name it.
+            kernel.Bind<Data.Services.MSAccess.ILogger>().ToMethod(context => new MigrationLogger(context.Request.Target.Member.ReflectedType.Name));
 
             /* Dialog Navigation */
             var navigationService = kernel.Get<IFormNavigationService>();

@@ -111,7 +111,7 @@ namespace FendeVio.Core.Services
                     // Normal job open
                     resultObj = new JobsViewResult(jobId);
                 }
-                else if (result is CopyToCatalogService.CopyToCatalogResult copyResult)
+                else if (result is Controls.CopyToCatalogService.CopyToCatalogResult copyResult)
                 {
                     // Job was copied to catalog
                     resultObj = new JobsViewResult(copyResult.TargetCatalog, copyResult.TargetJobId);

@@ -1,0 +1,38 @@
+using System;
+using System.Collections.Generic;
+
+namespace Estimating.Tests.V15Root
+{
+    /// <summary>
+    /// Runs the composition-root checks and prints "PASS name" / "FAIL name: why" lines, then
+    /// "N passed, N failed"; the exit code is the number failed.
+    /// </summary>
+    internal static class Program
+    {
+        [STAThread]
+        private static int Main(string[] args)
+        {
+            NoWpf.Install();
+            int passed = 0, failed = 0;
+            foreach (KeyValuePair<string, Action> check in ContainerChecks.All())
+            {
+                try
+                {
+                    check.Value();
+                    passed++;
+                    Console.WriteLine("PASS " + check.Key);
+                }
+                catch (Exception ex)
+                {
+                    failed++;
+                    Console.WriteLine("FAIL " + check.Key + ": " + ex);
+                }
+            }
+            Console.WriteLine(passed + " passed, " + failed + " failed");
+            Console.Out.Flush();
+            // Mono can stall at shutdown once WinForms or a dispatcher has run: leave at once.
+            Environment.Exit(failed);
+            return failed;
+        }
+    }
+}
