@@ -15,7 +15,7 @@ namespace FendeVio.Services.Exports
     {
         public void ExportCsv(CutListItems items, TextWriter textWriter)
         {
-            using (var csv = new CsvWriter(textWriter))
+            using (var csv = new CsvWriter(textWriter, System.Globalization.CultureInfo.CurrentCulture))
             {
                 textWriter.WriteLine(@"Quantity,CutLength,PartType,PartNumber,Elevation,Finish");
                 foreach (CutListItem item in items)
