@@ -271,6 +271,8 @@ namespace VectorDraw.Professional.vdPrimaries
             {
                 Layer = Document.ActiveLayer;
                 PenColor = Document.ActivePenColor ?? new vdColor();
+                // A new entity draws with its layer's line type.
+                LineType = Document.LineTypes?.FindName("BYLAYER");
             }
         }
 
