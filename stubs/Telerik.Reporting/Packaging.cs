@@ -164,6 +164,8 @@ namespace Telerik.Reporting.Processing
         public Report(Telerik.Reporting.Report definition) { Definition = definition; }
         public Telerik.Reporting.Report Definition { get; }
         public IDictionary<string, object?> Parameters { get; } = new Dictionary<string, object?>();
+        /// <summary>The data a NeedDataSource handler gives the processed report.</summary>
+        public object? DataSource { get; set; }
     }
 
     public class ReportProcessor
@@ -184,7 +186,7 @@ namespace Telerik.Reporting.Processing
             int rows = 0;
             try
             {
-                report.OnNeedDataSourceInternal();
+                report.OnNeedDataSourceInternal(new Report(report));
                 foreach (var ds in report.GetDataSources().OfType<ObjectDataSource>())
                     rows += DataSourceReader.Read(ds, reportSource.Parameters).Count;
             }

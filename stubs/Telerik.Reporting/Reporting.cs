@@ -315,7 +315,7 @@ namespace Telerik.Reporting
         }
 
         /// <summary>Raises NeedDataSource, as the processor does before it reads the data.</summary>
-        internal void OnNeedDataSourceInternal() => NeedDataSource?.Invoke(this, EventArgs.Empty);
+        internal void OnNeedDataSourceInternal(object processingReport) => NeedDataSource?.Invoke(processingReport, EventArgs.Empty);
     }
 
     public abstract class DataSource

@@ -1,5 +1,4 @@
 using FendeVio.Print.ReportServices;
-using FendeVio.Reports.ReportServices;
 
 namespace FendeVio.Print;
 

@@ -51,6 +51,8 @@ namespace FendeVio.Core.Processing
   }
   public class UpdatingFinalPartsList : PubSubEvent { }
   public class UpdatedFinalPartsList : PubSubEvent { }
-  public class ElevationGlassUpdatedEvent : PubSubEvent { }
+  public class ElevationGlassUpdatedEvent : PubSubEvent<ElevationGlassUpdatedEventArgs> { }
+  /// <summary>An elevation's glass was rebuilt; a null ElevationId names no one elevation.</summary>
+  public record ElevationGlassUpdatedEventArgs(string ElevationId, bool ShouldRedraw);
   public class ElevationLaborSummariesUpdatedEvent : PubSubEvent { }
 }

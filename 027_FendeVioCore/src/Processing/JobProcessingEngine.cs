@@ -695,7 +695,7 @@ public class JobProcessingEngine : IJobProcessingEngine
         // This runs after every elevation, so products are resolved across all cuts in the job. An
         // unknown ProductId adds one G001 error per cut.
         ApplyGlassProductsToAssignedGlass(jobDataCache);
-        _eventAggregator.GetEvent<ElevationGlassUpdatedEvent>().Publish();
+        _eventAggregator.GetEvent<ElevationGlassUpdatedEvent>().Publish(new ElevationGlassUpdatedEventArgs(null, false));
         return generatedResults;
     }
 
@@ -735,7 +735,7 @@ public class JobProcessingEngine : IJobProcessingEngine
             }
         }
 
-        _eventAggregator.GetEvent<ElevationGlassUpdatedEvent>().Publish();
+        _eventAggregator.GetEvent<ElevationGlassUpdatedEvent>().Publish(new ElevationGlassUpdatedEventArgs(null, false));
         return generatedResults;
     }
 

@@ -1,4 +1,3 @@
-using FendeVio.Reports.Models;
 
 namespace FendeVio.Reports.Data
 {

@@ -1,7 +1,6 @@
 using System.ComponentModel;
-using ValvoTec.Utils;
+using MeasurementFormatters = ValvoTec.Controls.Input.MeasurementUtils;
 using Telerik.Reporting;
-using Telerik.Reporting.DataSources;
 using FendeVio.Models;
 using FendeVio.Reports.Data.Markup;
 

@@ -1,4 +1,4 @@
-using ValvoTec.Utils;
+using MeasurementFormatters = ValvoTec.Controls.Input.MeasurementUtils;
 using FendeVio.Models;
 
 namespace FendeVio.Reports.Data;

@@ -1,5 +1,5 @@
 using FendeVio.Models;
-using ValvoTec.Utils;
+using MeasurementFormatters = ValvoTec.Controls.Input.MeasurementUtils;
 
 namespace FendeVio.Reports.Data;
 

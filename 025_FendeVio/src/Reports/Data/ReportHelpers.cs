@@ -1,5 +1,5 @@
 using System;
-using ValvoTec.Utils;
+using MeasurementFormatters = ValvoTec.Controls.Input.MeasurementUtils;
 using Telerik.Reporting.Expressions;
 
 namespace FendeVio.Reports.Data

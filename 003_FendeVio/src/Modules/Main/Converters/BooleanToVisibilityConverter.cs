@@ -2,7 +2,6 @@ using System;
 using System.Globalization;
 using System.Windows;
 using System.Windows.Data;
-using FendeVio.Models.SimpleTypes;
 
 namespace FendeVio.Modules.Main.Converters
 {

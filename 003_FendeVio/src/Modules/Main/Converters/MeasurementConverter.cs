@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Data;
 using FendeVio.Core.Util;
 using FendeVio.Models;
-using FendeVio.Modules.Main.Views;
 using FendeVio.Modules.Main.Utils;
 
 namespace FendeVio.Modules.Main.Converters

@@ -4,8 +4,6 @@ using System.Windows.Data;
 using FendeVio.Core.Util;
 using FendeVio.Models;
 using FendeVio.Models.Enums;
-using FendeVio.Modules.Main.Views;
-using FendeVio.Modules.Main.ViewModels;
 using FendeVio.Modules.Main.Utils;
 using System.Text.RegularExpressions;
 

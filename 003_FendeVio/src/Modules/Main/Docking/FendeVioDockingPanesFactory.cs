@@ -6,7 +6,6 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using Prism.Regions;
 using Telerik.Windows.Controls;
-using Telerik.Windows.Controls.Animation;
 using Telerik.Windows.Controls.Docking;
 using FendeVio.Modules.Main.Docking;
 using FendeVio.Modules.Main.UI.Editor.ToolTabs;

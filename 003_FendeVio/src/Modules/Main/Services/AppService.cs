@@ -3,8 +3,6 @@ using System.Diagnostics;
 using System.Windows;
 using System.Windows.Threading;
 using DryIoc;
-using ImTools;
-using FendeVio.Api.Models.SignalR;
 using Prism.Events;
 using CalvaVex.MVVM.Dialogs;
 using Microsoft.Extensions.Logging;
@@ -12,25 +10,13 @@ using MongoDB.Bson;
 using Telerik.Windows.Controls.GridView;
 using FendeVio.Core.Metadata;
 using FendeVio.Data.Services;
-using FendeVio.Models.Dto;
-using FendeVio.Models.Legacy.SignalRMessageBuilders;
 using FendeVio.Modules.Main.UI.Common;
 using FendeVio.Processing;
 using FendeVio.Models;
 using FendeVio.Core;
 using FendeVio.Core.Infrastructure;
 using FendeVio.Core.Processing;
-using FendeVio.Core.Processing.CutList;
-using FendeVio.Modules.Main.Views;
-using FendeVio.Modules.Main.Views.Communities;
-using FendeVio.Modules.Main.Views.Elevations;
-using FendeVio.Modules.Main.Views.Jobs;
-using FendeVio.Modules.Main.Views.ProductComboEdit;
-using FendeVio.Modules.Main.Views.TransomMullions;
-using FendeVio.Modules.Main.Views.VisualElevationEditor;
-using FendeVio.Modules.Main.Views.VisualElevationEditor.Dialogs;
 using FendeVio.UI.Common.Utils;
-using FendeVio.Utils;
 using GlassProduct = FendeVio.Models.GlassProduct;
 using Part = FendeVio.Models.Part;
 using Process = System.Diagnostics.Process;
@@ -802,4 +788,8 @@ namespace FendeVio.Modules.Main.Services
 
         #endregion
     }
+    // Moved from AppService.2.cs (the older copy, out of the build): the newer code publishes them too.
+    class JobClosedEvent : PubSubEvent { }
+    class JobClosingEvent : PubSubEvent { }
+
 }

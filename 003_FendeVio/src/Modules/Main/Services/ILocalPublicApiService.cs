@@ -1,4 +1,3 @@
-using FendeVio.Core.Api;
 
 namespace FendeVio.Modules.Main.Services;
 

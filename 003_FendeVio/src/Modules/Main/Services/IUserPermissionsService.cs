@@ -1,6 +1,5 @@
 namespace FendeVio.Modules.Main.Services;
 
-using FendeVio.Api.Models.Users;
 
 /// <summary>
 /// Application-singleton holder for the current user's <c>Permissions_Entities</c> set.

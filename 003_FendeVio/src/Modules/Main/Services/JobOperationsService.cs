@@ -1,5 +1,4 @@
 using Microsoft.Extensions.Logging;
-using Microsoft.Web.WebView2.Core;
 using MongoDB.Bson;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
@@ -14,11 +13,9 @@ using System.Threading.Tasks;
 using FendeVio.Api.Models;
 using FendeVio.Core.Metadata.Generators;
 using FendeVio.Core.Processing;
-using FendeVio.LocalCache;
 using FendeVio.Models;
 using FendeVio.Models.Assemblies;
 using FendeVio.Models.Commands;
-using FendeVio.Models.SimpleTypes;
 using FendeVio.Modules.Main.UI.Common;
 using FendeVio.Reports.Data;
 

@@ -6,12 +6,10 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Threading;
 using Prism.Events;
-using FendeVio.Api.Models.Jobs;
 using FendeVio.Api.Models.Notifications;
 using FendeVio.Core;
 using FendeVio.Core.Infrastructure;
 using FendeVio.Core.Processing;
-using FendeVio.Core.Processing.Cache;
 using FendeVio.Data.Services;
 using FendeVio.Models;
 

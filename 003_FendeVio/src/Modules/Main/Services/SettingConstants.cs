@@ -1,4 +1,3 @@
-using FendeVio.Core.Infrastructure.Services;
 using FendeVio.Data.Contracts;
 using FendeVio.Models;
 

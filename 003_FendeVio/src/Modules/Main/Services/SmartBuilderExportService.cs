@@ -7,11 +7,6 @@ using Newtonsoft.Json.Serialization;
 using FendeVio.Core.Processing;
 using FendeVio.Data.Services;
 using FendeVio.Models;
-using FendeVio.Models.Processing;
-using FendeVio.Models.SimpleTypes;
-using FendeVio.Models.SystemConfiguration;
-using FendeVio.Processing.Report_Models;
-using FendeVio.Processing.Services;
 using FendeVio.Modules.Reports.Data.FinalGlass;
 using FendeVio.Reports.Data.FinalParts;
 

@@ -3,7 +3,7 @@ using devDept.Eyeshot.Control;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using FendeVio.Core.Metadata;
-using ValvoTec.Utils;
+using Fract = ValvoTec.Controls.Input.MeasurementUtils;
 using System;
 using System.Collections.Generic;
 using System.Windows;

@@ -11,15 +11,12 @@ using System.Windows;
 using FendeVio.CommonModels;
 using FendeVio.Core.Infrastructure;
 using FendeVio.Core.Processing;
-using FendeVio.LocalCache;
 using FendeVio.Models;
 using FendeVio.Modules.Main.Services;
 using FendeVio.Modules.Main.UI.Common;
 using FendeVio.Reports.Data;
 using FendeVio.UI.Common.Helpers;
 using FendeVio.UI.Main.Services;
-using FendeVio.UI.Main.Views.Common;
-using FendeVio.UI.Main.Views.Jobs.Books.Bid.Boilerplate;
 using ReportDataSource = Telerik.Reporting.ReportDataSource;
 using UserControl = System.Windows.Controls.UserControl;
 

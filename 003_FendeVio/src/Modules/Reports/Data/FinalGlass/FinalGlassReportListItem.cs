@@ -3,7 +3,6 @@ using Prism.Mvvm;
 using System;
 using FendeVio.Core.Processing;
 using FendeVio.Models;
-using FendeVio.Models.SimpleTypes;
 
 namespace FendeVio.Modules.Reports.Data.FinalGlass
 {

@@ -6,7 +6,6 @@ using System.Linq;
 using ToastNotifications;
 using ToastNotifications.Core;
 using FendeVio.Data.Services;
-using FendeVio.Models.Dtos;
 using FendeVio.Reports.Data;
 using CsvHelper;
 using ToastNotifications.Messages;

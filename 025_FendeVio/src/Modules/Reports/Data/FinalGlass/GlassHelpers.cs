@@ -1,3 +1,4 @@
+using Fract = ValvoTec.Controls.Input.MeasurementUtils;
 using CsvHelper;
 using System;
 using System.Collections.Generic;

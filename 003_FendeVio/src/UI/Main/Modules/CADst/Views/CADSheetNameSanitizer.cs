@@ -3,7 +3,6 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using System.IO;
 using System.Windows.Controls;
-using FendeVio.UI.Main.Modules.CADst.ViewModels;
 
 namespace FendeVio.UI.Main.Modules.CADst.Views
 {

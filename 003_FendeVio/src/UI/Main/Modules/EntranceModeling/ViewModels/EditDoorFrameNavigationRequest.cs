@@ -1,13 +1,6 @@
-using FendeVio.UI.Common.Commands;
 using FendeVio.UI.Common.Controls;
 using FendeVio.UI.Common.UI;
-using FendeVio.Infrastructure.Validation;
-using FendeVio.Infrastructure.Validation.ValidationMessages;
-using FendeVio.Services.Cache;
 using FendeVio.Services.Data;
-using FendeVio.Services.Navigation;
-using FendeVio.Services.Validation;
-using FendeVio.Services.Vendor_Objects;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Logging.Abstractions;
 using Microsoft.Win32;
@@ -16,16 +9,9 @@ using Prism.Regions;
 using System;
 using System.Reflection.PortableExecutable;
 using System.Windows;
-using FendeVio.DataAccess.Repositories;
-using FendeVio.DataAccess.UnitOfWork;
 using FendeVio.Models;
 using FendeVio.Models.Commands;
-using FendeVio.Models.Refrences;
-using FendeVio.Models.Results;
-using FendeVio.Models.Selection_Models;
-using FendeVio.Models.SimpleTypes;
 using FendeVio.UI.Common;
-using FendeVio.Validation;
 using AvailabilityOption = FendeVio.Models.SimpleTypes.AvailabilityOption;
 
 namespace FendeVio.UI.Main.Modules.EntranceModeling.ViewModels

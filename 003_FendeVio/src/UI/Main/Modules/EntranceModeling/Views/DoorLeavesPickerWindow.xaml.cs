@@ -1,6 +1,4 @@
-using FendeVio.Services.Vendor_Objects;
 using FendeVio.UI.Common;
-using FendeVio.UI.Common.Commands;
 using FendeVio.UI.Common.Controls;
 using FendeVio.UI.Common.UI;
 using Prism.Ioc;
@@ -11,10 +9,6 @@ using System.Windows.Controls;
 using System.Windows.Media.TextFormatting;
 using System.Windows.Shapes;
 using FendeVio.Models;
-using FendeVio.Models.Refrences;
-using FendeVio.Models.Selection_Models;
-using FendeVio.Models.SimpleTypes;
-using FendeVio.Models.Vendor_Objects;
 using DoorLeaf = FendeVio.Models.DoorLeaf;
 using Rectangle = FendeVio.Models.Rectangle;
 
