@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+
 namespace FendeVio.Print
 {
     /// <summary>The report kinds the print viewer opens.</summary>
@@ -25,7 +27,6 @@ namespace FendeVio.Print
     }
 }
 
-using System.Collections.Generic;
 
 namespace FendeVio.Reports
 {

@@ -42,5 +42,15 @@ namespace FendeVio.Modules.Main.Services
         }
 
         public Task<TeamWbpSettings> UpdateAsync(TeamWbpSettings settings, CancellationToken cancellationToken) { return UpdateAsync(settings); }
+
+        public async Task<TeamWbpSettings> UpdateDrawingConfigurationsAsync(System.Collections.Generic.List<RoamingDrawingSettings> configurations)
+        {
+            // As UpdateAsync: the cache follows a non-null result.
+            var result = await _apiClient.TeamWbpSettings.UpdateDrawingConfigurationsAsync(configurations);
+            if (result != null) _cache = result.DeepCopy();
+            return result;
+        }
+
+        public Task<TeamWbpSettings> UpdateDrawingConfigurationsAsync(System.Collections.Generic.List<RoamingDrawingSettings> configurations, CancellationToken cancellationToken) { return UpdateDrawingConfigurationsAsync(configurations); }
     }
 }
