@@ -30,5 +30,18 @@ namespace FendeVio.Core.Processing
   /// <summary>
   /// Exception is set when generation for that elevation failed; Metadata may then be absent.
   /// </summary>
-  public record ElevationMetadataGenerationResult(string ElevationId, ElevationMetadata Metadata, Exception Exception);
+  public record ElevationMetadataGenerationResult(string ElevationId, ElevationMetadata Metadata, Exception Exception)
+  {
+    /// <summary>A result whose success is stated by its maker (the server's processed overlay).</summary>
+    public ElevationMetadataGenerationResult(string elevationId, ElevationMetadata metadata, Exception exception, bool succeeded)
+      : this(elevationId, metadata, exception)
+    {
+      _succeeded = succeeded;
+    }
+
+    private readonly bool? _succeeded;
+
+    /// <summary>Metadata was generated: as stated, or else when there is metadata and no exception.</summary>
+    public bool Succeeded => _succeeded ?? (Exception == null && Metadata != null);
+  }
 }

@@ -3,7 +3,7 @@ using FendeVio.Models;
 namespace FendeVio.Modules.Main.Services
 {
     /// <summary>
-    /// UpdateJob currently leaves the job unchanged, because the helper it calls has no body.
+    /// UpdateJob stamps every assembly part of the job's framing systems with its assembly's type.
     /// </summary>
     public class JobUpdateService : IJobUpdateService
     {
@@ -14,6 +14,15 @@ namespace FendeVio.Modules.Main.Services
 
         private static void EnsureAssemblyPartsHaveAssemblyTypeSet(Job job)
         {
+            // A part carries the type of the assembly that holds it, as the editors set it when
+            // an assembly is added.
+            foreach (var assembly in (job.FramingSystems ?? new()).SelectMany(fs => fs.Assemblies ?? new()))
+            {
+                foreach (var part in (assembly.AssemblyParts ?? Array.Empty<FendeVio.Models.Assemblies.AssemblyPart>())
+                             .Concat(assembly.SpliceParts ?? Array.Empty<FendeVio.Models.Assemblies.AssemblyPart>())
+                             .Concat(assembly.EndDamParts ?? Array.Empty<FendeVio.Models.Assemblies.AssemblyPart>()))
+                    part.AssemblyType = assembly.Type;
+            }
         }
     }
 }

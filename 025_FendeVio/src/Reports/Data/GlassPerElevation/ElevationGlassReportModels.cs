@@ -150,7 +150,7 @@ public class GlassPerElevationReportDataService : IGlassPerElevationReportDataSe
 
             productIdToGlassName.TryGetValue(glassProduct.GlassTypeId, out var glassType);
 
-            var entry = new FinalGlassReportListItem(glassProduct, isFraction, glassType, elevation)
+            var entry = new FinalGlassReportListItem(glassProduct, glassType, elevation)
             {
                 Area = MathEx.RoundTo64th(group.Key.GlassShapeArea / 144), // sq. in. to sq. ft.
                 Width = group.Key.Width,

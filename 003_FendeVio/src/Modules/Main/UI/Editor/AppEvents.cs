@@ -1,5 +1,6 @@
 using Prism.Events;
 using FendeVio.Models;
+using FendeVio.Modules.Main.UI.Common;
 
 namespace FendeVio.Modules.Main.UI.Editor;
 
@@ -33,3 +34,24 @@ internal class OpenJobResult {
 	public string? FailureType { get; set; }
 	public string? FailureMessage { get; set; }
 }
+
+// Declared only in the older EditorViewModel.10.2.cs (out of the build); the newer code uses them too.
+public class ElevationOpenedEvent : PubSubEvent<ElevationWrapper> { }
+
+public class OpenJobRequestMessage : PubSubEvent<OpenJobRequestMessageArgs> { }
+
+public class OpenJobRequestMessageArgs
+{
+    public OpenJobRequestMessageArgs(string jobId)
+    {
+        JobId = jobId;
+    }
+
+    public string JobId { get; set; }
+}
+
+public class JobOpenedEvent : PubSubEvent<Job> { }
+
+public class JobContentSyncedEvent : PubSubEvent<Job> { }
+
+public class JobUpdatedEvent : PubSubEvent<Job> { }

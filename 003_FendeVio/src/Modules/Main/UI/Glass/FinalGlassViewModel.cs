@@ -48,9 +48,9 @@ namespace FendeVio.Modules.Main.UI.Glass
             _userSettingsService = userSettingsService;
             _errorListService = errorListService;
 
-            // PanesTypes is filled once from every PanesEnum value.
+            // PanesTypes is filled once from every Panes value.
             PanesTypes.Clear();
-            foreach (var item in EnumExtensions.ToList(typeof(PanesEnum)))
+            foreach (var item in EnumExtensions.ToList(typeof(Panes)))
             {
                 PanesTypes.Add(item);
             }

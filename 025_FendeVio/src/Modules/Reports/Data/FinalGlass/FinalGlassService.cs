@@ -59,7 +59,7 @@ namespace FendeVio.Modules.Reports.Data.FinalGlass
                 var product = glassProducts[glassByMeasurements.FirstOrDefault().ProductId];
                 string glassTypeName;
                 glassTypes.TryGetValue(product.GlassTypeId, out glassTypeName);
-                var final = new FinalGlassReportListItem(product, isFraction, glassTypeName ?? string.Empty, elevations[glassByMeasurements.FirstOrDefault().ElevationId]);
+                var final = new FinalGlassReportListItem(product, glassTypeName ?? string.Empty, elevations[glassByMeasurements.FirstOrDefault().ElevationId]);
                 final.Width = glassByMeasurements.Key.Width;
                 final.Height = glassByMeasurements.Key.Height;
                 final.Quantity = glassByMeasurements.Sum(cut => cut.Quantity);
@@ -76,7 +76,7 @@ namespace FendeVio.Modules.Reports.Data.FinalGlass
         /// Groups cuts by location, elevation and size but not by product, so the product comes
         /// from the group's first cut. The sizes here are not rounded.
         /// </summary>
-        public IEnumerable<FinalGlassReportListItem> GetFinalGlassToOrderItems(JobDataCache job)
+        public IEnumerable<FinalGlassReportListItem> GetFinalGlassToOrderItems(JobDataCache job, GlassLocationFormat locationFormat)
         {
             var fractionString = _userSettingsService.LoadLocalSetting("fractionSetting", "Fraction").ToString();
             var isFraction = fractionString == "Fraction";
@@ -96,18 +96,35 @@ namespace FendeVio.Modules.Reports.Data.FinalGlass
                 string glassTypeName;
                 glassTypes.TryGetValue(product.GlassTypeId, out glassTypeName);
                 // Unlike the list method, a missing glass type name stays null here.
-                var final = new FinalGlassReportListItem(product, isFraction, glassTypeName, elevations[glassByMeasurements.FirstOrDefault().ElevationId]);
+                var final = new FinalGlassReportListItem(product, glassTypeName, elevations[glassByMeasurements.FirstOrDefault().ElevationId]);
                 final.Width = glassByMeasurements.Key.Width;
                 final.Height = glassByMeasurements.Key.Height;
                 final.Quantity = glassByMeasurements.Sum(cut => cut.Quantity);
                 final.Area = MathEx.RoundTo64th(glassByMeasurements.FirstOrDefault().GlassShapeArea / 144.0); // sq ft.
                 final.IsSpecialShape = glassByMeasurements.FirstOrDefault().IsSpecialShape;
-                final.LocationCode = glassByMeasurements.Key.ElevationCode + "-" + glassByMeasurements.Key.Location;
+                final.LocationCode = FormatLocation(glassByMeasurements.Key.ElevationCode, glassByMeasurements.Key.Location, locationFormat);
 
                 finalGlassReportListItems.Add(final);
             }
 
             return finalGlassReportListItems;
+        }
+
+        /// <summary>
+        /// A cut's Location reads "3.1 (Typ, Int., 3'0\" x 7'0\" Opg. Hgt)": its code, then its description in
+        /// parentheses. ElevationMarkAndLocation gives "402A(3.1): Typ, Int., ..."; ElevationMarkOnly gives "402A-3.1".
+        /// </summary>
+        internal static string FormatLocation(string elevationMark, string location, GlassLocationFormat format)
+        {
+            location ??= string.Empty;
+            var open = location.IndexOf('(');
+            var code = (open < 0 ? location : location.Substring(0, open)).Trim();
+            var description = open < 0 ? null : location.Substring(open + 1).TrimEnd().TrimEnd(')').Trim();
+            if (format == GlassLocationFormat.ElevationMarkOnly)
+                return elevationMark + "-" + code;
+            return string.IsNullOrEmpty(description)
+                ? elevationMark + "(" + code + ")"
+                : elevationMark + "(" + code + "): " + description;
         }
 
         /// <summary>

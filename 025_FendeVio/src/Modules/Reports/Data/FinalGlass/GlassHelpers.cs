@@ -44,7 +44,7 @@ public class GlassHelpers
             // A glass type that is not found leaves glassType null rather than failing.
             productIdToGlassName.TryGetValue(glassProduct.GlassTypeId, out var glassType);
 
-            var entry = new FinalGlassReportListItem(glassProduct, isFraction, glassType, elevation)
+            var entry = new FinalGlassReportListItem(glassProduct, glassType, elevation)
             {
                 Width = group.Key.Width,
                 Height = group.Key.Height,
@@ -247,8 +247,8 @@ public class GlassHelpers
                 Label = item.Label,
                 Color = item.Color,
                 Panes = (int)item.Panes,
-                Thickness = isFraction ? Fract.MakeFraction(item.Thickness, false, 64) : MathEx.RoundTo32nd(item.Thickness).ToString(),
-                ThicknessValue = item.Thickness,
+                Thickness = isFraction ? Fract.MakeFraction(item.Product.TotalMaterialThickness, false, 64) : MathEx.RoundTo32nd(item.Product.TotalMaterialThickness).ToString(),
+                ThicknessValue = item.Product.TotalMaterialThickness,
                 GlassMaterialThickness = item.Product.TotalMaterialThickness,
                 UnitThickness = item.Product.Thickness,
                 BlockWidth = item.BlockWidth,
@@ -311,7 +311,7 @@ public class GlassHelpers
                     csvWriter.WriteField(item.Description);
                     csvWriter.WriteField(item.GlassTypeId);
                     csvWriter.WriteField(item.Label);
-                    csvWriter.WriteField(item.Thickness);
+                    csvWriter.WriteField(item.Product.TotalMaterialThickness);
                     csvWriter.WriteField(MathEx.RoundTo64th(item.Width));
                     csvWriter.WriteField(MathEx.RoundTo64th(item.Height));
                     csvWriter.WriteField(item.IsSpecialShape);
