@@ -1476,6 +1476,49 @@ namespace FendeVioReportingDemo
                 .ToList();
         }
 
+        /// <summary>
+        /// One row per stock length of a part and finish the optimizer used: how many stocks, and
+        /// whether that length of the part stands in the job's inventory.
+        /// </summary>
+        [DataObjectMethod(DataObjectMethodType.Select)]
+        public List<StockReportDataItem> GetStocks()
+        {
+            var job = _appService.Job ?? throw new InvalidOperationException("Job is null");
+            var jobCache = _appService.JobDataCache ?? throw new InvalidOperationException("JobCache is null");
+            if (jobCache.StockList == null)
+            {
+                throw new InvalidOperationException("StockList has not been populated.");
+            }
+
+            var inventory = (job.Inventory ?? new List<InventoryItem>())
+                .Select(i => (i.PartNumber, Length: (double)i.Length))
+                .ToHashSet();
+
+            return IterateStockCuts()
+                .GroupBy(c => c.Stock)
+                .Select(g => g.First())
+                .GroupBy(c => (c.Part.PartNumber, FinishName: c.Finish.Name, c.Stock.Length))
+                .Select(g =>
+                {
+                    var first = g.First();
+                    return new StockReportDataItem(
+                        g.Count(),
+                        first.Part.Id,
+                        first.Part.DisplayPartNumber,
+                        first.Part.PartNumber,
+                        first.Finish.PartSuffix,
+                        first.PartFinish.PartNumber,
+                        first.Part.Description,
+                        first.Part.Type,
+                        first.PartFinish.Price ?? 0,
+                        first.Part.Multiplier,
+                        first.Stock.Length,
+                        first.Finish.Name,
+                        inventory.Contains((first.Part.PartNumber, first.Stock.Length)));
+                })
+                .ToList();
+        }
+
         [System.ComponentModel.DataObjectMethodAttribute(DataObjectMethodType.Select)]
         public List<OptimizedCutReportListItem> GetOptimizedCuts()
         {

@@ -18,5 +18,9 @@ namespace FendeVio.UI.Common.UI
         /// The object came from the Job.
         /// </summary>
         Job,
+        /// <summary>
+        /// Not a copy: the object is new.
+        /// </summary>
+        None,
     }
 }

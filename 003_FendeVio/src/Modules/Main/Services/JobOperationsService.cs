@@ -13,6 +13,7 @@ using System.Threading.Tasks;
 using FendeVio.Api.Models;
 using FendeVio.Core.Metadata.Generators;
 using FendeVio.Core.Processing;
+using FendeVio.LocalCache;
 using FendeVio.Models;
 using FendeVio.Models.Assemblies;
 using FendeVio.Models.Commands;

@@ -11,13 +11,13 @@ using System.Windows;
 using FendeVio.CommonModels;
 using FendeVio.Core.Infrastructure;
 using FendeVio.Core.Processing;
+using FendeVio.LocalCache;
 using FendeVio.Models;
 using FendeVio.Modules.Main.Services;
 using FendeVio.Modules.Main.UI.Common;
 using FendeVio.Reports.Data;
 using FendeVio.UI.Common.Helpers;
 using FendeVio.UI.Main.Services;
-using ReportDataSource = Telerik.Reporting.ReportDataSource;
 using UserControl = System.Windows.Controls.UserControl;
 
 namespace FendeVio.UI.Main.Reports

@@ -10,11 +10,7 @@ using FendeVio.Models;
 
 namespace FendeVio.UI.Main.Services;
 
-public interface IGlassProductImageService
-{
-    Task<Dictionary<string, Image>> GenerateGlassProductImages(
-        IEnumerable<GlassProduct> glassProducts, bool isMetric);
-}
+// IGlassProductImageService: one copy builds, in IGlassProductImageService.cs.
 
 public class GlassProductImageService : IGlassProductImageService
 {

@@ -1,8 +1,6 @@
 using System;
 using FluentValidation;
-using FendeVio.Common;
 using FendeVio.Models;
-using FendeVio.Modules.Main.ViewModels;
 using System.Linq;
 using FendeVio.Models.Assemblies;
 using FendeVio.Models.Validators;

@@ -162,7 +162,4 @@ namespace FendeVio.Modules.Main.UI.Settings
         #endregion
     }
 
-    public class TeamSettingsUpdatedEvent : PubSubEvent
-    {
-    }
 }

@@ -1,6 +1,5 @@
 using FendeVio.UI.Common.Controls;
 using FendeVio.UI.Common.UI;
-using FendeVio.Services.Data;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Logging.Abstractions;
 using Microsoft.Win32;
@@ -12,7 +11,6 @@ using System.Windows;
 using FendeVio.Models;
 using FendeVio.Models.Commands;
 using FendeVio.UI.Common;
-using AvailabilityOption = FendeVio.Models.SimpleTypes.AvailabilityOption;
 
 namespace FendeVio.UI.Main.Modules.EntranceModeling.ViewModels
 {

@@ -10,7 +10,6 @@ using System.Windows.Media.TextFormatting;
 using System.Windows.Shapes;
 using FendeVio.Models;
 using DoorLeaf = FendeVio.Models.DoorLeaf;
-using Rectangle = FendeVio.Models.Rectangle;
 
 namespace FendeVio.UI.Main.Modules.EntranceModeling.Views
 {
