@@ -15,4 +15,10 @@ public enum AccessoryType
 	PerDoorLeaf = 6,
 	PerDoorLite = 7,
 	PerEntrance = 8,
+	/// <summary>Hardware accessories.</summary>
+	HARDWARE = 9,
+	/// <summary>Weatherstrip accessories.</summary>
+	WEATHERSTRIP = 10,
+	/// <summary>Threshold accessories.</summary>
+	THRESHOLD = 11,
 }

@@ -14,7 +14,9 @@ namespace FendeVio.Models
 		[Description("Other")]
 		Other,
 		[Description("Bottom Concealed")]
-		BottomConcealed
+		BottomConcealed,
+		/// <summary>No closure given.</summary>
+		None,
 	}
 
 }

@@ -12,6 +12,8 @@ namespace FendeVio.Models
         FrameWithoutTransomHeader,
         [Description("Transom (w/ Transom Header)")]
         FrameWithTransomHeader,
-        Subframe
+        Subframe,
+        /// <summary>No frame type given.</summary>
+        Undefined,
     }
 }

@@ -10,6 +10,8 @@ namespace FendeVio.Models
         /// </summary>
         Standard,
         PunchedOpening,
-        PunchedOpeningWithTransom
+        PunchedOpeningWithTransom,
+        /// <summary>An elevation customized from a punched opening.</summary>
+        Customization,
     }
 }

@@ -8,6 +8,8 @@ namespace FendeVio.Models {
         Unmodified,
         Modified,
         Added,
-        Excluded
+        Excluded,
+        /// <summary>The cut was removed from the elevation.</summary>
+        Removed,
     }
 }

@@ -15,5 +15,7 @@ public enum Hand
     [Description("Pair")]
     Pair = 2,
     [Description("Other")]
-    Other = 3
+    Other = 3,
+    /// <summary>No hand given.</summary>
+    None = 4,
 }

@@ -25,5 +25,7 @@ namespace FendeVio.Models
         /// Suffix is the Finish Code, on optimized parts only.
         /// </summary>
         SazFinishOnlyAfterNumeric,
+        /// <summary>The finish suffix is added only to optimized (stock) parts.</summary>
+        Virtual,
     }
 }

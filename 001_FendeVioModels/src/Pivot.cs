@@ -35,6 +35,8 @@ namespace FendeVio.Models
         /// Continuous gear
         /// </summary>
         [Description("Continuous Gear")]
-        ContinuousGear
+        ContinuousGear,
+        /// <summary>No pivot given.</summary>
+        None,
     }
 }

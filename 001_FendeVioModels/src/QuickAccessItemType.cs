@@ -18,6 +18,12 @@ namespace FendeVio.Models
         /// <summary>
         /// A view is opened
         /// </summary>
-        View
+        View,
+        /// <summary>A client.</summary>
+        Client,
+        /// <summary>A job.</summary>
+        Job,
+        /// <summary>A job's elevations.</summary>
+        JobElevations,
     }
 }

@@ -23,6 +23,8 @@ namespace FendeVio.Models
         /// Door swing in both directions
         /// </summary>
         [Description("Both")]
-        Both
+        Both,
+        /// <summary>No swing given.</summary>
+        None,
     }
 }

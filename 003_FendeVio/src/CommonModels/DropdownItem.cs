@@ -113,9 +113,9 @@ namespace FendeVio.CommonModels
         /// </summary>
         private static List<DropdownItem> DoorStyles = new List<DropdownItem>()
         {
-            new DropdownItem(DoorFrameType.UpAndOverNoTransom, "Up & Over (No Transom)"),
-            new DropdownItem(DoorFrameType.HFrameWithoutTransomHeader, "H Frame (w/o Transom Header)"),
-            new DropdownItem(DoorFrameType.TransomWithTransomHeader, "Transom (w/ Transom Header)"),
+            new DropdownItem(DoorFrameType.FrameWithoutTransom, "Up & Over (No Transom)"),
+            new DropdownItem(DoorFrameType.FrameWithoutTransomHeader, "H Frame (w/o Transom Header)"),
+            new DropdownItem(DoorFrameType.FrameWithTransomHeader, "Transom (w/ Transom Header)"),
             new DropdownItem(DoorFrameType.Subframe, "Subframe"),
         };
 
@@ -129,7 +129,7 @@ namespace FendeVio.CommonModels
 
         private static List<DropdownItem> ClosureTypes = new List<DropdownItem>()
         {
-            new DropdownItem(ClosureType.SurfaceMount, "Surface Mount"),
+            new DropdownItem(ClosureType.OverheadSurfaceMount, "Surface Mount"),
             new DropdownItem(ClosureType.OverheadConcealed, "Overhead Concealed"),
             new DropdownItem(ClosureType.BottomConcealed, "Bottom Concealed"),
             new DropdownItem(ClosureType.Other, "Other"),

@@ -754,7 +754,7 @@ namespace FendeVioReportingDemo
                 }
 
                 // non measured parts
-                if(partHandling == PartHandling.NonMeasured)
+                if(partHandling == PartHandling.Count)
                 {
                     // total material cost
                     var totalMaterialCost = partFinishToUse.Price.Value / (decimal)(part.UnitsPerPackage);   
@@ -883,7 +883,7 @@ namespace FendeVioReportingDemo
                 string framingSystemDescription;
                 string? framingSystemNotes = null;
                 string framingSystemSeries = "";
-                if (elevation.ElevationType == ElevationTypesEnum.Framing)
+                if (elevation.ElevationType == ElevationTypesEnum.Standard)
                 {
                     // First throws when the framing elevation's frame id is not in the job.
                     var framingSystem = job.FramingSystems.First(fs => fs.Id == elevation.FrameId);
@@ -911,11 +911,11 @@ namespace FendeVioReportingDemo
                 }
                 var framingPartsInElevation = GetElevationParts(elevation.Id, elevation.FinishId);
                 var framingMaterialCostRetail = framingPartsInElevation
-                    .Where(p => p.Handling != (int)PartHandling.Hardware)
+                    .Where(p => p.Handling != (int)PartHandling.Count)
                     .Sum(p => p.CostPerElevationInstance);
 
                 var hardwareMaterialCostRetail = framingPartsInElevation
-                    .Where(p => p.Handling == (int)PartHandling.Hardware)
+                    .Where(p => p.Handling == (int)PartHandling.Count)
                     .Sum(p => p.CostPerElevationInstance);
 
                 // For example, 90 minutes at 40 per hour costs 90 / 60 × 40 = 60.
@@ -1066,7 +1066,7 @@ namespace FendeVioReportingDemo
                 var partPackageLengthInInches = part.Length * part.UnitsPerPackage;
 
                 decimal cost = 0;
-                if (part.Handling == PartHandling.Measured)
+                if (part.Handling == PartHandling.Measure)
                 {
                     if (miscPart.Length is not null)
                     {
@@ -1248,7 +1248,7 @@ namespace FendeVioReportingDemo
                     (frame?.Hand ?? Hand.None).GetDescription(),
                     (leaf?.Hinge ?? frame?.Pivot ?? Pivot.None).GetDescription(),
                     leaf != null ? leaf.DoorStile.GetDescription() : "",
-                    (frame?.Swing ?? Swing.Inswing).GetDescription(),
+                    (frame?.Swing ?? Swing.In).GetDescription(),
                     leaf != null ? leaf.PanicType.GetDescription() : "",
                     hand ? 2 : 1,
                     elevationDataCache.Model?.Quantity ?? 0
@@ -1451,7 +1451,7 @@ namespace FendeVioReportingDemo
             if (!partsByNumber.TryGetValue(partNumber, out var part) || part == null) return;
 
             // Only keep cut length for measured parts.
-            double? len = part.Handling != PartHandling.NonMeasured ? cutLength : null;
+            double? len = part.Handling != PartHandling.Count ? cutLength : null;
 
             rows.Add(new EntrancePartReportDataItem(
                 elevationId,

@@ -72,7 +72,7 @@ namespace FendeVio.Print.ReportServices
                         double quantity = row.Quantity;
 
                         // Stock parts are counted in stock pieces, not in the row quantity.
-                        if (row.PartHandling == PartHandling.Stock)
+                        if (row.PartHandling == PartHandling.Optimize)
                         {
                             quantity = row.StockQuantity;
                         }
@@ -85,7 +85,7 @@ namespace FendeVio.Print.ReportServices
 
                         // Lineal prices are multiplied by 12 before export, so a lineal unit price
                         // of 0.50 shows as 6.00.
-                        if (row.PartHandling == PartHandling.Lineal)
+                        if (row.PartHandling == PartHandling.Measure)
                         {
                             unitPrice *= 12;
                         }

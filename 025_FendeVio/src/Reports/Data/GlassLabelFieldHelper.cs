@@ -1,5 +1,6 @@
 using MeasurementFormatters = ValvoTec.Controls.Input.MeasurementUtils;
 using FendeVio.Models;
+using FendeVio.Core.Util;
 
 namespace FendeVio.Reports.Data;
 
@@ -58,17 +59,17 @@ public class GlassLabelFieldHelper
             GlassLabelField.Description => "Description",
             GlassLabelField.ElevationMark => "Elevation Mark",
             GlassLabelField.ProductLabel => "Product Label",
-            GlassLabelField.ProductGlassType => "Glass Type",
+            GlassLabelField.GlassType => "Glass Type",
             GlassLabelField.Area => "Area",
             GlassLabelField.Perimeter => "Perimeter",
             GlassLabelField.Width => "Width",
             GlassLabelField.Height => "Height",
-            GlassLabelField.SpecialShape => "Is Custom Shape",
-            GlassLabelField.Size => "Size (W x H) / (W  L  R)",
+            GlassLabelField.CustomCut => "Is Custom Shape",
+            GlassLabelField.Cut => "Size (W x H) / (W  L  R)",
             GlassLabelField.LiteThickness => "Lite Thickness",
             GlassLabelField.UnitedInches => "United Inches",
-            GlassLabelField.JobPlusElevationFull => "Job: Elevation Mark (Full)",
-            GlassLabelField.JobPlusElevationSmall => "Job: Elevation Mark (Short)",
+            GlassLabelField.JobElevationFull => "Job: Elevation Mark (Full)",
+            GlassLabelField.JobElevationShorthand => "Job: Elevation Mark (Short)",
             _ => ""
         };
 
@@ -94,18 +95,18 @@ public class GlassLabelFieldHelper
             GlassLabelField.JobName => item.JobName,
             GlassLabelField.ElevationMark => item.ElevationMark ?? string.Empty,
             GlassLabelField.ProductLabel => item.ProductLabel ?? string.Empty,
-            GlassLabelField.ProductGlassType => item.ProductGlassTypeName,
+            GlassLabelField.GlassType => item.ProductGlassTypeName,
             GlassLabelField.Description => item.Description,
             GlassLabelField.Area => MeasurementFormatters.FormatMeasurement(item.Area, isMetric, displayFormat),
             GlassLabelField.Perimeter => MeasurementFormatters.FormatMeasurement(item.Perimeter, isMetric, displayFormat),
             GlassLabelField.Width => MeasurementFormatters.FormatMeasurement(item.Width, isMetric, displayFormat),
             GlassLabelField.Height => MeasurementFormatters.FormatMeasurement(item.Height, isMetric, displayFormat),
-            GlassLabelField.SpecialShape => item.IsSpecialShape ? "Custom Cut" : string.Empty,
-            GlassLabelField.Size => item.Cut ?? string.Empty,
+            GlassLabelField.CustomCut => item.IsSpecialShape ? "Custom Cut" : string.Empty,
+            GlassLabelField.Cut => item.Cut ?? string.Empty,
             GlassLabelField.UnitedInches => item.UnitedInches.HasValue ? MeasurementFormatters.FormatMeasurement((double)item.UnitedInches, isMetric, displayFormat) : string.Empty,
             GlassLabelField.LiteThickness => MeasurementFormatters.FormatMeasurement(item.LiteThickness, isMetric, displayFormat),
-            GlassLabelField.JobPlusElevationFull => LabelFieldHelper.FormatJobElevationFull(item.JobName, item.ElevationMark),
-            GlassLabelField.JobPlusElevationSmall => LabelFieldHelper.FormatJobElevationShorthand(item.JobName, item.ElevationMark),
+            GlassLabelField.JobElevationFull => LabelFieldHelper.FormatJobElevationFull(item.JobName, item.ElevationMark),
+            GlassLabelField.JobElevationShorthand => LabelFieldHelper.FormatJobElevationShorthand(item.JobName, item.ElevationMark),
             _ => ""
         };
 

@@ -24,7 +24,7 @@ namespace FendeVio.Modules.Main.Converters
             var partHand = (PartHandling)handling;
             // && binds tighter than ||. Free-ride therefore shows regardless of quantity, and a
             // null or zero quantity hides every other handling.
-            if (partHand == PartHandling.Free_Ride || quantityPerCarrier != null && quantityPerCarrier > 0)
+            if (partHand == PartHandling.Count || quantityPerCarrier != null && quantityPerCarrier > 0)
                 return Visibility.Visible;
             else
                 return Visibility.Collapsed;

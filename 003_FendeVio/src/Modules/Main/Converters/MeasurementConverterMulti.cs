@@ -6,6 +6,7 @@ using FendeVio.Models;
 using FendeVio.Models.Enums;
 using FendeVio.Modules.Main.Utils;
 using System.Text.RegularExpressions;
+using Fract = ValvoTec.Controls.Input.MeasurementUtils;
 
 namespace FendeVio.Modules.Main.Converters
 {
@@ -46,13 +47,13 @@ namespace FendeVio.Modules.Main.Converters
                 // 0.0078125m is 1/128, so fractions are shown to the nearest 128th.
                 string _sFrac = FractionConverter.Convert(FractionConverter.Convert(v), false, 0.0078125m);
 
-                if (_unit == MeasurementsEnum.Inches)
+                if (_unit == MeasurementsEnum.Inch)
                     v = _sFrac + "\"";
                 else
                     v = _sFrac + "mm";
             }
             else
-                if (_unit== MeasurementsEnum.Inches)
+                if (_unit== MeasurementsEnum.Inch)
                     v = dVal + "\"";
                 else
                     v = dVal + "mm";

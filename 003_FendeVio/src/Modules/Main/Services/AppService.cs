@@ -20,6 +20,7 @@ using FendeVio.UI.Common.Utils;
 using GlassProduct = FendeVio.Models.GlassProduct;
 using Part = FendeVio.Models.Part;
 using Process = System.Diagnostics.Process;
+using FendeVio.Modules.Main.UI.Jobs;
 
 namespace FendeVio.Modules.Main.Services
 {

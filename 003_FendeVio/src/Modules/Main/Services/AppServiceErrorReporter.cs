@@ -199,14 +199,14 @@ internal sealed class AppServiceErrorReporter
                 {
                     // Compared with false rather than negated, so a null flag (if the property is
                     // nullable) raises no alert.
-                    if (framingSystem.HasFaceCovers == false && assemblyPart.Member == MemberType.FaceCover)
+                    if (framingSystem.HasFaceCovers == false && assemblyPart.Member == MemberType.FC)
                     {
                         // EnsureJobError is called once per offending part, so a system with
                         // several face covers reports through the same code each time.
                         _errorListService.EnsureJobError("FRAME-09", ErrorSeverity.Error, framingSystem.Description);
                     }
 
-                    if (framingSystem.HasPressurePlates == false && assemblyPart.Member == MemberType.PressurePlate)
+                    if (framingSystem.HasPressurePlates == false && assemblyPart.Member == MemberType.P)
                     {
                         _errorListService.EnsureJobError("FRAME-10", ErrorSeverity.Error, framingSystem.Description);
                     }

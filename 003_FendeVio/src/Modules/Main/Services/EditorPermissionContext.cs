@@ -2,6 +2,7 @@ using Prism.Events;
 using FendeVio.Core.Processing;
 using FendeVio.Models;
 using System;
+using FendeVio.Modules.Main.UI.Editor;
 
 namespace FendeVio.Modules.Main.Services;
 

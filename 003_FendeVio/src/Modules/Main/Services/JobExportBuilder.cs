@@ -55,7 +55,7 @@ public sealed class JobExportBuilder
 
         return new JobExportFinalPart
         {
-            UnitsNeeded = handling == PartHandling.Off ? item.Quantity / 12.0 : item.Quantity,
+            UnitsNeeded = handling == PartHandling.Measure ? item.Quantity / 12.0 : item.Quantity,
             FullPartNumber = item.FullPartNumber,
             PartNumber = item.PartNumber,
             FinishSuffix = item.PartSuffix,
@@ -500,7 +500,7 @@ public sealed class JobExportBuilder
             decimal cost;
             // Off-handled misc parts are priced by length, like cuts. A missing length prices them
             // at zero. Other handlings are priced by count per package.
-            if (part.Handling == PartHandling.Off)
+            if (part.Handling == PartHandling.Measure)
             {
                 var packageUnits = (decimal)part.Length * (decimal)part.UnitsPerPackage;
                 cost = miscItem.Length.HasValue && packageUnits != 0m

@@ -12,6 +12,7 @@ using FendeVio.Core.Infrastructure;
 using FendeVio.Core.Processing;
 using FendeVio.Data.Services;
 using FendeVio.Models;
+using FendeVio.Modules.Main.UI.Editor;
 
 namespace FendeVio.Modules.Main.Services;
 

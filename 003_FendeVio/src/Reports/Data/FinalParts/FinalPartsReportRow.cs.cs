@@ -111,7 +111,7 @@ namespace FendeVio.Reports.Data.FinalParts
 
             if (PartSuffixStyle == PartSuffixStyle.None)
             {
-                if (Part.Handling == PartHandling.Stick)
+                if (Part.Handling == PartHandling.Optimize)
                 {
                     suffix = Finish.PartSuffix;
                     return Part.DisplayPartNumber + suffix;
@@ -123,7 +123,7 @@ namespace FendeVio.Reports.Data.FinalParts
             }
             else if (PartSuffixStyle == PartSuffixStyle.Virtual)
             {
-                if (Part.Handling != PartHandling.Stick)
+                if (Part.Handling != PartHandling.Optimize)
                 {
                     return Part.DisplayPartNumber;
                 }

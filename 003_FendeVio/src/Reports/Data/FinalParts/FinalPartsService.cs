@@ -66,7 +66,7 @@ namespace FendeVio.Reports.Data.FinalParts
                 var packagesNeeded = 0;
                 decimal unitTotal = 0;
 
-                if (handling == PartHandling.MeasuredInFeet)
+                if (handling == PartHandling.Measure)
                     unitTotal = ((decimal)netOrderedQty / 12m) * first.UnitPrice * (decimal)first.Part.Multiplier;
                 else
                     unitTotal = (decimal)netOrderedQty * first.UnitPrice * (decimal)first.Part.Multiplier;
@@ -74,7 +74,7 @@ namespace FendeVio.Reports.Data.FinalParts
                 // For feet-measured parts a package holds Length × UnitsPerPackage inches. For
                 // example, 300 inches of 144-inch lengths, 2 per package, gives ceiling(300 / 288)
                 // = 2 packages.
-                if (handling == PartHandling.MeasuredInFeet && netOrderedQty > 0)
+                if (handling == PartHandling.Measure && netOrderedQty > 0)
                     packagesNeeded = (int)Math.Ceiling(netOrderedQty / (first.Part.Length * unitsPerPackage));
                 else
                     packagesNeeded = (int)Math.Ceiling(netOrderedQty / unitsPerPackage);
@@ -279,7 +279,7 @@ namespace FendeVio.Reports.Data.FinalParts
                 var unitPrice = part.GetUnitPrice(packagePrice);
 
                 var packagesNeeded = 0;
-                if (handling == PartHandling.MeasuredInFeet && netOrderedQty > 0)
+                if (handling == PartHandling.Measure && netOrderedQty > 0)
                     packagesNeeded = (int)Math.Ceiling(netOrderedQty / part.Length / (double)unitsPerPackage);
                 else
                     packagesNeeded = (int)Math.Ceiling((double)netOrderedQty / unitsPerPackage);
@@ -290,7 +290,7 @@ namespace FendeVio.Reports.Data.FinalParts
                 // This unit total is taken from the package price as a share of the inches in a
                 // package. For example, 144 inches from a package of 2 × 144 inches at 50.00 gives
                 // 25.00.
-                if (handling == PartHandling.MeasuredInFeet)
+                if (handling == PartHandling.Measure)
                     unitTotal = Math.Max(0, (decimal)netOrderedQty) / (decimal)(unitsPerPackage * part.Length) * packagePrice * (decimal)part.Multiplier;
                 else
                     unitTotal = (decimal)netOrderedQty / unitsPerPackage * packagePrice * (decimal)part.Multiplier;
@@ -318,7 +318,7 @@ namespace FendeVio.Reports.Data.FinalParts
                         firstFinalPart.Finish?.Name ?? "",
                         firstFinalPart.FinishId,
                         part.Type,
-                        part.Handling != PartHandling.Each ? part.Length : null,
+                        part.Handling != PartHandling.Count ? part.Length : null,
                         part.Multiplier,
                         part.UnitsPerPackage,
                         packagesNeeded,
@@ -423,7 +423,7 @@ namespace FendeVio.Reports.Data.FinalParts
 
                         decimal unitPrice;
                         decimal unitTotal;
-                        if (item.PartHandling == (int)PartHandling.MeasuredInFeet)
+                        if (item.PartHandling == (int)PartHandling.Measure)
                         {
                             // Length is in inches, so dividing by 12 gives a price per foot. For
                             // example, 2 × 144 inches is 24 feet, and 48.00 / 24 gives 2.00 per
@@ -440,7 +440,7 @@ namespace FendeVio.Reports.Data.FinalParts
                         }
 
                         // For feet-measured parts this column shows whole feet, rounded up.
-                        csv.WriteField<double>(item.PartHandling == (int)PartHandling.MeasuredInFeet ? Math.Ceiling(item.Quantity / 12d) : item.Quantity);
+                        csv.WriteField<double>(item.PartHandling == (int)PartHandling.Measure ? Math.Ceiling(item.Quantity / 12d) : item.Quantity);
                         csv.WriteField(item.FullPartNumber);
                         csv.WriteField(item.PartNumber);
                         // Passing true forces quotes around the suffix, so a suffix that looks
@@ -450,7 +450,7 @@ namespace FendeVio.Reports.Data.FinalParts
                         csv.WriteField(item.Description);
                         csv.WriteField(item.PartType);
                         csv.WriteField(((PartHandling)item.PartHandling).ToString());
-                        csv.WriteField(item.PartHandling == (int)PartHandling.MeasuredInFeet ? item.Length / 12 : (item.PartHandling == (int)PartHandling.Each ? null : item.Length));
+                        csv.WriteField(item.PartHandling == (int)PartHandling.Measure ? item.Length / 12 : (item.PartHandling == (int)PartHandling.Count ? null : item.Length));
                         csv.WriteField(item.PackagesToOrder);
                         csv.WriteField(item.UnitsPerPackage);
                         csv.WriteField(item.PricePerPackage);

@@ -256,7 +256,7 @@ public sealed class MarkupCalculator : IMarkupCalculator
         decimal metalTotal = stockMaterial + entrancesMaterial + miscMaterial;
         // Material-category adjustments belong to the metal group only; glass adjustments were
         // summed separately above.
-        decimal metalAdjustments = SumAdjustments(s, MarkupAdjustmentCategory.Material);
+        decimal metalAdjustments = SumAdjustments(s, MarkupAdjustmentCategory.Metal);
         decimal totalMetal = metalTotal + metalAdjustments;
 
         // The surcharge on the metal items and on the metal adjustments.
@@ -463,7 +463,7 @@ public sealed class MarkupCalculator : IMarkupCalculator
         // Labor lines get no surcharge and no tax, only the general labor markup.
         return category switch
         {
-            MarkupAdjustmentCategory.Material => AmountPlusSurchargeAndMarkup(
+            MarkupAdjustmentCategory.Metal => AmountPlusSurchargeAndMarkup(
                 amount, summary.MetalSurchargeRate, summary.MetalAndMiscMarkupRate, surchargesAreMarkedUp),
             MarkupAdjustmentCategory.Glass => AmountPlusSurchargeAndMarkup(amount, summary.GlassSurchargeRate, summary.GlassMarkupRate, surchargesAreMarkedUp),
             MarkupAdjustmentCategory.Labor => amount + (amount * summary.LaborMarkupRate),

@@ -151,13 +151,13 @@ namespace FendeVio.Reports.Data.Markup
                 Rate(summary.IsMiscMarkupRateOverridden, summary.MiscMarkupRate, groupRate),
                 result.MiscMarkup);
 
-            foreach (var line in Lines(summary, MarkupAdjustmentCategory.Material))
+            foreach (var line in Lines(summary, MarkupAdjustmentCategory.Metal))
             {
                 sheet.Adjustment(
                     ChargeName(line.Name),
                     line.Amount,
                     groupRate,
-                    calculator.AdjustmentLineTotal(summary, MarkupAdjustmentCategory.Material, line.Amount));
+                    calculator.AdjustmentLineTotal(summary, MarkupAdjustmentCategory.Metal, line.Amount));
             }
 
             // "Framing Subtotal" is result.TotalMetal, which is expected to already include the
@@ -494,7 +494,7 @@ namespace FendeVio.Reports.Data.Markup
                 IncludeMarkupAndSurchargeTotals = true,
                 AdjustmentLines = new List<MarkupAdjustmentLine>
                 {
-                    new MarkupAdjustmentLine { Name = "Brake metal", Amount = 350m, Category = MarkupAdjustmentCategory.Material },
+                    new MarkupAdjustmentLine { Name = "Brake metal", Amount = 350m, Category = MarkupAdjustmentCategory.Metal },
                 },
                 MiscellaneousCharges = new List<MiscellaneousCharge>
                 {

@@ -2,6 +2,7 @@ using FendeVio.Core.Metadata;
 using FendeVio.Core.Processing;
 using FendeVio.Core.Util;
 using FendeVio.Models;
+using JobLaborConfiguration = FendeVio.Models.LaborSettings;
 
 namespace FendeVio.Modules.Main.UI.Labor;
 

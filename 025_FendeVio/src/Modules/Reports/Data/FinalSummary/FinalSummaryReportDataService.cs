@@ -145,9 +145,9 @@ namespace FendeVio.Modules.Reports.Data.FinalSummary
                     {
                         if (door.DoorLeaf1 != null)
                         {
-                            // A door with Hand.Both counts as two leaves. A door with no DoorLeaf1
+                            // A door with Hand.Pair counts as two leaves. A door with no DoorLeaf1
                             // adds no leaves.
-                            if (door.DoorLeaf1.Hand == Hand.Both)
+                            if (door.DoorLeaf1.Hand == Hand.Pair)
                                 report.DoorLeafCount += 2 * frameedElevation.Quantity;
                             else
                                 report.DoorLeafCount += frameedElevation.Quantity;

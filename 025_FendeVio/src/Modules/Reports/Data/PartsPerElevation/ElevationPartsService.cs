@@ -157,7 +157,7 @@ public class ElevationPartsService : IElevationPartsService
        
             // By-the-foot parts are bought in whole stock lengths, e.g. 300 inches of a 144-inch
             // part needs 3; Length keeps the raw total.
-            if(part.Handling == PartHandling.ByTheFoot)
+            if(part.Handling == PartHandling.Measure)
             {
                 item.Quantity = Math.Ceiling(g.JobGeneratedQuantity / part.Length);
                 item.Length = (int)g.JobGeneratedQuantity;

@@ -120,7 +120,7 @@ public class PartsPerElevationReportDataService : IPartsPerElevationReportDataSe
                     var miscPartQuantity = item.Quantity.ToString(); ;
                     var miscPartLength = item.Length;
                     var itemTotalCost = (double)item.UnitPrice * item.Quantity * item.Part.Multiplier;
-                    if(item.Part.Handling == PartHandling.ByTheFoot)
+                    if(item.Part.Handling == PartHandling.Measure)
                     {
                         // By-the-foot lengths are stored in inches and shown here in whole feet; a
                         // missing length counts as 12 inches, one foot.
