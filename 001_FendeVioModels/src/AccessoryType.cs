@@ -15,10 +15,20 @@ public enum AccessoryType
 	PerDoorLeaf = 6,
 	PerDoorLite = 7,
 	PerEntrance = 8,
+	// Members the v16 engine (027) uses.
+	Closer,
+	DOOR_INTERIOR,
+	DoorClosure,
+	DoorGlass,
+	DoorPush,
+	DoorThreshold,
+	FRAME,
+	ProvidedByGlassShop,
+	Threshold,
 	/// <summary>Hardware accessories.</summary>
-	HARDWARE = 9,
+	HARDWARE,
 	/// <summary>Weatherstrip accessories.</summary>
-	WEATHERSTRIP = 10,
+	WEATHERSTRIP,
 	/// <summary>Threshold accessories.</summary>
-	THRESHOLD = 11,
+	THRESHOLD,
 }

@@ -13,6 +13,17 @@ namespace FendeVio.Models
         [Description("Transom (w/ Transom Header)")]
         FrameWithTransomHeader,
         Subframe,
+        // Members the v16 engine (027) uses.
+        UpAndOver,
+        DoubleSwing,
+        Matted,
+        NORMAL,
+        NonFramed,
+        None,
+        OHeavyDuty,
+        Transom,
+        TransomFramed,
+        TransomSidelite,
         /// <summary>No frame type given.</summary>
         Undefined,
     }

@@ -11,6 +11,9 @@ namespace FendeVio.Models
         Standard,
         PunchedOpening,
         PunchedOpeningWithTransom,
+        // Members the v16 engine (027) uses.
+        Storefront,
+        Transom,
         /// <summary>An elevation customized from a punched opening.</summary>
         Customization,
     }

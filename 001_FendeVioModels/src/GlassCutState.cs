@@ -9,6 +9,8 @@ namespace FendeVio.Models {
         Modified,
         Added,
         Excluded,
+        // Members the v16 engine (027) uses.
+        Preserved,
         /// <summary>The cut was removed from the elevation.</summary>
         Removed,
     }

@@ -16,6 +16,11 @@ public enum Hand
     Pair = 2,
     [Description("Other")]
     Other = 3,
+    // Members the v16 engine (027) uses.
+    Double,
+    LH,
+    LHR,
+    RH,
     /// <summary>No hand given.</summary>
-    None = 4,
+    None,
 }

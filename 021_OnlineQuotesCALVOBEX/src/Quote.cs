@@ -70,11 +70,6 @@ namespace OnlineQuotes_CALVOBEX
 		public int SiteID { get { return m_SiteID; } set { m_SiteID = value; } }
 		public string JobName { get { return m_JobName; } set { m_JobName = (value == null) ? "" : value; } }
 
-		/// <summary>
-		/// The total of the committed quote, as priced by the service.
-		/// </summary>
-		public decimal SalesAmount { get { return (m_ServiceQuote == null) ? 0 : m_ServiceQuote.SalesAmount; } }
-
 		#region service calls
 
 		public ReturnCode CommitQuote()
@@ -206,6 +201,8 @@ namespace OnlineQuotes_CALVOBEX
 				// the account's address is only a prefill
 			}
 			shipForm.selectShipInfo(string.IsNullOrEmpty(quote.Address1) ? ShipForm.InfoType.itAccount : ShipForm.InfoType.itQuote);
+			// OK and Cancel set the status; a dialog closed any other way stays unknown.
+			shipForm.m_Status = ShipForm.ReturnCode.sfUnknown;
 			shipForm.ShowDialog();
 			if (shipForm.m_Status != ShipForm.ReturnCode.sfOK)
 			{
@@ -216,6 +213,7 @@ namespace OnlineQuotes_CALVOBEX
 			if (shipForm.m_AccTypeCode == "CBC")
 			{
 				cardForm = new CreditCardForm(quote.IsInternalAccount, shipForm, quote);
+				cardForm.m_CCStatus = CreditCardForm.ReturnCode.ccUnknown;
 				cardForm.ShowDialog();
 				if (cardForm.m_CCStatus != CreditCardForm.ReturnCode.ccOK)
 				{
@@ -314,7 +312,8 @@ namespace OnlineQuotes_CALVOBEX
 		{
 			if (NewItem == null || NewItem.LastError != LineItem.ReturnCode.liOK || NewItem.Quantity <= 0)
 			{
-				m_LastErrorDescription = (NewItem == null) ? "No line item was given." : NewItem.LastErrorDescription;
+				m_LastErrorDescription = (NewItem == null) ? "No line item was given."
+					: (NewItem.LastErrorDescription.Length > 0 ? NewItem.LastErrorDescription : "The line item has not been initialized.");
 				return ReturnCode.WBP_OQ_INVALID_LINE_ITEM;
 			}
 			m_LineItems.Add(NewItem);

@@ -156,13 +156,13 @@ namespace FendeVioReportingDemo
             {
                 switch (slot.Field)
                 {
-                    case ReportHeaderField.VendorName when !blankVendorAndFinish && vendor_value is null:
+                    case ReportHeaderField.JobVendorName when !blankVendorAndFinish && vendor_value is null:
                         vendor_value = job.VendorName;
                         break;
-                    case ReportHeaderField.FinishesText when !blankVendorAndFinish && finish_value is null:
+                    case ReportHeaderField.JobFinish when !blankVendorAndFinish && finish_value is null:
                         finish_value = finishesText;
                         break;
-                    case ReportHeaderField.Estimator when estimator_value is null:
+                    case ReportHeaderField.JobEstimator when estimator_value is null:
                         estimator_value = job.Estimator;
                         break;
                 }
@@ -211,7 +211,7 @@ namespace FendeVioReportingDemo
             var slot = mapping.Slots[index];
 
             if (blankVendorAndFinish &&
-                (slot.Field == ReportHeaderField.VendorName || slot.Field == ReportHeaderField.FinishesText))
+                (slot.Field == ReportHeaderField.JobVendorName || slot.Field == ReportHeaderField.JobFinish))
             {
                 return ("", "");
             }
@@ -350,33 +350,33 @@ namespace FendeVioReportingDemo
             string? personalEmail) => field switch
             {
                 ReportHeaderField.JobName             => job.Name ?? "",
-                ReportHeaderField.Estimator           => job.Estimator ?? "",
-                ReportHeaderField.BidDate             => job.BidDate?.ToShortDateString() ?? "",
+                ReportHeaderField.JobEstimator           => job.Estimator ?? "",
+                ReportHeaderField.JobBidDate             => job.BidDate?.ToShortDateString() ?? "",
                 ReportHeaderField.JobStatus           => job.Status ?? "",
-                ReportHeaderField.FinishesText        => finishesText,
-                ReportHeaderField.VendorName          => job.VendorName ?? "",
-                ReportHeaderField.CompanyName         => job.CompanyName ?? "",
-                ReportHeaderField.Phone               => job.Phone ?? "",
-                ReportHeaderField.Email               => job.Email ?? "",
-                ReportHeaderField.PersonalName        => personalName ?? "",
-                ReportHeaderField.PersonalPhone       => personalPhone ?? "",
-                ReportHeaderField.PersonalEmail       => personalEmail ?? "",
-                ReportHeaderField.MyCompanyName       => myCompany?.CompanyName ?? "",
-                ReportHeaderField.MyContactName       => myCompany?.Name ?? "",
-                ReportHeaderField.MyContactPhone      => myCompany?.Phone ?? "",
-                ReportHeaderField.MyContactEmail      => myCompany?.Email ?? "",
-                ReportHeaderField.MyContactAddress    => myCompany?.Address ?? "",
-                ReportHeaderField.ArchitectCompanyName => job.Architect?.CompanyName ?? "",
+                ReportHeaderField.JobFinish        => finishesText,
+                ReportHeaderField.JobVendorName          => job.VendorName ?? "",
+                ReportHeaderField.JobCompany         => job.CompanyName ?? "",
+                ReportHeaderField.JobPhone               => job.Phone ?? "",
+                ReportHeaderField.JobEmail               => job.Email ?? "",
+                ReportHeaderField.MyPersonalName        => personalName ?? "",
+                ReportHeaderField.MyPersonalPhone       => personalPhone ?? "",
+                ReportHeaderField.MyPersonalEmail       => personalEmail ?? "",
+                ReportHeaderField.MyCompany       => myCompany?.CompanyName ?? "",
+                ReportHeaderField.MyName       => myCompany?.Name ?? "",
+                ReportHeaderField.MyPhone      => myCompany?.Phone ?? "",
+                ReportHeaderField.MyEmail      => myCompany?.Email ?? "",
+                ReportHeaderField.MyAddress    => myCompany?.Address ?? "",
+                ReportHeaderField.ArchitectCompany => job.Architect?.CompanyName ?? "",
                 ReportHeaderField.ArchitectName        => job.Architect?.Name ?? "",
                 ReportHeaderField.ArchitectPhone       => job.Architect?.Phone ?? "",
                 ReportHeaderField.ArchitectEmail       => job.Architect?.Email ?? "",
                 ReportHeaderField.ArchitectAddress     => job.Architect?.Address ?? "",
-                ReportHeaderField.DeveloperCompanyName => job.Developer?.CompanyName ?? "",
+                ReportHeaderField.DeveloperCompany => job.Developer?.CompanyName ?? "",
                 ReportHeaderField.DeveloperName        => job.Developer?.Name ?? "",
                 ReportHeaderField.DeveloperPhone       => job.Developer?.Phone ?? "",
                 ReportHeaderField.DeveloperEmail       => job.Developer?.Email ?? "",
                 ReportHeaderField.DeveloperAddress     => job.Developer?.Address ?? "",
-                ReportHeaderField.ContractorCompanyName => job.Contractor?.CompanyName ?? "",
+                ReportHeaderField.ContractorCompany => job.Contractor?.CompanyName ?? "",
                 ReportHeaderField.ContractorName        => job.Contractor?.Name ?? "",
                 ReportHeaderField.ContractorPhone       => job.Contractor?.Phone ?? "",
                 ReportHeaderField.ContractorEmail       => job.Contractor?.Email ?? "",

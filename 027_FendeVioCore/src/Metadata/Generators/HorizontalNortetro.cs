@@ -13,7 +13,6 @@ using FendeVio.Models.Assemblies;
 using FendeVio.Models.Commands;
 using MongoDB.Bson;
 using Point = System.Windows.Point;
-using static FendeVio.Core.Util.AssemblyExtensions;
 using Vector3D = devDept.Geometry.Vector3D;
 using Point3D = devDept.Geometry.Point3D;
 using Line = devDept.Eyeshot.Entities.Line;
@@ -112,7 +111,7 @@ public partial class HorizontalNortetro
                 var rowWithHorizontal = metaHorizontalRows.FirstOrDefault(r => r.Horizontals.Contains(horizontal));
                 if (rowWithHorizontal != null)
                 {
-                    if (horizontal.Assembly.Type == AssemblyType.Top || horizontal.Assembly.Type == AssemblyType.Bottom)
+                    if (horizontal.Assembly.Type == AssemblyType.Head || horizontal.Assembly.Type == AssemblyType.Sill)
                     {
                         rowWithHorizontal.Horizontals.Remove(horizontal);
                         if (rowWithHorizontal.Horizontals.Count == 0)
@@ -210,7 +209,7 @@ public partial class HorizontalNortetro
                 throw new MetadataException("Expected _framingSystem to be set.");
             }
             var metaDataSharedMethods = new SharedNortetro();
-            AssemblyBaseWithProfile headAssembly = metaDataSharedMethods.GetHorizontalAssemblyOrDefault(_framingSystem, _elevation, AssemblyType.Top, _metadata, panel.Number);
+            AssemblyBaseWithProfile headAssembly = metaDataSharedMethods.GetHorizontalAssemblyOrDefault(_framingSystem, _elevation, AssemblyType.Head, _metadata, panel.Number);
             // The assembly is looked up before the width check. A zero-width panel gets no head
             // and uses no label number.
             if (panel.Width == 0)
@@ -452,7 +451,7 @@ public partial class HorizontalNortetro
                 throw new MetadataException("Expected _framingSystem to be set.");
             }
             var metaDataSharedMethods = new SharedNortetro();
-            AssemblyBaseWithProfile sillAssembly = metaDataSharedMethods.GetHorizontalAssemblyOrDefault(_framingSystem, _elevation, AssemblyType.Bottom, _metadata, panel.Number);
+            AssemblyBaseWithProfile sillAssembly = metaDataSharedMethods.GetHorizontalAssemblyOrDefault(_framingSystem, _elevation, AssemblyType.Sill, _metadata, panel.Number);
             if (!panel.IsPartOfEntrance)
             {
                 if (panel.Width == 0)
@@ -471,7 +470,7 @@ public partial class HorizontalNortetro
                     HorizontalGroupId = ObjectId.GenerateNewId().ToString()
                 };
                 var bottomHorizontalPoints = panel.RegionMinusReceptors.GetTopBottomPoints().Item2;
-                bottomHorizontalPoints.RemoveIntermediatePointsWithSameVector();
+                NortetroHelpers.RemoveIntermediatePointsWithSameVector(bottomHorizontalPoints);
                 CreateSillFragments(bottomHorizontalPoints, sillAssembly, bottomHorizontal);
                 panel.Horizontals.Add(bottomHorizontal);
                 continue;
