@@ -36,6 +36,17 @@ namespace Telerik.Reporting
         public bool Visible { get; set; }
         public bool AllowNull { get; set; }
         public bool AllowBlank { get; set; } = true;
+        public bool AutoRefresh { get; set; }
+        public bool MultiValue { get; set; }
+        public AvailableValues AvailableValues { get; set; } = new();
+    }
+
+    /// <summary>The values a parameter offers: a data source and the members that give value and text.</summary>
+    public class AvailableValues
+    {
+        public object? DataSource { get; set; }
+        public string? DisplayMember { get; set; }
+        public string? ValueMember { get; set; }
     }
 
     public class ReportParameterCollection : List<ReportParameter>
@@ -67,6 +78,8 @@ namespace Telerik.Reporting
     public interface IReportDocument
     {
         string Name { get; set; }
+        /// <summary>The reports of the document: a report is its own only one.</summary>
+        IEnumerable<Report> Reports { get; }
     }
 
     public class Binding
@@ -78,6 +91,16 @@ namespace Telerik.Reporting
     }
 
     public class Action { }
+
+    /// <summary>An item an interactive action (sorting, toggling) works on.</summary>
+    public interface IActionTarget { }
+
+    /// <summary>Sorts its targets by an expression when the item it is attached to is clicked.</summary>
+    public class SortingAction : Action
+    {
+        public string? SortingExpression { get; set; }
+        public List<IActionTarget> Targets { get; } = new();
+    }
 
     public class NavigateToUrlAction : Action
     {
@@ -139,6 +162,7 @@ namespace Telerik.Reporting
         public Action? Action { get; set; }
         public ToolTip ToolTip { get; set; } = new();
         public bool Visible { get; set; } = true;
+        public bool? KeepTogether { get; set; }
     }
 
     public class ReportItem : ReportItemBase
@@ -160,6 +184,7 @@ namespace Telerik.Reporting
         public bool CanShrink { get; set; }
         public bool TextWrap { get; set; } = true;
         public bool Multiline { get; set; }
+        public double Angle { get; set; }
     }
 
     public class TextBox : TextItemBase
@@ -185,7 +210,7 @@ namespace Telerik.Reporting
 
     public class Panel : ReportItem { }
 
-    public class DataItem : ReportItem
+    public class DataItem : ReportItem, IActionTarget
     {
         public object? DataSource { get; set; }
         public FilterCollection Filters { get; } = new();
@@ -254,6 +279,7 @@ namespace Telerik.Reporting
     {
         public Unit Height { get; set; }
         public bool PrintOnFirstPage { get; set; } = true;
+        public bool CanShrink { get; set; }
         public bool PrintOnLastPage { get; set; } = true;
     }
 
@@ -295,6 +321,7 @@ namespace Telerik.Reporting
         public FilterCollection Filters { get; } = new();
         public List<Sorting> Sortings { get; } = new();
         public string? DocumentName { get; set; }
+        public IEnumerable<Report> Reports => new[] { this };
         public event EventHandler? NeedDataSource;
 
         /// <summary>The data sources of the report and of every data item in it.</summary>

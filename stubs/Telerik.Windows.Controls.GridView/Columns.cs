@@ -198,6 +198,15 @@ namespace Telerik.Windows.Controls
 
         public Binding DataMemberBinding { get; set; }
 
+        /// <summary>The property of the edit element the column's binding goes to.</summary>
+        public DependencyProperty BindingTarget { get; set; }
+
+        /// <summary>The style given to the edit element.</summary>
+        public Style EditorStyle { get; set; }
+
+        /// <summary>Asks the grid to redraw the column's cells (the stand-in grid draws none).</summary>
+        public void Refresh() { }
+
         public string DataFormatString
         {
             get => (string)GetValue(DataFormatStringProperty);

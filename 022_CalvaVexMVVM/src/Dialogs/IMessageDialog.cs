@@ -12,6 +12,9 @@ namespace CalvaVex.MVVM.Dialogs
         /// <summary>An information message with an OK button.</summary>
         void ShowMessage(string message, string title = "");
 
+        /// <summary>An information message, or a warning when <paramref name="isWarning"/> is set, with an OK button.</summary>
+        void ShowMessage(string message, string title, bool isWarning) => ShowMessage(message, title);
+
         /// <summary>An error message with an OK button; the title comes first.</summary>
         void ShowError(string title, string message);
 

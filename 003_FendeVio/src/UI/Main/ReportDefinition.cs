@@ -16,6 +16,23 @@ namespace FendeVio.UI.Main
 
             public Telerik.Reporting.ParameterCollection CustomParameters { get; init; } = new Telerik.Reporting.ParameterCollection();
 
+            /// <summary>
+            /// How the glass reports write a lite's location: the "GlassLocationFormat" option, by name or
+            /// number; the mark-and-location form when the option is not set.
+            /// </summary>
+            public FendeVio.Modules.Reports.Data.FinalGlass.GlassLocationFormat GetGlassLocationFormat()
+            {
+                var value = CustomParameters["GlassLocationFormat"]?.Value;
+                return value switch
+                {
+                    FendeVio.Modules.Reports.Data.FinalGlass.GlassLocationFormat format => format,
+                    int number when Enum.IsDefined(typeof(FendeVio.Modules.Reports.Data.FinalGlass.GlassLocationFormat), number)
+                        => (FendeVio.Modules.Reports.Data.FinalGlass.GlassLocationFormat)number,
+                    string name when Enum.TryParse<FendeVio.Modules.Reports.Data.FinalGlass.GlassLocationFormat>(name, true, out var parsed) => parsed,
+                    _ => FendeVio.Modules.Reports.Data.FinalGlass.GlassLocationFormat.ElevationMarkAndLocation,
+                };
+            }
+
             public Func<IEnumerable<FinalPartsReportDataItem>, IEnumerable<FinalPartsReportDataItem>> FinalPartsSortAndFilterOverride { get; set; }
 
             public Func<IEnumerable<OptimizedCutReportListItem>, IEnumerable<OptimizedCutReportListItem>> OptimizedCutSortAndFilterOverride { get; set; }

@@ -96,9 +96,9 @@ namespace FendeVio.Print.Reports
         public OperableWindowReport() : base(typeof(FendeVio.Print.ReportServices.OperableWindowReportService), nameof(OperableWindowReport)) { }
     }
 
-    public class FinalMetalRecapReport : ServiceRowsReport
+    public class FinalMetalRecapReport : JsonReport
     {
-        public FinalMetalRecapReport() : base(typeof(FendeVio.Print.ReportServices.FinalMetalRecapReportService), nameof(FinalMetalRecapReport)) { }
+        public FinalMetalRecapReport() : base(nameof(FinalMetalRecapReport)) { }
     }
 
     public class CostPerElevationReport : JsonReport

@@ -1033,12 +1033,14 @@ namespace FendeVio.Reports.Data
                     cutLength,
                     packagesRequired * part.PricePerPackage,
                     packagesRequired * part.PricePerPackage / elevation.Quantity,
-                    parentComponent);
+                    parentComponent,
+                    "finishId",
+                    "Drk Bronze");
         }
 
         /// <summary>
         /// Builds one optimized-cut row. The part must have a Length, because Length!.Value throws
-        /// InvalidOperationException when it is null. totalStockLength is always 27.125 in this
+        /// InvalidOperationException when it is null. the stock drop is always 27.125 in this
         /// sample data, whatever stock is passed.
         /// </summary>
         internal static OptimizedCutReportListItem CreateCut(
@@ -1059,7 +1061,7 @@ namespace FendeVio.Reports.Data
             bool isRaked = false,
             double? rakeDropAdded = null)
         {
-            // stockPartLength comes from the catalog part, while stockLength is the length of this
+            // partStockLength comes from the catalog part, while stockLength is the length of this
             // particular stock piece, for example 250 against a catalog length of 291.
             return new OptimizedCutReportListItem(
                 partNumber: part.PartNumber,
@@ -1069,12 +1071,12 @@ namespace FendeVio.Reports.Data
                 fullPartNumber: part.FullPartNumber,
                 partDescription: part.Description,
                 partType: part.Type,
-                stockPartLength: part.Length!.Value,
+                partStockLength: part.Length!.Value,
                 pricePerPackage: part.PricePerPackage,
-                partMultiplier: part.Multiplier,
-                packageQty: part.PackageQuantity,
+                multiplier: part.Multiplier,
+                packageQuantity: part.PackageQuantity,
                 stockLength: stockLength,
-                totalStockLength: 27.125,
+                stockDrop: 27.125,
                 finishName: finishName,
                 stockNumber: stockNumber,
                 stocksRequired: stocksRequired,
@@ -1082,13 +1084,13 @@ namespace FendeVio.Reports.Data
                 cutNumber: cutNumber,
                 cutLabel: cutLabel,
                 parentComponent: parentComponent,
-                cutElevationMark: cutElevationMark,
-                cutElevationName: cutElevationName,
+                elevationMark: cutElevationMark,
+                elevationName: cutElevationName,
                 cutIsForCleanup: cutIsForCleanup,
                 isDrop: isDrop,
                 isRaked: isRaked,
                 rakeDropAdded: rakeDropAdded,
-                jobName: null);
+                thumbnailImageBytes: null);
         }
 
         /// <summary>
@@ -2116,36 +2118,36 @@ $"""
         {
             new EntranceReportDataItem
             (
-                elevationId: "elv_662aa27e9f797bf53c0b9546",
-                elevationMark: "D1",
-                entranceNumber: "E1",
-                entranceName: "E450 Series Entrance System Pair",
-                doorAndFramesWidth: 72.0,
-                height: 84.0,
-                side: "Pair",
-                hingeType: "Butt Hung",
-                stileWidth: "Narrow",
-                swingDirection: "Outswing",
-                accessories: "Concealed Panic",
-                qtyPerPair: 2,
-                doorLeaves: 2
+                ElevationId: "elv_662aa27e9f797bf53c0b9546",
+                ElevationMark: "D1",
+                EntranceMark: "E1",
+                Description: "E450 Series Entrance System Pair",
+                Width: 72.0,
+                Height: 84.0,
+                Hand: "Pair",
+                Hinge: "Butt Hung",
+                Stile: "Narrow",
+                Swing: "Outswing",
+                Panic: "Concealed Panic",
+                Quantity: 2,
+                LeafCount: 2
             ),
 
             new EntranceReportDataItem
             (
-                elevationId: "elv_662aa27e9f797bf53c0b9544",
-                elevationMark: "SF1",
-                entranceNumber: "E1",
-                entranceName: "212 Narrow Stile Single RH",
-                doorAndFramesWidth: 36.0,
-                height: 84.0,
-                side: "Right",
-                hingeType: "Butt Hung",
-                stileWidth: "Narrow",
-                swingDirection: "Outswing",
-                accessories: "None",
-                qtyPerPair: 1,
-                doorLeaves: 1
+                ElevationId: "elv_662aa27e9f797bf53c0b9544",
+                ElevationMark: "SF1",
+                EntranceMark: "E1",
+                Description: "212 Narrow Stile Single RH",
+                Width: 36.0,
+                Height: 84.0,
+                Hand: "Right",
+                Hinge: "Butt Hung",
+                Stile: "Narrow",
+                Swing: "Outswing",
+                Panic: "None",
+                Quantity: 1,
+                LeafCount: 1
             )
         };
 
@@ -2155,8 +2157,8 @@ $"""
         /// </summary>
         static List<EntrancePartReportDataItem> entranceParts = new List<EntrancePartReportDataItem>
         {
-            new EntrancePartReportDataItem("elv_662aa27e9f797bf53c0b9546", "E1", "DS-1", "Door Stop", 2.0, "Left Door Stop", 2),
-            new EntrancePartReportDataItem("elv_662aa27e9f797bf53c0b9546", "E1", "AWB1812", "Anti-Walk Block", 4.0, "Per Entrance", 2),
+            new EntrancePartReportDataItem("elv_662aa27e9f797bf53c0b9546", "E1", "DS-1", "Door Stop", 2.0, "Left Door Stop", 2, null),
+            new EntrancePartReportDataItem("elv_662aa27e9f797bf53c0b9546", "E1", "AWB1812", "Anti-Walk Block", 4.0, "Per Entrance", 2, null),
 
             new EntrancePartReportDataItem("elv_662aa27e9f797bf53c0b9544", "E1", "VTLTG", "Glazing Gasket", 1, "Door Leaf", 1, 84)
         };

@@ -10,6 +10,7 @@ using System.Windows.Media;
 using System.Windows.Shapes;
 using Telerik.Windows.Controls;
 using FendeVio.Models;
+using Path = System.Windows.Shapes.Path;
 
 namespace FendeVio.Modules.Main.Controls;
 

@@ -5,7 +5,6 @@ using FendeVio.Core.Util;
 using FendeVio.Models;
 using FendeVio.Modules.Main.Utils;
 using System.Text.RegularExpressions;
-using Fract = ValvoTec.Controls.Input.MeasurementUtils;
 
 namespace FendeVio.Modules.Main.Converters
 {

@@ -6,7 +6,6 @@ using FendeVio.Models;
 using FendeVio.Models.Enums;
 using FendeVio.Modules.Main.Utils;
 using System.Text.RegularExpressions;
-using Fract = ValvoTec.Controls.Input.MeasurementUtils;
 
 namespace FendeVio.Modules.Main.Converters
 {

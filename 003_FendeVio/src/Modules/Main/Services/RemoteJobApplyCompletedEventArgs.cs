@@ -12,6 +12,8 @@ namespace FendeVio.Modules.Main.Services
     {
         public required JobChangedNotification Notification { get; init; }
         public bool FetchFailed { get; init; }
+        /// <summary>The remote change touches elevations with unsaved local edits; nothing was applied.</summary>
+        public bool Conflict { get; init; }
         public Job? Job { get; init; }
         public string? PreviousActiveElevationId { get; init; }
     }

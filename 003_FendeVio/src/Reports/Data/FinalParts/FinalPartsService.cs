@@ -90,7 +90,7 @@ namespace FendeVio.Reports.Data.FinalParts
                     var value = useUnitPricing ? unitTotal : packageTotal;
                     metalTotal += value;
                 }
-                else if (first.Part.Handling == PartHandling.MeasuredInLength)
+                else if (first.Part.Handling == PartHandling.Optimize)
                 {
                     var value = useUnitPricing ? unitTotal : packageTotal;
                     trackTotal += value;
@@ -218,7 +218,7 @@ namespace FendeVio.Reports.Data.FinalParts
 
                 // Only length-measured parts carry a stock quantity. For other parts StockQuantity
                 // is left at its default, and it is only used for length handling in the report.
-                if (part.Handling == PartHandling.MeasuredInLength)
+                if (part.Handling == PartHandling.Optimize)
                     r.StockQuantity = mPart.Quantity;
 
                 r.Length = mPart.Length;
@@ -304,7 +304,7 @@ namespace FendeVio.Reports.Data.FinalParts
                 {
                     // Length-measured parts report pieces to deliver, which comes from the summed
                     // stock quantity rather than the ordered length.
-                    var units = (int)(handling == PartHandling.MeasuredInLength ? totalToDeliver : netOrderedQty);
+                    var units = (int)(handling == PartHandling.Optimize ? totalToDeliver : netOrderedQty);
 
                     var itemToWrite = new FinalPartsReportDataItem(
                         units,

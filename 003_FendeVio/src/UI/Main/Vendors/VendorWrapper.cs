@@ -257,7 +257,7 @@ public class VendorWrapper : ValidatableBindableBase
             }
             DeleteLogoButtonVisibility = Visibility.Collapsed;
             UploadButtonVisibility = Visibility.Visible;
-            return Helpers.ToBitmapImage(UI.Main.Properties.Resources.logo_placeholder);
+            return Helpers.ToBitmapImage(FendeVio.Modules.Main.Properties.Resources.logo_placeholder);
         }
         set
         {

@@ -51,8 +51,8 @@ public class GlassProductGroup
 public class GlassPerElevationReportDataService : IGlassPerElevationReportDataService
 {
     private readonly IErrorLogger _errorLogger;
-    private readonly IUserSettingsService _userSettingsService;
-    public GlassPerElevationReportDataService(IErrorLogger errorLogger, IUserSettingsService userSettingsService)
+    private readonly ILocalUserSettingsService _userSettingsService;
+    public GlassPerElevationReportDataService(IErrorLogger errorLogger, ILocalUserSettingsService userSettingsService)
     {
         _errorLogger = errorLogger;
         _userSettingsService = userSettingsService;

@@ -48,17 +48,17 @@ namespace FendeVio.UI.Main.Reports.Exports
                         // also 0.
                         decimal fabricationRate = group.Where(i => i.Category == LaborCategory.Fabrication).FirstOrDefault()?.LaborCategoryHourlyRate ?? 0;
                         decimal glazingRate = group.Where(i => i.Category == LaborCategory.Glazing).FirstOrDefault()?.LaborCategoryHourlyRate ?? 0;
-                        decimal installRate = group.Where(i => i.Category == LaborCategory.Install).FirstOrDefault()?.LaborCategoryHourlyRate ?? 0;
-                        decimal miscRate = group.Where(i => i.Category == LaborCategory.Miscellaneous).FirstOrDefault()?.LaborCategoryHourlyRate ?? 0;
+                        decimal installRate = group.Where(i => i.Category == LaborCategory.Installation).FirstOrDefault()?.LaborCategoryHourlyRate ?? 0;
+                        decimal miscRate = group.Where(i => i.Category == LaborCategory.Misc).FirstOrDefault()?.LaborCategoryHourlyRate ?? 0;
                         // MinutesPerElevation is summed and then divided by 60 in floating point,
                         // so 90 minutes gives 1.5 hours. Entrance-related fabrication and install
                         // minutes are left out here and counted in the entrance columns.
                         double fabricationHours = group.Where(i => i.Category == LaborCategory.Fabrication && !i.IsEntranceRelated).Sum(i => i.MinutesPerElevation) / 60;
-                        double installationHours = group.Where(i => i.Category == LaborCategory.Install && !i.IsEntranceRelated).Sum(i => i.MinutesPerElevation) / 60;
-                        double miscHours = group.Where(i => i.Category == LaborCategory.Miscellaneous).Sum(i => i.MinutesPerElevation) / 60;
+                        double installationHours = group.Where(i => i.Category == LaborCategory.Installation && !i.IsEntranceRelated).Sum(i => i.MinutesPerElevation) / 60;
+                        double miscHours = group.Where(i => i.Category == LaborCategory.Misc).Sum(i => i.MinutesPerElevation) / 60;
                         double glassHours = group.Where(i => i.Category == LaborCategory.Glazing).Sum(i => i.MinutesPerElevation) / 60;
                         double entranceHours = group.Where(i => i.Category == LaborCategory.Fabrication && i.IsEntranceRelated).Sum(i => i.MinutesPerElevation) / 60;
-                        double entranceInstallHours = group.Where(i => i.Category == LaborCategory.Install && i.IsEntranceRelated).Sum(i => i.MinutesPerElevation) / 60;
+                        double entranceInstallHours = group.Where(i => i.Category == LaborCategory.Installation && i.IsEntranceRelated).Sum(i => i.MinutesPerElevation) / 60;
 
                         // Costs
                         decimal cfabricationCost = Math.Round((decimal)fabricationHours * fabricationRate, 2);

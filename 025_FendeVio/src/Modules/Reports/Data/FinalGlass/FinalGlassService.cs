@@ -16,9 +16,9 @@ namespace FendeVio.Modules.Reports.Data.FinalGlass
     public class FinalGlassService : IFinalGlassService
     {
         private readonly IErrorLogger _errorLogger;
-        private readonly IUserSettingsService _userSettingsService;
+        private readonly ILocalUserSettingsService _userSettingsService;
 
-        public FinalGlassService(IErrorLogger errorLogger, IUserSettingsService userSettingsService)
+        public FinalGlassService(IErrorLogger errorLogger, ILocalUserSettingsService userSettingsService)
         {
             _errorLogger = errorLogger;
             _userSettingsService = userSettingsService;

@@ -141,7 +141,7 @@ public class GlassHelpers
                             // Both sides are doubles, so the division is fractional rather than
                             // integer.
                             var squareFootage = area / 144; // sq. ft.
-                            result += glassproduct.PricePerSquareFoot * (decimal)squareFootage;
+                            result += glassproduct.PricePerSquareMeterOrFoot * (decimal)squareFootage;
                         }
                     }
                 }

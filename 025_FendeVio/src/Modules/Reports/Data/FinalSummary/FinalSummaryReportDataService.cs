@@ -33,9 +33,9 @@ namespace FendeVio.Modules.Reports.Data.FinalSummary
         private readonly IFinalPartsService _finalPartsService;
         private readonly IFinalGlassService _finalGlassService;
         private readonly IErrorLogger _errorLogger;
-        private readonly IUserSettingsService _userSettingsService;
+        private readonly ILocalUserSettingsService _userSettingsService;
 
-        public FinalSummaryReportDataService(IFinalPartsService finalPartsService, IFinalGlassService finalGlassService, IErrorLogger errorLogger, IUserSettingsService userSettingsService)
+        public FinalSummaryReportDataService(IFinalPartsService finalPartsService, IFinalGlassService finalGlassService, IErrorLogger errorLogger, ILocalUserSettingsService userSettingsService)
         {
             _finalPartsService = finalPartsService;
             _finalGlassService = finalGlassService;

@@ -108,19 +108,15 @@ public class ElevationPartsService : IElevationPartsService
                     if (!mp.Length.HasValue)     //part BY THE KIT is one quantity at a time
                     {
 
-                        return new FinalPartsService.ElevationMiscPartLineItem
+                        return new FinalPartsService.ElevationMiscPartLineItem(elevation.ElevationId, mp.PartNumber, mp.FinishId)
                         {
-                            ElevationId = elevation.ElevationId,
-                            PartNumber = mp.PartNumber,
                             LineItemTotal = mp.Quantity
                         };
                     }
                     else
                     {
-                        return new FinalPartsService.ElevationMiscPartLineItem
+                        return new FinalPartsService.ElevationMiscPartLineItem(elevation.ElevationId, mp.PartNumber, mp.FinishId)
                         {
-                            ElevationId = elevation.ElevationId,
-                            PartNumber = mp.PartNumber,
                             LineItemTotal = mp.Length.Value * Math.Max(1, mp.Quantity)
                         };
                     }

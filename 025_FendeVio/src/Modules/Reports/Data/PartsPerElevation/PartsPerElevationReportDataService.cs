@@ -24,12 +24,12 @@ public class PartsPerElevationReportDataService : IPartsPerElevationReportDataSe
 {
     private readonly IErrorLogger _errorLogger;
     private readonly User _user;
-    private readonly IUserSettingsService _userSettingsService;
+    private readonly ILocalUserSettingsService _userSettingsService;
 
     public PartsPerElevationReportDataService(
         IErrorLogger errorLogger,
         User user,
-        IUserSettingsService userSettingsService)
+        ILocalUserSettingsService userSettingsService)
     {
         _errorLogger = errorLogger;
         _user = user;

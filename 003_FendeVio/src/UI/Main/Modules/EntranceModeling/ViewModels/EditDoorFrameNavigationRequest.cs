@@ -26,7 +26,7 @@ namespace FendeVio.UI.Main.Modules.EntranceModeling.ViewModels
             if (vendorId == null) throw new ArgumentNullException(nameof(vendorId));
             // New objects may not be created in the job scope. Any other mode and scope
             // combination is accepted.
-            if (mode == ModificationMode.New && targetScope == ObjectScope.Job) throw new InvalidOperationException("Cannot create a new door leaf in the job scope");
+            if (mode == ModificationMode.Create && targetScope == ObjectScope.Job) throw new InvalidOperationException("Cannot create a new door leaf in the job scope");
             VendorId = vendorId;
             Mode = mode;
             TargetScope = targetScope;
@@ -46,7 +46,7 @@ namespace FendeVio.UI.Main.Modules.EntranceModeling.ViewModels
         {
             VendorId = userVendorId;
             Mode = ModificationMode.Edit;
-            TargetScope = ObjectScope.Vendor;
+            TargetScope = ObjectScope.Catalog;
             DoorFrame = doorFrame;
         }
         public string VendorId { get; }
