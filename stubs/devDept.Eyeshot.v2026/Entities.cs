@@ -53,7 +53,7 @@ namespace devDept.Eyeshot.Entities
     public enum linearDimensionUnitsType { Decimal, Architectural, Engineering, Fractional, decimalFeetInchFraction }
 
     /// <summary>Base of all entities: layer, colour, line style and user data.</summary>
-    public abstract class Entity : ICloneable
+    public abstract partial class Entity : ICloneable
     {
         public string LayerName { get; set; }
         public Color Color { get; set; } = Color.Black;

@@ -138,6 +138,8 @@ namespace FendeVio.Core.Processing
         public string Description { get; set; }
         /// <summary>The finish the bar comes in (the job's finish, as the optimizer's parts carry none).</summary>
         public string FinishName { get; set; }
+        /// <summary>The finish of the cuts on this stock (the first cut that has one).</summary>
+        public string FinishId => Cuts.Select(c => c.Finish?.Id).FirstOrDefault(id => id != null);
         public double Length { get; set; }
         public double Drop { get; set; }
         public int StockNumber { get; set; }

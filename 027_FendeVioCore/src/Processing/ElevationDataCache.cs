@@ -20,6 +20,8 @@ namespace FendeVio.Core.Processing
         }
         public Elevation Model { get; }
         public string ElevationId { get { return Model.Id; } }
+        /// <summary>The elevation's mark (its code), as the reports name it.</summary>
+        public string Mark => Model.Code;
         public ElevationMetadata Metadata { get; set; }
         public List<CutListItem> CutList { get; internal set; } = new List<CutListItem>();
         public List<GlassCut> GlassCuts { get; internal set; } = new List<GlassCut>();

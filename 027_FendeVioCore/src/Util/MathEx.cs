@@ -119,6 +119,12 @@ namespace FendeVio.Core.Util
         /// Rounds to nearest 64th Inch
         /// </summary>
         /// <param name="value">The value to round</param>
+        /// <summary>Imperial sizes snap to a 64th of an inch; metric sizes are rounded to 4 places.</summary>
+        public static double RoundTo64th(double value, bool isMetric)
+        {
+            return isMetric ? RoundToPrecision(value, 4) : RoundTo64th(value);
+        }
+
         public static double RoundTo64th(double value)
         {
             if (value == 0)

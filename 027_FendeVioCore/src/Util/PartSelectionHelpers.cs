@@ -36,6 +36,25 @@ namespace FendeVio.Core.Util
         }
 
 
+        /// <summary>
+        /// The priced finish of a part for the given finish (as <see cref="DetermineFinishToUse(Part, string)"/>
+        /// picks it) together with the job finish it names; a finish the job does not hold is an empty one.
+        /// </summary>
+        public static (PartFinish PartFinish, Finish Finish) DetermineFinishToUse(Part part,
+            System.Collections.Generic.IReadOnlyDictionary<string, Finish> finishesById, string finishId)
+        {
+            var partFinish = DetermineFinishToUse(part, finishId);
+            if (partFinish.FinishId == null || !finishesById.TryGetValue(partFinish.FinishId, out var finish))
+                finish = new Finish(null, null, "");
+            return (partFinish, finish);
+        }
+
+        /// <summary>The part's price entry for exactly this finish; one without a price when the part has none for it.</summary>
+        public static PartFinish ResolvePricedFinish(Part part, Finish finish)
+        {
+            return part.Prices?.FirstOrDefault(p => p.FinishId == finish.Id) ?? new PartFinish(finish.Id);
+        }
+
         public static Tuple<double, double> GetCleanUpCuts(Part part, Job jobModel)
         {
             double cutStart = 0;

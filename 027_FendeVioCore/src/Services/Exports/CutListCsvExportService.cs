@@ -33,6 +33,22 @@ namespace FendeVio.Core.Services.Exports
 
         }
 
+        /// <summary>
+        /// The export as the main module calls it: the cuts on each stock are put longest first when
+        /// that order is asked for. This layout writes every cut piece, so the options about drop
+        /// and clean-up rows do not change it.
+        /// </summary>
+        public virtual void ExportOptimizedCutListToFile(Job job, List<StockListItem> optimizedStocks, string filePath,
+            CutListExportOptions options, CutsInOrder cutLengthOrder)
+        {
+            if (cutLengthOrder == CutsInOrder.LongestToShortest)
+            {
+                foreach (var stock in optimizedStocks)
+                    stock.PutCutsInOrderLongestToShortest();
+            }
+            ExportOptimizedCutListToFile(job, optimizedStocks, filePath);
+        }
+
 
     }
 }

@@ -22,7 +22,7 @@ namespace FendeVio.UI.Main.Reports.Exports
                 var cuts = dataSource.GetOptimizedCuts();
 
                 // filter
-                cuts = cuts.Where(c => !c.IsDrop && !c.CutIsForCleanup);
+                cuts = cuts.Where(c => !c.IsDrop && !c.CutIsForCleanup).ToList();
 
                 // grouped dataset
                 // 
