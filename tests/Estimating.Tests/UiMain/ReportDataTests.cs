@@ -27,6 +27,7 @@ public class ReportDataTests
         var job = CoreJobBuilder.BuildJob(withDoor: false);
         job.Finishes.Add(job.Finish);
         job.LaborConfiguration = new LaborSettings();
+        job.Vendor = new Vendor("v1", "Storefront Supply");
         foreach (var part in job.Parts)
         {
             part.Prices = new List<PartFinish> { new PartFinish(job.Finish.Id) { Price = PackagePrice } };
