@@ -94,6 +94,47 @@ public class ExportAndMarkupTests : IDisposable
         Assert.Single(toaster.Notifications);
     }
 
+    private static OptimizedCutReportListItem Cut(string part, double length, bool isDrop = false) => new(
+        part, part, "", "", part, part + " extrusion", "Extrusion", 288, 10m, 1, 1, 288, 0, "Clear", 1, 2,
+        length, 1, "", "", "A", "E1", cutIsForCleanup: false, isDrop: isDrop, isRaked: false, rakeDropAdded: null);
+
+    [Fact]
+    public void CutListExportWritesALinePerPartLengthAndFinishWithoutDrops()
+    {
+        var path = Path.Combine(_dir, "recap.csv");
+        var source = ReportSource.Create(cuts: new List<OptimizedCutReportListItem>
+        {
+            Cut("M100", 98.25), Cut("M100", 98.25), Cut("H200", 37.625), Cut("H200", 150, isDrop: true),
+        });
+
+        new CutListExports().ExportMetalRecapCsv(source, path, new Notifier(_ => { }));
+
+        var rows = Rows(path);
+        Assert.Equal("Part #, Description, Stock Length, Stock Qty, Cut Qty, Cut Length, Finish", rows[0]);
+        Assert.Equal(new[] { "M100,M100 extrusion,288,2,2,98.25,Clear", "H200,H200 extrusion,288,2,1,37.625,Clear" }, rows.Skip(1));
+    }
+
+    [Fact]
+    public void ElevationExportWritesEachPartUnderItsElevation()
+    {
+        var path = Path.Combine(_dir, "elevation-parts.csv");
+        var source = ReportSource.Create(
+            elevations: new List<ElevationReportDataItem>
+            {
+                new("e1", 1, "A", "Front", ElevationType.Standard, "Storefront 451", "", 2, 3, 120, 100, 0, 0, 83.3, 40, 60, 30, 4, 12, 8),
+            },
+            parts: new List<ElevationPartReportDataItem>
+            {
+                new(4, 2, "e1", "A", "p1", "M100", "Mullion", "Extrusion", 2, 98.25, 0.12345m, 0.06m, "Vertical", "f1", "Clear"),
+            });
+
+        new ElevationExports().ExportPartsPerElevationCsv(source, path, new Notifier(_ => { }));
+
+        var rows = Rows(path);
+        Assert.Equal(2, rows.Length);
+        Assert.Equal("A,2,M100,4,Mullion,Vertical,98.25,0.1235,Clear", rows[1]);
+    }
+
     [Fact]
     public void AnExportThatCannotWriteReportsAnErrorToast()
     {

@@ -12,13 +12,18 @@ public class ReportSource : DispatchProxy
 {
     private JobReportDataItem _job;
     private List<ElevationReportDataItem> _elevations;
+    private List<ElevationPartReportDataItem> _parts;
+    private List<OptimizedCutReportListItem> _cuts;
 
-    public static IFendeVioReportDataSource Create(JobReportDataItem job, List<ElevationReportDataItem> elevations)
+    public static IFendeVioReportDataSource Create(JobReportDataItem job = null, List<ElevationReportDataItem> elevations = null,
+        List<ElevationPartReportDataItem> parts = null, List<OptimizedCutReportListItem> cuts = null)
     {
         var source = DispatchProxy.Create<IFendeVioReportDataSource, ReportSource>();
         var proxy = (ReportSource)(object)source;
         proxy._job = job;
         proxy._elevations = elevations;
+        proxy._parts = parts;
+        proxy._cuts = cuts;
         return source;
     }
 
@@ -26,6 +31,8 @@ public class ReportSource : DispatchProxy
     {
         nameof(IFendeVioReportDataSource.GetJobSummaryData) => new List<JobReportDataItem> { _job },
         nameof(IFendeVioReportDataSource.GetElevations) => _elevations,
+        nameof(IFendeVioReportDataSource.GetElevationParts) when args.Length == 0 => _parts,
+        nameof(IFendeVioReportDataSource.GetOptimizedCuts) => _cuts,
         _ => throw new NotSupportedException(targetMethod.Name),
     };
 }

@@ -66,7 +66,10 @@ namespace FendeVio.Modules.Main.Services
             {
                 var userSettings = ReadCurrentSettings();
 
-                if (userSettings.TryGetValue(settingName, out var savedValue))
+                // The file is written with camel-cased keys, so a name such as "GlassSizesVisible" is
+                // stored as "glassSizesVisible".
+                if (userSettings.TryGetValue(settingName, out var savedValue)
+                    || userSettings.TryGetValue(new CamelCaseNamingStrategy().GetPropertyName(settingName, false), out savedValue))
                 {
                     // Values come back as Json.NET deserialized them, so complex values may be
                     // JToken objects rather than the type that was saved.
