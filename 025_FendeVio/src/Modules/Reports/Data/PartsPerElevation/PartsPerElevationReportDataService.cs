@@ -1,3 +1,4 @@
+using Fract = ValvoTec.Controls.Input.MeasurementUtils;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -23,12 +24,12 @@ public class PartsPerElevationReportDataService : IPartsPerElevationReportDataSe
 {
     private readonly IErrorLogger _errorLogger;
     private readonly User _user;
-    private readonly IUserSettingsService _userSettingsService;
+    private readonly ILocalUserSettingsService _userSettingsService;
 
     public PartsPerElevationReportDataService(
         IErrorLogger errorLogger,
         User user,
-        IUserSettingsService userSettingsService)
+        ILocalUserSettingsService userSettingsService)
     {
         _errorLogger = errorLogger;
         _user = user;
@@ -119,7 +120,7 @@ public class PartsPerElevationReportDataService : IPartsPerElevationReportDataSe
                     var miscPartQuantity = item.Quantity.ToString(); ;
                     var miscPartLength = item.Length;
                     var itemTotalCost = (double)item.UnitPrice * item.Quantity * item.Part.Multiplier;
-                    if(item.Part.Handling == PartHandling.ByTheFoot)
+                    if(item.Part.Handling == PartHandling.Measure)
                     {
                         // By-the-foot lengths are stored in inches and shown here in whole feet; a
                         // missing length counts as 12 inches, one foot.
