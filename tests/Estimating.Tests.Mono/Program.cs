@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
@@ -68,7 +69,7 @@ namespace Estimating.Tests.Mono
             }
 
             // The v15 WinForms controls (007) and forms, filled from jobs the tests build.
-            foreach (KeyValuePair<string, Action> test in V15WinForms.StockListControlTests.All())
+            foreach (KeyValuePair<string, Action> test in V15WinForms.StockListControlTests.All().Concat(V15WinForms.FinalPartsListControlTests.All()))
             {
                 try
                 {

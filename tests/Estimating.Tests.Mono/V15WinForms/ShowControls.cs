@@ -11,8 +11,8 @@ using FendeVio.UI.Controls;
 namespace Estimating.Tests.Mono.V15WinForms
 {
     /// <summary>
-    /// --show-v15 [seconds]: shows 007's stock list control filled from a job the program builds, then
-    /// 024's size picker. With seconds, each window is listed and closed after that time (for Xvfb).
+    /// --show-v15 [seconds]: shows 007's stock list and final parts controls filled from a job the
+    /// program builds, then 024's size picker. With seconds, each window is listed and closed after that time (for Xvfb).
     /// </summary>
     internal static class ShowControls
     {
@@ -31,6 +31,12 @@ namespace Estimating.Tests.Mono.V15WinForms
                 shown += ShowOnForm("Stock List - " + job.Name, stockList, seconds);
             }
 
+            using (V15Jobs jobs = new V15Jobs())
+            {
+                FinalPartsListControl finalParts = FinalPartsListControlTests.NewFilledControl(jobs, out StockListItems stocks);
+                shown += ShowOnForm("Final Parts - " + finalParts.Job.Name, finalParts, seconds);
+            }
+
             using (frmSplitImageSizeSelection sizeSelection = new frmSplitImageSizeSelection())
             {
                 shown += Show(sizeSelection, seconds);
@@ -38,7 +44,7 @@ namespace Estimating.Tests.Mono.V15WinForms
             }
 
             Console.Out.Flush();
-            return seconds == 0 || shown == 2 ? 0 : 1;
+            return seconds == 0 || shown == 3 ? 0 : 1;
         }
 
         private static int ShowOnForm(string title, Control control, int seconds)

@@ -23,6 +23,7 @@ namespace Estimating.Tests.Mono.V15WinForms
         {
             Directory.CreateDirectory(Folder);
             string path = Path.Combine(Folder, "Vendor.mdb");
+            VendorPath = path;
             DatabaseSchema.CreateVendorDatabase(path, AppVersion);
             Vendor = new ADODB.Connection();
             Vendor.Open("Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + path + ";Persist Security Info=False");
@@ -30,6 +31,8 @@ namespace Estimating.Tests.Mono.V15WinForms
         }
 
         public ADODB.Connection Vendor { get; }
+
+        public string VendorPath { get; }
 
         public VendorConnectionProvider Provider { get; }
 
