@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Windows.Forms;
 using ExtraMethods;
 using FendeVio.Entities;
@@ -12,7 +13,7 @@ namespace Estimating.Tests.Mono.V15WinForms
 {
     /// <summary>
     /// --show-v15 [seconds]: shows 007's stock list and final parts controls filled from a job the
-    /// program builds, then 024's size picker. With seconds, each window is listed and closed after that time (for Xvfb).
+    /// program builds, its elevation drawing control (empty), then 024's size picker. With seconds, each window is listed and closed after that time (for Xvfb).
     /// </summary>
     internal static class ShowControls
     {
@@ -37,6 +38,8 @@ namespace Estimating.Tests.Mono.V15WinForms
                 shown += ShowOnForm("Final Parts - " + finalParts.Job.Name, finalParts, seconds);
             }
 
+            shown += ShowOnForm("Elevation Drawing", new ElevationDrawingControl(), seconds);
+
             using (frmSplitImageSizeSelection sizeSelection = new frmSplitImageSizeSelection())
             {
                 shown += Show(sizeSelection, seconds);
@@ -44,7 +47,7 @@ namespace Estimating.Tests.Mono.V15WinForms
             }
 
             Console.Out.Flush();
-            return seconds == 0 || shown == 3 ? 0 : 1;
+            return seconds == 0 || shown == 4 ? 0 : 1;
         }
 
         private static int ShowOnForm(string title, Control control, int seconds)
@@ -54,6 +57,23 @@ namespace Estimating.Tests.Mono.V15WinForms
                 control.Dock = DockStyle.Fill;
                 form.Controls.Add(control);
                 return Show(form, seconds);
+            }
+        }
+
+        /// <summary>
+        /// With FENDEVIO_SCREENSHOTS naming a folder, the shown window is saved there as a PNG.
+        /// </summary>
+        private static void SaveScreenshot(Form form)
+        {
+            string folder = Environment.GetEnvironmentVariable("FENDEVIO_SCREENSHOTS");
+            if (string.IsNullOrEmpty(folder)) return;
+            System.IO.Directory.CreateDirectory(folder);
+            using (System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(form.Width, form.Height))
+            using (System.Drawing.Graphics graphics = System.Drawing.Graphics.FromImage(bitmap))
+            {
+                graphics.CopyFromScreen(form.Location, System.Drawing.Point.Empty, form.Size);
+                string name = string.Concat(form.Text.Where(char.IsLetterOrDigit)) + ".png";
+                bitmap.Save(System.IO.Path.Combine(folder, name), System.Drawing.Imaging.ImageFormat.Png);
             }
         }
 
@@ -69,6 +89,7 @@ namespace Estimating.Tests.Mono.V15WinForms
                 {
                     timer.Stop();
                     visible = form.Visible;
+                    SaveScreenshot(form);
                     Console.WriteLine("shown: " + form.Text + " (" + form.Controls.Count + " controls)");
                     form.Close();
                 };
