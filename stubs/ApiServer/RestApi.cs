@@ -40,12 +40,13 @@ public static class RestApi
     private static readonly HashSet<string> PagingArguments = new(StringComparer.OrdinalIgnoreCase) { "take", "skip", "beforeTimestamp", "beforeId", "includeOlder", "since", "until", "request" };
 
     /// <summary>Query arguments named otherwise than the property they pick by.</summary>
-    private static readonly Dictionary<string, string> Aliases = new(StringComparer.OrdinalIgnoreCase) { ["collection"] = "collectionName", ["glassTypeName"] = "name" };
+    private static readonly Dictionary<string, string> Aliases = new(StringComparer.OrdinalIgnoreCase) { ["collection"] = "collectionName", ["glassTypeName"] = "name", ["key"] = "fendeVioResourceName", ["gridCategory"] = "category" };
 
     private static readonly Dictionary<string, Func<Call, IResult>> Special = new(StringComparer.OrdinalIgnoreCase)
     {
         ["Jobs/Create"] = CreateJob,
         ["Jobs/GetByJobId"] = GetJob,
+        ["Jobs/GetByDatasetIdJobMetadata"] = GetJobMetadata,
         ["Jobs/Patch"] = PatchJob,
         ["Jobs/PatchReport"] = PatchJobReport,
         ["Jobs/GetReport"] = GetJobReport,
@@ -58,6 +59,11 @@ public static class RestApi
         ["Transfers/CancelTransfer"] = c => EndTransfer(c, accept: false),
         ["Vendors/CopyPredefined"] = CopyPredefined,
         ["GlassProducts/CopyPredefined"] = CopyPredefined,
+        ["StoredResources/Create"] = c => Json(StoreResource(c, "StoredResources", c.Body as JObject), 201),
+        ["CadDetails/Create"] = c => Json(StoreResource(c, "CadDetails", c.Body as JObject), 201),
+        ["StoredResources/UploadThumbnailsBatch"] = c => UploadResources(c, c.Body?["items"] as JArray),
+        ["StoredResources/UploadThumbnailsBatchStreaming"] = c => UploadResources(c, c.Body as JArray),
+        ["StoredResources/DownloadThumbnailsBatchStreaming"] = DownloadResources,
     };
 
     public static void Map(WebApplication app)
@@ -109,7 +115,7 @@ public static class RestApi
             Method = context.Request.Method.ToUpperInvariant(),
             Caller = Caller.Of(context, store),
             Body = body,
-            Query = context.Request.Query.SelectMany(q => q.Value.Select(v => (q.Key, v ?? ""))).ToList(),
+            Query = context.Request.Query.SelectMany(q => q.Value.Select(v => (q.Key, Shape.Argument(area, operation, q.Key, v ?? "")))).ToList(),
             Shape = Shape.Of(area, operation),
             Store = store,
             Hub = hub,
@@ -124,6 +130,10 @@ public static class RestApi
         catch (Exception ex) when (ex is JsonException or InvalidCastException or FormatException or ArgumentException)
         {
             return Problem(400, "Bad request", ex.Message);
+        }
+        catch (Exception ex) when (ex is not OutOfMemoryException)
+        {
+            return Problem(500, "Server error", ex.GetType().Name + ": " + ex.Message);
         }
     }
 
@@ -161,7 +171,8 @@ public static class RestApi
 
     private static IResult Read(Call c, string name, bool predefined)
     {
-        var found = c.Store.Collection(name).Values.Where(i => Matches(i, c.Query) && InScope(c, i, predefined)).ToList();
+        var found = c.Store.Collection(name).Values.Where(i => Matches(i, c.Query) && InScope(c, i, predefined)
+            && (!c.Operation.EndsWith("ByUser", StringComparison.Ordinal) || StringOf(i, "userId") == c.Caller.UserId)).ToList();
         switch (c.Shape.Kind)
         {
             case ShapeKind.List:
@@ -187,7 +198,8 @@ public static class RestApi
             return Create(c, name, false);
         }
         var found = c.Store.Collection(name).Values
-            .Where(i => Matches(i, c.Query) && i.Value<string>("partNumber") is { } number && numbers.Contains(number))
+            .Where(i => Matches(i, c.Query) && (StringOf(i, "partNumber") is { } number && numbers.Contains(number)
+                || i["partNumbers"] is JArray listed && listed.Any(n => numbers.Contains(n.ToString()))))
             .ToList();
         return List(c, found);
     }
@@ -200,6 +212,11 @@ public static class RestApi
             if (!predefined && c.Caller.DatasetId != null && StringOf(item, "datasetId") == null)
             {
                 item["datasetId"] = c.Caller.DatasetId;
+            }
+            // A user's own record (e.g. a pin) is the caller's.
+            if (item.TryGetValue("userId", out var user) && user.Type == JTokenType.Null)
+            {
+                item["userId"] = c.Caller.UserId;
             }
             created.Add(c.Store.Put(name, item));
         }
@@ -230,7 +247,11 @@ public static class RestApi
         }
         if (c.Body is JArray strings && strings.All(t => t.Type == JTokenType.String))
         {
-            collection.Clear();
+            // A list of names replaces the dataset's list.
+            foreach (var old in collection.Values.Where(i => InScope(c, i, false)).ToList())
+            {
+                collection.Remove(StringOf(old, "id")!);
+            }
         }
         var updated = new List<JObject>();
         foreach (var item in BodyItems(c))
@@ -363,9 +384,7 @@ public static class RestApi
         JTokenType.Null => value.Length == 0,
         JTokenType.String => string.Equals((string?)token, value, StringComparison.OrdinalIgnoreCase),
         JTokenType.Boolean => bool.TryParse(value, out var b) && (bool)token == b,
-        JTokenType.Integer or JTokenType.Float => double.TryParse(value, System.Globalization.CultureInfo.InvariantCulture, out var d) && (double)token == d
-            // An enum sent by name in the query, stored as its number.
-            || !double.TryParse(value, out _),
+        JTokenType.Integer or JTokenType.Float => double.TryParse(value, System.Globalization.CultureInfo.InvariantCulture, out var d) && (double)token == d,
         _ => string.Equals(token.ToString(Formatting.None).Trim('"'), value, StringComparison.OrdinalIgnoreCase),
     };
 
@@ -426,6 +445,14 @@ public static class RestApi
             return Results.NoContent();
         }
         return Json(new JObject { ["job"] = job, ["token"] = c.Store.JobTokens[id], ["isArchived"] = job.Value<bool?>("isArchived") ?? false });
+    }
+
+    /// <summary>The dataset's jobs as the models' own JobMetadata makes them.</summary>
+    private static IResult GetJobMetadata(Call c)
+    {
+        var jobs = c.Store.Collection("Jobs").Values.Where(j => Matches(j, c.Query) && InScope(c, j, false));
+        var metadata = jobs.Select(j => new JobMetadata(new JobModel(j.ToObject<Job>(Serializer)!) { IsArchived = j.Value<bool?>("isArchived") ?? false }));
+        return Json(JArray.FromObject(metadata, Serializer));
     }
 
     /// <summary>
@@ -666,7 +693,7 @@ public static class RestApi
             ["canceled"] = false,
             ["accepted"] = false,
             ["description"] = request.Notes ?? job["name"],
-            ["vendorName"] = job["vendor"]?["name"],
+            ["vendorName"] = (job["vendor"] as JObject)?["name"],
         });
         c.Store.Collection("TransferJobs")[StringOf(transfer, "id")!] = (JObject)job.DeepClone();
         PushTransfer(c, transfer, TransferChangeType.Created);
@@ -773,6 +800,60 @@ public static class RestApi
         return c.Store.Put(collection, copy);
     }
 
+    /// <summary>
+    /// Stores an uploaded file under its resource name and answers its header (the fields of both
+    /// StoredResourceHeader and CadDetailHeader).
+    /// </summary>
+    private static JObject StoreResource(Call c, string collection, JObject? request)
+    {
+        var name = request == null ? null : StringOf(request, "fendeVioResourceName");
+        if (name == null)
+        {
+            throw new ArgumentException("The upload names no resource.");
+        }
+        var size = StringOf(request!, "fileBytes") is { } data ? Convert.FromBase64String(data).LongLength : 0;
+        var header = new JObject
+        {
+            ["id"] = name,
+            ["wrn"] = name,
+            ["fileName"] = name,
+            ["fendeVioResourceName"] = name,
+            ["type"] = request!["fileType"],
+            ["contentType"] = request["contentType"],
+            ["fileSizeBytes"] = size,
+            ["size"] = size,
+            ["vendorId"] = FendeVioResourceName.TryParse(name, out var parsed) ? parsed.VendorId : null,
+            ["datasetId"] = c.Caller.DatasetId,
+            ["uploadedAt"] = DateTime.UtcNow,
+            ["uploadedBy"] = c.Caller.UserId,
+        };
+        var item = (JObject)header.DeepClone();
+        item["fileBytes"] = request["fileBytes"];
+        item["metadata"] = request["metadata"];
+        c.Store.Put(collection, item);
+        return header;
+    }
+
+    private static IResult UploadResources(Call c, JArray? items)
+    {
+        var results = (items ?? []).OfType<JObject>().Select(i => new JObject
+        {
+            ["key"] = i["fendeVioResourceName"],
+            ["status"] = 200,
+            ["header"] = StoreResource(c, "StoredResources", i),
+        });
+        return c.Shape.Kind == ShapeKind.None ? Results.NoContent() : Json(new JArray(results));
+    }
+
+    private static IResult DownloadResources(Call c)
+    {
+        var resources = c.Store.Collection("StoredResources");
+        var results = (c.Body as JArray ?? []).Select(k => k.ToString()).Select(key => resources.TryGetValue(key, out var item)
+            ? new JObject { ["key"] = key, ["status"] = 200, ["contentType"] = item["contentType"], ["data"] = item["fileBytes"] }
+            : new JObject { ["key"] = key, ["status"] = 404 });
+        return Json(new JArray(results));
+    }
+
     #endregion
 
     #region Answers
@@ -794,7 +875,7 @@ public static class RestApi
     /// <summary>A stored file: its base64 content when the record holds one, else the record itself.</summary>
     private static IResult FileOf(JObject item)
     {
-        foreach (var name in new[] { "data", "content", "bytes", "file" })
+        foreach (var name in new[] { "fileBytes", "data", "content", "bytes", "file" })
         {
             if (item[name] is JValue { Type: JTokenType.String } value)
             {
