@@ -1,0 +1,139 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Threading;
+using System.Windows.Forms;
+using FendeVio.Core;
+using FendeVio.Data.Services.MSAccess;
+using FendeVio.Entities;
+using FendeVio.Entities.Lists;
+using FendeVio.UI.Controls;
+
+namespace V15Host
+{
+    /// <summary>
+    /// The VB6 host's part: create the Container, initialise it, give it the hardware, master and vendor
+    /// connections, then use the services it hands out.
+    /// </summary>
+    internal static class Host
+    {
+        public static int Run(int closeAfterSeconds)
+        {
+            var folder = Path.Combine(Path.GetTempPath(), "v15host-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            var appVersion = new Version(15, 11, 13, 0);
+            var master = Path.Combine(folder, "Master.mdb");
+            var vendor = Path.Combine(folder, "Vendor.mdb");
+            var hardware = Path.Combine(folder, "Hardware.mdb");
+            DatabaseSchema.CreateMasterDatabase(master, appVersion);
+            DatabaseSchema.CreateVendorDatabase(vendor, appVersion);
+            DatabaseSchema.CreateHardwareDatabase(hardware);
+            Console.WriteLine("Catalog databases (from the data services' schema) in " + folder);
+
+            // The VB6 host's thread has a message loop; here WinForms gives the context (Mono has no
+            // WPF dispatcher context, which the root would install otherwise).
+            Application.EnableVisualStyles();
+            SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+
+            var container = new Container();
+            try
+            {
+                container.Initialize();
+            }
+            catch (InvalidProgramException)
+            {
+                // The root's last start step merges FendeVio.Controls' WPF resources into the WPF
+                // application: WPF, which does not run here. Every binding is made before it.
+                Console.WriteLine("Container initialised (its WPF resource step skipped: no WPF here)");
+            }
+            container.SetHardwareConnection(Open(hardware));
+            container.SetMasterConnection(Open(master));
+            container.SetVendorConnection(Open(vendor));
+
+            var job = CreateJob(container);
+            Console.WriteLine("Job " + job.Id + " \"" + job.Name + "\" written to the vendor catalog");
+
+            // Load the job as the host does: the loader's model, mapped to the job the services work on.
+            var jobModel = container.GetJobLoaderService().Load(job.Id, container.CreateSystemDefaults(), folder, false);
+            var loadedJob = container.GetJobMapper().MapToViewModel(jobModel);
+            Console.WriteLine("Loaded \"" + loadedJob.Name + "\": " + loadedJob.Elevations.Count + " elevation(s), " + loadedJob.Parts.Count + " part(s)");
+
+            var generator = container.GetCutListGenerator();
+            generator.Job = loadedJob;
+            generator.CompileCutList();
+            Console.WriteLine("Cut list compiled: " + generator.CompiledCutList.Count + " cut(s)");
+
+            var optimizer = container.GetOptimizationService();
+            optimizer.Job = loadedJob;
+            var stocks = optimizer.OptimizeAllCuts(container.CreateStockListItems(), generator.CompiledCutList, loadedJob.Parts);
+            Console.WriteLine("Optimised into " + stocks.Count + " stock(s):");
+            foreach (StockListItem stock in stocks)
+                Console.WriteLine("  " + stock.PartNumber + "  stock " + stock.Length + "  cuts " + stock.CutsString + "  drop " + stock.Drop);
+
+            var form = new Form { Text = "Stock list - " + loadedJob.Name, Size = new Size(900, 420) };
+            var stockList = new StockListControl { Dock = DockStyle.Fill };
+            form.Controls.Add(stockList);
+            // The host listens to the control's selection (the control raises it for every row it selects).
+            stockList.SelectedItemChanged += () => Console.WriteLine("Selected stock: " + stockList.SelectedItem.PartNumber + " " + stockList.SelectedItem.CutsString);
+            stockList.Initialize(container.GetCutListViewInjectionProxy(), loadedJob);
+            stockList.StockListItemService = container.GetStockListItemService();
+            stockList.StockListItems = stocks;
+            if (closeAfterSeconds > 0)
+            {
+                var timer = new System.Windows.Forms.Timer { Interval = closeAfterSeconds * 1000 };
+                timer.Tick += (s, e) => form.Close();
+                timer.Start();
+            }
+            Console.WriteLine("Showing the stock list in 007's StockListControl");
+            Application.Run(form);
+            container.Shutdown();
+            return 0;
+        }
+
+        /// <summary>
+        /// A job in the vendor catalog through the root's services: a framing system, one elevation,
+        /// two parts on the job, and the cuts the estimator listed for it.
+        /// </summary>
+        private static JobModel CreateJob(Container container)
+        {
+            var job = new JobModel { Name = "Main St. Storefront", Status = "Bid", Estimator = "Example", BidDate = DateTime.Today };
+            container.GetJobService().Insert(job);
+
+            var system = new FramingSystem { JobId = job.Id, Description = "Storefront 1-3/4 x 4-1/2", FrameType = "Storefront", Profile = 1.75, LastModified = DateTime.Today };
+            container.GetFramingSystemService().Insert(system);
+
+            var elevation = new ElevationModel { JobId = job.Id, FrameId = system.Id, Name = "Front", Code = "A1", Quantity = 1, FinishColor = "Clear", OriginalWidth = 120, OriginalHeight = 96 };
+            container.GetElevationService().Insert(elevation);
+
+            var parts = new[]
+            {
+                new Part { JobID = job.Id, PartID = 1, PartNumber = "FS-101", PartType = "Vertical", Description = "Jamb / mullion", Multiplier = 1, StockLength = 288, Weight = 1.2f, Price0 = 4.5m },
+                new Part { JobID = job.Id, PartID = 2, PartNumber = "FS-201", PartType = "Horizontal", Description = "Head / sill", Multiplier = 1, StockLength = 288, Weight = 1.1f, Price0 = 4.1m },
+            };
+            foreach (var part in parts)
+                container.GetJobPartService().Insert(part);
+
+            var cuts = container.GetCutListItemService();
+            AddCut(cuts, job, elevation, parts[0], "V1", 96, 3);
+            AddCut(cuts, job, elevation, parts[1], "H1", 38.5, 6);
+            AddCut(cuts, job, elevation, parts[1], "H2", 120, 1);
+            return job;
+        }
+
+        private static void AddCut(FendeVio.Data.Services.MSAccess.CutListItemService cuts, JobModel job, ElevationModel elevation, Part part, string label, double length, int quantity)
+        {
+            cuts.Insert(new CutListItem
+            {
+                JobId = job.Id, ElevationId = elevation.Id, PartId = part.PartID, PartNumber = part.PartNumber, PartType = part.PartType,
+                Label = label, CutLengthNumber = length, Quantity = quantity, StockLength = part.StockLength, AddedBy = "Estimator",
+            });
+        }
+
+        private static ADODB.Connection Open(string path)
+        {
+            var connection = new ADODB.Connection();
+            connection.Open("Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + path + ";Persist Security Info=False");
+            return connection;
+        }
+    }
+}
