@@ -81,7 +81,11 @@ namespace V15Host
             if (closeAfterSeconds > 0)
             {
                 var timer = new System.Windows.Forms.Timer { Interval = closeAfterSeconds * 1000 };
-                timer.Tick += (s, e) => form.Close();
+                timer.Tick += (s, e) =>
+                {
+                    SaveScreenshot(form);
+                    form.Close();
+                };
                 timer.Start();
             }
             Console.WriteLine("Showing the stock list in 007's StockListControl");
@@ -127,6 +131,21 @@ namespace V15Host
                 JobId = job.Id, ElevationId = elevation.Id, PartId = part.PartID, PartNumber = part.PartNumber, PartType = part.PartType,
                 Label = label, CutLengthNumber = length, Quantity = quantity, StockLength = part.StockLength, AddedBy = "Estimator",
             });
+        }
+
+        /// <summary>With FENDEVIO_SCREENSHOTS naming a folder, the window is saved there as StockList.png before it closes.</summary>
+        private static void SaveScreenshot(Form form)
+        {
+            var folder = Environment.GetEnvironmentVariable("FENDEVIO_SCREENSHOTS");
+            if (string.IsNullOrEmpty(folder))
+                return;
+            Directory.CreateDirectory(folder);
+            using (var bitmap = new Bitmap(form.Width, form.Height))
+            using (var graphics = Graphics.FromImage(bitmap))
+            {
+                graphics.CopyFromScreen(form.Location, Point.Empty, form.Size);
+                bitmap.Save(Path.Combine(folder, "StockList.png"), System.Drawing.Imaging.ImageFormat.Png);
+            }
         }
 
         private static ADODB.Connection Open(string path)
