@@ -25,4 +25,10 @@ public enum AccessoryType
 	FRAME,
 	ProvidedByGlassShop,
 	Threshold,
+	/// <summary>Hardware accessories.</summary>
+	HARDWARE,
+	/// <summary>Weatherstrip accessories.</summary>
+	WEATHERSTRIP,
+	/// <summary>Threshold accessories.</summary>
+	THRESHOLD,
 }

@@ -24,5 +24,7 @@ namespace FendeVio.Models
         Transom,
         TransomFramed,
         TransomSidelite,
+        /// <summary>No frame type given.</summary>
+        Undefined,
     }
 }

@@ -1,5 +1,4 @@
 using Microsoft.Extensions.Logging;
-using Microsoft.Web.WebView2.Core;
 using MongoDB.Bson;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
@@ -18,7 +17,6 @@ using FendeVio.LocalCache;
 using FendeVio.Models;
 using FendeVio.Models.Assemblies;
 using FendeVio.Models.Commands;
-using FendeVio.Models.SimpleTypes;
 using FendeVio.Modules.Main.UI.Common;
 using FendeVio.Reports.Data;
 

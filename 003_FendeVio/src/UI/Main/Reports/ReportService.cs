@@ -18,9 +18,6 @@ using FendeVio.Modules.Main.UI.Common;
 using FendeVio.Reports.Data;
 using FendeVio.UI.Common.Helpers;
 using FendeVio.UI.Main.Services;
-using FendeVio.UI.Main.Views.Common;
-using FendeVio.UI.Main.Views.Jobs.Books.Bid.Boilerplate;
-using ReportDataSource = Telerik.Reporting.ReportDataSource;
 using UserControl = System.Windows.Controls.UserControl;
 
 namespace FendeVio.UI.Main.Reports
@@ -79,29 +76,29 @@ namespace FendeVio.UI.Main.Reports
         {
             ReportDefinitions = new List<ReportDefinition>
             {
-                new (CalvobexReport.FinalParts, "Final Parts", IsLinealReport: false, HasLandScapeReportVersion: true, HasPortraitReportVersion: true, "FinalPartsReport.trdp", "FinalPartsReport-Landscape.trdp", true),
-                new (CalvobexReport.FinalGlassReport, "Final Glass", IsLinealReport: false, HasLandScapeReportVersion: true, HasPortraitReportVersion: true, "FinalGlassReport.trdp", null, true),
-                new (CalvobexReport.OptimizedCutListReport, "Cut List", IsLinealReport: false, HasLandScapeReportVersion: true, HasPortraitReportVersion: true, "OptimizedCutList.trdp", "OptimizedCutList-Landscape.trdp", true),
-                new (CalvobexReport.LinealPartsReport, "Final Lineal Parts", IsLinealReport: false, HasLandScapeReportVersion: true, HasPortraitReportVersion: true, "LinealPartsReport2.trdp", null, true),
-                new (CalvobexReport.LabelReportLarge, "Cut Labels", IsLinealReport: false, HasLandScapeReportVersion: true, HasPortraitReportVersion: true, "LabelReportLarge.trdp", null, false),
-                new (CalvobexReport.LabelReportSmall, "Cut Labels", IsLinealReport: false, HasLandScapeReportVersion: true, HasPortraitReportVersion: true, "LabelReportSmall.trdp", null, false),
-                new (CalvobexReport.LabelGlassReportLarge, "Glass Labels", IsLinealReport: false, HasLandScapeReportVersion: true, HasPortraitReportVersion: true, "LabelGlassReportLarge.trdp", null, false),
-                new (CalvobexReport.LabelGlassReportSmall, "Glass Labels", IsLinealReport: false, HasLandScapeReportVersion: true, HasPortraitReportVersion: true, "LabelGlassReportSmall.trdp", null, false),
-                new (CalvobexReport.GlassToOrderReport, "Glass Order", IsLinealReport: false, HasLandScapeReportVersion: true, HasPortraitReportVersion: true, "GlassToOrder.trdp", null, true),
-                new (CalvobexReport.GlassQuoteReport, "Glass Quote Request", IsLinealReport: false, HasLandScapeReportVersion: false, HasPortraitReportVersion: true, "GlassQuote.trdp", null, true),
-                new (CalvobexReport.CutsLinealReport, "Cuts Lineal", IsLinealReport: false, HasLandScapeReportVersion: true, HasPortraitReportVersion: true, "CutsLinealReport.trdp", null, false),
-                new (CalvobexReport.FinalMetalRecapReport, "Final Metal Recap", IsLinealReport: false, HasLandScapeReportVersion: true, HasPortraitReportVersion: true, "FinalMetalRecapReport.trdp", null, true),
-                new (CalvobexReport.FinalSummary, "Final Summary", IsLinealReport: false, HasLandScapeReportVersion: true, HasPortraitReportVersion: true, "FinalSummaryReport.trdp", null, true),
-                new (CalvobexReport.OperableWindowReport, "Operable Window", IsLinealReport: false, HasLandScapeReportVersion: true, HasPortraitReportVersion: true, "OperableWindowReport.trdp", null, false),
-                new (CalvobexReport.MarkupSummaryReport, "Markup Summary", IsLinealReport: false, HasLandScapeReportVersion: true, HasPortraitReportVersion: true, "ContractorMarkupReport.trdp", null, true),
-                new (CalvobexReport.CustomerMarkupSummaryReport, "Customer Markup Summary", IsLinealReport: false, HasLandScapeReportVersion: false, HasPortraitReportVersion: true, "CustomerMarkupReport.trdp", null, true),
-                new (CalvobexReport.LegacyMarkupSummaryReport, "Markup Summary (Legacy)", IsLinealReport: false, HasLandScapeReportVersion: false, HasPortraitReportVersion: true, "MarkupSummaryReport.trdp", null, true),
-                new (CalvobexReport.LegacyCustomerMarkupSummaryReport, "Customer Markup Summary (Legacy)", IsLinealReport: false, HasLandScapeReportVersion: false, HasPortraitReportVersion: true, "CustomerMarkupSummaryReport.trdp", null, true),
-                new (CalvobexReport.ProposalReport, "Proposal", IsLinealReport: false, HasLandScapeReportVersion: false, HasPortraitReportVersion: true, "ProposalReport.trdp", null, false),
-                new (CalvobexReport.PartsPerElevation, "Elevation Parts", IsLinealReport: true, HasLandScapeReportVersion: true, HasPortraitReportVersion: true, "PartsPerElevationReport.trdp", null, true),
-                new (CalvobexReport.GlassPerElevation, "Elevation Glass", IsLinealReport: true, HasLandScapeReportVersion: false, HasPortraitReportVersion: true, "GlassPerElevationReport.trdp", null, true),
-                new (CalvobexReport.PerElevationSummariesReport, "Elevation Cost Summaries Report", IsLinealReport: true, HasLandScapeReportVersion: true, HasPortraitReportVersion: true, "CostPerElevationReport.trdp", null, true),
-                new (CalvobexReport.LaborReport, "Elevation Labor Report", IsLinealReport: true, HasLandScapeReportVersion: true, HasPortraitReportVersion: true, "ElevationLaborReport.trdp", null, true)
+                new (CalvobexReport.FinalParts, "Final Parts", IsElevationReport: false, CanExport: true, CanPrint: true, "FinalPartsReport.trdp", "FinalPartsReport-Landscape.trdp", true),
+                new (CalvobexReport.FinalGlassReport, "Final Glass", IsElevationReport: false, CanExport: true, CanPrint: true, "FinalGlassReport.trdp", null, true),
+                new (CalvobexReport.OptimizedCutListReport, "Cut List", IsElevationReport: false, CanExport: true, CanPrint: true, "OptimizedCutList.trdp", "OptimizedCutList-Landscape.trdp", true),
+                new (CalvobexReport.LinealPartsReport, "Final Lineal Parts", IsElevationReport: false, CanExport: true, CanPrint: true, "LinealPartsReport2.trdp", null, true),
+                new (CalvobexReport.LabelReportLarge, "Cut Labels", IsElevationReport: false, CanExport: true, CanPrint: true, "LabelReportLarge.trdp", null, false),
+                new (CalvobexReport.LabelReportSmall, "Cut Labels", IsElevationReport: false, CanExport: true, CanPrint: true, "LabelReportSmall.trdp", null, false),
+                new (CalvobexReport.LabelGlassReportLarge, "Glass Labels", IsElevationReport: false, CanExport: true, CanPrint: true, "LabelGlassReportLarge.trdp", null, false),
+                new (CalvobexReport.LabelGlassReportSmall, "Glass Labels", IsElevationReport: false, CanExport: true, CanPrint: true, "LabelGlassReportSmall.trdp", null, false),
+                new (CalvobexReport.GlassToOrderReport, "Glass Order", IsElevationReport: false, CanExport: true, CanPrint: true, "GlassToOrder.trdp", null, true),
+                new (CalvobexReport.GlassQuoteReport, "Glass Quote Request", IsElevationReport: false, CanExport: false, CanPrint: true, "GlassQuote.trdp", null, true),
+                new (CalvobexReport.CutsLinealReport, "Cuts Lineal", IsElevationReport: false, CanExport: true, CanPrint: true, "CutsLinealReport.trdp", null, false),
+                new (CalvobexReport.FinalMetalRecapReport, "Final Metal Recap", IsElevationReport: false, CanExport: true, CanPrint: true, "FinalMetalRecapReport.trdp", null, true),
+                new (CalvobexReport.FinalSummary, "Final Summary", IsElevationReport: false, CanExport: true, CanPrint: true, "FinalSummaryReport.trdp", null, true),
+                new (CalvobexReport.OperableWindowReport, "Operable Window", IsElevationReport: false, CanExport: true, CanPrint: true, "OperableWindowReport.trdp", null, false),
+                new (CalvobexReport.MarkupSummaryReport, "Markup Summary", IsElevationReport: false, CanExport: true, CanPrint: true, "ContractorMarkupReport.trdp", null, true),
+                new (CalvobexReport.CustomerMarkupSummaryReport, "Customer Markup Summary", IsElevationReport: false, CanExport: false, CanPrint: true, "CustomerMarkupReport.trdp", null, true),
+                new (CalvobexReport.LegacyMarkupSummaryReport, "Markup Summary (Legacy)", IsElevationReport: false, CanExport: false, CanPrint: true, "MarkupSummaryReport.trdp", null, true),
+                new (CalvobexReport.LegacyCustomerMarkupSummaryReport, "Customer Markup Summary (Legacy)", IsElevationReport: false, CanExport: false, CanPrint: true, "CustomerMarkupSummaryReport.trdp", null, true),
+                new (CalvobexReport.ProposalReport, "Proposal", IsElevationReport: false, CanExport: false, CanPrint: true, "ProposalReport.trdp", null, false),
+                new (CalvobexReport.PartsPerElevation, "Elevation Parts", IsElevationReport: true, CanExport: true, CanPrint: true, "PartsPerElevationReport.trdp", null, true),
+                new (CalvobexReport.GlassPerElevation, "Elevation Glass", IsElevationReport: true, CanExport: false, CanPrint: true, "GlassPerElevationReport.trdp", null, true),
+                new (CalvobexReport.PerElevationSummariesReport, "Elevation Cost Summaries Report", IsElevationReport: true, CanExport: true, CanPrint: true, "CostPerElevationReport.trdp", null, true),
+                new (CalvobexReport.LaborReport, "Elevation Labor Report", IsElevationReport: true, CanExport: true, CanPrint: true, "ElevationLaborReport.trdp", null, true)
             };
 
         }

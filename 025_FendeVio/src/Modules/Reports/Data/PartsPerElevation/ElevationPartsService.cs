@@ -108,19 +108,15 @@ public class ElevationPartsService : IElevationPartsService
                     if (!mp.Length.HasValue)     //part BY THE KIT is one quantity at a time
                     {
 
-                        return new FinalPartsService.ElevationMiscPartLineItem
+                        return new FinalPartsService.ElevationMiscPartLineItem(elevation.ElevationId, mp.PartNumber, mp.FinishId)
                         {
-                            ElevationId = elevation.ElevationId,
-                            PartNumber = mp.PartNumber,
                             LineItemTotal = mp.Quantity
                         };
                     }
                     else
                     {
-                        return new FinalPartsService.ElevationMiscPartLineItem
+                        return new FinalPartsService.ElevationMiscPartLineItem(elevation.ElevationId, mp.PartNumber, mp.FinishId)
                         {
-                            ElevationId = elevation.ElevationId,
-                            PartNumber = mp.PartNumber,
                             LineItemTotal = mp.Length.Value * Math.Max(1, mp.Quantity)
                         };
                     }
@@ -157,7 +153,7 @@ public class ElevationPartsService : IElevationPartsService
        
             // By-the-foot parts are bought in whole stock lengths, e.g. 300 inches of a 144-inch
             // part needs 3; Length keeps the raw total.
-            if(part.Handling == PartHandling.ByTheFoot)
+            if(part.Handling == PartHandling.Measure)
             {
                 item.Quantity = Math.Ceiling(g.JobGeneratedQuantity / part.Length);
                 item.Length = (int)g.JobGeneratedQuantity;
