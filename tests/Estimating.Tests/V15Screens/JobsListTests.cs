@@ -22,36 +22,26 @@ namespace Estimating.Tests.V15Screens
 
         public void Dispose() => v15.Dispose();
 
-        JobsViewModel JobsDialog(string answer, List<string> shown)
+        JobsViewModel JobsDialog(string answer)
         {
-            v15.Kernel.Unbind<FendeVio.UIFramework.Dialogs.IMessageDialog>();
-            v15.Kernel.Bind<FendeVio.UIFramework.Dialogs.IMessageDialog>().ToConstant(V15Screen.Dialog(answer, shown));
+            v15.Answer(answer);
             var vm = v15.Kernel.Get<JobsViewModel>();
             vm.Jobs = v15.Kernel.Get<IJobService>().Find().ToList();
             return vm;
         }
 
-        int NewJobWithAnElevation(string name)
-        {
-            var job = new JobModel { Name = name, Status = "Bid", Estimator = "O'Neil", BidDate = new DateTime(2024, 3, 5) };
-            v15.Kernel.Get<IJobService>().Insert(job);
-            var system = new FramingSystem { JobId = job.Id, Description = "Job copy of a storefront system", FrameType = "Storefront", Profile = 1.75, LastModified = DateTime.Today };
-            v15.Kernel.Get<IFramingSystemService>().Insert(system);
-            v15.Kernel.Get<IElevationService>().Insert(new ElevationModel { JobId = job.Id, FrameId = system.Id, Name = "E1", Code = "A1", Quantity = 2, OriginalWidth = 120.5, OriginalHeight = 96.25 });
-            return job.Id;
-        }
-
-        // Jobs list, Copy: the selected job is loaded, exported and imported again as "Copy of ..." with its
-        // elevation and framing system, and the new job becomes the selection.
+        // Jobs list, Copy: the selected job (one elevation on a copy of the catalog's storefront system) is
+        // loaded, exported and imported again as "Copy of ..." with its elevation and framing system, and the
+        // new job becomes the selection.
         [Fact]
         public void CopyingTheSelectedJobAddsACopyWithItsElevationsAndSelectsIt()
         {
             v15.Kernel.Get<IUserDefaultsService>().Insert(new UserDefaults { UserId = 1 });
             v15.Kernel.Get<IDrawingSettingsService>().Insert(1, new DrawingSettings());
             v15.Kernel.Get<ILaborFrameTypeService>().Insert(new LaborFrameType { FrameType = "Storefront" });
-            var jobId = NewJobWithAnElevation("Main St. Storefront");
-            var shown = new List<string>();
-            var vm = JobsDialog("Yes", shown);
+            var jobId = v15.Root.AddJob("Main St. Storefront");
+            var vm = JobsDialog("Yes");
+            var shown = v15.Shown;
 
             vm.SelectedJob = vm.Jobs.Single(j => j.Id == jobId);
             vm.CopyJobCommand.Execute(null);
@@ -61,7 +51,7 @@ namespace Estimating.Tests.V15Screens
             Assert.NotEqual(jobId, vm.SelectedJob.Id);
             Assert.Equal("Copy of Main St. Storefront", vm.SelectedJob.Name);
             var copied = v15.Kernel.Get<IElevationService>().FindByJobId(vm.SelectedJob.Id).Single();
-            Assert.Equal("A1", copied.Code);
+            Assert.Equal("A", copied.Code);
             Assert.Single(v15.Kernel.Get<IFramingSystemService>().FindByJobId(vm.SelectedJob.Id));
         }
 
@@ -69,17 +59,17 @@ namespace Estimating.Tests.V15Screens
         [Fact]
         public void DeletingSelectedJobsAsksFirstAndRemovesThemWithTheirFramingSystems()
         {
-            var keep = NewJobWithAnElevation("Keep");
-            var drop = NewJobWithAnElevation("Drop");
+            var keep = v15.Root.AddJob("Keep");
+            var drop = v15.Root.AddJob("Drop");
 
-            var shown = new List<string>();
-            var vm = JobsDialog("No", shown);
+            var shown = v15.Shown;
+            var vm = JobsDialog("No");
             vm.SelectedJob = vm.Jobs.Single(j => j.Id == drop);
             vm.SelectedJobs = new ObservableCollection<JobModel> { vm.SelectedJob };
             vm.DeleteJobCommand.Execute(null);
             Assert.Equal(2, v15.Kernel.Get<IJobService>().Find().Count());
 
-            vm = JobsDialog("Yes", shown);
+            vm = JobsDialog("Yes");
             vm.SelectedJob = vm.Jobs.Single(j => j.Id == drop);
             vm.SelectedJobs = new ObservableCollection<JobModel> { vm.SelectedJob };
             vm.DeleteJobCommand.Execute(null);
