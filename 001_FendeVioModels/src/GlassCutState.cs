@@ -11,5 +11,7 @@ namespace FendeVio.Models {
         Excluded,
         // Members the v16 engine (027) uses.
         Preserved,
+        /// <summary>The cut was removed from the elevation.</summary>
+        Removed,
     }
 }

@@ -51,8 +51,8 @@ public class GlassProductGroup
 public class GlassPerElevationReportDataService : IGlassPerElevationReportDataService
 {
     private readonly IErrorLogger _errorLogger;
-    private readonly IUserSettingsService _userSettingsService;
-    public GlassPerElevationReportDataService(IErrorLogger errorLogger, IUserSettingsService userSettingsService)
+    private readonly ILocalUserSettingsService _userSettingsService;
+    public GlassPerElevationReportDataService(IErrorLogger errorLogger, ILocalUserSettingsService userSettingsService)
     {
         _errorLogger = errorLogger;
         _userSettingsService = userSettingsService;
@@ -150,7 +150,7 @@ public class GlassPerElevationReportDataService : IGlassPerElevationReportDataSe
 
             productIdToGlassName.TryGetValue(glassProduct.GlassTypeId, out var glassType);
 
-            var entry = new FinalGlassReportListItem(glassProduct, isFraction, glassType, elevation)
+            var entry = new FinalGlassReportListItem(glassProduct, glassType, elevation)
             {
                 Area = MathEx.RoundTo64th(group.Key.GlassShapeArea / 144), // sq. in. to sq. ft.
                 Width = group.Key.Width,

@@ -1,13 +1,5 @@
-using FendeVio.UI.Common.Commands;
 using FendeVio.UI.Common.Controls;
 using FendeVio.UI.Common.UI;
-using FendeVio.Infrastructure.Validation;
-using FendeVio.Infrastructure.Validation.ValidationMessages;
-using FendeVio.Services.Cache;
-using FendeVio.Services.Data;
-using FendeVio.Services.Navigation;
-using FendeVio.Services.Validation;
-using FendeVio.Services.Vendor_Objects;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Logging.Abstractions;
 using Microsoft.Win32;
@@ -16,17 +8,9 @@ using Prism.Regions;
 using System;
 using System.Reflection.PortableExecutable;
 using System.Windows;
-using FendeVio.DataAccess.Repositories;
-using FendeVio.DataAccess.UnitOfWork;
 using FendeVio.Models;
 using FendeVio.Models.Commands;
-using FendeVio.Models.Refrences;
-using FendeVio.Models.Results;
-using FendeVio.Models.Selection_Models;
-using FendeVio.Models.SimpleTypes;
 using FendeVio.UI.Common;
-using FendeVio.Validation;
-using AvailabilityOption = FendeVio.Models.SimpleTypes.AvailabilityOption;
 
 namespace FendeVio.UI.Main.Modules.EntranceModeling.ViewModels
 {
@@ -42,7 +26,7 @@ namespace FendeVio.UI.Main.Modules.EntranceModeling.ViewModels
             if (vendorId == null) throw new ArgumentNullException(nameof(vendorId));
             // New objects may not be created in the job scope. Any other mode and scope
             // combination is accepted.
-            if (mode == ModificationMode.New && targetScope == ObjectScope.Job) throw new InvalidOperationException("Cannot create a new door leaf in the job scope");
+            if (mode == ModificationMode.Create && targetScope == ObjectScope.Job) throw new InvalidOperationException("Cannot create a new door leaf in the job scope");
             VendorId = vendorId;
             Mode = mode;
             TargetScope = targetScope;
@@ -62,7 +46,7 @@ namespace FendeVio.UI.Main.Modules.EntranceModeling.ViewModels
         {
             VendorId = userVendorId;
             Mode = ModificationMode.Edit;
-            TargetScope = ObjectScope.Vendor;
+            TargetScope = ObjectScope.Catalog;
             DoorFrame = doorFrame;
         }
         public string VendorId { get; }
