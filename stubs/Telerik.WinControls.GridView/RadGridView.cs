@@ -1,8 +1,8 @@
 // Stand-in for Telerik UI for WinForms (RadGridView): only the members this tree calls.
 // A WinForms DataGridView underneath: the master template's columns are DataGridView columns bound by
 // field name, the data source is the DataGridView's, so the rows are really held and shown. Child
-// templates are kept (their rows are read through ChildRows) but not shown; descriptors, summaries and
-// calculated columns are held without effect.
+// templates are kept (their rows are read through ChildRows) but not shown; descriptors and summaries
+// are held without effect; calculated columns show their expression's value (Expressions.cs).
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -316,6 +316,17 @@ namespace Telerik.WinControls.UI
             GridViewRowInfo row = RowOf(e.RowIndex);
             GridViewColumn column = ColumnOf(e.ColumnIndex);
             if (row == null || column == null || row.DataBoundItem == null) return;
+            if (!string.IsNullOrEmpty(column.Expression))
+            {
+                try
+                {
+                    e.Value = row.GetValue(column);
+                }
+                catch (Exception ex)
+                {
+                    System.Diagnostics.Trace.WriteLine("RadGridView expression: " + ex.Message);
+                }
+            }
             Font font = e.CellStyle.Font ?? Font;
             Color foreColor = e.CellStyle.ForeColor.IsEmpty ? ForeColor : e.CellStyle.ForeColor;
             try

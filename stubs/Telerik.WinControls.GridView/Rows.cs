@@ -118,6 +118,11 @@ namespace Telerik.WinControls.UI
         {
             object item = DataBoundItem;
             string field = string.IsNullOrEmpty(column.Expression) ? (column.FieldName ?? column.Name) : null;
+            if (item != null && field == null)
+            {
+                System.Type type = (column as GridViewDataColumn)?.DataType ?? (column is GridViewDecimalColumn ? typeof(decimal) : null);
+                return ColumnExpression.Evaluate(item, column.Expression, type);
+            }
             if (item != null && field != null)
             {
                 PropertyDescriptor property = TypeDescriptor.GetProperties(item)[field];

@@ -47,6 +47,8 @@ namespace Estimating.Tests.Mono.V15WinForms
                         string.Join(", ", sill.ChildRows.Select(c => c.Cells["AddedBy"].Value + " " + c.Cells["Quantity"].Value)),
                         "sources of the sill total");
                     Check.Equal(9.75m, (decimal)rows[1].Cells["UnitPrice"].Value, "sill unit price");
+                    // Priced by the package (the job's default): 3 packages of 1 at 9.75.
+                    Check.Equal(29.25m, (decimal)rows[1].Cells["TotalPrice"].Value, "sill total");
                 }
             }
         }
