@@ -14,7 +14,11 @@ namespace Estimating.Tests.V15Root
         {
             NoWpf.Install();
             int passed = 0, failed = 0;
-            foreach (KeyValuePair<string, Action> check in ContainerChecks.All())
+            // Arguments: the check group (root, licence), and for the licence checks the licence server's address.
+            var checks = args.Length > 0 && args[0] == "licence"
+                ? LicenseManagerChecks.All(args[1])
+                : ContainerChecks.All();
+            foreach (KeyValuePair<string, Action> check in checks)
             {
                 try
                 {

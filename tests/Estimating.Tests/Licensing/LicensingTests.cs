@@ -13,8 +13,9 @@ namespace Estimating.Tests.Licensing;
 
 /// <summary>
 /// The licence client (026) against the licence server stand-in, which refuses every request. The
-/// tests share the per-user token file, so they run one after another (one class).
+/// tests share the per-user token file, so they run one after another (one collection).
 /// </summary>
+[Collection(LicenceTokenFile.Name)]
 public sealed class LicensingTests : IAsyncLifetime
 {
     private WebApplication _server = null!;
@@ -63,7 +64,7 @@ public sealed class LicensingTests : IAsyncLifetime
     public async Task Refresh_at_the_refusing_server_keeps_the_licence_refused()
     {
         // What the licence manager's 600 s timer asks for (LicenseManager itself is WPF-bound:
-        // its constructor needs WindowsBase's Dispatcher, which does not exist here).
+        // its constructor needs WindowsBase's Dispatcher, which does not exist here: LicenseManagerTests runs it under Mono).
         var result = await _licenseService.RefreshToken(new LicenseToken { Email = "estimator@example.com", RefreshCode = "r1" });
 
         Assert.Null(result.Token);
@@ -121,4 +122,11 @@ public sealed class LicensingTests : IAsyncLifetime
         public void SetValue(string name, object value) => _values[name] = value;
         public object GetValue(string name) => _values.TryGetValue(name, out var value) ? value : null!;
     }
+}
+
+/// <summary>The tests that write the per-user licence token file (a .NET and a Mono one) run one at a time.</summary>
+[CollectionDefinition(Name)]
+public sealed class LicenceTokenFile
+{
+    public const string Name = "Licence token file";
 }
