@@ -14,5 +14,7 @@ namespace FendeVio.Models
         // Members the v16 engine (027) uses.
         Storefront,
         Transom,
+        /// <summary>An elevation customized from a punched opening.</summary>
+        Customization,
     }
 }

@@ -7,7 +7,7 @@ using System.Text;
 using System.Windows;
 using CsvHelper;
 using CsvHelper.Configuration;
-using ValvoTec.Utils;
+using MeasurementFormatters = ValvoTec.Controls.Input.MeasurementUtils;
 using FendeVio.CommonModels;
 using FendeVio.Core;
 using FendeVio.Core.Infrastructure;
@@ -15,8 +15,6 @@ using FendeVio.Core.Metadata;
 using FendeVio.Core.Metadata.Generators;
 using FendeVio.Core.Processing;
 using FendeVio.Core.Util;
-using FendeVio.Core.Util.DAO.Part;
-using FendeVio.Drawing;
 using FendeVio.Modules.Main.Services;
 using FendeVio.Modules.Main.UI.Markup;
 using FendeVio.Modules.Main.UI.Settings;
@@ -158,13 +156,13 @@ namespace FendeVioReportingDemo
             {
                 switch (slot.Field)
                 {
-                    case ReportHeaderField.VendorName when !blankVendorAndFinish && vendor_value is null:
+                    case ReportHeaderField.JobVendorName when !blankVendorAndFinish && vendor_value is null:
                         vendor_value = job.VendorName;
                         break;
-                    case ReportHeaderField.FinishesText when !blankVendorAndFinish && finish_value is null:
+                    case ReportHeaderField.JobFinish when !blankVendorAndFinish && finish_value is null:
                         finish_value = finishesText;
                         break;
-                    case ReportHeaderField.Estimator when estimator_value is null:
+                    case ReportHeaderField.JobEstimator when estimator_value is null:
                         estimator_value = job.Estimator;
                         break;
                 }
@@ -213,7 +211,7 @@ namespace FendeVioReportingDemo
             var slot = mapping.Slots[index];
 
             if (blankVendorAndFinish &&
-                (slot.Field == ReportHeaderField.VendorName || slot.Field == ReportHeaderField.FinishesText))
+                (slot.Field == ReportHeaderField.JobVendorName || slot.Field == ReportHeaderField.JobFinish))
             {
                 return ("", "");
             }
@@ -352,33 +350,33 @@ namespace FendeVioReportingDemo
             string? personalEmail) => field switch
             {
                 ReportHeaderField.JobName             => job.Name ?? "",
-                ReportHeaderField.Estimator           => job.Estimator ?? "",
-                ReportHeaderField.BidDate             => job.BidDate?.ToShortDateString() ?? "",
+                ReportHeaderField.JobEstimator           => job.Estimator ?? "",
+                ReportHeaderField.JobBidDate             => job.BidDate?.ToShortDateString() ?? "",
                 ReportHeaderField.JobStatus           => job.Status ?? "",
-                ReportHeaderField.FinishesText        => finishesText,
-                ReportHeaderField.VendorName          => job.VendorName ?? "",
-                ReportHeaderField.CompanyName         => job.CompanyName ?? "",
-                ReportHeaderField.Phone               => job.Phone ?? "",
-                ReportHeaderField.Email               => job.Email ?? "",
-                ReportHeaderField.PersonalName        => personalName ?? "",
-                ReportHeaderField.PersonalPhone       => personalPhone ?? "",
-                ReportHeaderField.PersonalEmail       => personalEmail ?? "",
-                ReportHeaderField.MyCompanyName       => myCompany?.CompanyName ?? "",
-                ReportHeaderField.MyContactName       => myCompany?.Name ?? "",
-                ReportHeaderField.MyContactPhone      => myCompany?.Phone ?? "",
-                ReportHeaderField.MyContactEmail      => myCompany?.Email ?? "",
-                ReportHeaderField.MyContactAddress    => myCompany?.Address ?? "",
-                ReportHeaderField.ArchitectCompanyName => job.Architect?.CompanyName ?? "",
+                ReportHeaderField.JobFinish        => finishesText,
+                ReportHeaderField.JobVendorName          => job.VendorName ?? "",
+                ReportHeaderField.JobCompany         => job.CompanyName ?? "",
+                ReportHeaderField.JobPhone               => job.Phone ?? "",
+                ReportHeaderField.JobEmail               => job.Email ?? "",
+                ReportHeaderField.MyPersonalName        => personalName ?? "",
+                ReportHeaderField.MyPersonalPhone       => personalPhone ?? "",
+                ReportHeaderField.MyPersonalEmail       => personalEmail ?? "",
+                ReportHeaderField.MyCompany       => myCompany?.CompanyName ?? "",
+                ReportHeaderField.MyName       => myCompany?.Name ?? "",
+                ReportHeaderField.MyPhone      => myCompany?.Phone ?? "",
+                ReportHeaderField.MyEmail      => myCompany?.Email ?? "",
+                ReportHeaderField.MyAddress    => myCompany?.Address ?? "",
+                ReportHeaderField.ArchitectCompany => job.Architect?.CompanyName ?? "",
                 ReportHeaderField.ArchitectName        => job.Architect?.Name ?? "",
                 ReportHeaderField.ArchitectPhone       => job.Architect?.Phone ?? "",
                 ReportHeaderField.ArchitectEmail       => job.Architect?.Email ?? "",
                 ReportHeaderField.ArchitectAddress     => job.Architect?.Address ?? "",
-                ReportHeaderField.DeveloperCompanyName => job.Developer?.CompanyName ?? "",
+                ReportHeaderField.DeveloperCompany => job.Developer?.CompanyName ?? "",
                 ReportHeaderField.DeveloperName        => job.Developer?.Name ?? "",
                 ReportHeaderField.DeveloperPhone       => job.Developer?.Phone ?? "",
                 ReportHeaderField.DeveloperEmail       => job.Developer?.Email ?? "",
                 ReportHeaderField.DeveloperAddress     => job.Developer?.Address ?? "",
-                ReportHeaderField.ContractorCompanyName => job.Contractor?.CompanyName ?? "",
+                ReportHeaderField.ContractorCompany => job.Contractor?.CompanyName ?? "",
                 ReportHeaderField.ContractorName        => job.Contractor?.Name ?? "",
                 ReportHeaderField.ContractorPhone       => job.Contractor?.Phone ?? "",
                 ReportHeaderField.ContractorEmail       => job.Contractor?.Email ?? "",
@@ -756,7 +754,7 @@ namespace FendeVioReportingDemo
                 }
 
                 // non measured parts
-                if(partHandling == PartHandling.NonMeasured)
+                if(partHandling == PartHandling.Count)
                 {
                     // total material cost
                     var totalMaterialCost = partFinishToUse.Price.Value / (decimal)(part.UnitsPerPackage);   
@@ -885,7 +883,7 @@ namespace FendeVioReportingDemo
                 string framingSystemDescription;
                 string? framingSystemNotes = null;
                 string framingSystemSeries = "";
-                if (elevation.ElevationType == ElevationTypesEnum.Framing)
+                if (elevation.ElevationType == ElevationTypesEnum.Standard)
                 {
                     // First throws when the framing elevation's frame id is not in the job.
                     var framingSystem = job.FramingSystems.First(fs => fs.Id == elevation.FrameId);
@@ -913,11 +911,11 @@ namespace FendeVioReportingDemo
                 }
                 var framingPartsInElevation = GetElevationParts(elevation.Id, elevation.FinishId);
                 var framingMaterialCostRetail = framingPartsInElevation
-                    .Where(p => p.Handling != (int)PartHandling.Hardware)
+                    .Where(p => p.Handling != (int)PartHandling.Count)
                     .Sum(p => p.CostPerElevationInstance);
 
                 var hardwareMaterialCostRetail = framingPartsInElevation
-                    .Where(p => p.Handling == (int)PartHandling.Hardware)
+                    .Where(p => p.Handling == (int)PartHandling.Count)
                     .Sum(p => p.CostPerElevationInstance);
 
                 // For example, 90 minutes at 40 per hour costs 90 / 60 × 40 = 60.
@@ -1068,7 +1066,7 @@ namespace FendeVioReportingDemo
                 var partPackageLengthInInches = part.Length * part.UnitsPerPackage;
 
                 decimal cost = 0;
-                if (part.Handling == PartHandling.Measured)
+                if (part.Handling == PartHandling.Measure)
                 {
                     if (miscPart.Length is not null)
                     {
@@ -1250,7 +1248,7 @@ namespace FendeVioReportingDemo
                     (frame?.Hand ?? Hand.None).GetDescription(),
                     (leaf?.Hinge ?? frame?.Pivot ?? Pivot.None).GetDescription(),
                     leaf != null ? leaf.DoorStile.GetDescription() : "",
-                    (frame?.Swing ?? Swing.Inswing).GetDescription(),
+                    (frame?.Swing ?? Swing.In).GetDescription(),
                     leaf != null ? leaf.PanicType.GetDescription() : "",
                     hand ? 2 : 1,
                     elevationDataCache.Model?.Quantity ?? 0
@@ -1453,7 +1451,7 @@ namespace FendeVioReportingDemo
             if (!partsByNumber.TryGetValue(partNumber, out var part) || part == null) return;
 
             // Only keep cut length for measured parts.
-            double? len = part.Handling != PartHandling.NonMeasured ? cutLength : null;
+            double? len = part.Handling != PartHandling.Count ? cutLength : null;
 
             rows.Add(new EntrancePartReportDataItem(
                 elevationId,
@@ -1475,6 +1473,49 @@ namespace FendeVioReportingDemo
             return rows
                 .GroupBy(r => new { r.EntranceMark, r.PartNumber, r.PartDescription, r.ElevationId })
                 .Select(g => g.First() with { Quantity = g.Sum(x => x.Quantity) })
+                .ToList();
+        }
+
+        /// <summary>
+        /// One row per stock length of a part and finish the optimizer used: how many stocks, and
+        /// whether that length of the part stands in the job's inventory.
+        /// </summary>
+        [DataObjectMethod(DataObjectMethodType.Select)]
+        public List<StockReportDataItem> GetStocks()
+        {
+            var job = _appService.Job ?? throw new InvalidOperationException("Job is null");
+            var jobCache = _appService.JobDataCache ?? throw new InvalidOperationException("JobCache is null");
+            if (jobCache.StockList == null)
+            {
+                throw new InvalidOperationException("StockList has not been populated.");
+            }
+
+            var inventory = (job.Inventory ?? new List<InventoryItem>())
+                .Select(i => (i.PartNumber, Length: (double)i.Length))
+                .ToHashSet();
+
+            return IterateStockCuts()
+                .GroupBy(c => c.Stock)
+                .Select(g => g.First())
+                .GroupBy(c => (c.Part.PartNumber, FinishName: c.Finish.Name, c.Stock.Length))
+                .Select(g =>
+                {
+                    var first = g.First();
+                    return new StockReportDataItem(
+                        g.Count(),
+                        first.Part.Id,
+                        first.Part.DisplayPartNumber,
+                        first.Part.PartNumber,
+                        first.Finish.PartSuffix,
+                        first.PartFinish.PartNumber,
+                        first.Part.Description,
+                        first.Part.Type,
+                        first.PartFinish.Price ?? 0,
+                        first.Part.Multiplier,
+                        first.Stock.Length,
+                        first.Finish.Name,
+                        inventory.Contains((first.Part.PartNumber, first.Stock.Length)));
+                })
                 .ToList();
         }
 

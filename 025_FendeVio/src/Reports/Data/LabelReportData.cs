@@ -1,5 +1,5 @@
 using FendeVio.Models;
-using ValvoTec.Utils;
+using MeasurementFormatters = ValvoTec.Controls.Input.MeasurementUtils;
 
 namespace FendeVio.Reports.Data;
 
@@ -68,20 +68,20 @@ public static class LabelFieldHelper
             LabelField.None => "",
             LabelField.Assembly => "Assembly",
             LabelField.PartNumber => "Part #",
-            LabelField.PartDescription => "Description",
+            LabelField.Description => "Description",
             LabelField.StockNumber => "Stock #",
-            LabelField.JobName => "Job",
-            LabelField.LabelNumber => "Label",
+            LabelField.Job => "Job",
+            LabelField.CutLabel => "Label",
             LabelField.ElevationMark => "Elev Mark",
-            LabelField.ElevationName => "Elev Name",
-            LabelField.StockFinish => "Stock Finish",
+            LabelField.ElevationDescription => "Elev Name",
+            LabelField.Finish => "Stock Finish",
             LabelField.AddedDrop => "Added Drop (if exists)",
             LabelField.MiterAngles => "Miter Angles (if exists)",
             LabelField.Length => "Length",
-            LabelField.JobElevMarkFull => "Job: Elev. Mark (Full)",
-            LabelField.JobElevMarkShorthand => "Job: Elev. Mark (Short)",
-            LabelField.AlternatePartNumberWithFinishCode => "Alt Part # (w/Finish Code)",
-            LabelField.PartNumberWithDashesAndSpaces => "Part # (w/Dashes & Spaces)",
+            LabelField.JobElevationFull => "Job: Elev. Mark (Full)",
+            LabelField.JobElevationShorthand => "Job: Elev. Mark (Short)",
+            LabelField.AltPartNumber => "Alt Part # (w/Finish Code)",
+            LabelField.DisplayPartNumber => "Part # (w/Dashes & Spaces)",
             _ => ""
         };
 
@@ -105,20 +105,20 @@ public static class LabelFieldHelper
             LabelField.None => string.Empty,
             LabelField.Assembly => item.ParentComponent ?? string.Empty,
             LabelField.PartNumber => item.PartNumber,
-            LabelField.PartDescription => item.PartDescription,
+            LabelField.Description => item.PartDescription,
             LabelField.StockNumber => item.StockNumberDisplay,
-            LabelField.JobName => item.JobName,
-            LabelField.LabelNumber => item.LabelNumber,
+            LabelField.Job => item.JobName,
+            LabelField.CutLabel => item.LabelNumber,
             LabelField.ElevationMark => item.ElevationMark ?? string.Empty,
-            LabelField.ElevationName => item.ElevationName ?? item.ElevationMark ?? string.Empty,
-            LabelField.StockFinish => item.FinishName,
+            LabelField.ElevationDescription => item.ElevationName ?? item.ElevationMark ?? string.Empty,
+            LabelField.Finish => item.FinishName,
             LabelField.AddedDrop => item.AddedDrop ?? string.Empty,
             LabelField.MiterAngles => item.MiterAngles ?? string.Empty,
             LabelField.Length => MeasurementFormatters.FormatMeasurement(item.CutLength, isMetric, displayFormat),
-            LabelField.JobElevMarkFull => FormatJobElevationFull(item.JobName, item.ElevationMark),
-            LabelField.JobElevMarkShorthand => FormatJobElevationShorthand(item.JobName, item.ElevationMark),
-            LabelField.AlternatePartNumberWithFinishCode => item.FullPartNumber,
-            LabelField.PartNumberWithDashesAndSpaces => item.DisplayPartNumber,
+            LabelField.JobElevationFull => FormatJobElevationFull(item.JobName, item.ElevationMark),
+            LabelField.JobElevationShorthand => FormatJobElevationShorthand(item.JobName, item.ElevationMark),
+            LabelField.AltPartNumber => item.FullPartNumber,
+            LabelField.DisplayPartNumber => item.DisplayPartNumber,
             _ => string.Empty
         };
 
