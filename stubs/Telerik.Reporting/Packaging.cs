@@ -237,6 +237,7 @@ namespace Telerik.Reporting.Processing
                 return target is IEnumerable e0 ? e0.Cast<object>().ToList() : new List<object?> { target };
 
             var method = type.GetMethods().FirstOrDefault(m => m.Name == ds.DataMember)
+                ?? type.GetInterfaces().SelectMany(i => i.GetMethods()).FirstOrDefault(m => m.Name == ds.DataMember)
                 ?? throw new MissingMethodException(type.FullName, ds.DataMember);
             if (target == null && !method.IsStatic) target = Activator.CreateInstance(type);
             var args = method.GetParameters().Select(p =>

@@ -27,12 +27,24 @@ public class ReportSource : DispatchProxy
         return source;
     }
 
-    protected override object Invoke(MethodInfo targetMethod, object[] args) => targetMethod.Name switch
+    /// <summary>The data members the reports asked for, in order.</summary>
+    public List<string> Calls { get; } = new();
+
+    protected override object Invoke(MethodInfo targetMethod, object[] args)
+    {
+        Calls.Add(targetMethod.Name);
+        return Answer(targetMethod, args);
+    }
+
+    private object Answer(MethodInfo targetMethod, object[] args) => targetMethod.Name switch
     {
         nameof(IFendeVioReportDataSource.GetJobSummaryData) => new List<JobReportDataItem> { _job },
         nameof(IFendeVioReportDataSource.GetElevations) => _elevations,
         nameof(IFendeVioReportDataSource.GetElevationParts) when args.Length == 0 => _parts,
         nameof(IFendeVioReportDataSource.GetOptimizedCuts) => _cuts,
+        nameof(IFendeVioReportDataSource.GetFinalParts) => new List<FinalPartsReportDataItem>(),
+        nameof(IFendeVioReportDataSource.GetHeaderData) => new List<ReportHeaderData>(),
+        _ when targetMethod.Name.StartsWith("set_") || targetMethod.Name.StartsWith("get_") => null,
         _ => throw new NotSupportedException(targetMethod.Name),
     };
 }
