@@ -198,23 +198,18 @@ namespace Telerik.Windows.Controls
 
         public Binding DataMemberBinding { get; set; }
 
-<<<<<<< HEAD
         /// <summary>The editor's property the edited value is read from.</summary>
         public DependencyProperty BindingTarget { get; set; }
 
         /// <summary>The value an editor holds (its BindingTarget property, if the column names one).</summary>
         public virtual object GetNewValueFromEditor(object editor) =>
             BindingTarget != null && editor is DependencyObject element ? element.GetValue(BindingTarget) : null;
-=======
-        /// <summary>The property of the edit element the column's binding goes to.</summary>
-        public DependencyProperty BindingTarget { get; set; }
 
         /// <summary>The style given to the edit element.</summary>
         public Style EditorStyle { get; set; }
 
         /// <summary>Asks the grid to redraw the column's cells (the stand-in grid draws none).</summary>
         public void Refresh() { }
->>>>>>> uimain
 
         public string DataFormatString
         {
