@@ -55,7 +55,26 @@ namespace FendeVio.Core.Processing
         {
             MissingMemberHandling = MissingMemberHandling.Ignore,
             NullValueHandling = NullValueHandling.Include,
+            ContractResolver = new OverlayContractResolver(),
         };
+
+        /// <summary>A cut list item has two constructors; the overlay's items are made with (part number, elevation, label).</summary>
+        private sealed class OverlayContractResolver : Newtonsoft.Json.Serialization.DefaultContractResolver
+        {
+            protected override Newtonsoft.Json.Serialization.JsonObjectContract CreateObjectContract(Type objectType)
+            {
+                var contract = base.CreateObjectContract(objectType);
+                if (objectType == typeof(CutListItem))
+                {
+                    var constructor = typeof(CutListItem).GetConstructor(new[] { typeof(string), typeof(string), typeof(string) })!;
+                    contract.OverrideCreator = args => constructor.Invoke(args);
+                    contract.CreatorParameters.Clear();
+                    foreach (var parameter in CreateConstructorParameters(constructor, contract.Properties))
+                        contract.CreatorParameters.Add(parameter);
+                }
+                return contract;
+            }
+        }
 
         public static T Deserialize<T>(string json) => JsonConvert.DeserializeObject<T>(json, Settings);
 
