@@ -4,7 +4,7 @@ using devDept.Geometry;
 
 namespace devDept.Eyeshot.Entities
 {
-    public class Text : Entity
+    public partial class Text : Entity
     {
         public enum alignmentType
         {
@@ -39,7 +39,7 @@ namespace devDept.Eyeshot.Entities
         protected override void CopyPointsFrom(Entity source) => InsertionPoint = Copy(InsertionPoint);
     }
 
-    public class MultilineText : Text
+    public partial class MultilineText : Text
     {
         public MultilineText(Point3D insertionPoint, string textString, double width, double height, double lineSpacing)
             : base(insertionPoint, textString, height)
@@ -117,7 +117,7 @@ namespace devDept.Eyeshot.Entities
     }
 
     /// <summary>A leader line through points, ending in an arrow.</summary>
-    public class Leader : Entity
+    public partial class Leader : Entity
     {
         public Leader(Plane plane, IList<Point3D> vertices)
         {
@@ -164,7 +164,7 @@ namespace devDept.Eyeshot.Entities
     }
 
     /// <summary>A placed copy of a named block.</summary>
-    public class BlockReference : Entity
+    public partial class BlockReference : Entity
     {
         public BlockReference(Point3D insertionPoint, string blockName, double rotationInRadians)
             : this(insertionPoint, blockName, 1, 1, 1, rotationInRadians) { }

@@ -38,7 +38,7 @@ namespace devDept.Eyeshot
 
         public string Name { get; set; }
         public linearUnitsType Units { get; set; }
-        public List<Entities.Entity> Entities { get; } = new();
+        public EntityList Entities { get; } = new();
     }
 }
 

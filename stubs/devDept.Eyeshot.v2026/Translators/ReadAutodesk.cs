@@ -9,7 +9,14 @@ namespace devDept.Eyeshot.Translators
         public ReadAutodesk(string fileName, string password = null, bool fixErrors = false, bool skipProxies = false) { }
         public ReadAutodesk(Stream stream, string password = null, bool fixErrors = false, bool skipProxies = false) { }
 
-        public Entity[] Entities { get; } = Array.Empty<Entity>();
+        public EntityList Entities { get; } = new();
+        public BlockKeyedCollection Blocks { get; } = new();
+        public bool SkipLayouts { get; set; }
+        public bool SkipExternalReferences { get; set; }
+        public bool SkipProxies { get; set; }
+        public bool SkipOleObjects { get; set; }
+
+        public void FillAllCollectionsData(DesignDocument document) { }
 
         public void DoWork() { }
     }
