@@ -32,7 +32,7 @@ namespace FendeVio.Modules.Main.Services
         private const double BLOCK_GAP_IN_MILLIMETERS = 600d;
 
         private readonly bool _exportInvisibleLayers;
-        public ElevationDrawingExporter(Job job, RoamingDrawingSettings settings, bool isMetric, Dictionary<string, System.Drawing.Color>? glassTypeColors = null, HandingConvention handingConvention = HandingConvention.Build, bool exportInvisibleLayers = false)
+        public ElevationDrawingExporter(Job job, RoamingDrawingSettings settings, bool isMetric, Dictionary<string, System.Drawing.Color>? glassTypeColors = null, HandingConvention handingConvention = HandingConvention.Legacy, bool exportInvisibleLayers = false)
         {
             _isMetric = isMetric;
             _job = job ?? throw new System.ArgumentNullException(nameof(job));
@@ -257,7 +257,7 @@ namespace FendeVio.Modules.Main.Services
             var doc = new DesignDocument();
             DrawingHelpers.SetLineTypes(doc.LineTypes, doc.HatchPatterns);
             
-            DrawingHelpers.AddLayers(doc.Layers, _settings, false, ColorDisplay.Black, _exportInvisibleLayers);
+            DrawingHelpers.AddLayers(doc.Layers, _settings, false, ColorDisplay.BlackAndWhite, _exportInvisibleLayers);
             DrawingHelpers.AddGlassReflectionBlock(doc.Blocks);
             DrawingHelpers.AddDoorHandleBlock(doc.Blocks);
             DrawingHelpers.AddDirectionArrowBlock(doc.Blocks, false);

@@ -103,7 +103,7 @@ namespace FendeVio.Modules.Main.Services.Drawings
             LayerKeyedCollection layers,
             RoamingDrawingSettings roamingDrawingSettings,
             bool isDisposing = false,
-            ColorDisplay colorDisplay = ColorDisplay.Color,
+            ColorDisplay colorDisplay = ColorDisplay.TrueColor,
             bool exportInvisibleLayers = false)
         {
             // colorDisplay is not passed along, so it has no effect on the layers created.
@@ -126,7 +126,7 @@ namespace FendeVio.Modules.Main.Services.Drawings
             foreach (var layer in layers)
             {
                 layer.LineWeight = 0.15f;
-                if (colorMode == ColorDisplay.Detailing)
+                if (colorMode == ColorDisplay.BlackAndWhite)
                 {
                     // Detailing mode turns every layer black. Shop drawings otherwise turn only
                     // white layers black, since white would not show on paper.

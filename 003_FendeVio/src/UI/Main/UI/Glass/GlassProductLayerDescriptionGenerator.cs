@@ -1,6 +1,6 @@
 using System;
 using System.Text;
-using ValvoTec.Utils;
+using MeasurementFormatters = ValvoTec.Controls.Input.MeasurementUtils;
 using FendeVio.Core.Util;
 using FendeVio.Models;
 
