@@ -41,5 +41,12 @@ namespace CalvaVex.MVVM.Dialogs
 
         /// <summary>Asks whether cuts are optimised from the longest (true) or shortest (false); null when cancelled.</summary>
         bool? CutsFromLongestOrShortestPrompt();
+
+        /// <summary>
+        /// Shows the prompt modal the request describes and returns the button it was closed with.
+        /// A dialog that can only ask yes or no answers the primary button or Cancel.
+        /// </summary>
+        ModalReturn PromptModal(PromptModalRequest request) =>
+            Prompt(request.Message, request.Title) ? ModalReturn.Primary : ModalReturn.Cancel;
     }
 }
