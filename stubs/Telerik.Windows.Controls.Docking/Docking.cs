@@ -132,5 +132,19 @@ namespace Telerik.Windows.Controls
         public event EventHandler<StateChangeEventArgs> PreviewClose;
 
         public event EventHandler<StateChangeEventArgs> Close;
+
+        /// <summary>Makes the windows of floating panes; nothing floats in this stand-in.</summary>
+        public object FloatingWindowsFactory { get; set; }
+
+        /// <summary>The model of the pane-selection list.</summary>
+        public object SelectPanesViewModel { get; set; }
+
+        /// <summary>The dialogs docking shows (pane lists, confirmations).</summary>
+        public object DialogService { get; set; }
+    }
+
+    /// <summary>The standard docking dialogs.</summary>
+    public class StandardDockingDialogService
+    {
     }
 }
