@@ -1,21 +1,31 @@
 using System.Windows.Input;
+using Prism.Mvvm;
 
 namespace FendeVio.Modules.Main.UI.Cad
 {
     /// <summary>
     /// A button shown over the elevation drawing while a selection behaviour is active
-    /// ("All", "Odd", "Even", "None", "Deselect"), running the behaviour's command.
+    /// ("All", "Odd", "Even", "None", "Deselect"), running the behaviour's command; the button
+    /// last used stays checked.
     /// </summary>
-    public class DrawingSelectionButton
+    public class DrawingSelectionButton : BindableBase
     {
-        public DrawingSelectionButton(string text, ICommand command)
+        private bool _isChecked;
+
+        public DrawingSelectionButton(string name, ICommand command)
         {
-            Text = text;
+            Name = name;
             Command = command;
         }
 
-        public string Text { get; }
+        public string Name { get; }
 
         public ICommand Command { get; }
+
+        public bool IsChecked
+        {
+            get => _isChecked;
+            set => SetProperty(ref _isChecked, value);
+        }
     }
 }

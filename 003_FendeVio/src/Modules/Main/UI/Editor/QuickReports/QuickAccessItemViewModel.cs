@@ -2,7 +2,7 @@ using FendeVio.Models;
 using FendeVio.UI.Main.Reports;
 using Prism.Mvvm;
 
-namespace FendeVio.Modules.Main.UI.Editor.QuickReports.ViewModels
+namespace FendeVio.Modules.Main.UI.Editor.QuickReports
 {
     /// <summary>
     /// One report, export or view in the reports side panel; favourites are kept by
