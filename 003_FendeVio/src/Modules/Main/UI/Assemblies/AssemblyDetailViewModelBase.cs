@@ -32,16 +32,12 @@ using FendeVio.UI.Main;
 using Prism.Regions;
 using SystemIcons = System.Drawing.SystemIcons;
 using System.IO;
-using FendeVio.Models.SimpleTypes;
 using FendeVio.Core.Infrastructure;
 using System.Reflection;
 using Newtonsoft.Json.Linq;
 using FendeVio.Api.Models;
-using FendeVio.Core.Utilities.Extensions;
 using System.Windows.Media.Media3D;
 using Prism.Common;
-using FendeVio.Modules.Main.UI.Tooltabs;
-using FendeVio.UI.Common.Docking;
 using System.Dynamic;
 
 namespace FendeVio.Modules.Main.UI.Assemblies;

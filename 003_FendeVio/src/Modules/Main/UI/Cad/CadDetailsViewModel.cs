@@ -19,7 +19,6 @@ using FendeVio.Core;
 using FendeVio.Core.Infrastructure;
 using FendeVio.Data.Services;
 using FendeVio.Models;
-using FendeVio.Models.SimpleTypes;
 using FendeVio.UI.Common.Prism;
 using FendeVio.UI.Common.UI;
 using devDept.Eyeshot;

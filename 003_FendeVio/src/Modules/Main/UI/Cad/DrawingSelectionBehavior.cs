@@ -8,7 +8,6 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.Linq;
 using System.Windows.Input;
-using ValvoTec.Utils;
 using FendeVio.Core.Metadata.Generators;
 using FendeVio.Core.Processing;
 using FendeVio.Modules.Main.Services;

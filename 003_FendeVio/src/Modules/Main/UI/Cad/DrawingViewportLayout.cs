@@ -14,7 +14,6 @@ using FendeVio.Core.Metadata;
 using FendeVio.Core.Infrastructure.Diagnostics;
 using Microsoft.Extensions.Logging;
 using Point = System.Drawing.Point;
-using FendeVio.Modules.Main.Models;
 using FendeVio.Modules.Main.Services.Drawings;
 
 

@@ -10,7 +10,6 @@ using devDept.Graphics;
 using FendeVio.Core.Metadata;
 using FendeVio.Core.Metadata.Generators;
 using FendeVio.Models;
-using FendeVio.Models.SimpleTypes;
 
 namespace FendeVio.Modules.Main.UI.Cad
 {

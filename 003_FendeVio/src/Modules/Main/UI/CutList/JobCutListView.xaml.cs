@@ -17,7 +17,6 @@ using FendeVio.Models;
 using FendeVio.Models.Assemblies;
 using FendeVio.UI.Common;
 using FendeVio.UI.Common.Behaviors;
-using FendeVio.UI.Common.Services;
 using FendeVio.UI.Common.UI;
 using FendeVio.Modules.Main.UI.Controls;
 

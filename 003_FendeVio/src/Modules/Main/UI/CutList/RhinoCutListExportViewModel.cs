@@ -8,7 +8,6 @@ using System.IO;
 using System.Windows;
 using FendeVio.Core.Infrastructure;
 using FendeVio.Core.Processing;
-using FendeVio.Exports.Rhino;
 using FendeVio.Modules.Main.Services;
 using FendeVio.UI.Common.Prism;
 using FendeVio.UI.Common.UI;

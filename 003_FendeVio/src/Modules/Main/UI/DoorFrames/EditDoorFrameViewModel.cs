@@ -27,7 +27,6 @@ using FendeVio.Modules.Main.UI.Editor.ChangeLog;
 using FendeVio.UI.Common.Extensions;
 using FendeVio.UI.Common.Prism;
 using FendeVio.UI.Common.UI;
-using FendeVio.Core.Consolidation;
 using FendeVio.Core.Infrastructure;
 using FendeVio.Models.Commands;
 using FendeVio.Data.Services;
@@ -36,7 +35,6 @@ using AutoMapper;
 using FendeVio.Core.Processing;
 using ToastNotifications.Messages.Success;
 using FendeVio.CommonModels;
-using FendeVio.Modules.Main.Utility;
 
 namespace FendeVio.Modules.Main.UI.DoorFrames
 {

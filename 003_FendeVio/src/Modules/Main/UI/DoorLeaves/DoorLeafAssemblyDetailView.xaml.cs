@@ -5,7 +5,6 @@ using System.Windows.Input;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Controls.GridView;
 using FendeVio.Models;
-using FendeVio.Models.Extensions;
 using FendeVio.Models.Assemblies;
 using FendeVio.Modules.Main.Controls;
 using FendeVio.Modules.Main.Services;

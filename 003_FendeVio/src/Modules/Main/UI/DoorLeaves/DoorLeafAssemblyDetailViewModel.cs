@@ -9,12 +9,9 @@ using FendeVio.Core.Infrastructure;
 using FendeVio.Data.Services;
 using FendeVio.Models;
 using FendeVio.Models.Assemblies;
-using FendeVio.Models.Extensions;
-using FendeVio.Models.Options;
 using FendeVio.Modules.Main.Events;
 using FendeVio.Modules.Main.Services;
 using FendeVio.Modules.Main.UI.Assemblies;
-using FendeVio.UI.Common.Attributes;
 using FendeVio.UI.Common.Extensions;
 using FendeVio.UI.Common.UI;
 

@@ -6,7 +6,6 @@ using FendeVio.Modules.Main.UI.DoorLeaves;
 using FendeVio.Modules.Main.UI.Accessories;
 using System.Collections.ObjectModel;
 using FendeVio.Models;
-using FendeVio.Models.SimpleTypes;
 using FendeVio.Models.Assemblies;
 using FendeVio.Modules.Main.UI.Assemblies;
 using System;

@@ -1,6 +1,4 @@
 using FluentValidation;
-using CalvaVex.Collections.Extensions;
-using CalvaVex.Extensions;
 using CalvaVex.Mvvm.Collections;
 using CalvaVex.MVVM.Dialogs;
 using Prism.Commands;
@@ -26,9 +24,7 @@ using FendeVio.Modules.Main.Services;
 using FendeVio.Modules.Main.UI.DoorFrames;
 using FendeVio.Modules.Main.UI.Entrances.Uber;
 using FendeVio.Modules.Main.UI.Vendors;
-using FendeVio.Modules.Main.UI.Vendors.Doors;
 using FendeVio.Models;
-using FendeVio.Models.Validation;
 using FendeVio.UI.Common.Extensions;
 using FendeVio.UI.Common.Prism;
 using FendeVio.UI.Common.UI;

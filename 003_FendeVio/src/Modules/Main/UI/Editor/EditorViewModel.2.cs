@@ -12,7 +12,6 @@ using System.Windows.Input;
 using ToastNotifications.Messages;
 using FendeVio.Core;
 using FendeVio.Core.Infrastructure;
-using FendeVio.Core.Processing.FixedPanelConflict;
 using FendeVio.Models;
 using FendeVio.Models.Commands;
 using FendeVio.Modules.Main.UI.Cad;

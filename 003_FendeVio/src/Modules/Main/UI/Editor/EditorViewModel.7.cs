@@ -30,7 +30,6 @@ using FendeVio.Modules.Main.UI.Labor.Hub;
 using FendeVio.Modules.Main.UI.Parts;
 using FendeVio.Models;
 using FendeVio.Models.Commands;
-using FendeVio.UI.Common.Dialogs.Progress;
 using FendeVio.UI.Common.Prism;
 using FendeVio.UI.Common.UI;
 

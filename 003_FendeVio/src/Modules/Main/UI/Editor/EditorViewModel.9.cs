@@ -24,10 +24,8 @@ using FendeVio.Modules.Main.UI.PatchNotes;
 using FendeVio.UI.Common.Prism;
 using FendeVio.UI.Common.UI;
 using FendeVio.UI.Common.Utils;
-using FendeVio.UI.Main.Regions;
 using FendeVio.UI.Main.Reports;
 using FendeVio.UI.Main.Reports.Exports;
-using FendeVio.UI.Main.Utilities.Dialogs.FendeVio.UI.Main.Utilities.Dialogs;
 
 namespace FendeVio.Modules.Main.UI.Editor
 {

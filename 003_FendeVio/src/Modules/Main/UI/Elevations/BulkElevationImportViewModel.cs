@@ -17,7 +17,6 @@ using ToastNotifications;
 using ToastNotifications.Messages;
 using FendeVio.Api.Models;
 using FendeVio.Core.Infrastructure;
-using FendeVio.Core.Infrastructure.Events;
 using FendeVio.Data.Services;
 using FendeVio.Modules.Main.Services;
 using FendeVio.Modules.Main.UI.Editor.Explorer;

@@ -7,8 +7,6 @@ using System.Collections.Specialized;
 using System.Linq;
 using System.Windows;
 using FendeVio.Core.Processing;
-using FendeVio.Data.LocalCache;
-using FendeVio.Modules.Main.Data.Domain;
 using FendeVio.Modules.Main.Services;
 using FendeVio.UI.Common.Prism;
 using FendeVio.UI.Common.UI;

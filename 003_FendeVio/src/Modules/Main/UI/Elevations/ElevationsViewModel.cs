@@ -4,11 +4,8 @@ using System.Linq;
 using Prism.Mvvm;
 using Prism.Regions;
 using FendeVio.Core.Metadata;
-using FendeVio.Data.LocalCache;
-using FendeVio.Modules.Main.Data.Domain;
 using FendeVio.Modules.Main.Docking;
 using FendeVio.Modules.Main.Services;
-using FendeVio.Modules.Main.UI.JobProperty;
 using JobDataCache = FendeVio.Core.Processing.JobDataCache;
 
 namespace FendeVio.Modules.Main.UI.Elevations

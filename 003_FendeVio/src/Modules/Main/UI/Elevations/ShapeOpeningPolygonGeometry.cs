@@ -4,7 +4,6 @@ using System.Linq;
 using devDept.Eyeshot.Entities;
 using FendeVio.Models;
 using FendeVio.Models.Commands;
-using FendeVio.Models.SimpleTypes;
 
 namespace FendeVio.Modules.Main.UI.Elevations;
 

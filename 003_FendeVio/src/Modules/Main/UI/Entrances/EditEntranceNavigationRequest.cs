@@ -1,6 +1,5 @@
 using System;
 using FendeVio.Models;
-using FendeVio.Models.SimpleTypes;
 using FendeVio.UI.Common.Prism;
 using FendeVio.UI.Common.UI;
 

@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.ComponentModel.DataAnnotations;
 using System.Windows;
 using FendeVio.Models;
-using FendeVio.Models.Extensions;
 using FendeVio.Processing;
 
 namespace FendeVio.Modules.Main.UI.Entrances

@@ -9,7 +9,6 @@ using Prism.Commands;
 using Telerik.Windows.Data;
 using System.ComponentModel.Design;
 using FendeVio.Core;
-using FendeVio.Models.SimpleTypes;
 using FendeVio.UI.Common.Prism;
 
 namespace FendeVio.Modules.Main.UI.Errors

@@ -24,7 +24,6 @@ using FendeVio.Data.Services;
 using FendeVio.Models;
 using FendeVio.Modules.Main.Services;
 using FendeVio.Modules.Main.UI.Editor;
-using FendeVio.Modules.Main.UI.Editor.Actions;
 using FendeVio.Modules.Main.UI.Parts;
 using FendeVio.Modules.Main.UI.Vendors;
 using FendeVio.UI.Common.Prism;

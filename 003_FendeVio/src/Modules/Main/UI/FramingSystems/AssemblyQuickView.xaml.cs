@@ -8,7 +8,6 @@ using Telerik.Windows.Controls;
 using FendeVio.Models;
 using FendeVio.Modules.Main.Controls;
 using FendeVio.Models.Assemblies;
-using FendeVio.Models.SimpleTypes;
 using FendeVio.Modules.Main.UI.Assemblies;
 using FendeVio.UI.Common.Utils;
 

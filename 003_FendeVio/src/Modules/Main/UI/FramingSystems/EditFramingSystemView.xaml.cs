@@ -7,7 +7,6 @@ using System.Windows.Input;
 using Prism.Events;
 using Telerik.Windows.Controls;
 using ToastNotifications.Messages;
-using FendeVio.Help;
 using FendeVio.Modules.Main.Controls;
 using FendeVio.Modules.Main.UI.Parts;
 using FendeVio.UI.Common.Controls;

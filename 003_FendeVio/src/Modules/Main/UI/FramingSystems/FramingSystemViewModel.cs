@@ -12,8 +12,6 @@ using FendeVio.Models;
 using FendeVio.Models.Assemblies;
 using FendeVio.Modules.Main.UI.Accessories;
 using FendeVio.Modules.Main.UI.Assemblies;
-using FendeVio.Modules.Main.UI.Components;
-using FendeVio.Modules.Main.UI.Estimates.BillOfMaterials;
 using FendeVio.Modules.Main.UI.LinealComponents;
 using FendeVio.UI.Main.UI.Editor.ToolTabs.StopAdapters;
 

@@ -20,7 +20,6 @@ using FendeVio.Data.Services;
 using FendeVio.Models;
 using FendeVio.Models.Assemblies;
 using FendeVio.Modules.Main.Services;
-using FendeVio.Modules.Main.UI.Startup;
 using FendeVio.UI.Common.Extensions;
 using FendeVio.UI.Common.Prism;
 using FendeVio.UI.Common.UI;

@@ -1,4 +1,3 @@
-using ValvoTec.Controls.Events;
 using Prism.Commands;
 using Prism.Events;
 using Prism.Regions;

@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using FendeVio.Models;
-using FendeVio.Models.Project;
 using FendeVio.Modules.Main.Services;
 using FendeVio.Modules.Main.UI.ShopDrawings;
 using FendeVio.UI.Common.Extensions;

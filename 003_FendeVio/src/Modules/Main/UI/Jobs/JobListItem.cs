@@ -3,7 +3,6 @@ using Prism.Mvvm;
 using System.Collections.ObjectModel;
 using System.Windows;
 using FendeVio.Models;
-using FendeVio.Models.SimpleTypes;
 using FendeVio.UI.Main.UI.Jobs;
 namespace FendeVio.Modules.Main.UI.Jobs;
 

@@ -5,7 +5,6 @@ using System.Linq;
 using CalvaVex.MVVM;
 using Prism.Mvvm;
 using FendeVio.Models;
-using FendeVio.Models.SimpleTypes;
 using FendeVio.Modules.Main.Services;
 using FendeVio.UI.Common.Extensions;
 

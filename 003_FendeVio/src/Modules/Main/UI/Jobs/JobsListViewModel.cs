@@ -26,11 +26,9 @@ using FendeVio.Data.Services;
 using FendeVio.Data.Services.SignalR;
 using FendeVio.Models;
 using FendeVio.Models.Teams;
-using FendeVio.Models.UserPinTypes;
 using FendeVio.Modules.Main.Services;
 using FendeVio.UI.Common;
 using FendeVio.UI.Common.Extensions;
-using FendeVio.UI.Common.Jobs;
 using FendeVio.UI.Common.Prism;
 using FendeVio.UI.Common.UI;
 

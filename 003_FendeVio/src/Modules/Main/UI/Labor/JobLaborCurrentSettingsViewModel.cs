@@ -14,7 +14,6 @@ using FendeVio.Data.Services;
 using FendeVio.Models;
 using FendeVio.Models.Validators;
 using FendeVio.Modules.Main.Services;
-using FendeVio.UI.Base;
 
 namespace FendeVio.Modules.Main.UI.Labor
 {

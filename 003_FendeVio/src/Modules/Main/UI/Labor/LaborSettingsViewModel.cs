@@ -16,7 +16,6 @@ using FendeVio.Models.Validators;
 using FendeVio.Modules.Main.Services;
 using FendeVio.UI.Common.Prism;
 using FendeVio.UI.Common.UI;
-using FendeVio.Models.SimpleTypes;
 using FendeVio.Data.Services;
 using FendeVio.Data.Contracts;
 

@@ -2,7 +2,6 @@ using System.ComponentModel.DataAnnotations;
 using Prism.Mvvm;
 using FendeVio.Models;
 using FendeVio.Models.Assemblies;
-using FendeVio.Models.Extensions;
 
 namespace FendeVio.Modules.Main.UI.Parts
 {

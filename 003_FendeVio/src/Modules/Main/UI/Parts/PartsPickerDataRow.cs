@@ -8,7 +8,6 @@ using System.Windows.Controls;
 using System.Windows.Media.Imaging;
 using FendeVio.Modules.Main;
 using FendeVio.Models;
-using FendeVio.Models.SimpleTypes;
 using FendeVio.Models.Validators;
 
 namespace FendeVio.Modules.Main.UI.Parts

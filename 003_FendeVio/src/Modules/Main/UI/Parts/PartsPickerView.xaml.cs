@@ -1,6 +1,4 @@
-using CalvaVex.MVVM.Extensions;
 using CalvaVex.MVVM.IO;
-using CalvaVex.MVVM.Navigation;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -19,9 +17,7 @@ using FendeVio.Core.Infrastructure.Theming;
 using FendeVio.Data;
 using FendeVio.Data.Services;
 using FendeVio.LocalCache;
-using FendeVio.LocalCache.Extensions;
 using FendeVio.Models;
-using FendeVio.Models.SimpleTypes;
 using FendeVio.UI.Common.Behaviors;
 using FendeVio.UI.Common.Helpers;
 using FendeVio.UI.Common.UI;

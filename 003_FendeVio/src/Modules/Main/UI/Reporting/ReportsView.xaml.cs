@@ -12,10 +12,8 @@ using Telerik.Windows.Controls.Docking;
 
 namespace FendeVio.Modules.Main.UI.Reporting;
 
-using FendeVio.Modules.Main.UI.Explorer;
 using FendeVio.Modules.Main.UI.Jobs;
 using FendeVio.UI.Main.Reports;
-using FendeVio.UI.Common.Services;
 
 public partial class ReportsView : UserControl
 {

@@ -25,7 +25,6 @@ using FendeVio.Modules.Main.UI.Common;
 using FendeVio.Modules.Main.UI.Editor.Explorer;
 using FendeVio.UI.Main.UI.Contacts;
 using FendeVio.Modules.Reports.Data.FinalGlass;
-using FendeVio.Modules.Reports.Shared;
 using FendeVio.Reports.Data;
 using FendeVio.Reports.Data.FinalParts;
 using FendeVio.UI.Common;

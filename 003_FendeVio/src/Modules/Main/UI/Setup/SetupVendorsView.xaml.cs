@@ -1,4 +1,3 @@
-using ValvoTec.Controls.Data;
 using Telerik.Windows.Controls;
 using FendeVio.Api.Models;
 using FendeVio.Core.Infrastructure;

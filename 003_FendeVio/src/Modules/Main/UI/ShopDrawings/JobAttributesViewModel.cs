@@ -1,4 +1,3 @@
-using CalvaVex.MVVM.KnockOff;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
@@ -14,7 +13,6 @@ using System.Windows.Controls;
 using FendeVio.Modules.Main.Services;
 using FendeVio.Modules.Main.Services.ShopDrawings;
 using FendeVio.UI.Common.Prism;
-using FendeVio.Help;
 using FendeVio.Data.Services;
 using FendeVio.Core;
 using FendeVio.Models;

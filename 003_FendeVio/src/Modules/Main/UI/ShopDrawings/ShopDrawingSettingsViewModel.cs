@@ -9,7 +9,6 @@ using Telerik.Windows.Controls.Docking;
 using FendeVio.Models;
 using FendeVio.Modules.Main.Events;
 using FendeVio.Modules.Main.Services;
-using FendeVio.Modules.Main.UI.Lists;
 using FendeVio.Modules.Main.UI.Settings;
 using System;
 using System.Collections.ObjectModel;

@@ -33,7 +33,6 @@ using System.Linq;
 using System.Security.Claims;
 using System.Windows;
 using System.Threading;
-using FendeVio.Reports.Data.Models;
 
 namespace FendeVio.Modules.Main.UI.ShopDrawings
 {

@@ -11,7 +11,6 @@ using System.Windows;
 using System.Windows.Forms;
 using System.Windows.Threading;
 using FendeVio.Models;
-using FendeVio.Core.Exceptions;
 using CalvaVex.MVVM.Dialogs;
 using FendeVio.UI.Common.Extensions;
 using FendeVio.Modules.Main.UI.Jobs;

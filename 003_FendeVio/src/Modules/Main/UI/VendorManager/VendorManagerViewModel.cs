@@ -1,5 +1,3 @@
-using ValvoTec.Controls.Btn;
-using ValvoTec.Controls.Eyeshot;
 using ValvoTec.Controls.Icons;
 using CalvaVex.MVVM.Dialogs;
 using Prism.Commands;
@@ -15,14 +13,9 @@ using FendeVio.Core.Infrastructure;
 using FendeVio.Core.Interop;
 using FendeVio.Data.Contracts;
 using FendeVio.Data.Services;
-using FendeVio.Drawing.Base;
 using FendeVio.Models;
-using FendeVio.Models.Core.DocStorage;
-using FendeVio.Models.Events;
-using FendeVio.Models.SimpleTypes;
 using FendeVio.Modules.Main.UI.VendorList;
 using FendeVio.UI.Common.Prism;
-using FendeVio.UI.Common.ViewModels;
 
 namespace FendeVio.Modules.Main.UI.VendorManager
 {

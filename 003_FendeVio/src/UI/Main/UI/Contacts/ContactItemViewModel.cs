@@ -1,4 +1,3 @@
-using CalvaVex.Common.Dependency;
 using CalvaVex.MVVM.Dialogs;
 using Prism.Commands;
 using Prism.Mvvm;
@@ -6,7 +5,6 @@ using Prism.Regions;
 using System;
 using ToastNotifications;
 using ToastNotifications.Messages;
-using FendeVio.Common.Extensions;
 using FendeVio.Data.Services;
 using FendeVio.Models;
 using FendeVio.Modules.Main.Services;

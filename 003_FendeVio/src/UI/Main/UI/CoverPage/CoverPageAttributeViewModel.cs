@@ -2,8 +2,6 @@ using Prism.Mvvm;
 using System;
 using System.Linq;
 using FendeVio.Models;
-using FendeVio.Modules.Main.UI.CoverPage;
-using FendeVio.Modules.Reporting;
 
 namespace FendeVio.UI.Main.UI.CoverPage;
 

@@ -4,12 +4,10 @@ using Prism.Mvvm;
 using Prism.Regions;
 using System;
 using FendeVio.Core.Infrastructure;
-using FendeVio.Data.Contracts.Endpoints;
 using FendeVio.Data.Services;
 using FendeVio.Models;
 using FendeVio.Modules.Main.Services;
 using FendeVio.UI.Common.Extensions;
-using FendeVio.UI.Common.Mvvm;
 using FendeVio.UI.Common.Prism;
 
 namespace FendeVio.UI.Main.UI.Feedback

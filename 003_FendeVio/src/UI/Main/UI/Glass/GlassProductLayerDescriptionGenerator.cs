@@ -1,6 +1,5 @@
 using System;
 using System.Text;
-using ValvoTec.Utils;
 using FendeVio.Core.Util;
 using FendeVio.Models;
 

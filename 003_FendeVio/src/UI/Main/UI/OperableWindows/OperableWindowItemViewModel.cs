@@ -2,7 +2,6 @@ using System.Windows;
 using Prism.Mvvm;
 using FendeVio.Core.Metadata;
 using FendeVio.Models;
-using FendeVio.UI.Common.Models;
 
 namespace FendeVio.UI.Main.UI.OperableWindows;
 

@@ -7,7 +7,6 @@ using Telerik.Windows.Controls.GridView;
 using FendeVio.Core.Interop;
 using CalvaVex.MVVM.IO;
 using FendeVio.Core.Infrastructure;
-using FendeVio.Modules.Main.Models;
 using FendeVio.UI.Common.Behaviors;
 using FendeVio.UI.Common.Prism;
 using FendeVio.UI.Common.UI;

@@ -1,4 +1,3 @@
-using CalvaVex.Core.Extensions;
 using CalvaVex.MVVM.Dialogs;
 using ToastNotifications.Messages;
 using Microsoft.AspNetCore.SignalR.Client;
@@ -14,21 +13,13 @@ using System.Windows;
 using System.Windows.Controls;
 using ToastNotifications;
 using FendeVio.CommonModels;
-using FendeVio.CommonModels.Enums;
 using FendeVio.Core.Infrastructure;
-using FendeVio.Data.API;
-using FendeVio.Data.Repository;
 using FendeVio.Data.Services;
-using FendeVio.Execution;
-using FendeVio.Localization;
 using FendeVio.Models;
-using FendeVio.Models.SimpleTypes;
 using FendeVio.Modules.Main.BaseViewModel;
 using FendeVio.Modules.Main.Services;
 using FendeVio.UI.Common.Prism;
 using FendeVio.UI.Common.UI;
-using FendeVio.UI.ProductCatalog;
-using FendeVio.Validation;
 
 namespace FendeVio.UI.Main.UI.OperableWindows;
 

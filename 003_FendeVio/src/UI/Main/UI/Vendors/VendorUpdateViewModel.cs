@@ -8,7 +8,6 @@ using Prism.Mvvm;
 using Prism.Regions;
 using FendeVio.Api.Models;
 using FendeVio.Core.Infrastructure;
-using FendeVio.Data.Services.Api;
 using FendeVio.Models;
 using FendeVio.Modules.Main.Services;
 using FendeVio.UI.Common;

@@ -19,7 +19,6 @@ using FendeVio.Models;
 using FendeVio.Models.Commands;
 using FendeVio.Modules.Main.Docking;
 using FendeVio.Modules.Main.Services;
-using FendeVio.Reports.ReportData.Model;
 using FendeVio.UI.Common.Prism;
 using FendeVio.UI.Common.UI;
 using FendeVio.UI.Main.Reports;

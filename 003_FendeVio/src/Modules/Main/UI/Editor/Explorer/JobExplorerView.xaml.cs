@@ -7,7 +7,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Media3D;
 using Telerik.Windows.Controls;
-using FendeVio.Modules.Main.Infrastructure;
 using FendeVio.Modules.Main.UI.Editor.Explorer;
 
 namespace FendeVio.Modules.Main.UI.Editor.Explorer

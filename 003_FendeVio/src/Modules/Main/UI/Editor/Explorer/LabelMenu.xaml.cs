@@ -3,14 +3,11 @@ using System.Windows;
 using System.Windows.Controls;
 using FendeVio.CommonModels;
 using FendeVio.Models;
-using FendeVio.UI.ViewModels;
 using Prism.Commands;
 using Prism.Events;
 using Prism.Mvvm;
 using FendeVio.Core.Infrastructure;
 using FendeVio.Core;
-using FendeVio.Settings;
-using FendeVio.Utilities.UserNotificationServices;
 
 namespace FendeVio.Modules.Main.UI.Editor.Explorer;
 

@@ -1,4 +1,3 @@
-using CalvaVex.Extensions;
 using Prism.Commands;
 using Prism.Common;
 using Prism.Events;

@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Threading;
-using FendeVio.Models.SimpleTypes;
 
 namespace FendeVio.Modules.Main.UI.Editor.QuickReports;
 

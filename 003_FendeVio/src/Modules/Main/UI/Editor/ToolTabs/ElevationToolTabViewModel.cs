@@ -16,7 +16,6 @@ using FendeVio.Core.Infrastructure;
 using FendeVio.Core.Metadata;
 using FendeVio.Core.Processing;
 using FendeVio.Data.Services;
-using FendeVio.Help;
 using FendeVio.Models;
 using FendeVio.Models.Assemblies;
 using FendeVio.Modules.Main.Docking;

@@ -13,7 +13,6 @@ using Telerik.Windows.Controls.GridView;
 using FendeVio.Core.Infrastructure;
 using FendeVio.Core.Services;
 using FendeVio.Models.Commands;
-using FendeVio.Models.Services;
 using FendeVio.Modules.Main.UI.Glass;
 using FendeVio.UI.Common.UI;
 

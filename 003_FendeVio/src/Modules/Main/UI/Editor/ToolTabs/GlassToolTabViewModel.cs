@@ -16,11 +16,9 @@ using FendeVio.Core.Infrastructure;
 using FendeVio.Core.Metadata;
 using FendeVio.Core.Processing;
 using FendeVio.Data.Services;
-using FendeVio.Help;
 using FendeVio.Models;
 using FendeVio.Models.Commands;
 using FendeVio.Modules.Main.Docking;
-using FendeVio.Modules.Main.Memento;
 using FendeVio.Modules.Main.Services;
 using FendeVio.Modules.Main.UI.Cad;
 using FendeVio.Modules.Main.UI.Common;
@@ -29,7 +27,6 @@ using FendeVio.Modules.Reports.Data.FinalGlass;
 using FendeVio.UI.Common.Extensions;
 using FendeVio.UI.Common.Prism;
 using FendeVio.UI.Common.UI;
-using FendeVio.UI.Common.WPF;
 
 namespace FendeVio.Modules.Main.UI.Editor.ToolTabs;
 

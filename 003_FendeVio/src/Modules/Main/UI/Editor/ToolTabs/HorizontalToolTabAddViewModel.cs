@@ -18,7 +18,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
-using FendeVio.Api.Models.Responses;
 using FendeVio.Core;
 using FendeVio.Core.Infrastructure;
 using FendeVio.Core.Metadata;

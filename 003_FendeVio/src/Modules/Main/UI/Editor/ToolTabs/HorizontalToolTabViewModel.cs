@@ -15,26 +15,14 @@ using FendeVio.Core.Infrastructure;
 using FendeVio.Core.Metadata;
 using FendeVio.Core.Processing;
 using FendeVio.Data.Services;
-using FendeVio.Help;
-using FendeVio.Logging;
 using FendeVio.Models;
 using FendeVio.Models.Assemblies;
 using FendeVio.Models.Commands;
-using FendeVio.Models.Existings;
-using FendeVio.Models.SimpleTypes;
-using FendeVio.Modules.Main.Controllers.PanelDescriptions;
-using FendeVio.Modules.Main.Controllers.Panels;
 using FendeVio.Modules.Main.Docking;
 using FendeVio.Modules.Main.Services;
-using FendeVio.Modules.Main.UI.Ai;
 using FendeVio.Modules.Main.UI.Cad;
 using FendeVio.Modules.Main.UI.Common;
-using FendeVio.Modules.Main.UI.Common.Commands;
-using FendeVio.Modules.Main.UI.Common.Dialogs.Existings;
-using FendeVio.Modules.Main.UI.Common.Dialogs.JobSelections;
-using FendeVio.Modules.Main.UI.Editor.Dialogs.JobSettings;
 using FendeVio.Modules.Main.UI.Editor.ToolTabs.Horizontal;
-using FendeVio.UI.Common.CommunicationServices;
 using FendeVio.UI.Common.Prism;
 
 namespace FendeVio.Modules.Main.UI.Editor.ToolTabs

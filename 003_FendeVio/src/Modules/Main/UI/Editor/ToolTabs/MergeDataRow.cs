@@ -1,6 +1,5 @@
 using System.ComponentModel;
 using Prism.Mvvm;
-using FendeVio.Core.Components.Annotations;
 using FendeVio.Models.Commands;
 using FendeVio.Modules.Main.Interfaces;
 

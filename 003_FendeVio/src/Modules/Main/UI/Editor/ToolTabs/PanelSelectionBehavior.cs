@@ -7,7 +7,6 @@ using devDept.Geometry;
 using Prism.Commands;
 using FendeVio.Core.Infrastructure.Diagnostics;
 using FendeVio.Core.Metadata;
-using FendeVio.Core.Metadata.Builder;
 using FendeVio.Core.Metadata.Generators;
 using FendeVio.Modules.Main.UI.Cad;
 

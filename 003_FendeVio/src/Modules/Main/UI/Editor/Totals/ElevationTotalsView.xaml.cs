@@ -16,7 +16,6 @@ using FendeVio.Modules.Main.Services;
 using FendeVio.Modules.Main.UI.Common;
 using FendeVio.Modules.Main.UI.Editor.Explorer;
 using FendeVio.Modules.Main.UI.Labor;
-using FendeVio.Modules.Main.ViewManagment;
 using FendeVio.UI.Common.Prism;
 
 namespace FendeVio.Modules.Main.UI.Editor.Totals

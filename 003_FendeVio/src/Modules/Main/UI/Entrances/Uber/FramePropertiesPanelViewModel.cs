@@ -17,7 +17,6 @@ using FendeVio.Models;
 using FendeVio.Models.Assemblies;
 using FendeVio.Models.Validators;
 using FendeVio.Modules.Main.Services;
-using FendeVio.Modules.Main.UI.Windows.Entrances;
 using FendeVio.UI.Common.Extensions;
 using FendeVio.UI.Common.UI;
 

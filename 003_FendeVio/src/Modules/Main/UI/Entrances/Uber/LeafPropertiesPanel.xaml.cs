@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using FendeVio.Core.Infrastructure;
 using FendeVio.Models;
-using FendeVio.Models.SimpleTypes;
 using FendeVio.UI.Common.Prism;
 using Telerik.Windows.Controls;
 

@@ -5,7 +5,6 @@ using Prism.Regions;
 using ToastNotifications;
 using FendeVio.Core.Infrastructure;
 using FendeVio.Models;
-using FendeVio.Models.CommonModels;
 using FendeVio.Modules.Main.Docking;
 using FendeVio.Modules.Main.Services;
 using FendeVio.UI.Common;

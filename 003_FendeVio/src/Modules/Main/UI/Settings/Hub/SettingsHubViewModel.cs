@@ -8,7 +8,6 @@ using FendeVio.Models;
 using FendeVio.Modules.Main.Docking;
 using FendeVio.UI.Common.Prism;
 using FendeVio.UI.Common.UI;
-using FendeVio.UI.Main.UI.TeamLinks;
 
 namespace FendeVio.Modules.Main.UI.Settings.Hub;
 

@@ -6,24 +6,18 @@ using CalvaVex.MVVM.Dialogs;
 using ToastNotifications.Messages;
 using FendeVio.Core.Infrastructure;
 using FendeVio.Core.Processing;
-using FendeVio.Data.Services.v3;
 using FendeVio.Models;
 using FendeVio.Models.Assemblies;
 using FendeVio.Models.Commands;
 using FendeVio.Modules.Main.Services;
 using FendeVio.Modules.Main.UI.Cad;
 using FendeVio.Modules.Main.UI.Common;
-using FendeVio.Modules.Main.UI.Opening;
 using FendeVio.Modules.Main.UI.FramingSystems;
 using FendeVio.UI.Common.Prism;
-using FendeVio.Modules.Cad.Elevation;
 using FendeVio.Core.Metadata;
-using FendeVio.Modules.Cad.Element;
 using FendeVio.Modules.Main.UI.Assemblies;
 using FendeVio.Data.Services;
-using FendeVio.Data.Services.Interfaces;
 using FendeVio.UI.Common.UI;
-using FendeVio.Data.Services.Api.v3;
 
 namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Assembly
 {

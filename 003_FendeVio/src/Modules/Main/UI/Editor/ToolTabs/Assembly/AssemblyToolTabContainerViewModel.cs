@@ -5,7 +5,6 @@ using System.Windows;
 using Telerik.Windows.Controls.Docking;
 using FendeVio.UI.Common.Prism;
 using FendeVio.Modules.Main.Docking;
-using FendeVio.Modules.Main.Regions;
 
 namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Assembly;
 

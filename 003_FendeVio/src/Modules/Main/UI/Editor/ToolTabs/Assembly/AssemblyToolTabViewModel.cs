@@ -11,9 +11,7 @@ using System.Windows.Input;
 using Telerik.Windows.Controls.Docking;
 using FendeVio.Core.Metadata;
 using FendeVio.Core.Processing;
-using FendeVio.Core.UI;
 using FendeVio.Data.Services;
-using FendeVio.Help;
 using FendeVio.Modules.Main.Docking;
 using FendeVio.Modules.Main.Services;
 using FendeVio.Modules.Main.UI.Cad;
@@ -22,7 +20,6 @@ using FendeVio.Models;
 using FendeVio.Models.Commands;
 using FendeVio.Models.Assemblies;
 using Entrance = FendeVio.Models.Entrance;
-using FendeVio.Models.Layout;
 using FendeVio.UI.Common.Prism;
 
 namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Assembly

@@ -2,7 +2,6 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Windows.Controls;
 using Prism.Mvvm;
-using FendeVio.Core.Helpers;
 using FendeVio.Core.Metadata;
 using FendeVio.Models.Assemblies;
 using FendeVio.Models.Commands;

@@ -9,7 +9,6 @@ using FendeVio.Core.Infrastructure.Diagnostics;
 using FendeVio.Core.Metadata;
 using FendeVio.Core.Metadata.Generators;
 using FendeVio.Models;
-using FendeVio.Models.Opening;
 using FendeVio.Modules.Main.UI.Cad;
 using Region = devDept.Eyeshot.Entities.Region;
 

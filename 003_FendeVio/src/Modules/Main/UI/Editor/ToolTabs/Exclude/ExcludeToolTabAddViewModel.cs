@@ -13,16 +13,13 @@ using FendeVio.Data.Services;
 using FendeVio.Models;
 using FendeVio.Models.Commands;
 using FendeVio.UI.Common.Prism;
-using FendeVio.Modules.Main.Command;
 using FendeVio.Modules.Main.UI.Cad;
 using FendeVio.Modules.Main.UI.Editor;
 using FendeVio.Modules.Main.UI.Editor.ToolTabs.Exclude;
 using CalvaVex.MVVM.Dialogs;
 using FendeVio.Modules.Main;
 using FendeVio.Modules.Main.Services;
-using FendeVio.Models.Customers;
 using System.ComponentModel;
-using FendeVio.Models.Opening;
 using D = System.Drawing;
 
 namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Exclude

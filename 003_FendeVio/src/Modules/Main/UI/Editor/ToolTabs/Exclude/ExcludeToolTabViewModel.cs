@@ -10,7 +10,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Input;
 using FendeVio.Data.Services;
-using FendeVio.Help;
 using FendeVio.Models;
 using FendeVio.Models.Commands;
 using FendeVio.Core.Processing;

@@ -10,7 +10,6 @@ using FendeVio.Core.Metadata.Generators;
 using FendeVio.Models;
 using FendeVio.Models.Commands;
 using FendeVio.Modules.Main.UI.Cad;
-using FendeVio.Modules.Main.UI.Editor.InputControllers;
 
 using Region = devDept.Eyeshot.Entities.Region;
 

@@ -3,9 +3,7 @@ using System.Windows.Data;
 using System.Windows.Markup;
 
 using FendeVio.Models.Commands;
-using FendeVio.Models.SimpleTypes;
 using FendeVio.Modules.Main.UI.Cad;
-using FendeVio.Modules.Main.UI.Editor.InputControllers;
 
 namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Horizontal
 {

@@ -9,7 +9,6 @@ using devDept.Graphics;
 using System.Drawing;
 using FendeVio.Modules.Main.Services;
 using Newtonsoft.Json;
-using FendeVio.Modules.Main.ViewModels;
 using ToastNotifications;
 using ToastNotifications.Messages;
 using FendeVio.Core.Util;

@@ -18,21 +18,17 @@ using FendeVio.Core.Extensions;
 using FendeVio.Core.Infrastructure;
 using FendeVio.Core.Metadata;
 using FendeVio.Core.Metadata.Generators;
-using FendeVio.Core.Shared;
 using FendeVio.Core.Util;
-using FendeVio.Data.Replication;
 using FendeVio.Data.Services;
 using FendeVio.Models;
 using FendeVio.Models.Assemblies;
 using FendeVio.Models.Commands;
-using FendeVio.Models.SimpleTypes;
 using FendeVio.Modules.Main.Services;
 using FendeVio.Modules.Main.UI.Cad;
 using FendeVio.Modules.Main.UI.Common;
 using FendeVio.UI.Common.Prism;
 using FendeVio.UI.Common.UI;
 using FendeVio.UI.Main.UI.Editor.ToolTabs.Cascades;
-using FendeVio.UI.Main.UI.Editor.ToolTabs.ElevationPanel;
 
 namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Merge
 {

@@ -14,16 +14,12 @@ using FendeVio.Core.Metadata;
 using FendeVio.Data.Services;
 using FendeVio.Models;
 using FendeVio.Models.Commands;
-using FendeVio.Models.Loaders;
-using FendeVio.Modules.Main.Data;
 using FendeVio.Modules.Main.Docking;
 using FendeVio.Modules.Main.Services;
 using FendeVio.Modules.Main.UI.Cad;
 using FendeVio.Modules.Main.UI.Common;
-using FendeVio.Modules.Main.Views;
 using FendeVio.UI.Common.Prism;
 using CalvaVex.MVVM.Dialogs;
-using FendeVio.Help;
 
 namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Merge
 {

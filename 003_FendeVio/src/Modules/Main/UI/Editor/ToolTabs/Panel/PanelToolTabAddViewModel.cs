@@ -25,7 +25,6 @@ using FendeVio.Core.Processing;
 using FendeVio.Data.Services;
 using FendeVio.Models;
 using FendeVio.Models.Commands;
-using FendeVio.Models.Metadata;
 using FendeVio.Modules.Main.Services;
 using FendeVio.Modules.Main.UI.Cad;
 using FendeVio.Modules.Main.UI.Common;

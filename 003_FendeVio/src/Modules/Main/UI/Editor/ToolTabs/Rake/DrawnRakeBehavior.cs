@@ -11,7 +11,6 @@ using System.Windows.Input;
 using FendeVio.Core;
 using FendeVio.Core.Metadata;
 using FendeVio.Core.Util;
-using FendeVio.DataCache;
 using FendeVio.Models;
 using FendeVio.Models.Assemblies;
 using FendeVio.Models.Commands;
@@ -19,7 +18,6 @@ using FendeVio.Modules.Main.Services;
 using FendeVio.Modules.Main.UI.Cad;
 using FendeVio.Modules.Main.UI.Controls;
 using FendeVio.Modules.Main.Utils;
-using FendeVio.Reports.Data.Base.Graphic.Parser;
 
 namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Rake
 {

@@ -17,7 +17,6 @@ using FendeVio.Modules.Main.UI.Cad;
 using FendeVio.Modules.Main.UI.Common;
 using FendeVio.UI.Common.Prism;
 using FendeVio.UI.Main.UI.Editor.ToolTabs.Rake;
-using FendeVio.Help;
 using FendeVio.Models;
 using FendeVio.Models.Commands;
 

@@ -18,16 +18,10 @@ using FendeVio.Models.Commands;
 using FendeVio.Modules.Main.Services;
 using FendeVio.Modules.Main.UI.Cad;
 using FendeVio.Modules.Main.UI.Common;
-using FendeVio.Modules.Main.UI.Editor.Data;
 using FendeVio.Modules.Main.UI.Editor.ToolTabs;
-using FendeVio.Modules.Main.UI.Editor.ToolTabs.Zone;
-using FendeVio.Modules.Main.UI.Second.AddinTabs.BackInches;
 using FendeVio.UI.Common.Prism;
-using FendeVio.UI.Main.UI.Common;
 using FendeVio.UI.Main.UI.Editor;
-using FendeVio.UI.Main.UI.Editor.Data;
 using FendeVio.UI.Main.UI.Editor.ToolTabs.Splice;
-using FendeVio.UI.Main.UI.Editor.ToolTabs.Zone;
 
 namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Splice
 {

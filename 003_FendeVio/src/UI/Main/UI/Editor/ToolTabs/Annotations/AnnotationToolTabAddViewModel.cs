@@ -10,7 +10,6 @@ using Telerik.Windows.Controls.Docking;
 using ToastNotifications.Messages;
 using FendeVio.Data.Services;
 using FendeVio.Models;
-using FendeVio.Modules.Main.Configuration;
 using FendeVio.Modules.Main.UI.Cad;
 using FendeVio.Modules.Main.UI.Editor.ToolTabs;
 using System;

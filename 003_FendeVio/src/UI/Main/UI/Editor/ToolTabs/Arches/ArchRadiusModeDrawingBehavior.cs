@@ -10,7 +10,6 @@ using devDept.Eyeshot.Control;
 using FendeVio.Models;
 using FendeVio.Models.Commands;
 using FendeVio.Core.Metadata;
-using FendeVio.Models.Interfaces;
 using FendeVio.Modules.Main.UI.Cad;
 using FendeVio.Core.Metadata.Generators;
 using FendeVio.Core.Util;

@@ -12,23 +12,18 @@ using Telerik.Windows.Controls.Docking;
 using Telerik.Windows.Controls.Navigation;
 using ToastNotifications.Messages;
 using FendeVio.Core.Extensions;
-using FendeVio.Core.Helpers;
 using FendeVio.Core.Infrastructure;
 using FendeVio.Data.Services;
-using FendeVio.Drawing.Shapes.ARC;
 using FendeVio.LocalCache;
 using FendeVio.Models;
 using FendeVio.Models.Commands;
 using FendeVio.Modules.Main.Docking;
 using FendeVio.Modules.Main.Events;
-using FendeVio.Modules.Main.Messaging;
 using FendeVio.Modules.Main.Services;
 using FendeVio.Modules.Main.UI;
 using FendeVio.Modules.Main.UI.Cad;
 using FendeVio.Modules.Main.UI.Common;
 using FendeVio.Modules.Main.UI.Editor.ToolTabs;
-using FendeVio.Modules.Main.UI.Editor.ToolTabs.Arches;
-using FendeVio.Modules.Main.UI.Editor.ToolTabs.Walls;
 using FendeVio.UI.Common.Prism;
 
 namespace FendeVio.UI.Main.UI.Editor.ToolTabs.Arches

@@ -13,18 +13,13 @@ using FendeVio.Core;
 using FendeVio.Core.Metadata;
 using FendeVio.Core.Metadata.Generators;
 using FendeVio.Data.Services;
-using FendeVio.Core.Settings;
 using FendeVio.Models;
-using FendeVio.Modules.Main.UI.Editor.ToolTabs.CircleOperations;
-using FendeVio.Modules.Main.UI.Overlay.Helper;
 using FendeVio.Processing;
 using IPoint = devDept.Geometry.Point;
 using Point = System.Windows.Point;
 using Vector2D = devDept.Geometry.Vector2D;
 using Point2D = devDept.Geometry.Point2D;
 using devDept.Eyeshot.Entities;
-using FendeVio.Modules.Main.UI.Metadata.EditEntityProperties;
-using FendeVio.Modules.Main.UI.Drawing;
 using Point3D = devDept.Geometry.Point3D;
 
 namespace FendeVio.UI.Main.UI.Editor.ToolTabs.OperableWindows

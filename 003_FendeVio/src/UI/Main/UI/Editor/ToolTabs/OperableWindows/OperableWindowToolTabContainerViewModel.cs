@@ -1,4 +1,3 @@
-using FendeVio.Core.Settings;
 using FendeVio.Modules.Main.UI.Editor.ToolTabs;
 using Telerik.Windows.Controls.Docking;
 using FendeVio.Modules.Main.Docking;

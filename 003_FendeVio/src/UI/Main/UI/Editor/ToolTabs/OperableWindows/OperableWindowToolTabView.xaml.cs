@@ -3,7 +3,6 @@ using Prism.Ioc;
 using System.Windows;
 using System.Windows.Controls;
 using Telerik.Windows.Controls.GridView;
-using FendeVio.Core.Settings;
 using FendeVio.Modules.Main.UI.Editor;
 using FendeVio.UI.Main.UI.OperableWindows;
 

@@ -27,7 +27,6 @@ using FendeVio.UI.Common.UI;
 using FendeVio.Models.Commands;
 using FendeVio.Core.Metadata;
 using ToastNotifications.Lifetime.Clear;
-using FendeVio.Reports.Processors;
 using FendeVio.Models.Commands;
 using FendeVio.Modules.Main.UI.Editor.Explorer;
 using FendeVio.Core.Processing;

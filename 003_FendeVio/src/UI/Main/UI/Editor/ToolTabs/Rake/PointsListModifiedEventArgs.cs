@@ -1,4 +1,3 @@
-using FendeVio.Drawing;
 using devDept.Geometry;
 using System.Collections.Generic;
 using FendeVio.Modules.Main.UI.Common;

@@ -4,21 +4,17 @@ using System.Linq;
 using System.Windows.Input;
 using FendeVio.Core.Infrastructure.Diagnostics;
 using FendeVio.Models;
-using FendeVio.Models.SimpleTypes;
 using FendeVio.Modules.Main.UI.Cad;
 using FendeVio.Modules.Main.UI.Editor.ToolTabs.MeasureTool;
-using FendeVio.Modules.Main.Views;
 using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using devDept.Graphics;
-using ValvoTec.Utils;
 using Prism.Commands;
 using System.Drawing;
 using System.Windows;
 using FendeVio.Core.Metadata.Generators;
 using FendeVio.Models.Commands;
-using FendeVio.Modules.Main.UI.Editor.ToolTabs.Rake.ToolTabItems.Commands;
 
 namespace FendeVio.UI.Main.UI.Editor.ToolTabs.Rake;
 

@@ -1,16 +1,12 @@
 using FluentValidation;
 using PdfSharp;
 using Prism.Commands;
-using FendeVio.Core.CustomEventArgs;
 using FendeVio.Core.Metadata;
-using FendeVio.Core.Types;
-using FendeVio.Drawing;
 using FendeVio.Models;
 using FendeVio.Modules.Main.Services;
 using FendeVio.Models.Commands;
 using FendeVio.Modules.Main.UI.Cad;
 using FendeVio.Modules.Main.UI.Common;
-using FendeVio.Modules.Main.ViewModels.Viewport;
 using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
 using devDept.Eyeshot.Labels;

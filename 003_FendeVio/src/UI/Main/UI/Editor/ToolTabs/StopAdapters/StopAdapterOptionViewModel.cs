@@ -6,7 +6,6 @@ using System.Linq;
 using FendeVio.Core.Extensions;
 using FendeVio.Models;
 using FendeVio.Modules.Main.UI.Assemblies;
-using FendeVio.UI.Main.Extensions;
 using FendeVio.Modules.Main.UI.FramingSystems;
 
 namespace FendeVio.UI.Main.UI.Editor.ToolTabs.StopAdapters

@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Controls.GridView;
 using FendeVio.Models;
-using FendeVio.UI.Main.UI.FramingSystems;
 using Telerik.Windows;
 
 namespace FendeVio.UI.Main.UI.Editor.ToolTabs.StopAdapters

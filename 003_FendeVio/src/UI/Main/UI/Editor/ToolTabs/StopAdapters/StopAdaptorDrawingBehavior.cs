@@ -6,7 +6,6 @@ using Prism.Events;
 using FendeVio.Core.Metadata;
 using FendeVio.Core.Metadata.Generators;
 using FendeVio.Models;
-using FendeVio.Models.SimpleTypes;
 using FendeVio.Modules.Main.UI.Editor.ToolTabs;
 using FendeVio.Modules.Main.UI.Editor;
 using RegionExtensions = FendeVio.Core.Metadata.Generators.RegionExtensions;

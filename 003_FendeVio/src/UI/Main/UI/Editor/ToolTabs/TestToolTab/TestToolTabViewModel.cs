@@ -6,11 +6,9 @@ using FendeVio.Core.Infrastructure;
 using FendeVio.Data.Services;
 using FendeVio.Models;
 using FendeVio.Modules.Main.Services;
-using FendeVio.Modules.Main.UI.Editor.Events;
 using FendeVio.Modules.Main.UI.Editor.ToolTabs;
 using FendeVio.UI.Common.Extensions;
 using FendeVio.UI.Common.Prism;
-using FendeVio.UI.Main.UI.Cad;
 using FendeVio.UI.Main.UI.Editor.ToolTabs.Rake;
 using FendeVio.Modules.Main.UI.Cad;
 
