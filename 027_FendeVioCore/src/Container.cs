@@ -61,7 +61,6 @@ using FendeVio.Services.Reports.JobPartList;
 using FendeVio.Services.Reports.LinealReport;
 using FendeVio.Services.Reports.MetalRecap;
 using FendeVio.Services.Settings;
-using FendeVio.Services.Validators.Catalog;
 using FendeVio.UI;
 using FendeVio.UI.Controls;
 using FendeVio.UIFramework.Dialogs;
@@ -309,7 +308,8 @@ namespace FendeVio.Core
             kernel.Bind<IDoorFrameExportService>().To<DoorFrameExportService>();
             kernel.Bind<IDoorFrameCopyService>().To<DoorFrameCopyService>();
 
-            kernel.Bind<Data.Services.MSAccess.ILogger>().To<MigrationLogger>();
+            // MigrationLogger takes the logger's name: the class it is injected into, as its other users name it.
+            kernel.Bind<Data.Services.MSAccess.ILogger>().ToMethod(context => new MigrationLogger(context.Request.Target.Member.ReflectedType.Name));
 
             /* Dialog Navigation */
             var navigationService = kernel.Get<IFormNavigationService>();

@@ -41,7 +41,7 @@ namespace Telerik.Windows.Controls
 
         public override bool Equals(object obj) => obj is GridViewLength other && Equals(other);
 
-        public override int GetHashCode() => HashCode.Combine(Value, UnitType);
+        public override int GetHashCode() => Value.GetHashCode() ^ (int)UnitType;
 
         public static bool operator ==(GridViewLength a, GridViewLength b) => a.Equals(b);
 
@@ -198,8 +198,12 @@ namespace Telerik.Windows.Controls
 
         public Binding DataMemberBinding { get; set; }
 
-        /// <summary>The property of the edit element the column's binding goes to.</summary>
+        /// <summary>The editor's property the edited value is read from.</summary>
         public DependencyProperty BindingTarget { get; set; }
+
+        /// <summary>The value an editor holds (its BindingTarget property, if the column names one).</summary>
+        public virtual object GetNewValueFromEditor(object editor) =>
+            BindingTarget != null && editor is DependencyObject element ? element.GetValue(BindingTarget) : null;
 
         /// <summary>The style given to the edit element.</summary>
         public Style EditorStyle { get; set; }
@@ -349,11 +353,12 @@ namespace Telerik.Windows.Controls.GridView
         FilterCompositionLogicalOperator LogicalOperator { get; set; }
     }
 
-    public interface IColumnFilterDescriptor : IFilterDescriptor
+    public interface IColumnFilterDescriptor : IFilterDescriptor, ISuspendNotifications
     {
         GridViewColumn Column { get; }
         IFieldFilterDescriptor FieldFilter { get; }
         bool IsActive { get; }
+        void Clear();
     }
 
     internal sealed class FieldFilterDescriptor : IFieldFilterDescriptor
@@ -378,6 +383,10 @@ namespace Telerik.Windows.Controls.GridView
 
         public bool IsActive => _fieldFilter.Filter1.IsActive || _fieldFilter.Filter2.IsActive;
 
+        public void SuspendNotifications() { }
+
+        public void ResumeNotifications() { }
+
         public void Clear()
         {
             _fieldFilter = new FieldFilterDescriptor();
@@ -388,10 +397,7 @@ namespace Telerik.Windows.Controls.GridView
     /// <summary>The header row of a grid (a placeholder element: the stand-in draws no headers).</summary>
     public class GridViewHeaderRow : System.Windows.Controls.Control { }
 
-    public class GridViewRow : System.Windows.Controls.ContentControl
-    {
-        public object Item => Content;
-    }
+    public class GridViewRow : Telerik.Windows.Controls.RadRowItem { }
 
     public class GridViewCell : System.Windows.Controls.ContentControl
     {
