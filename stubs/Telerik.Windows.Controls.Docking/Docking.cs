@@ -108,6 +108,16 @@ namespace Telerik.Windows.Controls
             get => (DockState)GetValue(InitialPositionProperty);
             set => SetValue(InitialPositionProperty, value);
         }
+
+        public static readonly DependencyProperty OrientationProperty =
+            DependencyProperty.Register(nameof(Orientation), typeof(Orientation), typeof(RadSplitContainer), new PropertyMetadata(Orientation.Vertical));
+
+        /// <summary>How the groups in the container are laid out next to each other.</summary>
+        public Orientation Orientation
+        {
+            get => (Orientation)GetValue(OrientationProperty);
+            set => SetValue(OrientationProperty, value);
+        }
     }
 
     /// <summary>The docking host: its items are split containers; DocumentHost holds the document area.</summary>

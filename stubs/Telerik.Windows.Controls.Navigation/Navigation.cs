@@ -27,6 +27,18 @@ namespace Telerik.Windows.Controls
 
         public static void SetContextMenu(DependencyObject element, RadContextMenu value) => element.SetValue(ContextMenuProperty, value);
 
+        /// <summary>The element of type T the menu was opened on: the one under the mouse or an ancestor of it.</summary>
+        public T GetClickedElement<T>() where T : DependencyObject
+        {
+            DependencyObject current = System.Windows.Input.Mouse.DirectlyOver as DependencyObject ?? PlacementTarget;
+            while (current != null && current is not T)
+            {
+                current = (current is System.Windows.Media.Visual ? System.Windows.Media.VisualTreeHelper.GetParent(current) : null)
+                    ?? LogicalTreeHelper.GetParent(current);
+            }
+            return current as T;
+        }
+
         private static void OnContextMenuChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             // Shown as the element's ordinary WPF context menu.

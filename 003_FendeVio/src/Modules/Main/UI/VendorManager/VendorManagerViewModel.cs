@@ -1,6 +1,7 @@
 using ValvoTec.Controls.Icons;
 using CalvaVex.MVVM.Dialogs;
 using Prism.Commands;
+using Prism.Mvvm;
 using Prism.Events;
 using System;
 using System.Collections.Generic;
