@@ -1275,7 +1275,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs
                 drawingBehaviorsService.RemoveAll();
 
                 // Esto es necesario cuando al cambiar de tab se desea regresar a la tab de entrances
-                cpa.GetEvent<ActiveElevationChangedEvent>().Unsubscribe(ActiveElevationChangedHandler);
+                _eventAggregator.GetEvent<ActiveElevationChangedEvent>().Unsubscribe(ActiveElevationChangedHandler);
                 RegionManager.RequestNavigate("EntranceToolTabRegion", "DoorsToolTabView");
             }
             catch (Exception ex)
@@ -1310,7 +1310,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs
                     this.SelectedRange = [1];
                 }
 
-                cpa.GetEvent<ActiveElevationChangedEvent>().Subscribe(ActiveElevationChangedHandler, ThreadOption.UIThread);
+                _eventAggregator.GetEvent<ActiveElevationChangedEvent>().Subscribe(ActiveElevationChangedHandler, ThreadOption.UIThread);
 
                 // This request is always Add/Job/Vendor with no entrance id, so the blank
                 // new-entrance branch below is the one taken here.

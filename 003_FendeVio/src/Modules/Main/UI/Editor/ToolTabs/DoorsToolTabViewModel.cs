@@ -240,7 +240,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs
 
         private void OpenDoorSelection()
         {
-            if (appService.ActiveElevation == null)
+            if (_appService.ActiveElevation == null)
             {
                 return;
             }
@@ -257,7 +257,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs
 
         public bool HasValidMetadata()
         {
-            if (appService.JobDataCache == null || appService.ActiveElevation == null)
+            if (_appService.JobDataCache == null || _appService.ActiveElevation == null)
             {
                 return false;
             }
@@ -274,7 +274,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs
         /// in the active elevation (excluding the command being edited, if any).
         /// </summary>
         public bool IsMarkInUse(string? mark, EntranceCommand? excludeCommand)
-            => EntranceMarkValidator.IsMarkInUse(appService.Job, ActiveElevation, mark, excludeCommand);
+            => EntranceMarkValidator.IsMarkInUse(_appService.Job, ActiveElevation, mark, excludeCommand);
         private async void SaveDescriptionAction(EntranceToolTabWrapper row)
         {
             try
@@ -285,7 +285,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs
                 }
 
                 // Persist the updated entrance list so the description change is retained.
-                await _apiClient.JobPatchClient.UpdateJob(appService.Job);
+                await _apiClient.JobPatchClient.UpdateJob(_appService.Job);
             }
             catch (Exception ex)
             {
@@ -316,14 +316,14 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs
                         // when the model is rebuilt or the job is saved.
                         ActiveElevation.ElevationCommands.RemoveAll(cmd => cmd is EntranceCommand entranceCommand && entranceCommand.AppliesToPanel(panelNumber.Value));
                         ActiveElevation.Model.Commands.RemoveAll(cmd => cmd is EntranceCommand entranceCommand && entranceCommand.AppliesToPanel(panelNumber.Value));
-                        await appService.ProcessActiveElevation();
-                        await _apiClient.JobPatchClient.UpdateJob(appService.Job);
+                        await _appService.ProcessActiveElevation();
+                        await _apiClient.JobPatchClient.UpdateJob(_appService.Job);
                     });
 
                     // maybe not elegant. but in any case we have to refresh centerlines positions because a horizontal intersects de entrance
                     RefreshCenterlines();
                     ActiveElevation.UpdateModel();
-                    eventAggregator.GetEvent<FendeVio.Modules.Main.UI.Common.ActiveElevationChangedEvent>().Publish(ActiveElevation);
+                    _eventAggregator.GetEvent<FendeVio.Modules.Main.UI.Common.ActiveElevationChangedEvent>().Publish(ActiveElevation);
                 }
             }
             catch (Exception ex)
@@ -346,7 +346,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs
                             .OfType<EntranceCommand>()
                             .FirstOrDefault(ec => ec.AppliesToPanel(panelNumber.Value));
 
-                        var entrance = appService.Job.Entrances.FirstOrDefault(e => e.Id == entranceCommand.EntranceId);
+                        var entrance = _appService.Job.Entrances.FirstOrDefault(e => e.Id == entranceCommand.EntranceId);
 
                         // Passing null as the leaf makes this call remove DoorLeaf1, whether on
                         // the shared entrance or on a new copy.
@@ -361,11 +361,11 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs
                         // through the original.
                         if (result == ModalReturn.Yes)
                         {
-                            entrance = appService.Job.Entrances.FirstOrDefault(en => en.Id == entranceCommand.EntranceId);
+                            entrance = _appService.Job.Entrances.FirstOrDefault(en => en.Id == entranceCommand.EntranceId);
                         }
 
                         // Blast out the update throughout the job
-                        var impactedElevationsWithEntrance = appService.Job.Elevations
+                        var impactedElevationsWithEntrance = _appService.Job.Elevations
                             .Where(e => e.Commands
                                 .OfType<EntranceCommand>()
                                 .Any(ec => ec.EntranceId == entrance.Id));
@@ -373,15 +373,15 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs
                         // ProcessElevations rebuilds all of them, not only the active one.
                         impactedElevationsWithEntrance.ToList().ForEach(e => e.IsDirty = true);
 
-                        await appService.ProcessElevations();
-                        await _apiClient.JobPatchClient.UpdateJob(appService.Job);
+                        await _appService.ProcessElevations();
+                        await _apiClient.JobPatchClient.UpdateJob(_appService.Job);
                         LoadEntrances();
                     });
 
                     
                     // maybe not elegant. but in any case we have to refresh centerlines positions because a horizontal intersects de entrance
                     RefreshCenterlines();
-                    eventAggregator.GetEvent<FendeVio.Modules.Main.UI.Common.ActiveElevationChangedEvent>().Publish(ActiveElevation);
+                    _eventAggregator.GetEvent<FendeVio.Modules.Main.UI.Common.ActiveElevationChangedEvent>().Publish(ActiveElevation);
                 }
             }
             catch (Exception ex)
@@ -408,7 +408,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs
                     return;
                 }
 
-                var entrance = appService.Job.Entrances.FirstOrDefault(en => en.Id == entranceCommand.EntranceId);
+                var entrance = _appService.Job.Entrances.FirstOrDefault(en => en.Id == entranceCommand.EntranceId);
                 if (entrance == null)
                 {
                     _messageDialog.ShowMessage("The entrance definition was not found in the job.");
@@ -416,7 +416,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs
                 }
 
                 var request = new UberEntranceViewerRequest(
-                    vendorId: appService.Job.VendorId,
+                    vendorId: _appService.Job.VendorId,
                     mode: ModificationMode.Edit,
                     scope: ObjectScope.Job,
                     entranceEditorMode: EntranceEditorMode.InSystem,
@@ -432,8 +432,8 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs
                 if (WindowManager.ShowDialog("UberEntranceViewer", request) == null)
                     return; // cancelled
 
-                await appService.ProcessElevations();
-                await _apiClient.JobPatchClient.UpdateJob(appService.Job);
+                await _appService.ProcessElevations();
+                await _apiClient.JobPatchClient.UpdateJob(_appService.Job);
                 LoadEntrances();
             }
             catch (Exception ex)
@@ -459,7 +459,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs
                         return;
                     }
 
-                    var entranceSystem = appService.Job.Entrances.FirstOrDefault(en => en.Id == entranceCommand.EntranceId);
+                    var entranceSystem = _appService.Job.Entrances.FirstOrDefault(en => en.Id == entranceCommand.EntranceId);
 
                     if (entranceSystem == null || entranceSystem.DoorFrame == null)
                     {
@@ -469,7 +469,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs
 
                     var doorFrame = entranceSystem.DoorFrame!;
 
-                    var request = new EditDoorFrameNavigationRequest(appService.Job.VendorId, ModificationMode.Edit, ObjectScope.Job, doorFrame.Id, VendorObjectCopySource.Job, entranceId: entranceSystem.Id, entranceCommand: entranceCommand!);
+                    var request = new EditDoorFrameNavigationRequest(_appService.Job.VendorId, ModificationMode.Edit, ObjectScope.Job, doorFrame.Id, VendorObjectCopySource.Job, entranceId: entranceSystem.Id, entranceCommand: entranceCommand!);
                     var editedDoorFrame = (DoorFrame?)WindowManager.ShowDialog("EditDoorFrameView", request);
                     if (editedDoorFrame == null)
                     {
@@ -488,8 +488,8 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs
 
                     // Every elevation is processed, not only the active one, because the frame may
                     // be shared by several elevations.
-                    await appService.ProcessElevations();
-                    await _apiClient.JobPatchClient.UpdateJob(appService.Job);
+                    await _appService.ProcessElevations();
+                    await _apiClient.JobPatchClient.UpdateJob(_appService.Job);
                     LoadEntrances();
                 }
             }
@@ -519,7 +519,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs
                         return;
                     }
 
-                    var entranceSystem = appService.Job.Entrances.FirstOrDefault(en => en.Id == entranceCommand.EntranceId);
+                    var entranceSystem = _appService.Job.Entrances.FirstOrDefault(en => en.Id == entranceCommand.EntranceId);
 
                     if (entranceSystem == null)
                     {
@@ -538,7 +538,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs
                     if (doorLeaf == null)
                     {
                         // display a modal to select a door leaf then return the selected door leaf system
-                        var request = new DoorLeavesPickerRequest(appService.Job.VendorId, doorFrame);
+                        var request = new DoorLeavesPickerRequest(_appService.Job.VendorId, doorFrame);
                         var selectedDoorLeafSystem = (DoorLeaf?)WindowManager.ShowDialog("DoorLeavesPickerView", request);
                         if (selectedDoorLeafSystem == null)
                         {
@@ -558,24 +558,24 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs
                             // Since the _doorLeaveSystem was null before prompting the user, and the user responded "Yes" to creating a copy, we need to 
                             // assign that copy to the local doorLeaveSystem, otherwise the copy would get assigned to older doorLeaveSystem object, which
                             // would mean that the newly created copy would never get persisted to the database.
-                            entranceSystem = appService.Job.Entrances.FirstOrDefault(en => en.Id == entranceCommand.EntranceId);
+                            entranceSystem = _appService.Job.Entrances.FirstOrDefault(en => en.Id == entranceCommand.EntranceId);
                         }
 
                         // Parts belonging to the newly assigned leaf have to be in the job data
                         // cache before the elevations are processed.
-                        await _jobOperationsService.EnsureDoorLeafPartsAreInJob(appService.JobDataCache, entranceSystem.DoorLeaf1);
+                        await _jobOperationsService.EnsureDoorLeafPartsAreInJob(_appService.JobDataCache, entranceSystem.DoorLeaf1);
 
                         // Blast out the update throughout the job
-                        var impactedElevationsWithSharedDoorLeaf = appService.Job.Elevations.Where(e => e.Commands.OfType<EntranceCommand>().Any(c => c.EntranceId == entranceSystem.Id));
+                        var impactedElevationsWithSharedDoorLeaf = _appService.Job.Elevations.Where(e => e.Commands.OfType<EntranceCommand>().Any(c => c.EntranceId == entranceSystem.Id));
                         impactedElevationsWithSharedDoorLeaf.ToList().ForEach(e => e.IsDirty = true);
 
-                        await appService.ProcessElevations();
-                        await _apiClient.JobPatchClient.UpdateJob(appService.Job);
+                        await _appService.ProcessElevations();
+                        await _apiClient.JobPatchClient.UpdateJob(_appService.Job);
                         LoadEntrances();
                     }
                     else
                     {
-                        var request = new EditDoorLeafNavigationRequest(appService.Job.VendorId, ModificationMode.Edit, ObjectScope.Job, doorLeaf.Id, VendorObjectCopySource.Job, entranceId: entranceSystem.Id);
+                        var request = new EditDoorLeafNavigationRequest(_appService.Job.VendorId, ModificationMode.Edit, ObjectScope.Job, doorLeaf.Id, VendorObjectCopySource.Job, entranceId: entranceSystem.Id);
                         var editedDoorLeaf = (DoorLeaf?)WindowManager.ShowDialog("EditDoorLeafView", request);
                         if (editedDoorLeaf == null)
                         {
@@ -601,8 +601,8 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs
                         LoadEntrances();
                         await ExecuteAsyncAction(async () =>
                         {
-                            await appService.ProcessActiveElevation();
-                            await _apiClient.JobPatchClient.UpdateJob(appService.Job);
+                            await _appService.ProcessActiveElevation();
+                            await _apiClient.JobPatchClient.UpdateJob(_appService.Job);
                         });
                     }
                 }
@@ -622,16 +622,16 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs
         /// </summary>
         public async Task<ModalReturn> PromptUserAboutChangeImpact(EntranceCommand entranceCommand, DoorLeaf selectedDoorLeafSystem)
         {
-            var entranceSystem = appService.Job.Entrances.FirstOrDefault(en => en.Id == entranceCommand.EntranceId);
+            var entranceSystem = _appService.Job.Entrances.FirstOrDefault(en => en.Id == entranceCommand.EntranceId);
 
-            var elevationsReferencingEntrance = appService.JobDataCache.Elevations
+            var elevationsReferencingEntrance = _appService.JobDataCache.Elevations
                 .Where(e => e.Value.Metadata!.Entrances.Any(c => c.Id == entranceSystem.Id))
                 .Select(k => k.Value)
                 .Select(ec => ec.Model)
                 .ToList()!;
             // This counts references across every cached elevation's metadata, so two entrance
             // commands in a single elevation also count as more than one and bring up the prompt.
-            int elevationsReferencingEntranceCount = appService.JobDataCache.Elevations.Sum(e => e.Value.Metadata!.Entrances.Where(c => c.Id == entranceSystem.Id).Count())!;
+            int elevationsReferencingEntranceCount = _appService.JobDataCache.Elevations.Sum(e => e.Value.Metadata!.Entrances.Where(c => c.Id == entranceSystem.Id).Count())!;
 
             // ensure that the update operation doesn't change the selected entrance for any other elevation, only for that selected
             if (elevationsReferencingEntranceCount > 1)
@@ -674,7 +674,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs
                         newInSystemEntrance.DoorLeaf2Id = newInSystemEntrance.DoorLeaf2.Id;
                     }
 
-                    var elevationRequestingCopy = appService.Job.Elevations.FirstOrDefault(e => e.Id == ActiveElevation?.Id);
+                    var elevationRequestingCopy = _appService.Job.Elevations.FirstOrDefault(e => e.Id == ActiveElevation?.Id);
                     // Repointing this command is what moves the active elevation onto the copy.
                     // The caller has to re-read the entrance by this new id after a Yes result.
                     if (entranceCommand != null)
@@ -684,7 +684,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs
                     // Description clash check: if any job entrance already has this description, "
                     // - copy" is appended once. A second copy of the same entrance can therefore
                     // end up with a description that matches an earlier copy.
-                    var copyHasAlreadyBeenCreated = appService.Job.Entrances.FirstOrDefault(e => e.Description == newInSystemEntrance.Description);
+                    var copyHasAlreadyBeenCreated = _appService.Job.Entrances.FirstOrDefault(e => e.Description == newInSystemEntrance.Description);
                     if (copyHasAlreadyBeenCreated != null)
                     {
                         newInSystemEntrance.Description = newInSystemEntrance.Description + " - copy";
@@ -694,10 +694,10 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs
                     // points to the original entrance.
                     entranceSystem = newInSystemEntrance;
 
-                    appService.Job.Entrances.Add(newInSystemEntrance);
+                    _appService.Job.Entrances.Add(newInSystemEntrance);
                     activeElevationWrapper.UpdateModel();
 
-                    await appService.ProcessActiveElevation();
+                    await _appService.ProcessActiveElevation();
                 }
                 else if (result == ModalReturn.No)
                 {
@@ -705,7 +705,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs
                     // uses it picks up the new leaf.
                     entranceSystem!.DoorLeaf1 = selectedDoorLeafSystem;
                     entranceSystem!.DoorLeaf1Id = selectedDoorLeafSystem?.Id;
-                    appService?.JobDataCache?.UpdateEntranceDoorLeaf(entranceSystem!.Id, selectedDoorLeafSystem!);
+                    _appService?.JobDataCache?.UpdateEntranceDoorLeaf(entranceSystem!.Id, selectedDoorLeafSystem!);
                 }
 
                 return result;
@@ -717,13 +717,13 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs
             {
                 entranceSystem!.DoorLeaf1 = null;
                 entranceSystem!.DoorLeaf1Id = null;
-                appService?.JobDataCache?.UpdateEntranceDoorLeaf(entranceSystem!.Id, null!);
+                _appService?.JobDataCache?.UpdateEntranceDoorLeaf(entranceSystem!.Id, null!);
             }
             else
             {
                 entranceSystem!.DoorLeaf1 = selectedDoorLeafSystem;
                 entranceSystem!.DoorLeaf1Id = selectedDoorLeafSystem.Id;
-                appService?.JobDataCache?.UpdateEntranceDoorLeaf(entranceSystem!.Id, selectedDoorLeafSystem);
+                _appService?.JobDataCache?.UpdateEntranceDoorLeaf(entranceSystem!.Id, selectedDoorLeafSystem);
             }
             return ModalReturn.No;
         }
@@ -746,7 +746,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs
 
             var joinedNames = SharedSystemChangeImpact.JoinElevationIdentities(elevationNames, moreCount);
 
-            var currentElevation = appService?.ActiveElevation;
+            var currentElevation = _appService?.ActiveElevation;
             return _messageDialog.PromptModal(
                 SharedSystemChangeImpact.ForEntranceSystem(
                     commandsAffected,
@@ -778,8 +778,8 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs
 
 
             ActiveElevation.UpdateModel();
-            await appService.ProcessActiveElevation();
-            await _apiClient.JobPatchClient.UpdateJob(appService.Job);
+            await _appService.ProcessActiveElevation();
+            await _apiClient.JobPatchClient.UpdateJob(_appService.Job);
         }
 
         private async void RefreshCenterlines()
@@ -801,8 +801,8 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs
             }
 
             ActiveElevation.Model.CenterLines.AddRange(originalVerticals);
-            await appService.ProcessActiveElevation();
-            await _apiClient.JobPatchClient.UpdateJob(appService.Job);
+            await _appService.ProcessActiveElevation();
+            await _apiClient.JobPatchClient.UpdateJob(_appService.Job);
         }
 
         public override void Deactivate()
@@ -811,9 +811,9 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs
             CleanupEntranceHighlighting();
             // Every subscription made in Activate is removed here, so repeated activations never
             // leave duplicate handlers behind.
-            eventAggregator.GetEvent<ReloadEntrancesEvent>().Unsubscribe(LoadEntrances);
-            eventAggregator.GetEvent<FendeVio.Modules.Main.UI.Common.DrawingFinishedEvent>().Unsubscribe(GetVerticalsInformation);
-            eventAggregator.GetEvent<FendeVio.Modules.Main.UI.Settings.EditorSettingsUpdatedEvent>().Unsubscribe(OnEditorSettingsUpdated);
+            _eventAggregator.GetEvent<ReloadEntrancesEvent>().Unsubscribe(LoadEntrances);
+            _eventAggregator.GetEvent<FendeVio.Modules.Main.UI.Common.DrawingFinishedEvent>().Unsubscribe(GetVerticalsInformation);
+            _eventAggregator.GetEvent<FendeVio.Modules.Main.UI.Settings.EditorSettingsUpdatedEvent>().Unsubscribe(OnEditorSettingsUpdated);
         }
 
         public override void Activate()
@@ -823,12 +823,12 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs
             IsEnabledAddCommand = HasValidMetadata();
             RefreshVisualEntranceEditorFlag();
             InitializeEntranceHighlighting();
-            eventAggregator.GetEvent<ReloadEntrancesEvent>().Subscribe(LoadEntrances);
-            eventAggregator.GetEvent<FendeVio.Modules.Main.UI.Common.DrawingFinishedEvent>().Subscribe(GetVerticalsInformation);
+            _eventAggregator.GetEvent<ReloadEntrancesEvent>().Subscribe(LoadEntrances);
+            _eventAggregator.GetEvent<FendeVio.Modules.Main.UI.Common.DrawingFinishedEvent>().Subscribe(GetVerticalsInformation);
             // Settings updates are handled on the UI thread because they set a bound property.
-            eventAggregator.GetEvent<FendeVio.Modules.Main.UI.Settings.EditorSettingsUpdatedEvent>().Subscribe(OnEditorSettingsUpdated, ThreadOption.UIThread);
+            _eventAggregator.GetEvent<FendeVio.Modules.Main.UI.Settings.EditorSettingsUpdatedEvent>().Subscribe(OnEditorSettingsUpdated, ThreadOption.UIThread);
             ValidationMessage = null;
-            eventAggregator.GetEvent<HelpContextChangedEvent>().Publish(
+            _eventAggregator.GetEvent<HelpContextChangedEvent>().Publish(
                 new HelpContextChangedEventArgs("/docs/tooltabs-entrances.md", "ToolTabChanged"));
         }
 
@@ -886,7 +886,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs
                     // job are skipped and never shown.
                     foreach (var panel in ActiveElevation.ElevationCommands.OfType<EntranceCommand>().OrderBy(ec => ec.StartPanel).ToList())
                     {
-                        var entrance = appService.Job.Entrances.FirstOrDefault(e => e.Id == panel.EntranceId);
+                        var entrance = _appService.Job.Entrances.FirstOrDefault(e => e.Id == panel.EntranceId);
                         if (entrance != null && entrance.Description == null)
                         {
                             // A description written back here changes the job entrance itself, not

@@ -318,14 +318,14 @@ public class ElevationToolTabViewModel : ActiveToolViewModel, IPaneModel, IWindo
         {
             // The subscription is made on activation and removed in Deactivate, so only the active
             // tab reacts to metadata updates, always on the UI thread.
-            cpa.GetEvent<ElevationsMetadataGeneratedEvent>().Subscribe(OnElevationMetadataChanged, ThreadOption.UIThread);
+            _eventAggregator.GetEvent<ElevationsMetadataGeneratedEvent>().Subscribe(OnElevationMetadataChanged, ThreadOption.UIThread);
 
             // Ensure all data is synchronized at activation time
             ReinitializeForElevation(_appService.ActiveElevation?.Model);
 
             base.Activate();
 
-            cpa.GetEvent<HelpContextChangedEvent>().Publish(new HelpContextChangedEventArgs("/docs/tooltabs-elevation.md", "ToolTabChanged"));
+            _eventAggregator.GetEvent<HelpContextChangedEvent>().Publish(new HelpContextChangedEventArgs("/docs/tooltabs-elevation.md", "ToolTabChanged"));
         }
         catch (Exception ex)
         {
@@ -334,7 +334,7 @@ public class ElevationToolTabViewModel : ActiveToolViewModel, IPaneModel, IWindo
     }
     public override void Deactivate()
     {
-        cpa.GetEvent<ElevationsMetadataGeneratedEvent>().Unsubscribe(OnElevationMetadataChanged);
+        _eventAggregator.GetEvent<ElevationsMetadataGeneratedEvent>().Unsubscribe(OnElevationMetadataChanged);
         base.Deactivate();
     }
 }

@@ -293,14 +293,14 @@ public class GlassToolTabViewModel : ActiveToolViewModel, IPaneModel, IWindowMan
 
             // Lite clicks and product changes are handled on the UI thread because they change
             // bound collections.
-            cpa.GetEvent<SelectedLiteEvent>().Subscribe(SelectedLiteEventHandler, ThreadOption.UIThread);
-            cpa.GetEvent<CancelSelectionEvent>().Subscribe(CancelSelection);
-            cpa.GetEvent<DrawingFinishedEvent>().Subscribe(DisableZoomFitOnEntityUpdate);
+            _eventAggregator.GetEvent<SelectedLiteEvent>().Subscribe(SelectedLiteEventHandler, ThreadOption.UIThread);
+            _eventAggregator.GetEvent<CancelSelectionEvent>().Subscribe(CancelSelection);
+            _eventAggregator.GetEvent<DrawingFinishedEvent>().Subscribe(DisableZoomFitOnEntityUpdate);
             // Every Subscribe here has a matching Unsubscribe in Deactivate. Without it, a
             // reactivation would handle each event twice.
-            cpa.GetEvent<JobGlassProductsChangedEvent>().Subscribe(OnJobGlassProductsChanged, ThreadOption.UIThread);
-            cpa.GetEvent<SelectedLiteEvent>();
-            cpa.GetEvent<HelpContextChangedEvent>().Publish(new HelpContextChangedEventArgs("/docs/tooltabs-glass.md"));
+            _eventAggregator.GetEvent<JobGlassProductsChangedEvent>().Subscribe(OnJobGlassProductsChanged, ThreadOption.UIThread);
+            _eventAggregator.GetEvent<SelectedLiteEvent>();
+            _eventAggregator.GetEvent<HelpContextChangedEvent>().Publish(new HelpContextChangedEventArgs("/docs/tooltabs-glass.md"));
         }
         catch (Exception ex)
         {
@@ -392,10 +392,10 @@ public class GlassToolTabViewModel : ActiveToolViewModel, IPaneModel, IWindowMan
         // therefore builds a fresh behavior from the current toggles.
         base.Deactivate();
 
-        cpa.GetEvent<SelectedLiteEvent>().Unsubscribe(SelectedLiteEventHandler);
-        cpa.GetEvent<CancelSelectionEvent>().Unsubscribe(CancelSelection);
-        cpa.GetEvent<DrawingFinishedEvent>().Unsubscribe(DisableZoomFitOnEntityUpdate);
-        cpa.GetEvent<JobGlassProductsChangedEvent>().Unsubscribe(OnJobGlassProductsChanged);
+        _eventAggregator.GetEvent<SelectedLiteEvent>().Unsubscribe(SelectedLiteEventHandler);
+        _eventAggregator.GetEvent<CancelSelectionEvent>().Unsubscribe(CancelSelection);
+        _eventAggregator.GetEvent<DrawingFinishedEvent>().Unsubscribe(DisableZoomFitOnEntityUpdate);
+        _eventAggregator.GetEvent<JobGlassProductsChangedEvent>().Unsubscribe(OnJobGlassProductsChanged);
 
         if (GlassTypeHighlightDrawingBehavior != null)
         {
@@ -403,7 +403,7 @@ public class GlassToolTabViewModel : ActiveToolViewModel, IPaneModel, IWindowMan
             GlassTypeHighlightDrawingBehavior = null;
         }
 
-        cpa.GetEvent<SelectedLiteEvent>();
+        _eventAggregator.GetEvent<SelectedLiteEvent>();
     }
 
     /// <summary>

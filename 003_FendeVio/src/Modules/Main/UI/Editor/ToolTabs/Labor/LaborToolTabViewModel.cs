@@ -62,7 +62,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Labor
 
             // Subscribed once here and never unsubscribed, so configuration changes keep
             // refreshing the options even while the tab is inactive.
-            _ = cpa.GetEvent<LaborConfigurationsChangedEvent>().Subscribe(RefreshAvailableConfigurations);
+            _ = _eventAggregator.GetEvent<LaborConfigurationsChangedEvent>().Subscribe(RefreshAvailableConfigurations);
         }
         public IWindowManager WindowManager { get; set; }
         public IRegionManager RegionManager { get; set; }
@@ -86,20 +86,20 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Labor
             base.Activate();
 
             // Initialize labor applications based on current job's metric setting
-            LaborApplications = FendeVio.UI.Main.Labor.LaborApplications.GetDropdownItems(coz.Job?.Vendor?.IsMetric ?? false);
+            LaborApplications = FendeVio.UI.Main.Labor.LaborApplications.GetDropdownItems(_appService.Job?.Vendor?.IsMetric ?? false);
 
             RefreshAvailableConfigurations();
             RefreshActiveElevation();
             // Subscribed on every activation and removed in Deactivate, so activate and deactivate
             // calls must stay paired or refreshes run more than once.
-            _ = cpa.GetEvent<ElevationLaborConfigsChangedEvent>().Subscribe(RefreshActiveElevation);
-            cpa.GetEvent<HelpContextChangedEvent>().Publish(new HelpContextChangedEventArgs("/docs/tooltabs-labor.md", "ToolTabChanged"));
+            _ = _eventAggregator.GetEvent<ElevationLaborConfigsChangedEvent>().Subscribe(RefreshActiveElevation);
+            _eventAggregator.GetEvent<HelpContextChangedEvent>().Publish(new HelpContextChangedEventArgs("/docs/tooltabs-labor.md", "ToolTabChanged"));
 
             // Only navigate to Labor Hub if Editor has finished fully loading
             // During initial Editor load, navigation to DocumentsRegion can interfere with document restoration
             var isInitializingDocumentRegions = System.Windows.Application.Current.Resources["EditorInitializingDocumentRegions"] as bool? ?? false;
             // With no job loaded the hub is not opened, since there are no labor rules to show.
-            if (coz.Job != null && !isInitializingDocumentRegions)
+            if (_appService.Job != null && !isInitializingDocumentRegions)
             {
                 OpenLaborOverview();
             }
@@ -107,7 +107,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Labor
         public override void Deactivate()
         {
             base.Deactivate();
-            _ = cpa.GetEvent<ElevationLaborConfigsChangedEvent>().Unsubscribe(RefreshActiveElevation);
+            _ = _eventAggregator.GetEvent<ElevationLaborConfigsChangedEvent>().Unsubscribe(RefreshActiveElevation);
         }
 
         public override void OnActiveElevationChanged(ElevationWrapper elevationWrapper)
@@ -214,7 +214,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Labor
         {
             try
             {
-                var job = coz.Job;
+                var job = _appService.Job;
                 if (job == null) return;
 
                 // Find the elevation and remove labor config
@@ -232,7 +232,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Labor
                 item.LaborConfigurationName = null;
 
                 // Reprocess the elevation to clear all labor calculations, then save to the database
-                await coz.ProcessElevations(elevationIdToProcess: 0, regenerate: false);
+                await _appService.ProcessElevations(elevationIdToProcess: 0, regenerate: false);
 
                 // If reprocessing throws, the save is skipped, but the elevation and row are
                 // already cleared in memory.

@@ -168,9 +168,9 @@ namespace FendeVio.UI.Main.UI.Editor.ToolTabs.OperableWindows
 
             Commands.Clear();
 
-            cpa.GetEvent<OperableWindowsPurgedEvent>().Unsubscribe(LoadTemplates);
-            cpa.GetEvent<SelectedLiteEvent>().Unsubscribe(SelectedLiteEventHandler);
-            cpa.GetEvent<DrawingFinishedEvent>().Unsubscribe(DisableZoomFitOnEntityUpdate);
+            _eventAggregator.GetEvent<OperableWindowsPurgedEvent>().Unsubscribe(LoadTemplates);
+            _eventAggregator.GetEvent<SelectedLiteEvent>().Unsubscribe(SelectedLiteEventHandler);
+            _eventAggregator.GetEvent<DrawingFinishedEvent>().Unsubscribe(DisableZoomFitOnEntityUpdate);
 
             if (OperableWindowDrawingBehavior?.ActiveDrawing != null)
             {
@@ -197,11 +197,11 @@ namespace FendeVio.UI.Main.UI.Editor.ToolTabs.OperableWindows
             LoadCommandsFomActiveElevation();
             AddTemplatesToJobCommand.RaiseCanExecuteChanged();
 
-            cpa.GetEvent<OperableWindowsPurgedEvent>().Subscribe(LoadTemplates);
+            _eventAggregator.GetEvent<OperableWindowsPurgedEvent>().Subscribe(LoadTemplates);
             // Lite selection comes from the drawing, so it is marshalled to the UI thread before
             // it touches the bound collections.
-            cpa.GetEvent<SelectedLiteEvent>().Subscribe(SelectedLiteEventHandler, ThreadOption.UIThread);
-            cpa.GetEvent<DrawingFinishedEvent>().Subscribe(DisableZoomFitOnEntityUpdate);
+            _eventAggregator.GetEvent<SelectedLiteEvent>().Subscribe(SelectedLiteEventHandler, ThreadOption.UIThread);
+            _eventAggregator.GetEvent<DrawingFinishedEvent>().Subscribe(DisableZoomFitOnEntityUpdate);
 
             OperableWindowDrawingBehavior = new OperableWindowDrawingBehavior();
             OperableWindowDrawingBehavior.IsAddMode = this.AddIsChecked;
@@ -805,7 +805,7 @@ namespace FendeVio.UI.Main.UI.Editor.ToolTabs.OperableWindows
         {
             // The shared purge routine is given the aggregator. OperableWindowsPurgedEvent is
             // subscribed to LoadTemplates, so the list can refresh after a purge.
-            await JobExplorerViewModel.PurgeUnusedOperableWindowTemplates(_appService, _apiClient, cpa, Toaster);
+            await JobExplorerViewModel.PurgeUnusedOperableWindowTemplates(_appService, _apiClient, _eventAggregator, Toaster);
         }
 
         public override void OnActiveElevationChanged(ElevationWrapper elevationWrapper)
