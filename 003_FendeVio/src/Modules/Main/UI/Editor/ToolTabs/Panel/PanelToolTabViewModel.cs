@@ -111,7 +111,7 @@ public class PanelToolTabViewModel : ActiveToolViewModel, IPaneModel, IRegionMan
             .Publish(new HelpContextChangedEventArgs
                      ("/docs/tooltabs-panels.md", "ToolTabChanged"));
 
-        ActiveElevation = CurrentContext.ActiveElevation;
+        ActiveElevation = _appService.ActiveElevation;
         // Adding stays disabled until the active elevation has metadata.
         IsEnabledAddCommand = HasValidMetadata();
     }
@@ -281,7 +281,7 @@ public class PanelToolTabViewModel : ActiveToolViewModel, IPaneModel, IRegionMan
                     Panels = listByWidth,
                     Width = panel.Width.Value,
                 };
-                CurrentContext.ActiveElevation.ElevationCommands.Add(selectedFixedWidthCommand);
+                _appService.ActiveElevation.ElevationCommands.Add(selectedFixedWidthCommand);
             }
             selectedFixedWidthCommand.Width = panel.Width.Value;
             // Carries the answer given in ValidateWithMessageBox into the command.
@@ -303,7 +303,7 @@ public class PanelToolTabViewModel : ActiveToolViewModel, IPaneModel, IRegionMan
                     Id = id,
                     Panels = listByHeightCommands
                 };
-                CurrentContext.ActiveElevation.ElevationCommands.Add(selectedPanelHeightCommand);
+                _appService.ActiveElevation.ElevationCommands.Add(selectedPanelHeightCommand);
             }
             selectedPanelHeightCommand.Height = panel.Height.Value;
         }
@@ -326,7 +326,7 @@ public class PanelToolTabViewModel : ActiveToolViewModel, IPaneModel, IRegionMan
                         Fill = panel.Fill,
                     };
 
-                    CurrentContext.ActiveElevation.ElevationCommands.Add(bulkheadCommand);
+                    _appService.ActiveElevation.ElevationCommands.Add(bulkheadCommand);
                 }
             }
             else
@@ -347,14 +347,14 @@ public class PanelToolTabViewModel : ActiveToolViewModel, IPaneModel, IRegionMan
             {
                 var panelNumbers = selectedPanelHeightCommand != null ? selectedPanelHeightCommand.Panels.ToList() :
                     selectedBulkheadCommands.Select(bc => bc.StartPanel).ToList();
-                SpliceCascades.RemoveGeneratedVerticalSpliceCommands(CurrentContext.ActiveElevation, panelNumbers);
+                SpliceCascades.RemoveGeneratedVerticalSpliceCommands(_appService.ActiveElevation, panelNumbers);
             }
             // The model is rebuilt from the commands before processing, and the job is saved only
             // after processing finishes.
-            CurrentContext.ActiveElevation.UpdateModel();
+            _appService.ActiveElevation.UpdateModel();
 
-            await CurrentContext.ProcessActiveElevation();
-            await _apiClient.JobPatchClient.UpdateJob(CurrentContext.Job!);
+            await _appService.ProcessActiveElevation();
+            await _apiClient.JobPatchClient.UpdateJob(_appService.Job!);
         });
 
         return true;
@@ -378,8 +378,8 @@ public class PanelToolTabViewModel : ActiveToolViewModel, IPaneModel, IRegionMan
                 ActiveElevation.UpdateModel();
                 await ExecuteAsyncAction(async () =>
                 {
-                    await CurrentContext.ProcessElevation(ActiveElevation.Model);
-                    await _apiClient.JobPatchClient.UpdateJob(CurrentContext.Job!);
+                    await _appService.ProcessElevation(ActiveElevation.Model);
+                    await _apiClient.JobPatchClient.UpdateJob(_appService.Job!);
                 });
             }
         }
@@ -400,7 +400,7 @@ public class PanelToolTabViewModel : ActiveToolViewModel, IPaneModel, IRegionMan
     /// </summary>
     private void ShowEditPanelView(string commandId)
     {
-        if (CurrentContext.ActiveElevation == null)
+        if (_appService.ActiveElevation == null)
         {
             return;
         }
@@ -418,7 +418,7 @@ public class PanelToolTabViewModel : ActiveToolViewModel, IPaneModel, IRegionMan
 
     private void ShowAddPanelView(string subCommand)
     {
-        if (string.IsNullOrEmpty(subCommand) || CurrentContext.ActiveElevation == null)
+        if (string.IsNullOrEmpty(subCommand) || _appService.ActiveElevation == null)
         {
             return;
         }
@@ -439,7 +439,7 @@ public class PanelToolTabViewModel : ActiveToolViewModel, IPaneModel, IRegionMan
 
     private void ShowInsertRemovePanelView(string mode)
     {
-        if (string.IsNullOrEmpty(mode) || CurrentContext.ActiveElevation == null)
+        if (string.IsNullOrEmpty(mode) || _appService.ActiveElevation == null)
         {
             return;
         }
@@ -467,9 +467,9 @@ public class PanelToolTabViewModel : ActiveToolViewModel, IPaneModel, IRegionMan
     /// </summary>
     private void GetVerticalsInformation(DrawingFinishedEventArgs args)
     {
-        if (ActiveElevation?.Model != null && CurrentContext.JobDataCache.Elevations.ContainsKey(ActiveElevation.Model.Id))
+        if (ActiveElevation?.Model != null && _appService.JobDataCache.Elevations.ContainsKey(ActiveElevation.Model.Id))
         {
-            ElevationMetadata? metadata = CurrentContext.JobDataCache.Elevations[ActiveElevation.Model.Id]?.Metadata;
+            ElevationMetadata? metadata = _appService.JobDataCache.Elevations[ActiveElevation.Model.Id]?.Metadata;
 
             Verticals = metadata?.Verticals!;
         }
@@ -480,7 +480,7 @@ public class PanelToolTabViewModel : ActiveToolViewModel, IPaneModel, IRegionMan
 
     public bool HasValidMetadata()
     {
-        if (CurrentContext.JobDataCache == null || CurrentContext.ActiveElevation == null)
+        if (_appService.JobDataCache == null || _appService.ActiveElevation == null)
         {
             return false;
         }
@@ -508,14 +508,14 @@ public class PanelToolTabViewModel : ActiveToolViewModel, IPaneModel, IRegionMan
     {
         Commands.Clear();
 
-        if (ActiveElevation is null || CurrentContext.Job is null || CurrentContext.JobDataCache is null)
+        if (ActiveElevation is null || _appService.Job is null || _appService.JobDataCache is null)
         {
             Verticals = [];
             Panels = [];
             return;
         }
 
-        CurrentContext.JobDataCache.Elevations.TryGetValue(ActiveElevation.Id, out var cache);
+        _appService.JobDataCache.Elevations.TryGetValue(ActiveElevation.Id, out var cache);
         if (cache is null)
         {
             throw new InvalidOperationException(
@@ -556,18 +556,18 @@ public class PanelToolTabViewModel : ActiveToolViewModel, IPaneModel, IRegionMan
         }
 
         // The vendor is fetched once and stored on the job, so later activations skip the request.
-        if (CurrentContext.Job.Vendor is not null)
+        if (_appService.Job.Vendor is not null)
         {
-            Vendor = CurrentContext.Job.Vendor;
+            Vendor = _appService.Job.Vendor;
         }
         else
         {
-            var job = await _apiClient.Vendors.GetByIdAsync(CurrentContext.Job.VendorId);
+            var job = await _apiClient.Vendors.GetByIdAsync(_appService.Job.VendorId);
 
             Vendor = job
-                     ?? throw new InvalidOperationException($"Vendor '{CurrentContext.Job.VendorId}' for job '{CurrentContext.Job.Id}' not found.");
+                     ?? throw new InvalidOperationException($"Vendor '{_appService.Job.VendorId}' for job '{_appService.Job.Id}' not found.");
 
-            CurrentContext.Job.Vendor = Vendor;
+            _appService.Job.Vendor = Vendor;
         }
     }
 
