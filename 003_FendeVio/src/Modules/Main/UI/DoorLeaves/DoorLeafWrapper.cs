@@ -16,6 +16,7 @@ using FendeVio.Modules.Main.UI.LinealComponents;
 using CalvaVex.MVVM.Dialogs;
 using System.Windows.Controls;
 using FendeVio.UI.Main.UI.DoorLeaves;
+using CalvaVex.MVVM.Controls;
 
 namespace FendeVio.Modules.Main.UI.DoorLeaves
 {

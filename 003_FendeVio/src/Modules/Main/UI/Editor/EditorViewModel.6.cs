@@ -44,6 +44,7 @@ using FendeVio.LocalCache;
 using FendeVio.Core.Processing;
 using FendeVio.Core;
 using FendeVio.Core.Metadata;
+using CalvaVex.MVVM.Controls;
 using HoistWayExtensionDialog = FendeVio.UI.Main.UI.Designer.HoistWayExtensionDialog;
 
 namespace FendeVio.Modules.Main.UI.Editor;

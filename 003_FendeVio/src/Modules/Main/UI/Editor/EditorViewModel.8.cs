@@ -46,6 +46,7 @@ using FendeVio.UI.Common;
 using FendeVio.UI.Common.Prism;
 using FendeVio.UI.Common.UI;
 using FendeVio.UI.Main.Reports;
+using FendeVio.Core.Constants;
 using ProductHelper = FendeVio.Core.Helpers.ProductHelper;
 using MessageBox = System.Windows.MessageBox;
 using ElevationWrapper = FendeVio.Modules.Main.UI.Common.ElevationWrapper;

@@ -26,6 +26,7 @@ using FendeVio.UI.Common.UI;
 using FendeVio.UI.Common.Utils;
 using FendeVio.UI.Main.Reports;
 using FendeVio.UI.Main.Reports.Exports;
+using FendeVio.Core.Constants;
 
 namespace FendeVio.Modules.Main.UI.Editor
 {

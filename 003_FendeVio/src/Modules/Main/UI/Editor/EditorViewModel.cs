@@ -57,6 +57,7 @@ using CalvaVex.MVVM.Dialogs;
 using CalvaVex.MVVM.IO;
 using PdfSharp.Pdf.IO;
 using Telerik.ReportViewer.Wpf;
+using CalvaVex.MVVM.Controls;
 using DocumentFile = CalvaVex.MVVM.IO.DocumentFile;
 using TelerikWindow = Telerik.Windows.Controls.RadWindow;
 

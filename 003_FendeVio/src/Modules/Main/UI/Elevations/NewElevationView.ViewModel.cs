@@ -27,6 +27,7 @@ using FendeVio.Modules.Main.UI.Entrances;
 using FendeVio.Modules.Main.UI.Elevations;
 using FendeVio.Modules.Main.UI.FramingSystems;
 using FendeVio.Modules.Main.UI.Labor;
+using CalvaVex.MVVM.Controls;
 
 namespace FendeVio.Modules.Main.UI.Elevations;
 

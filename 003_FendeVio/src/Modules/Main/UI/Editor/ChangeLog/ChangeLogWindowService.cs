@@ -11,6 +11,7 @@ using FendeVio.LocalCache;
 using FendeVio.Modules.Main.Services;
 using FendeVio.UI.Common.Events;
 using FendeVio.UI.Common.Settings;
+using CalvaVex.MVVM.Controls;
 
 namespace FendeVio.Modules.Main.UI.Editor.ChangeLog;
 

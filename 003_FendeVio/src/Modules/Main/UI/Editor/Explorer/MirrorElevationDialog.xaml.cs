@@ -1,6 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using CalvaVex.MVVM.Dialogs;
+using CalvaVex.MVVM.Controls;
 
 namespace FendeVio.Modules.Main.UI.Editor.Explorer
 {

@@ -20,6 +20,7 @@ using FendeVio.Modules.Main.UI.Cad;
 using FendeVio.Modules.Main.UI.Common;
 using FendeVio.Modules.Main.UI.Editor.ToolTabs;
 using FendeVio.Modules.Main.Services;
+using CalvaVex.MVVM.Controls;
 
 namespace FendeVio.UI.Main.UI.Editor.ToolTabs.Arches
 {

@@ -11,6 +11,7 @@ using FendeVio.Core.Util;
 using FendeVio.Modules.Main.UI.Common;
 using FendeVio.Models.Assemblies;
 using FendeVio.Core.Metadata.Generators;
+using CalvaVex.MVVM.Controls;
 
 namespace FendeVio.UI.Main.UI.Editor.ToolTabs.Entrances
 {
