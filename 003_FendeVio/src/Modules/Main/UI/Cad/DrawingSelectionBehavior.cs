@@ -16,6 +16,7 @@ using FendeVio.Modules.Main.UI.Editor.ToolTabs;
 using RegenParams = devDept.Eyeshot.RegenParams;
 using Color = System.Drawing.Color;
 using FendeVio.Core.Metadata;
+using MeasurementFormatters = ValvoTec.Controls.Input.MeasurementUtils;
 
 namespace FendeVio.Modules.Main.UI.Cad
 {

@@ -2,6 +2,7 @@ using System;
 using System.Text;
 using FendeVio.Core.Util;
 using FendeVio.Models;
+using MeasurementFormatters = ValvoTec.Controls.Input.MeasurementUtils;
 
 namespace FendeVio.UI.Main.UI.Glass
 {
