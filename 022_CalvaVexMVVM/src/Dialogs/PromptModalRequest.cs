@@ -127,6 +127,8 @@ namespace CalvaVex.MVVM.Dialogs
         public string Details { get; }
         public string SecondaryLabel { get; }
         public string SecondaryDetails { get; }
+        /// <summary>A third option's button, answering <see cref="ModalReturn.Third"/>.</summary>
+        public string ThirdLabel { get; init; }
         public double Width { get; } = 420;
         public double Height { get; } = double.NaN;
         public double MinWidth { get; } = 300;

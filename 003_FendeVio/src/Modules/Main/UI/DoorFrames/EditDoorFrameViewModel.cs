@@ -35,6 +35,7 @@ using AutoMapper;
 using FendeVio.Core.Processing;
 using ToastNotifications.Messages.Success;
 using FendeVio.CommonModels;
+using FendeVio.Modules.Main.UI.Common;
 
 namespace FendeVio.Modules.Main.UI.DoorFrames
 {

@@ -39,6 +39,7 @@ using FendeVio.UI.Common.UI;
 using FendeVio.UI.Main.UI.Editor.ToolTabs.StopAdapters;
 using FendeVio.UI.Main.UI.Feedback;
 using CalvaVex.MVVM.Dialogs;
+using FendeVio.Modules.Main.UI.Common;
 
 
 namespace FendeVio.Modules.Main.UI.FramingSystems
