@@ -348,17 +348,17 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs
                 HorizontalWrapper.PropertyChanged += Horizontal_PropertyChanged;
             }
 
-            if (FendeVioApplication.Job != null)
+            if (_appService.Job != null)
             {
-                if (FendeVioApplication.Job.Vendor == null)
+                if (_appService.Job.Vendor == null)
                 {
                     // The vendor is fetched once and cached on the job for later activations.
-                    Vendor = await _apiClient.Vendors.GetByIdAsync(FendeVioApplication.Job.VendorId);
-                    FendeVioApplication.Job.Vendor = Vendor;
+                    Vendor = await _apiClient.Vendors.GetByIdAsync(_appService.Job.VendorId);
+                    _appService.Job.Vendor = Vendor;
                 }
                 else
                 {
-                    Vendor = FendeVioApplication.Job.Vendor;
+                    Vendor = _appService.Job.Vendor;
                 }
             }
 
@@ -701,8 +701,8 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs
             HorizontalWrapper.Panels = SelectedPanels.ToList();
             HorizontalWrapper.SaveToModel();
             ActiveElevation.Model.IsDirty = true;
-            await FendeVioApplication.ProcessActiveElevation();
-            await _apiClient.JobPatchClient.UpdateJob(FendeVioApplication.Job);
+            await _appService.ProcessActiveElevation();
+            await _apiClient.JobPatchClient.UpdateJob(_appService.Job);
         }
 
         private void AddHorizontalToElevation(ObservableCollection<int> panels,
