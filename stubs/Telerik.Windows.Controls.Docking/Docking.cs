@@ -108,6 +108,16 @@ namespace Telerik.Windows.Controls
             get => (DockState)GetValue(InitialPositionProperty);
             set => SetValue(InitialPositionProperty, value);
         }
+
+        public static readonly DependencyProperty OrientationProperty =
+            DependencyProperty.Register(nameof(Orientation), typeof(Orientation), typeof(RadSplitContainer), new PropertyMetadata(Orientation.Vertical));
+
+        /// <summary>How the groups in the container are laid out next to each other.</summary>
+        public Orientation Orientation
+        {
+            get => (Orientation)GetValue(OrientationProperty);
+            set => SetValue(OrientationProperty, value);
+        }
     }
 
     /// <summary>The docking host: its items are split containers; DocumentHost holds the document area.</summary>
@@ -132,5 +142,19 @@ namespace Telerik.Windows.Controls
         public event EventHandler<StateChangeEventArgs> PreviewClose;
 
         public event EventHandler<StateChangeEventArgs> Close;
+
+        /// <summary>Makes the windows of floating panes; nothing floats in this stand-in.</summary>
+        public object FloatingWindowsFactory { get; set; }
+
+        /// <summary>The model of the pane-selection list.</summary>
+        public object SelectPanesViewModel { get; set; }
+
+        /// <summary>The dialogs docking shows (pane lists, confirmations).</summary>
+        public object DialogService { get; set; }
+    }
+
+    /// <summary>The standard docking dialogs.</summary>
+    public class StandardDockingDialogService
+    {
     }
 }
