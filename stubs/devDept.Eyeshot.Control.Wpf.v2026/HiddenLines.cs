@@ -55,3 +55,11 @@ namespace devDept.Eyeshot.Control
         public void StartWork(WorkUnit work) { }
     }
 }
+
+namespace devDept.Graphics
+{
+    /// <summary>The drawing context a renderer draws through (the stand-in draws nothing).</summary>
+    public abstract class RenderContextBase
+    {
+    }
+}

@@ -83,7 +83,11 @@ namespace devDept.Eyeshot.Control
         public rendererType Renderer { get; set; }
 
         public void ZoomFit() { }
+        public void ZoomFit(int marginInPixels) { }
         public void Invalidate() { }
+
+        /// <summary>Raised once the control has drawn its content (the stand-in never draws).</summary>
+        public event EventHandler ContentRendered;
         public void SetView(viewType view, bool zoomFit = false) => Camera.Rotation = view;
         public void ResetOpenBlocks() { }
     }

@@ -108,9 +108,9 @@ namespace devDept.Eyeshot
     /// <summary>One line family of a hatch pattern.</summary>
     public class HatchPatternLine
     {
-        public HatchPatternLine(double angle, devDept.Geometry.Point2D origin, double deltaX, double deltaY, double[] dashes)
+        public HatchPatternLine(double angle, devDept.Geometry.Point2D origin, double deltaX, double deltaY, double[] dashes = null)
         {
-            Angle = angle; Origin = origin; DeltaX = deltaX; DeltaY = deltaY; Dashes = dashes;
+            Angle = angle; Origin = origin; DeltaX = deltaX; DeltaY = deltaY; Dashes = dashes ?? Array.Empty<double>();
         }
         public double Angle { get; set; }
         public devDept.Geometry.Point2D Origin { get; set; }
@@ -122,7 +122,7 @@ namespace devDept.Eyeshot
     /// <summary>A named hatch pattern.</summary>
     public class HatchPattern
     {
-        public HatchPattern(string name, HatchPatternLine[] lines, string description)
+        public HatchPattern(string name, HatchPatternLine[] lines, string description = null)
         {
             Name = name; Lines = lines; Description = description;
         }

@@ -24,6 +24,8 @@ namespace devDept.Eyeshot
         public string LineTypeName { get; set; }
         public float LineWeight { get; set; }
         public bool Visible { get; set; } = true;
+        /// <summary>Whether the layer's entities go into exports.</summary>
+        public bool Exportable { get; set; } = true;
     }
 
     /// <summary>A named group of entities that block references place.</summary>

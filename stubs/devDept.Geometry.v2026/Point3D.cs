@@ -11,6 +11,7 @@ namespace devDept.Geometry
 
         public Point2D() { }
         public Point2D(double x, double y) { X = x; Y = y; }
+        public static Point2D Origin => new(0, 0);
 
         public static Point2D Origin2D => new(0, 0);
 

@@ -296,8 +296,7 @@ namespace FendeVio.Modules.Main.Services
             DrawingService drawingService = new DrawingService();
             EntityList entityList = new EntityList();
             entityList.AddRange(
-                drawingService.GenerateDrawing(elevationMetadata, _isMetric, _job, _settings, 
-                _glassTypeColors, true, _handingConvention, _exportInvisibleLayers));
+                drawingService.GenerateDrawing(elevationMetadata, _isMetric, !_isMetric, _job, _settings, true));
             return entityList;
         }
     }

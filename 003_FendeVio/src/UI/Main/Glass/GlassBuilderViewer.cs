@@ -3,6 +3,7 @@ using devDept.Eyeshot.Control;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using FendeVio.Core.Metadata;
+using FendeVio.Core.Util;
 using Fract = ValvoTec.Controls.Input.MeasurementUtils;
 using System;
 using System.Collections.Generic;

@@ -188,7 +188,7 @@ public class GlassProductDrawingService
             ColorMethod = colorMethodType.byEntity,
             Color = TextColor,
             Precision = 4,
-            TextOverride = $"{MathEx.RoundToPrecision(glassProduct.Thickness, 4).MakeFraction(false, 16)} OA",
+            TextOverride = $"{Fract.MakeFraction(MathEx.RoundToPrecision(glassProduct.Thickness, 4), false, 16)} OA",
         };
         design.Entities.Add(pi3Drawing);
 

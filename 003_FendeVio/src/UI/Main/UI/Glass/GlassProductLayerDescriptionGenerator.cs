@@ -53,7 +53,7 @@ namespace FendeVio.UI.Main.UI.Glass
                 // Only thicknesses that fall exactly on a 1/32 inch step get the fractional
                 // imperial form and a metric value rounded to whole millimetres. For example, 0.25
                 // gives a quarter inch with (6) mm, since 0.25 × 25.4 = 6.35 rounds to 6.
-                if (MathEx.RoundTo32nd(measurement, false) == measurement)
+                if (MathEx.RoundTo32nd(measurement) == measurement)
                 {
                     sb.Append(MeasurementFormatters.FormatImperialMeasurement(measurement, format));
                     sb.Append(" (");
@@ -72,7 +72,7 @@ namespace FendeVio.UI.Main.UI.Glass
                 sb.Append(MeasurementFormatters.FormatMetricMeasurement(measurement));
                 sb.Append(" (");
                 // Inches are rounded to 4 places before formatting: 6 mm gives 0.2362.
-                sb.Append(MeasurementFormatters.FormatImperialMeasurement(MathEx.RoundToPrecision(measurement / 25.4, 4, false), format));
+                sb.Append(MeasurementFormatters.FormatImperialMeasurement(Math.Round(measurement / 25.4, 4), format));
                 sb.Append(")");
             }
         }
