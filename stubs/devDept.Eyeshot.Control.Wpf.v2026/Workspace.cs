@@ -3,13 +3,20 @@
 using System.Windows.Media;
 using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
+using devDept.Graphics;
+
+namespace devDept.Eyeshot
+{
+    public enum displayType { Wireframe, Shaded, Rendered, Flat, HiddenLines }
+}
+
+namespace devDept.Graphics
+{
+    public enum backgroundStyleType { Solid, SingleColor, LinearGradient, CubicGradient, Image }
+}
 
 namespace devDept.Eyeshot.Control
 {
-    public enum displayType { Wireframe, Shaded, Rendered, Flat, HiddenLines }
-
-    public enum backgroundStyleType { SingleColor, LinearGradient, CubicGradient, Image }
-
     /// <summary>The view's background.</summary>
     public class BackgroundSettings
     {

@@ -21,7 +21,7 @@ namespace devDept.Eyeshot
 
     public enum hiddenLinesViewType { HiddenLinesRemoved, HiddenLinesVisible, Realistic }
 
-    public enum contentType { Geometry, Tessellation, GeometryAndTessellation }
+    public enum contentType { Geometry, Tessellation, GeometryAndTessellation, Model, sMetal }
 
     /// <summary>Entities; Regen and the box cover every entity.</summary>
     public class EntityList : List<Entity>
