@@ -1,5 +1,6 @@
 // Stand-in for devDept Eyeshot 2026's WPF views (devDept.Eyeshot.Control): hidden-line settings and
 // print work, renderer choice. Plain: no work is carried out, nothing prints.
+using devDept;
 using devDept.Eyeshot;
 
 namespace devDept.Eyeshot.Control
@@ -25,11 +26,6 @@ namespace devDept.Eyeshot.Control
         public viewType View { get; }
     }
 
-    /// <summary>A job a workspace runs in the background.</summary>
-    public abstract class WorkUnit
-    {
-    }
-
     /// <summary>A hidden-line view laid on paper for a print preview.</summary>
     public class HiddenLinesViewOnPaperPreview : WorkUnit
     {
@@ -51,8 +47,54 @@ namespace devDept.Eyeshot.Control
         public void PageSetup(bool dialog, bool landscape, int margins, System.Drawing.Printing.PaperSize paperSize, bool inches)
             => PageSettings = new System.Drawing.Printing.PageSettings { Landscape = landscape, PaperSize = paperSize };
 
-        /// <summary>Runs a work unit; the stand-in has no engine, so nothing happens.</summary>
-        public void StartWork(WorkUnit work) { }
+        /// <summary>Runs a work unit at once and reports it done (the stand-in's units do nothing).</summary>
+        public void StartWork(WorkUnit work)
+        {
+            try
+            {
+                work.DoWork();
+            }
+            catch (Exception ex)
+            {
+                WorkFailed?.Invoke(this, new WorkFailedEventArgs(work, ex));
+                return;
+            }
+            WorkCompleted?.Invoke(this, new WorkCompletedEventArgs(work));
+        }
+
+        public event EventHandler<WorkCompletedEventArgs> WorkCompleted;
+        public event EventHandler<WorkFailedEventArgs> WorkFailed;
+        public event EventHandler<ErrorOccurredEventArgs> ErrorOccurred;
+
+        /// <summary>The block holding the model's entities, with the model's units.</summary>
+        public Block RootBlock { get; } = new Block("RootBlock");
+
+        /// <summary>What an error inside the view says.</summary>
+        public class ErrorOccurredEventArgs : EventArgs
+        {
+            public ErrorOccurredEventArgs(string message, string stackTrace = null) { Message = message; StackTrace = stackTrace; }
+            public string Message { get; }
+            public string StackTrace { get; }
+            public object ObjectNotCompiled { get; init; }
+        }
+    }
+}
+
+namespace devDept.Eyeshot.Control
+{
+    public enum mouseButtonsZPR { None, Left, Middle, Right }
+
+    public class WorkCompletedEventArgs : EventArgs
+    {
+        public WorkCompletedEventArgs(WorkUnit workUnit) => WorkUnit = workUnit;
+        public WorkUnit WorkUnit { get; }
+    }
+
+    public class WorkFailedEventArgs : EventArgs
+    {
+        public WorkFailedEventArgs(WorkUnit workUnit, Exception exception) { WorkUnit = workUnit; Exception = exception; }
+        public WorkUnit WorkUnit { get; }
+        public Exception Exception { get; }
     }
 }
 

@@ -174,7 +174,7 @@ namespace devDept.Eyeshot
 namespace devDept.Serialization
 {
     /// <summary>Reads the native file format; the stand-in has no reader, so it gives nothing.</summary>
-    public class ReadFile
+    public class ReadFile : ReadFileAsync
     {
         public ReadFile(Stream stream, bool leaveOpen = false, contentType content = contentType.GeometryAndTessellation) { }
         public ReadFile(string fileName, bool leaveOpen = false, contentType content = contentType.GeometryAndTessellation) { }
@@ -182,7 +182,6 @@ namespace devDept.Serialization
         public EntityList Entities { get; } = new();
         public BlockKeyedCollection Blocks { get; } = new();
 
-        public void DoWork() { }
         public void FillAllCollectionsData(DesignDocument document) { }
     }
 }

@@ -4,7 +4,7 @@ using devDept.Eyeshot.Entities;
 namespace devDept.Eyeshot.Translators
 {
     /// <summary>Reads a DWG/DXF file into entities; the stand-in has no reader, so it gives none.</summary>
-    public class ReadAutodesk
+    public class ReadAutodesk : ReadFileAsync
     {
         public ReadAutodesk(string fileName, string password = null, bool fixErrors = false, bool skipProxies = false) { }
         public ReadAutodesk(Stream stream, string password = null, bool fixErrors = false, bool skipProxies = false) { }
@@ -18,6 +18,5 @@ namespace devDept.Eyeshot.Translators
 
         public void FillAllCollectionsData(DesignDocument document) { }
 
-        public void DoWork() { }
     }
 }

@@ -6,7 +6,7 @@ using devDept.Eyeshot;
 namespace devDept.Eyeshot
 {
     /// <summary>A writing job; DoWork runs it, Log holds what went wrong (nothing, here).</summary>
-    public abstract class WriteFileAsync
+    public abstract class WriteFileAsync : WorkUnit
     {
         protected WriteFileAsync(Stream stream) => Stream = stream;
         protected WriteFileAsync(string fileName) => FileName = fileName;
@@ -16,7 +16,7 @@ namespace devDept.Eyeshot
         public string Log { get; protected set; } = string.Empty;
 
         /// <summary>Creates the target file, empty (the stand-in has no writer).</summary>
-        public virtual void DoWork()
+        public override void DoWork()
         {
             if (Stream == null && FileName != null) File.WriteAllBytes(FileName, Array.Empty<byte>());
         }
@@ -83,4 +83,37 @@ namespace devDept.Serialization
 
         public WriteFileParams Parameters { get; }
     }
+}
+
+namespace devDept
+{
+    /// <summary>A job a workspace runs (reading, writing, hidden-line views).</summary>
+    public abstract class WorkUnit
+    {
+        /// <summary>Runs the job in the caller's thread.</summary>
+        public virtual void DoWork() { }
+    }
+}
+
+namespace devDept.Eyeshot
+{
+    public enum projectionType { Perspective, Orthographic, Parallel }
+
+    public enum actionType { None, SelectByPick, SelectByBox, Zoom, Pan, Rotate }
+
+    /// <summary>A file-reading job; Result says whether it read anything (the stand-ins read nothing).</summary>
+    public abstract class ReadFileAsync : WorkUnit
+    {
+        public bool Result { get; protected set; }
+    }
+}
+
+namespace devDept.Graphics
+{
+    public enum depthStencilStateType { DepthTestLess, DepthTestOff, DepthTestLessEqual }
+}
+
+namespace devDept.Geometry
+{
+    public enum lineWeightPrintingUnitsType { Millimeters, Inches }
 }
