@@ -942,7 +942,7 @@ namespace FendeVioReportingDemo
                     elevationOrder.SortOrder,
                     elevation.Code,
                     elevation.Name,
-                    elevation.ElevationType,
+                    (ElevationType)elevation.ElevationType,
                     framingSystemDescription,
                     framingSystemNotes,
                     elevation.Quantity,
@@ -1695,8 +1695,8 @@ namespace FendeVioReportingDemo
 
                     var report = new LaborReportDataItem(
                         line.LineItem.Label,
-                        cat,
-                        line.LineItem.Application,
+                        (FendeVio.Reports.Data.LaborCategory)cat,
+                        (FendeVio.Reports.Data.LaborApplication)line.LineItem.Application,
                         line.Minutes,
                         elevationCache.Model.Code,
                         elevationCache.Model.Name,

@@ -199,7 +199,12 @@ namespace FendeVio.Core.Processing
 				// flagged IsFirstInEntrance, so they are not repeated for each panel.
 				if (panel.Entrance != null && panel.IsFirstInEntrance)
 				{
+					var cutsBefore = cutList.Count;
+					var miscsBefore = miscParts.Count;
 					GenerateEntranceParts(elevationMetadata, panel.Entrance, jobParts, cutList, miscParts, elevationMetadata.ElevationId);
+					// What the entrance added is marked, so reports can leave entrance parts out.
+					cutList.Skip(cutsBefore).ToList().ForEach(c => c.IsEntranceRelated = true);
+					miscParts.Skip(miscsBefore).ToList().ForEach(m => m.IsEntranceRelated = true);
 				}
 			}
 

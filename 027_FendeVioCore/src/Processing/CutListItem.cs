@@ -58,6 +58,26 @@ namespace FendeVio.Core.Processing
         public Point3D BoxMax { get; set; }
         public List<FabricationData> Fabrications { get; set; }
 
+        /// <summary>
+        /// The piece's place on its stock bar, from 1, in the order the pieces sit on the bar (set
+        /// when the optimizer places it; 0 for a cut not placed on a bar).
+        /// </summary>
+        public int CutNumber { get; set; }
+
+        /// <summary>A part of an entrance (door frame, leaves, fillers), set by the cut-list generator.</summary>
+        public bool IsEntranceRelated { get; set; }
+
+        /// <summary>
+        /// A member cut to follow a raked (sloped) panel edge, and the length added to it for the
+        /// slope. 027's generator cuts members square, so these stay false and null.
+        /// </summary>
+        public bool IsRaked { get; set; }
+        public double? RakeDropAdded { get; set; }
+
+        /// <summary>The miter angle of each end as shown on labels (e.g. "45"); null for a square end.</summary>
+        public string End1MiterAngleText { get; set; }
+        public string End2MiterAngleText { get; set; }
+
         public bool IsExcluded => State == CutListItemState.Excluded;
         public bool IsAddedByUser => State == CutListItemState.Added;
         public bool IsModified => State == CutListItemState.Modified;
@@ -142,6 +162,12 @@ namespace FendeVio.Core.Processing
         public string FinishId => Cuts.Select(c => c.Finish?.Id).FirstOrDefault(id => id != null);
         public double Length { get; set; }
         public double Drop { get; set; }
+
+        /// <summary>
+        /// What the bar loses besides its pieces and its drop: one kerf per cut and the head
+        /// clean-up cut. Length = pieces + Drop + Waste.
+        /// </summary>
+        public double Waste => Length - Drop - Cuts.Where(c => c.Label != "CleanUpCut").Sum(c => c.Length);
         public int StockNumber { get; set; }
         public int StockNumberOf { get; set; }
         public List<CutListItem> Cuts { get; } = new List<CutListItem>();
@@ -162,6 +188,7 @@ namespace FendeVio.Core.Processing
         public void AddCut(CutListItem cut, double sawBladeThickness)
         {
             Cuts.Add(cut);
+            cut.CutNumber = Cuts.Count;
             Drop -= cut.Length + sawBladeThickness;
             CutPieces = string.Join(", ", Cuts.Select(c => c.Length));
         }
@@ -171,6 +198,8 @@ namespace FendeVio.Core.Processing
             var ordered = Cuts.OrderByDescending(c => c.Length).ToList();
             Cuts.Clear();
             Cuts.AddRange(ordered);
+            for (var i = 0; i < Cuts.Count; i++)
+                Cuts[i].CutNumber = i + 1;
             CutPieces = string.Join(", ", Cuts.Select(c => c.Length));
         }
     }

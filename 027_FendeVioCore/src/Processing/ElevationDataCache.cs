@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using FendeVio.Core.Metadata;
 using FendeVio.Models;
 
@@ -29,6 +30,22 @@ namespace FendeVio.Core.Processing
         public List<OperableWindowItem> GeneratedOperableWindows { get; internal set; } = new List<OperableWindowItem>();
         public List<CutListItem> GeneratedCutListItems { get; internal set; } = new List<CutListItem>();
         public List<MiscPartListItem> GeneratedMiscPartListItems { get; internal set; } = new List<MiscPartListItem>();
+
+        /// <summary>
+        /// The cut list for one unit of the elevation: generated lines carry their quantity before
+        /// the generator multiplied it by the elevation quantity; modified, added and excluded
+        /// lines keep their own quantity, as the generator leaves them.
+        /// </summary>
+        public List<CutListItem> UnexpandedCutList => CutList
+            .Select(c =>
+            {
+                if (c.IsModified || c.IsAddedByUser || c.IsExcluded || Model.Quantity <= 1)
+                    return c;
+                var unit = c.DeepCopy();
+                unit.Quantity = c.Quantity / Model.Quantity;
+                return unit;
+            })
+            .ToList();
 
         /// <summary>
         /// Called when either the framing system or calculation algorithm changes. Clears everything
@@ -80,6 +97,9 @@ namespace FendeVio.Core.Processing
 
         public ElevationLaborSummary LaborSummary { get; set; } = new ElevationLaborSummary();
 
+        /// <summary>Each labor line item applied to the elevation, with its minutes and how they were worked out.</summary>
+        public List<LaborLineItemResult> LaborListItems { get; internal set; } = new List<LaborLineItemResult>();
+
         /// <summary>
         /// Note that this does not clear the joints since the joints cannot be calculated and set during
         /// the first part of the calculation engine run(s). They are calculated afterwards.
@@ -89,6 +109,7 @@ namespace FendeVio.Core.Processing
             // A new summary is assigned rather than each field being zeroed, so a summary object a
             // caller already holds keeps its old totals.
             this.LaborSummary = new ElevationLaborSummary();
+            this.LaborListItems = new List<LaborLineItemResult>();
         }
     }
 
@@ -104,5 +125,60 @@ namespace FendeVio.Core.Processing
         public double GlazingMinutes { get; set; }
         public double EntranceInstallMinutes { get; set; }
         public double EntranceFabMinutes { get; set; }
+
+        /// <summary>
+        /// True once the engine has set this elevation's hourly rates from the job's labor
+        /// settings for its frame category (<see cref="AppliedLaborRateCategory"/>).
+        /// </summary>
+        public bool HourlyRatesResolved { get; set; }
+        public LaborRateCategory? AppliedLaborRateCategory { get; set; }
+        public decimal FabLaborRate { get; set; }
+        public decimal InstallLaborRate { get; set; }
+        public decimal GlazingLaborRate { get; set; }
+        public decimal MiscLaborRate { get; set; }
+
+        /// <summary>The resolved hourly rate of a labor category.</summary>
+        public decimal RateFor(LaborCategory category)
+        {
+            return category switch
+            {
+                LaborCategory.Fabrication => FabLaborRate,
+                LaborCategory.Installation => InstallLaborRate,
+                LaborCategory.Glazing => GlazingLaborRate,
+                LaborCategory.Misc => MiscLaborRate,
+                _ => throw new ArgumentOutOfRangeException(nameof(category), category, "Unknown labor category")
+            };
+        }
+
+        /// <summary>Sets the four rates from the job's labor settings for the frame category.</summary>
+        public void ResolveHourlyRates(LaborSettings settings, LaborRateCategory rateCategory)
+        {
+            FabLaborRate = settings.GetHourlyRate(LaborCategory.Fabrication, rateCategory);
+            InstallLaborRate = settings.GetHourlyRate(LaborCategory.Installation, rateCategory);
+            GlazingLaborRate = settings.GetHourlyRate(LaborCategory.Glazing, rateCategory);
+            MiscLaborRate = settings.GetHourlyRate(LaborCategory.Misc, rateCategory);
+            AppliedLaborRateCategory = rateCategory;
+            HourlyRatesResolved = true;
+        }
+    }
+
+    /// <summary>
+    /// One labor line item as applied to an elevation: the item, the minutes it came to, and the
+    /// working (e.g. "5 min x 3 panels").
+    /// </summary>
+    public class LaborLineItemResult
+    {
+        public LaborLineItemResult(LaborRuleModification lineItem, double minutes, string calculation)
+        {
+            LineItem = lineItem;
+            Minutes = minutes;
+            Calculation = calculation;
+        }
+
+        public LaborRuleModification LineItem { get; }
+        public double Minutes { get; set; }
+        public string Calculation { get; set; }
+        /// <summary>The user changed or added this line item for the job.</summary>
+        public bool IsModified => LineItem.State == LaborLineItemState.Modified || LineItem.State == LaborLineItemState.Added;
     }
 }

@@ -414,6 +414,7 @@ public class JobProcessingEngine : IJobProcessingEngine
         foreach (var cache in cachesToPopulate)
         {
             cache.LaborSummary = new ElevationLaborSummary();
+            cache.LaborListItems = new List<LaborLineItemResult>();
 
             var laborConfig = cache.Model.Labor;
             if (laborConfig == null)
@@ -508,6 +509,7 @@ public class JobProcessingEngine : IJobProcessingEngine
                 }
 
                 ApplyLaborMinutes(cache, item, minutes);
+                cache.LaborListItems.Add(new LaborLineItemResult(item, minutes, $"{item.Minutes} min x {Math.Round(minutes / item.Minutes, 4)}"));
             }
 
             // Iterate through the glass cuts to calculate glazing minutes
@@ -527,6 +529,10 @@ public class JobProcessingEngine : IJobProcessingEngine
                 _errorListService.EnsureJobError("L002");
                 return;
             }
+
+            // The elevation's hourly rates: the job's rates for its frame category.
+            if (metadata?.FramingSystem != null)
+                cache.LaborSummary.ResolveHourlyRates(jobLaborConfig, LaborRateCategoryMapping.FromFrameCategory(metadata.FramingSystem.Category));
 
             var glazingLineItems = cache.Model.Labor.LineItems.Where(li => li.Application == LaborApplication.Glazing && li.Minutes != 0);
 
@@ -562,10 +568,17 @@ public class JobProcessingEngine : IJobProcessingEngine
                         // it, one laborer is charged per started WeightLimitPerLaborer pounds.
                         // Example: 78.5 lb with a 50 lb limit gives Ceiling(1.57) = 2 laborers. A
                         // zero-thickness product gives weight 0 and so 0 laborers.
-                        if (poundsPerSquareFoot >= jobLaborConfig.MachineryRequiredAtWeight)
-                            glazingMinutes += item.Minutes * jobLaborConfig.LaborersWhenUsingMachinery;
-                        else
-                            glazingMinutes += item.Minutes * Math.Ceiling(poundsPerSquareFoot / jobLaborConfig.WeightLimitPerLaborer);
+                        var liteMinutes = poundsPerSquareFoot >= jobLaborConfig.MachineryRequiredAtWeight
+                            ? item.Minutes * jobLaborConfig.LaborersWhenUsingMachinery
+                            : item.Minutes * Math.Ceiling(poundsPerSquareFoot / jobLaborConfig.WeightLimitPerLaborer);
+                        glazingMinutes += liteMinutes;
+                        // The line item's own share of the glazing minutes.
+                        var line = cache.LaborListItems.FirstOrDefault(l => l.LineItem == item);
+                        if (line != null)
+                        {
+                            line.Minutes += liteMinutes;
+                            line.Calculation = $"{item.Minutes} min x {Math.Round(line.Minutes / item.Minutes, 4)} glaziers over {cache.GlassCuts.Count} lites";
+                        }
                     }
                 }
             }

@@ -133,7 +133,8 @@ namespace FendeVio.Core.Processing
             stocksToCutFrom.Add(stock);
           }
 
-          stock.AddCut(cut, SawBladeThickness);
+          // Each piece of a cut of several gets its own copy, so it carries its own place on its bar.
+          stock.AddCut(cut.Quantity > 1 ? cut.DeepCopy() : cut, SawBladeThickness);
         }
       }
 

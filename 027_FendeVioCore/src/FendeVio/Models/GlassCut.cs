@@ -1,6 +1,7 @@
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using MongoDB.Bson;
 using MongoDB.Bson.Serialization.Attributes;
 using FendeVio.Models;
@@ -122,6 +123,41 @@ namespace FendeVio.Models
             copy.GlassCutDimension = GlassCutDimension.DeepCopy();
             copy.Product = Product?.DeepCopy();
             return copy;
+        }
+
+        /// <summary>A lite of a door leaf (it has a door lite index).</summary>
+        [BsonIgnore]
+        [JsonIgnore]
+        public bool IsDoorGlass => DoorLeafLiteIndex.HasValue;
+
+        /// <summary>
+        /// The length of the lite's left and right sides: a rake's left and right heights, a
+        /// four-sided special shape's leftmost and rightmost edges, else the height.
+        /// </summary>
+        [BsonIgnore]
+        [JsonIgnore]
+        public double LeftLength => SideLength(left: true);
+
+        [BsonIgnore]
+        [JsonIgnore]
+        public double RightLength => SideLength(left: false);
+
+        private double SideLength(bool left)
+        {
+            if (GlassCutDimension is RakeDimension rake)
+                return left ? rake.Height : rake.RightHeight;
+            if (IsSpecialShape && Contour?.CurveList.Count == 1 && Contour.CurveList[0] is LinearPath path && path.Vertices.Length >= 4)
+            {
+                var v = path.Vertices;
+                // The closed outline's edges; the side is the edge whose middle lies furthest left (right).
+                var edges = Enumerable.Range(0, v.Length - (v[0].DistanceTo(v[v.Length - 1]) < 1e-9 ? 1 : 0))
+                    .Select(i => (a: v[i], b: v[(i + 1) % v.Length])).ToList();
+                var side = left
+                    ? edges.OrderBy(e => e.a.X + e.b.X).First()
+                    : edges.OrderByDescending(e => e.a.X + e.b.X).First();
+                return side.a.DistanceTo(side.b);
+            }
+            return GlassCutDimension?.Height ?? 0;
         }
 
         public bool IsSpecialShape { get; set; }
