@@ -1,8 +1,8 @@
 using System;
 using System.Text;
-using ValvoTec.Utils;
 using FendeVio.Core.Util;
 using FendeVio.Models;
+using MeasurementFormatters = ValvoTec.Controls.Input.MeasurementUtils;
 
 namespace FendeVio.UI.Main.UI.Glass
 {

@@ -21,30 +21,22 @@ using ToastNotifications.Messages;
 using FendeVio.Api.Models;
 using FendeVio.Core.Infrastructure;
 using FendeVio.Core.Metadata;
-using FendeVio.Core.Metadata.Helpers;
 using FendeVio.Data.Services;
-using FendeVio.Drawing.Standard;
 using FendeVio.Models;
 using FendeVio.Models.Assemblies;
 using FendeVio.Models.Commands;
-using FendeVio.Models.Reports;
-using FendeVio.Modules.Main.Extensions;
 using FendeVio.Modules.Main.Services;
 using FendeVio.Modules.Main.UI.Cad;
 using FendeVio.Modules.Main.UI.Common;
 using FendeVio.Modules.Main.UI.DoorFrames;
 using FendeVio.Modules.Main.UI.DoorLeaves;
-using FendeVio.Modules.Main.UI.Editor.ToolTabs.Cascades;
-using FendeVio.Modules.Main.UI.Editor.ToolTabs.Configuration;
 using FendeVio.Modules.Main.UI.Editor.ToolTabs.Entrances;
 using FendeVio.Modules.Main.UI.Entrances;
-using FendeVio.Modules.Main.UI.Options;
 using FendeVio.Reports.Data;
 using FendeVio.Modules.Main.UI.Vendors;
 using FendeVio.UI.Common.UI;
 using FendeVio.UI.Main.UI.Editor.ToolTabs.Cascades;
 using FendeVio.UI.Main.UI.Editor.ToolTabs.Entrances;
-using FendeVio.UI.Main.UI.Editor.ToolTabs.Entrances.Services;
 using devDept.Eyeshot.Entities;
 using FendeVio.UI.Common.Prism;
 using FendeVio.UI.Common.Extensions;
@@ -1283,7 +1275,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs
                 drawingBehaviorsService.RemoveAll();
 
                 // Esto es necesario cuando al cambiar de tab se desea regresar a la tab de entrances
-                cpa.GetEvent<ActiveElevationChangedEvent>().Unsubscribe(ActiveElevationChangedHandler);
+                _eventAggregator.GetEvent<ActiveElevationChangedEvent>().Unsubscribe(ActiveElevationChangedHandler);
                 RegionManager.RequestNavigate("EntranceToolTabRegion", "DoorsToolTabView");
             }
             catch (Exception ex)
@@ -1318,7 +1310,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs
                     this.SelectedRange = [1];
                 }
 
-                cpa.GetEvent<ActiveElevationChangedEvent>().Subscribe(ActiveElevationChangedHandler, ThreadOption.UIThread);
+                _eventAggregator.GetEvent<ActiveElevationChangedEvent>().Subscribe(ActiveElevationChangedHandler, ThreadOption.UIThread);
 
                 // This request is always Add/Job/Vendor with no entrance id, so the blank
                 // new-entrance branch below is the one taken here.
