@@ -1,6 +1,7 @@
 // Stand-in for Telerik UI for WPF (Telerik.Windows.Controls.Navigation): only the members this tree calls.
 // Plain WPF menus.
 using System;
+using Telerik.Windows;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Markup;
@@ -26,6 +27,15 @@ namespace Telerik.Windows.Controls
         public static RadContextMenu GetContextMenu(DependencyObject element) => (RadContextMenu)element.GetValue(ContextMenuProperty);
 
         public static void SetContextMenu(DependencyObject element, RadContextMenu value) => element.SetValue(ContextMenuProperty, value);
+
+        /// <summary>Raised as the menu opens, before WPF's Opened, so handlers can fill its items.</summary>
+        public event EventHandler<RadRoutedEventArgs> Opening;
+
+        protected override void OnOpened(RoutedEventArgs e)
+        {
+            Opening?.Invoke(this, new RadRoutedEventArgs(e.RoutedEvent, this));
+            base.OnOpened(e);
+        }
 
         /// <summary>The element of type T the menu was opened on: the one under the mouse or an ancestor of it.</summary>
         public T GetClickedElement<T>() where T : DependencyObject

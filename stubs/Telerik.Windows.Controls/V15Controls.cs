@@ -7,6 +7,16 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 
+namespace Telerik.Windows
+{
+    public class RadRoutedEventArgs : RoutedEventArgs
+    {
+        public RadRoutedEventArgs() { }
+
+        public RadRoutedEventArgs(RoutedEvent routedEvent, object source) : base(routedEvent, source) { }
+    }
+}
+
 namespace Telerik.Windows.Controls
 {
     public class SelectionChangeEventArgs : EventArgs
@@ -20,13 +30,6 @@ namespace Telerik.Windows.Controls
         public IList<object> RemovedItems { get; }
 
         public IList<object> AddedItems { get; }
-    }
-
-    public class RadRoutedEventArgs : RoutedEventArgs
-    {
-        public RadRoutedEventArgs() { }
-
-        public RadRoutedEventArgs(RoutedEvent routedEvent, object source) : base(routedEvent, source) { }
     }
 
     [System.ComponentModel.TypeConverter(typeof(ThemeConverter))]

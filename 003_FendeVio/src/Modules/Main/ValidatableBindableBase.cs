@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.ComponentModel.DataAnnotations;
 using System.Linq;
+using System.Linq.Expressions;
 using System.Runtime.CompilerServices;
 
 namespace Prism.Mvvm
@@ -30,6 +31,20 @@ namespace Prism.Mvvm
         /// <summary>Checks the value given to the calling property.</summary>
         protected bool ValidateProperty(object? value, [CallerMemberName] string? propertyName = null)
             => ValidatePropertyCore(propertyName!, value);
+
+        /// <summary>
+        /// Sets a property of a wrapped model through <paramref name="setter"/> when the value differs from
+        /// what <paramref name="property"/> reads, then raises PropertyChanged and checks the new value.
+        /// </summary>
+        protected bool SetModelProperty<T>(Expression<Func<T>> property, Action<T> setter, T value,
+            [CallerMemberName] string? propertyName = null)
+        {
+            if (EqualityComparer<T>.Default.Equals(property.Compile()(), value)) return false;
+            setter(value);
+            RaisePropertyChanged(propertyName);
+            ValidatePropertyCore(propertyName!, value);
+            return true;
+        }
 
         protected bool ValidateProperty(string propertyName, string? value) => ValidatePropertyCore(propertyName, value);
 
