@@ -31,6 +31,8 @@ using System.Windows;
 using System.Windows.Threading;
 using FendeVio.App.Views;
 using FendeVio.App.Views.Main;
+using FendeVio.App.Views.SignIn;
+using FendeVio.Core.Infrastructure.Theming;
 using FendeVio.Core;
 using FendeVio.Core.Infrastructure;
 using FendeVio.Core.Infrastructure.Diagnostics;
@@ -95,8 +97,35 @@ namespace FendeVio.App
             _logger.LogInformation("Startup: Windows GPU preference = " + UserGpuPreference.Read().CrashReportValue);
 
             var shell = Container.Resolve<MainWindow>();
+            shell.Closing += MainWindow_Closing;
 
             return shell;
+        }
+
+        /// <summary>
+        /// The program's services, the local cache, logging and the mapper; the shell and the sign-in view.
+        /// </summary>
+        protected override void RegisterTypes(IContainerRegistry containerRegistry)
+        {
+            ConfigureLoggingIfEnabled();
+
+            containerRegistry.RegisterInstance(RaygunClient);
+            containerRegistry.RegisterInstance<IThemeManager>(_themeManager);
+            containerRegistry.RegisterInstance(ConfigureMapper());
+            AppServices.Register(containerRegistry);
+            RegisterLocalCacheServices(containerRegistry);
+
+            containerRegistry.RegisterSingleton<MainWindow>();
+            containerRegistry.RegisterForNavigation<AuthenticateView>();
+        }
+
+        /// <summary>
+        /// Shows the shell, then starts sign-in in its content region.
+        /// </summary>
+        protected override void OnInitialized()
+        {
+            base.OnInitialized();
+            Container.Resolve<IRegionManager>().RequestNavigate("WindowContentRegion", "AuthenticateView", new NavigationParameters { { "Reconnect", false } });
         }
 
         private const string MainWindowFormSettingsKey = "mainWindow";
@@ -164,7 +193,7 @@ namespace FendeVio.App
             base.ConfigureDefaultRegionBehaviors(regionBehaviors);
 
             regionBehaviors.AddIfMissing("RegionManagerAwareBehavior", typeof(RegionManagerAwareBehavior));
-            regionBehaviors.AddIfMissing("WindowManagerAwareBehavior", typeof(global::FendeVio.UI.Common.Prism.FendeVio.UI.Common.Prism.WindowManagerAwareRegionBehavior));
+            regionBehaviors.AddIfMissing("WindowManagerAwareBehavior", typeof(WindowManagerAwareRegionBehavior));
             regionBehaviors.AddIfMissing("ToasterAwareRegionBehavior", typeof(ToasterAwareRegionBehavior));
             // AddIfMissing keeps any behavior already registered under the same key.
             regionBehaviors.AddIfMissing(DestructibleRegionBehavior.BehaviorKey, typeof(DestructibleRegionBehavior));
@@ -261,7 +290,7 @@ namespace FendeVio.App
             // Handlers are attached in the constructor so that failures during the update check
             // and startup are reported too.
             AppDomain.CurrentDomain.UnhandledException += delegate (object s, UnhandledExceptionEventArgs e) { LogUnhandledException((Exception)e.ExceptionObject, "AppDomain.CurrentDomain.UnhandledException"); };
-            DispatcherUnhandledException += delegate (object s, DispatcherUnhandledExceptionEventArgs e) { LogUnhandledException(e.Exception, "Application.Current.DispatcherUnhandledException"); };
+            DispatcherUnhandledException += delegate (object s, DispatcherUnhandledExceptionEventArgs e) { if (HandlePermissionDenied(e.Exception)) { e.Handled = true; return; } LogUnhandledException(e.Exception, "Application.Current.DispatcherUnhandledException"); };
             System.Threading.Tasks.TaskScheduler.UnobservedTaskException += delegate (object s, UnobservedTaskExceptionEventArgs e) { LogUnhandledException(e.Exception, "TaskScheduler.UnobservedTaskException"); };
         }
 
@@ -274,7 +303,7 @@ namespace FendeVio.App
                 // The last-job setting is cleared first, so the next start does not reopen the job
                 // that was open during the crash. This runs before reporting, and its own failure
                 // is ignored.
-                new LocalUserSettingsService(new FileService(), new ErrorLogger(null, null, null, null, null, null)).SaveLocalSetting(LocalSettingConstants.LastJobSettingName, null);
+                new LocalUserSettingsService(new FileService(), new ErrorLogger(new MessageDialog(), RaygunClient)).SaveLocalSetting(LocalSettingConstants.LastJobSettingName, null);
             }
             catch { }
 
@@ -498,7 +527,7 @@ namespace FendeVio.App
 
                 // Only startups where a repair actually ran are reported. A healthy result is
                 // still recorded in _customErrorData for later crash reports.
-                if (outcome != FendeVio.App.Diagnostics.SystemCursorRepair.Outcome.AlreadyHealthy)
+                if (outcome != FendeVio.App.Diagnostics.SystemCursorRepair.Outcome.Healthy)
                 {
                     RaygunClient.SendInBackground(new ApplicationException(
                         $"System cursor repair ran at startup — {outcome}: {detail}"),
@@ -567,7 +596,7 @@ namespace FendeVio.App
             {
                 var settings = new FendeVio.Modules.Main.Services.LocalUserSettingsService(
                     new CalvaVex.MVVM.IO.FileService(),
-                    new FendeVio.Core.ErrorLogger(null, null, null, null, null, null));
+                    new FendeVio.Core.ErrorLogger(new MessageDialog(), RaygunClient));
                 var value = settings.LoadLocalSetting(FendeVio.Modules.Main.Services.LocalSettingConstants.LastSignedInEmail, null)?.ToString();
                 // Blank or whitespace-only values are treated the same as a setting that was never
                 // stored, and come back as null.

@@ -140,7 +140,7 @@ namespace FendeVio.App.Views.SignIn
             if (string.IsNullOrEmpty(_refreshToken))
                 return false;
 
-            var result = await _oidcClient.RefreshTokenAsync(_refreshToken, null, cancellationToken).ConfigureAwait(false);
+            var result = await _oidcClient.RefreshTokenAsync(_refreshToken, cancellationToken: cancellationToken).ConfigureAwait(false);
 
             if (!result.IsError)
             {

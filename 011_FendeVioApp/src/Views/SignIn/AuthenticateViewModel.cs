@@ -49,6 +49,14 @@ public class AuthenticateViewModel : BindableBase, INavigationAware
     private AuthorizeState? _state;
     private ApiClient? apiClient;
 
+    /// <summary>
+    /// FENDEVIO_SERVER_URL (e.g. http://127.0.0.1:5080) points the API, its hub and the sign-in service
+    /// at one server: the API at the address, the hub at /hub, the sign-in authority at /signin/.
+    /// Unset, the service addresses stand.
+    /// </summary>
+    private static readonly string? ServerUrl = Environment.GetEnvironmentVariable("FENDEVIO_SERVER_URL")?.TrimEnd('/') is { Length: > 0 } url ? url : null;
+    private static readonly string ApiUrl = ServerUrl ?? "https://api.service.example";
+
     public AuthenticateViewModel(
         IRegionManager regionManager,
         IAppService appService,
@@ -67,7 +75,7 @@ public class AuthenticateViewModel : BindableBase, INavigationAware
 
         var options = new OidcClientOptions
         {
-            Authority = "https://accounts.portal.example/",
+            Authority = ServerUrl == null ? "https://accounts.portal.example/" : ServerUrl + "/signin/",
             ClientSecret = "-",
             ClientId = "<client-id>",
             Scope = "openid profile email phone offline_access",
@@ -316,7 +324,7 @@ public class AuthenticateViewModel : BindableBase, INavigationAware
             // AccessTokenProvider.
             kernel!.RegisterInstance(accessTokenService);
             kernel!.RegisterInstance<IAuthenticatedApiHttpClientFactory>(
-                new AuthenticatedApiHttpClientFactory(accessTokenService));
+                new AuthenticatedApiHttpClientFactory((AccessTokenService)accessTokenService));
 
             AccessTokenDelegatingHandler accessTokenDelegatingHandler = 
                 new AccessTokenDelegatingHandler(accessTokenService, "Bearer",
@@ -327,7 +335,7 @@ public class AuthenticateViewModel : BindableBase, INavigationAware
             httpClient.DefaultRequestHeaders.Add("X-API-Version", Assembly.GetEntryAssembly()!.GetName().Version?.ToString());
 
             apiClient = new ApiClient(
-                "https://api.service.example",
+                ApiUrl,
                 httpClient, kernel.GetRequiredService<IMemoryCache>());
             // The same HttpClient instance is registered, so the Dataset and SessionId default
             // headers set later in ContinueStartup reach every consumer of it.
@@ -397,7 +405,7 @@ public class AuthenticateViewModel : BindableBase, INavigationAware
     {
         var connectionBuilder = new HubConnectionBuilder()
             .WithUrl(
-                "https://api.service.example/hub",
+                ApiUrl + "/hub",
                 options =>
             {
                 options.UseDefaultCredentials = true;
