@@ -327,7 +327,7 @@ public class AuthenticateViewModel : BindableBase, INavigationAware
                 new AuthenticatedApiHttpClientFactory((AccessTokenService)accessTokenService));
 
             AccessTokenDelegatingHandler accessTokenDelegatingHandler = 
-                new AccessTokenDelegatingHandler(accessTokenService, "Bearer",
+                new AccessTokenDelegatingHandler((AccessTokenService)accessTokenService, "Bearer",
                 new HttpClientHandler {UseDefaultCredentials = true});
             HttpClient httpClient = new HttpClient(accessTokenDelegatingHandler);
             // Every API request carries the entry assembly's version so the server can tell which
