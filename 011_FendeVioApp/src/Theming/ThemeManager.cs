@@ -1,5 +1,6 @@
 using System.Windows;
 using FendeVio.Core.Infrastructure.Theming;
+using ThemeMode = FendeVio.Core.Infrastructure.Theming.ThemeMode;
 using Newtonsoft.Json;
 
 namespace FendeVio.UI.Theming
