@@ -196,6 +196,28 @@ namespace FendeVio.Core
                 : "";
         }
 
+        /// <summary>
+        /// Tells the user an action was refused by the server (a 403): the server's message from the
+        /// forbidden details in the response body when it has one, else a plain permission message.
+        /// </summary>
+        public void ShowPermissionDeniedDialog(string response)
+        {
+            FendeVio.Models.ForbiddenDetailsDto details = null;
+            try
+            {
+                details = string.IsNullOrEmpty(response) ? null : Newtonsoft.Json.JsonConvert.DeserializeObject<FendeVio.Models.ForbiddenDetailsDto>(response);
+            }
+            catch (Newtonsoft.Json.JsonException)
+            {
+                // A body that is not forbidden details still gets the plain message.
+            }
+
+            var message = !string.IsNullOrWhiteSpace(details?.Message)
+                ? details.Message
+                : "You do not have permission to do this. Ask an administrator of your company account for access.";
+            _messageDialog.ShowMessage(message, "Permission Denied");
+        }
+
         public class ErrorsChangedEvent : PubSubEvent
         {
         }

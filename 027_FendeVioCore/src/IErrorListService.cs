@@ -19,5 +19,7 @@ namespace FendeVio.Core
         void ClearAllErrors();
         void ClearJobError(string code);
         void ClearErrorsForElevation(string elevationId);
+        /// <summary>Shows the refusal of a 403 response (its body, the server's forbidden details).</summary>
+        void ShowPermissionDeniedDialog(string response);
     }
 }
