@@ -29,6 +29,7 @@ namespace FendeVio.App
         {
             // Logging, caching, dialogs and files
             containerRegistry.RegisterSingleton<ILoggerFactory, Log4NetLoggerFactory>();
+            containerRegistry.RegisterSingleton(typeof(ILogger<>), typeof(Logger<>));
             containerRegistry.RegisterInstance<IMemoryCache>(new MemoryCache(new MemoryCacheOptions()));
             containerRegistry.RegisterSingleton<IMessageDialog, MessageDialog>();
             containerRegistry.RegisterSingleton<IFileService, FileService>();

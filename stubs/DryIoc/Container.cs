@@ -1,6 +1,7 @@
 // Stand-in for DryIoc: a small working container, only the members this tree (and the Prism.DryIoc
 // stand-in) calls. Registrations replace earlier ones of the same service and key (Prism's rule);
-// unregistered concrete classes are built with their fullest resolvable constructor.
+// unregistered concrete classes are built with their fullest resolvable constructor; an open generic
+// registration (ILogger<> to Logger<>) serves its closed services.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -182,6 +183,7 @@ namespace DryIoc
                 }
             }
 
+            registration ??= CloseOpenGeneric(lookupType, serviceKey);
             if (registration != null)
             {
                 return Produce(registration, args);
@@ -245,6 +247,31 @@ namespace DryIoc
             }
         }
 
+        /// <summary>
+        /// A closed generic service (ILogger&lt;T&gt;) registered by its open definition (ILogger&lt;&gt; to
+        /// Logger&lt;&gt;): the closed registration is made once and kept, so singletons are per closed type.
+        /// </summary>
+        private Registration CloseOpenGeneric(Type serviceType, object serviceKey)
+        {
+            if (!serviceType.IsConstructedGenericType)
+            {
+                return null;
+            }
+
+            lock (_sync)
+            {
+                if (!_registrations.TryGetValue(Key(serviceType.GetGenericTypeDefinition(), serviceKey), out var open) || open.Count == 0
+                    || open[open.Count - 1].ImplementationType is not { IsGenericTypeDefinition: true } definition)
+                {
+                    return null;
+                }
+
+                var closed = new Registration { ImplementationType = definition.MakeGenericType(serviceType.GetGenericArguments()), Reuse = open[open.Count - 1].Reuse };
+                _registrations[Key(serviceType, serviceKey)] = new List<Registration> { closed };
+                return closed;
+            }
+        }
+
         private static bool IsBuildable(Type type)
             => type.IsClass && !type.IsAbstract && !type.IsGenericTypeDefinition && type != typeof(string)
                && !typeof(Delegate).IsAssignableFrom(type) && !type.IsArray;
@@ -289,6 +316,7 @@ namespace DryIoc
         private bool CanResolve(Type type)
         {
             if (IsRegistered(type)) return true;
+            if (type.IsConstructedGenericType && IsRegistered(type.GetGenericTypeDefinition())) return true;
             if (type.IsGenericType)
             {
                 var definition = type.GetGenericTypeDefinition();
