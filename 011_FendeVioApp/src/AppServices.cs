@@ -5,7 +5,11 @@ using FendeVio.Core;
 using FendeVio.Core.Infrastructure;
 using FendeVio.Core.Infrastructure.Diagnostics;
 using FendeVio.Core.Processing;
+using FendeVio.Data.Contracts;
 using FendeVio.Data.Services;
+using FendeVio.Processing;
+using FendeVio.Reports.Data;
+using FendeVio.Reports.Data.Markup;
 using FendeVio.Modules.Main.Services;
 using FendeVio.Modules.Reports.Data.FinalGlass;
 using FendeVio.Reports.Data.FinalParts;
@@ -15,6 +19,7 @@ using FendeVio.UI.Main.Reports;
 using FendeVio.UI.Main.Services;
 using Microsoft.Extensions.Caching.Memory;
 using Microsoft.Extensions.Logging;
+using FendeVioReportingDemo;
 using Prism.Ioc;
 
 namespace FendeVio.App
@@ -63,6 +68,9 @@ namespace FendeVio.App
             containerRegistry.RegisterSingleton<IJobProcessingScheduler, JobProcessingScheduler>();
             containerRegistry.RegisterSingleton<IJobProcessingPipeline, JobProcessingPipeline>();
             containerRegistry.RegisterSingleton<IJobProcessingEngine, JobProcessingEngine>();
+            containerRegistry.RegisterSingleton<ICutListGenerator, CutListGenerator>();
+            containerRegistry.RegisterSingleton<IOptimizerService, OptimizerService>();
+            containerRegistry.RegisterSingleton<ITeamWbpSettingsService, TeamWbpSettingsService>();
             containerRegistry.RegisterSingleton<ILocalPublicApiService, LocalPublicApiServiceImpl>();
 
             // Reports, exports and images
