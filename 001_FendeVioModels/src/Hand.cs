@@ -21,4 +21,6 @@ public enum Hand
     LH,
     LHR,
     RH,
+    /// <summary>No hand given.</summary>
+    None,
 }

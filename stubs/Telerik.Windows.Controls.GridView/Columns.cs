@@ -205,6 +205,12 @@ namespace Telerik.Windows.Controls
         public virtual object GetNewValueFromEditor(object editor) =>
             BindingTarget != null && editor is DependencyObject element ? element.GetValue(BindingTarget) : null;
 
+        /// <summary>The style given to the edit element.</summary>
+        public Style EditorStyle { get; set; }
+
+        /// <summary>Asks the grid to redraw the column's cells (the stand-in grid draws none).</summary>
+        public void Refresh() { }
+
         public string DataFormatString
         {
             get => (string)GetValue(DataFormatStringProperty);
