@@ -19,7 +19,6 @@ using FendeVio.UI.Main.Reports;
 using FendeVio.UI.Main.Services;
 using Microsoft.Extensions.Caching.Memory;
 using Microsoft.Extensions.Logging;
-using FendeVioReportingDemo;
 using Prism.Ioc;
 
 namespace FendeVio.App
@@ -70,21 +69,16 @@ namespace FendeVio.App
             containerRegistry.RegisterSingleton<IJobProcessingEngine, JobProcessingEngine>();
             containerRegistry.RegisterSingleton<ICutListGenerator, CutListGenerator>();
             containerRegistry.RegisterSingleton<IOptimizerService, OptimizerService>();
-            containerRegistry.RegisterSingleton<ITeamWbpSettingsService, TeamWbpSettingsService>();
+            containerRegistry.RegisterSingleton<ITeamWbpSettingsService, FendeVio.Modules.Main.Services.TeamWbpSettingsService>();
             containerRegistry.RegisterSingleton<ILocalPublicApiService, LocalPublicApiServiceImpl>();
 
             // Reports, exports and images
             containerRegistry.RegisterSingleton<IReportReadinessService, ReportReadinessService>();
             containerRegistry.RegisterSingleton<IReportService, ReportService>();
-            containerRegistry.RegisterSingleton<IFendeVioReportDataSource, FendeVioRuntimeDataSource>();
             containerRegistry.RegisterSingleton<IFinalPartsService, FinalPartsService>();
             containerRegistry.RegisterSingleton<IFinalGlassService, FinalGlassService>();
             containerRegistry.RegisterSingleton<IMarkupCalculator, MarkupCalculator>();
-            containerRegistry.RegisterSingleton<IExportService, ExportService>();
             containerRegistry.RegisterSingleton<IFontService, FontService>();
-            containerRegistry.RegisterSingleton<IElevationImageService, ElevationImageService>();
-            containerRegistry.RegisterSingleton<IElevationImageCacheService, ElevationImageCacheService>();
-            containerRegistry.RegisterSingleton<IGlassProductImageService, GlassProductImageService>();
         }
     }
 }

@@ -275,7 +275,7 @@ public class CrashDumpUploadService
 
     private bool IsPromptDisabled()
     {
-        var value = _localUserSettingsService.LoadLocalSetting(LocalSettingConstants.CrashDumpPromptDisabled);
+        var value = _localUserSettingsService.LoadLocalSetting(LocalSettingConstants.CrashDumpPromptDisabled, null);
         // The setting may be stored as a bool or as text such as "True"; any other value counts as
         // false.
         return value is bool b
@@ -290,7 +290,7 @@ public class CrashDumpUploadService
 
     private bool IsPromptSuppressed()
     {
-        var value = _localUserSettingsService.LoadLocalSetting(LocalSettingConstants.CrashDumpPromptSuppressedUntil);
+        var value = _localUserSettingsService.LoadLocalSetting(LocalSettingConstants.CrashDumpPromptSuppressedUntil, null);
         var text = value?.ToString();
         if (string.IsNullOrWhiteSpace(text))
         {
