@@ -5,7 +5,10 @@ using FendeVio.Core.Infrastructure;
 using FendeVio.Data.Services;
 using FendeVio.LocalCache;
 using FendeVio.Modules.Main.Services;
-using FendeVio.UI.Main.Reports;
+using FendeVio.Modules.Reports.Data.FinalGlass;
+using FendeVio.Processing;
+using FendeVio.Reports.Data.FinalParts;
+using FendeVio.Reports.Data.Markup;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.Extensions.Caching.Memory;
@@ -65,7 +68,12 @@ public class CompositionTests : IDisposable
         Assert.IsType<ErrorListService>(container.Resolve<IErrorListService>());
         Assert.IsType<RemoteJobSyncService>(container.Resolve<IRemoteJobSyncService>());
         Assert.IsType<ReportReadinessService>(container.Resolve<IReportReadinessService>());
-        Assert.IsType<ReportService>(container.Resolve<IReportService>());
+        Assert.IsType<FinalPartsService>(container.Resolve<IFinalPartsService>());
+        Assert.IsType<FinalGlassService>(container.Resolve<IFinalGlassService>());
+        Assert.IsType<MarkupCalculator>(container.Resolve<IMarkupCalculator>());
+        Assert.IsType<JobProcessingScheduler>(container.Resolve<IJobProcessingScheduler>());
+        Assert.IsType<LaborRulesetOptionService>(container.Resolve<ILaborRulesetOptionService>());
+        Assert.IsType<StoredResourceFileCache>(container.Resolve<IStoredResourceFileCache>());
         Assert.Same(container.Resolve<IAppService>(), container.Resolve<IAppService>());
     }
 }
