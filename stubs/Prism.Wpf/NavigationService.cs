@@ -43,7 +43,13 @@ namespace Prism.Regions
             var container = ContainerLocator.Container ?? throw new InvalidOperationException("No container is set.");
             try
             {
-                return container.Resolve(typeof(object), candidateTargetContract);
+                var view = container.Resolve(typeof(object), candidateTargetContract);
+                // As Prism 8: a navigated view with no DataContext and no AutoWireViewModel setting gets its view model.
+                if (view is FrameworkElement element && element.DataContext == null && Prism.Mvvm.ViewModelLocator.GetAutoWireViewModel(element) == null)
+                {
+                    Prism.Mvvm.ViewModelLocator.SetAutoWireViewModel(element, true);
+                }
+                return view;
             }
             catch (Exception e)
             {
