@@ -79,4 +79,27 @@ public class LocalCacheTests : IDisposable
         Assert.Equal(png, second);
         Assert.Null(missing);
     }
+
+    [Fact]
+    public async Task The_audit_log_keeps_the_newest_rows_and_pages_older_than_a_cursor()
+    {
+        var (factory, _) = Open(maxBlobBytes: 1 << 20);
+        var log = new AuditLogCache(factory);
+        var t0 = new DateTime(2026, 3, 1, 12, 0, 0, DateTimeKind.Utc);
+        // Two rows share a tick: the id breaks the tie ("b" is newer than "a").
+        var rows = new[] { ("a", 1), ("b", 1), ("c", 2), ("d", 3), ("e", 4) }
+            .Select(r => new AuditRecordListItem { Id = r.Item1, Timestamp = t0.AddMinutes(r.Item2), CollectionName = "Jobs", EntityId = "job-1" })
+            .ToList();
+        await log.UpsertAsync("ds-1", rows);
+        await log.UpsertAsync("ds-2", rows.Take(1));
+
+        var cut = await log.TrimToNewestAsync("ds-1", 4);
+        var page = await log.PageAsync("ds-1", 10, sinceTicks: null, stopTicks: t0.AddMinutes(2).Ticks, stopId: "c", collection: "Jobs", entityId: null);
+
+        Assert.Equal(new AuditLogCursor(t0.AddMinutes(1).Ticks, "b"), cut);
+        Assert.Equal(4, await log.CountAsync("ds-1"));
+        Assert.Equal(1, await log.CountAsync("ds-2"));
+        Assert.Equal(["b"], page.Select(r => r.Id));
+        Assert.Null(await log.TrimToNewestAsync("ds-1", 4));
+    }
 }
