@@ -78,6 +78,9 @@ namespace FendeVio.App
             containerRegistry.RegisterSingleton<IFinalPartsService, FinalPartsService>();
             containerRegistry.RegisterSingleton<IFinalGlassService, FinalGlassService>();
             containerRegistry.RegisterSingleton<IMarkupCalculator, MarkupCalculator>();
+            // Still out of FendeVio.UI.Main's build, registered here once they build: IFendeVioReportDataSource
+            // (FendeVioRuntimeDataSource), IExportService, IElevationImageService, IElevationImageCacheService,
+            // IGlassProductImageService, IJobReportBuilder. IReportService resolves once they are.
             containerRegistry.RegisterSingleton<IFontService, FontService>();
         }
     }
