@@ -8,7 +8,6 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.Linq;
 using System.Windows.Input;
-using ValvoTec.Utils;
 using FendeVio.Core.Metadata.Generators;
 using FendeVio.Core.Processing;
 using FendeVio.Modules.Main.Services;
@@ -17,6 +16,7 @@ using FendeVio.Modules.Main.UI.Editor.ToolTabs;
 using RegenParams = devDept.Eyeshot.RegenParams;
 using Color = System.Drawing.Color;
 using FendeVio.Core.Metadata;
+using MeasurementFormatters = ValvoTec.Controls.Input.MeasurementUtils;
 
 namespace FendeVio.Modules.Main.UI.Cad
 {

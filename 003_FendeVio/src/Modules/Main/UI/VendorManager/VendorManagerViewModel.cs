@@ -1,8 +1,7 @@
-using ValvoTec.Controls.Btn;
-using ValvoTec.Controls.Eyeshot;
 using ValvoTec.Controls.Icons;
 using CalvaVex.MVVM.Dialogs;
 using Prism.Commands;
+using Prism.Mvvm;
 using Prism.Events;
 using System;
 using System.Collections.Generic;
@@ -15,14 +14,9 @@ using FendeVio.Core.Infrastructure;
 using FendeVio.Core.Interop;
 using FendeVio.Data.Contracts;
 using FendeVio.Data.Services;
-using FendeVio.Drawing.Base;
 using FendeVio.Models;
-using FendeVio.Models.Core.DocStorage;
-using FendeVio.Models.Events;
-using FendeVio.Models.SimpleTypes;
 using FendeVio.Modules.Main.UI.VendorList;
 using FendeVio.UI.Common.Prism;
-using FendeVio.UI.Common.ViewModels;
 
 namespace FendeVio.Modules.Main.UI.VendorManager
 {
