@@ -1,6 +1,6 @@
 using System.Windows;
 
-namespace CalvaVex.MVVM.Dialogs
+namespace CalvaVex.MVVM.Controls
 {
     /// <summary>
     /// Makes the window that hosts a dialog control, themed like the application's windows (the

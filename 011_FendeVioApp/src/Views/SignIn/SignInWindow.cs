@@ -1,5 +1,6 @@
 using IdentityModel.OidcClient;
 using IdentityModel.OidcClient.Browser;
+using CalvaVex.MVVM.Controls;
 using CalvaVex.MVVM.Dialogs;
 using System;
 using System.Threading;
