@@ -11,6 +11,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Data;
 using DryIoc;
+using IContainer = DryIoc.IContainer;
 using Mindscape.Raygun4Net;
 using Microsoft.Extensions.Caching.Memory;
 using Microsoft.Extensions.DependencyInjection;
@@ -49,6 +50,14 @@ public class AuthenticateViewModel : BindableBase, INavigationAware
     private AuthorizeState? _state;
     private ApiClient? apiClient;
 
+    /// <summary>
+    /// FENDEVIO_SERVER_URL (e.g. http://127.0.0.1:5080) points the API, its hub and the sign-in service
+    /// at one server: the API at the address, the hub at /hub, the sign-in authority at /signin/.
+    /// Unset, the service addresses stand.
+    /// </summary>
+    private static readonly string? ServerUrl = Environment.GetEnvironmentVariable("FENDEVIO_SERVER_URL")?.TrimEnd('/') is { Length: > 0 } url ? url : null;
+    private static readonly string ApiUrl = ServerUrl ?? "https://api.service.example";
+
     public AuthenticateViewModel(
         IRegionManager regionManager,
         IAppService appService,
@@ -67,7 +76,7 @@ public class AuthenticateViewModel : BindableBase, INavigationAware
 
         var options = new OidcClientOptions
         {
-            Authority = "https://accounts.portal.example/",
+            Authority = ServerUrl == null ? "https://accounts.portal.example/" : ServerUrl + "/signin/",
             ClientSecret = "-",
             ClientId = "<client-id>",
             Scope = "openid profile email phone offline_access",
@@ -316,10 +325,10 @@ public class AuthenticateViewModel : BindableBase, INavigationAware
             // AccessTokenProvider.
             kernel!.RegisterInstance(accessTokenService);
             kernel!.RegisterInstance<IAuthenticatedApiHttpClientFactory>(
-                new AuthenticatedApiHttpClientFactory(accessTokenService));
+                new AuthenticatedApiHttpClientFactory((AccessTokenService)accessTokenService));
 
             AccessTokenDelegatingHandler accessTokenDelegatingHandler = 
-                new AccessTokenDelegatingHandler(accessTokenService, "Bearer",
+                new AccessTokenDelegatingHandler((AccessTokenService)accessTokenService, "Bearer",
                 new HttpClientHandler {UseDefaultCredentials = true});
             HttpClient httpClient = new HttpClient(accessTokenDelegatingHandler);
             // Every API request carries the entry assembly's version so the server can tell which
@@ -327,7 +336,7 @@ public class AuthenticateViewModel : BindableBase, INavigationAware
             httpClient.DefaultRequestHeaders.Add("X-API-Version", Assembly.GetEntryAssembly()!.GetName().Version?.ToString());
 
             apiClient = new ApiClient(
-                "https://api.service.example",
+                ApiUrl,
                 httpClient, kernel.GetRequiredService<IMemoryCache>());
             // The same HttpClient instance is registered, so the Dataset and SessionId default
             // headers set later in ContinueStartup reach every consumer of it.
@@ -397,7 +406,7 @@ public class AuthenticateViewModel : BindableBase, INavigationAware
     {
         var connectionBuilder = new HubConnectionBuilder()
             .WithUrl(
-                "https://api.service.example/hub",
+                ApiUrl + "/hub",
                 options =>
             {
                 options.UseDefaultCredentials = true;
