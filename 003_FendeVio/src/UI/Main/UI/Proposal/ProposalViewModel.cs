@@ -189,10 +189,10 @@ public class ProposalViewModel : BindableBase, INavigationAware, IWindowManagerA
                     return;
 
                 if (settings.ProposalDrawingSettingsName != "Proposal" ||
-                    settings.ProposalDrawingSettingsSourceKind != DrawingSettingsSourceKind.BuiltIn)
+                    settings.ProposalDrawingSettingsSourceKind != DrawingSettingsSourceKind.Personal)
                 {
                     settings.ProposalDrawingSettingsName = "Proposal";
-                    settings.ProposalDrawingSettingsSourceKind = DrawingSettingsSourceKind.BuiltIn;
+                    settings.ProposalDrawingSettingsSourceKind = DrawingSettingsSourceKind.Personal;
                     _userSettingsService.UpdateRoamingUserSettings(settings);
                 }
             }
