@@ -20,7 +20,7 @@ public class UpdatesPanelTests
         protected override object? Invoke(MethodInfo? targetMethod, object?[]? args) => Handler(targetMethod!, args);
     }
 
-    private sealed class Logger : IErrorLogger
+    internal sealed class Logger : IErrorLogger
     {
         public List<Exception> Caught { get; } = new();
         public Task Catch(Exception e, bool showMessage = true) { Caught.Add(e); return Task.CompletedTask; }

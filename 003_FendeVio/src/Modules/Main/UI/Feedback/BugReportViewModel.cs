@@ -10,7 +10,7 @@ using System.Windows;
 using System.Windows.Media.Imaging;
 using FendeVio.Core.Infrastructure;
 using FendeVio.Data.Contracts;
-using FendeVio.Data.Helpers;
+using static FendeVio.Data.Helpers;
 using FendeVio.Data.Services;
 using FendeVio.Models;
 using FendeVio.UI.Common.Extensions;
@@ -19,6 +19,7 @@ using FendeVio.UI.Common.UI;
 using FendeVio.Modules.Main.Services;
 using FluentValidation;
 using ToastNotifications;
+using ToastNotifications.Messages;
 using FluentValidation.Validators;
 namespace FendeVio.Modules.Main.UI.Feedback
 {
@@ -162,7 +163,7 @@ namespace FendeVio.Modules.Main.UI.Feedback
                             // A decode failure here is caught below and shown as a load error
                             // toast.
                             var img = Image.FromFile(openFileDialog.FileName);
-                            var resized = ImageExtensions.ResizeImage(img, img.Width, img.Height);
+                            var resized = ResizeImage(img, img.Width, img.Height);
                             AttachmentPreview = resized.ToBitmapImage();
                         }
                         else
