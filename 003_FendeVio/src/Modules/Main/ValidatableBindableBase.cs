@@ -71,7 +71,16 @@ namespace Prism.Mvvm
             return valid;
         }
 
-        protected void ClearErrors()
+        /// <summary>Checks every public property that carries validation attributes; true when none has errors.</summary>
+        public bool Validate()
+        {
+            foreach (var property in GetType().GetProperties().Where(p => p.CanRead && p.GetIndexParameters().Length == 0
+                         && p.IsDefined(typeof(ValidationAttribute), true)))
+                ValidatePropertyCore(property.Name, property.GetValue(this));
+            return !HasErrors;
+        }
+
+        public void ClearErrors()
         {
             var names = _errors.Keys.ToList();
             _errors.Clear();

@@ -48,8 +48,8 @@ namespace FendeVio.Modules.Main.UI.Vendors
             };
             PartSuffixStyles = new List<DropdownItem>
             {
-                new(PartSuffixStyle.Standard, "Standard (finish code only)"),
-                new(PartSuffixStyle.Oldcastle, "Oldcastle Style (finish + length code)"),
+                new(PartSuffixStyle.FinishCode, "Standard (finish code only)"),
+                new(PartSuffixStyle.ObeFinishAndLength, "Oldcastle Style (finish + length code)"),
             };
             _errorLogger = errorLogger;
             _eventAggregator = eventAggregator;
@@ -180,7 +180,7 @@ namespace FendeVio.Modules.Main.UI.Vendors
             }
             catch (Exception ex)
             {
-                _errorLogger.Catch(ex, showMessageBox: true);
+                _errorLogger.Catch(ex, showMessage: true);
             }
         }
 
@@ -244,7 +244,7 @@ namespace FendeVio.Modules.Main.UI.Vendors
             }
             catch (Exception ex)
             {
-                _errorLogger.Catch(ex, showMessageBox: true);
+                _errorLogger.Catch(ex, showMessage: true);
             }
         }
 

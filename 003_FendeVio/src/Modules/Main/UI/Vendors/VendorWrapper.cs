@@ -197,7 +197,7 @@ namespace FendeVio.Modules.Main.UI.Vendors
                 {
                     UploadButtonVisibility = Visibility.Collapsed;
                     DeleteLogoButtonVisibility = Visibility.Visible;
-                    return Model.LogoImage.ByteArrayToBitmapImage();
+                    return ByteArrayToBitmapImage(Model.LogoImage);
                 }
                 else
                 {
@@ -214,7 +214,7 @@ namespace FendeVio.Modules.Main.UI.Vendors
                 // placeholder, Logo is never null when read.
                 if (value != null)
                 {
-                    Model.LogoImage = value.BitmapImageToByteArray();
+                    Model.LogoImage = BitmapImageToByteArray(value);
                 }
                 else
                 {
