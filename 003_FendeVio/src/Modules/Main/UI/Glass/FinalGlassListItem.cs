@@ -58,10 +58,10 @@ namespace FendeVio.Modules.Main.UI.Glass
 
         public decimal PricePerSquareUnit
         {
-            get => Product.PricePerSquareFoot;
+            get => Product.PricePerSquareMeterOrFoot;
             set
             {
-                Product.PricePerSquareFoot = value;
+                Product.PricePerSquareMeterOrFoot = value;
                 RaisePropertyChanged(nameof(PricePerSquareUnit));
             }
         }
@@ -109,7 +109,7 @@ namespace FendeVio.Modules.Main.UI.Glass
             // BlockArea is in square inches and divided by 144 to give square feet; the minimum
             // block area is in square feet. For a 24 x 26 block that is 624 / 144 = 4.33 sqft;
             // with a minimum of 5 it bills 5 sqft times the price.
-            get => (decimal)Math.Max((BlockArea / 144), Product.MinimumBlockArea) * Product.PricePerSquareFoot;
+            get => (decimal)Math.Max((BlockArea / 144), Product.MinimumBlockArea) * Product.PricePerSquareMeterOrFoot;
         }
 
         public double Area { get => (Width * Height) / 144; }
