@@ -31,22 +31,12 @@ namespace FendeVio.Modules.Main.UI.Common
         /// </summary>
         public static PromptModalRequest ForEntranceSystem(int impactedCount, string elevationList, string activeCode, string activeName)
         {
-            var active = Identity(activeCode, activeName);
-            return new PromptModalRequest(
+            return Shared(
                 "This entrance system is shared",
                 $"{impactedCount} {(impactedCount == 1 ? "entrance uses" : "entrances use")} this system in {elevationList}. " +
                 "Updating it changes all of them.",
-                "Update all",
-                "Elevation(s) Impacted:",
                 elevationList,
-                active.Length == 0 ? "Only this elevation" : $"Only {active}",
-                null,
-                560,
-                340,
-                true,
-                200,
-                200,
-                PathIconKind.AlertTriangle);
+                Identity(activeCode, activeName));
         }
 
         /// <summary>
@@ -55,24 +45,12 @@ namespace FendeVio.Modules.Main.UI.Common
         /// </summary>
         public static PromptModalRequest ForFramingSystem(string elevationList, string elevationCode, string elevationName)
         {
-            var active = Identity(elevationCode, elevationName);
-            return new PromptModalRequest(
+            return Shared(
                 "This framing system is shared",
                 $"This framing system is used by {elevationList}. Updating it changes all of them.",
-                "Update all",
-                "Elevation(s) Impacted:",
                 elevationList,
-                active.Length == 0 ? "Only this elevation" : $"Only {active}",
-                null,
-                560,
-                340,
-                true,
-                200,
-                200,
-                PathIconKind.AlertTriangle)
-            {
-                ThirdLabel = "Cancel"
-            };
+                Identity(elevationCode, elevationName),
+                thirdLabel: "Cancel");
         }
 
         /// <summary>Applying a framing system to the listed elevations: OK applies it.</summary>
@@ -91,6 +69,26 @@ namespace FendeVio.Modules.Main.UI.Common
                 MinScrollWidth: 200,
                 HeaderIconKind: PathIconKind.AlertTriangle);
         }
+
+        // A shared system's prompt: Primary updates every elevation listed, Second the active one only.
+        private static PromptModalRequest Shared(string title, string message, string elevationList, string active, string thirdLabel = null) =>
+            new PromptModalRequest(
+                title,
+                message,
+                "Update all",
+                "Elevation(s) Impacted:",
+                elevationList,
+                active.Length == 0 ? "Only this elevation" : $"Only {active}",
+                null,
+                560,
+                340,
+                true,
+                200,
+                200,
+                PathIconKind.AlertTriangle)
+            {
+                ThirdLabel = thirdLabel
+            };
 
         private static string Identity(string code, string name)
         {
