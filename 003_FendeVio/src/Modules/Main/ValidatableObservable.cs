@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using FluentValidation.Results;
 using Prism.Mvvm;
 
@@ -71,5 +72,38 @@ public abstract class ValidatableObservable : BindableBase, IValidatableObservab
     {
         ErrorsChanged?.Invoke(this, new DataErrorsChangedEventArgs(propertyName));
         RaisePropertyChanged(nameof(HasErrors));
+    }
+
+    /// <summary>
+    /// While true (the default) a property set through SetProperty or SetModelProperty is validated
+    /// at once; loaders turn it off while they fill the object and validate it whole afterwards.
+    /// </summary>
+    public bool ValidatePropertiesWhenSet { get; set; } = true;
+
+    protected override bool SetProperty<T>(ref T storage, T value, [CallerMemberName] string? propertyName = null)
+    {
+        if (!base.SetProperty(ref storage, value, propertyName))
+            return false;
+
+        if (ValidatePropertiesWhenSet && propertyName != null)
+            ValidatePropertyAndRaiseErrors(propertyName);
+        return true;
+    }
+
+    /// <summary>
+    /// Sets a property held by the wrapped model: nothing happens when the value is unchanged;
+    /// otherwise the model is set, the change raised and the property validated.
+    /// </summary>
+    protected bool SetModelProperty<T>(Func<T> getter, Action<T> setter, T newPropertyValue,
+        [CallerMemberName] string? propertyName = null)
+    {
+        if (EqualityComparer<T>.Default.Equals(getter(), newPropertyValue))
+            return false;
+
+        setter(newPropertyValue);
+        RaisePropertyChanged(propertyName);
+        if (ValidatePropertiesWhenSet && propertyName != null)
+            ValidatePropertyAndRaiseErrors(propertyName);
+        return true;
     }
 }

@@ -158,7 +158,7 @@ namespace FendeVio.Modules.Main.UI.Glass
                 ErrorMessage = null;
 
                 // Validate using FluentValidation
-                var glassCut = new GlassCutModification(null, ProductId, ElevationId, Quantity, Width, Height, GlassCutState.Assigned);
+                var glassCut = new GlassCutModification(null, ProductId, ElevationId, Quantity, Width, Height, GlassCutState.Added);
                 // Only the first validation error is shown, so with several invalid fields the
                 // user fixes them one at a time.
                 var validationResult = new GlassCutValidator().Validate(glassCut);

@@ -304,17 +304,17 @@ namespace FendeVio.Modules.Main.UI.Glass
         public ObjectScope Scope { get; }
 
         public AddGlassNavigationRequest(ModificationMode mode, List<DropdownItem> glassTypes, bool isMetric)
-            : this(mode, glassTypes, isMetric, ObjectScope.Local, null, null)
+            : this(mode, glassTypes, isMetric, ObjectScope.Job, null, null)
         {
         }
 
         public AddGlassNavigationRequest(ModificationMode mode, List<DropdownItem> glassTypes, bool isMetric, GlassProduct glassProduct)
-            : this(mode, glassTypes, isMetric, ObjectScope.Local, glassProduct, null)
+            : this(mode, glassTypes, isMetric, ObjectScope.Job, glassProduct, null)
         {
         }
 
         /// <summary>
-        /// Scope defaults to Local in the shorter overloads; GlassProductId is set only through
+        /// Scope defaults to Job in the shorter overloads; GlassProductId is set only through
         /// this constructor.
         /// </summary>
         public AddGlassNavigationRequest(ModificationMode mode, List<DropdownItem> glassTypes, bool isMetric,

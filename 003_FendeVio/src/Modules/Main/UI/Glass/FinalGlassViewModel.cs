@@ -5,6 +5,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using CalvaVex.Mvvm.Collections;
 using Prism.Commands;
+using DelegateCommand = Prism.Commands.DelegateCommand;
 using Prism.Mvvm;
 using Prism.Regions;
 using ToastNotifications;
@@ -17,7 +18,7 @@ using FendeVio.Data.Services;
 using FendeVio.Models;
 using FendeVio.Modules.Main.Services;
 using FendeVio.Modules.Reports.Data.FinalGlass;
-using FendeVio.Print.ReportsService;
+using static FendeVio.Print.ReportsService;
 using FendeVio.UI.Common.Extensions;
 using FendeVio.UI.Common.Prism;
 using FendeVio.UI.Common.UI;
@@ -33,12 +34,12 @@ namespace FendeVio.Modules.Main.UI.Glass
         private readonly IApiClient _apiClient;
         private readonly IFinalGlassService _finalGlassService;
         private readonly IErrorLogger _errorLogger;
-        private readonly IUserSettingsService _userSettingsService;
+        private readonly ILocalUserSettingsService _userSettingsService;
         private readonly IErrorListService _errorListService;
 
 
         public FinalGlassViewModel(IAppService appService, IApiClient apiClient,
-            IFinalGlassService finalGlassService, IErrorLogger errorLogger, IUserSettingsService userSettingsService,
+            IFinalGlassService finalGlassService, IErrorLogger errorLogger, ILocalUserSettingsService userSettingsService,
             IErrorListService errorListService)
         {
             _appService = appService;
@@ -58,7 +59,7 @@ namespace FendeVio.Modules.Main.UI.Glass
             User = Thread.CurrentPrincipal.GetUserFromPrincipal();
             // The setting defaults to "Fraction". Any other stored value switches the reports to
             // non-fraction output.
-            var fractionSetting = _userSettingsService.LoadLocalSetting<string>("fractionSetting", "Fraction");
+            var fractionSetting = _userSettingsService.LoadLocalSetting("fractionSetting", "Fraction")?.ToString();
             IsFraction = fractionSetting == "Fraction";
             _errorListService = errorListService;
         }
@@ -237,7 +238,7 @@ namespace FendeVio.Modules.Main.UI.Glass
                 // NullReferenceException. That exception is logged by the catch block.
                 var glassProduct = _appService.Job.GlassProducts.FirstOrDefault(x => x.Id == item.ProductId);
 
-                glassProduct.PricePerSquareFoot = item.PricePerSquareUnit;
+                glassProduct.PricePerSquareMeterOrFoot = item.PricePerSquareUnit;
                 glassProduct.Supplier = item.Supplier;
                 glassProduct.Thickness = item.Thickness;
                 glassProduct.Color = item.Color;
@@ -399,7 +400,7 @@ namespace FendeVio.Modules.Main.UI.Glass
                     return;
                 }
 
-                var items = _finalGlassService.GetFinalGlassToOrderItems(_appService.JobDataCache).ToList();
+                var items = _finalGlassService.GetFinalGlassToOrderItems(_appService.JobDataCache, GlassLocationFormat.ElevationMarkAndLocation).ToList();
                 var reportRows = GlassHelpers.PrepareReportData(items, _appService.JobDataCache, User, IsFraction);
 
                 GlassToOrderReportService.PrintReport(reportRows);

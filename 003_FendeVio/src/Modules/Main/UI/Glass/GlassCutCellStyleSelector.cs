@@ -23,7 +23,7 @@ public class GlassCutCellStyleSelector : StyleSelector
                 return AddedItemStyle;
             }
 
-            if (row.State == Models.GlassCutState.UserMade)
+            if (row.State == Models.GlassCutState.Modified)
             {
                 return ModifiedItemStyle;
             }

@@ -15,7 +15,7 @@ public class GlassCutHeightChangedStyle : StyleSelector
     {
         if (item is GlassCutsDataRow row)
         {
-            return row.State == Models.GlassCutState.UserMade ? ChangedStyle : CalculatedStyle;
+            return row.State == Models.GlassCutState.Modified ? ChangedStyle : CalculatedStyle;
         }
 
         // Null leaves the grid's default cell style in place for items that are not glass cut

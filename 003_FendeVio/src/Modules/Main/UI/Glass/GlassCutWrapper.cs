@@ -84,7 +84,7 @@ namespace FendeVio.Modules.Main.UI.Glass
         public Panes Panes
         {
             get { return (Panes)Model.Product.Panes; }
-            set { Model.Product.Panes = value.GetIntValue(); }
+            set { Model.Product.Panes = (int)value; }
         }
 
         public String PanesName
@@ -96,7 +96,7 @@ namespace FendeVio.Modules.Main.UI.Glass
                 // case-sensitive. For example, a name like "Double" would have to match a member
                 // exactly.
                 Panes pane = (Panes)Enum.Parse(typeof(Panes), value);
-                Model.Product.Panes = pane.GetIntValue();
+                Model.Product.Panes = (int)pane;
                 RaisePropertyChanged(nameof(PanesName));
                 ValidateProperty(nameof(PanesName), value);
             }

@@ -347,17 +347,17 @@ public class GlassCutsDataRow : ValidatableBindableBase
 
     public string ElevationName { get; set; }
     public string Key => Model.Key;
-    public string Position => Model.Position;
+    public string Position => Model.Location;
 
-    public bool IsModified => State == GlassCutState.UserMade;
+    public bool IsModified => State == GlassCutState.Modified;
     public bool IsAdded => State == GlassCutState.Added;
     public bool IsExcluded => State == GlassCutState.Excluded;
 
-    public bool IsModifiedByUser => State == GlassCutState.UserMade;
+    public bool IsModifiedByUser => State == GlassCutState.Modified;
     public bool IsAddedByUser => State == GlassCutState.Added;
 
     /// <summary>
-    /// Row and panel indexes are copied only for UserMade cuts; other states keep the constructor
+    /// Row and panel indexes are copied only for Modified cuts; other states keep the constructor
     /// defaults.
     /// </summary>
     public GlassCutModification ToModificationModel()
@@ -365,7 +365,7 @@ public class GlassCutsDataRow : ValidatableBindableBase
         var modification = new GlassCutModification(Model.Id, Model.ProductId, ElevationId, Quantity, Width, Height,
             State);
 
-        if (State == GlassCutState.UserMade)
+        if (State == GlassCutState.Modified)
         {
             modification.RowIndex = Model.RowIndex;
             modification.PanelIndex = Model.PanelIndex;

@@ -18,6 +18,7 @@ using FendeVio.Core.Infrastructure;
 using FendeVio.UI.Common.UI;
 using Button = System.Windows.Controls.Button;
 using Control = System.Windows.Controls.Control;
+using GridViewColumn = Telerik.Windows.Controls.GridViewColumn;
 
 namespace FendeVio.Modules.Main.UI.Glass;
 

@@ -7,6 +7,7 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Prism.Commands;
+using DelegateCommand = Prism.Commands.DelegateCommand;
 using Prism.Events;
 using Prism.Regions;
 using CsvHelper;
@@ -343,7 +344,7 @@ namespace FendeVio.Modules.Main.UI.Glass
             }
             catch (Exception ex)
             {
-                _errorLogger.Catch2(ex, showToUser: true);
+                _errorLogger.Catch2(ex, showMessage: true);
             }
         }
 
@@ -361,7 +362,7 @@ namespace FendeVio.Modules.Main.UI.Glass
             }
             catch (Exception ex)
             {
-                _errorLogger.Catch2(ex, showToUser: true);
+                _errorLogger.Catch2(ex, showMessage: true);
             }
         }
 
@@ -401,7 +402,7 @@ namespace FendeVio.Modules.Main.UI.Glass
             catch (Exception ex)
             {
                 this.Toaster.ShowError(ex.Message);
-                _errorLogger.Catch2(ex, showToUser: true);
+                _errorLogger.Catch2(ex, showMessage: true);
             }
         }
 
@@ -440,12 +441,12 @@ namespace FendeVio.Modules.Main.UI.Glass
                 var glassToOrder = _finalGlassService.GetFinalGlassToOrderItems(jobCache, format);
 
                 GlassExports glassExports = new GlassExports();
-                glassExports.ExportGlassToOrderCsv(glassToOrder, chosenExportFileName, this.Toaster);
+                glassExports.ExportGlassToOrderCsv(glassToOrder, chosenExportFileName, this.Toaster, null);
             }
             catch (Exception ex)
             {
                 this.Toaster.ShowError(ex.Message);
-                _errorLogger.Catch2(ex, showToUser: true);
+                _errorLogger.Catch2(ex, showMessage: true);
             }
         }
 
@@ -481,7 +482,7 @@ namespace FendeVio.Modules.Main.UI.Glass
             }
             catch (Exception ex)
             {
-                _errorLogger.Catch2(ex, showToUser: true);
+                _errorLogger.Catch2(ex, showMessage: true);
             }
         }
 
@@ -539,7 +540,7 @@ namespace FendeVio.Modules.Main.UI.Glass
             }
             catch (Exception ex)
             {
-                await _errorLogger.Catch(ex, showToUser: true);
+                await _errorLogger.Catch(ex, showMessage: true);
             }
         }
 
@@ -608,7 +609,7 @@ namespace FendeVio.Modules.Main.UI.Glass
                     // takes over its Id. Later edits and reverts then find the entry by Id. The
                     // panel, row and door-leaf indices are copied so the entry stays tied to the
                     // same lite.
-                    if (previousState == GlassCutState.NoChange)
+                    if (previousState == GlassCutState.Unmodified)
                     {
                         var newModification = new GlassCutModification(null, row.ProductId, row.ElevationId, row.Quantity, row.Width, row.Height, GlassCutState.Modified)
                         {
@@ -665,7 +666,7 @@ namespace FendeVio.Modules.Main.UI.Glass
             }
             catch (Exception ex)
             {
-                _errorLogger.Catch2(ex, showToUser: true);
+                _errorLogger.Catch2(ex, showMessage: true);
             }
             finally
             {
@@ -791,7 +792,7 @@ namespace FendeVio.Modules.Main.UI.Glass
             }
             catch (Exception ex)
             {
-                _errorLogger.Catch2(new Exception("Error updating glass product", ex), showToUser: true);
+                _errorLogger.Catch2(new Exception("Error updating glass product", ex), showMessage: true);
             }
             finally
             {
@@ -803,7 +804,7 @@ namespace FendeVio.Modules.Main.UI.Glass
         private bool CanRevertAction()
         {
             // Revert is enabled only while at least one selected row carries a modification.
-            return SelectedItems.Any(r => r.State != GlassCutState.NoChange);
+            return SelectedItems.Any(r => r.State != GlassCutState.Unmodified);
         }
         private async void RevertAction()
         {
@@ -822,7 +823,7 @@ namespace FendeVio.Modules.Main.UI.Glass
                 foreach (var row in SelectedItems.ToList())
                 {
                     // Untouched rows in a mixed selection are skipped.
-                    if (row.State == GlassCutState.NoChange)
+                    if (row.State == GlassCutState.Unmodified)
                         continue;
 
                     // Match the modification by id first, then fall back to key matching.
@@ -874,7 +875,7 @@ namespace FendeVio.Modules.Main.UI.Glass
             }
             catch (Exception ex)
             {
-                _errorLogger.Catch2(ex, showToUser: true);
+                _errorLogger.Catch2(ex, showMessage: true);
             }
         }
 
@@ -1065,7 +1066,7 @@ namespace FendeVio.Modules.Main.UI.Glass
             {
                 // A failure to persist the view mode is logged but not shown, so the toggle still
                 // works.
-                _errorLogger.Catch2(ex, showToUser: false);
+                _errorLogger.Catch2(ex, showMessage: false);
             }
         }
 
@@ -1143,7 +1144,7 @@ namespace FendeVio.Modules.Main.UI.Glass
                         affectedElevations.Add(row.ElevationId);
                         updateRequired = true;
                     }
-                    else if (row.State == GlassCutState.NoChange)
+                    else if (row.State == GlassCutState.Unmodified)
                     {
                         var newMod = new GlassCutModification(null, row.ProductId, row.ElevationId, row.Quantity, row.Width, row.Height, GlassCutState.Excluded)
                         {
@@ -1183,7 +1184,7 @@ namespace FendeVio.Modules.Main.UI.Glass
             }
             catch (Exception ex)
             {
-                await _errorLogger.Catch(ex, showToUser: true);
+                await _errorLogger.Catch(ex, showMessage: true);
             }
         }
 
@@ -1325,7 +1326,7 @@ namespace FendeVio.Modules.Main.UI.Glass
             }
             catch (Exception ex)
             {
-                _errorLogger.Catch(ex, showToUser: true);
+                _errorLogger.Catch(ex, showMessage: true);
             }
         }
 
@@ -1396,7 +1397,7 @@ namespace FendeVio.Modules.Main.UI.Glass
             }
             catch (Exception ex)
             {
-                _errorLogger.Catch(ex, showToUser: true);
+                _errorLogger.Catch(ex, showMessage: true);
             }
         }
         #endregion

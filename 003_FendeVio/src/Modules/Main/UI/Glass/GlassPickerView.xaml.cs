@@ -7,6 +7,7 @@ using System.Windows.Threading;
 using ColorPickerLib.Controls;
 using CalvaVex.MVVM.IO;
 using Telerik.Windows.Controls;
+using Telerik.Windows.Controls.GridView;
 using FendeVio.Api.Models;
 using FendeVio.Core.Infrastructure;
 using FendeVio.Modules.Main.Controls;

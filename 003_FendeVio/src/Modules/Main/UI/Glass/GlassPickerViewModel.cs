@@ -1,6 +1,8 @@
 using Prism.Commands;
+using DelegateCommand = Prism.Commands.DelegateCommand;
 using Prism.Events;
 using Prism.Regions;
+using FendeVio.UI.Main.Glass;
 using Telerik.Windows.Controls;
 using FendeVio.Modules.Main.BaseViewModel;
 using FendeVio.Modules.Main.Services;
@@ -375,7 +377,7 @@ namespace FendeVio.Modules.Main.UI.Glass
             {
                 //this sets the structure to add a new glassProduct.
                 var request = new AddGlassNavigationRequest(
-                    ModificationMode.Add, GlassTypes, IsMetric, ObjectScope.Job);
+                    ModificationMode.Create, GlassTypes, IsMetric, ObjectScope.Job);
 
                 var parameters = new NavigationParameters
                 {
@@ -468,7 +470,7 @@ namespace FendeVio.Modules.Main.UI.Glass
 
                 //this sets the structure to edit isntead of add a new glassProduct.
                 var request = new AddGlassNavigationRequest(
-                    ModificationMode.Edit, GlassTypes, IsMetric, ObjectScope.Job, selected: this.SelectedItem.Model);
+                    ModificationMode.Edit, GlassTypes, IsMetric, ObjectScope.Job, glassProduct: this.SelectedItem.Model);
 
                 var parameters = new NavigationParameters
                 {
@@ -804,7 +806,7 @@ namespace FendeVio.Modules.Main.UI.Glass
             catch (Exception e)
             {
                 // Pin failures are logged without reporting and are not shown to the user.
-                _errorLogger.Catch(e, report: false);
+                _errorLogger.Catch(e, showMessage: false);
             }
         }
 
@@ -845,7 +847,7 @@ namespace FendeVio.Modules.Main.UI.Glass
             // decides whether the select command is shown.
             var request = (GlassPickerRequest)navigationContext.Parameters["request"];
 
-            IsPickerMode = request.PickerMode == GlassPickerMode.PickMode;
+            IsPickerMode = request.PickerMode == GlassPickerMode.Picker;
             // With no open job, or a job without vendor units, the view falls back to imperial.
             IsMetric = _appService.Job?.Vendor.IsMetric ?? false;
 

@@ -137,8 +137,8 @@ namespace FendeVio.Modules.Main.UI.Glass
         /// <summary>
         /// New forms start with equal-spaced muntins, the same style PerformRemoveMuntins restores.
         /// </summary>
-        private int _muntinStyle = (int)GlassMuntinStyle.EqualSpaced;
-        public bool IsEqualMuntinStyle => MuntinStyle == (int)GlassMuntinStyle.EqualSpaced;
+        private int _muntinStyle = (int)GlassMuntinStyle.Equal;
+        public bool IsEqualMuntinStyle => MuntinStyle == (int)GlassMuntinStyle.Equal;
         public bool IsPrairieMuntinStyle => MuntinStyle == (int)GlassMuntinStyle.Prairie;
         public double? HorizontalMuntinProfile { get => _horizontalMuntinProfile; set => SetProperty(ref _horizontalMuntinProfile, value); } private double? _horizontalMuntinProfile;
         public double? VerticalMuntinProfile { get => _verticalMuntinProfile; set => SetProperty(ref _verticalMuntinProfile, value); } private double? _verticalMuntinProfile;
@@ -222,7 +222,7 @@ namespace FendeVio.Modules.Main.UI.Glass
         private void PerformRemoveMuntins()
         {
             this.HasMuntins = false;
-            this.MuntinStyle = (int)GlassMuntinStyle.EqualSpaced;
+            this.MuntinStyle = (int)GlassMuntinStyle.Equal;
             this.HorizontalMuntinProfile = null;
             this.VerticalMuntinProfile = null;
             this.HorizontalMuntinCount = null;
@@ -462,10 +462,9 @@ namespace FendeVio.Modules.Main.UI.Glass
 
             // Other properties run only their own rules, still limited to the default and unit
             // rule sets.
-            return _validator.Validate(ToModel(), prop =>
-                prop.IncludeProperties(propertyName),
-                opt =>
+            return _validator.Validate(ToModel(), opt =>
                 {
+                    opt.IncludeProperties(propertyName);
                     opt.IncludeRuleSets("default", measurementValidation);
                 });
         }

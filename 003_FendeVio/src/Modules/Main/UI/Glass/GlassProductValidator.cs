@@ -69,15 +69,15 @@ namespace FendeVio.Modules.Main.UI.Glass
                 RuleFor(x => x.Muntins.VerticalProfile).GreaterThan(0)
                     .WithMessage("Vertical muntin profile is required when a count is set.");
             });
-            // Spacing only demands a profile for the Standard style and when no horizontal count
+            // Spacing only demands a profile for the Equal style and when no horizontal count
             // is set; with a count above zero the count rule already covers it, so one message is
             // reported, not two.
-            When(x => x.Muntins != null && x.Muntins.Style == GlassMuntinStyle.Standard && x.Muntins.MaxHorizontalSpacing > 0 && x.Muntins.HorizontalCount.GetValueOrDefault() <= 0, () =>
+            When(x => x.Muntins != null && x.Muntins.Style == GlassMuntinStyle.Equal && x.Muntins.MaxHorizontalSpacing > 0 && x.Muntins.HorizontalCount.GetValueOrDefault() <= 0, () =>
             {
                 RuleFor(x => x.Muntins.HorizontalProfile).GreaterThan(0)
                     .WithMessage("Horizontal muntin profile is required when max spacing is set.");
             });
-            When(x => x.Muntins != null && x.Muntins.Style == GlassMuntinStyle.Standard && x.Muntins.MaxVerticalSpacing > 0 && x.Muntins.VerticalCount.GetValueOrDefault() <= 0, () =>
+            When(x => x.Muntins != null && x.Muntins.Style == GlassMuntinStyle.Equal && x.Muntins.MaxVerticalSpacing > 0 && x.Muntins.VerticalCount.GetValueOrDefault() <= 0, () =>
             {
                 RuleFor(x => x.Muntins.VerticalProfile).GreaterThan(0)
                     .WithMessage("Vertical muntin profile is required when max spacing is set.");
