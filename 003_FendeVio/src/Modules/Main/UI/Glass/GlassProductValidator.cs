@@ -61,12 +61,12 @@ namespace FendeVio.Modules.Main.UI.Glass
             // A null count compares as not greater than zero, so it never requires a profile.
             When(x => x.Muntins != null && x.Muntins.HorizontalCount > 0, () =>
             {
-                RuleFor(x => x.Muntins.HorizontalProfile).GreaterThan(0)
+                RuleFor(x => x.Muntins.HorizontalProfile).Must(profile => profile > 0)
                     .WithMessage("Horizontal muntin profile is required when a count is set.");
             });
             When(x => x.Muntins != null && x.Muntins.VerticalCount > 0, () =>
             {
-                RuleFor(x => x.Muntins.VerticalProfile).GreaterThan(0)
+                RuleFor(x => x.Muntins.VerticalProfile).Must(profile => profile > 0)
                     .WithMessage("Vertical muntin profile is required when a count is set.");
             });
             // Spacing only demands a profile for the Equal style and when no horizontal count
@@ -74,12 +74,12 @@ namespace FendeVio.Modules.Main.UI.Glass
             // reported, not two.
             When(x => x.Muntins != null && x.Muntins.Style == GlassMuntinStyle.Equal && x.Muntins.MaxHorizontalSpacing > 0 && x.Muntins.HorizontalCount.GetValueOrDefault() <= 0, () =>
             {
-                RuleFor(x => x.Muntins.HorizontalProfile).GreaterThan(0)
+                RuleFor(x => x.Muntins.HorizontalProfile).Must(profile => profile > 0)
                     .WithMessage("Horizontal muntin profile is required when max spacing is set.");
             });
             When(x => x.Muntins != null && x.Muntins.Style == GlassMuntinStyle.Equal && x.Muntins.MaxVerticalSpacing > 0 && x.Muntins.VerticalCount.GetValueOrDefault() <= 0, () =>
             {
-                RuleFor(x => x.Muntins.VerticalProfile).GreaterThan(0)
+                RuleFor(x => x.Muntins.VerticalProfile).Must(profile => profile > 0)
                     .WithMessage("Vertical muntin profile is required when max spacing is set.");
             });
         }
