@@ -1,4 +1,11 @@
 using Xunit;
+using Estimating.Tests.Core;
+using Estimating.Tests.UiMain;
+using FendeVio.Core;
+using FendeVio.Modules.Main.Services;
+using FendeVio.Processing;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging.Abstractions;
 using FendeVio.Api.Models;
 using FendeVio.Api.Models.Hubs;
 using FendeVio.Api.Models.Notifications;
@@ -133,6 +140,54 @@ public class ServerTests
         using var stale = await api.HttpClient.GetAsync($"{server.Url}/api/Jobs/{created.Id}/processed/{model.Token}");
         Assert.Equal(System.Net.HttpStatusCode.OK, current.StatusCode);
         Assert.Equal(System.Net.HttpStatusCode.Conflict, stale.StatusCode);
+    }
+
+    [Fact]
+    public async Task A_second_session_gets_JobChanged_through_its_socket_client_and_takes_the_saved_job()
+    {
+        await using var server = await StandIn.StartAsync();
+        var (api, dataset) = await server.SessionAsync("team-a", "session-1");
+        var (otherApi, _) = await server.SessionAsync("team-a", "session-2");
+        var created = await api.Jobs.CreateAsync(CoreJobBuilder.BuildJob(withDoor: false));
+
+        // The second session has the job open, joined as the program joins it: AppService holds the
+        // job, the patch client its saved state, and SocketClientService publishes the hub's pushes.
+        var (engine, _, _) = CoreJobBuilder.Engine();
+        var events = new Prism.Events.EventAggregator();
+        var dialog = new RecordingMessageDialog();
+        var errors = new ErrorListService(events, dialog);
+        var (otherModel, otherDispatcher) = await OpenJobAsync(otherApi, created.Id);
+        var app = new AppService(events, new JobProcessingScheduler(new JobProcessingPipeline(engine)),
+            dialog, new NoResolver(), errors, NullLogger<AppService>.Instance,
+            new ErrorContext()) { Job = otherModel.Job };
+        var sync = new RemoteJobSyncService(app, otherApi, events, new ErrorLogger(dialog, null), errors, engine);
+        var pushed = new TaskCompletionSource<JobChangedNotification>(TaskCreationOptions.RunContinuationsAsynchronously);
+        events.GetEvent<JobChangedEvent>().Subscribe(n => pushed.TrySetResult(n));
+        var hub = new HubConnectionBuilder()
+            .WithUrl(server.Url + "/hub", options =>
+            {
+                options.Headers.Add("SessionId", "session-2");
+                options.Headers.Add("Dataset", dataset.Id);
+            })
+            .AddNewtonsoftJsonProtocol()
+            .Build();
+        await using var _ = hub;
+        await new SocketClientService(hub, events, new ErrorLogger(dialog, null)).Initialize();
+
+        var (model, dispatcher) = await OpenJobAsync(api, created.Id);
+        var edited = model.Job.DeepCopy();
+        edited.Name = "School, phase 2";
+        Assert.True(await dispatcher.SaveNowAsync(edited));
+
+        var change = await pushed.Task.WaitAsync(PushWait);
+        RemoteJobApplyCompletedEventArgs? completed = null;
+        sync.ApplyCompleted += (_, e) => completed = e;
+        await sync.ApplyTakingTheirsAsync(change);
+
+        Assert.False(completed!.FetchFailed);
+        // The server's saved state, at the pushed token, is now the second session's saved baseline.
+        Assert.Equal(dispatcher.Token, otherDispatcher.Token);
+        Assert.NotEqual(otherModel.Token, otherDispatcher.Token);
     }
 
     [Fact]

@@ -37,6 +37,7 @@ internal sealed class StandIn : IAsyncDisposable
     public async Task<(ApiClient Api, TeamDataset Dataset)> SessionAsync(string teamId, string sessionId, HttpMessageHandler? handler = null)
     {
         var http = handler == null ? new HttpClient() : new HttpClient(handler);
+        http.BaseAddress = new Uri(Url + "/");
         var api = new ApiClient(Url, http, new MemoryCache(new MemoryCacheOptions()));
         var datasets = await api.Datasets.SearchAsync(teamId);
         var dataset = datasets.Count == 0 ? await api.Datasets.InitializeDatasetAsync(teamId) : datasets[0];

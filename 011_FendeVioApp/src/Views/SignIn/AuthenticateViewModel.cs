@@ -330,7 +330,8 @@ public class AuthenticateViewModel : BindableBase, INavigationAware
             AccessTokenDelegatingHandler accessTokenDelegatingHandler = 
                 new AccessTokenDelegatingHandler((AccessTokenService)accessTokenService, "Bearer",
                 new HttpClientHandler {UseDefaultCredentials = true});
-            HttpClient httpClient = new HttpClient(accessTokenDelegatingHandler);
+            // The base address serves the calls made with a relative path (RemoteJobSyncService).
+            HttpClient httpClient = new HttpClient(accessTokenDelegatingHandler) { BaseAddress = new Uri(ApiUrl + "/") };
             // Every API request carries the entry assembly's version so the server can tell which
             // client build is calling.
             httpClient.DefaultRequestHeaders.Add("X-API-Version", Assembly.GetEntryAssembly()!.GetName().Version?.ToString());
