@@ -151,6 +151,29 @@ namespace FendeVio.Core.Drawing
             return entities;
         }
 
+        /// <summary>
+        /// The form the exporter, the image service and the screens call: fractions go with imperial
+        /// units, and each assigned lite (outline and hatch) takes its glass type's colour when
+        /// glassTypeColors holds one. includeSashes is the export form of the drawing (operable
+        /// windows are always drawn whole here). The hand codes (handing) and the layers kept in an
+        /// export (exportInvisibleLayers) are the layers' and labels' business, not this drawing's.
+        /// </summary>
+        public IList<Entity> GenerateDrawing(ElevationMetadata metadata, bool isMetric, Job job, RoamingDrawingSettings settings,
+            Dictionary<string, Color> glassTypeColors, bool includeSashes = false, HandingConvention handing = HandingConvention.Legacy, bool exportInvisibleLayers = false)
+        {
+            var entities = GenerateDrawing(metadata, isMetric, !isMetric, job, settings, includeSashes);
+            foreach (var entity in entities.Where(e => e.LayerName == "WBP_AssignedGlass" && e.EntityData is MetaLite))
+            {
+                var glassTypeId = metadata.JobGlass.FirstOrDefault(jg => jg.Id == ((MetaLite)entity.EntityData).ProductId)?.GlassTypeId;
+                if (glassTypeColors != null && glassTypeId != null && glassTypeColors.TryGetValue(glassTypeId, out var color))
+                {
+                    entity.Color = color;
+                    entity.ColorMethod = colorMethodType.byEntity;
+                }
+            }
+            return entities;
+        }
+
         private void DrawOperableWindows(List<Entity> entities, ElevationMetadata metadata)
         {
             foreach (var opWind in metadata.OperableWindows)

@@ -43,6 +43,12 @@ namespace FendeVio.Core.Metadata
         public int RowIndex { get; set; }
 
         /// <summary>
+        /// A row between head and sill that is no door head: each of its horizontals is an
+        /// intermediate one, as the merge steps count them.
+        /// </summary>
+        public bool IsIntermediateNonDoorHeadHorizontal => Horizontals.Count > 0 && Horizontals.All(HorizontalNortetro.IsIntermediate);
+
+        /// <summary>
         /// Rebuilds RowOutline from the top points (First) and bottom points (Last) of each spliced
         /// back member fragment on both sides.
         /// </summary>

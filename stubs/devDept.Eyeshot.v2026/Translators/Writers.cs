@@ -25,7 +25,7 @@ namespace devDept.Eyeshot
 
 namespace devDept.Eyeshot.Translators
 {
-    public enum autodeskVersionType { _2004, _2007, _2010, _2013, _2018, Autocad2013 }
+    public enum autodeskVersionType { _2004, _2007, _2010, _2013, _2018, Autocad2013, AutoCad2010 }
 
     /// <summary>What to write: the document, and the sheets' document when there is one.</summary>
     public class WriteAutodeskParams

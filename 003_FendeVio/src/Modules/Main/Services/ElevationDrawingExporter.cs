@@ -296,7 +296,8 @@ namespace FendeVio.Modules.Main.Services
             DrawingService drawingService = new DrawingService();
             EntityList entityList = new EntityList();
             entityList.AddRange(
-                drawingService.GenerateDrawing(elevationMetadata, _isMetric, !_isMetric, _job, _settings, true));
+                drawingService.GenerateDrawing(elevationMetadata, _isMetric, _job, _settings, 
+                _glassTypeColors, true, _handingConvention, _exportInvisibleLayers));
             return entityList;
         }
     }

@@ -11,6 +11,8 @@ using FendeVio.Reports.Data;
 using FendeVio.Reports.Data.FinalParts;
 using devDept.Eyeshot.Entities;
 using devDept.Eyeshot.Translators;
+using LaborCategory = FendeVio.Models.LaborCategory;
+using LaborApplication = FendeVio.Models.LaborApplication;
 
 namespace FendeVio.Modules.Main.Services;
 
@@ -396,8 +398,8 @@ public sealed class JobExportBuilder
 
         var rates = new JobExportLaborRates
         {
-            Fabrication = Rate(LaborCategory.Fab),
-            Installation = Rate(LaborCategory.Install),
+            Fabrication = Rate(LaborCategory.Fabrication),
+            Installation = Rate(LaborCategory.Installation),
             Glazing = Rate(LaborCategory.Glazing),
             Misc = Rate(LaborCategory.Misc)
         };
@@ -444,8 +446,8 @@ public sealed class JobExportBuilder
                 CostEach = RoundMoney((decimal)result.Minutes / 60m * rate),
                 Calculation = result.Calculation ?? "",
                 IsModified = result.IsModified,
-                IsEntranceRelated = application is LaborApplication.Elevation_YN_Entrance or
-                    LaborApplication.Elevation_Entrance or LaborApplication.Entrance
+                IsEntranceRelated = application is LaborApplication.Door or
+                    LaborApplication.PerEntrance or LaborApplication.Entrance
             });
         }
 
@@ -618,8 +620,8 @@ public sealed class JobExportBuilder
 
         // Width and height are rounded to 4 places before any area, block or perimeter math, so
         // every later value is based on the rounded sizes.
-        var width = MathEx.RoundToPrecision(cut.GlassCutDimension!.Width, 4, false);
-        var height = MathEx.RoundToPrecision(cut.GlassCutDimension.Height, 4, false);
+        var width = MathEx.RoundToPrecision(cut.GlassCutDimension!.Width, 4);
+        var height = MathEx.RoundToPrecision(cut.GlassCutDimension.Height, 4);
         // A positive shape area, used for special shapes, takes the place of width × height.
         var area = cut.GlassShapeArea > 0 ? cut.GlassShapeArea / areaDivisor : width * height / areaDivisor;
 
@@ -660,7 +662,7 @@ public sealed class JobExportBuilder
             IsRectangular = !cut.IsSpecialShape,
             LeftLength = cut.IsSpecialShape ? cut.LeftLength : null,
             RightLength = cut.IsSpecialShape ? cut.RightLength : null,
-            Location = cut.Position
+            Location = cut.Location
         };
 
         return new GlassLiteRow(lite, area, blockArea, perimeter / lengthDivisor, blockPrice, quantityEach);

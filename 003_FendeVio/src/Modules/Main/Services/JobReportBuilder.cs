@@ -88,7 +88,7 @@ namespace FendeVio.Modules.Main.Services
         /// </summary>
         private ModelsCore.JobExport BuildExport(JobDataCache cache)
         {
-            var export = _exportBuilder.Build(cache, includeImages: false);
+            var export = _exportBuilder.Build(cache, includeGlassContours: false);
 
             // Ordinal comparison keeps the order independent of the current culture. Later keys
             // only break ties left by earlier ones.

@@ -36,8 +36,8 @@ namespace FendeVio.Modules.Main.Services
         /// <summary>Returns the full Smart Builder JSON string for the job.</summary>
         public string BuildJson(JobDataCache jobDataCache)
         {
-            // The export is always built in metric units.
-            var export = _exportBuilder.Build(jobDataCache, isMetric: true);
+            // Special-shape glass carries its contour (as DXF), as the earlier export wrote it.
+            var export = _exportBuilder.Build(jobDataCache, includeGlassContours: true);
 
             var root = new JObject
             {

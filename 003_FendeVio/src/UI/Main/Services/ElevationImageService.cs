@@ -171,9 +171,9 @@ namespace FendeVio.UI.Main.Services
                     _drawingService.GenerateDrawing(
                         elevationMetadata,
                         isMetric,
-                        !isMetric,
                         job,
                         drawingSettings,
+                        glassTypeColors,
                         false)
                     .Where(e => IsProposalImageEntity(e, window.DesignControl.Layers)));
 
