@@ -160,6 +160,18 @@ namespace FendeVio.Core.Processing
             AppliedLaborRateCategory = rateCategory;
             HourlyRatesResolved = true;
         }
+
+        /// <summary>Fabrication cost of <paramref name="quantity"/> of the elevation: standard and entrance minutes at the resolved rate.</summary>
+        public decimal FabricationCost(int quantity) => (decimal)(FabMinutes + EntranceFabMinutes) * quantity / 60M * RateFor(LaborCategory.Fabrication);
+
+        /// <summary>Installation cost of <paramref name="quantity"/> of the elevation: standard and entrance minutes at the resolved rate.</summary>
+        public decimal InstallationCost(int quantity) => (decimal)(InstallMinutes + EntranceInstallMinutes) * quantity / 60M * RateFor(LaborCategory.Installation);
+
+        /// <summary>Glazing cost of <paramref name="quantity"/> of the elevation at the resolved rate.</summary>
+        public decimal GlazingCost(int quantity) => (decimal)GlazingMinutes * quantity / 60M * RateFor(LaborCategory.Glazing);
+
+        /// <summary>Misc cost of <paramref name="quantity"/> of the elevation at the resolved rate.</summary>
+        public decimal MiscCost(int quantity) => (decimal)MiscMinutes * quantity / 60M * RateFor(LaborCategory.Misc);
     }
 
     /// <summary>

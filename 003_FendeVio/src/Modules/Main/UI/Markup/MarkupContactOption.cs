@@ -17,13 +17,13 @@ namespace FendeVio.Modules.Main.UI.Markup
         public Contact? Contact { get; }
 
         /// <summary>
-        /// Only a Sales option needs a contact to be selectable; free text and any other source are
+        /// Only the My Company option needs a contact to be selectable; free text and any other source are
         /// always enabled.
         /// </summary>
         public bool IsEnabled => Source switch
         {
-            MarkupContactSource.FreeText => true,
-            MarkupContactSource.Sales => Contact != null,
+            MarkupContactSource.None => true,
+            MarkupContactSource.MyCompany => Contact != null,
             _ => true,
         };
     }

@@ -79,7 +79,7 @@ namespace FendeVio.Modules.Main.UI.Markup
                 _estimatorSource = value;
                 // Manual is stored as null, not as a value. A saved summary with no source is read
                 // back as Manual by ResolveRestoredSource.
-                _summary.EstimatorSource = value == MarkupContactSource.Manual ? null : value;
+                _summary.EstimatorSource = value == MarkupContactSource.None ? null : value;
 
                 // Manual never finds a contact, so choosing Custom Entry keeps whatever values are
                 // in the fields. This is how the copy-to-manual commands turn linked values into
@@ -116,7 +116,7 @@ namespace FendeVio.Modules.Main.UI.Markup
                 if (_contractorSource == value) return;
                 _contractorSource = value;
                 // Manual is stored as null here too, matching the estimator side.
-                _summary.ContractorSource = value == MarkupContactSource.Manual ? null : value;
+                _summary.ContractorSource = value == MarkupContactSource.None ? null : value;
 
                 // The contractor editor looks up its own option list, which holds separate option
                 // instances built from the same contacts.
@@ -147,10 +147,10 @@ namespace FendeVio.Modules.Main.UI.Markup
         /// Only Custom Entry is editable. Job slots report linked even when no contact is picked
         /// yet.
         /// </summary>
-        public bool IsEstimatorEditable => EstimatorSource == MarkupContactSource.Manual;
-        public bool IsEstimatorContactLinked => EstimatorSource != MarkupContactSource.Manual;
-        public bool IsContractorEditable => ContractorSource == MarkupContactSource.Manual;
-        public bool IsContractorContactLinked => ContractorSource != MarkupContactSource.Manual;
+        public bool IsEstimatorEditable => EstimatorSource == MarkupContactSource.None;
+        public bool IsEstimatorContactLinked => EstimatorSource != MarkupContactSource.None;
+        public bool IsContractorEditable => ContractorSource == MarkupContactSource.None;
+        public bool IsContractorContactLinked => ContractorSource != MarkupContactSource.None;
 
         // Picker-slot flags: these sources (Architect/Developer/Contractor) reference a
         // distinct job contact. They stay editable until a contact is chosen (empty picker is a
@@ -193,11 +193,11 @@ namespace FendeVio.Modules.Main.UI.Markup
         /// </summary>
         public DelegateCommand CopyEstimatorToManualCommand =>
             _copyEstimatorToManualCommand
-                ??= new DelegateCommand(() => EstimatorSource = MarkupContactSource.Manual);
+                ??= new DelegateCommand(() => EstimatorSource = MarkupContactSource.None);
 
         public DelegateCommand CopyContractorToManualCommand =>
             _copyContractorToManualCommand
-                ??= new DelegateCommand(() => ContractorSource = MarkupContactSource.Manual);
+                ??= new DelegateCommand(() => ContractorSource = MarkupContactSource.None);
 
         public DelegateCommand<MarkupContactSource?> AddContactCommand =>
             _addContactCommand
@@ -213,7 +213,7 @@ namespace FendeVio.Modules.Main.UI.Markup
             {
                 var parameters = new NavigationParameters
                 {
-                    { "request", new ContactItemViewNavigationRequest(ModificationMode.Add, null) }
+                    { "request", new ContactItemViewNavigationRequest(ModificationMode.Create, null) }
                 };
 
                 // The dialog result is the contact view model only when the user confirms. Any
@@ -296,7 +296,7 @@ namespace FendeVio.Modules.Main.UI.Markup
         {
             // Options always appear in this order, with Custom Entry first. A missing job or My
             // Company contact still yields an option, with a null contact.
-            yield return new MarkupContactOption(MarkupContactSource.Manual, "Custom Entry", null);
+            yield return new MarkupContactOption(MarkupContactSource.None, "Custom Entry", null);
             yield return new MarkupContactOption(MarkupContactSource.MyCompany, "My Company", myCompany);
             // Job slots take the job's current contacts, which may be null.
             yield return new MarkupContactOption(MarkupContactSource.Architect, "Architect", job?.Architect);
@@ -310,7 +310,7 @@ namespace FendeVio.Modules.Main.UI.Markup
         {
             // Manual is answered before searching because its option always carries a null
             // contact.
-            if (source == MarkupContactSource.Manual) return null;
+            if (source == MarkupContactSource.None) return null;
             foreach (var option in options)
             {
                 // The first option with a matching source wins. BuildContactOptions yields exactly
@@ -326,7 +326,7 @@ namespace FendeVio.Modules.Main.UI.Markup
         /// </summary>
         private bool HasContactForSource(MarkupContactSource? source)
         {
-            if (source is null or MarkupContactSource.Manual) return false;
+            if (source is null or MarkupContactSource.None) return false;
             // Only the estimator list is searched. Both lists hold the same sources and contacts,
             // so the answer is the same for either editor.
             return FindContact(EstimatorContactOptions, source.Value) is not null;
@@ -336,7 +336,7 @@ namespace FendeVio.Modules.Main.UI.Markup
         {
             // A null stored source means Manual, which matches how the source setters store
             // Manual.
-            if (source is null or MarkupContactSource.Manual) return MarkupContactSource.Manual;
+            if (source is null or MarkupContactSource.None) return MarkupContactSource.None;
 
             // job-slot sources (Architect/Developer/Contractor) stay valid even with no
             // contact assigned yet -- the picker is expected to load as selectable-but-empty,
@@ -345,7 +345,7 @@ namespace FendeVio.Modules.Main.UI.Markup
 
             // My Company restores only while a My Company contact exists. Otherwise the editor
             // falls back to Manual and keeps the stored text.
-            if (!HasContactForSource(source.Value)) return MarkupContactSource.Manual;
+            if (!HasContactForSource(source.Value)) return MarkupContactSource.None;
 
             return source.Value;
         }
@@ -517,13 +517,13 @@ namespace FendeVio.Modules.Main.UI.Markup
                 RebuildContactOptions();
 
                 // pick up fresh field values for whichever slot is currently in link mode
-                if (EstimatorSource != MarkupContactSource.Manual)
+                if (EstimatorSource != MarkupContactSource.None)
                 {
                     // The estimator looks up its own option list.
                     Contact c = FindContact(EstimatorContactOptions, EstimatorSource);
                     if (c != null) PopulateEstimatorFromContact(c);
                 }
-                if (ContractorSource != MarkupContactSource.Manual)
+                if (ContractorSource != MarkupContactSource.None)
                 {
                     Contact c = FindContact(ContractorContactOptions, ContractorSource);
                     if (c != null) PopulateContractorFromContact(c);

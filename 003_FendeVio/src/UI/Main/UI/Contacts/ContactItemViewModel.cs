@@ -164,7 +164,7 @@ namespace FendeVio.UI.Main.UI.Contacts
 
             _mode = viewNavigationRequest.Mode;
 
-            if (_mode == ModificationMode.New)
+            if (_mode == ModificationMode.Create)
             {
                 if (viewNavigationRequest.Contact != null)
                 {
