@@ -103,6 +103,21 @@ namespace FendeVio.Core.Metadata
         {
             return Errors.Any(e => e.Code == code && (distinction == null || e.Distinction == distinction));
         }
+
+        public ElevationMetadata()
+        {
+        }
+
+        /// <summary>A shallow copy of <paramref name="source"/>: the same values, lists and errors.</summary>
+        public ElevationMetadata(ElevationMetadata source)
+        {
+            foreach (var property in typeof(ElevationMetadata).GetProperties())
+            {
+                if (property.CanWrite && property.GetIndexParameters().Length == 0)
+                    property.SetValue(this, property.GetValue(source));
+            }
+            Errors.AddRange(source.Errors);
+        }
     }
 
     /// <summary>

@@ -43,6 +43,13 @@ namespace FendeVio.Core.Metadata
         public int RowIndex { get; set; }
 
         /// <summary>
+        /// Whether this is a row of intermediate horizontals: it holds neither the sill nor the head
+        /// and no door header.
+        /// </summary>
+        public bool IsIntermediateNonDoorHeadHorizontal => Horizontals.Count > 0
+            && Horizontals.All(h => !h.IsDoorHeader && h.Assembly?.Type is not (FendeVio.Models.Assemblies.AssemblyType.Sill or FendeVio.Models.Assemblies.AssemblyType.Head));
+
+        /// <summary>
         /// Rebuilds RowOutline from the top points (First) and bottom points (Last) of each spliced
         /// back member fragment on both sides.
         /// </summary>

@@ -312,7 +312,7 @@ namespace FendeVio.Modules.Main.UI.Elevations
                         var elevation = new ElevationImportItem
                         {
                             Mark = opening.Mark,
-                            ElevationType = ElevationTypesEnum.Manual, // Default type
+                            ElevationType = ElevationTypesEnum.Standard, // Default type
                             Width = width,
                             Height = height,
                             Quantity = opening.Quantity,
@@ -493,7 +493,7 @@ namespace FendeVio.Modules.Main.UI.Elevations
                 selectedFrame.Id,
                 selectedFrame.Description,
                 "*Create Copy From Catalog*",
-                selectedFrame.DatasetId is null ? VendorObjectCopySource.CreatedFromScratch : VendorObjectCopySource.Catalog,
+                selectedFrame.DatasetId is null ? VendorObjectCopySource.UserCatalog : VendorObjectCopySource.PredefinedCatalog,
                 selectedFrame));
 
             // The new entry becomes the current selection, and its setter applies it straight away
@@ -675,11 +675,11 @@ namespace FendeVio.Modules.Main.UI.Elevations
                             return false;
 
                         if (choice == MessageBoxResult.Yes)
-                            JobOperationsService.TryAddOrReplaceLaborRuleset(job, ruleset, replaceExisting: true);
+                            JobOperationsService.TryAddOrReplaceLaborRuleset(job, ruleset, force: true);
                     }
                     else
                     {
-                        JobOperationsService.TryAddOrReplaceLaborRuleset(job, ruleset, replaceExisting: false);
+                        JobOperationsService.TryAddOrReplaceLaborRuleset(job, ruleset, force: false);
                     }
 
                     // The ruleset on the job is looked up by id first, then by name. This catches
