@@ -1,3 +1,4 @@
+using FluentValidation;
 using MongoDB.Bson;
 using Prism.Commands;
 using Prism.Mvvm;
@@ -386,7 +387,7 @@ public class GlassProductBuilderViewModel : BindableBase, INavigationAware, IWin
                     // the job rather than created through the catalog endpoint.
                     model.Id = ObjectId.GenerateNewId().ToString();
                     // Create job GlassTypes by copying GlassType from GlassTypes list
-                    var glassTypes = GlassTypes?.Select(gt => new FendeVio.Models.GlassType(gt.DisplayText) { Id = gt.Value }).ToList() ?? new List<GlassType>();
+                    var glassTypes = GlassTypes?.Select(gt => new FendeVio.Models.GlassType(gt.DisplayText) { Id = (string)gt.Value }).ToList() ?? new List<GlassType>();
                     _jobOperationsService.AddGlassProducts(_appService.Job, new List<GlassProduct> { model }, glassTypes);
                     // Elevations are reprocessed before the job is sent, so the saved job already
                     // reflects the new product.
@@ -424,7 +425,7 @@ public class GlassProductBuilderViewModel : BindableBase, INavigationAware, IWin
                     {
                         // Update existing job glass product
                         // Create job GlassTypes by copying GlassType from GlassTypes list
-                        var glassTypes = GlassTypes?.Select(gt => new FendeVio.Models.GlassType(gt.DisplayText) { Id = gt.Value }).ToList() ?? new List<GlassType>();
+                        var glassTypes = GlassTypes?.Select(gt => new FendeVio.Models.GlassType(gt.DisplayText) { Id = (string)gt.Value }).ToList() ?? new List<GlassType>();
                         _jobOperationsService.UpdateGlassProduct(_appService.Job, model, glassTypes);
                         await _appService.ProcessElevations();
                         await _apiClient.JobPatchClient.UpdateJob(_appService.Job);
@@ -687,13 +688,13 @@ public class GlassProductBuilderViewModel : BindableBase, INavigationAware, IWin
                 description.Append("\r\n");
                 // The units come from the screen's IsMetric, not from the product model's own
                 // IsMetric.
-                description.Append(GlassProductLayerDescriptionGenerator.DescribeLayer(layer, IsMetric));
+                description.Append(GlassProductLayerDescriptionGenerator.DescribeLayer(layer, IsMetric, "Fractional"));
                 description.Append("\r\n");
             }
             else if (layer is LaminatingLayer)
             {
                 // Laminating layers are embedded within lite layers, separated by commas
-                var laminatingDesc = GlassProductLayerDescriptionGenerator.DescribeLayer(layer, IsMetric);
+                var laminatingDesc = GlassProductLayerDescriptionGenerator.DescribeLayer(layer, IsMetric, "Fractional");
                 if (!string.IsNullOrEmpty(laminatingDesc))
                 {
                     description.Append(", ");
@@ -704,7 +705,7 @@ public class GlassProductBuilderViewModel : BindableBase, INavigationAware, IWin
             else
             {
                 // LiteLayer
-                description.Append(GlassProductLayerDescriptionGenerator.DescribeLayer(layer, IsMetric));
+                description.Append(GlassProductLayerDescriptionGenerator.DescribeLayer(layer, IsMetric, "Fractional"));
             }
         }
 
