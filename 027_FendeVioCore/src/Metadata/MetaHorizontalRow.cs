@@ -43,10 +43,11 @@ namespace FendeVio.Core.Metadata
         public int RowIndex { get; set; }
 
         /// <summary>
-        /// A row between head and sill that is no door head: each of its horizontals is an
-        /// intermediate one, as the merge steps count them.
+        /// Whether this is a row of intermediate horizontals: it holds neither the sill nor the head
+        /// and no door header.
         /// </summary>
-        public bool IsIntermediateNonDoorHeadHorizontal => Horizontals.Count > 0 && Horizontals.All(HorizontalNortetro.IsIntermediate);
+        public bool IsIntermediateNonDoorHeadHorizontal => Horizontals.Count > 0
+            && Horizontals.All(h => !h.IsDoorHeader && h.Assembly?.Type is not (FendeVio.Models.Assemblies.AssemblyType.Sill or FendeVio.Models.Assemblies.AssemblyType.Head));
 
         /// <summary>
         /// Rebuilds RowOutline from the top points (First) and bottom points (Last) of each spliced

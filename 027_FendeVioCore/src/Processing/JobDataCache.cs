@@ -226,9 +226,9 @@ namespace FendeVio.Core.Processing
             return false;
         }
 
-        public void RemoveFinalPartAdjustment(string id)
+        public bool RemoveFinalPartAdjustment(string id)
         {
-            this.Model.FinalPartAdjustments.RemoveAll(a => a.Id == id);
+            return this.Model.FinalPartAdjustments.RemoveAll(a => a.Id == id) > 0;
         }
 
         public void UpdatePart(Part part)

@@ -73,7 +73,7 @@ namespace FendeVio.Core.Metadata.Generators
 
         // Heads and sills (and the top and bottom members standing in for them) are merged by
         // their own steps; everything else between them is an intermediate horizontal.
-        internal static bool IsIntermediate(MetaHorizontal horizontal)
+        private static bool IsIntermediate(MetaHorizontal horizontal)
         {
             var type = horizontal.Assembly?.Type;
             return !horizontal.IsDoorHeader

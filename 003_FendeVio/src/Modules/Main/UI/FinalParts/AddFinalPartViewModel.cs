@@ -34,7 +34,7 @@ public class AddFinalPartNavigationRequest
 
     public AddFinalPartNavigationRequest()
     {
-        Mode = ModificationMode.Add;
+        Mode = ModificationMode.Create;
     }
 
     public AddFinalPartNavigationRequest(MiscPartListItem miscPart)
@@ -187,7 +187,7 @@ public class AddFinalPartViewModel : BindableBase, IWindowManagerAware, INavigat
             var partTypes = await _apiClient.PartTypes.GetStandardAndDatasetPartTypesAsync();
             PartTypeList = new ObservableCollection<string>(partTypes);
 
-            if (Mode == ModificationMode.Add)
+            if (Mode == ModificationMode.Create)
             {
                 Title = "Create Final Part";
                 IsPartEditable = true;

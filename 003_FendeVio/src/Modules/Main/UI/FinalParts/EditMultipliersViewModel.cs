@@ -148,8 +148,8 @@ namespace FendeVio.Modules.Main.UI.FinalParts
                 if (!Multiplier.HasValue)
                     return;
 
-                // Table scope sends one request for all ids and lets the server update them.
-                if (_scope is ObjectScope.Table)
+                // Catalog scope sends one request for all ids and lets the server update them.
+                if (_scope is ObjectScope.Catalog)
                 {
                     UpdateMultipliersRequest req = new UpdateMultipliersRequest()
                     {

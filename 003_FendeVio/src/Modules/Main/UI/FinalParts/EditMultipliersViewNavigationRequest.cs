@@ -6,13 +6,13 @@ using FendeVio.UI.Common.UI;
 namespace FendeVio.Modules.Main.UI.FinalParts
 {
     /// <summary>
-    /// Carries the selected parts, vendor and scope into EditMultipliersViewModel; Table scope is
+    /// Carries the selected parts, vendor and scope into EditMultipliersViewModel; Catalog scope is
     /// the default.
     /// </summary>
     public class EditMultipliersViewNavigationRequest
     {
 
-        public EditMultipliersViewNavigationRequest(IEnumerable<string> partIds, string vendorId, ObjectScope scope = ObjectScope.Table)
+        public EditMultipliersViewNavigationRequest(IEnumerable<string> partIds, string vendorId, ObjectScope scope = ObjectScope.Catalog)
         {
             if (scope is ObjectScope.InMemory)
                 throw new NotSupportedException("InMemory scope is not supported by the EditMultipliersView");

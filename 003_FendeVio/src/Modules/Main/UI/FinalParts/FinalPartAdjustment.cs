@@ -3,6 +3,7 @@ using Prism.Mvvm;
 using System;
 using System.ComponentModel.DataAnnotations;
 using FendeVio.Core.Processing;
+using FendeVio.Models;
 
 namespace FendeVio.Modules.Main.UI.FinalParts
 {

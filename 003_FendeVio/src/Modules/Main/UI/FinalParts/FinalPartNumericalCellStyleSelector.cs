@@ -40,7 +40,7 @@ namespace FendeVio.Modules.Main.UI.FinalParts
                 }
 
                 // Any non-computed adjustment, manual or otherwise, marks the row as adjusted.
-                if (p.Adjustments.Any(a => a.Source is not FendeVio.Core.Processing.MiscPartSource.Computed))
+                if (p.Adjustments.Any(a => a.Source is not FendeVio.Models.MiscPartSource.Computed))
                 {
                     return AdjustedItemStyle;
                 }

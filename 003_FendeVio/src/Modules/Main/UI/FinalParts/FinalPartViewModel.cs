@@ -323,9 +323,9 @@ namespace FendeVio.Modules.Main.UI.FinalParts
 
         private  string ComputeFullPartNumber()
         {
-            if (_partSuffixStyle == PartSuffixStyle.FinishQuantityByLength)
+            if (_partSuffixStyle == PartSuffixStyle.ObeFinishAndLength)
             {
-                if (Part.Handling == PartHandling.ByOrder)
+                if (Part.Handling == PartHandling.Optimize)
                 {
                     // A length of exactly 291 gets no length suffix; any other length appends
                     // two-digit feet then inches.
@@ -343,9 +343,9 @@ namespace FendeVio.Modules.Main.UI.FinalParts
                
                 return Part.DisplayPartNumber;
             }
-            if (_partSuffixStyle == PartSuffixStyle.FinishOnly)
+            if (_partSuffixStyle == PartSuffixStyle.SazFinishOnlyAfterNumeric)
             {
-                if (Part.Handling == PartHandling.ByOrder)
+                if (Part.Handling == PartHandling.Optimize)
                 {
                     return Part.DisplayPartNumber + MiscPartListItem.Finish?.PartSuffix;
                 }               

@@ -12,6 +12,7 @@ using Telerik.Windows.Data;
 using FendeVio.Core.Infrastructure;
 using FendeVio.Modules.Main.Controls;
 using FendeVio.Core.Processing;
+using FendeVio.Models;
 using FendeVio.UI.Common.Extensions;
 using FendeVio.UI.Common.UI;
 

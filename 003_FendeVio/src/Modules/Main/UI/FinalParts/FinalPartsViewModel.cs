@@ -35,6 +35,8 @@ using FendeVio.UI.Main.Reports;
 using FendeVio.Modules.Main.UI.Finishes;
 using Telerik.Reporting;
 using System.Security.Claims;
+using DelegateCommand = Prism.Commands.DelegateCommand;
+using DataItemCollection = Telerik.Windows.Controls.GridView.DataItemCollection;
 
 namespace FendeVio.Modules.Main.UI.FinalParts
 {

@@ -22,7 +22,7 @@ namespace FendeVio.Modules.Main.UI.FinalParts
                 {
                     return MeasureHandlingTemplate;
                 }
-                if (fp.Part?.Handling == PartHandling.ByOrder)
+                if (fp.Part?.Handling == PartHandling.Optimize)
                 {
                     return OptimizedHandlingTemplate;
                 }
