@@ -189,6 +189,9 @@ namespace Telerik.Windows.Controls
         public virtual FrameworkElement CreateCellElement(GridViewCell cell, object dataItem) => null;
 
         public virtual FrameworkElement CreateCellEditElement(GridViewCell cell, object dataItem) => null;
+
+        /// <summary>Binds each cell's read-only state to its row item (kept; the stand-in grid does not edit).</summary>
+        public System.Windows.Data.BindingBase IsReadOnlyBinding { get; set; }
     }
 
     public abstract class GridViewBoundColumnBase : GridViewColumn

@@ -1254,7 +1254,7 @@ namespace FendeVio.Modules.Main.UI.FinalParts
                 {
                     return;
                 }
-                gridView.PrintPreview(new PrintSettings());
+                gridView.PrintPreview("Final Parts");
             }
 
             catch (Exception ex)
@@ -1301,7 +1301,7 @@ namespace FendeVio.Modules.Main.UI.FinalParts
                     return;
                 }
 
-                var preview = await _reportService.GetReportPersistedOptionsOrEmpty(CalvobexReport.FinalParts);
+                var preview = await _reportService.GetReportPersistedOptionsOrEmpty((int)CalvobexReport.FinalParts);
 
                 // The report keeps only the items shown in PrintRows, in PrintRows order, so the
                 // printout follows the grid's current sort and filter. Items are matched by part
