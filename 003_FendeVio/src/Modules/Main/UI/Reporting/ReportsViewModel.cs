@@ -30,6 +30,7 @@ using FendeVio.Reports.Data.FinalParts;
 using FendeVio.UI.Common;
 using FendeVio.UI.Common.Prism;
 using FendeVio.UI.Common.UI;
+using FendeVio.UI.Common.Extensions;
 using FendeVio.UI.Main.Reports;
 using FendeVio.UI.Main.Reports.Exports;
 using ToastNotifications.Messages;
@@ -160,8 +161,9 @@ public partial class ReportsViewModel : BindableBase, INavigationAware, IWindowM
         // Rapid slot and logo edits are combined into one job update by the debouncer.
         _debouncedJobSlotSave = Debouncer.Debounce(ExecuteDebouncedJobSlotSave);
 
-        Logo = new ReportHeaderLogoViewModel(() => Toaster, OnLogoBytesChanged);
-        AvailableHeaderFields = BuildAvailableHeaderFields();
+        Logo = new ReportHeaderLogoViewModel();
+        Logo.BytesChanged += OnLogoBytesChanged;
+        AvailableHeaderFields = ReportHeaderFieldItem.BuildAll();
         JobHeaderSlots = new ObservableCollection<ReportHeaderSlotViewModel>();
         JobLeftSlots = new ObservableCollection<ReportHeaderSlotViewModel>();
         JobRightSlots = new ObservableCollection<ReportHeaderSlotViewModel>();
@@ -564,13 +566,13 @@ public partial class ReportsViewModel : BindableBase, INavigationAware, IWindowM
                     else if (report.ReportDefinition.ReportId == CalvobexReport.FinalGlassReport)
                     {
                         var filePath = $"{dirPath}\\FinalGlass-{DateTime.Now:yyyyMMdd-HHmm}.csv";
-                        _ = new GlassExports().ExportFinalGlassCsv(_finalGlassService.GetFinalGlassListItems(_appService.JobDataCache), filePath, Toaster, isMetric);
+                        new GlassExports().ExportFinalGlassCsv(_finalGlassService.GetFinalGlassListItems(_appService.JobDataCache), filePath, Toaster, isMetric);
                     }
                     else if (report.ReportDefinition.ReportId == CalvobexReport.GlassToOrderReport)
                     {
                         var filePath = $"{dirPath}\\GlassToOrder-{DateTime.Now:yyyyMMdd-HHmm}.csv";
                         var glassReportListItems = _finalGlassService.GetFinalGlassToOrderItems(_appService.JobDataCache, report.Options.GetGlassLocationFormat());
-                        _ = new GlassExports().ExportGlassToOrderCsv(glassReportListItems, filePath, Toaster, GlassPONumber);
+                        new GlassExports().ExportGlassToOrderCsv(glassReportListItems, filePath, Toaster, null);
                     }
                     else if (report.ReportDefinition.ReportId == CalvobexReport.FinalSummary)
                     {
@@ -579,7 +581,7 @@ public partial class ReportsViewModel : BindableBase, INavigationAware, IWindowM
                         bool showMarkupValues = (bool?)report.Options.CustomParameters["ShowMarkupValues"]?.Value ?? false;
                         var filePath = $"{dirPath}\\FinalSummary-{DateTime.Now:yyyyMMdd-HHmm}.csv";
 
-                        _ = new FinalSummaryExport().ExportCsv(
+                        new FinalSummaryExport().ExportCsv(
                             _fendeVioReportDataSource,
                             filePath,
                             Toaster,
@@ -588,14 +590,14 @@ public partial class ReportsViewModel : BindableBase, INavigationAware, IWindowM
                     else if (report.ReportDefinition.ReportId == CalvobexReport.MarkupSummaryReport)
                     {
                         var filePath = $"{dirPath}\\Markup-{DateTime.Now:yyyyMMdd-HHmm}.csv";
-                        _ = new MarkupSummaryExport().ExportCsv(_fendeVioReportDataSource, filePath, Toaster);
+                        new MarkupSummaryExport().ExportCsv(_fendeVioReportDataSource, filePath, Toaster);
                     }
                     else if (report.ReportDefinition.ReportId == CalvobexReport.LinealPartsReport)
                     {
                         var filePath = $"{dirPath}\\LinealParts-{DateTime.Now:yyyyMMdd-HHmm}.csv";
                         var parts = _finalPartsService.CreateFinalPartsList(_appService.JobDataCache).ToList();
                         var rawParts = _finalPartsService.PrepareReportData(_appService.JobDataCache, parts);
-                        _ = new FinalPartsExports().ExportCsv(rawParts, filePath, Toaster);
+                        new FinalPartsExports().ExportCsv(rawParts, filePath, Toaster);
                     }
                     else if (report.ReportDefinition.ReportId == CalvobexReport.FinalMetalRecapReport)
                     {
@@ -605,7 +607,7 @@ public partial class ReportsViewModel : BindableBase, INavigationAware, IWindowM
                         // metal-recap export uses the job.
                         if (_appService.Job.Vendor == null) _appService.Job.Vendor = await _apiClient.Vendors.GetByIdAsync(_appService.Job.VendorId);
 
-                        _ = new CutListExports().ExportMetalRecapCsv(_fendeVioReportDataSource, filePath, Toaster);
+                        new CutListExports().ExportMetalRecapCsv(_fendeVioReportDataSource, filePath, Toaster);
                     }
                     else if (report.ReportDefinition.ReportId == CalvobexReport.OptimizedCutListReport)
                     {
@@ -664,17 +666,17 @@ public partial class ReportsViewModel : BindableBase, INavigationAware, IWindowM
                     if (report.ReportDefinition.ReportId == CalvobexReport.PartsPerElevation)
                     {
                         var filePath = $"{dirPath}\\PartsPerElevation-{DateTime.Now:yyyyMMdd-HHmm}.csv";
-                        _ = new ElevationExports().ExportPartsPerElevationCsv(_fendeVioReportDataSource, filePath, Toaster);
+                        new ElevationExports().ExportPartsPerElevationCsv(_fendeVioReportDataSource, filePath, Toaster);
                     }
                     else if (report.ReportDefinition.ReportId == CalvobexReport.PerElevationSummariesReport)
                     {
                         var filePath = $"{dirPath}\\CostPerElevation-{DateTime.Now:yyyyMMdd-HHmm}.csv";
-                        _ = new ElevationExports().ExportCostPerElevationCsv(_fendeVioReportDataSource, filePath, Toaster);
+                        new ElevationExports().ExportCostPerElevationCsv(_fendeVioReportDataSource, filePath, Toaster);
                     }
                     else if (report.ReportDefinition.ReportId == CalvobexReport.LaborReport)
                     {
                         var filePath = $"{dirPath}\\LaborPerElevation-{DateTime.Now:yyyyMMdd-HHmm}.csv";
-                        _ = new ElevationExports().ExportLaborPerElevationCsv(_fendeVioReportDataSource, filePath, Toaster);
+                        new ElevationExports().ExportLaborPerElevationCsv(_fendeVioReportDataSource, filePath, Toaster);
                     }
                 }
             }
@@ -959,7 +961,7 @@ public partial class ReportsViewModel : BindableBase, INavigationAware, IWindowM
                 // question comes back on the next run.
                 if (longest.HasValue)
                 {
-                    teamSetting.CutOrder = longest == true ? CutsInOrder.LongestFirst : CutsInOrder.ShortestFirst;
+                    teamSetting.CutOrder = longest == true ? CutsInOrder.LongestToShortest : CutsInOrder.ShortestToLongest;
                     teamSetting.CutOrderHasBeenSet = true;
                     await _userSettingsService.UpdateTeamWbpSettingsAsync(teamSetting);
                     _fendeVioReportDataSource.CutOrder = teamSetting.CutOrder;
@@ -970,7 +972,7 @@ public partial class ReportsViewModel : BindableBase, INavigationAware, IWindowM
 
     private string CreateBasePath()
     {
-        var base_file_path = _localUserSettingsService.LoadLocalSetting(LocalSettingConstants.ReportBaseFilePath) as string;
+        var base_file_path = _localUserSettingsService.LoadLocalSetting(LocalSettingConstants.ReportBaseFilePath, null) as string;
         if (string.IsNullOrEmpty(base_file_path))
         {
             // The fallback template matches SaveReportBasePath, so an empty setting and a saved
@@ -1011,7 +1013,7 @@ public partial class ReportsViewModel : BindableBase, INavigationAware, IWindowM
         }
 
         // The setting is written only when it differs from the stored value.
-        if (_localUserSettingsService.LoadLocalSetting(LocalSettingConstants.ReportBaseFilePath) as string != this.ReportBasePath)
+        if (_localUserSettingsService.LoadLocalSetting(LocalSettingConstants.ReportBaseFilePath, null) as string != this.ReportBasePath)
         {
             _localUserSettingsService.SaveLocalSetting(LocalSettingConstants.ReportBaseFilePath, ReportBasePath, CreateShowErrorAction(Toaster));
         }
@@ -1335,7 +1337,7 @@ public partial class ReportsViewModel : BindableBase, INavigationAware, IWindowM
         {
             var navParams = new NavigationParameters
             {
-                { "request", new ContactItemViewNavigationRequest(ModificationMode.Add, null) }
+                { "request", new ContactItemViewNavigationRequest(ModificationMode.Create, null) }
             };
             var newContactVm = (ContactViewModel?)WindowManager.ShowDialog("ContactItemView", navParams);
             if (newContactVm == null) return;
@@ -1790,7 +1792,7 @@ public partial class ReportsViewModel : BindableBase, INavigationAware, IWindowM
                 Logo.LoadFrom(
                     job.ReportHeaderMapping?.LogoImageBytes,
                     _userSettingsService.MyCompanyContact,
-                    Architect, Contractor, Developer);
+                    new[] { Architect, Contractor, Developer });
             }
             finally
             {

@@ -11,8 +11,6 @@ using FendeVio.Core;
 
 namespace FendeVio.Modules.Main.UI.Editor.Explorer;
 
-public class ActiveElevationFilterNavigationSuppressedEvent : PubSubEvent<bool>;
-
 /// <summary>
 /// Interaction logic for LabelMenu.xaml
 /// </summary>
