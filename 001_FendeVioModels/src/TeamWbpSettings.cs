@@ -80,5 +80,8 @@ namespace FendeVio.Models
             var json = JsonConvert.SerializeObject(this, settings);
             return JsonConvert.DeserializeObject<TeamWbpSettings>(json, settings)!;
         }
+
+        /// <summary>The bulkhead filler rule new jobs of the team start with.</summary>
+        public BulkheadFillerRuleSource BulkheadFillerRuleSource { get; set; }
     }
 }

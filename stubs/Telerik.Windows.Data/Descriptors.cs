@@ -39,12 +39,14 @@ namespace Telerik.Windows.Data
             ResumeNotifications();
         }
 
-        public void RemoveAll(Func<T, bool> predicate)
+        public int RemoveAll(Func<T, bool> predicate)
         {
+            int removed = 0;
             for (int i = Count - 1; i >= 0; i--)
             {
-                if (predicate(this[i])) RemoveAt(i);
+                if (predicate(this[i])) { RemoveAt(i); removed++; }
             }
+            return removed;
         }
 
         protected override void OnCollectionChanged(NotifyCollectionChangedEventArgs e)

@@ -55,7 +55,7 @@ public class JobElevationSummary
                 // double-egress entrance with both leaves gives 3, and any other hand with both
                 // gives 2.
                 if (entrance.DoorLeaf1Id != null)
-                    doorLeafCount += entrance.DoorFrame?.Hand == Hand.DoubleEgress ? 2 : 1;
+                    doorLeafCount += entrance.DoorFrame?.Hand == Hand.Double ? 2 : 1;
                 if (entrance.DoorLeaf2Id != null) doorLeafCount += 1;
             }
         }
@@ -75,9 +75,9 @@ public class JobElevationSummary
             DoorLeafCount = doorLeafCount,
             ElevationType = elevation.ElevationType switch
             {
-                ElevationTypesEnum.DefaultElevation => "Standard",
+                ElevationTypesEnum.Standard => "Standard",
                 ElevationTypesEnum.PunchedOpening => "Punched Opening",
-                ElevationTypesEnum.PunchedOpeningWTransom => "P.O. w/ Transom",
+                ElevationTypesEnum.PunchedOpeningWithTransom => "P.O. w/ Transom",
                 _ => string.Empty
             },
             Width = elevation.OriginalWidth,

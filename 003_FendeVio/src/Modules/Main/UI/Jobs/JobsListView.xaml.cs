@@ -321,7 +321,7 @@ namespace FendeVio.Modules.Main.UI.Jobs
 
             var newFilter = new FilterDescriptor
             {
-                Member = nameof(Models.Job.IsPinned),
+                Member = nameof(JobListItem.IsPinned),
                 MemberType = typeof(bool),
                 Operator = FilterOperator.IsEqualTo,
                 Value = true
@@ -336,7 +336,7 @@ namespace FendeVio.Modules.Main.UI.Jobs
         private void CheckBox_Unchecked(object sender, RoutedEventArgs e)
         {
             var vm = (JobsListViewModel)RadGridView.DataContext;
-            var maxToRemove = RadGridView.FilterDescriptors.RemoveAll(a => a is FilterDescriptor && (a as FilterDescriptor)?.Member == nameof(Models.Job.IsPinned));
+            var maxToRemove = RadGridView.FilterDescriptors.RemoveAll(a => a is FilterDescriptor && (a as FilterDescriptor)?.Member == nameof(JobListItem.IsPinned));
             if (vm.ActiveQuickFilterCount >= maxToRemove)
             {
                 vm.ActiveQuickFilterCount -= maxToRemove;

@@ -32,7 +32,6 @@ using FendeVio.UI.Common.Extensions;
 using FendeVio.UI.Common.Prism;
 using FendeVio.UI.Common.UI;
 
-using static FendeVio.Modules.Main.UI.Jobs.JobListControl;
 
 namespace FendeVio.Modules.Main.UI.Jobs
 {
@@ -1047,7 +1046,7 @@ namespace FendeVio.Modules.Main.UI.Jobs
                     navigationParams.Add("request", new NewJobNavigationRequest(User, SelectedJob.Id));
                     // A null result means the new-job dialog was cancelled. Otherwise the returned
                     // id is passed back.
-                    string jobResponseFromModal = WindowManager.ShowDialog("NewJobView", navigationParams);
+                    string jobResponseFromModal = (string)WindowManager.ShowDialog("NewJobView", navigationParams);
 
                     //if user cancels modal, do nothing or return
                     if (jobResponseFromModal == null)
@@ -1164,7 +1163,7 @@ namespace FendeVio.Modules.Main.UI.Jobs
             //Navigate to New job page
             var navigationParams = new NavigationParameters();
             navigationParams.Add("request", new NewJobNavigationRequest(User));
-            string jobResponseFromModal = WindowManager.ShowDialog("NewJobView", navigationParams);
+            string jobResponseFromModal = (string)WindowManager.ShowDialog("NewJobView", navigationParams);
 
             if (jobResponseFromModal == null)
                 return;

@@ -25,12 +25,10 @@ using FendeVio.Data.Contracts;
 using FendeVio.Data.Services;
 using FendeVio.Models;
 using FendeVio.Modules.Main.Services;
-using FendeVio.Modules.Main.UI.Elevations;
 using FendeVio.Modules.Main.UI.Glass;
 using FendeVio.Modules.Main.UI.VendorList;
 using FendeVio.UI.Common.Prism;
 using FendeVio.UI.Common.UI;
-using ErrorEventArgs = FendeVio.Drawing.ErrorEventArgs;
 
 namespace FendeVio.Modules.Main.UI.Jobs;
 
@@ -335,7 +333,7 @@ public class NewJobViewModel : BindableBase, IWindowManagerAware, INavigationAwa
                 NewJob.Model.SawBladeThickness = team?.SawBladeThickness ?? 0.125;
                 NewJob.Model.LengthAddForRakedCuts = team?.LengthAddForRakedCuts ?? 0;
                 NewJob.Model.LengthAddForArchedCuts = team?.LengthAddForArchedCuts ?? 0;
-                NewJob.Model.BulkheadFillerRuleSource = team?.BulkheadFillerRuleSource ?? BulkheadFillerRuleSource.JobPriceList;
+                NewJob.Model.BulkheadFillerRuleSource = team?.BulkheadFillerRuleSource ?? BulkheadFillerRuleSource.DoorFrame;
                 var defaultHeaderLayoutName =
                     _userSettingsService.RoamingUserSettings?.ReportSettings?.DefaultHeaderLayoutName;
                 NewJob.Model.ReportHeaderMapping =
