@@ -397,7 +397,7 @@ namespace Telerik.Windows.Controls.GridView
     /// <summary>The header row of a grid (a placeholder element: the stand-in draws no headers).</summary>
     public class GridViewHeaderRow : System.Windows.Controls.Control { }
 
-    public class GridViewRow : Telerik.Windows.Controls.RadRowItem { }
+    public partial class GridViewRow : Telerik.Windows.Controls.RadRowItem { }
 
     public class GridViewCell : System.Windows.Controls.ContentControl
     {

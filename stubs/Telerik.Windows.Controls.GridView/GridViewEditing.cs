@@ -196,7 +196,7 @@ namespace Telerik.Windows.Controls.GridView
         }
 
         /// <summary>Asks for a new item (AddingNewDataItem) and adds it to the bound list.</summary>
-        internal void BeginInsert()
+        public void BeginInsert()
         {
             var adding = new GridViewAddingNewEventArgs();
             AddingNewDataItem?.Invoke(this, adding);

@@ -25,7 +25,7 @@ using LaborConfigurationLineItem = FendeVio.Models.LaborRuleModification; // Min
 
 namespace FendeVio.Core.Processing;
 
-public class JobProcessingEngine : IJobProcessingEngine
+public partial class JobProcessingEngine : IJobProcessingEngine
 {
     private readonly IEventAggregator _eventAggregator;
     private readonly IErrorListService _errorListService;

@@ -55,9 +55,9 @@ namespace FendeVio.Modules.Main.UI.Labor
                 if (SetProperty(ref _minutes, value))
                 {
                     RaisePropertyChanged(nameof(HasNegativeMinutes));
-                    if (LineItemState == LaborLineItemState.Original)
+                    if (LineItemState == LaborLineItemState.Unmodified)
                     {
-                        LineItemState = LaborLineItemState.Overridden;
+                        LineItemState = LaborLineItemState.Modified;
                     }
                 }
             }
@@ -69,21 +69,21 @@ namespace FendeVio.Modules.Main.UI.Labor
         /// <summary>
         /// Every state except New comes from the template, including Deleted items.
         /// </summary>
-        public bool IsTemplateItem => LineItemState != LaborLineItemState.New;
+        public bool IsTemplateItem => LineItemState != LaborLineItemState.Added;
 
         /// <summary>
         /// Original minutes loaded from the template before any per-elevation override.
         /// </summary>
         public double? OriginalMinutes { get; init; }
 
-        public bool IsDeleted => LineItemState == LaborLineItemState.Deleted;
+        public bool IsDeleted => LineItemState == LaborLineItemState.Excluded;
 
-        public bool IsActive => LineItemState != LaborLineItemState.Deleted;
+        public bool IsActive => LineItemState != LaborLineItemState.Excluded;
 
         /// <summary>
         /// A Deleted template item counts as overridden, so Restore can bring it back.
         /// </summary>
-        public bool IsOverridden => IsTemplateItem && (LineItemState == LaborLineItemState.Overridden || LineItemState == LaborLineItemState.Deleted);
+        public bool IsOverridden => IsTemplateItem && (LineItemState == LaborLineItemState.Modified || LineItemState == LaborLineItemState.Excluded);
 
         public LaborLineItemState LineItemState 
         { 
@@ -120,7 +120,7 @@ namespace FendeVio.Modules.Main.UI.Labor
         /// </summary>
         private void Restore()
         {
-            LineItemState = LaborLineItemState.Original;
+            LineItemState = LaborLineItemState.Unmodified;
             Minutes = OriginalMinutes;
             OnRestored?.Invoke(this);
         }
@@ -137,7 +137,7 @@ namespace FendeVio.Modules.Main.UI.Labor
         private void Delete()
         {
             if (IsTemplateItem)
-                LineItemState = LaborLineItemState.Deleted;
+                LineItemState = LaborLineItemState.Excluded;
 
             // This is raised for both kinds of item, after the state has changed.
             OnDeleted?.Invoke(this);

@@ -87,7 +87,7 @@ namespace FendeVio.Modules.Main.UI.Labor
         /// (not from the template).
         /// </summary>
         public bool HasAdditionalLineItems =>
-            MergedLineItems?.Any(i => i.LineItemState == LaborLineItemState.New) == true;
+            MergedLineItems?.Any(i => i.LineItemState == LaborLineItemState.Added) == true;
 
         /// <summary>
         /// The currently selected dropdown option. Selecting an option that holds a

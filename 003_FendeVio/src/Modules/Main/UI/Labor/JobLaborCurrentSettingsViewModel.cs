@@ -14,6 +14,7 @@ using FendeVio.Data.Services;
 using FendeVio.Models;
 using FendeVio.Models.Validators;
 using FendeVio.Modules.Main.Services;
+using FendeVio.Modules.Main.UI.Editor;
 
 namespace FendeVio.Modules.Main.UI.Labor
 {
@@ -135,7 +136,7 @@ namespace FendeVio.Modules.Main.UI.Labor
             }
             catch (Exception ex)
             {
-                _errorLogger.Catch(ex, catchAll: true);
+                _errorLogger.Catch(ex, true);
             }
             finally
             {
@@ -176,7 +177,7 @@ namespace FendeVio.Modules.Main.UI.Labor
             }
             catch (Exception ex)
             {
-                await _errorLogger.Catch(ex, catchAll: true);
+                await _errorLogger.Catch(ex, true);
             }
         }
 

@@ -355,11 +355,11 @@ public class JobLaborOverviewViewModel : BindableBase, IJobAwareDocumentPaneMode
                 // untouched and assigns it below.
                 if (dialogResult == System.Windows.MessageBoxResult.Cancel) return;
                 if (dialogResult == System.Windows.MessageBoxResult.Yes)
-                    JobOperationsService.TryAddOrReplaceLaborRuleset(job, ruleset, replaceExisting: true);
+                    JobOperationsService.TryAddOrReplaceLaborRuleset(job, ruleset, force: true);
             }
             else
             {
-                JobOperationsService.TryAddOrReplaceLaborRuleset(job, ruleset, replaceExisting: false);
+                JobOperationsService.TryAddOrReplaceLaborRuleset(job, ruleset, force: false);
             }
 
             // Re-fetch the canonical job copy so the elevation references the actual job-stored ruleset.
@@ -498,7 +498,7 @@ public class JobLaborOverviewViewModel : BindableBase, IJobAwareDocumentPaneMode
             var id = SelectedElevations.OfType<ElevationWithLaborViewModel>().FirstOrDefault(i => i.HasLaborConfig)?.LaborConfigurationId;
             if (id == null) return;
             RegionManager.RequestNavigate("DocumentsRegion", "LaborHubView",
-                LaborHubNavigation.Create(LaborHubTab.JobRulesets, rulesetId: id, scrollToRuleset: false));
+                LaborHubNavigation.Create(LaborHubTab.JobRulesets, configId: id));
         }
         catch (Exception ex)
         {
@@ -924,7 +924,7 @@ public class JobLaborOverviewViewModel : BindableBase, IJobAwareDocumentPaneMode
             elevation.Labor = new ElevationLaborRules();
 
         elevation.Labor.LineItems = elevItem.MergedLineItems
-            .Where(i => i.LineItemState != LaborLineItemState.None)
+            .Where(i => i.LineItemState != LaborLineItemState.Unmodified)
             .Select(i => new LaborRuleModification(i.Label, i.Category, i.Application, i.Minutes ?? 0, i.LineItemState))
             .ToList();
 

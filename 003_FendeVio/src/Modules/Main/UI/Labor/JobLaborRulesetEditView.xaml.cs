@@ -77,8 +77,8 @@ namespace FendeVio.Modules.Main.UI.Labor
 
 		private void RadGridView_AddingNewDataItem(object sender, GridViewAddingNewEventArgs e)
 		{
-			// New rows start blank, with no values and unspecified category and application.
-			e.NewObject = new LaborRule(null, LaborCategory.Unspecified, LaborApplication.Unspecified, null);
+			// New rows start blank, with no values and the first category and application.
+			e.NewObject = new LaborRule(null, default, default, null);
 		}
 	}
 }

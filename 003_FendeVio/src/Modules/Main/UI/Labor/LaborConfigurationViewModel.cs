@@ -3,6 +3,9 @@ using Prism.Mvvm;
 using System.Collections.ObjectModel;
 using System.Linq;
 using FendeVio.Models;
+using FendeVio.UI.Common.Extensions;
+using LaborConfiguration = FendeVio.Models.LaborRuleset;
+using LaborConfigurationLineItem = FendeVio.Models.LaborRule;
 
 namespace FendeVio.Modules.Main.UI.Labor
 {
@@ -24,8 +27,8 @@ namespace FendeVio.Modules.Main.UI.Labor
         }
 
         /// <summary>
-        /// Loads every field from the model, and CurrencyCode falls back to USD when the model has
-        /// none.
+        /// Loads every field from the model; the ruleset model carries no currency, so CurrencyCode is
+        /// USD.
         /// </summary>
         public LaborConfigurationViewModel(LaborConfiguration model)
         {
@@ -90,16 +93,15 @@ namespace FendeVio.Modules.Main.UI.Labor
 
         /// <summary>
         /// Builds a detached model; line items are deep copies, so later grid edits do not change
-        /// the returned model. A null CurrencyCode is written as USD.
+        /// the returned model. The ruleset model carries no currency.
         /// </summary>
         public LaborConfiguration ToModel()
         {
-            var model = new LaborConfiguration()
+            var model = new LaborConfiguration(Id, DatasetId, Name)
             {
                 Id = Id,
                 DatasetId = DatasetId,
                 Name = Name,
-                CurrencyCode = CurrencyCode ?? USD_CURRENCY_CODE,
                 IsMetric = IsMetric,
                 // Clone the items to be safe.
                 LineItems = LineItems.Select(x => x.DeepCopy())
@@ -113,7 +115,7 @@ namespace FendeVio.Modules.Main.UI.Labor
             Id = model.Id;
             DatasetId = model.DatasetId;
             Name = model.Name;
-            CurrencyCode = model.CurrencyCode ?? USD_CURRENCY_CODE;
+            CurrencyCode = USD_CURRENCY_CODE;
             IsMetric = model.IsMetric;
 
             // Clone the items to be safe.

@@ -1,5 +1,6 @@
 using Telerik.Windows.Controls;
 using FendeVio.Models;
+using LaborConfigurationLineItem = FendeVio.Models.LaborRule;
 using System.Windows;
 using System.Text.RegularExpressions;
 

@@ -22,6 +22,11 @@ using FendeVio.Modules.Main.Services;
 using FendeVio.Modules.Main.UI.Editor;
 using FendeVio.UI.Common.Prism;
 using FendeVio.UI.Common.UI;
+using JobLaborConfiguration = FendeVio.Models.LaborSettings;
+using JobLaborConfigurationValidator = FendeVio.Models.Validators.JobLaborSettingsValidator;
+using JobLaborConfigurationViewModel = FendeVio.Modules.Main.UI.Labor.JobLaborSettingsViewModel;
+using LaborConfiguration = FendeVio.Models.LaborRuleset;
+using LaborConfigurationValidator = FendeVio.Models.Validators.LaborRulesetValidator;
 
 namespace FendeVio.Modules.Main.UI.Labor
 {
@@ -144,9 +149,9 @@ namespace FendeVio.Modules.Main.UI.Labor
 					new DropdownItem(LaborApplication.PerCut, "Per Cut"),
 					new DropdownItem(LaborApplication.PerJoint, "Per Joint"),
 					new DropdownItem(LaborApplication.PerLite, "Per Lite per Glazier"),
-					new DropdownItem(LaborApplication.PerLiteFinFoot, "Lite Perimeter per Foot"),
-					new DropdownItem(LaborApplication.PerFinFoot, "Perimeter per Foot"),
-					new DropdownItem(LaborApplication.PerClampFoot, "Pressure Plate per Foot"),
+					new DropdownItem(LaborApplication.PerLitePerimeter, "Lite Perimeter per Foot"),
+					new DropdownItem(LaborApplication.PerPerimeterUnitMeasure, "Perimeter per Foot"),
+					new DropdownItem(LaborApplication.PerPressurePlateUnitMeasure, "Pressure Plate per Foot"),
 					new DropdownItem(LaborApplication.PerWallJamb, "Per Wall Jamb"),
 					new DropdownItem(LaborApplication.PerIntermediateVertical, "Per Intermediate Vertical"),
 					new DropdownItem(LaborApplication.PerSill, "Per Sill"),
@@ -165,9 +170,9 @@ namespace FendeVio.Modules.Main.UI.Labor
 					new DropdownItem(LaborApplication.PerCut, "Per Cut"),
 					new DropdownItem(LaborApplication.PerJoint, "Per Joint"),
 					new DropdownItem(LaborApplication.PerLite, "Per Lite per Glazier"),
-					new DropdownItem(LaborApplication.PerLiteFinFoot, "Lite Perimeter per Meter"),
-					new DropdownItem(LaborApplication.PerFinFoot, "Perimeter per Meter"),
-					new DropdownItem(LaborApplication.PerClampFoot, "Pressure Plate per Meter"),
+					new DropdownItem(LaborApplication.PerLitePerimeter, "Lite Perimeter per Meter"),
+					new DropdownItem(LaborApplication.PerPerimeterUnitMeasure, "Perimeter per Meter"),
+					new DropdownItem(LaborApplication.PerPressurePlateUnitMeasure, "Pressure Plate per Meter"),
 					new DropdownItem(LaborApplication.PerWallJamb, "Per Wall Jamb"),
 					new DropdownItem(LaborApplication.PerIntermediateVertical, "Per Intermediate Vertical"),
 					new DropdownItem(LaborApplication.PerSill, "Per Sill"),

@@ -21,10 +21,10 @@ internal class LaborLineItemRowStyleSelector : StyleSelector
         {
             return vm.LineItemState switch
             {
-                LaborLineItemState.Inherited => InheritedRowStyle ?? DefaultRowStyle,
+                LaborLineItemState.Unmodified => InheritedRowStyle ?? DefaultRowStyle,
                 LaborLineItemState.Modified => ModifiedRowStyle ?? DefaultRowStyle,
                 LaborLineItemState.Added => AddedRowStyle ?? DefaultRowStyle,
-                LaborLineItemState.Removed => RemovedRowStyle ?? DefaultRowStyle,
+                LaborLineItemState.Excluded => RemovedRowStyle ?? DefaultRowStyle,
                 _ => DefaultRowStyle
             };
         }

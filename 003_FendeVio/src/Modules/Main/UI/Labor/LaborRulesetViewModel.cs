@@ -2,6 +2,7 @@ using Prism.Commands;
 using Prism.Mvvm;
 using System.Collections.ObjectModel;
 using FendeVio.Models;
+using FendeVio.UI.Common.Extensions;
 
 namespace FendeVio.Modules.Main.UI.Labor;
 

@@ -73,8 +73,8 @@ public partial class LaborSettingsView : UserControl
 
     private void RadGridView_AddingNewDataItem(object sender, GridViewAddingNewEventArgs e)
     {
-        // New rows from the insert row start with an empty name, fabrication labor, per square
-        // foot.
-        e.NewObject = new LaborRule(string.Empty, LaborCategory.FabricationLabor, LaborApplication.PerSquareFoot);
+        // New rows from the insert row start with an empty name, fabrication labor, per elevation
+        // and no minutes.
+        e.NewObject = new LaborRule(string.Empty, LaborCategory.Fabrication, LaborApplication.PerElevation, null);
     }
 }
