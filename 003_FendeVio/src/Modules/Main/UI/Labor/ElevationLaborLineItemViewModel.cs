@@ -115,13 +115,13 @@ namespace FendeVio.Modules.Main.UI.Labor
         private bool CanRestore() => IsTemplateItem && IsOverridden;
 
         /// <summary>
-        /// The state must be set back to Original before the minutes. Otherwise the Minutes setter
-        /// would see Original and switch the item straight back to Overridden.
+        /// The minutes must be set back before the state. Otherwise the Minutes setter would see
+        /// Unmodified and switch the item straight back to Modified.
         /// </summary>
         private void Restore()
         {
-            LineItemState = LaborLineItemState.Unmodified;
             Minutes = OriginalMinutes;
+            LineItemState = LaborLineItemState.Unmodified;
             OnRestored?.Invoke(this);
         }
 

@@ -11,8 +11,6 @@ using FendeVio.Core;
 
 namespace FendeVio.Modules.Main.UI.Editor.Explorer;
 
-public class ActiveElevationFilterNavigationSuppressedEvent : PubSubEvent<bool>;
-
 /// <summary>
 /// Interaction logic for LabelMenu.xaml
 /// </summary>
@@ -63,8 +61,6 @@ public class OperableWindowsPurgedEvent : PubSubEvent;
 /// Publishes the changed Elevation itself, so subscribers need no separate lookup.
 /// </summary>
 public class ElevationDetailsChangedEvent : PubSubEvent<Elevation>;
-
-public class ElevationLaborConfigsChangedEvent : PubSubEvent;
 
 /// <summary>
 /// A dropdown item that includes a LabelField when selected.

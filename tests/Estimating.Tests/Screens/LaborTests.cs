@@ -1,0 +1,176 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Threading.Tasks;
+using FendeVio.Core.Processing;
+using FluentValidation;
+using FendeVio.Data.Services;
+using FendeVio.Models;
+using FendeVio.Models.Validators;
+using FendeVio.Modules.Main.Services;
+using FendeVio.Modules.Main.UI.Labor;
+using Prism.Events;
+using Prism.Regions;
+using ToastNotifications;
+using Xunit;
+
+namespace Estimating.Tests.Screens;
+
+public class LaborTests
+{
+    /// <summary>Answers interface calls through a handler; anything it does not know fails.</summary>
+    public class Fake : DispatchProxy
+    {
+        public Func<MethodInfo, object?[]?, object?> Handler = (m, _) => throw new NotSupportedException(m.Name);
+        protected override object? Invoke(MethodInfo? targetMethod, object?[]? args) => Handler(targetMethod!, args);
+    }
+
+    private static T Proxy<T>(Func<MethodInfo, object?[]?, object?> handler) where T : class
+    {
+        var proxy = DispatchProxy.Create<T, Fake>();
+        ((Fake)(object)proxy).Handler = handler;
+        return proxy;
+    }
+
+    private static LaborRuleset Ruleset(string id, string name, params LaborRule[] rules) =>
+        new(id, "ds", name) { LineItems = rules.ToList() };
+
+    [Fact]
+    public async Task Editing_a_job_ruleset_saves_it_to_the_job_and_marks_its_elevations_dirty()
+    {
+        var rulesetId = "64b000000000000000000001";
+        var job = new Job
+        {
+            Name = "Lobby",
+            Vendor = new Vendor("v1", "Vendor"),
+            LaborRulesets = new List<LaborRuleset> { Ruleset(rulesetId, "Crew A", new LaborRule("Set frame", LaborCategory.Installation, LaborApplication.PerPanel, 10)) },
+            Elevations = new List<Elevation>
+            {
+                new() { Id = "e1", Labor = new ElevationLaborRules { RulesetId = rulesetId } },
+                new() { Id = "e2" },
+            },
+        };
+        var processed = 0;
+        var updatedJobs = new List<Job>();
+        var app = Proxy<IAppService>((m, a) => m.Name switch
+        {
+            "get_Job" => job,
+            "get_DatasetId" => "ds",
+            "ProcessElevations" => Task.FromResult(processed++),
+            _ => throw new NotSupportedException(m.Name),
+        });
+        var patch = Proxy<IJobPatchClient>((m, a) =>
+        {
+            if (m.Name != "UpdateJob") throw new NotSupportedException(m.Name);
+            updatedJobs.Add((Job)a![0]!);
+            return Task.CompletedTask;
+        });
+        var api = Proxy<IApiClient>((m, _) => m.Name == "get_JobPatchClient" ? patch : throw new NotSupportedException(m.Name));
+        var logger = new UpdatesPanelTests.Logger();
+        var vm = new JobLaborRulesetEditViewModel(app, new EventAggregator(), api, logger) { Toaster = new Notifier(_ => { }) };
+
+        vm.OnNavigatedTo(new NavigationContext(null, new Uri("JobLaborRulesetEditView", UriKind.Relative),
+            new NavigationParameters { { "configId", rulesetId } }));
+        Assert.Equal("Crew A", vm.CurrentConfiguration.Name);
+        Assert.False(vm.HasUnsavedChanges());
+
+        vm.CurrentConfiguration.LineItems[0].Minutes = 12;
+        vm.CurrentConfiguration.LineItems.Add(new LaborRule("Glaze", LaborCategory.Glazing, LaborApplication.PerLite, 5));
+        vm.CurrentConfiguration.LineItems.Add(new LaborRule(" ", default, default, null));
+        Assert.True(vm.HasUnsavedChanges());
+
+        vm.SaveCommand.Execute();
+        await Task.Yield();
+
+        Assert.Empty(logger.Caught);
+        Assert.Equal("Saved", vm.SavedMessage);
+        var saved = Assert.Single(job.LaborRulesets);
+        Assert.Equal(rulesetId, saved.Id);
+        Assert.Equal(new double?[] { 12, 5 }, saved.LineItems.Select(r => r.Minutes));
+        Assert.True(job.Elevations[0].IsDirty);
+        Assert.False(job.Elevations[1].IsDirty);
+        Assert.Equal(1, processed);
+        Assert.Same(job, Assert.Single(updatedJobs));
+        Assert.False(vm.HasUnsavedChanges());
+    }
+
+    [Fact]
+    public void A_ruleset_needs_a_name_unique_line_labels_and_an_id_to_update()
+    {
+        var validator = new LaborRulesetValidator();
+        var good = Ruleset(null, "Crew", new LaborRule("A", LaborCategory.Fabrication, LaborApplication.PerCut, 1));
+        Assert.True(validator.Validate(good).IsValid);
+
+        var unnamed = Ruleset(null, "", new LaborRule("A", LaborCategory.Fabrication, LaborApplication.PerCut, 1));
+        Assert.Equal("Please give your \"Selected Labor Config\" a name", validator.Validate(unnamed).Errors.Single().ErrorMessage);
+
+        var twice = Ruleset(null, "Crew", new LaborRule("A", LaborCategory.Fabrication, LaborApplication.PerCut, 1),
+            new LaborRule("B", LaborCategory.Glazing, LaborApplication.PerLite, 1), new LaborRule("A", LaborCategory.Misc, LaborApplication.PerHead, 2));
+        Assert.Equal("Labor line items must have unique names. Duplicate name(s): 'A'", validator.Validate(twice).Errors.Single().ErrorMessage);
+
+        var blankLabel = Ruleset(null, "Crew", new LaborRule("", LaborCategory.Fabrication, LaborApplication.PerCut, 1));
+        Assert.False(validator.Validate(blankLabel).IsValid);
+
+        Assert.Contains(validator.Validate(good, o => o.IncludeRuleSets("Update", "default")).Errors, e => e.PropertyName == "Id");
+    }
+
+    [Fact]
+    public void An_elevation_line_item_is_modified_by_new_minutes_excluded_by_delete_and_restored()
+    {
+        var deleted = new List<ElevationLaborLineItemViewModel>();
+        var item = new ElevationLaborLineItemViewModel { OriginalMinutes = 10, Minutes = 10, LineItemState = LaborLineItemState.Unmodified, OnDeleted = deleted.Add };
+
+        item.Minutes = 15;
+        Assert.Equal(LaborLineItemState.Modified, item.LineItemState);
+        Assert.True(item.IsOverridden);
+
+        item.DeleteCommand.Execute();
+        Assert.Equal(LaborLineItemState.Excluded, item.LineItemState);
+        Assert.True(item.IsDeleted);
+        Assert.Single(deleted);
+        Assert.False(item.DeleteCommand.CanExecute());
+
+        item.RestoreCommand.Execute();
+        Assert.Equal(LaborLineItemState.Unmodified, item.LineItemState);
+        Assert.Equal(10, item.Minutes);
+
+        // An item the elevation added is no template item: deleting it keeps it Added for the owner to drop.
+        var added = new ElevationLaborLineItemViewModel { Minutes = 3, LineItemState = LaborLineItemState.Added, OnDeleted = deleted.Add };
+        added.Minutes = 4;
+        Assert.Equal(LaborLineItemState.Added, added.LineItemState);
+        added.DeleteCommand.Execute();
+        Assert.Equal(LaborLineItemState.Added, added.LineItemState);
+        Assert.False(added.RestoreCommand.CanExecute());
+    }
+
+    [Fact]
+    public void An_elevations_labor_is_its_ruleset_overlaid_with_its_own_changes()
+    {
+        var rulesets = new List<LaborRuleset>
+        {
+            Ruleset("r1", "Crew", new LaborRule("Cut", LaborCategory.Fabrication, LaborApplication.PerCut, 2),
+                new LaborRule("Set", LaborCategory.Installation, LaborApplication.PerPanel, null),
+                new LaborRule("Glaze", LaborCategory.Glazing, LaborApplication.PerLite, 4)),
+        };
+        var labor = new ElevationLaborRules
+        {
+            RulesetId = "r1",
+            LineItems =
+            {
+                new LaborRuleModification("Glaze", LaborCategory.Glazing, LaborApplication.PerLite, 4, LaborLineItemState.Excluded),
+                new LaborRuleModification("Cut", LaborCategory.Fabrication, LaborApplication.PerCut, 3, LaborLineItemState.Modified),
+                new LaborRuleModification("Caulk", LaborCategory.Misc, LaborApplication.PerElevation, 30, LaborLineItemState.Added),
+            },
+        };
+
+        var merged = JobProcessingEngine.MergeLaborConfigAndModifications(labor, rulesets);
+
+        Assert.Equal(new[] { "Cut", "Set", "Glaze", "Caulk" }, merged.Select(m => m.Label));
+        Assert.Equal(new[] { LaborLineItemState.Modified, LaborLineItemState.Unmodified, LaborLineItemState.Excluded, LaborLineItemState.Added }, merged.Select(m => m.State));
+        Assert.Equal(new double[] { 3, 0, 4, 30 }, merged.Select(m => m.Minutes));
+
+        labor.RulesetId = "gone";
+        Assert.Equal("Caulk", Assert.Single(JobProcessingEngine.MergeLaborConfigAndModifications(labor, rulesets)).Label);
+    }
+}
