@@ -103,5 +103,14 @@ namespace devDept.Graphics
     /// <summary>The drawing context a renderer draws through (the stand-in draws nothing).</summary>
     public abstract class RenderContextBase
     {
+        public virtual bool IsValid() => false;
+        public virtual void SetState(depthStencilStateType state, bool value = false) { }
+        public virtual void SetLineSize(float size, bool updateShader = false) { }
+        public virtual void DrawLine(devDept.Geometry.Point2D p1, devDept.Geometry.Point2D p2) { }
+        public virtual void SetLineSize(float size, bool updateShader, bool force) { }
+        public virtual void DrawLineLoop(IList<devDept.Geometry.Point3D> points) { }
+        public virtual void EnableXOR(bool enable) { }
+        public virtual void SetColorWireframe(System.Drawing.Color color, bool updateShader = true) => CurrentWireColor = color;
+        public System.Drawing.Color CurrentWireColor { get; protected set; } = System.Drawing.Color.Black;
     }
 }

@@ -30,6 +30,7 @@ namespace devDept.Eyeshot.Control
     {
         public devDept.Geometry.Quaternion Rotation { get; set; } = new();
         public double ZoomFactor { get; set; } = 1;
+        public projectionType ProjectionMode { get; set; } = projectionType.Orthographic;
     }
 
     /// <summary>A grid drawn in a viewport.</summary>
@@ -66,6 +67,11 @@ namespace devDept.Eyeshot.Control
         }
 
         public void ZoomFit() { }
+
+        public double ActualWidth => Width;
+        public double ActualHeight => Height;
+        /// <summary>Whether the user may turn the view.</summary>
+        public RotateSettings Rotate { get; } = new();
     }
 
     /// <summary>Base of the views: a WPF control holding a document (entities, blocks, layers, styles).</summary>

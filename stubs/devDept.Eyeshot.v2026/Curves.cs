@@ -137,7 +137,7 @@ namespace devDept.Eyeshot.Entities
         public LinearPath(double x, double y, double width, double height)
             => Vertices = new[] { new Point3D(x, y), new Point3D(x + width, y), new Point3D(x + width, y + height), new Point3D(x, y + height), new Point3D(x, y) };
 
-        public Point3D[] Vertices { get; set; }
+        public override Point3D[] Vertices { get; set; }
 
         public Point3D StartPoint => Vertices.Length == 0 ? null : Vertices[0];
         public Point3D EndPoint => Vertices.Length == 0 ? null : Vertices[^1];
@@ -198,6 +198,9 @@ namespace devDept.Eyeshot.Entities
         public override Point3D BoxMax => new(Center.X + Radius, Center.Y + Radius, Center.Z);
 
         protected override void CopyPointsFrom(Entity source) => Center = Copy(Center);
+
+        /// <summary>Fills Vertices with the circle's points, closed.</summary>
+        public override void Regen(double chordalErr) => Vertices = GetPointsByLength(chordalErr);
     }
 
     /// <summary>A curve made of curves joined end to end.</summary>

@@ -17,11 +17,11 @@ namespace devDept.Geometry
 
 namespace devDept.Eyeshot
 {
-    public enum viewType { Top, Bottom, Front, Rear, Left, Right, Isometric, Trimetric, Dimetric, Other }
+    public enum viewType { Top, Bottom, Front, Rear, Left, Right, Isometric, Trimetric, Dimetric, Other, Iso }
 
     public enum hiddenLinesViewType { HiddenLinesRemoved, HiddenLinesVisible, Realistic }
 
-    public enum contentType { Geometry, Tessellation, GeometryAndTessellation, Model, sMetal }
+    public enum contentType { Geometry, Tessellation, GeometryAndTessellation, Model, sMetal, Dwg }
 
     /// <summary>Entities; Regen and the box cover every entity.</summary>
     public class EntityList : List<Entity>
@@ -44,6 +44,8 @@ namespace devDept.Eyeshot
             public devDept.Geometry.Point3D Min { get; }
             public devDept.Geometry.Point3D Max { get; }
         }
+
+        public void Regen(RegenParams data) { foreach (var e in this) e.Regen(data?.ChordalError ?? 0.01); }
     }
 
     /// <summary>Items kept by name; adding a name already there replaces nothing (AddOrReplace does).</summary>
@@ -183,5 +185,7 @@ namespace devDept.Serialization
         public BlockKeyedCollection Blocks { get; } = new();
 
         public void FillAllCollectionsData(DesignDocument document) { }
+
+        public ReadFile(Stream stream, contentType content) : this(stream, false, content) { }
     }
 }

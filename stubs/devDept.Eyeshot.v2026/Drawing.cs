@@ -114,6 +114,9 @@ namespace devDept.Eyeshot.Entities
             DimLinePosition = Copy(DimLinePosition);
             InsertionPoint = DimLinePosition;
         }
+
+        /// <summary>The measured distance (before the linear scale).</summary>
+        public double Distance => Math.Abs(Vector3D.Dot(new Vector3D(ExtLine1, ExtLine2), Plane.AxisX));
     }
 
     /// <summary>A leader line through points, ending in an arrow.</summary>
@@ -127,7 +130,7 @@ namespace devDept.Eyeshot.Entities
         public Leader(Plane plane, params Point3D[] vertices) : this(plane, (IList<Point3D>)vertices) { }
 
         public Plane Plane { get; set; }
-        public Point3D[] Vertices { get; set; }
+        public override Point3D[] Vertices { get; set; }
         public arrowheadType ArrowheadType { get; set; } = arrowheadType.ArrowFilled;
         public double ArrowheadSize { get; set; } = 1;
 
@@ -154,7 +157,7 @@ namespace devDept.Eyeshot.Entities
         public double PatternRotation { get; set; }
 
         /// <summary>The outer boundary's corners.</summary>
-        public Point3D[] Vertices => Boundaries.Count == 0 ? Array.Empty<Point3D>() : CurveMath.Polyline(Boundaries[0]);
+        public override Point3D[] Vertices => Boundaries.Count == 0 ? Array.Empty<Point3D>() : CurveMath.Polyline(Boundaries[0]);
 
         protected internal override IEnumerable<Point3D> ControlPoints
             => Boundaries.OfType<Entity>().SelectMany(e => e.ControlPoints);

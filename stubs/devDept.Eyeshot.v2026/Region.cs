@@ -35,7 +35,7 @@ namespace devDept.Eyeshot.Entities
         public List<ICurve> ContourList { get; set; } = new();
 
         /// <summary>The outer contour's corners (not closed), counter-clockwise, as of the last <see cref="Regen"/>.</summary>
-        public Point3D[] Vertices
+        public override Point3D[] Vertices
         {
             get => _vertices ??= OuterPoints();
             set => _vertices = value;

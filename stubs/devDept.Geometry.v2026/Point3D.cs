@@ -24,6 +24,8 @@ namespace devDept.Geometry
         public static Point2D operator *(Point2D a, double d) => new(a.X * d, a.Y * d);
 
         public override string ToString() => $"{X}, {Y}";
+
+        public static double Distance(Point2D a, Point2D b) => a.DistanceTo(b);
     }
 
     /// <summary>A point in space; a 2D point with a Z.</summary>
@@ -113,6 +115,8 @@ namespace devDept.Geometry
         public static Vector2D operator *(Vector2D a, double d) => new(a.X * d, a.Y * d);
         public static Vector2D operator +(Vector2D a, Vector2D b) => new(a.X + b.X, a.Y + b.Y);
         public static Vector2D operator -(Vector2D a, Vector2D b) => new(a.X - b.X, a.Y - b.Y);
+
+        public static Vector2D Subtract(Point2D a, Point2D b) => new(a.X - b.X, a.Y - b.Y);
     }
 
     public class Vector3D : ICloneable
@@ -196,5 +200,8 @@ namespace devDept.Geometry
         public static Vector3D operator /(Vector3D a, double d) => new(a.X / d, a.Y / d, a.Z / d);
 
         public override string ToString() => $"{X}, {Y}, {Z}";
+
+        /// <summary>A screen point as a vector (Z 0).</summary>
+        public static implicit operator Vector3D(System.Drawing.Point p) => new(p.X, p.Y, 0);
     }
 }

@@ -257,5 +257,26 @@ namespace CalvaVex.MVVM.IO
         {
             return File.OpenRead(file);
         }
+
+        public string[] OpenFileDialog(OpenFileDialogOptions options)
+        {
+            var dialog = new OpenFileDialog
+            {
+                Filter = options.Filter,
+                Multiselect = options.Multiselect,
+                RestoreDirectory = true,
+            };
+            if (options.Title != null) dialog.Title = options.Title;
+            if (options.InitialDirectory != null) dialog.InitialDirectory = options.InitialDirectory;
+            return dialog.ShowDialog() == true ? dialog.FileNames : null;
+        }
+
+        public string[] OpenDirectoryDialog(OpenFolderDialogOptions options)
+        {
+            var dialog = new OpenFolderDialog { Multiselect = options.Multiselect };
+            if (options.Title != null) dialog.Title = options.Title;
+            if (options.InitialDirectory != null) dialog.InitialDirectory = options.InitialDirectory;
+            return dialog.ShowDialog() == true ? dialog.FolderNames : null;
+        }
     }
 }

@@ -28,5 +28,9 @@ namespace CalvaVex.MVVM.IO
         void OpenFileLocation(string filePath);
         string MakeFileSafeName(string name);
         FileStream OpenRead(string file);
+        /// <summary>The chosen files, or null when the dialog is cancelled.</summary>
+        string[] OpenFileDialog(OpenFileDialogOptions options);
+        /// <summary>The chosen folders, or null when the dialog is cancelled.</summary>
+        string[] OpenDirectoryDialog(OpenFolderDialogOptions options);
     }
 }

@@ -69,5 +69,8 @@ namespace FendeVio.Core.Metadata
 
 		public Region Region { get; set; }
 
+
+		/// <summary>The corners of the run's region, closed.</summary>
+		public Point3D[] GetOutline() => Region.GetOutline();
 	}
 }

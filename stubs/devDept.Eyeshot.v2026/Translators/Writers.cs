@@ -102,7 +102,7 @@ namespace devDept.Eyeshot
     public enum actionType { None, SelectByPick, SelectByBox, Zoom, Pan, Rotate }
 
     /// <summary>A file-reading job; Result says whether it read anything (the stand-ins read nothing).</summary>
-    public abstract class ReadFileAsync : WorkUnit
+    public abstract partial class ReadFileAsync : WorkUnit
     {
         public bool Result { get; protected set; }
     }

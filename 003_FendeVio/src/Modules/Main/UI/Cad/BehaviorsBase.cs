@@ -135,7 +135,7 @@ public class VerticalSelectionDrawingBehavior : DrawingSelectionBehavior
                 
                 // Set initial line weight for new highlights
                 var currentZoom = ActiveDrawing.CurrentZoomFactor;
-                var adaptiveLineWeight = CalculateAdaptiveLineWeight(baseLineWeight: 2.0, currentZoom);
+                var adaptiveLineWeight = CalculateAdaptiveLineWeight(baseThickness: 2.0, currentZoom);
                 path.LineWeight = (float)adaptiveLineWeight;
                 
                 path.Color = Color.White;
@@ -264,7 +264,7 @@ public class VerticalSelectionDrawingBehavior : DrawingSelectionBehavior
             // Applies to every LinearPath in TempEntities, not only vertical outlines.
             if (entity is LinearPath linearPath)
             {
-                var adaptiveWeight = CalculateAdaptiveLineWeight(baseLineWeight: 2.0, currentZoom);
+                var adaptiveWeight = CalculateAdaptiveLineWeight(baseThickness: 2.0, currentZoom);
                 linearPath.LineWeight = (float)adaptiveWeight;
          
             }

@@ -27,8 +27,8 @@ using devDept.Eyeshot.Translators;
 using devDept.Serialization;
 using CalvaVex.Mvvm.Collections;
 using Arc = devDept.Eyeshot.Entities.Arc;
-using Point = devDept.Eyeshot.Entities.Point;
 using FendeVio.Data.Contracts;
+using FendeVio.UI.Common.Extensions;
 
 namespace FendeVio.Modules.Main.UI.Cad
 {
@@ -68,7 +68,7 @@ namespace FendeVio.Modules.Main.UI.Cad
             WindowManager = null!;
         }
 
-        public bool InPickerMode => Mode == PickerMode.SelectMode;
+        public bool InPickerMode => Mode == PickerMode.Select;
 
         public IWindowManager WindowManager { get; set; }
 
@@ -270,7 +270,7 @@ namespace FendeVio.Modules.Main.UI.Cad
             get
             {
                 return _selectCommand
-                       ?? (_selectCommand = new DelegateCommand(Select, () => Mode == PickerMode.SelectMode && SelectedItems.Count > 0)
+                       ?? (_selectCommand = new DelegateCommand(Select, () => Mode == PickerMode.Select && SelectedItems.Count > 0)
                            .ObservesProperty(() => Mode)
                            .ObservesProperty(() => SelectedItems.Count));
             }
@@ -454,7 +454,7 @@ namespace FendeVio.Modules.Main.UI.Cad
                         var uploadCadDetailRequest = new UploadCadDetailRequest(
                             CadFileType.Dwg,
                             new FendeVioResourceName(
-                                ResourceOwnerType.caddetail,
+                                ResourceOwnerType.CALVOBEX,
                                 "detail",
                                 VendorId,
                                 fileEntry.ResourceName).ToString(),

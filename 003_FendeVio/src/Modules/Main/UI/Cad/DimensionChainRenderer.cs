@@ -1,5 +1,6 @@
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
+using RegenParams = devDept.Eyeshot.RegenParams;
 using System.Drawing;
 using System.Linq;
 

@@ -346,7 +346,7 @@ namespace FendeVio.Modules.Main.UI.Cad
       {
         // The stored value counts as fractional only when it equals "Fraction". Any other stored
         // value means decimal.
-        string setting = LocalUserSettings.LoadLocalSetting("fractionSetting", "Fraction")!;
+        string setting = (string)LocalUserSettings.LoadLocalSetting("fractionSetting", "Fraction")!;
         IsFraction = setting == "Fraction";
       }
 
