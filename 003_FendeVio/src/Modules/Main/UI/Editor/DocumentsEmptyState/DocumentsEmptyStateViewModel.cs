@@ -222,7 +222,7 @@ namespace FendeVio.Modules.Main.UI.Editor.DocumentsEmptyState
 				if (problemDetails == null || problemDetails.Type == null)
 				{
 					// No content was supplied in the response body and no problem details could be deserialized from the response content, so the source of the error is unknown.
-					_localUserSettingsService?.SaveLocalSetting(LocalSettingConstants.LastJobSettingName);
+					_localUserSettingsService?.SaveLocalSetting(LocalSettingConstants.LastJobSettingName, null);
 
 					_errorLogger?.Catch2(ex, true, null);
 				}
