@@ -100,7 +100,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ChangeLog
             }
             catch (Exception ex)
             {
-                _errorLogger.Catch2(ex, throwException: false, parameters: null);
+                _errorLogger.Catch2(ex, false, null);
             }
         }
 
@@ -147,7 +147,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ChangeLog
             }
             catch (Exception ex)
             {
-                _errorLogger.Catch2(ex, throwException: false, parameters: null);
+                _errorLogger.Catch2(ex, false, null);
             }
         }
     }
