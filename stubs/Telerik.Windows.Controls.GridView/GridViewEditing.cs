@@ -82,6 +82,9 @@ namespace Telerik.Windows.Controls.GridView
             add => ((INotifyCollectionChanged)_items).CollectionChanged += value;
             remove => ((INotifyCollectionChanged)_items).CollectionChanged -= value;
         }
+
+        /// <summary>The number of items before filtering (the source's items).</summary>
+        public int TotalItemCount => _items.SourceCollection?.Cast<object>().Count() ?? _items.Count;
     }
 
     public interface IKeyboardCommandProvider
@@ -327,6 +330,9 @@ namespace Telerik.Windows.Controls
         public FilterOperator DefaultOperator1 { get; set; }
 
         public FilterOperator DefaultOperator2 { get; set; }
+
+        /// <summary>The operators the column's filter offers (the stand-in offers every one).</summary>
+        public ICollection<FilterOperator> AvailableOperators { get; } = new List<FilterOperator>((FilterOperator[])Enum.GetValues(typeof(FilterOperator)));
     }
 
     /// <summary>The grid commands the dialogs queue: insert a row, commit the edit, delete the selection.</summary>

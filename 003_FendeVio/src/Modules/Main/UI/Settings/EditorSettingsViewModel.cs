@@ -262,8 +262,4 @@ namespace FendeVio.Modules.Main.UI.Settings
             }
         }
     }
-
-    public class EditorSettingsUpdatedEvent : PubSubEvent<RoamingUserSettings>
-    {
-    }
 }

@@ -117,10 +117,10 @@ namespace FendeVio.Modules.Main.UI.Editor.ChangeLog
         {
             // The default when nothing is saved is Limit (see ReadCacheMode), so the box starts
             // unchecked.
-            get { return _cacheMode == ChangeLogCacheMode.All; }
+            get { return _cacheMode == ChangeLogCacheMode.Everything; }
             set
             {
-                var requested = value ? ChangeLogCacheMode.All : ChangeLogCacheMode.Limit;
+                var requested = value ? ChangeLogCacheMode.Everything : ChangeLogCacheMode.Recent;
                 if (requested == _cacheMode)
                 {
                     return;
@@ -632,7 +632,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ChangeLog
             // it. In All mode the same 37 rows mean the true end.
             return pageCount < PAGE_SIZE
                    && !_syncRunning
-                   && _cacheMode == ChangeLogCacheMode.Limit;
+                   && _cacheMode == ChangeLogCacheMode.Recent;
         }
 
         private void AfterPageRead(int pageCount)
@@ -657,11 +657,11 @@ namespace FendeVio.Modules.Main.UI.Editor.ChangeLog
         {
             var feed = await _apiClient.AdminAuditRecords.GetFeedAsync(
                 take: PAGE_SIZE,
-                endDate: null,
-                afterId: null,
+                beforeTimestamp: null,
+                beforeId: null,
                 since: SinceUtc(),
                 until: null,
-                collection: BlankToNull(CollectionFilter),
+                collectionName: BlankToNull(CollectionFilter),
                 entityId: BlankToNull(EntityFilter));
 
             if (requestId != _requestId)
@@ -681,11 +681,11 @@ namespace FendeVio.Modules.Main.UI.Editor.ChangeLog
             var last = Rows.Count > 0 ? Rows[Rows.Count - 1] : null;
             var feed = await _apiClient.AdminAuditRecords.GetFeedAsync(
                 take: PAGE_SIZE,
-                endDate: last?.TimestampUtc,
-                afterId: last?.Id,
+                beforeTimestamp: last?.TimestampUtc,
+                beforeId: last?.Id,
                 since: SinceUtc(),
                 until: null,
-                collection: BlankToNull(CollectionFilter),
+                collectionName: BlankToNull(CollectionFilter),
                 entityId: BlankToNull(EntityFilter));
 
             if (requestId != _requestId)
@@ -753,7 +753,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ChangeLog
         {
             // A missing settings object or a missing value both mean Limit.
             return _userSettingsService.RoamingUserSettings?.EditorSettings?.ChangeLogCacheMode
-                   ?? ChangeLogCacheMode.Limit;
+                   ?? ChangeLogCacheMode.Recent;
         }
 
         private void OnEditorSettingsUpdated(RoamingUserSettings settings)
@@ -762,7 +762,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ChangeLog
             {
                 // Settings can arrive from another window. A mode equal to the current one is
                 // ignored, so the download is not restarted.
-                var requested = settings?.EditorSettings?.ChangeLogCacheMode ?? ChangeLogCacheMode.Limit;
+                var requested = settings?.EditorSettings?.ChangeLogCacheMode ?? ChangeLogCacheMode.Recent;
                 if (requested == _cacheMode)
                 {
                     return;
@@ -820,7 +820,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ChangeLog
             _savedCount = 0;
 
             // A null limit means no cap: the download goes back as far as the server has history.
-            var rowLimit = _cacheMode == ChangeLogCacheMode.Limit ? (int?)RECENT_ROW_LIMIT : null;
+            var rowLimit = _cacheMode == ChangeLogCacheMode.Recent ? (int?)RECENT_ROW_LIMIT : null;
             _syncTask = RunSyncAsync(datasetId, rowLimit, cts);
         }
 
@@ -1168,7 +1168,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ChangeLog
             {
                 Caption = base_ + " History download failed. Reload history to try again.";
             }
-            else if (_syncRunning && _cacheMode == ChangeLogCacheMode.Limit)
+            else if (_syncRunning && _cacheMode == ChangeLogCacheMode.Recent)
             {
                 // Example: 1,200 rows saved so far in Limit mode gives "250 shown. Saving the
                 // newest 2,000… 1,200 saved."

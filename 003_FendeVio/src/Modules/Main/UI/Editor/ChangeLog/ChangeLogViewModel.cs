@@ -98,7 +98,7 @@ public sealed class AuditHistorySync
     /// <summary>First sync for a dataset: take the newest page and mark it as the head we have seen.</summary>
     private async Task<AuditLogSyncState?> PrimeAsync(string datasetId, CancellationToken cancellationToken)
     {
-        AuditRecordFeed feed = await _feed.GetFeedAsync(SYNC_PAGE_SIZE, cancellationToken: cancellationToken);
+        AuditRecordFeed feed = await _feed.GetFeedAsync(SYNC_PAGE_SIZE, null, null, null, null, null, null, cancellationToken);
         List<AuditRecordListItem> records = feed.Records ?? [];
         if (records.Count == 0)
         {
@@ -139,8 +139,8 @@ public sealed class AuditHistorySync
                 SYNC_PAGE_SIZE,
                 cursorTimestamp,
                 cursorId,
-                since: since,
-                cancellationToken: cancellationToken);
+                since, null, null, null,
+                cancellationToken);
 
             List<AuditRecordListItem> records = feed.Records ?? [];
             if (records.Count == 0)
@@ -188,8 +188,8 @@ public sealed class AuditHistorySync
         AuditRecordFeed feed = await _feed.GetFeedAsync(
             SYNC_PAGE_SIZE,
             new DateTime(state.TailTicks, DateTimeKind.Utc),
-            state.TailId,
-            cancellationToken: cancellationToken);
+            state.TailId, null, null, null, null,
+            cancellationToken);
 
         List<AuditRecordListItem> records = feed.Records ?? [];
         if (records.Count > 0)
