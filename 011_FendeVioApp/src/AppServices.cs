@@ -78,9 +78,13 @@ namespace FendeVio.App
             containerRegistry.RegisterSingleton<IFinalPartsService, FinalPartsService>();
             containerRegistry.RegisterSingleton<IFinalGlassService, FinalGlassService>();
             containerRegistry.RegisterSingleton<IMarkupCalculator, MarkupCalculator>();
-            // Still out of FendeVio.UI.Main's build, registered here once they build: IFendeVioReportDataSource
-            // (FendeVioRuntimeDataSource), IExportService, IElevationImageService, IElevationImageCacheService,
-            // IGlassProductImageService, IJobReportBuilder. IReportService resolves once they are.
+            containerRegistry.RegisterSingleton<IFendeVioReportDataSource, FendeVioReportingDemo.FendeVioRuntimeDataSource>();
+            containerRegistry.RegisterSingleton<IExportService, ExportService>();
+            containerRegistry.RegisterSingleton<IElevationImageService, ElevationImageService>();
+            containerRegistry.RegisterSingleton<IElevationImageCacheService, ElevationImageCacheService>();
+            containerRegistry.RegisterSingleton<IGlassProductImageService, GlassProductImageService>();
+            containerRegistry.RegisterSingleton<IJobReportBuilder, JobReportBuilder>();
+            containerRegistry.RegisterSingleton<FendeVio.Modules.Main.UI.Markup.IMarkupInputBuilder, FendeVio.Modules.Main.UI.Markup.MarkupSnapshotService>();
             containerRegistry.RegisterSingleton<IFontService, FontService>();
         }
     }

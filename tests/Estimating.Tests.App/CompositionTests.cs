@@ -71,6 +71,12 @@ public class CompositionTests : IDisposable
         Assert.IsType<FinalPartsService>(container.Resolve<IFinalPartsService>());
         Assert.IsType<FinalGlassService>(container.Resolve<IFinalGlassService>());
         Assert.IsType<MarkupCalculator>(container.Resolve<IMarkupCalculator>());
+        Assert.IsType<JobReportBuilder>(container.Resolve<IJobReportBuilder>());
+        // The report and export services draw elevation pictures through GDI+, which this machine lacks:
+        // their registrations are checked, not built.
+        Assert.True(((IContainerRegistry)container).IsRegistered<FendeVio.UI.Main.Reports.IReportService>());
+        Assert.True(((IContainerRegistry)container).IsRegistered<FendeVio.UI.Main.Services.IExportService>());
+        Assert.True(((IContainerRegistry)container).IsRegistered<FendeVio.UI.Main.Services.IElevationImageCacheService>());
         Assert.IsType<JobProcessingScheduler>(container.Resolve<IJobProcessingScheduler>());
         Assert.IsType<LaborRulesetOptionService>(container.Resolve<ILaborRulesetOptionService>());
         Assert.IsType<StoredResourceFileCache>(container.Resolve<IStoredResourceFileCache>());
