@@ -125,3 +125,21 @@ namespace devDept.Eyeshot
             => reader.OpenTo(workspace.Document);
     }
 }
+
+namespace devDept.Eyeshot.Control
+{
+    /// <summary>A hidden-line view of a model laid on a sheet (the stand-in computes no lines).</summary>
+    public class HiddenLinesViewOnPaper : WorkUnit
+    {
+        public HiddenLinesViewOnPaper(HiddenLinesViewSettingsEx viewSettings, double orthographicScale)
+        {
+            ViewSettings = viewSettings; OrthographicScale = orthographicScale;
+        }
+
+        public HiddenLinesViewSettingsEx ViewSettings { get; }
+        public double OrthographicScale { get; }
+
+        /// <summary>Called when the work is done; puts the lines on the sheet (none in the stand-in).</summary>
+        public virtual void WorkCompleted(object sender) { }
+    }
+}

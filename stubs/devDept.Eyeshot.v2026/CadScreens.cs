@@ -48,3 +48,43 @@ namespace devDept.Eyeshot
         public virtual void OpenTo(DesignDocument document) { }
     }
 }
+
+namespace devDept.Eyeshot
+{
+    public enum angleProjectionType { Default, First, Third }
+
+    /// <summary>A drawing sheet: a block of the given paper size that holds views and annotations.</summary>
+    public class Sheet : Block
+    {
+        public Sheet(linearUnitsType units, double width, double height, string name, angleProjectionType projection = angleProjectionType.Default)
+            : base(name, units)
+        {
+            Width = width; Height = height; Projection = projection;
+        }
+
+        public double Width { get; set; }
+        public double Height { get; set; }
+        public angleProjectionType Projection { get; set; }
+    }
+}
+
+namespace devDept.Eyeshot.Entities
+{
+    /// <summary>A block attribute: a text with a tag, filled in per block reference.</summary>
+    public class Attribute : Text
+    {
+        public Attribute(Plane plane, Point3D insertionPoint, string tag, string textString, double height)
+            : base(plane, insertionPoint, textString, height) => Tag = tag;
+
+        public string Tag { get; set; }
+    }
+}
+
+namespace devDept.Eyeshot.Labels
+{
+    /// <summary>A label drawn on the view (the stand-in draws none).</summary>
+    public abstract class Label
+    {
+        public bool Visible { get; set; } = true;
+    }
+}

@@ -2,7 +2,7 @@
 // real maths. Points and vectors are mutable reference types, as the code expects.
 namespace devDept.Geometry
 {
-    public enum linearUnitsType { Unitless, Millimeters, Centimeters, Meters, Kilometers, Inches, Feet, Miles, Microinches, Mils, Yards }
+    public enum linearUnitsType { Unitless, Millimeters, Centimeters, Meters, Kilometers, Inches, Feet, Miles, Microinches, Mils, Yards, Decimal }
 
     public class Point2D : ICloneable
     {

@@ -3,11 +3,9 @@ using Newtonsoft.Json;
 using Prism.Commands;
 using Prism.Events;
 using Prism.Mvvm;
-using Prism.Services.Dialogs;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Controls.Docking;
 using FendeVio.Models;
-using FendeVio.Modules.Main.Events;
 using FendeVio.Modules.Main.Services;
 using FendeVio.Modules.Main.UI.Settings;
 using System;
@@ -22,6 +20,7 @@ using System.Windows.Documents;
 using System.Windows.Media;
 using CalvaVex.MVVM.IO;
 using FendeVio.Core.Infrastructure;
+using DelegateCommand = Prism.Commands.DelegateCommand;
 using FendeVio.UI.Common.Settings;
 
 namespace FendeVio.Modules.Main.UI.ShopDrawings

@@ -13,7 +13,6 @@ using Environment = System.Environment;
 using Point = System.Drawing.Point;
 using FendeVio.Models;
 using FendeVio.Core.Infrastructure.Diagnostics;
-using Polyline = devDept.Eyeshot.Entities.Polyline;
 
 namespace FendeVio.UI.Main.UI.CoverPage;
 
