@@ -129,7 +129,7 @@ namespace devDept.Eyeshot
 namespace devDept.Eyeshot.Control
 {
     /// <summary>A hidden-line view of a model laid on a sheet (the stand-in computes no lines).</summary>
-    public class HiddenLinesViewOnPaper : WorkUnit
+    public partial class HiddenLinesViewOnPaper : WorkUnit
     {
         public HiddenLinesViewOnPaper(HiddenLinesViewSettingsEx viewSettings, double orthographicScale)
         {
@@ -141,5 +141,61 @@ namespace devDept.Eyeshot.Control
 
         /// <summary>Called when the work is done; puts the lines on the sheet (none in the stand-in).</summary>
         public virtual void WorkCompleted(object sender) { }
+    }
+}
+
+namespace devDept.Eyeshot.Control
+{
+    /// <summary>A button of a view's toolbar.</summary>
+    public class ToolBarButton
+    {
+        public object ToolTip { get; set; }
+        public string ToolTipText { get; set; }
+    }
+
+    public class PanToolBarButton : ToolBarButton { }
+
+    /// <summary>A toolbar drawn over the view.</summary>
+    public class ToolBar
+    {
+        public List<ToolBarButton> Buttons { get; } = new() { new PanToolBarButton() };
+    }
+
+    public partial class Drawing
+    {
+        /// <summary>The drawing's sheets, in page order.</summary>
+        public List<Sheet> Sheets { get; } = new();
+
+        /// <summary>The sheet shown and edited.</summary>
+        public Sheet ActiveSheet { get; set; }
+
+        public System.Windows.Media.Brush PaperColor { get; set; }
+
+        public List<ToolBar> ToolBars { get; } = new() { new ToolBar() };
+
+        public System.Drawing.Printing.PrinterSettings PrinterSettings { get; private set; }
+
+        public void SetPrinterSettings(System.Drawing.Printing.PrinterSettings settings, bool updatePageSettings) => PrinterSettings = settings;
+
+        /// <summary>Keeps the current camera so a later <see cref="RestoreView"/> returns to it.</summary>
+        public void SaveView(out Camera camera) => camera = new Camera { Rotation = Camera.Rotation, ZoomFactor = Camera.ZoomFactor, ProjectionMode = Camera.ProjectionMode };
+
+        public void RestoreView(Camera camera)
+        {
+            Camera.Rotation = camera.Rotation; Camera.ZoomFactor = camera.ZoomFactor; Camera.ProjectionMode = camera.ProjectionMode;
+        }
+    }
+
+    public partial class HiddenLinesViewOnPaper
+    {
+        public linearUnitsType Units { get; set; } = linearUnitsType.Millimeters;
+        public lineWeightPrintingUnitsType LineWeightUnits { get; set; }
+        public HiddenLinesViewSettings HdlViewSettings => ViewSettings;
+
+        /// <summary>Where on the page the view prints.</summary>
+        public System.Drawing.RectangleF PrintRect { get; set; }
+
+        /// <summary>Prints the computed lines on the page (the stand-in has none, so the page stays blank).</summary>
+        public void Print(System.Drawing.Printing.PrintPageEventArgs e) { }
     }
 }

@@ -24,6 +24,13 @@ namespace devDept.Eyeshot.Control
         public DesignDocument Document { get; }
         public hiddenLinesViewType Type { get; }
         public viewType View { get; }
+
+        /// <summary>How closely texts are followed (smaller is finer).</summary>
+        public double FontAccuracy { get; set; }
+        public bool FillTexts { get; set; }
+        public System.Drawing.Pen PenEdge { get; set; } = new(System.Drawing.Color.Black);
+        public System.Drawing.Pen PenSilhouette { get; set; } = new(System.Drawing.Color.Black);
+        public System.Drawing.Pen PenWire { get; set; } = new(System.Drawing.Color.Black);
     }
 
     /// <summary>A hidden-line view laid on paper for a print preview.</summary>
@@ -44,8 +51,11 @@ namespace devDept.Eyeshot.Control
         public System.Drawing.Printing.PageSettings PageSettings { get; private set; }
 
         /// <summary>Keeps the page settings (the stand-in shows no dialog).</summary>
-        public void PageSetup(bool dialog, bool landscape, int margins, System.Drawing.Printing.PaperSize paperSize, bool inches)
-            => PageSettings = new System.Drawing.Printing.PageSettings { Landscape = landscape, PaperSize = paperSize };
+        public bool PageSetup(bool dialog, bool landscape, int margins, System.Drawing.Printing.PaperSize paperSize, bool inches)
+        {
+            PageSettings = new System.Drawing.Printing.PageSettings { Landscape = landscape, PaperSize = paperSize };
+            return true;
+        }
 
         /// <summary>Runs a work unit at once and reports it done (the stand-in's units do nothing).</summary>
         public void StartWork(WorkUnit work)

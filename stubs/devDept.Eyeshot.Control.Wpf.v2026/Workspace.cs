@@ -111,7 +111,7 @@ namespace devDept.Eyeshot.Control
     }
 
     /// <summary>The 2D drawing (sheets) view.</summary>
-    public class Drawing : Workspace
+    public partial class Drawing : Workspace
     {
     }
 }

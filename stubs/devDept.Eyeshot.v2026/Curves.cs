@@ -124,7 +124,7 @@ namespace devDept.Eyeshot.Entities
     }
 
     /// <summary>A polyline through its vertices (closed when the last equals the first).</summary>
-    public class LinearPath : Entity, ICurve
+    public partial class LinearPath : Entity, ICurve
     {
         public LinearPath() => Vertices = Array.Empty<Point3D>();
         public LinearPath(params Point3D[] points) => Vertices = points;

@@ -21,7 +21,7 @@ namespace devDept.Eyeshot
 
     public enum hiddenLinesViewType { HiddenLinesRemoved, HiddenLinesVisible, Realistic }
 
-    public enum contentType { Geometry, Tessellation, GeometryAndTessellation, Model, sMetal, Dwg }
+    public enum contentType { Geometry, Tessellation, GeometryAndTessellation, Model, sMetal, Dwg, DXF }
 
     /// <summary>Entities; Regen and the box cover every entity.</summary>
     public class EntityList : List<Entity>
@@ -187,5 +187,8 @@ namespace devDept.Serialization
         public void FillAllCollectionsData(DesignDocument document) { }
 
         public ReadFile(Stream stream, contentType content) : this(stream, false, content) { }
+
+        public LayerKeyedCollection Layers { get; } = new();
+        public MaterialKeyedCollection Materials { get; } = new();
     }
 }

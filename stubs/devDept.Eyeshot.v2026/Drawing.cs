@@ -64,7 +64,7 @@ namespace devDept.Eyeshot.Entities
     }
 
     /// <summary>A dimension between two points, its line through a third.</summary>
-    public class LinearDim : Text
+    public class LinearDim : Dimension
     {
         public LinearDim(Plane plane, Point3D extLine1, Point3D extLine2, Point3D dimLinePosition, double textHeight)
             : base(plane, dimLinePosition, "", textHeight)

@@ -26,6 +26,8 @@ namespace devDept.Eyeshot
         public bool Visible { get; set; } = true;
         /// <summary>Whether the layer's entities go into exports.</summary>
         public bool Exportable { get; set; } = true;
+
+        public string MaterialName { get; set; }
     }
 
     /// <summary>A named group of entities that block references place.</summary>

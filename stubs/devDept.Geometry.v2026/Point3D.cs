@@ -117,6 +117,12 @@ namespace devDept.Geometry
         public static Vector2D operator -(Vector2D a, Vector2D b) => new(a.X - b.X, a.Y - b.Y);
 
         public static Vector2D Subtract(Point2D a, Point2D b) => new(a.X - b.X, a.Y - b.Y);
+
+        public static Vector2D AxisX => new(1, 0);
+        public static Vector2D AxisY => new(0, 1);
+
+        /// <summary>The angle (radians, counter-clockwise positive) that turns <paramref name="a"/> onto <paramref name="b"/>.</summary>
+        public static double SignedAngleBetween(Vector2D a, Vector2D b) => Math.Atan2(a.X * b.Y - a.Y * b.X, a.X * b.X + a.Y * b.Y);
     }
 
     public class Vector3D : ICloneable

@@ -173,6 +173,18 @@ namespace devDept.Geometry
         public Point3D Transform(Point3D p) => this * p;
 
         public virtual object Clone() => new Transformation(Matrix);
+
+        /// <summary>Whether the transformation turns: its 3x3 part has terms off the diagonal.</summary>
+        public bool HasRotation
+        {
+            get
+            {
+                for (var r = 0; r < 3; r++)
+                    for (var c = 0; c < 3; c++)
+                        if (r != c && Math.Abs(Matrix[r, c]) > 1e-12) return true;
+                return false;
+            }
+        }
     }
 
     /// <summary>A translation.</summary>

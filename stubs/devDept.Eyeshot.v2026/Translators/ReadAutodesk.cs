@@ -18,5 +18,11 @@ namespace devDept.Eyeshot.Translators
 
         public void FillAllCollectionsData(DesignDocument document) { }
 
+
+        public LayerKeyedCollection Layers { get; } = new();
+        /// <summary>What went wrong while reading (nothing, here).</summary>
+        public string Log { get; } = string.Empty;
+
+        public void FillAllCollectionsData(DesignDocument document, conflictPolicy policy) { }
     }
 }

@@ -34,6 +34,7 @@ using FendeVio.Modules.Main.UI.Common;
 using FendeVio.Modules.Main.Services.Drawings;
 using FendeVio.Modules.Main.Services.ShopDrawings;
 using FendeVio.UI.Main.UI.CoverPage;
+using FendeVio.UI.Main.Modules.CADst.Views;
 using FendeVio.Models;
 
 namespace FendeVio.Modules.Main.UI.ShopDrawings
@@ -149,7 +150,7 @@ namespace FendeVio.Modules.Main.UI.ShopDrawings
                 return;
 
             CalvobexDrawings drawing = dv.ViewportLayout1;
-            DrawingHelpers.AddLayers(drawing.Layers, dv.DrawingSettings, dv.IsDisposing, ColorDisplay.FullColor, dv.ExportInvisibleLayers);
+            DrawingHelpers.AddLayers(drawing.Layers, dv.DrawingSettings, dv.IsDisposing, ColorDisplay.TrueColor, dv.ExportInvisibleLayers);
             drawing.ApplyDefaultFont(dv.DrawingSettings); //NOTE: Must be set after the new layers are added
             drawing.Invalidate();
         }
@@ -396,7 +397,7 @@ namespace FendeVio.Modules.Main.UI.ShopDrawings
             var existingAttr = coverPageViewModel.Attributes.FirstOrDefault(a => a.IsBaseAnchor("SHEETS"));
             if (existingAttr == null)
             {
-                coverPageViewModel.AddAttribute(new CoverPageAttributeViewModel("SHEETS", "SHEETS", sheetListString, isDefaultLocation: true));
+                coverPageViewModel.AddAttribute(new CoverPageAttributeViewModel("SHEETS", "SHEETS", sheetListString, isTitleBlockAttribute: true));
             }
             else
             {
@@ -404,7 +405,7 @@ namespace FendeVio.Modules.Main.UI.ShopDrawings
                 existingAttr.Body = sheetListString;
             }
 
-            var coverPageSheet = coverPageHelper.GetCoverPageSheet(ViewportLayout1, coverPageViewModel, Job, _settings.UseTitleBlockAttributesAsOverridesInCoverPage, pageNumber: sheetCount.ToString(), scale: scaleAsDecimalString);
+            var coverPageSheet = coverPageHelper.GetCoverPageSheet(ViewportLayout1, coverPageViewModel, Job, _settings.UseTitleBlockAttributesAsOverridesInCoverPage, totalSheetCount: sheetCount.ToString(), scale: scaleAsDecimalString);
             if (coverPageSheet != null)
             {
                 // Scale cover page sheet to match printer settings if needed
@@ -618,18 +619,18 @@ namespace FendeVio.Modules.Main.UI.ShopDrawings
             {
                 DrawingSettings.GlassVisible = true;
 
-                // In black-and-white, a None or SolidWithX glass pattern is replaced with a full
+                // In black-and-white, an Outline or Cross glass pattern is replaced with a full
                 // solid fill.
                 if (_settings.ColorDisplay == ColorDisplay.BlackAndWhite)
                 {
                     //Force glass patterns to be solid for these too.
-                    if (DrawingSettings.GlassPattern == FillPatterns.None)
+                    if (DrawingSettings.GlassPattern == FillPatterns.Outline)
                     {
-                        DrawingSettings.GlassPattern = FillPatterns.Solid100Percent;
+                        DrawingSettings.GlassPattern = FillPatterns.Solid;
                     }
-                    else if (DrawingSettings.GlassPattern == FillPatterns.SolidWithX)
+                    else if (DrawingSettings.GlassPattern == FillPatterns.Cross)
                     {
-                        DrawingSettings.GlassPattern = FillPatterns.Solid100Percent;
+                        DrawingSettings.GlassPattern = FillPatterns.Solid;
                     }
                 }
                 else
@@ -645,13 +646,13 @@ namespace FendeVio.Modules.Main.UI.ShopDrawings
             if (DrawingSettings.OperableWindowGlassVisible)
             {
                 //Force glass patterns to be solid for these too.
-                if (DrawingSettings.OperableWindowPattern == FillPatterns.None)
+                if (DrawingSettings.OperableWindowPattern == FillPatterns.Outline)
                 {
-                    DrawingSettings.OperableWindowPattern = FillPatterns.Solid100Percent;
+                    DrawingSettings.OperableWindowPattern = FillPatterns.Solid;
                 }
-                else if (DrawingSettings.OperableWindowPattern == FillPatterns.SolidWithX)
+                else if (DrawingSettings.OperableWindowPattern == FillPatterns.Cross)
                 {
-                    DrawingSettings.OperableWindowPattern = FillPatterns.Solid100Percent;
+                    DrawingSettings.OperableWindowPattern = FillPatterns.Solid;
                 }
             }
         }
@@ -1009,7 +1010,7 @@ namespace FendeVio.Modules.Main.UI.ShopDrawings
                 return;
             }
 
-            if (_settings.ElevationDistribution == DrawingDistribution.OneElevationPerPage)
+            if (_settings.ElevationDistribution == DrawingDistribution.OnePerPage)
                 GenerateElevationPerPage(data);
             else
                 GenerateMultiElevationPerPage(data);
@@ -1404,7 +1405,7 @@ namespace FendeVio.Modules.Main.UI.ShopDrawings
         {
             TitleBlockHelpers.AddTitleBlocks(ViewportLayout1, Job, ErrorLogger, MessageDialog,
                 _settings.TitleBlockFilePath, _margin, IsFraction, _scaledSheets,
-                fitScaleValue: sheetName =>
+                getScaleText: sheetName =>
                 {
                     // Sheets scaled to fit, and every sheet when no scale is chosen, show "TO
                     // FIT". Detail sheets show DetailScale as a percentage.
@@ -1418,8 +1419,8 @@ namespace FendeVio.Modules.Main.UI.ShopDrawings
                     else
                         return _settings.DetailScale.ToString() + "%";
                 },
-                preIndexSheetCount: _settings.IncludeCoverPage ? 2 : 1,
-                isCoverPageIncluded: _settings.IncludeCoverPage);
+                startingSheetNumber: _settings.IncludeCoverPage ? 2 : 1,
+                includeCoverPage: _settings.IncludeCoverPage);
         }
 
         public void PrintAll()
@@ -1634,7 +1635,7 @@ namespace FendeVio.Modules.Main.UI.ShopDrawings
             // of 0.5 gives 50 on all four sides.
             int _printMargin = (int)(_settings.TopMargin * 100);
             _printDocument1.DefaultPageSettings.Margins = new Margins(_printMargin, _printMargin, _printMargin, _printMargin);
-            _printDocument1.DefaultPageSettings.Color = _settings.ColorDisplay == ColorDisplay.FullColor;
+            _printDocument1.DefaultPageSettings.Color = _settings.ColorDisplay == ColorDisplay.TrueColor;
             // Paper sizes are passed through unchanged, so PaperWidth and PaperHeight are also in
             // hundredths of an inch, the same unit that is divided by 100 elsewhere to give
             // inches.

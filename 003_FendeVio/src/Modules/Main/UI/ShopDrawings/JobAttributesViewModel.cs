@@ -18,6 +18,8 @@ using FendeVio.Core;
 using FendeVio.Models;
 using FendeVio.Modules.Main.UI.Cad;
 using FendeVio.UI.Main.UI.CoverPage;
+using FendeVio.Help;
+using FendeVio.UI.Common.Extensions;
 using Attribute = devDept.Eyeshot.Entities.Attribute;
 namespace FendeVio.Modules.Main.UI.ShopDrawings;
 /// <summary>

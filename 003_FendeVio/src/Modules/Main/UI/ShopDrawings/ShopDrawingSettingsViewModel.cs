@@ -22,6 +22,7 @@ using CalvaVex.MVVM.IO;
 using FendeVio.Core.Infrastructure;
 using DelegateCommand = Prism.Commands.DelegateCommand;
 using FendeVio.UI.Common.Settings;
+using FendeVio.UI.Common.Extensions;
 
 namespace FendeVio.Modules.Main.UI.ShopDrawings
 {
@@ -100,19 +101,19 @@ namespace FendeVio.Modules.Main.UI.ShopDrawings
             ScaleOptions.Add(new ScaleOption("1\" to 1'", 1.0d));
             ScaleOptions.Add(new ScaleOption("Custom", -1.0d));
 
-            ColorOptions.Add(new ColorOption("Full Color", ColorDisplay.FullColor));
+            ColorOptions.Add(new ColorOption("Full Color", ColorDisplay.TrueColor));
             ColorOptions.Add(new ColorOption("Black & White", ColorDisplay.BlackAndWhite));
 
             DistributionOptions.Add(new DrawingDistributionOption()
             {
                 Description = "1 Per Sheet",
-                Distribution = DrawingDistribution.Standard
+                Distribution = DrawingDistribution.OnePerPage
             });
 
             DistributionOptions.Add(new DrawingDistributionOption()
             {
                 Description = "Multiple Per Sheet",
-                Distribution = DrawingDistribution.Flowing
+                Distribution = DrawingDistribution.MultiplePerPage
             });
 
             // Set before settings load so a fresh instance has a detail scale of 100.

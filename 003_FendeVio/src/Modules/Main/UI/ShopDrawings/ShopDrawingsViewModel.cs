@@ -61,7 +61,7 @@ namespace FendeVio.Modules.Main.UI.ShopDrawings
             }
         }
 
-        public HandingConvention TeamHandingConvention => _userSettingsService.TeamWbpSettings?.HandingConvention ?? HandingConvention.ReferAtButtonHinge;
+        public HandingConvention TeamHandingConvention => _userSettingsService.TeamWbpSettings?.HandingConvention ?? HandingConvention.Legacy;
         public IWindowManager WindowManager { get; set; }
         public Notifier Toaster { get; set; }
         public Notifier ToasterQuickTip { get; set; }

@@ -13,6 +13,7 @@ using System.Linq;
 using System.Windows;
 using FendeVio.Models;
 using FendeVio.Modules.Main.UI.ShopDrawings;
+using FendeVio.UI.Common.Extensions;
 
 namespace FendeVio.UI.Main.UI.CoverPage
 {
