@@ -122,7 +122,7 @@ namespace FendeVio.Core.Metadata
         private void AddSwing(StandardPanelWindowTemplate spwt, WindowPanel panel, Region innerDlo)
         {
             var swing = panel.Swing;
-            if (spwt.Type == OperableWindowTemplateType.SlidingWindow)
+            if (spwt.Type == OperableWindowTemplateType.Sliding)
             {
                 var slideList = new List<Point3D>();
                 var (slidingTopPoints, slidingBottomPoints) = innerDlo.GetTopBottomPoints();

@@ -24,21 +24,21 @@ using FendeVio.UI.Common.UI;
 namespace FendeVio.UI.Main.UI.OperableWindows;
 
 /// <summary>
-/// Hung variant of the panel template. It always has no divide and Type Hung, set after the base
-/// constructor has forced Fixed.
+/// Hung variant of the panel template. It always divides vertically and has Type Hung, set after the base
+/// constructor has forced Standard.
 /// </summary>
 public class HungWindowTemplateViewModel : StandardPanelWindowTemplateViewModel
 {
     public HungWindowTemplateViewModel(HungWindowTemplate wt) : base(wt)
     {
-        Divide = Orientation.None;
+        Divide = Orientation.Vertical;
         // Assigning Type resets the panel direction options for Hung in the base setter.
         Type = OperableWindowTemplateType.Hung;
     }
 
     public HungWindowTemplateViewModel(OperableWindowTemplate wt) : base(wt)
     {
-        Divide = Orientation.None;
+        Divide = Orientation.Vertical;
         Type = OperableWindowTemplateType.Hung;
     }
 
@@ -83,29 +83,29 @@ public class HungWindowTemplateViewModel : StandardPanelWindowTemplateViewModel
                 if (i == 0)
                     CharacteristicsDescription = $"{CharacteristicsDescription}{WindowPanels.Count} Panels: ";
 
-                if (wp.Side == Side.Fixed)
+                if (wp.Side == Side.None)
                     CharacteristicsDescription += "x";
                 else if (wp.Side == Side.Left)
                     CharacteristicsDescription += "←";
                 else if (wp.Side == Side.Right)
                     CharacteristicsDescription += "→";
-                else if (wp.Side == Side.Up)
+                else if (wp.Side == Side.Top)
                     CharacteristicsDescription += "↑";
-                else if (wp.Side == Side.Down)
+                else if (wp.Side == Side.Bottom)
                     CharacteristicsDescription += "↓";
             }
             else if (WindowPanels.Count == 1)
             {
                 CharacteristicsDescription = "Single Panel: ";
-                if (wp.Side == Side.Fixed)
+                if (wp.Side == Side.None)
                     CharacteristicsDescription += "x";
                 else if (wp.Side == Side.Left)
                     CharacteristicsDescription += "←";
                 else if (wp.Side == Side.Right)
                     CharacteristicsDescription += "→";
-                else if (wp.Side == Side.Up)
+                else if (wp.Side == Side.Top)
                     CharacteristicsDescription += "↑";
-                else if (wp.Side == Side.Down)
+                else if (wp.Side == Side.Bottom)
                     CharacteristicsDescription += "↓";
             }
         }

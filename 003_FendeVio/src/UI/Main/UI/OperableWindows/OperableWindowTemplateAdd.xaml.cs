@@ -138,9 +138,9 @@ public class OperableWindowTemplateListViewModel : FractionViewModel, INavigatio
         var request =
             (OperableWindowTemplateListViewNavigationRequest)navigationContext.Parameters[
                 "request"];
-        // Only the master-detail picker mode counts as picking; every other PickerMode shows the
+        // Only the Select picker mode counts as picking; every other PickerMode shows the
         // plain list.
-        IsPickerMode = request.PickerMode == PickerMode.IsMasterDetail;
+        IsPickerMode = request.PickerMode == PickerMode.Select;
         await LoadItems();
     }
 
@@ -230,7 +230,7 @@ public class OperableWindowTemplateListViewModel : FractionViewModel, INavigatio
     private async void AddNewWindowTemplate()
     {
         NavigationParameters navParams = new NavigationParameters();
-        navParams.Add("request", new OperableWindowTemplateAddNavigationRequest(ModificationMode.IsInsert, ObjectScope.Project));
+        navParams.Add("request", new OperableWindowTemplateAddNavigationRequest(ModificationMode.Create, ObjectScope.Catalog, null));
         var _ = (OperableWindowTemplateViewModel)WindowManager.ShowDialog(nameof(OperableWindowTemplateAddView), navParams);
         await LoadItems();
     }
@@ -245,7 +245,7 @@ public class OperableWindowTemplateListViewModel : FractionViewModel, INavigatio
     {
         NavigationParameters navParams = new NavigationParameters();
         navParams.Add("request",
-            new OperableWindowTemplateAddNavigationRequest(ModificationMode.IsEdit, ObjectScope.Project, SelectedItem));
+            new OperableWindowTemplateAddNavigationRequest(ModificationMode.Edit, ObjectScope.Catalog, SelectedItem));
         var wt = (OperableWindowTemplateViewModel)WindowManager.ShowDialog(
             nameof(OperableWindowTemplateAddView), navParams);
         // A null result means the dialog was closed without saving, and the list is left as it is.

@@ -155,8 +155,8 @@ public class OperableWindowTemplateAddViewModel : BindableBase, INavigationAware
 				{
 					NumberOfPanels = 2;
 					var wt1 = new SlidingWindowTemplateViewModel(WindowTemplate.ToModel());
-					wt1.WindowPanels[0].Side = Side.SlideLeft;
-					wt1.WindowPanels[1].Side = Side.Slide;
+					wt1.WindowPanels[0].Side = Side.Left;
+					wt1.WindowPanels[1].Side = Side.Right;
 					wt1.WindowPanels = new ObservableCollection<WindowPanelViewModel>(wt1.WindowPanels.OrderBy(wp => wp.DisplayIndex).ToList());
 					WindowTemplate = wt1;
 				}
@@ -309,11 +309,11 @@ public class OperableWindowTemplateAddViewModel : BindableBase, INavigationAware
 	{
 		try
 		{
-			// For any scope other than Application, nothing is sent to the API and the current
+			// For any scope other than Catalog, nothing is sent to the API and the current
 			// template is handed straight back.
-			if (Scope == ObjectScope.Application)
+			if (Scope == ObjectScope.Catalog)
 			{
-				if (Mode == ModificationMode.New)
+				if (Mode == ModificationMode.Create)
 				{
 					if (WindowTemplateType == OperableWindowTemplateType.Standard && WindowTemplate is StandardPanelWindowTemplateViewModel standardTemplate)
 					{

@@ -126,7 +126,7 @@ public partial class OperableWindowTemplateListView : UserControl, IClearFilters
         // Rebuilds the selection as a new collection on each change rather than updating it in
         // place.
         vm.SelectedItems = (sender is RadGridView r)
-            ? [.. r.SelectedItems.Select(x => (OperableWindowTemplateViewModel)x)]
+            ? [.. r.SelectedItems.Cast<object>().Select(x => (OperableWindowTemplateViewModel)x)]
             : null!;
     }
 }

@@ -43,7 +43,7 @@ public abstract class OperableWindowTemplateViewModel : ValidatableBindableBase
         DefaultProfile = wt.DefaultProfile;
         // A fallback applies when no type setter has filled in the name.
         if (OperableWindowTemplateTypeName == null)
-            OperableWindowTemplateTypeName = OperableWindowTemplateType.Fixed.ToString();
+            OperableWindowTemplateTypeName = OperableWindowTemplateType.Standard.ToString();
     }
 
     private string _datasetId;
@@ -138,10 +138,10 @@ public abstract class OperableWindowTemplateViewModel : ValidatableBindableBase
         get { return _type; }
         set
         {
-            // Setting Type also sets the display name: Fixed is shown as "Hinged". Values not
+            // Setting Type also sets the display name: Standard is shown as "Hinged". Values not
             // listed here leave the previous name unchanged.
             SetProperty(ref _type, value);
-            if (Type == OperableWindowTemplateType.Fixed)
+            if (Type == OperableWindowTemplateType.Standard)
             {
                 OperableWindowTemplateTypeName = "Hinged";
             }

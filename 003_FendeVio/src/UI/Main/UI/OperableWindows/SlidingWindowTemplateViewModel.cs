@@ -12,13 +12,13 @@ namespace FendeVio.UI.Main.UI.OperableWindows
         public SlidingWindowTemplateViewModel(SlidingWindowTemplate wt) : base(wt)
         {
             this.Divide = Orientation.Horizontal;
-            this.Type = OperableWindowTemplateType.SlidingOrSliced;
+            this.Type = OperableWindowTemplateType.Sliding;
         }
 
         public SlidingWindowTemplateViewModel(OperableWindowTemplate wt) : base(wt)
         {
             this.Divide = Orientation.Horizontal;
-            this.Type = OperableWindowTemplateType.SlidingOrSliced;
+            this.Type = OperableWindowTemplateType.Sliding;
         }
 
         /// <summary>
@@ -67,7 +67,7 @@ namespace FendeVio.UI.Main.UI.OperableWindows
                     }
                     // A side outside these five values adds nothing, so the summary can hold fewer
                     // symbols than the panel count.
-                    if (wp.Side == Side.Fixed)
+                    if (wp.Side == Side.None)
                     {
                         this.CharacteristicsDescription += "x";
                     }
@@ -93,7 +93,7 @@ namespace FendeVio.UI.Main.UI.OperableWindows
                     // Assignment rather than append: with one panel this resets the text before
                     // adding its single symbol.
                     this.CharacteristicsDescription = "Single Panel: ";
-                    if (wp.Side == Side.Fixed)
+                    if (wp.Side == Side.None)
                     {
                         this.CharacteristicsDescription += "x";
                     }

@@ -26,7 +26,7 @@ using FendeVio.UI.Common.UI;
 namespace FendeVio.UI.Main.UI.OperableWindows;
 
 /// <summary>
-/// Template made of ordered panels with a divide orientation. Its constructors force Type to Fixed
+/// Template made of ordered panels with a divide orientation. Its constructors force Type to Standard
 /// after loading the model.
 /// </summary>
 public class StandardPanelWindowTemplateViewModel : OperableWindowTemplateViewModel
@@ -34,7 +34,7 @@ public class StandardPanelWindowTemplateViewModel : OperableWindowTemplateViewMo
     public StandardPanelWindowTemplateViewModel(StandardPanelWindowTemplate wt) : base(wt)
     {
         FromModel(wt);
-        Type = OperableWindowTemplateType.Fixed;
+        Type = OperableWindowTemplateType.Standard;
     }
 
     /// <summary>
@@ -44,7 +44,7 @@ public class StandardPanelWindowTemplateViewModel : OperableWindowTemplateViewMo
     public StandardPanelWindowTemplateViewModel(OperableWindowTemplate wt) : base(wt)
     {
         FromModel(wt);
-        Type = OperableWindowTemplateType.Fixed;
+        Type = OperableWindowTemplateType.Standard;
     }
 
     private List<DropdownItem> _typeValidOptions;
@@ -106,29 +106,29 @@ public class StandardPanelWindowTemplateViewModel : OperableWindowTemplateViewMo
                 if (i == 0)
                     CharacteristicsDescription = $"{CharacteristicsDescription}{WindowPanels.Count} Panels: ";
 
-                if (wp.Side == Side.Fixed)
+                if (wp.Side == Side.None)
                     CharacteristicsDescription += "x";
                 else if (wp.Side == Side.Left)
                     CharacteristicsDescription += "◁";
                 else if (wp.Side == Side.Right)
                     CharacteristicsDescription += "▷";
-                else if (wp.Side == Side.Up)
+                else if (wp.Side == Side.Top)
                     CharacteristicsDescription += "△";
-                else if (wp.Side == Side.Down)
+                else if (wp.Side == Side.Bottom)
                     CharacteristicsDescription += "▽";
             }
             else if (WindowPanels.Count == 1)
             {
                 CharacteristicsDescription = "Single Panel: ";
-                if (wp.Side == Side.Fixed)
+                if (wp.Side == Side.None)
                     CharacteristicsDescription += "x";
                 else if (wp.Side == Side.Left)
                     CharacteristicsDescription += "◁";
                 else if (wp.Side == Side.Right)
                     CharacteristicsDescription += "▷";
-                else if (wp.Side == Side.Up)
+                else if (wp.Side == Side.Top)
                     CharacteristicsDescription += "△";
-                else if (wp.Side == Side.Down)
+                else if (wp.Side == Side.Bottom)
                     CharacteristicsDescription += "▽";
             }
         }

@@ -40,7 +40,7 @@ namespace FendeVio.UI.Main.UI.OperableWindows
         /// </summary>
         private static List<DropdownItem> HingedOptions = new List<DropdownItem>()
         {
-            new DropdownItem(Side.Fixed, "Fixed"),
+            new DropdownItem(Side.None, "Fixed"),
             new DropdownItem(Side.Left, "Left"),
             new DropdownItem(Side.Right, "Right"),
             new DropdownItem(Side.Top, "Top"),
@@ -49,7 +49,7 @@ namespace FendeVio.UI.Main.UI.OperableWindows
 
         private static List<DropdownItem> SlidingOptions = new List<DropdownItem>()
         {
-            new DropdownItem(Side.Fixed, "Fixed"),
+            new DropdownItem(Side.None, "Fixed"),
             new DropdownItem(Side.Left, "Left"),
             new DropdownItem(Side.Right, "Right")
         };
@@ -59,7 +59,7 @@ namespace FendeVio.UI.Main.UI.OperableWindows
         /// </summary>
         private static List<DropdownItem> HungOptions = new List<DropdownItem>()
         {
-            new DropdownItem(Side.Fixed, "Fixed"),
+            new DropdownItem(Side.None, "Fixed"),
             new DropdownItem(Side.Top, "Up"),
             new DropdownItem(Side.Bottom, "Down")
         };
@@ -80,11 +80,11 @@ namespace FendeVio.UI.Main.UI.OperableWindows
         /// </summary>
         public void ResetPanelDirectionOptions(OperableWindowTemplateType type)
         {
-            if (type == OperableWindowTemplateType.Hinged)
+            if (type == OperableWindowTemplateType.Standard)
             {
                 PanelDirectionOptions = new List<DropdownItem>(HingedOptions);
             }
-            else if (type == OperableWindowTemplateType.SlidingOrSliced)
+            else if (type == OperableWindowTemplateType.Sliding)
             {
                 PanelDirectionOptions = new List<DropdownItem>(SlidingOptions);
             }
@@ -168,9 +168,9 @@ namespace FendeVio.UI.Main.UI.OperableWindows
         {
             if (value is OperableWindowTemplateType windowType)
             {
-                if (windowType==OperableWindowTemplateType.Hinged
+                if (windowType==OperableWindowTemplateType.Standard
                     || windowType==OperableWindowTemplateType.Hung
-                    || windowType==OperableWindowTemplateType.SlidingOrSliced)
+                    || windowType==OperableWindowTemplateType.Sliding)
                 {
                     return System.Windows.Visibility.Visible;
                 }
@@ -198,7 +198,7 @@ namespace FendeVio.UI.Main.UI.OperableWindows
                 var val = values[i];
                 if (i == 0)
                 {
-                    if (!(val is OperableWindowTemplateType windowType) || windowType != OperableWindowTemplateType.Hinged)
+                    if (!(val is OperableWindowTemplateType windowType) || windowType != OperableWindowTemplateType.Standard)
                     {
                         return System.Windows.Visibility.Collapsed;
                     }
@@ -231,7 +231,7 @@ namespace FendeVio.UI.Main.UI.OperableWindows
             // type falls back to "Hinge".
             if (value is OperableWindowTemplateType windowType)
             {
-                if (windowType==OperableWindowTemplateType.Hinged)
+                if (windowType==OperableWindowTemplateType.Standard)
                 {
                     return "Hinge";
                 }
