@@ -34,16 +34,8 @@ namespace FendeVio.Core.Drawing
             var s = scaleDown <= 0 ? 1f : scaleDown;
             float[] P(params float[] dashes) => dashes.Select(d => d / s).ToArray();
 
-            lineTypes.AddOrReplace(new LinePattern(FendeVioConstants.LINE_TYPE_DASH, P(2, -1), "Dash"));
-            lineTypes.AddOrReplace(new LinePattern(FendeVioConstants.LINE_TYPE_SHORT_DASH, P(1, -1), "Short dash"));
-            lineTypes.AddOrReplace(new LinePattern(FendeVioConstants.LONG_DASH, P(4, -1), "Long dash"));
-            lineTypes.AddOrReplace(new LinePattern(FendeVioConstants.SSG_DASH, P(0.5f, -0.5f), "SSG dash"));
-            lineTypes.AddOrReplace(new LinePattern(nameof(CadLineType.Dashed), P(2, -1), "Dashed"));
-            lineTypes.AddOrReplace(new LinePattern(nameof(CadLineType.Hidden), P(1, -0.5f), "Hidden"));
-            lineTypes.AddOrReplace(new LinePattern(nameof(CadLineType.Center), P(4, -1, 1, -1), "Center"));
-            lineTypes.AddOrReplace(new LinePattern(nameof(CadLineType.Phantom), P(4, -1, 1, -1, 1, -1), "Phantom"));
-            lineTypes.AddOrReplace(new LinePattern(nameof(CadLineType.Dot), P(0, -0.5f), "Dot"));
-            lineTypes.AddOrReplace(new LinePattern(nameof(CadLineType.DashDot), P(2, -1, 0, -1), "Dash dot"));
+            foreach (var lineType in LineTypeCatalog.All.Where(d => d.Pattern.Length > 0))
+                lineTypes.AddOrReplace(new LinePattern(lineType.Name, P(lineType.Pattern), lineType.Description));
 
             var solid = new HatchPatternLine(0, Point2D.Origin, 0, 0, System.Array.Empty<double>());
             hatchPatterns.AddOrReplace(new HatchPattern(FendeVioConstants.SOLID_PATTERN, new[] { solid }, "Solid fill"));

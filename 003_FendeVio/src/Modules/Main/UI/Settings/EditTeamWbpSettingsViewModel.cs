@@ -66,7 +66,7 @@ namespace FendeVio.Modules.Main.UI.Settings
             }
             catch (Exception ex)
             {
-                await _errorLogger.Catch(ex, report: true);
+                await _errorLogger.Catch(ex, showMessage: true);
             }
         }
 
@@ -131,12 +131,12 @@ namespace FendeVio.Modules.Main.UI.Settings
             catch (Exception ex) when (FendeVio.Data.Services.ApiExceptionExtensions.TryGetForbiddenDetails(
                 ex, out _, out _))
             {
-                _errorLogger.Catch(ex, report: true);
+                _errorLogger.Catch(ex, showMessage: true);
             }
             catch (Exception ex)
             {
                 ParentToaster?.ShowError(ex.Message);
-                _errorLogger.Catch(ex, report: false);
+                _errorLogger.Catch(ex, showMessage: false);
             }
         }
 
@@ -155,7 +155,7 @@ namespace FendeVio.Modules.Main.UI.Settings
             }
             catch (Exception ex)
             {
-                await _errorLogger.Catch(ex, report: true);
+                await _errorLogger.Catch(ex, showMessage: true);
             }
         }
 

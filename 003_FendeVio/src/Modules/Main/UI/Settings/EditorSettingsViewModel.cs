@@ -17,6 +17,7 @@ using FendeVio.UI.Common;
 using FendeVio.UI.Common.Prism;
 using FendeVio.UI.Common.Settings;
 using FendeVio.UI.Common.UI;
+using ThemeMode = FendeVio.Core.Infrastructure.Theming.ThemeMode;
 
 namespace FendeVio.Modules.Main.UI.Settings
 {
@@ -119,7 +120,7 @@ namespace FendeVio.Modules.Main.UI.Settings
             }
             catch (Exception ex)
             {
-                _errorLogger.Catch(ex, report: true);
+                _errorLogger.Catch(ex, showMessage: true);
             }
         }
         public DelegateCommand CancelCommand => _cancelCommand ??= new DelegateCommand(Cancel);
@@ -161,7 +162,7 @@ namespace FendeVio.Modules.Main.UI.Settings
             }
             catch (Exception ex)
             {
-                _errorLogger.Catch(ex, report: true);
+                _errorLogger.Catch(ex, showMessage: true);
             }
         }
 
@@ -258,7 +259,7 @@ namespace FendeVio.Modules.Main.UI.Settings
                 // report: false keeps this error out of the report channel even though the message
                 // says a log was sent.
                 QuickToaster?.ShowError("Window positions reset was unsuccesful. An error log was sent to Orbiston.");
-                _errorLogger.Catch(ex, report: false);
+                _errorLogger.Catch(ex, showMessage: false);
             }
         }
     }

@@ -278,7 +278,7 @@ public class RoamingDrawingSettingsViewModel : BindableBase
     /// <summary>
     /// True when dimension rounding is not precise.
     /// </summary>
-    public bool IsDimensionRoundingCoarse => DimensionRounding != DimensionRounding.Precise;
+    public bool IsDimensionRoundingCoarse => DimensionRounding != DimensionRounding.Raw;
 
     /// <summary>
     /// Áp dụng dimension rounding cho kính.
@@ -1355,12 +1355,12 @@ public class RoamingDrawingSettingsViewModel : BindableBase
             // ToModel sets SuspendHotReload to false when it returns. This call only happens when
             // the flag is already false, so the state does not change.
             RoamingDrawingSettings drawingSettings = ToModel();
-            // When the roaming user settings are null, the source falls back to Custom with this
+            // When the roaming user settings are null, the source falls back to Personal with this
             // view model's Name. Otherwise the existing source kind and name are kept, so editing
             // here does not rename the source.
             _userSettingsService.SetActiveDrawingSettings(drawingSettings,
-                _userSettingsService.RoamingUserSettings?.DrawingSettingsSourceKind ?? DrawingSettingsSourceKind.Custom,
-                _userSettingsService.RoamingUserSettings?.DrawingSettingsSourceName ?? Name);
+                _userSettingsService.RoamingUserSettings?.DrawingSettingsSourceKind ?? DrawingSettingsSourceKind.Personal,
+                _userSettingsService.RoamingUserSettings?.DrawingSettingsSourceName ?? Name, isDirty: true);
             // The same model instance is given to the settings service and to the event, so
             // listeners see exactly what was made active.
             _eventAggregator.GetEvent<DrawingSettingsChangedEvent>().Publish(new DrawingSettingsChangedEventArgs(drawingSettings, redraw)); 
@@ -1456,12 +1456,12 @@ public class RoamingDrawingSettingsViewModel : BindableBase
         OperableWindowPattern = ds.OperableWindowPattern;
         // A null line type from the model falls back to a fixed series for these six entries. The
         // others below fall back to the CadLineType default value.
-        GlassReflectionLineType = ds.GlassReflectionLineType ?? CadLineType.SERIES_ZZYP;
-        BackMemberLineType = ds.BackMemberLineType ?? CadLineType.SERIES_MUZY;
-        DoorSwingLineType = ds.DoorSwingLineType ?? CadLineType.SERIES_LSLR;
-        ConcealedFrameLineType = ds.ConcealedFrameLineType ?? CadLineType.SERIES_UYZA;
-        StopHiddenLineType = ds.StopHiddenLineType ?? CadLineType.SERIES_MUZY;
-        OperableWindowSwingLineType = ds.OperableWindowSwingLineType ?? CadLineType.SERIES_LSLR;
+        GlassReflectionLineType = ds.GlassReflectionLineType ?? CadLineType.Dash;
+        BackMemberLineType = ds.BackMemberLineType ?? CadLineType.SsgDash;
+        DoorSwingLineType = ds.DoorSwingLineType ?? CadLineType.LongDash;
+        ConcealedFrameLineType = ds.ConcealedFrameLineType ?? CadLineType.ShortDash;
+        StopHiddenLineType = ds.StopHiddenLineType ?? CadLineType.SsgDash;
+        OperableWindowSwingLineType = ds.OperableWindowSwingLineType ?? CadLineType.LongDash;
         // Null becomes the default value of CadLineType, not a specific series.
         FrameLineType = ds.FrameLineType ?? default;
         ReceptorLineType = ds.ReceptorLineType ?? default;

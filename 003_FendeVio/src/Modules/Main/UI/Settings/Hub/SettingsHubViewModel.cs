@@ -165,13 +165,13 @@ public class SettingsHubViewModel : BindableBase, IDocumentPaneModel, INavigatio
         var raw = navigationContext.Parameters["Tab"];
         // A missing parameter, or one that is not a SettingsHubTab (for example a plain int),
         // falls back to the general tab.
-        return raw is SettingsHubTab tab ? tab : SettingsHubTab.Settings;
+        return raw is SettingsHubTab tab ? tab : SettingsHubTab.General;
     }
 
     private static string TitleForTab(SettingsHubTab tab) => tab switch
     {
-        SettingsHubTab.Settings => "Settings",
-        SettingsHubTab.TeamSettings => "Team Settings",
+        SettingsHubTab.General => "Settings",
+        SettingsHubTab.Team => "Team Settings",
         SettingsHubTab.TeamLinks => "Team Links",
         _ => throw new ArgumentOutOfRangeException(nameof(tab), tab, null)
     };
