@@ -263,8 +263,4 @@ namespace FendeVio.Modules.Main.UI.Settings
             }
         }
     }
-
-    public class EditorSettingsUpdatedEvent : PubSubEvent<RoamingUserSettings>
-    {
-    }
 }
