@@ -402,12 +402,11 @@ namespace Telerik.Windows.Controls.GridView
 
     public partial class GridViewRow : Telerik.Windows.Controls.RadRowItem { }
 
-    public class GridViewCell : System.Windows.Controls.ContentControl
+    public class GridViewCell : GridViewCellBase
     {
         public GridViewColumn Column { get; set; }
         public object Value { get; set; }
         public GridViewBoundColumnBase DataColumn => Column as GridViewBoundColumnBase;
-        public GridViewRow ParentRow { get; set; }
     }
 
     /// <summary>An item of the grid's control panel: a button with optional drop-down content.</summary>
