@@ -65,6 +65,16 @@ namespace FendeVio.Core
             _raygunClient.Send(e, null, data);
         }
 
+        public void Display(Exception e, string title)
+        {
+            try
+            {
+                Log(e);
+                _messageDialog.ShowError(title, e);
+            }
+            catch { }
+        }
+
         public void Catch2(Exception e, bool showMessage = true, Dictionary<string, object> data = null)
         {
             try

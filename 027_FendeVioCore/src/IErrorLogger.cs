@@ -14,5 +14,8 @@ namespace FendeVio.Core.Infrastructure
         void LogSync(Exception e, Dictionary<string, object> data = null);
         void Catch2(Exception e, bool showMessage = true, Dictionary<string, object> data = null);
         Task LogEventForAnalysis(string message, Dictionary<string, object> data = null);
+
+        /// <summary>Logs the error and shows it to the user under the given title.</summary>
+        void Display(Exception e, string title) => Catch2(e);
     }
 }

@@ -898,7 +898,7 @@ public class FinishWrapper : ValidatableBindableBase
         switch (counterpart.Match)
         {
             case CalvobexCounterpartMatch.Linked:
-            case CalvobexCounterpartMatch.Named:
+            case CalvobexCounterpartMatch.SameName:
                 var baseFinish = counterpart.Finish;
                 // A base that has its own source would create a chain of multipliers, so it is
                 // reported rather than applied.
@@ -914,7 +914,7 @@ public class FinishWrapper : ValidatableBindableBase
                 _pendingMultiplier = multiplier;
                 _pendingCalvobexBase = calvobexBase;
                 break;
-            case CalvobexCounterpartMatch.Duplicate:
+            case CalvobexCounterpartMatch.SeveralLinked:
                 CalvobexBaseError =
                     $"{counterpart.Conflicts.Count} finishes get CALVOBEX price updates from {calvobexBase.Name}, and none is named {calvobexBase.Name}. " +
                     $"Unlink all but one of them, or choose Not linked.";

@@ -13,6 +13,7 @@ using Prism.Events;
 using Prism.Mvvm;
 using Prism.Regions;
 using ToastNotifications;
+using ToastNotifications.Messages;
 using ToastNotifications.Messages.Error;
 using ToastNotifications.Messages.Information;
 using ToastNotifications.Messages.Success;
@@ -27,6 +28,7 @@ using FendeVio.Modules.Main.UI.Editor;
 using FendeVio.Modules.Main.UI.Parts;
 using FendeVio.Modules.Main.UI.Vendors;
 using FendeVio.UI.Common.Prism;
+using FendeVio.UI.Common.Extensions;
 using FendeVio.UI.Common.UI;
 
 namespace FendeVio.Modules.Main.UI.Finishes;
@@ -1568,7 +1570,7 @@ public class FinishesViewModel : BindableBase, IWindowManagerAware, INavigationA
                 DateTime startTime = DateTime.Now;
                 VendorId = request.VendorId;
                 await LoadCatalogFinishes();
-                _telemetery.TrackPageMetric(TrackedPages.EditPartFinishes.DescriptionAttr(), startTime);
+                _telemetery.TrackPageMetric(TrackedPages.Finishes.DescriptionAttr(), startTime);
             }
             // A missing vendor counts as 0 cuts, which is the same default the draft comparison
             // uses.

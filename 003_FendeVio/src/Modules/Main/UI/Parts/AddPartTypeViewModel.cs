@@ -10,6 +10,7 @@ using Prism.Mvvm;
 using Prism.Regions;
 using FendeVio.Core.Infrastructure;
 using FendeVio.Data.Services;
+using FendeVio.UI.Common.Extensions;
 using FendeVio.UI.Common.Prism;
 
 namespace FendeVio.Modules.Main.UI.Parts;

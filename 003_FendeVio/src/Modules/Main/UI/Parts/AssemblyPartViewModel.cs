@@ -207,6 +207,7 @@ namespace FendeVio.Modules.Main.UI.Labor
 {
     using Prism.Mvvm;
     using FendeVio.Models;
+    using JobLaborConfiguration = FendeVio.Models.LaborSettings;
 
     public class JobLaborConfigurationViewModel : BindableBase
     {

@@ -85,7 +85,7 @@ public class PartViewModel : ValidatableBindableBase
         set
         {
             SetProperty(ref _handling, value);
-            // Length reads as 0 while Handling is Unspecified, so a Handling change must refresh
+            // Length reads as 0 while Handling is Count, so a Handling change must refresh
             // Length bindings.
             RaisePropertyChanged(nameof(Length));
         }
@@ -98,9 +98,9 @@ public class PartViewModel : ValidatableBindableBase
     [Range(0d, 120000d)]
     public float Length
     {
-        // The stored _length is kept while Handling is Unspecified and shows again once Handling
+        // The stored _length is kept while Handling is Count and shows again once Handling
         // changes.
-        get => Handling == PartHandling.Unspecified ? 0 : _length;
+        get => Handling == PartHandling.Count ? 0 : _length;
         set => SetProperty(ref _length, value);
     }
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using FluentValidation;
 using FluentValidation.Results;
+using ValidationResult = FluentValidation.Results.ValidationResult;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Imaging;

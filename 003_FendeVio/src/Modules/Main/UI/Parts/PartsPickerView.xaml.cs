@@ -325,7 +325,7 @@ namespace FendeVio.Modules.Main.UI.Parts
             }
         }
 
-        private void OnFilterOperatorsLoading(object? sender, Telerik.Windows.Controls.GridView.FilterOperatorsLoadingEventArgs args)
+        private void OnFilterOperatorsLoading(object? sender, Telerik.Windows.Controls.FilterOperatorsLoadingEventArgs args)
         {
             // The image column only offers IsEqualTo; other columns default to Contains where
             // available, else IsEqualTo.

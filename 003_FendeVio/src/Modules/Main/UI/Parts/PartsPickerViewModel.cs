@@ -297,7 +297,7 @@ namespace FendeVio.Modules.Main.UI.Parts
 
                 await LoadItems();
 
-                _telemetry.TrackPageMetric(TrackedPages.PartsPicker.DescriptionAttr(), startTime);
+                _telemetry.TrackPageMetric(TrackedPages.Parts.DescriptionAttr(), startTime);
             }
             catch (ApiException apiEx)
             {
@@ -336,7 +336,7 @@ namespace FendeVio.Modules.Main.UI.Parts
             }
             catch (Exception ex)
             {
-                _errorLogger.Catch(ex, displayError: true);
+                _errorLogger.Catch(ex, showMessage: true);
             }
         }
 
@@ -370,7 +370,7 @@ namespace FendeVio.Modules.Main.UI.Parts
             }
             catch (Exception ex)
             {
-                _errorLogger.Catch(ex, displayError: true);
+                _errorLogger.Catch(ex, showMessage: true);
             }
         }
 
@@ -415,7 +415,7 @@ namespace FendeVio.Modules.Main.UI.Parts
             }
             catch (Exception ex)
             {
-                _errorLogger.Catch(ex, displayError: true);
+                _errorLogger.Catch(ex, showMessage: true);
             }
             finally
             {
@@ -434,7 +434,7 @@ namespace FendeVio.Modules.Main.UI.Parts
 
                 NavigationParameters navigationParameters = new NavigationParameters()
                 {
-                    { "request", new PartDetailsNavigationRequest(_vendorId, ModificationMode.Add, PartTypes, Mode == PartsPickerMode.CatalogViewer || Mode == PartsPickerMode.CatalogPicker, null, false) }
+                    { "request", new PartDetailsNavigationRequest(_vendorId, ModificationMode.Create, PartTypes, Mode == PartsPickerMode.CatalogViewer || Mode == PartsPickerMode.CatalogPicker, null, false) }
                 };
 
                 Part addedPart = WindowManager.ShowDialog("AddPartView", navigationParameters) as Part;
@@ -455,7 +455,7 @@ namespace FendeVio.Modules.Main.UI.Parts
             }
             catch (Exception ex)
             {
-                await _errorLogger.Catch(ex, displayError: true);
+                await _errorLogger.Catch(ex, showMessage: true);
             }
         }
 
@@ -474,7 +474,7 @@ namespace FendeVio.Modules.Main.UI.Parts
                 if (Vendor.Id == null)
                     throw new InvalidOperationException($"Unable to complete operation because the Vendor does not have a valid Id");
 
-                var request = new PartDetailsNavigationRequest(Vendor.Id,ModificationMode.Add, PartTypes,IsCatalogView, SelectedItem.Id, true);
+                var request = new PartDetailsNavigationRequest(Vendor.Id,ModificationMode.Create, PartTypes,IsCatalogView, SelectedItem.Id, true);
                 Part addedPart = WindowManager.ShowDialog("AddPartView", request) as Part;
                 if (addedPart == null)
                     return;
@@ -487,7 +487,7 @@ namespace FendeVio.Modules.Main.UI.Parts
             }
             catch (Exception ex)
             {
-                await _errorLogger.Catch(ex, displayError: true);
+                await _errorLogger.Catch(ex, showMessage: true);
             }
         }
 
@@ -546,7 +546,7 @@ namespace FendeVio.Modules.Main.UI.Parts
             }
             catch (Exception ex)
             {
-                _errorLogger.Catch(ex, displayError: true);
+                _errorLogger.Catch(ex, showMessage: true);
             }
         }
 
@@ -572,7 +572,7 @@ namespace FendeVio.Modules.Main.UI.Parts
             }
             catch (Exception ex)
             {
-                _errorLogger.Catch(ex, displayError: true);
+                _errorLogger.Catch(ex, showMessage: true);
             }
         }
 
@@ -636,7 +636,7 @@ namespace FendeVio.Modules.Main.UI.Parts
             }
             catch (Exception ex)
             {
-                await _errorLogger.Catch(ex, displayError: true);
+                await _errorLogger.Catch(ex, showMessage: true);
             }
         }
 
@@ -701,7 +701,7 @@ namespace FendeVio.Modules.Main.UI.Parts
             }
             catch (Exception ex)
             {
-                await _errorLogger.Catch(ex, displayError: true);
+                await _errorLogger.Catch(ex, showMessage: true);
             }
             finally
             {
@@ -789,7 +789,7 @@ namespace FendeVio.Modules.Main.UI.Parts
             }
             catch (Exception ex)
             {
-                await _errorLogger.Catch(ex, displayError: true);
+                await _errorLogger.Catch(ex, showMessage: true);
             }
             finally
             {
@@ -834,7 +834,7 @@ namespace FendeVio.Modules.Main.UI.Parts
             }
             catch (Exception ex)
             {
-                _errorLogger.Catch2(ex, displayError: true);
+                _errorLogger.Catch2(ex, showMessage: true);
             }
         }
 
@@ -862,7 +862,7 @@ namespace FendeVio.Modules.Main.UI.Parts
                     p.IsPinned = true;
                     // The user id comes from the "sub" claim of the current thread principal.
                     string userId = ((ClaimsPrincipal)Thread.CurrentPrincipal).Claims.FirstOrDefault(c => c.Type == "sub").Value;
-                    UserPin userPin = new UserPin { ObjectId = p.Id, UserId = userId, Category = GridCategory.parts };
+                    UserPin userPin = new UserPin { ObjectId = p.Id, UserId = userId, Category = GridCategory.Parts };
                     await _apiClient.UserPins.CreateAsync(userPin);
                     await RefreshParts();
                 }
@@ -875,7 +875,7 @@ namespace FendeVio.Modules.Main.UI.Parts
             }
             catch (Exception ex)
             {
-                _errorLogger.Catch(ex, displayError: false);
+                _errorLogger.Catch(ex, showMessage: false);
             }
         }
 
@@ -939,7 +939,7 @@ namespace FendeVio.Modules.Main.UI.Parts
                 // The error toast is null-safe, because QuickToaster starts null and may never be
                 // set.
                 QuickToaster?.ShowError($"Error submitting report: {ex.Message}");
-                _errorLogger.Catch(ex, displayError: true);
+                _errorLogger.Catch(ex, showMessage: true);
             }
         }
         #endregion
@@ -966,7 +966,7 @@ namespace FendeVio.Modules.Main.UI.Parts
             }
             catch (Exception ex)
             {
-                _errorLogger.Catch(ex, displayError: true);
+                _errorLogger.Catch(ex, showMessage: true);
             }
             finally
             {
@@ -1043,7 +1043,7 @@ namespace FendeVio.Modules.Main.UI.Parts
                 partRows.Add(CreateRowFromModel(part));
             }
 
-            List<UserPin> pins = await _apiClient.UserPins.GetByCategoryAsync(GridCategory.parts);
+            List<UserPin> pins = await _apiClient.UserPins.GetByCategoryAsync(GridCategory.Parts);
             foreach (var pin in pins)
             {
                 var m = partRows.FirstOrDefault(p => p.Id == pin.ObjectId);
@@ -1102,7 +1102,7 @@ namespace FendeVio.Modules.Main.UI.Parts
             }
             catch (Exception ex)
             {
-                _errorLogger.Catch(ex, displayError: true);
+                _errorLogger.Catch(ex, showMessage: true);
             }
             finally
             {
@@ -1224,7 +1224,7 @@ namespace FendeVio.Modules.Main.UI.Parts
                 }
                 catch (Exception ex)
                 {
-                    await _errorLogger.Catch(ex, displayError: true);
+                    await _errorLogger.Catch(ex, showMessage: true);
                 }
             }));
         }
@@ -1376,7 +1376,7 @@ namespace FendeVio.Modules.Main.UI.Parts
                 }
                 catch (Exception ex)
                 {
-                    await _errorLogger.Catch(ex, displayError: true);
+                    await _errorLogger.Catch(ex, showMessage: true);
                 }
             }));
         }
@@ -1395,7 +1395,7 @@ namespace FendeVio.Modules.Main.UI.Parts
                 }
                 catch (Exception ex)
                 {
-                    await _errorLogger.Catch(ex, displayError: true);
+                    await _errorLogger.Catch(ex, showMessage: true);
                 }
             }));
         }

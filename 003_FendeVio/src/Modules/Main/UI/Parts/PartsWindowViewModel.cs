@@ -368,7 +368,7 @@ namespace FendeVio.Modules.Main.UI.Parts
                 // With no open job, a JobParts request still maps to index 0 here, and ClearJobTab
                 // will have moved the selection to 1 beforehand.
                 SelectedTabIndex = request.Tab == PartsWindowTab.Catalog ? 1 : 0;
-                if( request.Tab == PartsWindowTab.JobParts && HasOpenJob )
+                if( request.Tab == PartsWindowTab.Job && HasOpenJob )
                     SelectedTabIndex = 0;
 
                 if( request.ExpandFinishes )
