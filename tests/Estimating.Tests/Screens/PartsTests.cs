@@ -1,0 +1,76 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Estimating.Tests.UiMain;
+using FendeVio.Data.Contracts;
+using FendeVio.Data.Services;
+using FendeVio.Modules.Main.UI.Parts;
+using Xunit;
+
+namespace Estimating.Tests.Screens;
+
+// The add-part dialog and the parts picker stay out of the build (see the project's "not yet built");
+// the part types editor of the parts window and the picker's series filter rule run here.
+public class PartsTests
+{
+    private static T Proxy<T>(System.Func<string, object?[]?, object?> handler)
+    {
+        var proxy = System.Reflection.DispatchProxy.Create<T, UpdatesPanelTests.FakeApi>();
+        ((UpdatesPanelTests.FakeApi)(object)proxy!).Handler = (m, a) => handler(m.Name, a);
+        return proxy;
+    }
+
+    [Fact]
+    public void Adding_a_part_type_saves_the_users_types_without_the_standard_ones_and_refuses_a_repeat()
+    {
+        var sent = new List<List<string>>();
+        var partTypes = Proxy<IPartTypesService>((name, a) => name switch
+        {
+            "GetAsync" => Task.FromResult(new List<string> { "Pipe" }),
+            "get_StandardPartTypes" => new[] { "Mullion", "Head" },
+            "UpdateAsync" => Record(sent, (List<string>)a![0]!),
+            _ => null,
+        });
+        var api = Proxy<IApiClient>((name, _) => name == "get_PartTypes" ? partTypes : null);
+        var dialog = new RecordingMessageDialog();
+        var vm = new AddPartTypeViewModel(null!, dialog, new UpdatesPanelTests.Logger(), api);
+
+        vm.OnNavigatedTo(null!);
+        Assert.Equal(new[] { "Pipe", "Mullion", "Head" }, vm.PartTypeList.Select(p => p.Type));
+
+        vm.NewPartType = "T";
+        Assert.False(vm.AddCommand.CanExecute(null));
+        vm.NewPartType = "Tube";
+        vm.AddCommand.Execute(null);
+
+        Assert.Equal("Tube", vm.SelectedPartType.Type);
+        Assert.Equal("", vm.NewPartType);
+        Assert.Equal(new[] { "Pipe", "Tube" }, Assert.Single(sent));
+
+        vm.NewPartType = "Pipe";
+        vm.AddCommand.Execute(null);
+        Assert.Single(sent);
+        Assert.Equal("Part Type already exists", Assert.Single(dialog.Shown).Message);
+    }
+
+    [Fact]
+    public void A_series_filter_value_matches_any_tag_of_the_row_and_an_empty_one_matches_untagged_rows()
+    {
+        var tagged = new[] { "Trifab", "451T" };
+
+        Assert.True(SeriesTagFilter.Matches(tagged, "trifab"));
+        Assert.True(SeriesTagFilter.Matches(tagged, "451T"));
+        Assert.False(SeriesTagFilter.Matches(tagged, "Trifab VG"));
+        Assert.False(SeriesTagFilter.Matches(null!, "Trifab"));
+
+        Assert.True(SeriesTagFilter.Matches(null!, null!));
+        Assert.True(SeriesTagFilter.Matches(new string[0], ""));
+        Assert.False(SeriesTagFilter.Matches(tagged, null!));
+    }
+
+    private static Task Record(List<List<string>> sent, List<string> types)
+    {
+        sent.Add(types.ToList());
+        return Task.CompletedTask;
+    }
+}
