@@ -74,3 +74,31 @@ public class PartsTests
         return Task.CompletedTask;
     }
 }
+
+public class PartNumbersSearchTests
+{
+    public sealed class Row
+    {
+        public string? PartNumbersSearchText { get; set; }
+    }
+
+    private static bool Passes(object search, string? partNumbers)
+    {
+        var descriptor = new FendeVio.Modules.Main.UI.PartNumbersSearchFilterDescriptor { Value = search };
+        var row = System.Linq.Expressions.Expression.Parameter(typeof(Row));
+        var body = descriptor.CreateFilterExpression(row);
+        return (bool)System.Linq.Expressions.Expression.Lambda(body, row).Compile().DynamicInvoke(new Row { PartNumbersSearchText = partNumbers })!;
+    }
+
+    [Fact]
+    public void A_part_number_search_matches_any_listed_number_with_or_without_its_punctuation()
+    {
+        Assert.True(Passes("452", "451-T\n452-A"));
+        Assert.True(Passes("451t", "451-T\n452-A"));
+        Assert.True(Passes("45-1", "451-T"));
+        Assert.False(Passes("--", "451-T"));
+        Assert.False(Passes("999", "451-T\n452-A"));
+        Assert.True(Passes(" ", "451-T"));
+        Assert.False(Passes("451", null));
+    }
+}
