@@ -65,7 +65,7 @@ namespace Telerik.Windows.Controls
     }
 
     /// <summary>A grid column (data only: the stand-in grid draws no cells).</summary>
-    public class GridViewColumn : FrameworkContentElement
+    public partial class GridViewColumn : FrameworkContentElement
     {
         public static readonly DependencyProperty HeaderProperty =
             DependencyProperty.Register(nameof(Header), typeof(object), typeof(GridViewColumn));
@@ -403,6 +403,8 @@ namespace Telerik.Windows.Controls.GridView
     {
         public GridViewColumn Column { get; set; }
         public object Value { get; set; }
+        public GridViewBoundColumnBase DataColumn => Column as GridViewBoundColumnBase;
+        public GridViewRow ParentRow { get; set; }
     }
 
     /// <summary>An item of the grid's control panel: a button with optional drop-down content.</summary>

@@ -28,7 +28,7 @@ namespace Telerik.Windows.Controls.GridView
     public class GridViewSearchPanel : Control { }
 
     /// <summary>The grid's items as Telerik shows them: the WPF items plus the row being inserted.</summary>
-    public class DataItemCollection : IList, INotifyCollectionChanged
+    public partial class DataItemCollection : IList, INotifyCollectionChanged
     {
         private readonly ItemCollection _items;
 

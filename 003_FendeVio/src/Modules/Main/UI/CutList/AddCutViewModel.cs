@@ -13,7 +13,6 @@ using FendeVio.Core.Infrastructure;
 using FendeVio.Data.Services;
 using FendeVio.Models;
 using FendeVio.Modules.Main.BaseViewModel;
-using FendeVio.Modules.Main.UI.DoorFrames;
 using FendeVio.Modules.Main.UI.Parts;
 using FendeVio.UI.Common.Prism;
 using FendeVio.UI.Common.UI;

@@ -8,6 +8,7 @@ using System.ComponentModel;
 using System.Linq;
 using CalvaVex.MVVM.Dialogs;
 using Telerik.Windows.Controls;
+using DelegateCommand = Prism.Commands.DelegateCommand;
 using FendeVio.Data.Services;
 using FendeVio.Modules.Main.BaseViewModel;
 using FendeVio.Modules.Main.UI.Parts;

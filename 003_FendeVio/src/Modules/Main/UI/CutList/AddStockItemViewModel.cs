@@ -8,6 +8,7 @@ using System.ComponentModel;
 using System.Linq;
 using CalvaVex.MVVM.Dialogs;
 using Telerik.Windows.Controls;
+using DelegateCommand = Prism.Commands.DelegateCommand;
 using FendeVio.Data.Services;
 using FendeVio.Models;
 using FendeVio.Modules.Main.BaseViewModel;

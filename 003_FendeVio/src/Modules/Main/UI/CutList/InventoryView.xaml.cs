@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using Telerik.Windows.Controls;
 using Telerik.Windows.Controls.GridView;
 using FendeVio.UI.Common.Behaviors;
 

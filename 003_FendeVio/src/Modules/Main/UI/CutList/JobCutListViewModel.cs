@@ -45,7 +45,6 @@ using FendeVio.UI.Common.UI;
 using FendeVio.Modules.Main.Docking;
 using Telerik.Windows.Controls.GridView;
 using Telerik.Windows.Data;
-using FendeVio.Modules.Main.UI.Assemblies;
 using FendeVio.UI.Main.Reports;
 
 namespace FendeVio.Modules.Main.UI.CutList;
@@ -196,7 +195,7 @@ public class JobCutListViewModel : FractionViewModel, INavigationAware, IJobAwar
         _assemblyTypeToDescriptionMap = AssemblyTypes.ToDictionary(at => at.Value, at => at.DisplayText);
     }
 
-    public Telerik.Windows.Data.DataItemCollection? ExportRows { get; set; }
+    public Telerik.Windows.Controls.GridView.DataItemCollection? ExportRows { get; set; }
     public bool HasActiveGridFilters { get; set; }
 
     #region Document pane awareness

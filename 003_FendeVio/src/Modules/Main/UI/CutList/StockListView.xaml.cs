@@ -214,7 +214,7 @@ public partial class StockListView : UserControl, IClearFiltersHandler
     /// Defaults column filters to Contains, falling back to IsEqualTo for types that lack Contains;
     /// otherwise the grid's own default is kept.
     /// </summary>
-    private void OnFilterOperatorsLoading(object sender, Telerik.Windows.Controls.GridView.FilterOperatorsLoadingEventArgs args)
+    private void OnFilterOperatorsLoading(object sender, Telerik.Windows.Controls.FilterOperatorsLoadingEventArgs args)
     {
         const FilterOperator CONTAINS = FilterOperator.Contains;
         if (args.AvailableOperators.Contains(CONTAINS))

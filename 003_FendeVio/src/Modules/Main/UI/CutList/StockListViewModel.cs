@@ -11,6 +11,7 @@ using Prism.Commands;
 using Prism.Events;
 using Prism.Regions;
 using Telerik.Windows.Controls;
+using DelegateCommand = Prism.Commands.DelegateCommand;
 using Telerik.Windows.Controls.GridView;
 using FendeVio.Core.Infrastructure;
 using FendeVio.Core.Processing;

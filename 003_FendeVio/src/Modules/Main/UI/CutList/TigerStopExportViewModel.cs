@@ -248,7 +248,7 @@ namespace FendeVio.Modules.Main.UI.CutList
                 return new List<StockListItem>();
 
             _optimizerService.SawBladeThickness = job.SawBladeThickness;
-            var bins    = StockListMapping.ToStockListItems(job.Inventory, partMap);
+            var bins    = StockListItem.FromInventory(job.Inventory);
             return _optimizerService.OptimizeAll(filteredCuts, bins, partMap, dataCache);
         }
 
