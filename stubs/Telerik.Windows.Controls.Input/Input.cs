@@ -97,7 +97,7 @@ namespace Telerik.Windows.Controls
     }
 
     /// <summary>A text box that suggests items of its ItemsSource (no drop-down template of its own).</summary>
-    public class RadAutoCompleteBox : Control
+    public partial class RadAutoCompleteBox : Control
     {
         public static readonly DependencyProperty ItemsSourceProperty =
             DependencyProperty.Register(nameof(ItemsSource), typeof(IEnumerable), typeof(RadAutoCompleteBox), new PropertyMetadata(null, (d, e) => ((RadAutoCompleteBox)d).Populate()));

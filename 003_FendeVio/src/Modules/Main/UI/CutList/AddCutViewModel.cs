@@ -16,6 +16,7 @@ using FendeVio.Modules.Main.BaseViewModel;
 using FendeVio.Modules.Main.UI.Parts;
 using FendeVio.UI.Common.Prism;
 using FendeVio.UI.Common.UI;
+using FendeVio.UI.Common.Extensions;
 using FendeVio.Modules.Main.Services;
 
 namespace FendeVio.Modules.Main.UI.CutList
@@ -203,8 +204,8 @@ namespace FendeVio.Modules.Main.UI.CutList
 
                 OptimizedParts.Clear();
                 var allParts = await _dataCacheClient.GetParts(VendorId, _appService.DatasetId);
-                // Only parts handled as Cut are offered, sorted by part number.
-                OptimizedParts.AddRange(allParts.Where(p => p.Handling == PartHandling.Cut).OrderBy(p => p.PartNumber));
+                // Only parts handled as Optimize are offered, sorted by part number.
+                OptimizedParts.AddRange(allParts.Where(p => p.Handling == PartHandling.Optimize).OrderBy(p => p.PartNumber));
 
                 Elevations = new(job.Elevations);
 
@@ -285,7 +286,7 @@ namespace FendeVio.Modules.Main.UI.CutList
                     nameof(PartsPickerView),
                     new PartsPickerRequest(
                         VendorId,
-                        PartHandling.Cut,
+                        PartHandling.Optimize,
                         PartsPickerMode.CatalogPicker));
 
                 // Duplicate check uses exact, case-sensitive part numbers, unlike the preselection

@@ -219,7 +219,7 @@ namespace FendeVio.Modules.Main.UI.CutList
                     IsPartEditable = true;
                     InventoryItem = new InventoryItemWrapper();
                 }
-                else if (Mode == ModificationMode.Modify)
+                else if (Mode == ModificationMode.Edit)
                 {
                     InventoryItem = request.InventoryItem;
                     IsPartEditable = true;
@@ -342,7 +342,7 @@ namespace FendeVio.Modules.Main.UI.CutList
             InventoryItemWrapper inventoryItem)
         {
             VendorId = vendorId;
-            Mode = ModificationMode.Modify;
+            Mode = ModificationMode.Edit;
             this.Elevations = elevations;
             InventoryItem = inventoryItem;
         }
