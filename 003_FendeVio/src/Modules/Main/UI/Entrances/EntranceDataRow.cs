@@ -141,7 +141,7 @@ namespace FendeVio.Modules.Main.UI.Entrances
 
         #endregion
 
-        public string FrameType => GetEnumDescription(Model.DoorFrame?.FrameType ?? DoorFrameType.NA);
+        public string FrameType => GetEnumDescription(Model.DoorFrame?.FrameType ?? DoorFrameType.Undefined);
 
         /// <summary>
         /// Every value derived from the frame has to be re-raised here or the grid shows stale

@@ -1,4 +1,5 @@
 using Prism.Commands;
+using Prism.Mvvm;
 using System.ComponentModel.DataAnnotations;
 using FendeVio.Models;
 

@@ -3,7 +3,6 @@ using Prism.Events;
 using Prism.Ioc;
 using Prism.Mvvm;
 using Prism.Regions;
-using Prism.Services.Dialogs;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -143,7 +142,7 @@ namespace FendeVio.Modules.Main.UI.Entrances
                   continue;
 
                // Size, hand and swing come from the first leaf only. With no leaf, the row shows
-               // "No Door Selected", zero width and height, Hand.na and Swing.None.
+               // "No Door Selected", zero width and height, Hand.None and Swing.None.
                var item = new EntranceItem
                {
                   Id = e.Id,
@@ -153,7 +152,7 @@ namespace FendeVio.Modules.Main.UI.Entrances
                   Door = e.DoorLeaf1?.Description ?? "No Door Selected",
                   Width = e.DoorLeaf1?.OpeningWidth ?? 0.0,
                   Height = e.DoorLeaf1?.OpeningHeight ?? 0.0,
-                  Hand = e.DoorLeaf1?.Hand ?? Hand.na,
+                  Hand = e.DoorLeaf1?.Hand ?? Hand.None,
                   Swing = e.DoorLeaf1?.Swing ?? Swing.None,
                   Notes = e.System?.Description ?? string.Empty,
                };

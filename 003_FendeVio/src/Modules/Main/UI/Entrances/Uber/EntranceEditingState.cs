@@ -199,7 +199,7 @@ public class EntranceEditingState : BindableBase, IDisposable
     /// </summary>
     private bool MirrorFrameOntoLeaf(EntranceLinkedField field)
     {
-        if (Mode != EntranceEditorMode.FrameAndLeaf) return false;
+        if (Mode != EntranceEditorMode.Entrance) return false;
 
         DoorFrame? frame = _doorFrame;
         DoorLeaf? leaf = _doorLeaf;
@@ -256,7 +256,7 @@ public class EntranceEditingState : BindableBase, IDisposable
     /// </summary>
     private bool MirrorLeafOntoFrame(EntranceLinkedField field)
     {
-        if (Mode != EntranceEditorMode.FrameAndLeaf) return false;
+        if (Mode != EntranceEditorMode.Entrance) return false;
 
         DoorFrame? frame = _doorFrame;
         DoorLeaf? leaf = _doorLeaf;
@@ -339,7 +339,7 @@ public class EntranceEditingState : BindableBase, IDisposable
         if (entrance is null) throw new ArgumentNullException(nameof(entrance));
 
         Entrance = entrance;
-        Mode = EntranceEditorMode.FrameAndLeaf;
+        Mode = EntranceEditorMode.Entrance;
         IsNewEntrance = true;
         IsEntranceDirty = true;
 
@@ -357,7 +357,7 @@ public class EntranceEditingState : BindableBase, IDisposable
     public void DemoteToFrame()
     {
         Entrance = null;
-        Mode = EntranceEditorMode.FrameOnly;
+        Mode = EntranceEditorMode.Frame;
         IsNewEntrance = false;
         DoorLeaf = null;
         IsLeafDirty = false;

@@ -18,7 +18,7 @@ namespace FendeVio.Modules.Main.UI.Entrances.Uber
             ModificationMode mode,
             ObjectScope scope,
             EntranceEditorMode editorMode,
-            VendorObjectCopySource copySource = VendorObjectCopySource.RequestFromMaterialVendor,
+            VendorObjectCopySource copySource = VendorObjectCopySource.PredefinedCatalog,
             string? entranceId = null,
             string? doorFrameId = null,
             string? doorLeafId = null,

@@ -493,9 +493,8 @@ namespace FendeVio.Modules.Main.UI.Entrances.Uber
                     }
                 }
                 TeamWbpSettings userSettings = await _userSettingsService.GetTeamWbpSettingsAsync();
-                // When the team settings or their handing convention are missing, FeetAndInches is
-                // used.
-                HandingConvention handingConvention = userSettings?.HandingConvention ?? HandingConvention.FeetAndInches;
+                // When the team settings are missing, the Legacy convention is used.
+                HandingConvention handingConvention = userSettings?.HandingConvention ?? HandingConvention.Legacy;
                 HandingConvention = handingConvention;
                 // Must run before the state is built, because the state's IncludePlanView is taken
                 // from the DrawingSettings set here.

@@ -35,7 +35,7 @@ namespace FendeVio.Modules.Main.UI.Entrances.Uber.Viewer
             Entrance? entrance = null,
             DoorFrame? doorFrame = null,
             DoorLeaf? doorLeaf = null,
-            HandingConvention handingConvention = HandingConvention.Ansi,
+            HandingConvention handingConvention = HandingConvention.DoorHanding,
             string? mark = null)
         {
             List<Entity> entities = new List<Entity>();
