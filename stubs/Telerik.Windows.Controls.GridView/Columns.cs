@@ -65,7 +65,7 @@ namespace Telerik.Windows.Controls
     }
 
     /// <summary>A grid column (data only: the stand-in grid draws no cells).</summary>
-    public class GridViewColumn : FrameworkContentElement
+    public partial class GridViewColumn : FrameworkContentElement
     {
         public static readonly DependencyProperty HeaderProperty =
             DependencyProperty.Register(nameof(Header), typeof(object), typeof(GridViewColumn));
