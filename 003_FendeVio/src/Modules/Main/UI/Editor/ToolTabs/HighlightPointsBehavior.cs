@@ -1,10 +1,10 @@
-global using System.Collections.Generic;
-global using System.Drawing;
-global using devDept.Eyeshot.Entities;
-global using devDept.Graphics;
-global using devDept.Eyeshot;
-global using devDept.Eyeshot.Control;
-global using FendeVio.Modules.Main.UI.Cad;
+using System.Collections.Generic;
+using System.Drawing;
+using devDept.Eyeshot.Entities;
+using devDept.Graphics;
+using devDept.Eyeshot;
+using devDept.Eyeshot.Control;
+using FendeVio.Modules.Main.UI.Cad;
 using System;
 using devDept.Geometry;
 
