@@ -397,7 +397,7 @@ namespace FendeVio.Modules.Main.UI.Editor.Totals
                 EntranceCount++;
                 if(entrance.DoorLeaf1 != null)
                 {
-                    if(entrance.DoorLeaf1.Hand == Models.Hand.DBL)
+                    if(entrance.DoorLeaf1.Hand == Models.Hand.Pair)
                     {
                         DoorLeafCount += 2;
                     }
