@@ -403,6 +403,8 @@ namespace Telerik.Windows.Controls.GridView
     {
         public GridViewColumn Column { get; set; }
         public object Value { get; set; }
+        public GridViewBoundColumnBase DataColumn => Column as GridViewBoundColumnBase;
+        public GridViewRow ParentRow { get; set; }
     }
 
     /// <summary>An item of the grid's control panel: a button with optional drop-down content.</summary>

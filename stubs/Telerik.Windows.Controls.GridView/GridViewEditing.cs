@@ -353,5 +353,7 @@ namespace Telerik.Windows.Controls
 
             public void Execute(object parameter) => _action((GridViewDataControl)parameter);
         }
+
+        public static readonly ICommand CancelRowEdit = new GridCommand(g => g.CancelEdit());
     }
 }

@@ -1,1 +1,1 @@
-namespace FendeVio.UI.Common.UI{public enum ModificationMode{Create,Edit,ReadOnly}}
+namespace FendeVio.UI.Common.UI{public enum ModificationMode{Create,Edit,ReadOnly,None}}

@@ -1,3 +1,4 @@
+using DoorFrameComponent = FendeVio.Models.Assemblies.DoorFrameAssembly;
 using FendeVio.Models.Assemblies;
 
 namespace FendeVio.Modules.Main.UI.Assemblies

@@ -1,3 +1,4 @@
+using DoorLeafComponent = FendeVio.Models.Assemblies.DoorLeafAssembly;
 using FendeVio.Models.Assemblies;
 
 namespace FendeVio.Modules.Main.UI.Assemblies

@@ -272,4 +272,20 @@ public class FramingSystemAssemblyViewModel<T> : AssemblyViewModelBase<T>, IFram
     public bool HasPressurePlates => System?.HasPressurePlates == true;
 
     public override bool IsFramingSystemAssembly => true;
+
+    /// <summary>
+    /// Only a filler assembly carries the deep flag; any other assembly reads false and ignores a set.
+    /// </summary>
+    public bool IsDeep
+    {
+        get => Model is FillerAssembly filler && filler.IsDeep;
+        set
+        {
+            if (Model is FillerAssembly filler && filler.IsDeep != value)
+            {
+                filler.IsDeep = value;
+                RaisePropertyChanged();
+            }
+        }
+    }
 } // End of FramingSystemAssemblyViewModel

@@ -1,3 +1,4 @@
+using FramingSystemComponent = FendeVio.Models.Assemblies.FramingSystemAssembly;
 using System;
 using FendeVio.Models;
 using FendeVio.Models.Assemblies;
@@ -19,7 +20,7 @@ namespace FendeVio.Modules.Main.UI.Assemblies
         {
         }
 
-        public FramingSystemComponentViewModel(Models.Assemblies.FramingSystemComponent assembly)
+        public FramingSystemComponentViewModel(FramingSystemComponent assembly)
             : base(assembly)
         {
         }

@@ -1,3 +1,4 @@
+using DoorFrameComponent = FendeVio.Models.Assemblies.DoorFrameAssembly;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -461,7 +461,7 @@ namespace FendeVio.Modules.Main.UI.DoorFrames
         /// Defaults the filter operator to "contains" when available (otherwise "equals") so a partial
         /// value is enough to filter.
         /// </summary>
-        private void OnFilterOperatorsLoading(object sender, Telerik.Windows.Controls.GridView.FilterOperatorsLoadingEventArgs args)
+        private void OnFilterOperatorsLoading(object sender, FilterOperatorsLoadingEventArgs args)
         {
             // Contains is offered only for some column types, so other columns fall back to
             // equality.

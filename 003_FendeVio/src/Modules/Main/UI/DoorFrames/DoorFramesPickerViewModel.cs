@@ -9,6 +9,7 @@ using ToastNotifications;
 using FendeVio.Models;
 using FendeVio.UI.Common.Prism;
 using Telerik.Windows.Controls;
+using DelegateCommand = Prism.Commands.DelegateCommand;
 using FendeVio.CommonModels;
 using FendeVio.Core;
 using FendeVio.Core.Entrances;

@@ -9,7 +9,6 @@ using FendeVio.Core.Infrastructure;
 using FendeVio.Data.Services;
 using FendeVio.Models;
 using FendeVio.Models.Assemblies;
-using FendeVio.Modules.Main.Events;
 using FendeVio.Modules.Main.Services;
 using FendeVio.Modules.Main.UI.Assemblies;
 using FendeVio.UI.Common.Extensions;

@@ -11,6 +11,7 @@ using FendeVio.Modules.Main.UI.Assemblies;
 using System;
 using FluentValidation;
 using FluentValidation.Results;
+using ValidationResult = FluentValidation.Results.ValidationResult;
 using FendeVio.Models.Validators;
 using FendeVio.Modules.Main.UI.LinealComponents;
 using CalvaVex.MVVM.Dialogs;

@@ -13,6 +13,7 @@ using System.Linq;
 using System.Security.Claims;
 using System.Threading;
 using System.Threading.Tasks;
+using ToastNotifications;
 using ToastNotifications.Messages;
 using FendeVio.Core;
 using FendeVio.Core.Entrances;
@@ -30,6 +31,7 @@ using FendeVio.UI.Common.Prism;
 using FendeVio.UI.Common.UI;
 using FendeVio.UI.Common.UI.QuickFilter;
 using Telerik.Windows.Controls;
+using DelegateCommand = Prism.Commands.DelegateCommand;
 
 namespace FendeVio.Modules.Main.UI.DoorLeaves
 {

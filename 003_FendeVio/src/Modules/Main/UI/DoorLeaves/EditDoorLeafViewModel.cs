@@ -336,7 +336,7 @@ namespace FendeVio.Modules.Main.UI.DoorLeaves
         public bool CanSaveCurrentScope => Scope switch
         {
             ObjectScope.Catalog => _editorPermissionContext.CanEditCatalog,
-            ObjectScope.ActiveJob => _editorPermissionContext.CanEditActiveJob,
+            ObjectScope.Job => _editorPermissionContext.CanEditActiveJob,
             _ => true
         };
 
@@ -347,7 +347,7 @@ namespace FendeVio.Modules.Main.UI.DoorLeaves
         {
             ObjectScope.Catalog when !_editorPermissionContext.CanEditCatalog
                 => "You don't have permission to edit the catalog.",
-            ObjectScope.ActiveJob when !_editorPermissionContext.CanEditActiveJob
+            ObjectScope.Job when !_editorPermissionContext.CanEditActiveJob
                 => "You don't have permission to edit this job.",
             _ => null,
         };
@@ -552,7 +552,7 @@ namespace FendeVio.Modules.Main.UI.DoorLeaves
 
                 switch (Scope)
                 {
-                    case ObjectScope.ActiveJob:
+                    case ObjectScope.Job:
                         switch (Mode)
                         {
                             case ModificationMode.Create:
@@ -1059,7 +1059,7 @@ namespace FendeVio.Modules.Main.UI.DoorLeaves
 
             DoorLeaf? door;
 
-            if (request.TargetScope == ObjectScope.ActiveJob)
+            if (request.TargetScope == ObjectScope.Job)
             {
                 if (_appService.Job == null)
                     throw new InvalidOperationException("Cannot edit a job framing system. The current job is null.");
@@ -1223,7 +1223,7 @@ namespace FendeVio.Modules.Main.UI.DoorLeaves
         {
             // The job flag is taken from the current Scope, so Scope must be set before this is
             // called.
-            var target = ChangeLogTarget.ForVendorObject("DoorLeaves", entityId, displayName, originalId, Scope == ObjectScope.ActiveJob);
+            var target = ChangeLogTarget.ForVendorObject("DoorLeaves", entityId, displayName, originalId, Scope == ObjectScope.Job);
             _eventAggregator.GetEvent<ChangeLogTargetChangedEvent>().Publish(target);
         }
 

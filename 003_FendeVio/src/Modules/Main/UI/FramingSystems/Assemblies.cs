@@ -1,4 +1,3 @@
-using CALVOBEX.UI.Behaviors;
 using Prism.Mvvm;
 using System.Collections.Generic;
 using System.Linq;

@@ -12,6 +12,7 @@ using FendeVio.Modules.Main.UI.Parts;
 using FendeVio.UI.Common.Controls;
 using FendeVio.UI.Common.Extensions;
 using FendeVio.UI.Main.UI.Editor.ToolTabs.StopAdapters;
+using AddingNewPartEventArgs = FendeVio.Modules.Main.Controls.AddingNewPartEventArgs;
 
 namespace FendeVio.Modules.Main.UI.FramingSystems
 {

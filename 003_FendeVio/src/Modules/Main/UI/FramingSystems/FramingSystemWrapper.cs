@@ -1,3 +1,4 @@
+using FramingSystemComponent = FendeVio.Models.Assemblies.FramingSystemAssembly;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
