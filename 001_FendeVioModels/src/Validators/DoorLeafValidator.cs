@@ -43,13 +43,13 @@ namespace FendeVio.Models.Validators
             RuleSet("Metric", () => {
                 RuleFor(x => x.OpeningWidth).GreaterThan(0);
                 RuleFor(x => x.OpeningHeight).GreaterThan(0);
-                // Metric and Imperial cap the profile differently, at 100 and 2540 respectively.
-                RuleFor(x => x.DefaultProfile).LessThan(100);
+                // The profile is capped at 100 inches: 2540 in metric, 100 in imperial.
+                RuleFor(x => x.DefaultProfile).LessThan(2540);
             });
             RuleSet("Imperial", () => {
                 RuleFor(x => x.OpeningWidth).GreaterThan(0);
                 RuleFor(x => x.OpeningHeight).GreaterThan(0);
-                RuleFor(x => x.DefaultProfile).LessThan(2540);
+                RuleFor(x => x.DefaultProfile).LessThan(100);
             });
         }
     }
