@@ -21,4 +21,6 @@ public enum ActiveLeaf
 
 	[Description("Both Inactive")]
 	Neither = 4,
+	// Members the screens use.
+	LeftActive,
 }

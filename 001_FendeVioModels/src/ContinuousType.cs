@@ -9,6 +9,10 @@ namespace FendeVio.Models
         Horizontal,
         Vertical,
         // Members the v16 engine (027) uses.
-        Independent
+        Independent,
+        // Members the screens use.
+        Head,
+        Horizontals,
+        Verticals,
     }
 }

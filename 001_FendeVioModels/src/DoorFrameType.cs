@@ -26,5 +26,12 @@ namespace FendeVio.Models
         TransomSidelite,
         /// <summary>No frame type given.</summary>
         Undefined,
+        // Members the screens use.
+        FourCornerTuboflex,
+        SideLiteTransom,
+        SingleDoorTranSomeSideLite,
+        SingleSideLite,
+        TransomHeader,
+        Tuboflex,
     }
 }

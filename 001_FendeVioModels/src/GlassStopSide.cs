@@ -16,6 +16,10 @@ namespace FendeVio.Models
         [Description("Left Only")]
         Left,
         [Description("Right Only")]
-        Right
+        Right,
+        // Members the screens use.
+        Exterior,
+        Interior,
+        None,
     }
 }

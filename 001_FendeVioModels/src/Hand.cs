@@ -23,4 +23,9 @@ public enum Hand
     RH,
     /// <summary>No hand given.</summary>
     None,
+    // Members the screens use.
+    Both,
+    LeftHand,
+    ReverseCrossbarWithExitHardware,
+    SinglePair,
 }

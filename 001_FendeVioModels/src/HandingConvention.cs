@@ -16,5 +16,8 @@ public enum HandingConvention
     [Description("Door Handing (LHR/RHR/LH/RH)")]
     DoorHanding = 1,
     [Description("Hinge Handing (HLSO/HRSO/HLSI/HRSI)")]
-    HingeHanding = 2
+    HingeHanding = 2,
+    // Members the screens use.
+    ADAND,
+    Absolute,
 }

@@ -13,6 +13,9 @@ namespace FendeVio.Models
         /// <summary>
         /// Offset to the down or left of the parent measurement
         /// </summary>
-        DownOrLeft
+        DownOrLeft,
+        // Members the screens use.
+        Down,
+        Up,
     }
 }

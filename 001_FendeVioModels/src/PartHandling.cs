@@ -22,5 +22,20 @@ namespace FendeVio.Models
         // Members the v16 engine (027) uses.
         PAINT,
         SCREEN,
+        // Members the screens use.
+        AddDeduct,
+        AddDeductAmount,
+        AddDeductPercentage,
+        AddLength,
+        AddSpace,
+        Both,
+        Closure,
+        Cut,
+        Deduct,
+        Field,
+        Lineal,
+        MinimumHSS,
+        Normal,
+        Spacing,
     }
 }

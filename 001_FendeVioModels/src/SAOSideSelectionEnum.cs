@@ -23,6 +23,11 @@ namespace FendeVio.Models
         /// Data entered for each side
         /// </summary>
         [Description("Each Side")]
-        EachSide
+        EachSide,
+        // Members the screens use.
+        AllAssemblies,
+        IndividualSides,
+        None,
+        VerticalAndHorizontal,
     }
 }

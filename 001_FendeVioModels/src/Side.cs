@@ -40,5 +40,10 @@ namespace FendeVio.Models
         East,
         South,
         West,
+        // Members the screens use.
+        Header,
+        Threshold,
+        TransomLeft,
+        TransomRight,
     }
 }

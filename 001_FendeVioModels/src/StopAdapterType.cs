@@ -16,6 +16,10 @@ namespace FendeVio.Models
         /// Doorstops and adapters for connecting doors to elevations
         /// </summary>
         [Description("Operable Window Adaptors")]
-        OperableWindowAdapter
+        OperableWindowAdapter,
+        // Members the screens use.
+        Glass,
+        Operable,
+        OperableWindow,
     }
 }

@@ -397,7 +397,11 @@ namespace Telerik.Windows.Controls.GridView
     /// <summary>The header row of a grid (a placeholder element: the stand-in draws no headers).</summary>
     public class GridViewHeaderRow : System.Windows.Controls.Control { }
 
-    public class GridViewRow : Telerik.Windows.Controls.RadRowItem { }
+    public class GridViewRow : Telerik.Windows.Controls.RadRowItem
+    {
+        /// <summary>The row's cells (the stand-in makes none: rows hold their item only).</summary>
+        public System.Collections.Generic.IList<GridViewCell> Cells { get; } = new System.Collections.Generic.List<GridViewCell>();
+    }
 
     public class GridViewCell : System.Windows.Controls.ContentControl
     {

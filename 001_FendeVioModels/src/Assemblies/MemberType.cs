@@ -24,4 +24,7 @@ public enum MemberType
     /// </summary>
     [Description("Face Cap")]
     FC,
+    // Members the screens use.
+    None,
+    noSealant,
 }

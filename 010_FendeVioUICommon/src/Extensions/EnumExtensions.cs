@@ -74,5 +74,10 @@ namespace FendeVio.UI.Common.Extensions
 
             return Enum.GetValues(enumType).Cast<Enum>().Select(value => new EnumItem(value)).ToList();
         }
+
+        /// <summary>
+        /// The name of an enum member (its value as text for values with no named member).
+        /// </summary>
+        public static string GetName(this Enum value) => Enum.GetName(value.GetType(), value) ?? value.ToString();
     }
 }

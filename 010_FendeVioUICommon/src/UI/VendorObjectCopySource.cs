@@ -22,5 +22,11 @@ namespace FendeVio.UI.Common.UI
         /// Not a copy: the object is new.
         /// </summary>
         None,
+        // Members the screens use.
+        Public,
+        SelectFromCalvobex,
+        SelectFromOtherVendor,
+        User,
+        Vendor,
     }
 }

@@ -70,7 +70,7 @@ public abstract class AssemblyDetailViewModelBase : BindableBase, IWindowManager
         PartsGridSaveCommand = new DelegateCommand(SaveAction);
         // Fractional display is on by default when no setting is stored; any stored value other
         // than "Fraction" turns it off.
-        IsFraction = this.localUserSettingsService.LoadLocalSetting<object>("fractionSetting", "Fraction").ToString() == "Fraction";
+        IsFraction = this.localUserSettingsService.LoadLocalSetting("fractionSetting", "Fraction").ToString() == "Fraction";
         IsBusy = false;
         DesignProxy = new DesignIOProxy(errorLogger);
     }

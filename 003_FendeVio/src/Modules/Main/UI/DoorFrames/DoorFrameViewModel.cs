@@ -12,6 +12,7 @@ using FendeVio.Models.Validators;
 using FendeVio.Modules.Main.UI.Accessories;
 using FendeVio.Modules.Main.UI.Assemblies;
 using FendeVio.Modules.Main.UI.FramingSystems;
+using FendeVio.UI.Common.Extensions;
 
 namespace FendeVio.Modules.Main.UI.DoorFrames
 {

@@ -11,6 +11,7 @@ using FendeVio.Models.Assemblies;
 using FendeVio.Modules.Main.UI.Accessories;
 using FendeVio.Modules.Main.UI.Assemblies;
 using FendeVio.Modules.Main.UI.FramingSystems;
+using FendeVio.UI.Common.Extensions;
 
 namespace FendeVio.Modules.Main.UI.DoorFrames
 {

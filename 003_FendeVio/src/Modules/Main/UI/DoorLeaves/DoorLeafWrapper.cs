@@ -18,6 +18,7 @@ using CalvaVex.MVVM.Dialogs;
 using System.Windows.Controls;
 using FendeVio.UI.Main.UI.DoorLeaves;
 using CalvaVex.MVVM.Controls;
+using FendeVio.UI.Common.Extensions;
 
 namespace FendeVio.Modules.Main.UI.DoorLeaves
 {

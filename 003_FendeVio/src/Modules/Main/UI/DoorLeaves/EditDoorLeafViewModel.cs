@@ -96,7 +96,7 @@ namespace FendeVio.Modules.Main.UI.DoorLeaves
             }
             catch (Exception exception)
             {
-                _errorLogger.Catch(exception, logOnly: true);
+                _errorLogger.Catch(exception, showMessage: false);
             }
             finally
             {
@@ -159,7 +159,7 @@ namespace FendeVio.Modules.Main.UI.DoorLeaves
             }
             catch (Exception exception)
             {
-                _errorLogger.Catch(exception, logOnly: true);
+                _errorLogger.Catch(exception, showMessage: false);
             }
             finally
             {
@@ -601,7 +601,7 @@ namespace FendeVio.Modules.Main.UI.DoorLeaves
             }
             catch (Exception exception)
             {
-                await _errorLogger.Catch(exception, logOnly: true);
+                await _errorLogger.Catch(exception, showMessage: false);
             }
             finally
             {
@@ -857,7 +857,7 @@ namespace FendeVio.Modules.Main.UI.DoorLeaves
             }
             catch (Exception e)
             {
-                _errorLogger.Catch(e, logOnly: true);
+                _errorLogger.Catch(e, showMessage: false);
 
                 WindowManager.GoBack();
             }

@@ -14,6 +14,7 @@ using FendeVio.Modules.Main.UI.Accessories;
 using FendeVio.Modules.Main.UI.Assemblies;
 using FendeVio.Modules.Main.UI.LinealComponents;
 using FendeVio.UI.Main.UI.Editor.ToolTabs.StopAdapters;
+using FendeVio.UI.Common.Extensions;
 
 namespace FendeVio.Modules.Main.UI.FramingSystems
 {

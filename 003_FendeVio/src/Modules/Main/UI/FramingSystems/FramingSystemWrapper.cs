@@ -12,6 +12,7 @@ using FendeVio.Modules.Main.UI.LinealComponents;
 using FendeVio.Models;
 using FendeVio.Models.Assemblies;
 using FendeVio.Models.Commands;
+using FendeVio.UI.Common.Extensions;
 
 namespace FendeVio.Modules.Main.UI.FramingSystems
 {

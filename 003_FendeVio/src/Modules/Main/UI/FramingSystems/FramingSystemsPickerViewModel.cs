@@ -588,7 +588,7 @@ namespace FendeVio.Modules.Main.UI.FramingSystems
             }
             catch (Exception ex)
             {
-                _errorLogger.Catch(ex, logOnly: false);
+                _errorLogger.Catch(ex, showMessage: true);
             }
         }
 
