@@ -36,6 +36,7 @@ using FendeVio.Core.Processing;
 using ToastNotifications.Messages.Success;
 using FendeVio.CommonModels;
 using FendeVio.Modules.Main.UI.Common;
+using ValidationContext = System.ComponentModel.DataAnnotations.ValidationContext;
 using FendeVio.UI.Main.Modules.EntranceModeling.ViewModels;
 
 namespace FendeVio.Modules.Main.UI.DoorFrames

@@ -39,6 +39,7 @@ using FendeVio.UI.Common.Extensions;
 using FendeVio.UI.Common.Prism;
 using FendeVio.UI.Common.UI;
 using FendeVio.Core.Infrastructure;
+using ValidationContext = System.ComponentModel.DataAnnotations.ValidationContext;
 
 namespace FendeVio.Modules.Main.UI.DoorLeaves
 {
@@ -815,7 +816,7 @@ namespace FendeVio.Modules.Main.UI.DoorLeaves
 
                 var nvParam = new NavigationParameters
                 {
-                    { "request", new PartDetailsNavigationRequest(Vendor.Id, ModificationMode.Create) },
+                    { "request", new PartDetailsNavigationRequest(Vendor.Id, ModificationMode.Create, null, true) },
                 };
 
                 var part = (Part)WindowManager.ShowDialog("AddPartView", nvParam);
