@@ -188,5 +188,16 @@ namespace Telerik.Windows.Controls
             }
             return parent ?? LogicalTreeHelper.GetParent(element);
         }
+
+        /// <summary>Every ancestor, nearest first.</summary>
+        public static IEnumerable<DependencyObject> GetParents(this DependencyObject element)
+        {
+            var current = GetParent(element);
+            while (current != null)
+            {
+                yield return current;
+                current = GetParent(current);
+            }
+        }
     }
 }

@@ -500,7 +500,7 @@ namespace FendeVio.Modules.Main.UI.FramingSystems
 
             // Refresh sill/flashing checkbox when Profile or VerticalTrim change
             if (e.PropertyName == nameof(IFramingSystemAssemblyViewModel.Profile) ||
-                e.PropertyName == nameof(IFramingSystemAssemblyViewModel.VerticalTrim))
+                e.PropertyName == nameof(ReceptorAssemblyViewModel.VerticalTrim))
             {
                 // Turned off around the refresh so that setting IsSubReceptor does not write
                 // VerticalTrim back and raise another VerticalTrim change on this handler.

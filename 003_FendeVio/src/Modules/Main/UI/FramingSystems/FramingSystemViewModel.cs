@@ -15,6 +15,7 @@ using FendeVio.Modules.Main.UI.Assemblies;
 using FendeVio.Modules.Main.UI.LinealComponents;
 using FendeVio.UI.Main.UI.Editor.ToolTabs.StopAdapters;
 using FendeVio.UI.Common.Extensions;
+using FluentValidation;
 
 namespace FendeVio.Modules.Main.UI.FramingSystems
 {
@@ -1138,7 +1139,7 @@ namespace FendeVio.Modules.Main.UI.FramingSystems
                                 // An unknown part number gets a blank Part, unlike accessories and
                                 // lineal components, which keep their previous reference. Parts
                                 // with no part number are skipped.
-                                assemblyPart.Part = new Part();
+                                assemblyPart.Part = new Part(null, null);
                             }
                         }
                     }

@@ -64,7 +64,7 @@ public static class JointMappingViewHelperExtensions
         {
           // A part number missing from the dictionary gives a null Part; such rows load but are
           // not counted or saved.
-          AssemblyPartViewModel partViewModel = new(assemblyPart, partsByPartNumber.GetValueOrDefault(assemblyPart.PartNumber));
+          AssemblyPartViewModel partViewModel = new(assemblyPart, partsByPartNumber.GetValueOrDefault(assemblyPart.PartNumber), false);
           configViewModel.EndPlugParts.Add(partViewModel);
         }
 
@@ -72,7 +72,7 @@ public static class JointMappingViewHelperExtensions
       if(jointAssembly.BridgeParts != null)
         foreach(AssemblyPart assemblyPart in jointAssembly.BridgeParts)
         {
-          AssemblyPartViewModel partViewModel = new(assemblyPart, partsByPartNumber.GetValueOrDefault(assemblyPart.PartNumber));
+          AssemblyPartViewModel partViewModel = new(assemblyPart, partsByPartNumber.GetValueOrDefault(assemblyPart.PartNumber), false);
           configViewModel.SsgBridgeParts.Add(partViewModel);
         }
 
@@ -80,7 +80,7 @@ public static class JointMappingViewHelperExtensions
       if(jointAssembly.PerJointParts != null)
         foreach(AssemblyPart assemblyPart in jointAssembly.PerJointParts)
         {
-          AssemblyPartViewModel partViewModel = new(assemblyPart, partsByPartNumber.GetValueOrDefault(assemblyPart.PartNumber));
+          AssemblyPartViewModel partViewModel = new(assemblyPart, partsByPartNumber.GetValueOrDefault(assemblyPart.PartNumber), false);
           configViewModel.PerJointParts.Add(partViewModel);
         }
 
