@@ -1,5 +1,8 @@
 using FendeVio.Models;
+using System.Collections.Generic;
+using System.Linq;
 using FendeVio.Models.Validators;
+using FendeVio.Modules.Main.UI.DoorFrames;
 using FluentValidation;
 using Xunit;
 
@@ -20,6 +23,25 @@ public class DoorFramesTests
         Height = 84,
         DefaultProfile = 0,
     };
+
+    [Fact]
+    public void A_frame_edited_in_metric_is_checked_against_the_metric_rules_and_validated_whole()
+    {
+        var frame = Frame();
+        var viewModel = new DoorFrameViewModel(frame, new List<Part>(), useMetricValidation: true);
+
+        viewModel.Width = 915;
+        viewModel.Height = -1;
+
+        Assert.Equal(915, frame.Width);
+        Assert.Empty(viewModel.GetErrors(nameof(DoorFrameViewModel.Width)).Cast<string>());
+        Assert.NotEmpty(viewModel.GetErrors(nameof(DoorFrameViewModel.Height)).Cast<string>());
+
+        viewModel.Height = 2134;
+        viewModel.Description = "";
+        Assert.False(viewModel.Validate());
+        Assert.Contains(viewModel.GetAllErrors(), e => e.PropertyName == nameof(DoorFrame.Description));
+    }
 
     [Fact]
     public void A_frame_needs_a_positive_size_but_may_have_no_profile()

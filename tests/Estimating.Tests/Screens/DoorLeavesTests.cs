@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using FendeVio.Models;
 using FendeVio.Models.Validators;
+using FendeVio.Modules.Main.UI.DoorLeaves;
 using FluentValidation;
 using Xunit;
 
@@ -24,6 +25,23 @@ public class DoorLeavesTests
         OpeningHeight = height,
         DefaultProfile = profile,
     };
+
+    [Fact]
+    public void A_leaf_edited_in_the_editor_writes_the_model_and_shows_the_broken_rule_until_mended()
+    {
+        var leaf = Leaf(36, 84, 4);
+        var wrapper = new DoorLeafWrapper(leaf, new List<Part>(), new Vendor("v1", "Acme Glass"));
+
+        wrapper.OpeningWidth = 0;
+
+        Assert.Equal(0, leaf.OpeningWidth);
+        Assert.True(wrapper.HasErrors);
+        Assert.NotEmpty(wrapper.GetErrors(nameof(DoorLeafWrapper.OpeningWidth)).Cast<string>());
+
+        wrapper.OpeningWidth = 42;
+        Assert.Equal(42, leaf.OpeningWidth);
+        Assert.False(wrapper.HasErrors);
+    }
 
     [Fact]
     public void The_profile_cap_is_100_inches_in_either_unit()
