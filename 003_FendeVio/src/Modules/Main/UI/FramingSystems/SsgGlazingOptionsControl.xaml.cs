@@ -43,7 +43,7 @@ namespace FendeVio.Modules.Main.UI.FramingSystems
 			// being appended at the end.
 			UIElement container = (UIElement)GlazingOptionsItemsControl.ItemContainerGenerator.ContainerFromIndex(GlazingOptionsItemsControl.ItemContainerGenerator.Items.Count - 1)!;
 
-			ContentPresenter? contentPresenter = (container as ContentPresenter) ?? container.FindVisualChild<ContentPresenter>();
+			ContentPresenter? contentPresenter = (container as ContentPresenter) ?? VisualTreeUtils.FindVisualChild<ContentPresenter>(container);
 
 			if (contentPresenter!.ApplyTemplate())
 			{
