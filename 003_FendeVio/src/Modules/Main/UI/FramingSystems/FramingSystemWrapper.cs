@@ -1,3 +1,4 @@
+using FramingSystemComponent = FendeVio.Models.Assemblies.FramingSystemAssembly;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -11,6 +12,7 @@ using FendeVio.Modules.Main.UI.LinealComponents;
 using FendeVio.Models;
 using FendeVio.Models.Assemblies;
 using FendeVio.Models.Commands;
+using FendeVio.UI.Common.Extensions;
 
 namespace FendeVio.Modules.Main.UI.FramingSystems
 {
