@@ -52,6 +52,20 @@ namespace devDept.Eyeshot.Entities
         {
             Center = Copy(Center); StartPoint = Copy(StartPoint); EndPoint = Copy(EndPoint);
         }
+
+        /// <summary>The point halfway along the arc, counter-clockwise from the start.</summary>
+        public Point3D MidPoint
+        {
+            get
+            {
+                var a0 = Math.Atan2(StartPoint.Y - Center.Y, StartPoint.X - Center.X);
+                var a1 = Math.Atan2(EndPoint.Y - Center.Y, EndPoint.X - Center.X);
+                var sweep = a1 - a0;
+                if (sweep <= 0) sweep += 2 * Math.PI;
+                var mid = a0 + sweep / 2;
+                return new Point3D(Center.X + Radius * Math.Cos(mid), Center.Y + Radius * Math.Sin(mid), Center.Z);
+            }
+        }
     }
 
     public partial class BlockReference

@@ -139,6 +139,10 @@ namespace FendeVio.Core.Metadata
         public bool IsTriangle { get; set; }
 
         public bool IsNonRectangular { get; set; }
+
+        /// <summary>True when the lite's outline has an arc (an arched head), alone or inside a composite curve.</summary>
+        public bool IsArchedGlass =>
+            LiteRegion?.ContourList.Any(c => c is Arc || (c is CompositeCurve composite && composite.CurveList.Any(p => p is Arc))) == true;
     }
 
     /// <summary>

@@ -38,6 +38,7 @@ using CalvaVex.MVVM.Dialogs;
 using CalvaVex.MVVM.IO;
 using FendeVio.Core;
 using FendeVio.Core.Infrastructure.Diagnostics;
+using FendeVio.UI.Main.Modules.CADst.Views;
 
 #pragma warning disable 1591
 
@@ -439,16 +440,16 @@ namespace FendeVio.Modules.Main.UI.GlassDrawings {
             {                
                 // IsFraction is set from the settings before any lengths are formatted in
                 // DrawIndividualGlass. Any other format leaves it unchanged.
-                if (settings.SelectedDimensionMeasurmentFormat == DimensionMeasurmentFormat.FractionalFormat)
+                if (settings.SelectedDimensionMeasurmentFormat == DimensionMeasurmentFormat.Fraction)
                     IsFraction = true;                
-                else if (settings.SelectedDimensionMeasurmentFormat == DimensionMeasurmentFormat.DecimalFormat)
+                else if (settings.SelectedDimensionMeasurmentFormat == DimensionMeasurmentFormat.Decimal)
                     IsFraction = false;
 
                 // Built for each elevation. ToDictionary throws on a duplicate Id, which would
                 // abort the whole load through OnModelReady's catch.
                 var jobGlassDict = job.GlassProducts.ToDictionary(gp => gp.Id, gp => gp);
                 var glassTypeNamesById = job.GetGlassTypes().ToDictionary(gt => gt.Id, gt => gt.GlassTypeName);
-                foreach (var lite in metadata.Lites.Where(l => l.IsIrregular))
+                foreach (var lite in metadata.Lites.Where(l => l.IsNonRectangular))
                 {                                        
                     // At least three points are required; pts[1]–pts[2] and pts[0]–pts[1] are
                     // starting width and height, which DrawIndividualGlass replaces when a region
@@ -549,7 +550,7 @@ namespace FendeVio.Modules.Main.UI.GlassDrawings {
                 return;
             }
 
-            if (settings.ElevationDistribution == DrawingDistribution.EachGlassInDrawing) {
+            if (settings.ElevationDistribution == DrawingDistribution.OnePerPage) {
                 GenerateGlassPerPage(glassDatas);
             }
             else {
@@ -1202,7 +1203,7 @@ namespace FendeVio.Modules.Main.UI.GlassDrawings {
             // Margins are zero here; the margin is applied instead through Eyeshot PageSetup in
             // hundredths of an inch.
             this.printDocument1.DefaultPageSettings.Margins = new System.Drawing.Printing.Margins(PaperZero, PaperZero, PaperZero, PaperZero);
-            this.printDocument1.DefaultPageSettings.Color = (settings.ColorDisplay == ColorDisplay.Color);
+            this.printDocument1.DefaultPageSettings.Color = (settings.ColorDisplay == ColorDisplay.TrueColor);
             // PaperSize takes hundredths of an inch, the same units as the settings.
             this.printDocument1.DefaultPageSettings.PaperSize = new System.Drawing.Printing.PaperSize(settings.PaperName, settings.PaperWidth, settings.PaperHeight);
             this.printDocument1.PrinterSettings.PrinterName = settings.PrinterName;
@@ -1260,7 +1261,7 @@ namespace FendeVio.Modules.Main.UI.GlassDrawings {
         /// </summary>
         void SetEntityColors(IEnumerable<Entity> entities, IEnumerable<Layer> layers)
         {
-            if (settings.ColorDisplay == ColorDisplay.Grayscale) {
+            if (settings.ColorDisplay == ColorDisplay.BlackAndWhite) {
                 foreach (var entity in entities) {
                     entity.Color = System.Drawing.Color.Black;
                 }
@@ -1370,7 +1371,7 @@ namespace FendeVio.Modules.Main.UI.GlassDrawings {
 
             // The camera is saved and ZoomFit applied so the hidden-line capture covers the whole
             // sheet. The view is restored afterwards.
-            this.ViewportLayout2.SaveView(out devDept.Eyeshot.Camera camera);
+            this.ViewportLayout2.SaveView(out Camera camera);
             this.ViewportLayout2.ZoomFit();
 
             hdlView = new MyHiddenLinesViewOnPaper(new devDept.Eyeshot.Control.HiddenLinesViewSettingsEx(ViewportLayout2, default(devDept.Eyeshot.hiddenLinesViewType))
@@ -1469,7 +1470,7 @@ namespace FendeVio.Modules.Main.UI.GlassDrawings {
                 if (glassPath == null) return;
                 glassPath.EntityData = lite;
 
-                var irregularGlassDimensions = lite.IrregularGlassDimensions;
+                var irregularGlassDimensions = lite.NonRectangularGlassDimensions;
                 var isArchVar = lite.IsArchedGlass;
                 foreach (var side in irregularGlassDimensions) {
                     var line = new Line(side.StartPoint, side.EndPoint);
@@ -1478,8 +1479,8 @@ namespace FendeVio.Modules.Main.UI.GlassDrawings {
                     if (settings.ShowCoordinates) {
                         // Coordinates are shown to 4 decimal places at the start point of each
                         // side.
-                        var x = $"{((side.StartPoint).X).RoundToPrecision((byte)4)}";
-                        var y = $"{((side.StartPoint).Y).RoundToPrecision((byte)4)}";
+                        var x = $"{MathEx.RoundToPrecision((side.StartPoint).X, 4)}";
+                        var y = $"{MathEx.RoundToPrecision((side.StartPoint).Y, 4)}";
                         var coordText = new devDept.Eyeshot.Entities.Text(((side.StartPoint).X),
                             ((side.StartPoint).Y),
                             $"({x}, {y})", 1.0) {
@@ -1494,7 +1495,7 @@ namespace FendeVio.Modules.Main.UI.GlassDrawings {
                         // places.
                         var lenText = IsFraction
                             ? Fract.MakeFraction(side.Length, false, 16)
-                            : $"{side.Length.RoundToPrecision((byte)4)}";
+                            : $"{MathEx.RoundToPrecision(side.Length, 4)}";
                         var lenTex = new devDept.Eyeshot.Entities.Text(((sideMidLocation).X),
                             ((sideMidLocation).Y),
                             $"{lenText}", 1.0) {

@@ -226,7 +226,7 @@ public class GlassDrawingsViewModel : BindableBase,
             {
                 // HasIrregularLites is true when any elevation in the metadata has at least one
                 // irregular lite, and it drives whether pages can be generated.
-                var irregular = Metadata?.ElevationsMetadata?.FirstOrDefault(em => em.Lites.Where(l=>l.IsIrregular).Any());
+                var irregular = Metadata?.ElevationsMetadata?.FirstOrDefault(em => em.Lites.Where(l=>l.IsNonRectangular).Any());
                 HasIrregularLites = irregular != null;
             }
         }

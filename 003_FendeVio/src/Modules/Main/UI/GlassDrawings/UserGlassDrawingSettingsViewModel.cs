@@ -31,12 +31,12 @@ namespace FendeVio.Modules.Main.UI.GlassDrawings
             ScaleOptions.Add(new ScaleOption("1\" to 1'", 1));
             ScaleOptions.Add(new ScaleOption("Custom", -1));
 
-            ColorOptions.Add(new ColorOption("Full Color", ColorDisplay.FullColor));
+            ColorOptions.Add(new ColorOption("Full Color", ColorDisplay.TrueColor));
             ColorOptions.Add(new ColorOption("Black & White", ColorDisplay.BlackAndWhite));
 
             // Add options for drawing distribution
-            DistributionOptions.Add(new DrawingDistributionOption { Description = "1 Per Sheet", Distribution = DrawingDistribution.Single });
-            DistributionOptions.Add(new DrawingDistributionOption { Description = "Multiple Per Sheet", Distribution = DrawingDistribution.Many });
+            DistributionOptions.Add(new DrawingDistributionOption { Description = "1 Per Sheet", Distribution = DrawingDistribution.OnePerPage });
+            DistributionOptions.Add(new DrawingDistributionOption { Description = "Multiple Per Sheet", Distribution = DrawingDistribution.MultiplePerPage });
 
             // Get options for dimension measurement format
             DimensionMeasurmentFormatTypes = EnumExtensions.ToList(typeof(DimensionMeasurmentFormat));
