@@ -140,6 +140,36 @@ public class GlassTests
         Assert.Equal("Clear", options[0].DisplayText);
     }
 
+    [Fact]
+    public void A_glass_block_rounds_up_to_even_inches_and_bills_at_least_the_minimum_block_area()
+    {
+        var product = new GlassProduct("Clear", "t1", false) { PricePerSquareMeterOrFoot = 10m, MinimumBlockArea = 5 };
+
+        var small = new FinalGlassListItem(product, "Clear") { Width = 23.25, Height = 25 };
+        Assert.Equal("24 x 26", small.BlockSize);
+        Assert.Equal(50m, small.BlockPrice);
+
+        var large = new FinalGlassListItem(product, "Clear") { Width = 36, Height = 47.5 };
+        Assert.Equal(36 * 48, large.BlockArea);
+        Assert.Equal(120m, large.BlockPrice);
+    }
+
+    [Fact]
+    public void A_user_modified_cut_keeps_its_row_and_panel_in_the_saved_modification_but_an_added_one_does_not()
+    {
+        GlassCutsDataRow Row(GlassCutState state) =>
+            new(new GlassCut("c1", "A1", "e1", "1", "p1", new GlassCutDimension { Width = 20, Height = 30 }) { RowIndex = 2, PanelIndex = 3, Quantity = 1, State = state }, "A1", "Clear");
+
+        var modified = Row(GlassCutState.Modified).ToModificationModel();
+        Assert.Equal((2, 3), (modified.RowIndex, modified.PanelIndex));
+        Assert.Equal((20.0, 30.0), (modified.Width, modified.Height));
+        Assert.True(Row(GlassCutState.Modified).IsModifiedByUser);
+
+        var added = Row(GlassCutState.Added).ToModificationModel();
+        Assert.Null(added.RowIndex);
+        Assert.Null(added.PanelIndex);
+    }
+
     private static T DispatchProxy<T>(System.Func<string, object?[]?, object?> handler)
     {
         var proxy = System.Reflection.DispatchProxy.Create<T, UpdatesPanelTests.FakeApi>();
