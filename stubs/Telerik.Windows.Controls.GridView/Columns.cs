@@ -65,7 +65,7 @@ namespace Telerik.Windows.Controls
     }
 
     /// <summary>A grid column (data only: the stand-in grid draws no cells).</summary>
-    public class GridViewColumn : FrameworkContentElement
+    public partial class GridViewColumn : FrameworkContentElement
     {
         public static readonly DependencyProperty HeaderProperty =
             DependencyProperty.Register(nameof(Header), typeof(object), typeof(GridViewColumn));
@@ -189,6 +189,9 @@ namespace Telerik.Windows.Controls
         public virtual FrameworkElement CreateCellElement(GridViewCell cell, object dataItem) => null;
 
         public virtual FrameworkElement CreateCellEditElement(GridViewCell cell, object dataItem) => null;
+
+        /// <summary>Binds each cell's read-only state to its row item (kept; the stand-in grid does not edit).</summary>
+        public System.Windows.Data.BindingBase IsReadOnlyBinding { get; set; }
     }
 
     public abstract class GridViewBoundColumnBase : GridViewColumn
@@ -397,18 +400,17 @@ namespace Telerik.Windows.Controls.GridView
     /// <summary>The header row of a grid (a placeholder element: the stand-in draws no headers).</summary>
     public class GridViewHeaderRow : System.Windows.Controls.Control { }
 
-    public class GridViewRow : Telerik.Windows.Controls.RadRowItem
+    public partial class GridViewRow : Telerik.Windows.Controls.RadRowItem
     {
         /// <summary>The row's cells (the stand-in makes none: rows hold their item only).</summary>
         public System.Collections.Generic.IList<GridViewCell> Cells { get; } = new System.Collections.Generic.List<GridViewCell>();
     }
 
-    public class GridViewCell : System.Windows.Controls.ContentControl
+    public class GridViewCell : GridViewCellBase
     {
         public GridViewColumn Column { get; set; }
         public object Value { get; set; }
         public GridViewBoundColumnBase DataColumn => Column as GridViewBoundColumnBase;
-        public GridViewRow ParentRow { get; set; }
     }
 
     /// <summary>An item of the grid's control panel: a button with optional drop-down content.</summary>
