@@ -9,6 +9,7 @@ using Telerik.Windows.Controls;
 using ToastNotifications.Messages;
 using FendeVio.Modules.Main.Controls;
 using FendeVio.Modules.Main.UI.Parts;
+using FendeVio.Help;
 using FendeVio.UI.Common.Controls;
 using FendeVio.UI.Common.Extensions;
 using FendeVio.UI.Main.UI.Editor.ToolTabs.StopAdapters;
