@@ -7,5 +7,6 @@ public enum ResourceOwnerType
     /// </summary>
     CALVOBEX,
     Team,
-    Job
+    Job,
+    Vendor
 }

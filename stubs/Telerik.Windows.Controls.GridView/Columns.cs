@@ -192,6 +192,12 @@ namespace Telerik.Windows.Controls
 
         /// <summary>Binds each cell's read-only state to its row item (kept; the stand-in grid does not edit).</summary>
         public System.Windows.Data.BindingBase IsReadOnlyBinding { get; set; }
+
+        /// <summary>Picks each cell's style (kept; the stand-in draws no cells).</summary>
+        public System.Windows.Controls.StyleSelector CellStyleSelector { get; set; }
+
+        /// <summary>The style of the column's header cell (kept; the stand-in draws no headers).</summary>
+        public Style HeaderCellStyle { get; set; }
     }
 
     public abstract class GridViewBoundColumnBase : GridViewColumn
@@ -399,6 +405,9 @@ namespace Telerik.Windows.Controls.GridView
 
     /// <summary>The header row of a grid (a placeholder element: the stand-in draws no headers).</summary>
     public class GridViewHeaderRow : System.Windows.Controls.Control { }
+
+    /// <summary>A header cell of a grid (a placeholder element: the stand-in draws no headers).</summary>
+    public class GridViewHeaderCell : System.Windows.Controls.ContentControl { }
 
     public partial class GridViewRow : Telerik.Windows.Controls.RadRowItem { }
 

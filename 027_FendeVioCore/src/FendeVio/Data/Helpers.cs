@@ -105,5 +105,46 @@ namespace FendeVio.Data
             return destImage;
 
         }
+
+        /// <summary>
+        /// For the light theme: a part drawing (dark lines on a light ground) keeps its lines on a
+        /// transparent ground; each pixel's lightness becomes its transparency.
+        /// </summary>
+        public static BitmapImage ToTransparentThumbnail(this BitmapImage image) => TransparentThumbnail(image, false);
+
+        /// <summary>
+        /// For the dark theme: the lines become light on a transparent ground. Each pixel's colour
+        /// is inverted and its lightness becomes its transparency.
+        /// </summary>
+        public static BitmapImage ToInvertedTransparentThumbnail(this BitmapImage image) => TransparentThumbnail(image, true);
+
+        private static BitmapImage TransparentThumbnail(BitmapImage image, bool invert)
+        {
+            var source = new FormatConvertedBitmap(image, System.Windows.Media.PixelFormats.Bgra32, null, 0);
+            int stride = source.PixelWidth * 4;
+            var pixels = new byte[stride * source.PixelHeight];
+            source.CopyPixels(pixels, stride, 0);
+            for (int i = 0; i < pixels.Length; i += 4)
+            {
+                int lightness = (pixels[i + 2] * 299 + pixels[i + 1] * 587 + pixels[i] * 114) / 1000;
+                if (invert)
+                {
+                    pixels[i] = (byte)(255 - pixels[i]);
+                    pixels[i + 1] = (byte)(255 - pixels[i + 1]);
+                    pixels[i + 2] = (byte)(255 - pixels[i + 2]);
+                }
+                pixels[i + 3] = (byte)(pixels[i + 3] * (255 - lightness) / 255);
+            }
+            var inverted = BitmapSource.Create(source.PixelWidth, source.PixelHeight, image.DpiX, image.DpiY,
+                System.Windows.Media.PixelFormats.Bgra32, null, pixels, stride);
+            var encoder = new PngBitmapEncoder();
+            encoder.Frames.Add(BitmapFrame.Create(inverted));
+            using (var stream = new MemoryStream())
+            {
+                encoder.Save(stream);
+                return ByteArrayToBitmapImage(stream.ToArray());
+            }
+        }
     }
+
 }

@@ -89,8 +89,8 @@ namespace FendeVio.Modules.Main.UI.Parts
         public List<DropdownItem> Handlings { get; } = new List<DropdownItem>
         {
             new DropdownItem(PartHandling.Count, "Count"),
-            new DropdownItem(PartHandling.MeasureNotOptimized, "Measure (Not optimized)"),
-            new DropdownItem(PartHandling.MeasureOptimized, "Measure (Optimized)")
+            new DropdownItem(PartHandling.Measure, "Measure (Not optimized)"),
+            new DropdownItem(PartHandling.Optimize, "Measure (Optimized)")
         };
 
         public event EventHandler<EventArgs> DataLoaded;
@@ -100,7 +100,7 @@ namespace FendeVio.Modules.Main.UI.Parts
         public string VendorId { get; set; }
         private string OriginalPartNumber { get; set; }
 
-        private bool IsCatalogSystem => Scope == ObjectScope.MasterSystemObject;
+        private bool IsCatalogSystem => Scope == ObjectScope.Catalog;
 
         public Vendor Vendor
         {
@@ -274,13 +274,13 @@ namespace FendeVio.Modules.Main.UI.Parts
                     VendorId = request.VendorId;
 
                     Scope = request.IsMasterSystem
-                        ? ObjectScope.MasterSystemObject
-                        : ObjectScope.JobObject;
+                        ? ObjectScope.Catalog
+                        : ObjectScope.Job;
 
                     if (_appService.DatasetId == null)
                         throw new InvalidOperationException("DatasetId must be set.");
 
-                    if (Scope == ObjectScope.JobObject && _appService.Job == null)
+                    if (Scope == ObjectScope.Job && _appService.Job == null)
                         throw new InvalidOperationException("Cannot navigate to AddPartViewModel while the current Job is null.");
 
                     // The vendor already loaded on the current job is reused, and a fetch happens
@@ -357,7 +357,7 @@ namespace FendeVio.Modules.Main.UI.Parts
                             Part.ClearErrors();
                         }
                     }
-                    else if (Mode == ModificationMode.Modify)
+                    else if (Mode == ModificationMode.Edit)
                     {
                         if (IsCatalogSystem)
                         {
@@ -760,7 +760,7 @@ namespace FendeVio.Modules.Main.UI.Parts
 
             // Only an existing stored image on an edited part needs a server delete. In Create
             // mode the image only ever existed as pending bytes.
-            if (Mode == ModificationMode.Modify && Part?.Thumbnail != null)
+            if (Mode == ModificationMode.Edit && Part?.Thumbnail != null)
                 _thumbnailWrnToDeleteOnSave = Part.Thumbnail;
 
             _pendingThumbnailBytes = null;
@@ -781,7 +781,7 @@ namespace FendeVio.Modules.Main.UI.Parts
             ObjectScope scope)
         {
             // Master catalog saves clear the whole data cache, so later reads pick up the change.
-            if (scope == ObjectScope.MasterSystemObject)
+            if (scope == ObjectScope.Catalog)
                 _dataCacheClient.Invalidate();
 
             var vendorId = VendorIdFor(part);
@@ -915,7 +915,7 @@ namespace FendeVio.Modules.Main.UI.Parts
                             // failed save does not change the defaults offered to the next new
                             // part.
                             AddPartSessionDefaults.Capture(Part);
-                            PublishPartSaved(response, null, ObjectScope.MasterSystemObject);
+                            PublishPartSaved(response, null, ObjectScope.Catalog);
                             WindowManager.GoBack(response);
                             // PartAddedEvent is published after GoBack, so its listeners run once
                             // the editor has navigated away.
@@ -962,7 +962,7 @@ namespace FendeVio.Modules.Main.UI.Parts
                         try
                         {
                             await _apiClient.Parts.UpdateAsync(model);
-                            PublishPartSaved(model, OriginalPartNumber, ObjectScope.MasterSystemObject);
+                            PublishPartSaved(model, OriginalPartNumber, ObjectScope.Catalog);
                         }
                         catch (ApiException apiEx)
                         {
@@ -1001,7 +1001,7 @@ namespace FendeVio.Modules.Main.UI.Parts
                             await _appService.ProcessElevations(0, false);
                             await _apiClient.JobPatchClient.UpdateJob(jobCache.Model);
                             _eventAggregator.GetEvent<Editor.PartAddedEvent>().Publish();
-                            PublishPartSaved(model, OriginalPartNumber, ObjectScope.JobObject);
+                            PublishPartSaved(model, OriginalPartNumber, ObjectScope.Job);
                         }
                         finally
                         {

@@ -23,6 +23,12 @@ namespace FendeVio.Modules.Main.UI.Parts
 
         public bool IsCopy { get; private set; }
 
+        /// <summary>A new part's type, set over the session defaults (null keeps them).</summary>
+        public string DefaultPartType { get; set; }
+
+        /// <summary>A new part's handling, set over the session defaults (null keeps them).</summary>
+        public FendeVio.Models.PartHandling? DefaultHandling { get; set; }
+
         public PartDetailsNavigationRequest(string vendorId, ModificationMode mode, ObservableCollection<DropdownItem> partTypes, bool isMasterSystem, string partId = null, bool isCopy = false)
         {
             // Creating a part is allowed only in the master system; a job-level part must be

@@ -923,7 +923,7 @@ namespace FendeVio.Modules.Main.UI.Parts
                     if (string.IsNullOrEmpty(groupBy.Member)) continue;
 
                     // A missing group member yields a null column and is skipped.
-                    var groupDescriptor = new Telerik.Windows.Controls.GridView.ColumnGroupDescriptor
+                    var groupDescriptor = new Telerik.Windows.Controls.ColumnGroupDescriptor
                     {
                         Column = grid.Columns[groupBy.Member],
                     };
@@ -956,7 +956,7 @@ namespace FendeVio.Modules.Main.UI.Parts
 
                     if (sortColumn is null) continue;
 
-                    grid.SortDescriptors.Add(new Telerik.Windows.Controls.GridView.ColumnSortDescriptor
+                    grid.SortDescriptors.Add(new Telerik.Windows.Controls.ColumnSortDescriptor
                     {
                         Column = sortColumn,
                         SortDirection = sort.SortDirection,
