@@ -409,7 +409,11 @@ namespace Telerik.Windows.Controls.GridView
     /// <summary>A header cell of a grid (a placeholder element: the stand-in draws no headers).</summary>
     public class GridViewHeaderCell : System.Windows.Controls.ContentControl { }
 
-    public partial class GridViewRow : Telerik.Windows.Controls.RadRowItem { }
+    public partial class GridViewRow : Telerik.Windows.Controls.RadRowItem
+    {
+        /// <summary>The row's cells (the stand-in makes none: rows hold their item only).</summary>
+        public System.Collections.Generic.IList<GridViewCell> Cells { get; } = new System.Collections.Generic.List<GridViewCell>();
+    }
 
     public class GridViewCell : System.Windows.Controls.ContentControl
     {

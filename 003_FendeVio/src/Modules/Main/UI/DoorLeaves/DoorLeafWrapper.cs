@@ -11,12 +11,14 @@ using FendeVio.Modules.Main.UI.Assemblies;
 using System;
 using FluentValidation;
 using FluentValidation.Results;
+using ValidationResult = FluentValidation.Results.ValidationResult;
 using FendeVio.Models.Validators;
 using FendeVio.Modules.Main.UI.LinealComponents;
 using CalvaVex.MVVM.Dialogs;
 using System.Windows.Controls;
 using FendeVio.UI.Main.UI.DoorLeaves;
 using CalvaVex.MVVM.Controls;
+using FendeVio.UI.Common.Extensions;
 
 namespace FendeVio.Modules.Main.UI.DoorLeaves
 {
