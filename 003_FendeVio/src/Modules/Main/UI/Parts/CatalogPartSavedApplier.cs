@@ -71,7 +71,7 @@ internal static class CatalogPartSavedApplier
         }
     }
 
-    private static void Retarget(IEnumerable<AssemblyPartViewModel> rows, string previousPartNumber, string partNumber)
+    private static void Retarget(IEnumerable<FramingSystems.AssemblyPartViewModel> rows, string previousPartNumber, string partNumber)
     {
         if (rows == null) return;
         foreach (var row in rows)
