@@ -19,9 +19,9 @@ namespace devDept.Eyeshot
 {
     public enum viewType { Top, Bottom, Front, Rear, Left, Right, Isometric, Trimetric, Dimetric, Other, Iso }
 
-    public enum hiddenLinesViewType { HiddenLinesRemoved, HiddenLinesVisible, Realistic }
+    public enum hiddenLinesViewType { HiddenLinesRemoved, HiddenLinesVisible, Realistic, Wires }
 
-    public enum contentType { Geometry, Tessellation, GeometryAndTessellation, Model, sMetal, Dwg }
+    public enum contentType { Geometry, Tessellation, GeometryAndTessellation, Model, sMetal, Dwg, DXF }
 
     /// <summary>Entities; Regen and the box cover every entity.</summary>
     public class EntityList : List<Entity>
@@ -161,6 +161,8 @@ namespace devDept.Eyeshot
         public HatchPatternKeyedCollection HatchPatterns { get; } = new();
         public TextStyleKeyedCollection TextStyles { get; } = new();
         public devDept.Geometry.linearUnitsType Units { get; set; } = devDept.Geometry.linearUnitsType.Millimeters;
+        public List<Sheet> Sheets { get; } = new();
+        public Sheet ActiveSheet { get; set; }
     }
 
     /// <summary>Settings of a hidden-line view.</summary>
@@ -187,5 +189,8 @@ namespace devDept.Serialization
         public void FillAllCollectionsData(DesignDocument document) { }
 
         public ReadFile(Stream stream, contentType content) : this(stream, false, content) { }
+
+        public LayerKeyedCollection Layers { get; } = new();
+        public MaterialKeyedCollection Materials { get; } = new();
     }
 }
