@@ -19,7 +19,7 @@ namespace devDept.Eyeshot
 {
     public enum viewType { Top, Bottom, Front, Rear, Left, Right, Isometric, Trimetric, Dimetric, Other, Iso }
 
-    public enum hiddenLinesViewType { HiddenLinesRemoved, HiddenLinesVisible, Realistic }
+    public enum hiddenLinesViewType { HiddenLinesRemoved, HiddenLinesVisible, Realistic, Wires }
 
     public enum contentType { Geometry, Tessellation, GeometryAndTessellation, Model, sMetal, Dwg, DXF }
 
@@ -161,6 +161,8 @@ namespace devDept.Eyeshot
         public HatchPatternKeyedCollection HatchPatterns { get; } = new();
         public TextStyleKeyedCollection TextStyles { get; } = new();
         public devDept.Geometry.linearUnitsType Units { get; set; } = devDept.Geometry.linearUnitsType.Millimeters;
+        public List<Sheet> Sheets { get; } = new();
+        public Sheet ActiveSheet { get; set; }
     }
 
     /// <summary>Settings of a hidden-line view.</summary>
