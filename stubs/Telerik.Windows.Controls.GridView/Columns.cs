@@ -189,6 +189,9 @@ namespace Telerik.Windows.Controls
         public virtual FrameworkElement CreateCellElement(GridViewCell cell, object dataItem) => null;
 
         public virtual FrameworkElement CreateCellEditElement(GridViewCell cell, object dataItem) => null;
+
+        /// <summary>Binds each cell's read-only state to its row item (kept; the stand-in grid does not edit).</summary>
+        public System.Windows.Data.BindingBase IsReadOnlyBinding { get; set; }
     }
 
     public abstract class GridViewBoundColumnBase : GridViewColumn
@@ -397,7 +400,7 @@ namespace Telerik.Windows.Controls.GridView
     /// <summary>The header row of a grid (a placeholder element: the stand-in draws no headers).</summary>
     public class GridViewHeaderRow : System.Windows.Controls.Control { }
 
-    public class GridViewRow : Telerik.Windows.Controls.RadRowItem { }
+    public partial class GridViewRow : Telerik.Windows.Controls.RadRowItem { }
 
     public class GridViewCell : System.Windows.Controls.ContentControl
     {

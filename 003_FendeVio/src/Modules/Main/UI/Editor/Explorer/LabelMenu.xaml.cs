@@ -62,8 +62,6 @@ public class OperableWindowsPurgedEvent : PubSubEvent;
 /// </summary>
 public class ElevationDetailsChangedEvent : PubSubEvent<Elevation>;
 
-public class ElevationLaborConfigsChangedEvent : PubSubEvent;
-
 /// <summary>
 /// A dropdown item that includes a LabelField when selected.
 /// </summary>
