@@ -167,6 +167,34 @@ namespace FendeVio.Core.Processing
             }
         }
 
+        /// <summary>
+        /// Puts <paramref name="elevation"/> in the place of the job's elevation with the same Id,
+        /// with a new cache entry; what was generated for the old one is dropped as in
+        /// <see cref="RemoveElevation"/>, so the elevation is processed again.
+        /// </summary>
+        public void ReplaceElevation(Elevation elevation)
+        {
+            if (elevation == null)
+                throw new ArgumentNullException(nameof(elevation));
+
+            var index = Model.Elevations.FindIndex(e => e.Id == elevation.Id);
+            if (index == -1)
+                throw new InvalidOperationException("Attempted to replace elevation with Id '" + elevation.Id + "' but it was not found in the job");
+
+            if (!Model.FramingSystems.Any(fs => fs.Id == elevation.FrameId) && !elevation.IsPunchOpening)
+                throw new InvalidOperationException("The frame referenced by the elevation does not appear to exist in the job.");
+
+            Model.Elevations[index] = elevation;
+            _elevations[elevation.Id] = new ElevationDataCache(elevation);
+
+            ExpandedMiscPartList.RemoveAll(x => x.ElevationId == elevation.Id);
+            MiscPartList?.RemoveAll(x => x.ElevationId == elevation.Id);
+            if (StockList != null && StockList.Any(x => x.Cuts.Any(c => c.ElevationId == elevation.Id)))
+            {
+                StockList.Clear();
+            }
+        }
+
         public void AddOrUpdateCutListItemChanges(CutListModification item)
         {
             // Only one modification is kept per Key. A deep copy is stored so the caller's later

@@ -58,11 +58,6 @@ public class PrevElevation : PubSubEvent
 public class OperableWindowsPurgedEvent : PubSubEvent;
 
 /// <summary>
-/// Publishes the changed Elevation itself, so subscribers need no separate lookup.
-/// </summary>
-public class ElevationDetailsChangedEvent : PubSubEvent<Elevation>;
-
-/// <summary>
 /// A dropdown item that includes a LabelField when selected.
 /// </summary>
 public class LabelFieldDropdownItem(LabelField field) : DropdownItem(GetDisplayName(field))
