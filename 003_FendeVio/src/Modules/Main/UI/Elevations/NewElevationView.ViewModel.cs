@@ -18,6 +18,7 @@ using FendeVio.Models;
 using FendeVio.Models.Commands;
 using FendeVio.UI.Common.Prism;
 using FendeVio.UI.Common.UI;
+using FendeVio.UI.Common.Extensions;
 using FendeVio.Modules.Main.Services;
 using FendeVio.Modules.Main.UI.Common;
 using FendeVio.Modules.Main.UI.DoorFrames;
@@ -165,8 +166,8 @@ public class NewElevationViewModel : BindableBase, INavigationAware, IWindowMana
     /// The only door frame type an entrance may use for the current punched opening type.
     /// </summary>
     public DoorFrameType RequiredDoorFrameType => EffectiveElevationType == ElevationTypesEnum.PunchedOpeningWithTransom
-        ? DoorFrameType.WithTransomFrame
-        : DoorFrameType.NoTransomFrame;
+        ? DoorFrameType.FrameWithTransomHeader
+        : DoorFrameType.FrameWithoutTransom;
 
     /// <summary>
     /// Defaults to building. ResetEntranceBuilder replaces this value from the saved preference on
@@ -558,12 +559,12 @@ public class NewElevationViewModel : BindableBase, INavigationAware, IWindowMana
             // DoorFrame must be non-null here or the loop throws.
             foreach (var entrance in Job.Entrances)
             {
-                if (entrance.DoorFrame.FrameType == DoorFrameType.NoTransomFrame)
+                if (entrance.DoorFrame.FrameType == DoorFrameType.FrameWithoutTransom)
                 {
                     EntrancesSelections.Add(entrance);
                 }
 
-                if (entrance.DoorFrame.FrameType == DoorFrameType.WithTransomFrame)
+                if (entrance.DoorFrame.FrameType == DoorFrameType.FrameWithTransomHeader)
                 {
                     EntrancesWTransomSelections.Add(entrance);
                 }
@@ -608,7 +609,7 @@ public class NewElevationViewModel : BindableBase, INavigationAware, IWindowMana
                                 e.Id == entranceCommand.EntranceId);
                         }
 
-                        if (Elevation.ElevationType == ElevationTypesEnum.PunchedOpeningNoTransom)
+                        if (Elevation.ElevationType == ElevationTypesEnum.PunchedOpening)
                         {
                             SelectedEntrance = EntrancesSelections.FirstOrDefault(e =>
                                 e.Id == entranceCommand.EntranceId);
@@ -655,7 +656,7 @@ public class NewElevationViewModel : BindableBase, INavigationAware, IWindowMana
             // early, so the Edit-mode lookup below does not run.
             if (!Elevation.IsPunchOpening && Job.Elevations.Count > 0)
             {
-                if (Mode == ModificationMode.Add)
+                if (Mode == ModificationMode.Create)
                 {
                     SelectFrameAndLaborFromLastElevationIfNoOtherSelectionWasMade();
                     return;
@@ -721,7 +722,7 @@ public class NewElevationViewModel : BindableBase, INavigationAware, IWindowMana
         RoamingUserSettings uset = await _userSettingsService.GetRoamingUserSettings();
         // EditorSettings itself is not null-checked here. Only uset is.
         bool shouldApplyDefaultLaborConfig = (uset?.EditorSettings.ShowLaborConfigurationsInNewElevation ?? false) &&
-                                             Mode == ModificationMode.Add;
+                                             Mode == ModificationMode.Create;
 
         if (!shouldApplyDefaultLaborConfig)
         {
@@ -740,7 +741,7 @@ public class NewElevationViewModel : BindableBase, INavigationAware, IWindowMana
     /// </summary>
     private void ApplyDefaultLaborConfigForCurrentSelection()
     {
-        if (Mode != ModificationMode.Add || !ShowLaborConfigOption)
+        if (Mode != ModificationMode.Create || !ShowLaborConfigOption)
         {
             return;
         }
@@ -770,7 +771,7 @@ public class NewElevationViewModel : BindableBase, INavigationAware, IWindowMana
     {
         if (Elevation?.IsPunchOpening == true)
         {
-            return LaborRateCategory.ShopInstalledDoorFrames;
+            return LaborRateCategory.PunchedOpening;
         }
 
         FramingSystem frame = FramingSystemSelection?.Model;
@@ -845,7 +846,7 @@ public class NewElevationViewModel : BindableBase, INavigationAware, IWindowMana
             if (framingSystem != null)
             {
                 FramingSystemSelections.Add(new FramingSystemSelection(framingSystem.Id, framingSystem.Description,
-                    elevationsUsingMe.ToString(), VendorObjectCopySource.FromJob, framingSystem));
+                    elevationsUsingMe.ToString(), VendorObjectCopySource.Job, framingSystem));
             }
         }
     }
@@ -866,7 +867,7 @@ public class NewElevationViewModel : BindableBase, INavigationAware, IWindowMana
             {
                 FramingSystemSelections.Add(
                     new FramingSystemSelection(framingSystem.Id, framingSystem.Description, "Unused",
-                        VendorObjectCopySource.FromJob, framingSystem));
+                        VendorObjectCopySource.Job, framingSystem));
             }
         }
     }
@@ -886,7 +887,7 @@ public class NewElevationViewModel : BindableBase, INavigationAware, IWindowMana
         {
             if (SelectedEntrance != null)
             {
-                if (SelectedEntrance.DoorFrame.FrameType != DoorFrameType.WithTransomFrame)
+                if (SelectedEntrance.DoorFrame.FrameType != DoorFrameType.FrameWithTransomHeader)
                 {
                     QuickToaster.ShowWarning(
                         "This punched opening type is not compatible with non-transom entrance configurations.");
@@ -947,7 +948,7 @@ public class NewElevationViewModel : BindableBase, INavigationAware, IWindowMana
                 // For a no-transom opening, the frame type of a reused entrance is not checked
                 // here.
                 if (Elevation.ElevationType == ElevationTypesEnum.PunchedOpeningWithTransom &&
-                    SelectedEntrance.DoorFrame.FrameType != DoorFrameType.WithTransomFrame)
+                    SelectedEntrance.DoorFrame.FrameType != DoorFrameType.FrameWithTransomHeader)
                 {
                     return false;
                 }
@@ -1005,7 +1006,7 @@ public class NewElevationViewModel : BindableBase, INavigationAware, IWindowMana
 
             Elevation elevationModel;
 
-            if (Mode == ModificationMode.Add)
+            if (Mode == ModificationMode.Create)
             {
                 elevationModel = Elevation.Model;
 
@@ -1085,7 +1086,7 @@ public class NewElevationViewModel : BindableBase, INavigationAware, IWindowMana
 
                 Elevation.EntranceId = entrance.Id;
 
-                if (Mode == ModificationMode.Add)
+                if (Mode == ModificationMode.Create)
                 {
                     _jobOperationsService.AddPunchedElevationWithEntrance(jobCache, elevationModel, entrance, OpeningHeight);
                     _eventAggregator.GetEvent<ElevationAddedEvent>().Publish(elevationModel.Id);
@@ -1115,7 +1116,7 @@ public class NewElevationViewModel : BindableBase, INavigationAware, IWindowMana
 
                 // A job system is used in place. A catalog system gets a new id and is added with
                 // its parts before the elevation references it.
-                if (FramingSystemSelection.Source == VendorObjectCopySource.FromJob)
+                if (FramingSystemSelection.Source == VendorObjectCopySource.Job)
                 {
                     frame = FramingSystemSelection.Model;
                 }
@@ -1339,13 +1340,13 @@ public class NewElevationViewModel : BindableBase, INavigationAware, IWindowMana
 
             NavigationParameters parameters;
 
-            if (Elevation.ElevationType == ElevationTypesEnum.PunchedOpeningNoTransom)
+            if (Elevation.ElevationType == ElevationTypesEnum.PunchedOpening)
             {
                 parameters = new NavigationParameters()
                 {
                     {
                         "request",
-                        new EntrancesListViewRequest(VendorId, true, DoorFrameType.NoTransomFrame, null)
+                        new EntrancesListViewRequest(VendorId, true, DoorFrameType.FrameWithoutTransom, null)
                     }
                 };
             }
@@ -1355,7 +1356,7 @@ public class NewElevationViewModel : BindableBase, INavigationAware, IWindowMana
                 {
                     {
                         "request",
-                        new EntrancesListViewRequest(VendorId, true, DoorFrameType.WithTransomFrame, null)
+                        new EntrancesListViewRequest(VendorId, true, DoorFrameType.FrameWithTransomHeader, null)
                     }
                 };
             }
@@ -1369,7 +1370,7 @@ public class NewElevationViewModel : BindableBase, INavigationAware, IWindowMana
 
             // Any type other than no-transom goes to the with-transom list, matching the filter
             // chosen above.
-            if (Elevation.Model.ElevationType == ElevationTypesEnum.PunchedOpeningNoTransom)
+            if (Elevation.Model.ElevationType == ElevationTypesEnum.PunchedOpening)
             {
                 EntrancesSelections.Add(selectedEntrance);
             }
@@ -1470,7 +1471,7 @@ public class NewElevationViewModel : BindableBase, INavigationAware, IWindowMana
                     "Cannot call this function without first setting the NewEntrance property");
             }
 
-            var request = new DoorFramesPickerRequest(VendorId, ObjectScope.General)
+            var request = new DoorFramesPickerRequest(VendorId, ObjectScope.Vendor)
             {
                 DoorFrameTypeFilter = RequiredDoorFrameType
             };
@@ -1857,8 +1858,8 @@ public class NewElevationViewModel : BindableBase, INavigationAware, IWindowMana
                 selectedFrame.Description,
                 "*Create Copy From Catalog*",
                 selectedFrame.DatasetId == null
-                    ? VendorObjectCopySource.FromCompany
-                    : VendorObjectCopySource.FromCALVOBEX,
+                    ? VendorObjectCopySource.UserCatalog
+                    : VendorObjectCopySource.PredefinedCatalog,
                 selectedFrame));
 
         RaisePropertyChanged(nameof(FramingSystemCount));
