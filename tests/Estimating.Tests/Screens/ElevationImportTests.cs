@@ -3,7 +3,11 @@ using System.Linq;
 using FendeVio.Models;
 using FendeVio.Models.Assemblies;
 using FendeVio.Models.Commands;
+using FendeVio.Core.Processing;
+using FendeVio.Modules.Main.UI.Editor.Explorer;
 using FendeVio.Modules.Main.UI.Elevations;
+using FendeVio.UI.Common.UI;
+using Prism.Events;
 using Xunit;
 
 namespace Estimating.Tests.Screens;
@@ -77,5 +81,41 @@ public class ElevationImportTests
         Assert.Equal(2, elevation.NumberOfPanels);
         Assert.Empty(elevation.Commands.OfType<HorizontalCommand>());
         Assert.Empty(elevation.Commands.OfType<FixedWidthCommand>());
+    }
+
+    [Fact]
+    public async System.Threading.Tasks.Task Import_replaces_the_elevation_of_the_same_mark_keeping_its_id_and_adds_the_new_ones()
+    {
+        var job = JobWithSystem();
+        job.Elevations.Add(new Elevation { Id = "old", Code = "A1", FrameId = "fs1", OriginalWidth = 60, OriginalHeight = 60 });
+        var cache = new JobDataCache(job);
+        var events = new EventAggregator();
+        var added = new List<string>();
+        var changed = new List<Elevation>();
+        events.GetEvent<ElevationAddedEvent>().Subscribe(added.Add);
+        events.GetEvent<ElevationDetailsChangedEvent>().Subscribe(changed.Add);
+        var selections = new List<FramingSystemSelection> { new("fs1", "Storefront 451", "", VendorObjectCopySource.LocalFolder, job.FramingSystems[0]) };
+        var b2 = Item(new ShapeOpening());
+        b2.Mark = "B2";
+        var items = new List<ElevationImportItem> { Item(new ShapeOpening()), b2 };
+        var importer = new ShapeExchangeImporter(null!, new UpdatesPanelTests.Logger());
+
+        // Without overwrite an existing mark stops the import before anything changes.
+        var refused = await importer.ImportElevationsAsync(job, cache, events, items, selections);
+        Assert.False(refused.IsSuccess);
+        Assert.Contains("A1", refused.ErrorMessage);
+        Assert.Single(job.Elevations);
+
+        var result = await importer.ImportElevationsAsync(job, cache, events, items, selections, overwriteExisting: true);
+
+        Assert.True(result.IsSuccess, result.ErrorMessage);
+        Assert.Equal(new[] { "A1", "B2" }, job.Elevations.Select(e => e.Code));
+        var replaced = job.Elevations[0];
+        Assert.Equal("old", replaced.Id);
+        Assert.Equal(120, replaced.OriginalWidth);
+        Assert.Same(replaced, cache.Elevations["old"].Model);
+        Assert.Equal(new[] { replaced }, changed);
+        Assert.Equal(new[] { job.Elevations[1].Id }, added);
+        Assert.Equal(new[] { "old", job.Elevations[1].Id }, result.ImportedElevationIds);
     }
 }
