@@ -5,6 +5,7 @@ using System.Linq;
 using System.Windows.Input;
 using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
+using Region = devDept.Eyeshot.Entities.Region;
 using devDept.Geometry;
 using devDept.Graphics;
 using FendeVio.Core.Metadata;

@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using devDept.Eyeshot.Entities;
-using Prism.Events;
-using FendeVio.Modules.Main.UI.Cad;
 
 namespace FendeVio.Modules.Main.UI.Editor.ToolTabs;
 
@@ -15,22 +13,4 @@ public class DrawingFinishedEventArgs
         Entities = entities;
     }
     public List<Entity> Entities { get; set; }
-}
-
-/// <summary>
-/// Published when the active drawing viewport changes; the drawing view model may be null.
-/// </summary>
-public class ActiveDrawingChangedEvent : PubSubEvent<ActiveDrawingChangedEventArgs>
-{
-}
-public class ActiveDrawingChangedEventArgs
-{
-    public DrawingViewportLayout DesignControl;
-    public ElevationDrawingViewModel? ElevationDrawingViewModel { get; }
-
-    public ActiveDrawingChangedEventArgs(DrawingViewportLayout designControl, ElevationDrawingViewModel? elevationDrawingViewModel)
-    {
-        DesignControl = designControl;
-        ElevationDrawingViewModel = elevationDrawingViewModel;
-    }
 }
