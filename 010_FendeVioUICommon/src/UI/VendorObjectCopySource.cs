@@ -26,5 +26,11 @@ namespace FendeVio.UI.Common.UI
         /// The object came from a file in a local folder (an imported elevation file).
         /// </summary>
         LocalFolder,
+        // Members the screens use.
+        Public,
+        SelectFromCalvobex,
+        SelectFromOtherVendor,
+        User,
+        Vendor,
     }
 }
