@@ -23,6 +23,9 @@ namespace FendeVio.Models
     JobElevationShorthand = 13,
     Lite = 14,
     Cut = 15,
-    LiteThickness = 16
+    LiteThickness = 16,
+    // Members the label menu uses.
+    LineNumber = 17,
+    Size = 18
   }
 }

@@ -24,7 +24,21 @@ namespace FendeVio.Models
         JobElevationFull = 12,
         JobElevationShorthand = 13,
         AltPartNumber = 14,
-        DisplayPartNumber = 15
+        DisplayPartNumber = 15,
+        // Members the label menu uses.
+        LineNumber = 16,
+        Width = 17,
+        Height = 18,
+        Quantity = 19,
+        MaterialType = 20,
+        MillLength = 21,
+        Mullion = 22,
+        Trim = 23,
+        SashStile = 24,
+        SashRail = 25,
+        Interlock = 26,
+        Sheets = 27,
+        CustomCut = 28
     }
 
 	/// <summary>

@@ -551,7 +551,7 @@ namespace FendeVio.Modules.Main.UI.Editor.Explorer
                 // Create navigation parameters
                 var new_contact_parameters = new NavigationParameters
                 {
-                    {"request", new ContactItemViewNavigationRequest(ModificationMode.New, null) }
+                    {"request", new ContactItemViewNavigationRequest(ModificationMode.Create, null) }
                 };
 
                 // Navigate to the ContactItemView

@@ -255,7 +255,7 @@ namespace FendeVio.Modules.Main.UI.Editor.Explorer
                 _dragOperationActive = true;
 
                 // Start the drag operation
-                DragDrop.DoDragDrop(_draggedItem, dragData, DragDropEffects.Move);
+                System.Windows.DragDrop.DoDragDrop(_draggedItem, dragData, DragDropEffects.Move);
             }
             catch
             {

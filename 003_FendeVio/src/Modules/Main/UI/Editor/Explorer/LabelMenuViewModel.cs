@@ -717,7 +717,7 @@ namespace FendeVio.Modules.Main.UI.Editor.Explorer
                 new(GlassLabelField.Description),
                 new(GlassLabelField.ElevationMark),
                 new(GlassLabelField.JobName),
-                new(GlassLabelField.Product),
+                new(GlassLabelField.ProductLabel),
                 new(GlassLabelField.GlassType),
                 new(GlassLabelField.Perimeter),
                 new(GlassLabelField.Area),
@@ -726,7 +726,7 @@ namespace FendeVio.Modules.Main.UI.Editor.Explorer
                 new(GlassLabelField.Size),
                 new(GlassLabelField.LiteThickness),
                 new(GlassLabelField.JobElevationFull),
-                new(GlassLabelField.JobElevationShort)
+                new(GlassLabelField.JobElevationShorthand)
             };
         }
 
@@ -782,7 +782,7 @@ namespace FendeVio.Modules.Main.UI.Editor.Explorer
                 GlassLabelField.JobName => "Job Name",
                 GlassLabelField.Description => "Description",
                 GlassLabelField.ElevationMark => "Elevation Mark",
-                GlassLabelField.Product => "Product Label",
+                GlassLabelField.ProductLabel => "Product Label",
                 GlassLabelField.GlassType => "Glass Type",
                 GlassLabelField.Area => "Area",
                 GlassLabelField.Perimeter => "Perimeter",
@@ -793,7 +793,7 @@ namespace FendeVio.Modules.Main.UI.Editor.Explorer
                 GlassLabelField.LiteThickness => "Lite Thickness",
                 GlassLabelField.UnitedInches => "United Inches",
                 GlassLabelField.JobElevationFull => "Job: Elevation Mark (Full)",
-                GlassLabelField.JobElevationShort => "Job: Elevation Mark (Short)",
+                GlassLabelField.JobElevationShorthand => "Job: Elevation Mark (Short)",
                 _ => field.ToString()
             };
         }
