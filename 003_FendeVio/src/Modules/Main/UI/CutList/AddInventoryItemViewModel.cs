@@ -8,6 +8,7 @@ using System.ComponentModel;
 using System.Linq;
 using CalvaVex.MVVM.Dialogs;
 using Telerik.Windows.Controls;
+using DelegateCommand = Prism.Commands.DelegateCommand;
 using FendeVio.Data.Services;
 using FendeVio.Modules.Main.BaseViewModel;
 using FendeVio.Modules.Main.UI.Parts;
@@ -218,7 +219,7 @@ namespace FendeVio.Modules.Main.UI.CutList
                     IsPartEditable = true;
                     InventoryItem = new InventoryItemWrapper();
                 }
-                else if (Mode == ModificationMode.Modify)
+                else if (Mode == ModificationMode.Edit)
                 {
                     InventoryItem = request.InventoryItem;
                     IsPartEditable = true;
@@ -341,7 +342,7 @@ namespace FendeVio.Modules.Main.UI.CutList
             InventoryItemWrapper inventoryItem)
         {
             VendorId = vendorId;
-            Mode = ModificationMode.Modify;
+            Mode = ModificationMode.Edit;
             this.Elevations = elevations;
             InventoryItem = inventoryItem;
         }
