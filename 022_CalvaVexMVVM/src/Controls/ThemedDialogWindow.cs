@@ -39,7 +39,7 @@ namespace CalvaVex.MVVM.Controls
         }
 
         /// <summary>Puts the dialog control in the window.</summary>
-        public static void SetDialogContent(Window window, object content)
+        public static void SetDialogContent(this Window window, object content)
         {
             window.Content = content;
         }

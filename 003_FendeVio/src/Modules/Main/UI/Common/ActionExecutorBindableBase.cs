@@ -23,6 +23,7 @@ namespace FendeVio.Modules.Main.UI.Common
         protected async Task ExecuteAsyncAction(Func<Task> action)
         {
             IsExecutingAction = true;
+            DisableControlsOnAsyncActionExecute();
             try
             {
                 await action();
@@ -34,8 +35,15 @@ namespace FendeVio.Modules.Main.UI.Common
             finally
             {
                 IsExecutingAction = false;
+                EnableControlsAfterAsyncActionExecute();
             }
         }
+
+        /// <summary>Disables the controls that start the work while it runs.</summary>
+        public abstract void DisableControlsOnAsyncActionExecute();
+
+        /// <summary>Enables them again after the work ends, failed or not.</summary>
+        public abstract void EnableControlsAfterAsyncActionExecute();
 
         /// <summary>Reports an exception the action raised.</summary>
         protected virtual void OnActionFailed(Exception exception)

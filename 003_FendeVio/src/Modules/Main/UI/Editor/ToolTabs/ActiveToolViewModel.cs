@@ -1,6 +1,7 @@
 using Prism.Commands;
 using Prism.Events;
 using Prism.Mvvm;
+using Prism;
 using Prism.Regions;
 using System;
 using System.Collections.Generic;

@@ -16,21 +16,3 @@ public class DrawingFinishedEventArgs
     }
     public List<Entity> Entities { get; set; }
 }
-
-/// <summary>
-/// Published when the active drawing viewport changes; the drawing view model may be null.
-/// </summary>
-public class ActiveDrawingChangedEvent : PubSubEvent<ActiveDrawingChangedEventArgs>
-{
-}
-public class ActiveDrawingChangedEventArgs
-{
-    public DrawingViewportLayout DesignControl;
-    public ElevationDrawingViewModel? ElevationDrawingViewModel { get; }
-
-    public ActiveDrawingChangedEventArgs(DrawingViewportLayout designControl, ElevationDrawingViewModel? elevationDrawingViewModel)
-    {
-        DesignControl = designControl;
-        ElevationDrawingViewModel = elevationDrawingViewModel;
-    }
-}

@@ -1,3 +1,4 @@
+using devDept.Eyeshot;
 using devDept.Eyeshot.Control;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
@@ -69,12 +70,12 @@ namespace FendeVio.UI.Main.UI.Editor.ToolTabs.Annotations
             {
                 // Escape clears the point belonging to the current step and raises the matching
                 // event, so listeners drop it too, before the step moves back.
-                if (_type == AnnotationType.NoteBlock)
+                if (_type == AnnotationType.TextAnnotation)
                 {
                     OriginPoint = null;
                     OriginPointSet?.Invoke(this, new OriginPointEventArgs(OriginPoint));
                 }
-                else if (_type == AnnotationType.LeaderNote)
+                else if (_type == AnnotationType.LeaderAnnotation)
                 {
                     if (step == 1)
                     {
@@ -102,7 +103,7 @@ namespace FendeVio.UI.Main.UI.Editor.ToolTabs.Annotations
             if (e.LeftButton != MouseButtonState.Pressed)
                 return;
 
-            if (_type == AnnotationType.NoteBlock)
+            if (_type == AnnotationType.TextAnnotation)
             {
                 OriginPoint = WorldLocation;
                 OriginPointSet?.Invoke(this, new OriginPointEventArgs(OriginPoint));
@@ -110,7 +111,7 @@ namespace FendeVio.UI.Main.UI.Editor.ToolTabs.Annotations
                 if (step == 0)
                     step++;
             }
-            else if (_type == AnnotationType.LeaderNote)
+            else if (_type == AnnotationType.LeaderAnnotation)
             {
                 if (step == 0)
                 {
@@ -160,7 +161,7 @@ namespace FendeVio.UI.Main.UI.Editor.ToolTabs.Annotations
             renderContext.EnableXOR(true);
             renderContext.SetLineSize(4);
             renderContext.SetColorWireframe(Color.Red);
-            if (_type == AnnotationType.NoteBlock)
+            if (_type == AnnotationType.TextAnnotation)
             {
                 if (step == 0)
                 {
@@ -196,7 +197,7 @@ namespace FendeVio.UI.Main.UI.Editor.ToolTabs.Annotations
                     ActiveDrawing.TempEntities.Add(TextEntity);
                 }
             }
-            else if (_type == AnnotationType.LeaderNote)
+            else if (_type == AnnotationType.LeaderAnnotation)
             {
                 if (step == 0)
                 {

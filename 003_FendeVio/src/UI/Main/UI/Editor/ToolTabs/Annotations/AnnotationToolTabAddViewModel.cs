@@ -399,13 +399,13 @@ namespace FendeVio.UI.Main.UI.Editor.ToolTabs.Annotations
                             QuickToaster.ShowWarning("Note could not be edited. Please navigate away and back to the note tooltab and try again.");
                         }
                     }
-                    else if(Type == AnnotationType.Text)
+                    else if(Type == AnnotationType.TextAnnotation)
                     {
                         // We are creating a new TextAnnotation
                         var newAnnotation = new TextAnnotation(ActiveElevation.Id, OriginPoint.X, OriginPoint.Y, Note, FontSize, Color);
                         ActiveElevation.Annotations.Add(newAnnotation);
                     }
-                    else if (Type == AnnotationType.Leader)
+                    else if (Type == AnnotationType.LeaderAnnotation)
                     {
                         // We are creating a new LeaderAnnotation
                         var leaderAnnotation = new LeaderAnnotation(ActiveElevation.Id, OriginPoint.X, OriginPoint.Y, Note, FontSize, Color);
@@ -463,21 +463,5 @@ namespace FendeVio.UI.Main.UI.Editor.ToolTabs.Annotations
         }
 
         #endregion Methods
-    }
-
-    /// <summary>
-    /// Passed under the "request" key; OnNavigatedTo throws if it is missing. A null Annotation
-    /// means add, otherwise edit.
-    /// </summary>
-    public class AddEditAnnotationNavigationParameters
-    {
-        public AddEditAnnotationNavigationParameters(Annotation annotation, AnnotationType type)
-        {
-            Annotation = annotation;
-            Type = type;
-        }
-
-        public Annotation Annotation { get; }
-        public AnnotationType Type { get; }
     }
 }

@@ -13,7 +13,6 @@ using FendeVio.Modules.Main.Docking;
 using FendeVio.Modules.Main.Services;
 using FendeVio.Modules.Main.UI.Common;
 using FendeVio.Modules.Main.UI.Editor.ToolTabs;
-using FendeVio.Modules.Main.UI.Editor.ToolTabs.Entrances;
 using FendeVio.Models;
 using FendeVio.UI.Common.Prism;
 using FendeVio.UI.Common.UI;
@@ -129,7 +128,7 @@ public class AnnotationToolTabViewModel : ActiveToolViewModel, INavigationAware,
         // Pass parameters to the target VM
         var p = new NavigationParameters
         {
-            { "request", new AddEditAnnotationNavigationParameters(null, AnnotationType.Text) }
+            { "request", new AddEditAnnotationNavigationParameters(null, AnnotationType.TextAnnotation) }
         };
 
         // Navigate to our destination and pass it the parameters.
@@ -154,7 +153,7 @@ public class AnnotationToolTabViewModel : ActiveToolViewModel, INavigationAware,
         // Pass parameters to the target VM
         var p = new NavigationParameters
         {
-            { "request", new AddEditAnnotationNavigationParameters(null, AnnotationType.Leader) }
+            { "request", new AddEditAnnotationNavigationParameters(null, AnnotationType.LeaderAnnotation) }
         };
 
         // Navigate to our destination and pass it the parameters.

@@ -21,6 +21,7 @@ using FendeVio.Modules.Main.UI.Common;
 using FendeVio.Modules.Main.UI.Editor.ToolTabs;
 using FendeVio.Modules.Main.Services;
 using CalvaVex.MVVM.Controls;
+using DelegateCommand = Prism.Commands.DelegateCommand;
 
 namespace FendeVio.UI.Main.UI.Editor.ToolTabs.Arches
 {

@@ -18,7 +18,6 @@ using FendeVio.LocalCache;
 using FendeVio.Models;
 using FendeVio.Models.Commands;
 using FendeVio.Modules.Main.Docking;
-using FendeVio.Modules.Main.Events;
 using FendeVio.Modules.Main.Services;
 using FendeVio.Modules.Main.UI;
 using FendeVio.Modules.Main.UI.Cad;

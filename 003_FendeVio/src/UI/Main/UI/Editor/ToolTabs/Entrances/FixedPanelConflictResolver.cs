@@ -101,7 +101,7 @@ namespace FendeVio.UI.Main.UI.Editor.ToolTabs.Entrances
 			// Add frame profiles for subframes (mulled options)
 			// The Width field stores only the base opening width without frame deductions for mulled options
 			// We need to add back the frame profiles to get the true overall width
-			if (entrance.DoorFrame.FrameType == DoorFrameType.MulledOption)
+			if (entrance.DoorFrame.FrameType == DoorFrameType.Subframe)
 			{
 				// Get frame profiles for left and right subframes
 				SharedNortetro helper = new SharedNortetro();
@@ -205,7 +205,7 @@ namespace FendeVio.UI.Main.UI.Editor.ToolTabs.Entrances
 		/// Resolves the conflict by matching Door/Frame width to the selected panels
 		/// Only updates Entrance.DoorFrame.Width, then removes FixedWidthCommand for the calculated panel range
 		/// </summary>
-		public async Task<bool> ResolvByMatchingDoorFrameAsync(Entrance entrance, double newWidth, Modules.Main.UI.Common.ElevationWrapper elevation)
+		public async Task<bool> ResolvByMatchingDoorFrameAsync(Entrance entrance, double newWidth, ElevationWrapper elevation)
 		{
 			// Without a door frame nothing is changed and no commands are removed.
 			if (entrance?.DoorFrame == null)
@@ -226,7 +226,7 @@ namespace FendeVio.UI.Main.UI.Editor.ToolTabs.Entrances
 		/// <summary>
 		/// Resolves the conflict by unfixing the panels (removing FixedWidthCommand for affected panels)
 		/// </summary>
-		public async Task<bool> ResolveByUnfixingPanelsAsync(Modules.Main.UI.Common.ElevationWrapper elevation, int[] panelNumbers)
+		public async Task<bool> ResolveByUnfixingPanelsAsync(ElevationWrapper elevation, int[] panelNumbers)
 		{
 			return await RemoveFixedWidthCommandsForPanelsAsync(elevation, panelNumbers);
 		}
@@ -237,7 +237,7 @@ namespace FendeVio.UI.Main.UI.Editor.ToolTabs.Entrances
 		/// <param name="elevation">The elevation wrapper</param>
 		/// <param name="panelNumbers">Array of panel numbers to unfix</param>
 		/// <returns>True if successful</returns>
-		private async System.Threading.Tasks.Task<bool> RemoveFixedWidthCommandsForPanelsAsync(Modules.Main.UI.Common.ElevationWrapper elevation, int[] panelNumbers)
+		private async System.Threading.Tasks.Task<bool> RemoveFixedWidthCommandsForPanelsAsync(ElevationWrapper elevation, int[] panelNumbers)
 		{
 			// An empty or null panel list changes nothing and reports false.
 			if (elevation == null || panelNumbers == null || panelNumbers.Length == 0)
@@ -299,7 +299,7 @@ namespace FendeVio.UI.Main.UI.Editor.ToolTabs.Entrances
 		/// <summary>
 		/// Gets the panel range for an entrance
 		/// </summary>
-		private int[] GetEntrancePanelRange(Entrance entrance, Modules.Main.UI.Common.ElevationWrapper elevation)
+		private int[] GetEntrancePanelRange(Entrance entrance, ElevationWrapper elevation)
 		{
 			// Find the entrance command to get the panel range
 			var entranceCommand = elevation.ElevationCommands.OfType<EntranceCommand>()

@@ -8,7 +8,6 @@ using Prism.Regions;
 using FendeVio.Core.Infrastructure;
 using FendeVio.Core.Metadata;
 using FendeVio.Modules.Main.Docking;
-using FendeVio.Modules.Main.Events;
 using FendeVio.Modules.Main.Services;
 using FendeVio.Modules.Main.UI.Cad;
 using FendeVio.Modules.Main.UI.Common;
