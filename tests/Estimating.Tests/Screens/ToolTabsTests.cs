@@ -61,19 +61,17 @@ public class ToolTabsTests
     }
 
     [Fact]
-    public void Splice_cascades_remove_only_the_generated_splices_they_name()
+    public void Receptor_cascade_removes_only_the_generated_receptor_splices()
     {
         var generatedHead = new SpliceCommand { Type = SpliceType.Receptor, IsAutomaticallyGenerated = true, Selection = new List<int> { (int)SpliceDirection.Head } };
         var generatedSill = new SpliceCommand { Type = SpliceType.Receptor, IsAutomaticallyGenerated = true, Selection = new List<int> { (int)SpliceDirection.Sill } };
         var manualHead = new SpliceCommand { Type = SpliceType.Receptor, IsAutomaticallyGenerated = false, Selection = new List<int> { (int)SpliceDirection.Head } };
-        var elevation = Wrap(generatedHead, generatedSill, manualHead);
-
-        SpliceCascades.RemoveGeneratedHeadReceptorCommands(elevation);
-
-        Assert.Equal(new ElevationCommand[] { generatedSill, manualHead }, elevation.ElevationCommands);
+        var generatedVertical = new SpliceCommand { Type = SpliceType.Vertical, IsAutomaticallyGenerated = true, Selection = new List<int> { 1 } };
+        var elevation = Wrap(generatedHead, generatedSill, manualHead, generatedVertical);
 
         SpliceCascades.RemoveGeneratedReceptorCommands(elevation);
-        Assert.Equal(new ElevationCommand[] { manualHead }, elevation.ElevationCommands);
+
+        Assert.Equal(new ElevationCommand[] { manualHead, generatedVertical }, elevation.ElevationCommands);
     }
 
     [Fact]
@@ -115,7 +113,7 @@ public class ToolTabsTests
     [Fact]
     public async Task Matching_the_door_frame_sets_its_width_and_unfixes_the_panels_the_entrance_spans()
     {
-        var entrance = new Entrance { Id = "EN1", DoorFrame = new DoorFrame { Width = 36 } };
+        var entrance = new Entrance { Id = "EN1", DoorFrame = new DoorFrame("3070") { Width = 36 } };
         var spanned = new FixedWidthCommand { Panels = new List<int> { 2, 3 } };
         var outside = new FixedWidthCommand { Panels = new List<int> { 1 } };
         var elevation = Wrap(new EntranceCommand { EntranceId = "EN1", StartPanel = 2, EndPanel = 3 }, spanned, outside);
