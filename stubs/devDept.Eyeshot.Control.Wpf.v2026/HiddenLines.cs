@@ -51,7 +51,7 @@ namespace devDept.Eyeshot.Control
         public System.Drawing.Printing.PageSettings PageSettings { get; private set; }
 
         /// <summary>Keeps the page settings (the stand-in shows no dialog).</summary>
-        public bool PageSetup(bool dialog, bool landscape, int margins, System.Drawing.Printing.PaperSize paperSize, bool inches)
+        public bool PageSetup(bool allowLandscapeOrPortraitOptions, bool skipPrinterQuery, int printableAreaIndex, System.Drawing.Printing.PaperSize paperSize, bool landscape)
         {
             PageSettings = new System.Drawing.Printing.PageSettings { Landscape = landscape, PaperSize = paperSize };
             return true;
