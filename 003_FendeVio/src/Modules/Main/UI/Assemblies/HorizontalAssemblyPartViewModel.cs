@@ -41,7 +41,7 @@ namespace FendeVio.Modules.Main.UI.Assemblies
                 {
                     this.Model.UseForJointHolePatterns = value;
                     this.RaisePropertyChanged();
-                    this.ValidateProperty(nameof(UseForJointHolePatterns), value);
+                    this.ValidatePropertyAndRaiseErrors(nameof(UseForJointHolePatterns));
                 }
             }
         }

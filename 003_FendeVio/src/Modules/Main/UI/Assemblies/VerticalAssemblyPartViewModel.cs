@@ -46,7 +46,7 @@ namespace FendeVio.Modules.Main.UI.Assemblies
                 {
                     this.Model.ReceivesHorizontalScrewsFromTheLeft = value;
                     this.RaisePropertyChanged();
-                    this.ValidateProperty(nameof(ReceivesHorizontalScrewsFromTheLeft), value);
+                    this.ValidatePropertyAndRaiseErrors(nameof(ReceivesHorizontalScrewsFromTheLeft));
                 }
             }
         }
@@ -66,7 +66,7 @@ namespace FendeVio.Modules.Main.UI.Assemblies
                 {
                     this.Model.ReceivesHorizontalScrewsFromTheRight = value;
                     this.RaisePropertyChanged();
-                    this.ValidateProperty(nameof(ReceivesHorizontalScrewsFromTheRight), value);
+                    this.ValidatePropertyAndRaiseErrors(nameof(ReceivesHorizontalScrewsFromTheRight));
                 }
             }
         }
