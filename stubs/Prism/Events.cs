@@ -96,7 +96,7 @@ namespace Prism.Events
         }
     }
 
-    internal interface IEventSubscription
+    public interface IEventSubscription
     {
         SubscriptionToken SubscriptionToken { get; set; }
         /// <summary>The action to run for a publish, or null when the subscriber is gone.</summary>
@@ -223,6 +223,9 @@ namespace Prism.Events
                 _ => new EventSubscription(actionReference, filterReference)
             };
         }
+
+        /// <summary>The subscriptions the event holds.</summary>
+        protected ICollection<IEventSubscription> Subscriptions => _subscriptions;
     }
 
     /// <summary>An event with no payload.</summary>

@@ -12,6 +12,10 @@ using FendeVio.Modules.Main.UI.Common;
 using FendeVio.UI.Main.UI.Editor.ToolTabs.Annotations;
 using FendeVio.UI.Main.UI.Editor.ToolTabs.Cascades;
 using FendeVio.UI.Main.UI.Editor.ToolTabs.Entrances;
+using FendeVio.UI.Main.UI.Editor.ToolTabs.OperableWindows;
+using FendeVio.Core.Processing;
+using FendeVio.Modules.Main.UI.Cad;
+using FendeVio.Modules.Main.UI.Editor.Explorer;
 using Prism.Events;
 using Xunit;
 
@@ -125,5 +129,77 @@ public class ToolTabsTests
         Assert.DoesNotContain(spanned, elevation.ElevationCommands);
         Assert.Contains(outside, elevation.ElevationCommands);
         Assert.False(await new FixedPanelConflictResolver().ResolvByMatchingDoorFrameAsync(new Entrance(), 40.5, elevation));
+    }
+
+    [Fact]
+    public async Task Deleting_an_operable_window_from_the_tool_tab_removes_its_command_and_saves_the_job()
+    {
+        var template = new StandardPanelWindowTemplate { Id = "T1" };
+        var job = new Job();
+        job.OperableWindowTemplates.Add(template);
+        var known = new OperableWindowCommand { OperableWindowTemplateId = "T1" };
+        var orphan = new OperableWindowCommand { OperableWindowTemplateId = "gone" };
+        var elevation = Wrap(known, orphan);
+
+        var patch = Fake.Of<IJobPatchClient>(out var patchCalls);
+        var api = Fake.Of<IApiClient>(out var apiFake);
+        apiFake.On("get_JobPatchClient", _ => patch);
+        var app = Fake.Of<IAppService>(out var appFake);
+        appFake.On("get_Job", _ => job);
+        var permissions = Fake.Of<IEditorPermissionContext>();
+
+        var viewModel = new OperableWindowToolTabViewModel(app, new EventAggregator(), new MemoryLocalSettings(), api,
+            Fake.Of<IErrorLogger>(), Fake.Of<IDrawingBehaviorsService>(), permissions) { ActiveElevation = elevation };
+        viewModel.LoadCommandsFomActiveElevation();
+
+        Assert.Equal(2, viewModel.Commands.Count);
+        Assert.Same(template, viewModel.Commands[0].WindowTemplate);
+        Assert.Null(viewModel.Commands[1].WindowTemplate);
+
+        viewModel.DeleteCommand.Execute(known);
+        await Task.Yield();
+
+        Assert.Equal(new ElevationCommand[] { orphan }, elevation.Model.Commands);
+        Assert.Single(viewModel.Commands);
+        Assert.True(elevation.Model.IsDirty);
+        Assert.False(viewModel.IsBusy);
+        Assert.Contains(patchCalls.Calls, c => c.Name == nameof(IJobPatchClient.UpdateJob) && c.Args![0] == job);
+    }
+
+    [Fact]
+    public async Task Purging_operable_window_templates_keeps_the_used_ones_and_tells_the_tool_tab()
+    {
+        var used = new StandardPanelWindowTemplate { Id = "USED" };
+        var unused1 = new StandardPanelWindowTemplate { Id = "A" };
+        var unused2 = new StandardPanelWindowTemplate { Id = "B" };
+        var elevation = new Elevation { Id = "E1" };
+        elevation.Commands.Add(new OperableWindowCommand { OperableWindowTemplateId = "USED" });
+        var job = new Job();
+        job.Elevations.Add(elevation);
+        job.OperableWindowTemplates.AddRange(new[] { unused1, used, unused2 });
+        var cache = new JobDataCache(job);
+
+        var patch = Fake.Of<IJobPatchClient>(out var patchCalls);
+        var api = Fake.Of<IApiClient>(out var apiFake);
+        apiFake.On("get_JobPatchClient", _ => patch);
+        var app = Fake.Of<IAppService>(out var appFake);
+        appFake.On("get_JobDataCache", _ => cache).On("get_Job", _ => job);
+        var events = new EventAggregator();
+        var purged = 0;
+        events.GetEvent<OperableWindowsPurgedEvent>().Subscribe(() => purged++);
+        var toaster = new ToastNotifications.Notifier(_ => { });
+
+        await JobExplorerViewModel.PurgeUnusedOperableWindowTemplates(app, api, events, toaster);
+
+        Assert.Equal(new OperableWindowTemplate[] { used }, job.OperableWindowTemplates);
+        Assert.Equal(1, purged);
+        Assert.Contains(patchCalls.Calls, c => c.Name == nameof(IJobPatchClient.UpdateJob));
+        Assert.Contains(appFake.Calls, c => c.Name == nameof(IAppService.ProcessElevations));
+
+        // Nothing left to purge: no save and no event.
+        patchCalls.Calls.Clear();
+        await JobExplorerViewModel.PurgeUnusedOperableWindowTemplates(app, api, events, toaster);
+        Assert.Equal(1, purged);
+        Assert.Empty(patchCalls.Calls);
     }
 }

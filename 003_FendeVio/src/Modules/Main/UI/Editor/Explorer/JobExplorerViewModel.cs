@@ -55,7 +55,7 @@ namespace FendeVio.Modules.Main.UI.Editor.Explorer
     /// ruleset lists. The elevation items follow it. Job is an explorer wrapper; _appService.Job
     /// and _appService.JobDataCache hold the live job model that edits and saves act on.
     /// </summary>
-    public class JobExplorerViewModel : BindableBase, IPaneModel, INavigationAware, IRegionManagerAware, IWindowManagerAware, IToasterAware, IJobExplorerDropHandler
+    public partial class JobExplorerViewModel : BindableBase, IPaneModel, INavigationAware, IRegionManagerAware, IWindowManagerAware, IToasterAware, IJobExplorerDropHandler
     {
         public string Header { get; set; } = "Job Explorer";
         public readonly IEventAggregator _eventAggregator;
@@ -1726,55 +1726,6 @@ namespace FendeVio.Modules.Main.UI.Editor.Explorer
         private async void TriggerPurgeUnusedOperableWindowTemplates()
         {
             await PurgeUnusedOperableWindowTemplates(_appService, _apiClient, _eventAggregator, Toaster);
-        }
-
-        /// <summary>
-        /// Removes OperableWindowTemplates not used by any elevation.
-        /// </summary>
-        public static async Task PurgeUnusedOperableWindowTemplates(
-            IAppService appService,
-            IApiClient apiClient,
-            IEventAggregator eventAggregator,
-            ToastNotifications.Notifier toaster)
-        {
-            JobDataCache jobDataCache = appService.JobDataCache;
-
-            if (jobDataCache == null) return;
-
-            List<OperableWindowTemplate> allTemplates = jobDataCache.Model.OperableWindowTemplates;
-
-            int fsCount = 0;
-
-            for (int i = 0; i < allTemplates.Count; i++)
-            {
-                OperableWindowTemplate template = allTemplates[i];
-
-                // A template is unused when no cached elevation has an operable-window command
-                // that references its ID.
-                if (!jobDataCache.Elevations.Any(e => e.Value.Model.Commands.OfType<OperableWindowCommand>().Any(cm => cm.OperableWindowTemplateId == template.Id)))
-                {
-                    fsCount++;
-
-                    jobDataCache.Model.OperableWindowTemplates.Remove(template);
-                    // Stepping i back keeps the next template from being skipped after a removal
-                    // shifts the list.
-                    i--;
-                }
-            }
-
-            if (fsCount > 0)
-            {
-                toaster.ShowSuccess($"Purged {fsCount} Unused Template(s)");
-                await apiClient.JobPatchClient.UpdateJob(appService.Job);
-                await appService.ProcessElevations();
-                // Published only after a real purge and save, so listeners refresh only when
-                // templates actually went away.
-                eventAggregator.GetEvent<OperableWindowsPurgedEvent>().Publish();
-            }
-            else
-            {
-                toaster.ShowSuccess("Nothing To Purge");
-            }
         }
 
         /// <summary>

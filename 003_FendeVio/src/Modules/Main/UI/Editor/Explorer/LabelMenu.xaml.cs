@@ -55,8 +55,6 @@ public class PrevElevation : PubSubEvent
     
 }
 
-public class OperableWindowsPurgedEvent : PubSubEvent;
-
 /// <summary>
 /// Publishes the changed Elevation itself, so subscribers need no separate lookup.
 /// </summary>

@@ -15,7 +15,6 @@ using FendeVio.Core.Metadata.Generators;
 using FendeVio.Data.Services;
 using FendeVio.Models;
 using FendeVio.Processing;
-using IPoint = devDept.Geometry.Point;
 using Point = System.Windows.Point;
 using Vector2D = devDept.Geometry.Vector2D;
 using Point2D = devDept.Geometry.Point2D;
@@ -168,7 +167,7 @@ namespace FendeVio.UI.Main.UI.Editor.ToolTabs.OperableWindows
                 
                 // Door leaf lites, irregular lites and lites without a daylight opening region are
                 // never highlighted.
-                if (!lite.IsDoorLeafLite && !lite.IsIrregular && lite.DaylightOpeningRegion != null)
+                if (!lite.IsDoorLeafLite && !lite.IsNonRectangular && lite.DaylightOpeningRegion != null)
                 { 
                     // Add mode offers every eligible lite as a candidate; remove mode offers only
                     // lites already marked operable.
@@ -268,7 +267,7 @@ namespace FendeVio.UI.Main.UI.Editor.ToolTabs.OperableWindows
 
             foreach (var lite in itemsToHighlight)
             {
-                if (!lite.IsDoorLeafLite && !lite.IsIrregular && lite.DaylightOpeningRegion != null)
+                if (!lite.IsDoorLeafLite && !lite.IsNonRectangular && lite.DaylightOpeningRegion != null)
                 {
                     var highlightModel = new LinearPath(lite.DaylightOpeningRegion.GetOutline());
 

@@ -529,7 +529,7 @@ namespace FendeVio.UI.Main.UI.Editor.ToolTabs.OperableWindows
                 }
 
                 NavigationParameters parameters = new NavigationParameters();
-                parameters.Add("request", new OperableWindowTemplateListViewNavigationRequest(PickerMode.MultipleSelect));
+                parameters.Add("request", new OperableWindowTemplateListViewNavigationRequest(PickerMode.Select));
 
                 // The dialog returns null on cancel. Otherwise it returns a list of template view
                 // models, which the cast below expects.

@@ -1,0 +1,5 @@
+using Prism.Events;
+
+namespace FendeVio.Modules.Main.UI.Editor.Explorer;
+
+public class OperableWindowsPurgedEvent : PubSubEvent;
