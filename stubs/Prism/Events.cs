@@ -224,7 +224,7 @@ namespace Prism.Events
             };
         }
 
-        /// <summary>The subscriptions the event holds.</summary>
+        /// <summary>The event's subscriptions.</summary>
         protected ICollection<IEventSubscription> Subscriptions => _subscriptions;
     }
 

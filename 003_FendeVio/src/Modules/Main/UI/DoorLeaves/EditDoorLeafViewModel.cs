@@ -39,6 +39,7 @@ using FendeVio.UI.Common.Extensions;
 using FendeVio.UI.Common.Prism;
 using FendeVio.UI.Common.UI;
 using FendeVio.Core.Infrastructure;
+using ValidationContext = System.ComponentModel.DataAnnotations.ValidationContext;
 
 namespace FendeVio.Modules.Main.UI.DoorLeaves
 {
@@ -96,7 +97,7 @@ namespace FendeVio.Modules.Main.UI.DoorLeaves
             }
             catch (Exception exception)
             {
-                _errorLogger.Catch(exception, logOnly: true);
+                _errorLogger.Catch(exception, showMessage: false);
             }
             finally
             {
@@ -159,7 +160,7 @@ namespace FendeVio.Modules.Main.UI.DoorLeaves
             }
             catch (Exception exception)
             {
-                _errorLogger.Catch(exception, logOnly: true);
+                _errorLogger.Catch(exception, showMessage: false);
             }
             finally
             {
@@ -336,7 +337,7 @@ namespace FendeVio.Modules.Main.UI.DoorLeaves
         public bool CanSaveCurrentScope => Scope switch
         {
             ObjectScope.Catalog => _editorPermissionContext.CanEditCatalog,
-            ObjectScope.ActiveJob => _editorPermissionContext.CanEditActiveJob,
+            ObjectScope.Job => _editorPermissionContext.CanEditActiveJob,
             _ => true
         };
 
@@ -347,7 +348,7 @@ namespace FendeVio.Modules.Main.UI.DoorLeaves
         {
             ObjectScope.Catalog when !_editorPermissionContext.CanEditCatalog
                 => "You don't have permission to edit the catalog.",
-            ObjectScope.ActiveJob when !_editorPermissionContext.CanEditActiveJob
+            ObjectScope.Job when !_editorPermissionContext.CanEditActiveJob
                 => "You don't have permission to edit this job.",
             _ => null,
         };
@@ -552,7 +553,7 @@ namespace FendeVio.Modules.Main.UI.DoorLeaves
 
                 switch (Scope)
                 {
-                    case ObjectScope.ActiveJob:
+                    case ObjectScope.Job:
                         switch (Mode)
                         {
                             case ModificationMode.Create:
@@ -601,7 +602,7 @@ namespace FendeVio.Modules.Main.UI.DoorLeaves
             }
             catch (Exception exception)
             {
-                await _errorLogger.Catch(exception, logOnly: true);
+                await _errorLogger.Catch(exception, showMessage: false);
             }
             finally
             {
@@ -815,7 +816,7 @@ namespace FendeVio.Modules.Main.UI.DoorLeaves
 
                 var nvParam = new NavigationParameters
                 {
-                    { "request", new PartDetailsNavigationRequest(Vendor.Id, ModificationMode.Create) },
+                    { "request", new PartDetailsNavigationRequest(Vendor.Id, ModificationMode.Create, null, true) },
                 };
 
                 var part = (Part)WindowManager.ShowDialog("AddPartView", nvParam);
@@ -857,7 +858,7 @@ namespace FendeVio.Modules.Main.UI.DoorLeaves
             }
             catch (Exception e)
             {
-                _errorLogger.Catch(e, logOnly: true);
+                _errorLogger.Catch(e, showMessage: false);
 
                 WindowManager.GoBack();
             }
@@ -1059,7 +1060,7 @@ namespace FendeVio.Modules.Main.UI.DoorLeaves
 
             DoorLeaf? door;
 
-            if (request.TargetScope == ObjectScope.ActiveJob)
+            if (request.TargetScope == ObjectScope.Job)
             {
                 if (_appService.Job == null)
                     throw new InvalidOperationException("Cannot edit a job framing system. The current job is null.");
@@ -1223,7 +1224,7 @@ namespace FendeVio.Modules.Main.UI.DoorLeaves
         {
             // The job flag is taken from the current Scope, so Scope must be set before this is
             // called.
-            var target = ChangeLogTarget.ForVendorObject("DoorLeaves", entityId, displayName, originalId, Scope == ObjectScope.ActiveJob);
+            var target = ChangeLogTarget.ForVendorObject("DoorLeaves", entityId, displayName, originalId, Scope == ObjectScope.Job);
             _eventAggregator.GetEvent<ChangeLogTargetChangedEvent>().Publish(target);
         }
 

@@ -9,9 +9,11 @@ using Telerik.Windows.Controls;
 using ToastNotifications.Messages;
 using FendeVio.Modules.Main.Controls;
 using FendeVio.Modules.Main.UI.Parts;
+using FendeVio.Help;
 using FendeVio.UI.Common.Controls;
 using FendeVio.UI.Common.Extensions;
 using FendeVio.UI.Main.UI.Editor.ToolTabs.StopAdapters;
+using AddingNewPartEventArgs = FendeVio.Modules.Main.Controls.AddingNewPartEventArgs;
 
 namespace FendeVio.Modules.Main.UI.FramingSystems
 {

@@ -56,11 +56,6 @@ public class PrevElevation : PubSubEvent
 }
 
 /// <summary>
-/// Publishes the changed Elevation itself, so subscribers need no separate lookup.
-/// </summary>
-public class ElevationDetailsChangedEvent : PubSubEvent<Elevation>;
-
-/// <summary>
 /// A dropdown item that includes a LabelField when selected.
 /// </summary>
 public class LabelFieldDropdownItem(LabelField field) : DropdownItem(GetDisplayName(field))
@@ -78,21 +73,21 @@ public class LabelFieldDropdownItem(LabelField field) : DropdownItem(GetDisplayN
     {
         LabelField.None => "(None)",
         LabelField.Assembly => "Assembly",
-        LabelField.PartNum => "Part #",
-        LabelField.PartDescription => "Part Description",
+        LabelField.PartNumber => "Part #",
+        LabelField.Description => "Part Description",
         LabelField.StockNumber => "Stock Number",
-        LabelField.JobName => "Job Name",
+        LabelField.Job => "Job Name",
         LabelField.CutLabel => "Cut Label",
-        LabelField.IndividualElevDesc => "Elevation Mark",
+        LabelField.ElevationMark => "Elevation Mark",
         LabelField.ElevationDescription => "Elevation Description (legacy)",
-        LabelField.StockFinishName => "Stock Finish Name",
+        LabelField.Finish => "Stock Finish Name",
         LabelField.AddedDrop => "Added Drop (if exists)",
-        LabelField.MiterAngle => "Miter Angles (if exists)",
-        LabelField.CutLength => "Cut Length",
-        LabelField.JobElevFullLabel => "Job: Elev. Mark (Full)",
-        LabelField.JobElevShortLabel => "Job: Elev. Mark (Short)",
-        LabelField.AltPartCodeWithFinishCode => "Alt Part # (w/Finish Code)",
-        LabelField.PartNumWithDashesAndSpaces => "Part # (w/Dashes & Spaces)",
+        LabelField.MiterAngles => "Miter Angles (if exists)",
+        LabelField.Length => "Cut Length",
+        LabelField.JobElevationFull => "Job: Elev. Mark (Full)",
+        LabelField.JobElevationShorthand => "Job: Elev. Mark (Short)",
+        LabelField.AltPartNumber => "Alt Part # (w/Finish Code)",
+        LabelField.DisplayPartNumber => "Part # (w/Dashes & Spaces)",
         _ => field.ToString()
     };
 }

@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using devDept.Eyeshot.Entities;
-using Prism.Events;
-using FendeVio.Modules.Main.UI.Cad;
 
 namespace FendeVio.Modules.Main.UI.Editor.ToolTabs;
 
