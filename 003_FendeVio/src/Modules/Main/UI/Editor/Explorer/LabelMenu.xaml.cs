@@ -55,8 +55,6 @@ public class PrevElevation : PubSubEvent
     
 }
 
-public class OperableWindowsPurgedEvent : PubSubEvent;
-
 /// <summary>
 /// A dropdown item that includes a LabelField when selected.
 /// </summary>
