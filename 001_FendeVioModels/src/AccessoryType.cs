@@ -31,11 +31,4 @@ public enum AccessoryType
 	WEATHERSTRIP,
 	/// <summary>Threshold accessories.</summary>
 	THRESHOLD,
-	// Members the screens use.
-	AdditionalScope,
-	FramingSystem_PerDoorLeafSystem,
-	Tube_PerDoorSystem,
-	Tube_PerEntrance,
-	WaterDam,
-	ZoneBridge,
 }

@@ -21,6 +21,4 @@ public enum ActiveLeaf
 
 	[Description("Both Inactive")]
 	Neither = 4,
-	// Members the screens use.
-	LeftActive,
 }

@@ -12,7 +12,5 @@ namespace FendeVio.Models
         Independent,
         // Members the screens use.
         Head,
-        Horizontals,
-        Verticals,
     }
 }

@@ -28,10 +28,8 @@ namespace FendeVio.Models
         Undefined,
         // Members the screens use.
         FourCornerTuboflex,
-        SideLiteTransom,
         SingleDoorTranSomeSideLite,
         SingleSideLite,
-        TransomHeader,
         Tuboflex,
     }
 }

@@ -24,8 +24,5 @@ public enum Hand
     /// <summary>No hand given.</summary>
     None,
     // Members the screens use.
-    Both,
-    LeftHand,
     ReverseCrossbarWithExitHardware,
-    SinglePair,
 }

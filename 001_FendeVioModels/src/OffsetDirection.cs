@@ -13,9 +13,6 @@ namespace FendeVio.Models
         /// <summary>
         /// Offset to the down or left of the parent measurement
         /// </summary>
-        DownOrLeft,
-        // Members the screens use.
-        Down,
-        Up,
+        DownOrLeft
     }
 }

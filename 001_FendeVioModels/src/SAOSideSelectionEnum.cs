@@ -25,9 +25,6 @@ namespace FendeVio.Models
         [Description("Each Side")]
         EachSide,
         // Members the screens use.
-        AllAssemblies,
-        IndividualSides,
         None,
-        VerticalAndHorizontal,
     }
 }

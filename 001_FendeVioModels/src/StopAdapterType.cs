@@ -16,10 +16,6 @@ namespace FendeVio.Models
         /// Doorstops and adapters for connecting doors to elevations
         /// </summary>
         [Description("Operable Window Adaptors")]
-        OperableWindowAdapter,
-        // Members the screens use.
-        Glass,
-        Operable,
-        OperableWindow,
+        OperableWindowAdapter
     }
 }

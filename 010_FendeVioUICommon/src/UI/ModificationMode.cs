@@ -1,1 +1,1 @@
-namespace FendeVio.UI.Common.UI{public enum ModificationMode{Create,Edit,ReadOnly,None,Add,CreateNew,EditExisting,EditObject,New,NewObject,View}}
+namespace FendeVio.UI.Common.UI{public enum ModificationMode{Create,Edit,ReadOnly,None}}

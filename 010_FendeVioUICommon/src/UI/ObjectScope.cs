@@ -1,1 +1,1 @@
-namespace FendeVio.UI.Common.UI{public enum ObjectScope{Catalog,Job,InMemory,Vendor,PricingJob,ThisVendor,VendorCatalog}}
+namespace FendeVio.UI.Common.UI{public enum ObjectScope{Catalog,Job,InMemory}}

@@ -27,10 +27,7 @@ namespace FendeVio.UI.Common.UI
         /// </summary>
         LocalFolder,
         // Members the screens use.
-        Public,
         SelectFromCalvobex,
         SelectFromOtherVendor,
-        User,
-        Vendor,
     }
 }

@@ -11,7 +11,7 @@ namespace FendeVio.Modules.Main.UI.Assemblies
 		/// </summary>
 		protected AssemblyDetailNavigationRequestBase(string vendorId, AssemblyType assemblyType, IAssemblyViewModel assembly)
 		{
-			Mode = ModificationMode.View;
+			Mode = ModificationMode.ReadOnly;
 			VendorId = vendorId;
 			AssemblyType = assemblyType;
 			Assembly = assembly ?? throw new System.ArgumentNullException(nameof(assembly));

@@ -151,7 +151,7 @@ namespace FendeVio.Modules.Main.UI.Assemblies
 		{
 			// A null ContinuousType reads as Verticals checked, since that getter tests only for
 			// not-Horizontals.
-			get => Model.ContinuousType == FendeVio.Models.ContinuousType.Horizontals;
+			get => Model.ContinuousType == FendeVio.Models.ContinuousType.Horizontal;
 			set
 			{
 				// Radio buttons push false to the one being unchecked; ignoring it keeps that from
@@ -161,13 +161,13 @@ namespace FendeVio.Modules.Main.UI.Assemblies
 					return;
 				}
 
-				ContinuousType = FendeVio.Models.ContinuousType.Horizontals;
+				ContinuousType = FendeVio.Models.ContinuousType.Horizontal;
 			}
 		}
 
 		public bool VerticalsContinuousIsChecked
 		{
-			get => Model.ContinuousType != FendeVio.Models.ContinuousType.Horizontals;
+			get => Model.ContinuousType != FendeVio.Models.ContinuousType.Horizontal;
 			set
 			{
 				if (!value)
@@ -175,7 +175,7 @@ namespace FendeVio.Modules.Main.UI.Assemblies
 					return;
 				}
 
-				ContinuousType = FendeVio.Models.ContinuousType.Verticals;
+				ContinuousType = FendeVio.Models.ContinuousType.Vertical;
 			}
 		}
 

@@ -126,11 +126,11 @@ namespace FendeVio.Modules.Main.UI.DoorFrames
         }
 
         public bool ShowSpacing => this.SelectedAssemblyPart?.Part?.Handling == PartHandling.Spacing;
-        public bool ShowAddDeduct => this.SelectedAssemblyPart?.Part?.Handling == PartHandling.Cut ||
+        public bool ShowAddDeduct => this.SelectedAssemblyPart?.Part?.Handling == PartHandling.Optimize ||
                                      this.SelectedAssemblyPart?.Part?.Handling == PartHandling.AddDeduct;
 
         //splices
-        public bool ShowSpliceAddDeduct => this.SelectedSplicePart?.Part?.Handling == PartHandling.Cut ||
+        public bool ShowSpliceAddDeduct => this.SelectedSplicePart?.Part?.Handling == PartHandling.Optimize ||
                                            this.SelectedSplicePart?.Part?.Handling == PartHandling.AddDeduct;
 
         public bool ShowSpliceSpacing => this.SelectedSplicePart?.Part?.Handling == PartHandling.Spacing;
@@ -210,7 +210,7 @@ namespace FendeVio.Modules.Main.UI.DoorFrames
                 // this.Parts.
                 await this.LoadItems(request.Parts);
 
-                if (Mode == ModificationMode.New)
+                if (Mode == ModificationMode.Create)
                 {
                     if (request.Assembly == null)
                     {

@@ -43,7 +43,7 @@ namespace FendeVio.Modules.Main.UI.DoorFrames
             // Seed the stash of the other mode. A pair frame starts with Left as its remembered
             // single hand. A single frame starts with Both as its remembered active leaf, so the
             // first toggle gives a usable value.
-            _lastSingleHand = Model.Hand == Hand.SinglePair ? Hand.Left : Model.Hand;
+            _lastSingleHand = Model.Hand == Hand.Pair ? Hand.Left : Model.Hand;
             _lastPairActiveLeaf = Model.ActiveLeaf == ActiveLeaf.None ? ActiveLeaf.Both : Model.ActiveLeaf;
 
             // The setter is bypassed during construction, so the transom flags are derived here
@@ -228,19 +228,19 @@ namespace FendeVio.Modules.Main.UI.DoorFrames
         /// <summary>Pair vs single toggle — orthogonal to swing and active leaf.</summary>
         public bool IsPair
         {
-            get => Model.Hand == Hand.SinglePair;
+            get => Model.Hand == Hand.Pair;
             set
             {
                 // Setting the value the frame already has is a no-op, so a repeated binding write
                 // does not overwrite the stashed values.
-                if (value == (Model.Hand == Hand.SinglePair)) return;
+                if (value == (Model.Hand == Hand.Pair)) return;
 
                 if (value)
                 {
                     // Going to a pair saves the single hand, so turning the pair back off restores
                     // it.
                     _lastSingleHand = Model.Hand;
-                    Model.Hand = Hand.SinglePair;
+                    Model.Hand = Hand.Pair;
                     // A pair never gets ActiveLeaf.None. If nothing was stashed, Both is used.
                     Model.ActiveLeaf = _lastPairActiveLeaf == ActiveLeaf.None ? ActiveLeaf.Both : _lastPairActiveLeaf;
                 }
@@ -250,7 +250,7 @@ namespace FendeVio.Modules.Main.UI.DoorFrames
                     // since a single door has no active leaf. SinglePair is never restored as a
                     // single hand.
                     _lastPairActiveLeaf = Model.ActiveLeaf;
-                    Model.Hand = _lastSingleHand == Hand.SinglePair ? Hand.Left : _lastSingleHand;
+                    Model.Hand = _lastSingleHand == Hand.Pair ? Hand.Left : _lastSingleHand;
                     Model.ActiveLeaf = ActiveLeaf.None;
                 }
 
@@ -264,7 +264,7 @@ namespace FendeVio.Modules.Main.UI.DoorFrames
         }
 
         public IReadOnlyList<HandingOption> HandingOptions =>
-            DoorHanding.GetOptions(HandingConvention, Model.Hand == Hand.SinglePair);
+            DoorHanding.GetOptions(HandingConvention, Model.Hand == Hand.Pair);
 
         public IReadOnlyList<ActiveLeafOption> ActiveLeafOptions => DoorHanding.GetPairActiveLeafOptions();
 
@@ -281,7 +281,7 @@ namespace FendeVio.Modules.Main.UI.DoorFrames
                 Model.Swing = value.Swing;
                 // Keep the same rule as IsPair: a single door has ActiveLeaf None, and a pair has
                 // a leaf, defaulting to Both.
-                if (Model.Hand != Hand.SinglePair)
+                if (Model.Hand != Hand.Pair)
                 {
                     Model.ActiveLeaf = ActiveLeaf.None;
                 }
@@ -629,7 +629,7 @@ namespace FendeVio.Modules.Main.UI.DoorFrames
             AccessoryLists = Model.AccessoryLists.Select(al => new AccessoryListViewModel(al)).ToList();
             // Only the AdditionalScope list is edited here. When the model has none, an empty one
             // is created so PerEntranceAccessories is never null.
-            PerEntranceAccessories = AccessoryLists.FirstOrDefault(fs => fs.Type == AccessoryType.AdditionalScope) ?? new AccessoryListViewModel(AccessoryType.AdditionalScope);
+            PerEntranceAccessories = AccessoryLists.FirstOrDefault(fs => fs.Type == AccessoryType.PerEntrance) ?? new AccessoryListViewModel(AccessoryType.PerEntrance);
             UpdateAccessoryComponentSelectedPartRefs(PerEntranceAccessories, partsByPartNumber);
         }
 

@@ -201,9 +201,9 @@ namespace FendeVio.Modules.Main.UI.DoorFrames
             {
                 Model.FrameType = value;
 
-                HasTransomHeader = FrameType == DoorFrameType.TransomHeader;
+                HasTransomHeader = FrameType == DoorFrameType.FrameWithTransomHeader;
 
-                if (FrameType == DoorFrameType.TransomHeader || FrameType == DoorFrameType.SideLiteTransom)
+                if (FrameType == DoorFrameType.FrameWithTransomHeader || FrameType == DoorFrameType.TransomSidelite)
                 {
                     HasTransom = true;
                 }
@@ -344,12 +344,12 @@ namespace FendeVio.Modules.Main.UI.DoorFrames
         {
             Model = doorFrame ?? throw new ArgumentNullException(nameof(doorFrame));
 
-            if (FrameType == DoorFrameType.TransomHeader || FrameType == DoorFrameType.SideLiteTransom)
+            if (FrameType == DoorFrameType.FrameWithTransomHeader || FrameType == DoorFrameType.TransomSidelite)
             {
                 HasTransom = true;
             }
 
-            if (FrameType == DoorFrameType.TransomHeader)
+            if (FrameType == DoorFrameType.FrameWithTransomHeader)
             {
                 HasTransomHeader = true;
             }
@@ -363,12 +363,12 @@ namespace FendeVio.Modules.Main.UI.DoorFrames
         {
             Model = row;
 
-            if (FrameType == DoorFrameType.TransomHeader || FrameType == DoorFrameType.SideLiteTransom)
+            if (FrameType == DoorFrameType.FrameWithTransomHeader || FrameType == DoorFrameType.TransomSidelite)
             {
                 HasTransom = true;
             }
 
-            if (FrameType == DoorFrameType.TransomHeader)
+            if (FrameType == DoorFrameType.FrameWithTransomHeader)
             {
                 HasTransomHeader = true;
             }

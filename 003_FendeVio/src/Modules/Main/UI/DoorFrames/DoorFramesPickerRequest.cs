@@ -9,7 +9,7 @@ namespace FendeVio.Modules.Main.UI.DoorFrames
         /// <summary>
         /// Only the empty string is rejected. A null vendor id passes.
         /// </summary>
-        public DoorFramesPickerRequest(string vendorId, ObjectScope scope = ObjectScope.Vendor)
+        public DoorFramesPickerRequest(string vendorId, ObjectScope scope = ObjectScope.Catalog)
         {
             if (vendorId == string.Empty)
                 throw new ArgumentException(nameof(vendorId));
@@ -19,7 +19,7 @@ namespace FendeVio.Modules.Main.UI.DoorFrames
         }
 
         /// <summary>
-        /// This overload leaves Scope at its default enum value rather than ObjectScope.Vendor.
+        /// This overload leaves Scope at its default enum value rather than ObjectScope.Catalog.
         /// </summary>
         public DoorFramesPickerRequest(string vendorId, bool showSelectButton)
         {
@@ -31,7 +31,7 @@ namespace FendeVio.Modules.Main.UI.DoorFrames
         }
 
         public DoorFramesPickerRequest(string vendorId, double width, double height, Hand hand, 
-            bool allowSubframe = true, ObjectScope scope = ObjectScope.Vendor) : this(vendorId, ObjectScope.Vendor)
+            bool allowSubframe = true, ObjectScope scope = ObjectScope.Catalog) : this(vendorId, ObjectScope.Catalog)
         {
             this.Width = width;
             this.Height = height;

@@ -385,7 +385,7 @@ public sealed class DoorFramesPickerViewModel : BindableBase, INavigationAware, 
 
         var request = new EditDoorFrameNavigationRequest(
             VendorId: VendorId, mode: ModificationMode.Create,
-            Scope: ObjectScope.Vendor, selectedKey: null,
+            Scope: ObjectScope.Catalog, selectedKey: null,
             CopySource: VendorObjectCopySource.Anywhere);
 
         // The dialog returns the created frame, or null when cancelled, in which case nothing
@@ -424,7 +424,7 @@ public sealed class DoorFramesPickerViewModel : BindableBase, INavigationAware, 
                 request = new EditDoorFrameNavigationRequest(
                     VendorId: VendorId,
                     mode: ModificationMode.Create,
-                    Scope: ObjectScope.Vendor,
+                    Scope: ObjectScope.Catalog,
                     selectedKey: selectedRow.Id,
                     CopySource: VendorObjectCopySource.Predefined);
             }
@@ -433,7 +433,7 @@ public sealed class DoorFramesPickerViewModel : BindableBase, INavigationAware, 
                 request = new EditDoorFrameNavigationRequest(
                     VendorId: VendorId,
                     mode: ModificationMode.Create,
-                    Scope: ObjectScope.Vendor,
+                    Scope: ObjectScope.Catalog,
                     selectedKey: selectedRow.Id,
                     CopySource: VendorObjectCopySource.Anywhere);
             }
@@ -468,7 +468,7 @@ public sealed class DoorFramesPickerViewModel : BindableBase, INavigationAware, 
                 request = new EditDoorFrameNavigationRequest(
                     VendorId: VendorId,
                     mode: ModificationMode.Edit,
-                    Scope: ObjectScope.Vendor,
+                    Scope: ObjectScope.Catalog,
                     selectedKey: selectedRow.Id,
                     CopySource: VendorObjectCopySource.Predefined,
                     IsPredefined: selectedRow.IsPredefined);
@@ -478,7 +478,7 @@ public sealed class DoorFramesPickerViewModel : BindableBase, INavigationAware, 
                 request = new EditDoorFrameNavigationRequest(
                     VendorId: VendorId,
                     mode: ModificationMode.Edit,
-                    Scope: ObjectScope.Vendor,
+                    Scope: ObjectScope.Catalog,
                     selectedKey: selectedRow.Id,
                     CopySource: VendorObjectCopySource.Anywhere);
             }
@@ -514,7 +514,7 @@ public sealed class DoorFramesPickerViewModel : BindableBase, INavigationAware, 
             var request = new UberEntranceViewerRequest(
                 VendorId: VendorId,
                 ModificationMode.Edit,
-                ObjectScope.Vendor,
+                ObjectScope.Catalog,
                 EntranceEditorMode.Visual,
                 selectedRow.IsPredefined ? VendorObjectCopySource.Predefined : VendorObjectCopySource.Anywhere,
                 SelectedDoorFrameId: selectedRow.Id,

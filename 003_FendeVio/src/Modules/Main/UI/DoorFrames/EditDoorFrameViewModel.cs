@@ -856,7 +856,7 @@ namespace FendeVio.Modules.Main.UI.DoorFrames
 
                     // The new part is added to the typed lists by its handling. Other handling
                     // kinds appear only in Parts and PartsList.
-                    if (savedPart.Handling == PartHandling.Lineal)
+                    if (savedPart.Handling == PartHandling.Measure)
                     {
                         LinealParts.Add(savedPart);
                     }
@@ -1221,7 +1221,7 @@ namespace FendeVio.Modules.Main.UI.DoorFrames
             Parts = new ObservableCollection<Part>(partsForList);
             PartsList = new ObservableCollection<PartListLookupItem>(partsForList.Select(p => new PartListLookupItem(p)));
             CountParts = new ObservableCollection<Part>(partsForList.Where(p => p.Handling == PartHandling.Count));
-            LinealParts = new ObservableCollection<Part>(partsForList.Where(p => p.Handling == PartHandling.Lineal));
+            LinealParts = new ObservableCollection<Part>(partsForList.Where(p => p.Handling == PartHandling.Measure));
         }
 
         private async Task<DoorFrame> GetDoorFrameToEdit(EditDoorFrameNavigationRequest request)
@@ -1299,7 +1299,7 @@ namespace FendeVio.Modules.Main.UI.DoorFrames
             }
 
             DoorFrame? doorFrameModel;
-            if (copySource == VendorObjectCopySource.Vendor)
+            if (copySource == VendorObjectCopySource.UserCatalog)
             {
                 doorFrameModel = await _apiClient.DoorFrames.GetByIdAsync(doorFrameId, userVendor.Id);
                 if (doorFrameModel == null)

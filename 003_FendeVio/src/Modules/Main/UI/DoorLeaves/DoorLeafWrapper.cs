@@ -65,13 +65,13 @@ namespace FendeVio.Modules.Main.UI.DoorLeaves
             Validator = new DoorLeafValidator();
             _vendor = vendor;
 
-            IsPairDoorLeaf = Model.Hand == Hand.Both;
+            IsPairDoorLeaf = Model.Hand == Hand.Pair;
             // Remembers a single hand to restore when IsPair is later turned off. A pair leaf
             // starts from LeftHand.
-            _lastSingleHand = Model.Hand == Hand.Both ? Hand.LeftHand : Model.Hand;
+            _lastSingleHand = Model.Hand == Hand.Pair ? Hand.Left : Model.Hand;
             // Remembers the active leaf to restore when IsPair is later turned on. A leaf with no
             // active leaf starts from LeftActive.
-            _lastPairActiveLeaf = Model.ActiveLeaf == ActiveLeaf.None ? ActiveLeaf.LeftActive : Model.ActiveLeaf;
+            _lastPairActiveLeaf = Model.ActiveLeaf == ActiveLeaf.None ? ActiveLeaf.Left : Model.ActiveLeaf;
 
             UpdateWrapperFromModel(parts.ToDictionary(p => p.PartNumber, p => p));
         }
@@ -158,7 +158,7 @@ namespace FendeVio.Modules.Main.UI.DoorLeaves
             set
             {
                 Model.Hand = value;
-                IsPairDoorLeaf = value == Hand.Both;
+                IsPairDoorLeaf = value == Hand.Pair;
                 RaiseHandingChanged();
             }
         }
@@ -393,21 +393,21 @@ namespace FendeVio.Modules.Main.UI.DoorLeaves
 
         /// <summary>True when Hand is Both (pair door leaf).</summary>
         public bool IsPair {
-            get => Model.Hand == Hand.Both;
+            get => Model.Hand == Hand.Pair;
             set
             {
-                if (value == (Model.Hand == Hand.Both))
+                if (value == (Model.Hand == Hand.Pair))
                     return;
                 if (value) {
                     _lastSingleHand = Model.Hand;
-                    Model.Hand = Hand.Both;
-                    Model.ActiveLeaf = _lastPairActiveLeaf == ActiveLeaf.None ? ActiveLeaf.LeftActive : _lastPairActiveLeaf;
+                    Model.Hand = Hand.Pair;
+                    Model.ActiveLeaf = _lastPairActiveLeaf == ActiveLeaf.None ? ActiveLeaf.Left : _lastPairActiveLeaf;
                 } else {
                     _lastPairActiveLeaf = Model.ActiveLeaf;
-                    Model.Hand = _lastSingleHand == Hand.Both ? Hand.LeftHand : _lastSingleHand;
+                    Model.Hand = _lastSingleHand == Hand.Pair ? Hand.Left : _lastSingleHand;
                     Model.ActiveLeaf = ActiveLeaf.None;
                 }
-                IsPairDoorLeaf = Model.Hand == Hand.Both;
+                IsPairDoorLeaf = Model.Hand == Hand.Pair;
                 // Hand and ActiveLeaf are written to the model directly, so their bindings are
                 // raised here by hand.
                 RaisePropertyChanged(nameof(Hand));
@@ -419,7 +419,7 @@ namespace FendeVio.Modules.Main.UI.DoorLeaves
 
         /// <summary>Handing options for the selected convention and for single or pair leaves.</summary>
         public IReadOnlyList<HandingOption> HandingOptions =>
-            DoorHanding.GetOptions(HandingConvention, Model.Hand == Hand.Both);
+            DoorHanding.GetOptions(HandingConvention, Model.Hand == Hand.Pair);
 
         /// <summary>Active leaf options for a pair door leaf.</summary>
         public IReadOnlyList<ActiveLeafOption> ActiveLeafOptions =>
@@ -439,11 +439,11 @@ namespace FendeVio.Modules.Main.UI.DoorLeaves
                 Model.Swing = value.Swing;
                 // A single leaf never keeps an active leaf. A pair leaf always gets one, with
                 // LeftActive as the default.
-                if (Model.Hand != Hand.Both)
+                if (Model.Hand != Hand.Pair)
                     Model.ActiveLeaf = ActiveLeaf.None;
                 else if (Model.ActiveLeaf == ActiveLeaf.None)
-                    Model.ActiveLeaf = ActiveLeaf.LeftActive;
-                IsPairDoorLeaf = Model.Hand == Hand.Both;
+                    Model.ActiveLeaf = ActiveLeaf.Left;
+                IsPairDoorLeaf = Model.Hand == Hand.Pair;
                 RaisePropertyChanged(nameof(Hand));
                 RaisePropertyChanged(nameof(Swing));
                 RaisePropertyChanged(nameof(ActiveLeaf));
@@ -883,16 +883,16 @@ namespace FendeVio.Modules.Main.UI.DoorLeaves
 
             // Each of the three accessory lists always exists. A type missing from the model gets
             // a new empty list.
-            PerDoorLeafAccessories = AccessoryLists.FirstOrDefault(fs => fs.Type == AccessoryType.FramingSystem_PerDoorLeafSystem)
-                ?? new AccessoryListViewModel(AccessoryType.FramingSystem_PerDoorLeafSystem);
+            PerDoorLeafAccessories = AccessoryLists.FirstOrDefault(fs => fs.Type == AccessoryType.PerDoorLeaf)
+                ?? new AccessoryListViewModel(AccessoryType.PerDoorLeaf);
             UpdateAccessoryComponentSelectedPartRefs(PerDoorLeafAccessories, partsByPartNumber);
 
-            PerDoorLiteAccessories = AccessoryLists.FirstOrDefault(fs => fs.Type == AccessoryType.Tube_PerDoorSystem)
-                ?? new AccessoryListViewModel(AccessoryType.Tube_PerDoorSystem);
+            PerDoorLiteAccessories = AccessoryLists.FirstOrDefault(fs => fs.Type == AccessoryType.PerDoorLite)
+                ?? new AccessoryListViewModel(AccessoryType.PerDoorLite);
             UpdateAccessoryComponentSelectedPartRefs(PerDoorLiteAccessories, partsByPartNumber);
 
-            PerEntranceAccessories = AccessoryLists.FirstOrDefault(fs => fs.Type == AccessoryType.Tube_PerEntrance)
-                ?? new AccessoryListViewModel(AccessoryType.Tube_PerEntrance);
+            PerEntranceAccessories = AccessoryLists.FirstOrDefault(fs => fs.Type == AccessoryType.PerEntrance)
+                ?? new AccessoryListViewModel(AccessoryType.PerEntrance);
             UpdateAccessoryComponentSelectedPartRefs(PerEntranceAccessories, partsByPartNumber);
         }
 

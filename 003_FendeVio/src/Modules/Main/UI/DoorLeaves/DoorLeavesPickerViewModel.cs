@@ -371,7 +371,7 @@ namespace FendeVio.Modules.Main.UI.DoorLeaves
 
                 var request = new EditDoorLeafNavigationRequest(VendorId,
                     ModificationMode.Create,
-                    ObjectScope.Vendor,
+                    ObjectScope.Catalog,
                     null,
                     VendorObjectCopySource.Default,
                     predefinedValues);
@@ -414,7 +414,7 @@ namespace FendeVio.Modules.Main.UI.DoorLeaves
                 request = new UberEntranceViewerRequest(
                     VendorId,
                     ModificationMode.Edit,
-                    ObjectScope.Vendor,
+                    ObjectScope.Catalog,
                     EntranceEditorMode.Doors,
                     selectedDoorLeaf.IsPredefined
                         ? VendorObjectCopySource.Predefined
@@ -460,7 +460,7 @@ namespace FendeVio.Modules.Main.UI.DoorLeaves
                 {
                     request = new EditDoorLeafNavigationRequest(VendorId,
                         ModificationMode.Edit,
-                        ObjectScope.Vendor,
+                        ObjectScope.Catalog,
                         doorLeafPickerRow.Id,
                         VendorObjectCopySource.Predefined,
                         null,
@@ -471,7 +471,7 @@ namespace FendeVio.Modules.Main.UI.DoorLeaves
                 {
                     request = new EditDoorLeafNavigationRequest(VendorId,
                         ModificationMode.Edit,
-                        ObjectScope.Vendor,
+                        ObjectScope.Catalog,
                         doorLeafPickerRow.Id,
                         VendorObjectCopySource.Default);
                 }
@@ -519,7 +519,7 @@ namespace FendeVio.Modules.Main.UI.DoorLeaves
                 {
                     request = new EditDoorLeafNavigationRequest(VendorId,
                         ModificationMode.Create,
-                        ObjectScope.Vendor,
+                        ObjectScope.Catalog,
                         doorLeafPickerRow.Id,
                         VendorObjectCopySource.Predefined);
                 }
@@ -527,7 +527,7 @@ namespace FendeVio.Modules.Main.UI.DoorLeaves
                 {
                     request = new EditDoorLeafNavigationRequest(VendorId,
                         ModificationMode.Create,
-                        ObjectScope.Vendor,
+                        ObjectScope.Catalog,
                         doorLeafPickerRow.Id,
                         VendorObjectCopySource.Default);
                 }

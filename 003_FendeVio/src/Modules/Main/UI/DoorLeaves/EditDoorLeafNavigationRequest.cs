@@ -19,8 +19,8 @@ namespace FendeVio.Modules.Main.UI.DoorLeaves
       DoorLeaf = doorLeaf;
 
       // The populated leaf always opens as an edit of an existing vendor-scope leaf.
-      Mode = ModificationMode.EditExisting;
-      TargetScope = ObjectScope.Vendor;
+      Mode = ModificationMode.Edit;
+      TargetScope = ObjectScope.Catalog;
     }
 
     /// <summary>
@@ -45,7 +45,7 @@ namespace FendeVio.Modules.Main.UI.DoorLeaves
       if (vendorId == null) throw new ArgumentNullException(nameof(vendorId));
       // A new leaf may be created only in a non-job scope, so CreateNew with Job is rejected
       // before any property is set.
-      if (mode == ModificationMode.CreateNew && targetScope == ObjectScope.Job) throw new InvalidOperationException("Cannot create a new door leaf in the job scope");
+      if (mode == ModificationMode.Create && targetScope == ObjectScope.Job) throw new InvalidOperationException("Cannot create a new door leaf in the job scope");
 
       VendorId = vendorId;
       Mode = mode;

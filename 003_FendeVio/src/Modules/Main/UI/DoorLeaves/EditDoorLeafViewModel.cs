@@ -828,7 +828,7 @@ namespace FendeVio.Modules.Main.UI.DoorLeaves
                     var plli = new PartListLookupItem(part);
                     PartsList.Add(plli);
                     Parts.Add(part);
-                    if (part.Handling is PartHandling.Lineal) LinealParts.Add(part);
+                    if (part.Handling is PartHandling.Measure) LinealParts.Add(part);
                     if (part.Handling is PartHandling.Count) CountParts.Add(part);
                 }
             }
@@ -1044,7 +1044,7 @@ namespace FendeVio.Modules.Main.UI.DoorLeaves
             // Parts list to show in the filler materials browser
             CountParts = new ObservableCollection<Part>(parts.Where(p => p.Handling is PartHandling.Count));
             // Parts whose handling is neither Count nor Lineal appear only in Parts and PartsList.
-            LinealParts = new ObservableCollection<Part>(parts.Where(p => p.Handling is PartHandling.Lineal));
+            LinealParts = new ObservableCollection<Part>(parts.Where(p => p.Handling is PartHandling.Measure));
 
         }
 
@@ -1141,7 +1141,7 @@ namespace FendeVio.Modules.Main.UI.DoorLeaves
             DoorLeaf door;
             switch (copySource)
             {
-                case VendorObjectCopySource.User:
+                case VendorObjectCopySource.UserCatalog:
                     if (Vendor == null)
                         throw new InvalidOperationException("Vendor is null. Cannot get predefined door leaf.");
 
@@ -1151,7 +1151,7 @@ namespace FendeVio.Modules.Main.UI.DoorLeaves
                         throw new Exception($"Door leaf with ID '{doorLeafId}' not found in the user's catalog.");
 
                     break;
-                case VendorObjectCopySource.Public:
+                case VendorObjectCopySource.PredefinedCatalog:
                 // An unknown copy source falls back to the public catalog.
                 default:
                     if (Vendor == null)

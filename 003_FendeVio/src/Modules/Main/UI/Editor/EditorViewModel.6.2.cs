@@ -595,7 +595,7 @@ public partial class EditorViewModel : BindableBase, INavigationAware, IWindowMa
 
         _telemetry.TrackPageView(EnumDescriptionHelper.DescriptionAttr(TrackedPages.NewElevationView));
         var p = new NavigationParameters();
-        p.Add("request", new CreateEditElevationRequest( null, ModificationMode.Add));
+        p.Add("request", new CreateEditElevationRequest( null, ModificationMode.Create));
         var elevation = (Elevation)WindowManager.ShowDialog(nameof(NewElevationView), p);
         
         // A null result means the elevation dialog was cancelled.

@@ -262,7 +262,7 @@ public partial class EditorViewModel : BindableBase, INavigationAware, IWindowMa
 
 		_telemetry.TrackPageView(TrackedPages.NewElevation.DescriptionAttr());
 
-		var request = new CreateEditElevationRequest(null, ModificationMode.Add);
+		var request = new CreateEditElevationRequest(null, ModificationMode.Create);
 		var parameters = new NavigationParameters { { "request", request } };
 		var result = (Elevation?)WindowManager.ShowDialog(Windows.NewElevationView, parameters);
 

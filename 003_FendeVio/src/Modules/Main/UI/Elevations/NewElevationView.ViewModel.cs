@@ -1471,7 +1471,7 @@ public class NewElevationViewModel : BindableBase, INavigationAware, IWindowMana
                     "Cannot call this function without first setting the NewEntrance property");
             }
 
-            var request = new DoorFramesPickerRequest(VendorId, ObjectScope.Vendor)
+            var request = new DoorFramesPickerRequest(VendorId, ObjectScope.Catalog)
             {
                 DoorFrameTypeFilter = RequiredDoorFrameType
             };

@@ -389,7 +389,7 @@ namespace FendeVio.Modules.Main.UI.Entrances
             get
             {
                 // A New request with no EntranceId means there is nothing to copy from.
-                return Mode == ModificationMode.New && NavigationRequest?.EntranceId == null;
+                return Mode == ModificationMode.Create && NavigationRequest?.EntranceId == null;
             }
         }
 
@@ -400,7 +400,7 @@ namespace FendeVio.Modules.Main.UI.Entrances
         {
             get
             {
-                return (Mode == ModificationMode.New || Mode == ModificationMode.Edit)
+                return (Mode == ModificationMode.Create || Mode == ModificationMode.Edit)
                     && Source == VendorObjectCopySource.Catalog && this.NavigationRequest?.EntranceId != null;
             }
         }
@@ -412,7 +412,7 @@ namespace FendeVio.Modules.Main.UI.Entrances
         {
             get
             {
-                return Mode == ModificationMode.New && Source == VendorObjectCopySource.UserCatalog && this.NavigationRequest?.EntranceId != null;
+                return Mode == ModificationMode.Create && Source == VendorObjectCopySource.UserCatalog && this.NavigationRequest?.EntranceId != null;
             }
         }
 
@@ -423,7 +423,7 @@ namespace FendeVio.Modules.Main.UI.Entrances
         {
             get
             {
-                return Mode == ModificationMode.New && Source == VendorObjectCopySource.Job && this.NavigationRequest?.EntranceId != null;
+                return Mode == ModificationMode.Create && Source == VendorObjectCopySource.Job && this.NavigationRequest?.EntranceId != null;
             }
         }
 
@@ -480,7 +480,7 @@ namespace FendeVio.Modules.Main.UI.Entrances
                         // Replacing Entrance swaps the row the form is bound to, so the remaining
                         // steps work on the copy.
                         Entrance = new EntranceDataRow(copy);
-                        Mode = ModificationMode.New;
+                        Mode = ModificationMode.Create;
                     }
                     else
                     {
@@ -527,7 +527,7 @@ namespace FendeVio.Modules.Main.UI.Entrances
                 }
                 else // Scope == ObjectScope.Job
                 {
-                    if (this.Mode == ModificationMode.New)
+                    if (this.Mode == ModificationMode.Create)
                     {
                         // Job entrances are never sent to the service; a new one gets a local
                         // ObjectId, and the model is handed back to the caller through GoBack.
@@ -558,7 +558,7 @@ namespace FendeVio.Modules.Main.UI.Entrances
             {
                 await CreateUserDoorFrameFromPredefined(entrance);
             }
-            else if (Mode == ModificationMode.New && Scope == ObjectScope.Job)
+            else if (Mode == ModificationMode.Create && Scope == ObjectScope.Job)
             {
                 string theVendorId = Vendor.Id;
                 string theDatasetId = _appService.DatasetId;
@@ -589,9 +589,9 @@ namespace FendeVio.Modules.Main.UI.Entrances
             {
                 await CreateUserDoorLeafFromPredefined(entrance);
             }
-            else if (!(Mode == ModificationMode.New && Scope == ObjectScope.Catalog))
+            else if (!(Mode == ModificationMode.Create && Scope == ObjectScope.Catalog))
             {
-                if (Mode == ModificationMode.New && Scope == ObjectScope.Job)
+                if (Mode == ModificationMode.Create && Scope == ObjectScope.Job)
                 {
                     string theVendorId = Vendor.Id;
                     string theDatasetId = _appService.DatasetId;

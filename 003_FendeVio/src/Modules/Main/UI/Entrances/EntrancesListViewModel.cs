@@ -282,7 +282,7 @@ namespace FendeVio.Modules.Main.UI.Entrances
                         VendorId,
                         ModificationMode.Create,
                         ObjectScope.User,
-                        VendorObjectCopySource.User,
+                        VendorObjectCopySource.UserCatalog,
                         selectedEntrance.Id,
                         selectedEntrance.DoorFrameId,
                         selectedEntrance.DoorLeaf1Id);
@@ -359,7 +359,7 @@ namespace FendeVio.Modules.Main.UI.Entrances
                     EntranceEditorMode.Drag3D,
                     selectedItem.IsPredefined
                         ? VendorObjectCopySource.Predefined
-                        : VendorObjectCopySource.User,
+                        : VendorObjectCopySource.UserCatalog,
                     selectedItem.Id,
                     selectedItem.DoorFrameId,
                     selectedItem.DoorLeaf1Id,
@@ -412,7 +412,7 @@ namespace FendeVio.Modules.Main.UI.Entrances
                         VendorId,
                         ModificationMode.Modify,
                         ObjectScope.User,
-                        VendorObjectCopySource.User,
+                        VendorObjectCopySource.UserCatalog,
                         selectedEntrance.Id,
                         selectedEntrance.DoorFrameId,
                         selectedEntrance.DoorLeaf1Id);
@@ -457,7 +457,7 @@ namespace FendeVio.Modules.Main.UI.Entrances
                     VendorId,
                     ModificationMode.Create,
                     ObjectScope.User,
-                    VendorObjectCopySource.User);
+                    VendorObjectCopySource.UserCatalog);
 
                 Entrance? addedEntrance = (Entrance?)WindowManager.ShowDialog("EditEntranceView", request);
                 if (addedEntrance != null)
@@ -613,7 +613,7 @@ namespace FendeVio.Modules.Main.UI.Entrances
                         ModificationMode.Modify,
                         ObjectScope.User,
                         doorFrame.Id,
-                        VendorObjectCopySource.User);
+                        VendorObjectCopySource.UserCatalog);
                 }
 
                 DoorFrame? editedFrame = (DoorFrame?)WindowManager.ShowDialog("EditDoorFrameView", request);
@@ -665,7 +665,7 @@ namespace FendeVio.Modules.Main.UI.Entrances
                         ModificationMode.Modify,
                         ObjectScope.User,
                         doorLeaf.Id,
-                        VendorObjectCopySource.User);
+                        VendorObjectCopySource.UserCatalog);
                 }
 
                 DoorLeaf? editedLeaf = (DoorLeaf?)WindowManager.ShowDialog("EditDoorLeafView", request);

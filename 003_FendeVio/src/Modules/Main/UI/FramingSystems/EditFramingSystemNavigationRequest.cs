@@ -32,21 +32,21 @@ namespace FendeVio.Modules.Main.UI.FramingSystems
 
             // Add is only allowed in the vendor catalog; the job scope can edit existing systems
             // but never create them.
-            if (mode == ModificationMode.Add && targetScope == ObjectScope.PricingJob)
+            if (mode == ModificationMode.Create && targetScope == ObjectScope.Job)
             {
                 throw new InvalidOperationException("Cannot create a new framing system in the job scope");
             }
 
             // Only the vendor catalog and pricing job scopes are accepted; any other scope value
             // is rejected here.
-            if (targetScope != ObjectScope.VendorCatalog && targetScope != ObjectScope.PricingJob)
+            if (targetScope != ObjectScope.Catalog && targetScope != ObjectScope.Job)
             {
                 throw new InvalidOperationException("Invalid target scope");
             }
 
             // An elevation context only makes sense inside a job, so passing one with the catalog
             // scope throws.
-            if (elevationContext != null && targetScope != ObjectScope.PricingJob)
+            if (elevationContext != null && targetScope != ObjectScope.Job)
             {
                 throw new InvalidOperationException("Cannot set elevation context unless targetScope is job");
             }

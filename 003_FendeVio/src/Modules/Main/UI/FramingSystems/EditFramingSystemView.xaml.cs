@@ -162,7 +162,7 @@ namespace FendeVio.Modules.Main.UI.FramingSystems
 
             // Types are compared by their string names; operable window types get the adapter
             // assemblies and every other type gets the stop assemblies.
-            if (stopAdapterType.Value.ToString() == FendeVio.Models.StopAdapterType.OperableWindow.ToString())
+            if (stopAdapterType.Value.ToString() == FendeVio.Models.StopAdapterType.OperableWindowAdapter.ToString())
             {
                 // Stop/Adapter type is Operable Window
                 // This is the list of Cap Assemblies that should be permissible

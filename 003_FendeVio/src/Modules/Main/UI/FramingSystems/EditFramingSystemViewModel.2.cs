@@ -2276,19 +2276,19 @@ public EditFramingSystemViewModel(IAppService appService, IJobOperationsService 
 
       if (stopAdapterOption is not null)
       {
-        var assemblyType = stopAdapterOption.StopAdapterType == StopAdapterType.OperableWindow
+        var assemblyType = stopAdapterOption.StopAdapterType == StopAdapterType.OperableWindowAdapter
           ? AssemblyType.OperableWindowAdapter
           : // 302
           AssemblyType.StopAdapter; // 300
         // The default name is numbered one past the current count of that kind, for example "Stop
         // 3" when two stops exist.
-        var count = stopAdapterOption.StopAdapterType == StopAdapterType.OperableWindow
+        var count = stopAdapterOption.StopAdapterType == StopAdapterType.OperableWindowAdapter
           ? FramingSystem.OperableWindowAdapterAssemblies.Count + 1
           : FramingSystem.StopAssemblies.Count + 1;
         var newAssembly =
           AssemblyViewModelFactory.CreateForFramingSystem(AssemblyFactory.Create(assemblyType), FramingSystem,
             Vendor.IsMetric, Parts);
-        newAssembly.Name = stopAdapterOption.StopAdapterType == StopAdapterType.OperableWindow
+        newAssembly.Name = stopAdapterOption.StopAdapterType == StopAdapterType.OperableWindowAdapter
           ? $"Adapter {count}"
           : $"Stop {count}";
         
@@ -2314,7 +2314,7 @@ public EditFramingSystemViewModel(IAppService appService, IJobOperationsService 
           FramingSystem.OperableWindowAdapterAssemblies.Add(newCreatedAdapterOrStop);
 
           foreach (var o in FramingSystem.StopAdapterOptions.Where(o =>
-                     o.StopAdapterType == StopAdapterType.OperableWindow))
+                     o.StopAdapterType == StopAdapterType.OperableWindowAdapter))
             o.StopAdapterAssemblyOptions = FramingSystem.OperableWindowAdapterAssemblies;
         }
 

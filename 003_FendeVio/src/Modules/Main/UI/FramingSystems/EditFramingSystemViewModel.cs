@@ -354,13 +354,13 @@ namespace FendeVio.Modules.Main.UI.FramingSystems
         /// Catalog scope needs catalog rights and job scope needs job rights. Sync always writes to
         /// the catalog, so it needs catalog rights in either scope.
         /// </summary>
-        public bool CanSaveCurrentScope => Scope == ObjectScope.Vendor
+        public bool CanSaveCurrentScope => Scope == ObjectScope.Catalog
             ? _editorPermissionContext.CanEditCatalog
             : _editorPermissionContext.CanEditActiveJob;
         public bool CanSyncToCatalog => _editorPermissionContext.CanEditCatalog;
         public string SaveDisabledReason => CanSaveCurrentScope
             ? null
-            : (Scope == ObjectScope.Vendor ? "You don't have permission to edit the catalog." : "You don't have permission to edit this job.");
+            : (Scope == ObjectScope.Catalog ? "You don't have permission to edit the catalog." : "You don't have permission to edit this job.");
         public string SyncDisabledReason => CanSyncToCatalog ? null : "You don't have permission to edit the catalog.";
         public string FabricationViewDisabledReason =>
             !string.IsNullOrWhiteSpace(Vendor?.Id) && !string.IsNullOrWhiteSpace(FramingSystem?.Id)
@@ -649,7 +649,7 @@ namespace FendeVio.Modules.Main.UI.FramingSystems
                     // by the Id in the request.
                     Vendor = _appService.Job.Vendor;
                 }
-                else if (Scope == ObjectScope.Vendor)
+                else if (Scope == ObjectScope.Catalog)
                 {
                     Vendor = await _apiClient.Vendors.GetByIdAsync(request.VendorId);
                 }
@@ -673,7 +673,7 @@ namespace FendeVio.Modules.Main.UI.FramingSystems
 
                 FramingSystem frameToModel;
                 //If mode is new, create it
-                if (request.Mode == ModificationMode.NewObject)
+                if (request.Mode == ModificationMode.Create)
                 {
                     // New systems can only be created in vendor scope. Job systems can only be
                     // edited.
@@ -700,7 +700,7 @@ namespace FendeVio.Modules.Main.UI.FramingSystems
                     frameToModel.DatasetId = _appService.DatasetId;
                 }
                 //If mode is edit, get the current model.
-                else if (request.Mode == ModificationMode.EditObject)
+                else if (request.Mode == ModificationMode.Edit)
                 {
                     var frameToEdit = await GetSystemToEdit(request);
                     frameToModel = frameToEdit;
@@ -722,7 +722,7 @@ namespace FendeVio.Modules.Main.UI.FramingSystems
                 if (PartsByPartNumber == null) throw new NullReferenceException($"{nameof(PartsByPartNumber)} is not set");
 
                 FramingSystem = new FramingSystemViewModel(frameToModel, PartsByPartNumber, Vendor.IsMetric);
-                if (request.Mode == ModificationMode.EditObject) FramingSystem.Validate();
+                if (request.Mode == ModificationMode.Edit) FramingSystem.Validate();
                 FramingSystem.PropertyChanged += FramingSystem_PropertyChanged;
 
                 // Load jointAssemblies into JointMappingView
@@ -765,7 +765,7 @@ namespace FendeVio.Modules.Main.UI.FramingSystems
                 SetUnmodifiedState(FramingSystem.Model);
                 // The merge baseline exists only for edits. New systems keep null, which
                 // MergeWithLatestSavedAsync reads as "nothing to merge".
-                _saveMergeBaseline = request.Mode == ModificationMode.EditObject
+                _saveMergeBaseline = request.Mode == ModificationMode.Edit
                     ? FramingSystemSaveMerge.Snapshot(FramingSystem.Model)
                     : null;
                 PublishChangeLogTarget();
@@ -803,7 +803,7 @@ namespace FendeVio.Modules.Main.UI.FramingSystems
                 // compared ordinal, so a case difference counts as a different system.
                 if (system == null ||
                     IsPredefinedSystem != true ||
-                    Mode != ModificationMode.EditObject ||
+                    Mode != ModificationMode.Edit ||
                     !string.Equals(system.Id, e.OriginalId, StringComparison.Ordinal))
                 {
                     return;
@@ -912,7 +912,7 @@ namespace FendeVio.Modules.Main.UI.FramingSystems
         {
             if (request.CopySource == VendorObjectCopySource.Job) throw new NotSupportedException("Copying a framing system from a job is not supported");
             FramingSystem systemToCopy;
-            if (request.CopySource == VendorObjectCopySource.Vendor)
+            if (request.CopySource == VendorObjectCopySource.UserCatalog)
             {
                 systemToCopy = await _apiClient.FramingSystems.GetAsync(request.FrameId);
                 if (systemToCopy == null) throw new Exception($"Framing system with ID '{request.FrameId}' not found in the user's catalog.");
@@ -1222,7 +1222,7 @@ namespace FendeVio.Modules.Main.UI.FramingSystems
                 //Update the model, send the request to the api
                 FramingSystem.UpdateModel(JointMappingView);
 
-                if (Mode == ModificationMode.EditObject)
+                if (Mode == ModificationMode.Edit)
                 {
                     // A predefined system is never updated in place. Accepting the prompt turns
                     // this save into a create of a vendor copy, and declining ends the save with
@@ -1249,7 +1249,7 @@ namespace FendeVio.Modules.Main.UI.FramingSystems
                             // Switching to NewObject sends the code below down the create branch
                             // and skips the merge, because a new record has nothing stored to
                             // merge with.
-                            Mode = ModificationMode.NewObject;
+                            Mode = ModificationMode.Create;
                         }
                         else return;
                     }
@@ -1269,7 +1269,7 @@ namespace FendeVio.Modules.Main.UI.FramingSystems
                 var framingSystemModel = FramingSystem.Model;
 
                 //if this is an edit, send an update
-                if (Mode == ModificationMode.EditObject)
+                if (Mode == ModificationMode.Edit)
                 {
                     // An edit is merged with whatever is stored now before it is written, so
                     // changes saved elsewhere since this screen loaded are combined with these
@@ -1330,7 +1330,7 @@ namespace FendeVio.Modules.Main.UI.FramingSystems
                                 FreezeOnMouseEnter = false
                             });
                     }
-                    else if (Scope == ObjectScope.Vendor && Mode == ModificationMode.EditObject)
+                    else if (Scope == ObjectScope.Catalog && Mode == ModificationMode.Edit)
                     {
                         ParentToaster.ShowSuccess(
                             $"Catalog System Updated : {Environment.NewLine}({framingSystemModel.Description})",
@@ -1339,7 +1339,7 @@ namespace FendeVio.Modules.Main.UI.FramingSystems
                                 FreezeOnMouseEnter = false
                             });
                     }
-                    else if (Scope == ObjectScope.Vendor && Mode == ModificationMode.NewObject)
+                    else if (Scope == ObjectScope.Catalog && Mode == ModificationMode.Create)
                     {
                         ParentToaster.ShowSuccess(
                             $"Catalog System Created : {Environment.NewLine}({framingSystemModel.Description})",
@@ -1581,7 +1581,7 @@ namespace FendeVio.Modules.Main.UI.FramingSystems
         private async Task<bool> UpdateSystem(FramingSystem framingSystemModel)
         {
             //if this is in a job context, update the job system, and sync that to the jobs framing systems
-            if (Scope == ObjectScope.Vendor)
+            if (Scope == ObjectScope.Catalog)
             {
                 await UpdateCatalogSystem(framingSystemModel);
             }
@@ -1815,7 +1815,7 @@ namespace FendeVio.Modules.Main.UI.FramingSystems
             newAssemblyVm.GlassBiteTop = null;
             newAssemblyVm.GlassBiteRight = null;
             newAssemblyVm.GlassBiteLeft = null;
-            var request = new FramingSystemAssemblyDetailNavigationRequest(vendorId, newAssemblyVm, ModificationMode.NewObject, Parts.ToList(), framingSystem, false);
+            var request = new FramingSystemAssemblyDetailNavigationRequest(vendorId, newAssemblyVm, ModificationMode.Create, Parts.ToList(), framingSystem, false);
             var parameters = new NavigationParameters
             {
                 { "request", request }
@@ -1836,7 +1836,7 @@ namespace FendeVio.Modules.Main.UI.FramingSystems
             PartsByPartNumber = Parts.ToDictionary(p => p.PartNumber);
             PartsList = new ObservableCollection<PartListLookupItem>(pp.Select(p => new PartListLookupItem(p)));
             // Lineal and count parts are split by handling, while extrusions are picked by type.
-            LinealParts = new ObservableCollection<Part>(Parts.Where(p => p.Handling == PartHandling.Lineal));
+            LinealParts = new ObservableCollection<Part>(Parts.Where(p => p.Handling == PartHandling.Measure));
             CountParts = new ObservableCollection<Part>(Parts.Where(p => p.Handling == PartHandling.Count));
             ExtrusionParts = new ObservableCollection<Part>(Parts.Where(p => p.Type == "Extrusion"));
         }
@@ -2014,7 +2014,7 @@ namespace FendeVio.Modules.Main.UI.FramingSystems
                     PartsList.Add(plli);
                     Parts.Add(part);
                     // Any part that is neither lineal nor count goes into the extrusion list.
-                    if (part.Handling == PartHandling.Lineal)
+                    if (part.Handling == PartHandling.Measure)
                     {
                         LinealParts.Add(part);
                     }
@@ -2054,16 +2054,16 @@ namespace FendeVio.Modules.Main.UI.FramingSystems
                 var selectedOption = FramingSystem.SelectedStopAdapterOption ?? FramingSystem.StopAdapterOptions.FirstOrDefault();
                 if (selectedOption != null)
                 {
-                    var assemblyType = selectedOption.StopAdapterType == StopAdapterType.Operable ? AssemblyType.OperableWindowAdapterAssembly : AssemblyType.StopAssembly;
+                    var assemblyType = selectedOption.StopAdapterType == StopAdapterType.OperableWindowAdapter ? AssemblyType.OperableWindowAdapterAssembly : AssemblyType.StopAssembly;
 
                     // The name numbers follow the current count. For example, with 2 stops the new
                     // one is "Stop 3".
-                    var numberOfAssemblies = selectedOption.StopAdapterType == StopAdapterType.Operable
+                    var numberOfAssemblies = selectedOption.StopAdapterType == StopAdapterType.OperableWindowAdapter
                         ? FramingSystem.OperableWindowAdapterAssemblies.Count() + 1
                         : FramingSystem.StopAssemblies.Count() + 1;
 
                     var newAssemblyVm = AssemblyViewModelFactory.CreateForFramingSystem(AssemblyFactory.Create(assemblyType), FramingSystem, Vendor.IsMetric, Parts);
-                    newAssemblyVm.Name = selectedOption.StopAdapterType == StopAdapterType.Operable ? $"Adapter {numberOfAssemblies}" : $"Stop {numberOfAssemblies}";
+                    newAssemblyVm.Name = selectedOption.StopAdapterType == StopAdapterType.OperableWindowAdapter ? $"Adapter {numberOfAssemblies}" : $"Stop {numberOfAssemblies}";
                     var assemblyResult = await OpenAssemblyEditView(newAssemblyVm);
                     if (assemblyResult == null) return;
 
@@ -2083,7 +2083,7 @@ namespace FendeVio.Modules.Main.UI.FramingSystems
                     {
                         FramingSystem.OperableWindowAdapterAssemblies.Add(assemblyResult);
 
-                        foreach (var opt in FramingSystem.StopAdapterOptions.Where(o => o.StopAdapterType == StopAdapterType.Operable))
+                        foreach (var opt in FramingSystem.StopAdapterOptions.Where(o => o.StopAdapterType == StopAdapterType.OperableWindowAdapter))
                         {
                             opt.StopAdapterAssemblyOptions = FramingSystem.OperableWindowAdapterAssemblies;
                         }
@@ -2129,7 +2129,7 @@ namespace FendeVio.Modules.Main.UI.FramingSystems
             Parts = new ObservableCollection<Part>(pp);
             PartsList = new ObservableCollection<PartListLookupItem>(pp.Select(p => new PartListLookupItem(p)));
             CountParts = new ObservableCollection<Part>(Parts.Where(p => p.Handling == PartHandling.Count));
-            LinealParts = new ObservableCollection<Part>(Parts.Where(p => p.Handling == PartHandling.Lineal));
+            LinealParts = new ObservableCollection<Part>(Parts.Where(p => p.Handling == PartHandling.Measure));
 
             if (result != null)
             {
@@ -2151,7 +2151,7 @@ namespace FendeVio.Modules.Main.UI.FramingSystems
         {
             // Until the system loads, an edit is labelled by its FrameId. PublishChangeLogTarget
             // replaces that with the description after the load.
-            if (request.Mode == ModificationMode.EditObject)
+            if (request.Mode == ModificationMode.Edit)
             {
                 PublishChangeLogTarget(request.FrameId, request.FrameId, null);
                 return;

@@ -297,7 +297,7 @@ namespace FendeVio.Modules.Main.UI.FramingSystems
 
                 GlassStopAssemblies.Add(framingSystemAssemblyViewModel.Model);
 
-                foreach (var option in FramingSystem.StopAdapterOptions.Where(o => o.StopAdapterType == StopAdapterType.Glass))
+                foreach (var option in FramingSystem.StopAdapterOptions.Where(o => o.StopAdapterType == StopAdapterType.Stop))
                 {
                     // Glass stop adapter options are pointed at the refreshed stop list so the new
                     // stop can be picked there as well.

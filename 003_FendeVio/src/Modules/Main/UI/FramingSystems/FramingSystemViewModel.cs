@@ -1089,10 +1089,10 @@ namespace FendeVio.Modules.Main.UI.FramingSystems
             AccessoryLists = Model.AccessoryLists.Select(al => new AccessoryListViewModel(al)).ToList();
 
 
-            WaterDamsAccessories = AccessoryLists.FirstOrDefault(fs => fs.Type == AccessoryType.WaterDam) ?? new AccessoryListViewModel(AccessoryType.WaterDam);
+            WaterDamsAccessories = AccessoryLists.FirstOrDefault(fs => fs.Type == AccessoryType.WaterDams) ?? new AccessoryListViewModel(AccessoryType.WaterDams);
             UpdateAccessoryComponentSelectedPartRefs(WaterDamsAccessories, partsByPartNumber);
 
-            ZoneBridgesAccessories = AccessoryLists.FirstOrDefault(fs => fs.Type == AccessoryType.ZoneBridge) ?? new AccessoryListViewModel(AccessoryType.ZoneBridge);
+            ZoneBridgesAccessories = AccessoryLists.FirstOrDefault(fs => fs.Type == AccessoryType.ZoneBridges) ?? new AccessoryListViewModel(AccessoryType.ZoneBridges);
             UpdateAccessoryComponentSelectedPartRefs(ZoneBridgesAccessories, partsByPartNumber);
 
             PerLiteAccessories = AccessoryLists.FirstOrDefault(fs => fs.Type == AccessoryType.PerLite) ?? new AccessoryListViewModel(AccessoryType.PerLite);

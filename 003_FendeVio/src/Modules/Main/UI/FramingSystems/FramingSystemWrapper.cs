@@ -1060,15 +1060,15 @@ namespace FendeVio.Modules.Main.UI.FramingSystems
                 .Select(a => new AccessoryListViewModel(a)).ToList();
 
             WaterDamsAccessories =
-               AccessoryLists.FirstOrDefault(fs => fs.Type == AccessoryType.WaterDam) ??
-               new AccessoryListViewModel(AccessoryType.WaterDam);
+               AccessoryLists.FirstOrDefault(fs => fs.Type == AccessoryType.WaterDams) ??
+               new AccessoryListViewModel(AccessoryType.WaterDams);
 
             UpdateAccessoryComponentSelectedPartRefs(WaterDamsAccessories, partsByPartNumber);
 
 
             ZoneBridgesAccessories =
-                AccessoryLists.FirstOrDefault(fs => fs.Type == AccessoryType.ZoneBridge) ??
-                new AccessoryListViewModel(AccessoryType.ZoneBridge);
+                AccessoryLists.FirstOrDefault(fs => fs.Type == AccessoryType.ZoneBridges) ??
+                new AccessoryListViewModel(AccessoryType.ZoneBridges);
 
             UpdateAccessoryComponentSelectedPartRefs(ZoneBridgesAccessories, partsByPartNumber);
 

@@ -239,8 +239,8 @@ namespace FendeVio.Modules.Main.UI.FramingSystems
             try
             {
                 var id = VendorId;
-                const ModificationMode modificationMode = ModificationMode.New;
-                const ObjectScope objectScope = ObjectScope.ThisVendor;
+                const ModificationMode modificationMode = ModificationMode.Create;
+                const ObjectScope objectScope = ObjectScope.Catalog;
                 string originalId = default;
                 const VendorObjectCopySource vendorObjectCopySource = VendorObjectCopySource.SelectFromCalvobex;
                 var toaster = Toaster;
@@ -313,8 +313,8 @@ namespace FendeVio.Modules.Main.UI.FramingSystems
                 if (item.IsPredefined)
                 {
                     var vendorId = VendorId;
-                    const ModificationMode mode = ModificationMode.New;
-                    const ObjectScope scope = ObjectScope.ThisVendor;
+                    const ModificationMode mode = ModificationMode.Create;
+                    const ObjectScope scope = ObjectScope.Catalog;
                     var originalId = item.Model.Id;
                     const VendorObjectCopySource vendorObjectCopySource = VendorObjectCopySource.SelectFromCalvobex;
                     var toaster = Toaster;
@@ -333,8 +333,8 @@ namespace FendeVio.Modules.Main.UI.FramingSystems
                     // copy a custom framing system from any vendor
 
                     var vendorId = VendorId;
-                    const ModificationMode mode = ModificationMode.New;
-                    const ObjectScope scope = ObjectScope.ThisVendor;
+                    const ModificationMode mode = ModificationMode.Create;
+                    const ObjectScope scope = ObjectScope.Catalog;
                     var originalId = item.Model.Id;
                     const VendorObjectCopySource vendorObjectCopySource = VendorObjectCopySource.SelectFromOtherVendor;
                     var toaster = Toaster;
@@ -447,7 +447,7 @@ namespace FendeVio.Modules.Main.UI.FramingSystems
                     request = new EditFramingSystemNavigationRequest(
                         VendorId: VendorId,
                         Mode: ModificationMode.Edit,
-                        Scope: ObjectScope.ThisVendor,
+                        Scope: ObjectScope.Catalog,
                         OriginalId: SelectedItem.Model.Id,
                         VendorObjectCopySource: VendorObjectCopySource.SelectFromCalvobex,
                         IsPredefined: item.IsPredefined,
@@ -460,7 +460,7 @@ namespace FendeVio.Modules.Main.UI.FramingSystems
                     request = new EditFramingSystemNavigationRequest(
                         VendorId: VendorId,
                         Mode: ModificationMode.Edit,
-                        Scope: ObjectScope.ThisVendor,
+                        Scope: ObjectScope.Catalog,
                         OriginalId: SelectedItem.Model.Id,
                         VendorObjectCopySource: VendorObjectCopySource.SelectFromCalvobex,
                         Toaster: Toaster

@@ -216,14 +216,14 @@ namespace FendeVio.Modules.Main.UI.FramingSystems
         {
             // The dialog edits unsigned magnitudes plus a direction; the saved model holds signed
             // values, with Up as positive and Down as negative.
-            double pressurePlateOffset = PressurePlateOffsetDirection == OffsetDirection.Up
+            double pressurePlateOffset = PressurePlateOffsetDirection == OffsetDirection.UpOrRight
             ? PressurePlateOffset : -PressurePlateOffset;
 
             // The saved face cover offset is cumulative: it is measured from the splice line, not
             // from the pressure plate. For example, pressure plate 0.25 Up and face cover 0.125
             // Down saves 0.25 and 0.125.
             double faceCoverOffset = pressurePlateOffset +
-                (FaceCoverOffsetDirection == OffsetDirection.Up ? FaceCoverOffset : -FaceCoverOffset);
+                (FaceCoverOffsetDirection == OffsetDirection.UpOrRight ? FaceCoverOffset : -FaceCoverOffset);
 
             var result = new SpliceConfigurationModel()
             {
@@ -274,7 +274,7 @@ namespace FendeVio.Modules.Main.UI.FramingSystems
                     PressurePlateOffset = Math.Abs(model.PressurePlateOffset);
                     // A zero offset maps to Up, so loading then saving a zero offset round-trips
                     // to +0.
-                    PressurePlateOffsetDirection = model.PressurePlateOffset >= 0 ? OffsetDirection.Up : OffsetDirection.Down;
+                    PressurePlateOffsetDirection = model.PressurePlateOffset >= 0 ? OffsetDirection.UpOrRight : OffsetDirection.DownOrLeft;
                 }
                 else
                 {
@@ -294,12 +294,12 @@ namespace FendeVio.Modules.Main.UI.FramingSystems
 
                     FaceCoverGap = model.FaceCoverGap;
                     FaceCoverOffset = Math.Abs(faceCoverOffset);
-                    FaceCoverOffsetDirection = faceCoverOffset >= 0 ? OffsetDirection.Up : OffsetDirection.Down;
+                    FaceCoverOffsetDirection = faceCoverOffset >= 0 ? OffsetDirection.UpOrRight : OffsetDirection.DownOrLeft;
                 }
                 else
                 {
                     FaceCoverGap = 0;
-                    FaceCoverOffsetDirection = OffsetDirection.Up;
+                    FaceCoverOffsetDirection = OffsetDirection.UpOrRight;
                 }
 
                 // In the horizontal and head/sill layouts the splice runs along X, so Up and Down
@@ -308,16 +308,16 @@ namespace FendeVio.Modules.Main.UI.FramingSystems
                 {
                     OffsetDirections = new List<DropdownItem>()
                     {
-                        new DropdownItem(OffsetDirection.Up, "Right"),
-                        new DropdownItem(OffsetDirection.Down, "Left")
+                        new DropdownItem(OffsetDirection.UpOrRight, "Right"),
+                        new DropdownItem(OffsetDirection.DownOrLeft, "Left")
                     };
                 }
                 else
                 {
                     OffsetDirections = new List<DropdownItem>()
                     {
-                        new DropdownItem(OffsetDirection.Up, "Up"),
-                        new DropdownItem(OffsetDirection.Down, "Down")
+                        new DropdownItem(OffsetDirection.UpOrRight, "Up"),
+                        new DropdownItem(OffsetDirection.DownOrLeft, "Down")
                     };
                 }
 
@@ -435,7 +435,7 @@ namespace FendeVio.Modules.Main.UI.FramingSystems
 
             double pressurePlateOffset = PressurePlateOffset;
 
-            if (PressurePlateOffsetDirection == OffsetDirection.Down)
+            if (PressurePlateOffsetDirection == OffsetDirection.DownOrLeft)
             {
                 pressurePlateOffset = -pressurePlateOffset;
             }
@@ -446,7 +446,7 @@ namespace FendeVio.Modules.Main.UI.FramingSystems
 
             // The face cover offset is made cumulative here in the same way as in Save. The drawn
             // Y is therefore pressure plate offset plus or minus the face cover magnitude.
-            if (FaceCoverOffsetDirection == OffsetDirection.Down)
+            if (FaceCoverOffsetDirection == OffsetDirection.DownOrLeft)
             {
                 faceCoverOffset = -FaceCoverOffset + pressurePlateOffset;
                 faceCoverOffsetEnteredPositiveValue = FaceCoverOffset <= 0;
@@ -652,12 +652,12 @@ namespace FendeVio.Modules.Main.UI.FramingSystems
 
             double faceCoverOffset = FaceCoverOffset;
 
-            if (PressurePlateOffsetDirection == OffsetDirection.Down)
+            if (PressurePlateOffsetDirection == OffsetDirection.DownOrLeft)
             {
                 pressurePlateOffset = -pressurePlateOffset;
             }
 
-            if (FaceCoverOffsetDirection == OffsetDirection.Down)
+            if (FaceCoverOffsetDirection == OffsetDirection.DownOrLeft)
             {
                 faceCoverOffset = -faceCoverOffset;
             }

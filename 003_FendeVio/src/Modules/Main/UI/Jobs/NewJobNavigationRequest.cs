@@ -12,7 +12,7 @@ namespace FendeVio.Modules.Main.UI.Jobs
         public NewJobNavigationRequest(User user)
         {
             User = user ?? throw new ArgumentNullException();
-            Mode = ModificationMode.Add;
+            Mode = ModificationMode.Create;
 
         }
         
@@ -26,7 +26,7 @@ namespace FendeVio.Modules.Main.UI.Jobs
             JobId = jobId ?? throw new ArgumentNullException(nameof(jobId));
             SuggestedName = suggestedName;
             // Copies also use Add mode; the view tells them apart by JobId.
-            Mode = ModificationMode.Add;
+            Mode = ModificationMode.Create;
         }
         
         public User User { get; }

@@ -224,7 +224,7 @@ namespace FendeVio.Modules.Main.UI.Jobs
 
                 switch (request.Mode)
                 {
-                    case ModificationMode.Add:
+                    case ModificationMode.Create:
                     {
                         // Add mode without a job id creates a blank job; with one, the screen
                         // copies that job and starts from the suggested name.
@@ -355,7 +355,7 @@ namespace FendeVio.Modules.Main.UI.Jobs
                 {
                     // Add without a source id is a fresh job; the case below, Add with a source
                     // id, is a copy.
-                    case ModificationMode.Add when CopyToVendorOldJobId == null:
+                    case ModificationMode.Create when CopyToVendorOldJobId == null:
                         {
                             var account = _appService.Dataset;
                             // FinishId must be one of the loaded Finishes, or First throws and the
@@ -387,7 +387,7 @@ namespace FendeVio.Modules.Main.UI.Jobs
                             WindowManager.GoBack(NewJob.Model.Id);
                             break;
                         }
-                    case ModificationMode.Add:
+                    case ModificationMode.Create:
                         {
                             // A copy sends only the source id, target vendor, finish and name; the
                             // other defaults are not applied.

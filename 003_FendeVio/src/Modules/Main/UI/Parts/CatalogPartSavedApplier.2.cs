@@ -26,7 +26,7 @@ namespace FendeVio.Modules.Main.UI.Parts
             ObservableCollection<FendeVio.Models.Part> extrusionParts,
             IEnumerable<IAssemblyViewModel>? assemblies)
         {
-            if (args.Scope != ObjectScope.Vendor)
+            if (args.Scope != ObjectScope.Catalog)
             {
                 return false;
             }

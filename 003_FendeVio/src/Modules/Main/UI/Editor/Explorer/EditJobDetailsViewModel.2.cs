@@ -593,7 +593,7 @@ namespace FendeVio.Modules.Main.UI.Editor.Explorer
             {
                 var parameters = new NavigationParameters
                 {
-                    { "request", new ContactItemViewNavigationRequest(FendeVio.UI.Common.UI.ModificationMode.Add, null)}
+                    { "request", new ContactItemViewNavigationRequest(FendeVio.UI.Common.UI.ModificationMode.Create, null)}
                 };
                 // A null result means the dialog was cancelled.
                 var newContactItem = (ContactViewModel)this.WindowManager.ShowDialog("ContactItemView", parameters);

@@ -2015,7 +2015,7 @@ namespace FendeVio.Modules.Main.UI.Editor.Explorer
                 if (WindowManager == null) throw new InvalidOperationException("WindowManager must be set to add a glass product.");
 
                 var request = new AddGlassNavigationRequest(
-                    ModificationMode.Add,
+                    ModificationMode.Create,
                     new List<DropdownItem>(),
                     false,
                     ObjectScope.Job);

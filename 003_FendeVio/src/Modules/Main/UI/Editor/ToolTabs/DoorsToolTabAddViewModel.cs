@@ -542,7 +542,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs
 
                 // In Add mode the entrance gets a new id here. AddEntranceAndReferencedPartsToJob
                 // then replaces it again.
-                if (Mode == ModificationMode.Add) entrance.Id = ObjectId.GenerateNewId().ToString();
+                if (Mode == ModificationMode.Create) entrance.Id = ObjectId.GenerateNewId().ToString();
                 if (entrance == null) return;
                 await AddEntranceAndReferencedPartsToJob(entrance);
                 await ApplyEntranceCommandToActiveElevation(entrance);
@@ -567,7 +567,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs
         /// </summary>
         private async Task SaveDoorFrame(Entrance entrance)
         {
-            if (Mode == ModificationMode.Add && Scope == ObjectScope.Job)
+            if (Mode == ModificationMode.Create && Scope == ObjectScope.Job)
             {
                 string vendorId = Vendor.Id;
                 string datasetId = _appService.DatasetId;
@@ -590,11 +590,11 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs
 
             // A leaf with no DatasetId in vendor scope is a predefined catalog leaf, so a user
             // copy is created through the API and replaces it.
-            if (entrance.DoorLeaf1.DatasetId == null && Scope == ObjectScope.Vendor)
+            if (entrance.DoorLeaf1.DatasetId == null && Scope == ObjectScope.Catalog)
             {
                 await CreateUserDoorLeafFromPredefined(entrance);
             }
-            else if (Mode == ModificationMode.Add && Scope == ObjectScope.Job)
+            else if (Mode == ModificationMode.Create && Scope == ObjectScope.Job)
             {
                 string vendorId = Vendor.Id;
                 string datasetId = _appService.DatasetId;
@@ -1047,7 +1047,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs
 
 
                 EditEntranceNavigationRequest request = new EditEntranceNavigationRequest(
-                    _appService.Job.VendorId, ModificationMode.Add, ObjectScope.Job, VendorObjectCopySource.Vendor, null, null, null, null, null);
+                    _appService.Job.VendorId, ModificationMode.Create, ObjectScope.Job, VendorObjectCopySource.UserCatalog, null, null, null, null, null);
                 if (SelectedRange.Length == 0 || SelectedRange[0] <= 0)
                 {
                     throw new InvalidOperationException("Cannot add entrance to vendor without a valid panel.");
@@ -1315,7 +1315,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs
                 // This request is always Add/Job/Vendor with no entrance id, so the blank
                 // new-entrance branch below is the one taken here.
                 var request =
-                   new EditEntranceNavigationRequest(_appService.Job.VendorId, ModificationMode.Add, ObjectScope.Job, VendorObjectCopySource.Vendor, null, null, null, null, null);
+                   new EditEntranceNavigationRequest(_appService.Job.VendorId, ModificationMode.Create, ObjectScope.Job, VendorObjectCopySource.UserCatalog, null, null, null, null, null);
                 Vendor = await apiClient.Vendors.GetByIdAsync(request.VendorId);
                 Scope = request.Scope;
                 Mode = request.Mode;
@@ -1323,7 +1323,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs
                 NavigationRequest = request;
 
                 Entrance theEntrance = new Entrance();
-                if (request.Mode == ModificationMode.Add)
+                if (request.Mode == ModificationMode.Create)
                 {
                     if (request.EntranceId != null)
                     {
@@ -1405,7 +1405,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs
                         }
                     }
                 }
-                else if (request.Scope == ObjectScope.Vendor)
+                else if (request.Scope == ObjectScope.Catalog)
                 {
                     theEntrance = IsPredefinedSystem.GetValueOrDefault() ? await apiClient.Entrances.GetPredefinedAsync(request.EntranceId) : await apiClient.Entrances.GetAsync(request.EntranceId);
                     DoorFrame doorFrame = IsPredefinedSystem.GetValueOrDefault() ? await apiClient.DoorFrames.GetPredefinedAsync(request.DoorFrameId, theEntrance.VendorId) : await apiClient.DoorFrames.GetByIdAsync(request.DoorFrameId, theEntrance.VendorId);

@@ -1084,7 +1084,7 @@ public class GlassToolTabViewModel : ActiveToolViewModel, IPaneModel, IWindowMan
             // The builder dialog gets a fresh glass product with job scope. Products it creates
             // reach this panel through JobGlassProductsChangedEvent rather than through a return
             // value.
-            var request = new AddGlassNavigationRequest(ModificationMode.Add, new(), false, ObjectScope.Job, null, null);
+            var request = new AddGlassNavigationRequest(ModificationMode.Create, new(), false, ObjectScope.Job, null, null);
             var parameters = new NavigationParameters
             {
                 { "request", request }

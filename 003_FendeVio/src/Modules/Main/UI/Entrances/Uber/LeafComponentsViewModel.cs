@@ -62,7 +62,7 @@ public class LeafComponentsViewModel : EntranceComponentsViewModelBase
         // A new assembly starts with the leaf's default profile rather than the one the factory
         // gave it.
         created.Profile = Leaf.DefaultProfile;
-        return ShowDetailDialog(created, ModificationMode.Add);
+        return ShowDetailDialog(created, ModificationMode.Create);
     }
 
     protected override bool EditExistingAssembly(object assembly)

@@ -763,7 +763,7 @@ public class AssemblyToolTabAddViewModel : ActiveToolViewModel, IRegionManagerAw
         var request = new FramingSystemAssemblyDetailNavigationRequest(
             vendorId: vendorId,
             assemblyDetailModel: assemblyModel,
-            mode: ModificationMode.Add,
+            mode: ModificationMode.Create,
             parts: availableParts.ToList(),
             framingSystem: framingSystem,
             allowUserToInvertOrientation: true

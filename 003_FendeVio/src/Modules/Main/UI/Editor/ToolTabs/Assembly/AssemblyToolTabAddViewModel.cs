@@ -828,7 +828,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Assembly
             // system's default vertical and horizontal bites.
             asvm.GlassBiteBottom = asvm.GlassBiteTop = asvm.GlassBiteRight = asvm.GlassBiteLeft = null;
 
-            var req = new FramingSystemAssemblyDetailNavigationRequest(vendorId, asvm, ModificationMode.Add, [.. sortedParts], fsvm, true);
+            var req = new FramingSystemAssemblyDetailNavigationRequest(vendorId, asvm, ModificationMode.Create, [.. sortedParts], fsvm, true);
 
             var parameters = new NavigationParameters
             {

@@ -80,20 +80,20 @@ namespace FendeVio.UI.Main.UI.Editor.ToolTabs.StopAdapters
             // "A".
             if (TopAssemblyId == LeftAssemblyId && LeftAssemblyId == RightAssemblyId && RightAssemblyId == BottomAssemblyId)
             {
-                SideSelectionOption = SAOSideSelectionEnum.AllAssemblies;
+                SideSelectionOption = SAOSideSelectionEnum.AllSides;
                 AllAssembliesId = TopAssemblyId;
                 VerticalAssembliesId = TopAssemblyId;
                 HorizontalAssembliesId = TopAssemblyId;
             }
             else if (TopAssemblyId == BottomAssemblyId && LeftAssemblyId == RightAssemblyId)
             {
-                SideSelectionOption = SAOSideSelectionEnum.VerticalAndHorizontal;
+                SideSelectionOption = SAOSideSelectionEnum.HorizontalsandVerticals;
                 VerticalAssembliesId = LeftAssemblyId;
                 HorizontalAssembliesId = TopAssemblyId;
             }
             else
             {
-                SideSelectionOption = SAOSideSelectionEnum.IndividualSides;
+                SideSelectionOption = SAOSideSelectionEnum.EachSide;
             }
 
             _isUpdating = false;
@@ -209,7 +209,7 @@ namespace FendeVio.UI.Main.UI.Editor.ToolTabs.StopAdapters
 
                     // Switching mode copies Left, and Top for horizontals, onto the other sides;
                     // IndividualSides changes nothing.
-                    if (value == SAOSideSelectionEnum.AllAssemblies)
+                    if (value == SAOSideSelectionEnum.AllSides)
                     {
                         RightAssemblyId = LeftAssemblyId;
                         TopAssemblyId = LeftAssemblyId;
@@ -218,7 +218,7 @@ namespace FendeVio.UI.Main.UI.Editor.ToolTabs.StopAdapters
                         HorizontalAssembliesId = LeftAssemblyId;
                         AllAssembliesId = LeftAssemblyId;
                     }
-                    else if (value == SAOSideSelectionEnum.VerticalAndHorizontal)
+                    else if (value == SAOSideSelectionEnum.HorizontalsandVerticals)
                     {
                         RightAssemblyId = LeftAssemblyId;
                         VerticalAssembliesId = LeftAssemblyId;
