@@ -1966,7 +1966,7 @@ namespace FendeVio.Modules.Main.UI.Editor.Explorer
                 if (WindowManager == null) throw new InvalidOperationException("WindowManager must be set to add a glass product.");
 
                 var request = new AddGlassNavigationRequest(
-                    ModificationMode.Add,
+                    ModificationMode.Create,
                     new List<DropdownItem>(),
                     false,
                     ObjectScope.Job);
