@@ -177,11 +177,14 @@ namespace Telerik.Windows.Controls
         /// <summary>The grid that holds this column.</summary>
         public GridViewDataControl DataControl { get; internal set; }
 
-        public IColumnFilterDescriptor ColumnFilterDescriptor => _columnFilterDescriptor ??= new ColumnFilterDescriptor(this);
+        public IColumnFilterDescriptor ColumnFilterDescriptor => _columnFilterDescriptor ??= CreateColumnFilterDescriptor();
+
+        /// <summary>Makes the column's filter (a column type may filter its own way).</summary>
+        public virtual IColumnFilterDescriptor CreateColumnFilterDescriptor() => new MemberColumnFilterDescriptor(this);
 
         public void ClearFilters()
         {
-            (_columnFilterDescriptor as ColumnFilterDescriptor)?.Clear();
+            _columnFilterDescriptor?.Clear();
         }
 
         public virtual FrameworkElement CreateFieldFilterEditor() => null;
@@ -192,6 +195,12 @@ namespace Telerik.Windows.Controls
 
         /// <summary>Binds each cell's read-only state to its row item (kept; the stand-in grid does not edit).</summary>
         public System.Windows.Data.BindingBase IsReadOnlyBinding { get; set; }
+
+        /// <summary>Picks each cell's style (kept; the stand-in draws no cells).</summary>
+        public System.Windows.Controls.StyleSelector CellStyleSelector { get; set; }
+
+        /// <summary>The style of the column's header cell (kept; the stand-in draws no headers).</summary>
+        public Style HeaderCellStyle { get; set; }
     }
 
     public abstract class GridViewBoundColumnBase : GridViewColumn
@@ -354,12 +363,32 @@ namespace Telerik.Windows.Controls.GridView
         OperatorValueFilterDescriptorBase Filter1 { get; }
         OperatorValueFilterDescriptorBase Filter2 { get; }
         FilterCompositionLogicalOperator LogicalOperator { get; set; }
+        bool IsActive { get; }
+        System.Linq.Expressions.Expression CreateFilterExpression(System.Linq.Expressions.Expression instance);
+    }
+
+    /// <summary>The column filter's list of chosen values (a row passes when its value is one of them).</summary>
+    public interface IDistinctValuesFilterDescriptor
+    {
+        IList<object> DistinctValues { get; }
+        bool IsActive { get; }
+        void AddDistinctValue(object value);
+        void RemoveDistinctValue(object value);
+    }
+
+    internal sealed class DistinctValuesFilterDescriptor : IDistinctValuesFilterDescriptor
+    {
+        public IList<object> DistinctValues { get; } = new List<object>();
+        public bool IsActive => DistinctValues.Count > 0;
+        public void AddDistinctValue(object value) { if (!DistinctValues.Contains(value)) DistinctValues.Add(value); }
+        public void RemoveDistinctValue(object value) => DistinctValues.Remove(value);
     }
 
     public interface IColumnFilterDescriptor : IFilterDescriptor, ISuspendNotifications
     {
         GridViewColumn Column { get; }
         IFieldFilterDescriptor FieldFilter { get; }
+        IDistinctValuesFilterDescriptor DistinctFilter { get; }
         bool IsActive { get; }
         void Clear();
     }
@@ -369,13 +398,28 @@ namespace Telerik.Windows.Controls.GridView
         public OperatorValueFilterDescriptorBase Filter1 { get; } = new FilterDescriptor();
         public OperatorValueFilterDescriptorBase Filter2 { get; } = new FilterDescriptor();
         public FilterCompositionLogicalOperator LogicalOperator { get; set; }
+
+        public bool IsActive => Filter1.IsActive || Filter2.IsActive;
+
+        /// <summary>The active filters' conditions joined by the logical operator (null when none is active).</summary>
+        public System.Linq.Expressions.Expression CreateFilterExpression(System.Linq.Expressions.Expression instance)
+        {
+            var first = Filter1.IsActive ? Filter1.CreateFilterExpression(instance) : null;
+            var second = Filter2.IsActive ? Filter2.CreateFilterExpression(instance) : null;
+            if (first == null || second == null) return first ?? second;
+            return LogicalOperator == FilterCompositionLogicalOperator.And
+                ? System.Linq.Expressions.Expression.AndAlso(first, second)
+                : System.Linq.Expressions.Expression.OrElse(first, second);
+        }
     }
 
-    internal sealed class ColumnFilterDescriptor : FilterDescriptorBase, IColumnFilterDescriptor
+    /// <summary>A column's filter: chosen values and up to two field conditions.</summary>
+    public class MemberColumnFilterDescriptor : FilterDescriptorBase, IColumnFilterDescriptor
     {
         private FieldFilterDescriptor _fieldFilter = new FieldFilterDescriptor();
+        private DistinctValuesFilterDescriptor _distinctFilter = new DistinctValuesFilterDescriptor();
 
-        public ColumnFilterDescriptor(GridViewColumn column)
+        public MemberColumnFilterDescriptor(GridViewColumn column)
         {
             Column = column;
         }
@@ -384,7 +428,9 @@ namespace Telerik.Windows.Controls.GridView
 
         public IFieldFilterDescriptor FieldFilter => _fieldFilter;
 
-        public bool IsActive => _fieldFilter.Filter1.IsActive || _fieldFilter.Filter2.IsActive;
+        public IDistinctValuesFilterDescriptor DistinctFilter => _distinctFilter;
+
+        public bool IsActive => _fieldFilter.IsActive || _distinctFilter.IsActive;
 
         public void SuspendNotifications() { }
 
@@ -393,12 +439,17 @@ namespace Telerik.Windows.Controls.GridView
         public void Clear()
         {
             _fieldFilter = new FieldFilterDescriptor();
+            _distinctFilter = new DistinctValuesFilterDescriptor();
             OnPropertyChanged(nameof(FieldFilter));
+            OnPropertyChanged(nameof(DistinctFilter));
         }
     }
 
     /// <summary>The header row of a grid (a placeholder element: the stand-in draws no headers).</summary>
     public class GridViewHeaderRow : System.Windows.Controls.Control { }
+
+    /// <summary>A header cell of a grid (a placeholder element: the stand-in draws no headers).</summary>
+    public class GridViewHeaderCell : System.Windows.Controls.ContentControl { }
 
     public partial class GridViewRow : Telerik.Windows.Controls.RadRowItem
     {

@@ -7,6 +7,12 @@ namespace FendeVio.Core.Entrances
     {
         Frame,
         Leaf,
-        Entrance
+        Entrance,
+        // Members the screens use (how the entrance editor was opened).
+        Drag3D,
+        ReadOnly,
+        PredefinedCatalog,
+        DoorEntrance,
+        Doors,
     }
 }

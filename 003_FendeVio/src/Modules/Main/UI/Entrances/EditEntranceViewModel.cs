@@ -1,3 +1,5 @@
+using FendeVio.UI.Main.Modules.EntranceModeling.ViewModels;
+using FendeVio.UI.Main.Modules.EntranceModeling.Views;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -211,7 +213,7 @@ namespace FendeVio.Modules.Main.UI.Entrances
         private void SelectDoorLeafAction()
         {
             DoorLeavesPickerRequest request = new DoorLeavesPickerRequest(Vendor.Id, this.Entrance.DoorFrame);
-            DoorLeaf theDoorLeaf = (DoorLeaf)WindowManager.ShowDialog(nameof(DoorLeavesPickerView), request);
+            DoorLeaf theDoorLeaf = (DoorLeaf)WindowManager.ShowDialog("DoorLeavesPickerView", request);
             if (theDoorLeaf != null)
             {
                 Entrance.DoorLeaf1Id = theDoorLeaf.Id;
@@ -250,7 +252,7 @@ namespace FendeVio.Modules.Main.UI.Entrances
                 request = new EditDoorFrameNavigationRequest(
                     vendorId: Vendor.Id,
                     mode: ModificationMode.Edit,
-                    scope: Scope,
+                    targetScope: Scope,
                     doorFrameId: DoorFrameId,
                     copySource: VendorObjectCopySource.UserCatalog
                 );
@@ -258,7 +260,7 @@ namespace FendeVio.Modules.Main.UI.Entrances
             else
             {
                 request = new EditDoorFrameNavigationRequest(
-                    vendorId: Vendor.Id,
+                    userVendorId: Vendor.Id,
                     this.Entrance.DoorFrame
                 );
             }
@@ -290,7 +292,7 @@ namespace FendeVio.Modules.Main.UI.Entrances
         public async Task SelectDoorFrameAction()
         {
             DoorFramesPickerRequest request = new DoorFramesPickerRequest(Vendor.Id, Scope);
-            var frame = (DoorFrame)WindowManager.ShowDialog(nameof(DoorFramesPickerView), request);
+            var frame = (DoorFrame)WindowManager.ShowDialog("DoorFramesPickerView", request);
             if (frame != null)
             {
                 // The picked frame is shown at once, then replaced by the full record fetched
@@ -345,7 +347,7 @@ namespace FendeVio.Modules.Main.UI.Entrances
                 request = new FendeVio.Modules.Main.UI.DoorLeaves.EditDoorLeafNavigationRequest(
                     vendorId: Vendor.Id,
                     mode: ModificationMode.Edit,
-                    scope: Scope,
+                    targetScope: Scope,
                     doorLeafId: DoorLeafId,
                     copySource: VendorObjectCopySource.UserCatalog
                 );
@@ -401,7 +403,7 @@ namespace FendeVio.Modules.Main.UI.Entrances
             get
             {
                 return (Mode == ModificationMode.New || Mode == ModificationMode.Edit)
-                    && Source == VendorObjectCopySource.Catalog && this.NavigationRequest?.EntranceId != null;
+                    && Source == VendorObjectCopySource.UserCatalog && this.NavigationRequest?.EntranceId != null;
             }
         }
 
@@ -462,7 +464,7 @@ namespace FendeVio.Modules.Main.UI.Entrances
                     throw new System.NullReferenceException("Entrance is null. Cannot execute SaveAction().");
                 }
                 
-                if (Mode == ModificationMode.Edit && Source == VendorObjectCopySource.Catalog)
+                if (Mode == ModificationMode.Edit && Source == VendorObjectCopySource.UserCatalog)
                 {
                     if (_messageDialog.Prompt("This system came from the Contoso Catalog so it will be saved as a separate copy to your catalog. Both will" +
                     " appear in the full list. Continue?", "Create copy?"))
@@ -671,7 +673,7 @@ namespace FendeVio.Modules.Main.UI.Entrances
                 
                 Scope = request.Scope;
                 Mode = request.Mode;
-                Source = request.CopySource;
+                Source = request.CopySource ?? VendorObjectCopySource.None;
 
                 NavigationRequest = request;
 

@@ -1,3 +1,5 @@
+using FendeVio.UI.Main.Modules.EntranceModeling.ViewModels;
+using FendeVio.UI.Main.Modules.EntranceModeling.Views;
 using AutoMapper;
 using CalvaVex.MVVM.Dialogs;
 using Prism.Commands;
@@ -270,8 +272,8 @@ namespace FendeVio.Modules.Main.UI.Entrances
                     request = new EditEntranceNavigationRequest(
                         VendorId,
                         ModificationMode.Create,
-                        ObjectScope.User,
-                        VendorObjectCopySource.Predefined,
+                        ObjectScope.Catalog,
+                        VendorObjectCopySource.PredefinedCatalog,
                         selectedEntrance.Id, 
                         selectedEntrance.DoorFrameId, 
                         selectedEntrance.DoorLeaf1Id);
@@ -281,7 +283,7 @@ namespace FendeVio.Modules.Main.UI.Entrances
                     request = new EditEntranceNavigationRequest(
                         VendorId,
                         ModificationMode.Create,
-                        ObjectScope.User,
+                        ObjectScope.Catalog,
                         VendorObjectCopySource.User,
                         selectedEntrance.Id,
                         selectedEntrance.DoorFrameId,
@@ -354,11 +356,11 @@ namespace FendeVio.Modules.Main.UI.Entrances
 
                 var request = new UberEntranceViewerRequest(
                     VendorId,
-                    ModificationMode.Modify,
-                    ObjectScope.User,
+                    ModificationMode.Edit,
+                    ObjectScope.Catalog,
                     EntranceEditorMode.Drag3D,
                     selectedItem.IsPredefined
-                        ? VendorObjectCopySource.Predefined
+                        ? VendorObjectCopySource.PredefinedCatalog
                         : VendorObjectCopySource.User,
                     selectedItem.Id,
                     selectedItem.DoorFrameId,
@@ -399,9 +401,9 @@ namespace FendeVio.Modules.Main.UI.Entrances
                 {
                     request = new EditEntranceNavigationRequest(
                         VendorId, 
-                        ModificationMode.Modify, 
-                        ObjectScope.User,
-                        VendorObjectCopySource.Predefined,
+                        ModificationMode.Edit, 
+                        ObjectScope.Catalog,
+                        VendorObjectCopySource.PredefinedCatalog,
                         selectedEntrance.Id,
                         selectedEntrance.DoorFrameId,
                         selectedEntrance.DoorLeaf1Id);
@@ -410,8 +412,8 @@ namespace FendeVio.Modules.Main.UI.Entrances
                 {
                     request = new EditEntranceNavigationRequest(
                         VendorId,
-                        ModificationMode.Modify,
-                        ObjectScope.User,
+                        ModificationMode.Edit,
+                        ObjectScope.Catalog,
                         VendorObjectCopySource.User,
                         selectedEntrance.Id,
                         selectedEntrance.DoorFrameId,
@@ -456,7 +458,7 @@ namespace FendeVio.Modules.Main.UI.Entrances
                 var request = new EditEntranceNavigationRequest(
                     VendorId,
                     ModificationMode.Create,
-                    ObjectScope.User,
+                    ObjectScope.Catalog,
                     VendorObjectCopySource.User);
 
                 Entrance? addedEntrance = (Entrance?)WindowManager.ShowDialog("EditEntranceView", request);
@@ -493,7 +495,7 @@ namespace FendeVio.Modules.Main.UI.Entrances
                     selectedEntrance.Height,
                     selectedEntrance.Hand,
                     true,
-                    ObjectScope.User);
+                    ObjectScope.Catalog);
 
                 var picked = (DoorFrame?)WindowManager.ShowDialog("DoorFramesPickerView", request);
                 if (picked == null) return;
@@ -602,16 +604,16 @@ namespace FendeVio.Modules.Main.UI.Entrances
                     request = new EditDoorFrameNavigationRequest(
                         VendorId,
                         ModificationMode.Create,
-                        ObjectScope.User,
+                        ObjectScope.Catalog,
                         doorFrame.Id,
-                        VendorObjectCopySource.Predefined);
+                        VendorObjectCopySource.PredefinedCatalog);
                 }
                 else
                 {
                     request = new EditDoorFrameNavigationRequest(
                         VendorId,
-                        ModificationMode.Modify,
-                        ObjectScope.User,
+                        ModificationMode.Edit,
+                        ObjectScope.Catalog,
                         doorFrame.Id,
                         VendorObjectCopySource.User);
                 }
@@ -654,16 +656,16 @@ namespace FendeVio.Modules.Main.UI.Entrances
                     request = new EditDoorLeafNavigationRequest(
                         VendorId,
                         ModificationMode.Create,
-                        ObjectScope.User,
+                        ObjectScope.Catalog,
                         doorLeaf.Id,
-                        VendorObjectCopySource.Predefined);
+                        VendorObjectCopySource.PredefinedCatalog);
                 }
                 else
                 {
                     request = new EditDoorLeafNavigationRequest(
                         VendorId,
-                        ModificationMode.Modify,
-                        ObjectScope.User,
+                        ModificationMode.Edit,
+                        ObjectScope.Catalog,
                         doorLeaf.Id,
                         VendorObjectCopySource.User);
                 }
@@ -773,10 +775,10 @@ namespace FendeVio.Modules.Main.UI.Entrances
 
                 var teamSettings = await _userSettingsService.GetTeamWbpSettingsAsync();
                 // Falls back to Sc when there are no team settings or no convention is set.
-                HandingConvention = teamSettings?.HandingConvention ?? HandingConvention.Sc;
+                HandingConvention = teamSettings?.HandingConvention ?? HandingConvention.Legacy;
 
                 await LoadItems();
-                _telemetry.TrackPageMetric(TrackedPages.FramesList.DescriptionAttr(), start);
+                _telemetry.TrackPageMetric(TrackedPages.Entrances.DescriptionAttr(), start);
             }
             catch (Exception ex)
             {
@@ -917,7 +919,7 @@ namespace FendeVio.Modules.Main.UI.Entrances
                     {
                         // Curtainwall systems force the frame type filter to None, which skips the
                         // profile comparison below.
-                        if (fs.Category == FrameCategory.Curtainwall)
+                        if (fs.Category == FrameCategory.CurtainWall)
                         {
                             DoorFrameTypeFilter = DoorFrameType.None;
                             hasAutoFiltered = true;

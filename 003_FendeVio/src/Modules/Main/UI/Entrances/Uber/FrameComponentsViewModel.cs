@@ -75,7 +75,7 @@ public class FrameComponentsViewModel : EntranceComponentsViewModelBase
             sized.Profile = Frame.DefaultProfile;
         }
 
-        return ShowDetailDialog(vm, ModificationMode.Creation);
+        return ShowDetailDialog(vm, ModificationMode.Create);
     }
 
     protected override bool EditExistingAssembly(object assembly)
@@ -141,15 +141,15 @@ public class FrameComponentsViewModel : EntranceComponentsViewModelBase
     {
         FendeVio.Models.DoorFrame draft = Frame.Model;
 
-        bool isArrowShaped = draft.FrameType is FendeVio.Models.DoorFrameType.Frame
-            or FendeVio.Models.DoorFrameType.TransomFrame;
+        bool isArrowShaped = draft.FrameType is FendeVio.Models.DoorFrameType.FrameWithoutTransom
+            or FendeVio.Models.DoorFrameType.TransomFramed;
 
         foreach (EntranceAssemblyGroup group in Groups)
         {
             switch (group.AssemblyType)
             {
                 case AssemblyType.TransomHeader:
-                    group.IsVisible = draft.FrameType == FendeVio.Models.DoorFrameType.TransomFrame;
+                    group.IsVisible = draft.FrameType == FendeVio.Models.DoorFrameType.TransomFramed;
                     break;
 
                 case AssemblyType.TransomStop:

@@ -1,3 +1,6 @@
+using FendeVio.Modules.Main.UI.DoorFrames;
+using FendeVio.UI.Main.Modules.EntranceModeling.ViewModels;
+using FendeVio.UI.Main.Modules.EntranceModeling.Views;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -49,7 +52,7 @@ public class FramePropertiesPanelViewModel : EntranceComponentPanelViewModelBase
 
     public override bool IsDirty => State?.IsFrameDirty ?? false;
 
-    protected override string DraftPropertyName => nameof(EntranceEditorState.DoorFrame);
+    protected override string DraftPropertyName => nameof(EntranceEditingState.DoorFrame);
 
     protected override object CurrentDraft => Frame;
 
@@ -183,7 +186,7 @@ public class FramePropertiesPanelViewModel : EntranceComponentPanelViewModelBase
     /// <summary>
     /// With no context, handing is read from the frame.
     /// </summary>
-    public HandingConvention HandingConvention => Context?.HandingConvention ?? HandingConvention.FromFrame;
+    public HandingConvention HandingConvention => Context?.HandingConvention ?? HandingConvention.Legacy;
 
     public bool IsPair
     {
@@ -306,7 +309,7 @@ public class FramePropertiesPanelViewModel : EntranceComponentPanelViewModelBase
     /// <summary>
     /// The header reveal and profile apply only to topflight transoms.
     /// </summary>
-    public bool HasTransomHeader => FrameType == DoorFrameType.TopflightTransom;
+    public bool HasTransomHeader => FrameType == DoorFrameType.FrameWithTransomHeader;
 
     private double AssemblyProfile(AssemblyType type)
     {
@@ -398,7 +401,7 @@ public class FramePropertiesPanelViewModel : EntranceComponentPanelViewModelBase
     /// <summary>
     /// Both plain transoms and topflight transoms show the transom settings.
     /// </summary>
-    public bool HasTransom => FrameType is DoorFrameType.Transom or DoorFrameType.TopflightTransom;
+    public bool HasTransom => FrameType is DoorFrameType.Transom or DoorFrameType.FrameWithTransomHeader;
 
     public bool IsSubframe => FrameType == DoorFrameType.Subframe;
 

@@ -41,24 +41,24 @@ public class LeafComponentsViewModel : EntranceComponentsViewModelBase
     private IEnumerable<EntranceAssemblyGroup> BuildGroups() =>
     [
         new EntranceAssemblyGroup("Hinge Stile", AssemblyType.DoorLeafHinge, Leaf.HingeStileComponents,
-            isColumnGroup: false, isVisible: Leaf.ShowStileAssemblies),
+            isVisible: Leaf.ShowStileAssemblies),
         new EntranceAssemblyGroup("Lock Stile", AssemblyType.DoorLeafLock, Leaf.LockStileComponents,
-            isColumnGroup: false, isVisible: Leaf.ShowStileAssemblies),
+            isVisible: Leaf.ShowStileAssemblies),
         new EntranceAssemblyGroup("Meeting Stile", AssemblyType.DoorLeafMeeting, Leaf.MeetingStileComponents,
-            isColumnGroup: false, isVisible: Leaf.ShowMeetingStileAssemblies),
+            isVisible: Leaf.ShowMeetingStileAssemblies),
         new EntranceAssemblyGroup("Top Rail", AssemblyType.Top, Leaf.TopRailComponents,
-            isColumnGroup: false, isVisible: Leaf.ShowRailAssemblies),
+            isVisible: Leaf.ShowRailAssemblies),
         new EntranceAssemblyGroup("Bottom Rail", AssemblyType.Bottom, Leaf.BottomRailComponents,
-            isColumnGroup: false, isVisible: Leaf.ShowRailAssemblies),
+            isVisible: Leaf.ShowRailAssemblies),
         new EntranceAssemblyGroup("Mid Rail / Muntin", AssemblyType.DoorLeafMidRail, Leaf.MidRailComponents,
-            isColumnGroup: false, isVisible: Leaf.ShowRailAssemblies),
+            isVisible: Leaf.ShowRailAssemblies),
         new EntranceAssemblyGroup("Glass Stop", AssemblyType.GlassStop, Leaf.GlassStopComponents,
-            isColumnGroup: false, isVisible: Leaf.ShowGlassAssemblies),
+            isVisible: Leaf.ShowGlassAssemblies),
     ];
 
     protected override object? CreateAndEditNewAssembly(AssemblyType assemblyType)
     {
-        var created = AssemblyViewModelFactory.CreateForDoorLeafSystem(AssemblyFactory.Create(assemblyType), IsMetric, Parts);
+        var created = (DoorLeafAssemblyViewModel)AssemblyViewModelFactory.CreateForDoorLeafSystem(AssemblyFactory.Create(assemblyType), IsMetric, Parts);
         // A new assembly starts with the leaf's default profile rather than the one the factory
         // gave it.
         created.Profile = Leaf.DefaultProfile;
@@ -68,7 +68,7 @@ public class LeafComponentsViewModel : EntranceComponentsViewModelBase
     protected override bool EditExistingAssembly(object assembly)
     {
         if (assembly is not DoorLeafAssemblyViewModel existing) return false;
-        var edited = ShowDetailDialog(existing, ModificationMode.Update);
+        var edited = ShowDetailDialog(existing, ModificationMode.Edit);
         // A null result means the dialog returned no assembly, so the slot is kept as it was.
         if (edited is null) return false;
 
@@ -124,7 +124,7 @@ public class LeafComponentsViewModel : EntranceComponentsViewModelBase
             bool visible = group.AssemblyType switch
             {
                 AssemblyType.DoorLeafHinge or AssemblyType.DoorLeafLock => leaf.UsesStiles,
-                AssemblyType.DoorLeafMeeting => leaf.Hand == Hand.SplitHand && leaf.UsesStiles,
+                AssemblyType.DoorLeafMeeting => leaf.Hand == Hand.Pair && leaf.UsesStiles,
                 AssemblyType.Top or AssemblyType.Bottom or AssemblyType.DoorLeafMidRail => leaf.UsesRails,
                 AssemblyType.GlassStop => leaf.UsesGlass,
                 _ => true

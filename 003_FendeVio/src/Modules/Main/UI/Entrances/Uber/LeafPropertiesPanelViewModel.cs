@@ -1,3 +1,5 @@
+using FendeVio.UI.Main.Modules.EntranceModeling.ViewModels;
+using FendeVio.UI.Main.Modules.EntranceModeling.Views;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Diagnostics;
@@ -131,7 +133,7 @@ namespace FendeVio.Modules.Main.UI.Entrances.Uber
 
         public DoorStile DoorStile
         {
-            get => Leaf?.DoorStile ?? DoorStile.Equal;
+            get => Leaf?.DoorStile ?? DoorStile.Narrow;
             set => SetOnLeaf(l => l.DoorStile = value, Leaf?.DoorStile == value);
         }
 
@@ -218,7 +220,7 @@ namespace FendeVio.Modules.Main.UI.Entrances.Uber
 
         // ---- swing / hand / active leaf ----
 
-        public HandingConvention HandingConvention => Context?.HandingConvention ?? HandingConvention.AAMA;
+        public HandingConvention HandingConvention => Context?.HandingConvention ?? HandingConvention.Legacy;
 
         private Hand _lastSingleHand;
         private ActiveLeaf _lastPairActiveLeaf;
@@ -292,13 +294,13 @@ namespace FendeVio.Modules.Main.UI.Entrances.Uber
 
         public Pivot Hinge
         {
-            get => Leaf?.Hinge ?? Pivot.Left;
+            get => Leaf?.Hinge ?? Pivot.None;
             set => SetOnLeaf(l => l.Hinge = value, Leaf?.Hinge == value, EntranceLinkedField.Hinge);
         }
 
         public ClosureType ClosureType
         {
-            get => Leaf?.ClosureType ?? ClosureType.Undefined;
+            get => Leaf?.ClosureType ?? ClosureType.None;
             set => SetOnLeaf(l => l.ClosureType = value, Leaf?.ClosureType == value, EntranceLinkedField.Closure);
         }
 
