@@ -194,7 +194,7 @@ public partial class CoverPageView : UserControl
                 // without one and ComboBox_SelectionChanged will not rebuild a sheet later,
                 // because it requires Sheets.Count > 0.
                 EyeshotControl.Document.Sheets.Add(new Sheet(linearUnitsType.Inches, width, height, "CoverPage",
-                    angleProjectionType.FirstAngle));
+                    angleProjectionType.First));
                 // Sheets is expected to be empty at this point, so index 0 is the sheet just
                 // added.
                 EyeshotControl.Document.ActiveSheet = EyeshotControl.Document.Sheets[0];
@@ -318,7 +318,7 @@ public partial class CoverPageView : UserControl
             EyeshotControl.Document.Sheets.Clear();
             // Replace the main sheet
             Sheet newSheet = new Sheet(linearUnitsType.Inches, width, height, "CoverPage",
-                angleProjectionType.FirstAngle);
+                angleProjectionType.First);
             EyeshotControl.Document.Sheets.Add(newSheet);
 
             // ActiveSheet is set to null first so the assignment below counts as a change even if
