@@ -1,3 +1,5 @@
+using FendeVio.UI.Main.Modules.EntranceModeling.ViewModels;
+using FendeVio.UI.Main.Modules.EntranceModeling.Views;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Text;
