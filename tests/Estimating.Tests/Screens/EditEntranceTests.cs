@@ -31,7 +31,7 @@ public class EditEntranceTests
             app, Fake.Of<IDataCacheClient>(), Fake.Of<IMessageDialog>())
         {
             Scope = ObjectScope.Job,
-            Mode = ModificationMode.New,
+            Mode = ModificationMode.Create,
             Vendor = new Vendor("v1", "Vendor"),
             WindowManager = windows,
             Entrance = new EntranceDataRow(entrance),
