@@ -255,6 +255,9 @@ namespace Telerik.Windows.Controls
             }
             return current;
         }
+
+        /// <summary>The type of the column's values (set by the screens; the stand-in only keeps it).</summary>
+        public System.Type DataType { get; set; }
     }
 
     public class GridViewDataColumn : GridViewBoundColumnBase { }

@@ -127,6 +127,15 @@ namespace FendeVio.CommonModels
             new DropdownItem(Pivot.Other, "Other"),
         };
 
+        private static List<DropdownItem> PanicTypes = new List<DropdownItem>()
+        {
+            new DropdownItem(PanicType.None, "None"),
+            new DropdownItem(PanicType.RimStrike, "Rim Strike"),
+            new DropdownItem(PanicType.SurfaceVerticalRod, "Surface Vertical Rod"),
+            new DropdownItem(PanicType.ConcealedVerticalRod, "Concealed Vertical Rod"),
+            new DropdownItem(PanicType.Mortised, "Mortise Lock"),
+        };
+
         private static List<DropdownItem> ClosureTypes = new List<DropdownItem>()
         {
             new DropdownItem(ClosureType.OverheadSurfaceMount, "Surface Mount"),
@@ -189,6 +198,11 @@ namespace FendeVio.CommonModels
         public static IEnumerable<DropdownItem> GetClosureTypes()
         {
             return ClosureTypes.ToList();
+        }
+
+        public static IEnumerable<DropdownItem> GetPanicTypes()
+        {
+            return PanicTypes.ToList();
         }
     }
 }

@@ -39,14 +39,14 @@ namespace FendeVio.Modules.Main.UI.DoorFrames
         private Dictionary<string, DoorFrameType> FrameStyleMapping = new Dictionary<string, DoorFrameType>
         {
             { "Up & Over (No Transom)", DoorFrameType.UpAndOver },
-            { "H Frame (w/o Transom Header)", DoorFrameType.HFrame },
+            { "H Frame (w/o Transom Header)", DoorFrameType.FrameWithoutTransomHeader },
             { "Transom (w/ Transom Header)", DoorFrameType.Transom },
             { "Subframe", DoorFrameType.Subframe },
         };
 
         private Dictionary<string, ClosureType> ClosureStyleMapping = new Dictionary<string, ClosureType>
         {
-            { "Surface Mount", ClosureType.SurfaceMount },
+            { "Surface Mount", ClosureType.OverheadSurfaceMount },
             { "Overhead Concealed", ClosureType.OverheadConcealed },
             { "Bottom Concealed", ClosureType.BottomConcealed },
             { "Other", ClosureType.Other },
@@ -153,8 +153,8 @@ namespace FendeVio.Modules.Main.UI.DoorFrames
             // The non-hinged options come first, so when both lists share an acronym, the
             // non-hinged option is the one kept. GroupBy keeps first-seen order, so the tiles
             // follow the order the options come in.
-            var allHandingOptions = DoorHanding.GetOptions(conv, isHandHinged: false)
-                .Concat(DoorHanding.GetOptions(conv, isHandHinged: true))
+            var allHandingOptions = DoorHanding.GetOptions(conv, isPair: false)
+                .Concat(DoorHanding.GetOptions(conv, isPair: true))
                 .GroupBy(o => o.Acronym)
                 .Select(g => g.First());
 

@@ -22,6 +22,8 @@ using Prism.Common;
 using System.Security.Claims;
 using System.Windows.Input;
 using System.Diagnostics.CodeAnalysis;
+using FendeVio.UI.Main.Modules.EntranceModeling.ViewModels;
+using ToastNotifications.Messages;
 
 namespace FendeVio.Modules.Main.UI.DoorFrames;
 
@@ -384,9 +386,9 @@ public sealed class DoorFramesPickerViewModel : BindableBase, INavigationAware, 
             new EditDoorFrameNavigationRequest.DoorFramePredefinedValues();
 
         var request = new EditDoorFrameNavigationRequest(
-            VendorId: VendorId, mode: ModificationMode.Create,
-            Scope: ObjectScope.Catalog, selectedKey: null,
-            CopySource: VendorObjectCopySource.Anywhere);
+            vendorId: VendorId, mode: ModificationMode.Create,
+            targetScope: ObjectScope.Catalog, doorFrameId: null,
+            copySource: VendorObjectCopySource.UserCatalog);
 
         // The dialog returns the created frame, or null when cancelled, in which case nothing
         // reloads.
@@ -422,20 +424,20 @@ public sealed class DoorFramesPickerViewModel : BindableBase, INavigationAware, 
             if (selectedRow.IsPredefined)
             {
                 request = new EditDoorFrameNavigationRequest(
-                    VendorId: VendorId,
+                    vendorId: VendorId,
                     mode: ModificationMode.Create,
-                    Scope: ObjectScope.Catalog,
-                    selectedKey: selectedRow.Id,
-                    CopySource: VendorObjectCopySource.Predefined);
+                    targetScope: ObjectScope.Catalog,
+                    doorFrameId: selectedRow.Id,
+                    copySource: VendorObjectCopySource.PredefinedCatalog);
             }
             else
             {
                 request = new EditDoorFrameNavigationRequest(
-                    VendorId: VendorId,
+                    vendorId: VendorId,
                     mode: ModificationMode.Create,
-                    Scope: ObjectScope.Catalog,
-                    selectedKey: selectedRow.Id,
-                    CopySource: VendorObjectCopySource.Anywhere);
+                    targetScope: ObjectScope.Catalog,
+                    doorFrameId: selectedRow.Id,
+                    copySource: VendorObjectCopySource.UserCatalog);
             }
             // The copy is added locally without a reload; it is a new frame and starts unpinned.
             var editedDoorFrame = (DoorFrame?)WindowManager.ShowDialog("EditDoorFrameView", request);
@@ -466,21 +468,21 @@ public sealed class DoorFramesPickerViewModel : BindableBase, INavigationAware, 
             if (selectedRow.IsPredefined)
             {
                 request = new EditDoorFrameNavigationRequest(
-                    VendorId: VendorId,
+                    vendorId: VendorId,
                     mode: ModificationMode.Edit,
-                    Scope: ObjectScope.Catalog,
-                    selectedKey: selectedRow.Id,
-                    CopySource: VendorObjectCopySource.Predefined,
-                    IsPredefined: selectedRow.IsPredefined);
+                    targetScope: ObjectScope.Catalog,
+                    doorFrameId: selectedRow.Id,
+                    copySource: VendorObjectCopySource.PredefinedCatalog,
+                    isPredefined: selectedRow.IsPredefined);
             }
             else
             {
                 request = new EditDoorFrameNavigationRequest(
-                    VendorId: VendorId,
+                    vendorId: VendorId,
                     mode: ModificationMode.Edit,
-                    Scope: ObjectScope.Catalog,
-                    selectedKey: selectedRow.Id,
-                    CopySource: VendorObjectCopySource.Anywhere);
+                    targetScope: ObjectScope.Catalog,
+                    doorFrameId: selectedRow.Id,
+                    copySource: VendorObjectCopySource.UserCatalog);
             }
             var editedDoorFrame = (DoorFrame?)WindowManager.ShowDialog("EditDoorFrameView", request);
             if (editedDoorFrame == null)
@@ -512,13 +514,13 @@ public sealed class DoorFramesPickerViewModel : BindableBase, INavigationAware, 
                 throw new InvalidOperationException("Expected VendorId to be set.");
             var selectedRow = SelectedItem!;
             var request = new UberEntranceViewerRequest(
-                VendorId: VendorId,
+                vendorId: VendorId,
                 ModificationMode.Edit,
                 ObjectScope.Catalog,
-                EntranceEditorMode.Visual,
-                selectedRow.IsPredefined ? VendorObjectCopySource.Predefined : VendorObjectCopySource.Anywhere,
-                SelectedDoorFrameId: selectedRow.Id,
-                IsPredefined: selectedRow.IsPredefined);
+                EntranceEditorMode.Frame,
+                selectedRow.IsPredefined ? VendorObjectCopySource.PredefinedCatalog : VendorObjectCopySource.UserCatalog,
+                doorFrameId: selectedRow.Id,
+                isPredefined: selectedRow.IsPredefined);
 
             var saved = WindowManager.ShowDialog("UberEntranceViewer", request);
             if (saved == null)
@@ -608,7 +610,7 @@ public sealed class DoorFramesPickerViewModel : BindableBase, INavigationAware, 
                 {
                     ObjectId = df.Id,
                     UserId = userId,
-                    Category = GridCategory.DoorFrame
+                    Category = GridCategory.DoorFrames
                 };
                 await _apiClient.UserPins.CreateAsync(newPin);
                 await ReloadItems();
@@ -638,7 +640,7 @@ public sealed class DoorFramesPickerViewModel : BindableBase, INavigationAware, 
             
             await _OnNavigatedTo(navigationContext);
             
-            _telemetry.TrackPageMetric(EnumDescriptionHelper.DescriptionAttr(TrackedPages.DoorFrameSelection), startTime);
+            _telemetry.TrackPageMetric(EnumDescriptionHelper.DescriptionAttr(TrackedPages.DoorFrames), startTime);
         }
         catch (Exception ex)
         {
@@ -660,7 +662,7 @@ public sealed class DoorFramesPickerViewModel : BindableBase, INavigationAware, 
         VendorId = request.VendorId;
         ShowCalvobexSystems = !_userSettingsService.RoamingUserSettings.DoorFramesList_HideCalvobexSystems;
         var job = await _userSettingsService.GetTeamWbpSettingsAsync();
-        HandingConvention = job?.HandingConvention ?? HandingConvention.AmericanCode;
+        HandingConvention = job?.HandingConvention ?? HandingConvention.Legacy;
 
         #region Filtration per WindowWidth / Height 
         Scope = request.Scope;
@@ -680,7 +682,7 @@ public sealed class DoorFramesPickerViewModel : BindableBase, INavigationAware, 
                     // type; otherwise the elevation's profile is used.
                     if (snapshot.HasFaceCovers || snapshot.HasPressurePlates)
                     {
-                       initialFilter.DoorFrameType = DoorFrameType.Storefront;
+                       initialFilter.DoorFrameType = DoorFrameType.NORMAL;
                     }
                     else
                     {
@@ -753,7 +755,7 @@ public sealed class DoorFramesPickerViewModel : BindableBase, INavigationAware, 
             var rows = doorFrames.Select(x => new DoorFramePickerRow(x)).ToList();
             // Pins are matched by object id; a pin whose frame is no longer in the list is
             // ignored.
-            foreach (var pin in await _apiClient.UserPins.GetByCategoryAsync(GridCategory.DoorFrame))
+            foreach (var pin in await _apiClient.UserPins.GetByCategoryAsync(GridCategory.DoorFrames))
             {
                 var door = rows.FirstOrDefault(b => b.Id == pin.ObjectId);
                 if (door != null)

@@ -52,15 +52,15 @@ namespace FendeVio.Modules.Main.UI.DoorLeaves
 
         private Dictionary<string, DoorFrameType> FrameStyleMapping = new Dictionary<string, DoorFrameType>()
         {
-            {"Up & Over (No Transom)", DoorFrameType.Normal},
-            {"H Frame (w/o Transom Header)", DoorFrameType.HFrameWithoutTransomHeader},
-            {"Transom (w/ Transom Header)", DoorFrameType.HFrameWithTransomHeader},
+            {"Up & Over (No Transom)", DoorFrameType.FrameWithoutTransom},
+            {"H Frame (w/o Transom Header)", DoorFrameType.FrameWithoutTransomHeader},
+            {"Transom (w/ Transom Header)", DoorFrameType.FrameWithTransomHeader},
             {"Subframe", DoorFrameType.Subframe}
         };
 
         private Dictionary<string, ClosureType> ClosureStyleMapping = new Dictionary<string, ClosureType>()
         {
-            {"Surface Mount", ClosureType.SurfaceMounted},
+            {"Surface Mount", ClosureType.OverheadSurfaceMount},
             {"Overhead Concealed", ClosureType.OverheadConcealed},
             {"Bottom Concealed", ClosureType.BottomConcealed},
             {"Other", ClosureType.Other }
@@ -71,7 +71,7 @@ namespace FendeVio.Modules.Main.UI.DoorLeaves
             {"Offset", Pivot.Offset},
             {"Center", Pivot.Center},
             {"Butt Hung", Pivot.ButtHung},
-            {"Continuous Gear", Pivot.Continuous},
+            {"Continuous Gear", Pivot.ContinuousGear},
             {"Other", Pivot.Other}
         };
 
@@ -183,7 +183,7 @@ namespace FendeVio.Modules.Main.UI.DoorLeaves
         {
             if (sender is RadToggleButton checkedRadioButton)
             {
-                SetFilterString(nameof(FendeVio.Models.DoorLeaf.Handing), checkedRadioButton);
+                SetFilterString("Handing", checkedRadioButton);
             }
         }
 

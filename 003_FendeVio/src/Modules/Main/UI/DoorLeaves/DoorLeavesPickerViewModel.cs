@@ -32,6 +32,7 @@ using FendeVio.UI.Common.UI;
 using FendeVio.UI.Common.UI.QuickFilter;
 using Telerik.Windows.Controls;
 using DelegateCommand = Prism.Commands.DelegateCommand;
+using FendeVio.UI.Main.Modules.EntranceModeling.Views;
 
 namespace FendeVio.Modules.Main.UI.DoorLeaves
 {
@@ -373,7 +374,7 @@ namespace FendeVio.Modules.Main.UI.DoorLeaves
                     ModificationMode.Create,
                     ObjectScope.Catalog,
                     null,
-                    VendorObjectCopySource.Default,
+                    VendorObjectCopySource.UserCatalog,
                     predefinedValues);
                 // A null result is treated as a cancelled dialog, and nothing is reloaded.
                 var newDoorLeaf = (DoorLeaf)WindowManager.ShowDialog("EditDoorLeafView", request);
@@ -417,12 +418,12 @@ namespace FendeVio.Modules.Main.UI.DoorLeaves
                     ObjectScope.Catalog,
                     EntranceEditorMode.Doors,
                     selectedDoorLeaf.IsPredefined
-                        ? VendorObjectCopySource.Predefined
-                        : VendorObjectCopySource.Default,
+                        ? VendorObjectCopySource.PredefinedCatalog
+                        : VendorObjectCopySource.UserCatalog,
                     null,
                     null,
-                    copyDoorLeafId: selectedDoorLeaf.Id,
-                    copyDoorLeafIsPredefined: selectedDoorLeaf.IsPredefined);
+                    doorLeafId: selectedDoorLeaf.Id,
+                    isPredefined: selectedDoorLeaf.IsPredefined);
                 var saved = WindowManager.ShowDialog("UberEntranceViewer", request);
                 // A null result is treated as a cancel. Otherwise the list is reloaded so the
                 // saved leaf shows with its server state.
@@ -462,10 +463,10 @@ namespace FendeVio.Modules.Main.UI.DoorLeaves
                         ModificationMode.Edit,
                         ObjectScope.Catalog,
                         doorLeafPickerRow.Id,
-                        VendorObjectCopySource.Predefined,
+                        VendorObjectCopySource.PredefinedCatalog,
                         null,
                         null,
-                        copyDoorLeafIsPredefined: doorLeafPickerRow.IsPredefined);
+                        isPredefined: doorLeafPickerRow.IsPredefined);
                 }
                 else
                 {
@@ -473,7 +474,7 @@ namespace FendeVio.Modules.Main.UI.DoorLeaves
                         ModificationMode.Edit,
                         ObjectScope.Catalog,
                         doorLeafPickerRow.Id,
-                        VendorObjectCopySource.Default);
+                        VendorObjectCopySource.UserCatalog);
                 }
                 var editedDoor =
                     (DoorLeaf)WindowManager.ShowDialog("EditDoorLeafView", request);
@@ -521,7 +522,7 @@ namespace FendeVio.Modules.Main.UI.DoorLeaves
                         ModificationMode.Create,
                         ObjectScope.Catalog,
                         doorLeafPickerRow.Id,
-                        VendorObjectCopySource.Predefined);
+                        VendorObjectCopySource.PredefinedCatalog);
                 }
                 else
                 {
@@ -529,7 +530,7 @@ namespace FendeVio.Modules.Main.UI.DoorLeaves
                         ModificationMode.Create,
                         ObjectScope.Catalog,
                         doorLeafPickerRow.Id,
-                        VendorObjectCopySource.Default);
+                        VendorObjectCopySource.UserCatalog);
                 }
                 var editedDoor =
                     (DoorLeaf)WindowManager.ShowDialog("EditDoorLeafView", request);
@@ -734,7 +735,7 @@ namespace FendeVio.Modules.Main.UI.DoorLeaves
             {
                 DateTime startTime = DateTime.Now;
                 await _OnNavigatedTo(navigationContext);
-                _telemetry.TrackPageMetric(TrackedPages.DoorLeavesPicker.DescriptionAttr(),
+                _telemetry.TrackPageMetric(TrackedPages.Doors.DescriptionAttr(),
                     startTime);
             }
             catch (Exception ex)
@@ -754,8 +755,8 @@ namespace FendeVio.Modules.Main.UI.DoorLeaves
             // The stored setting is a hide flag, so it is negated to get the show flag.
             ShowCalvobexSystems = !_userSettingsService.RoamingUserSettings.DoorLeavesList_HideCalvobexSystems;
             var teamWbpSettings = await _userSettingsService.GetTeamWbpSettingsAsync();
-            // Falls back to LeftSwing when team settings are missing or have no convention.
-            HandingConvention = teamWbpSettings?.HandingConvention ?? HandingConvention.LeftSwing;
+            // Falls back to Legacy when team settings are missing or have no convention.
+            HandingConvention = teamWbpSettings?.HandingConvention ?? HandingConvention.Legacy;
             // Vendor must be loaded before LoadFilteredList. LoadItems and GetDoorLeafModels throw
             // while it is null.
             Vendor = await _apiClient.Vendors.GetByIdAsync(VendorId);
@@ -830,49 +831,49 @@ namespace FendeVio.Modules.Main.UI.DoorLeaves
             FilterableFieldsList.Add(new FilterField<EnumItem>()
             {
                 Header = "Hand",
-                FilterDescriptorMemberName = nameof(DoorLeaf.HandName),
+                FilterDescriptorMemberName = nameof(DoorLeaf.Hand),
                 Items = HandTypes,
                 Type = typeof(Hand)
             });
             FilterableFieldsList.Add(new FilterField<EnumItem>()
             {
                 Header = "Closure Type",
-                FilterDescriptorMemberName = nameof(DoorLeaf.ClosureTypeName),
+                FilterDescriptorMemberName = nameof(DoorLeaf.ClosureType),
                 Items = ClosureTypes,
                 Type = typeof(ClosureType)
             });
             FilterableFieldsList.Add(new FilterField<EnumItem>()
             {
                 Header = "Swing",
-                FilterDescriptorMemberName = nameof(DoorLeaf.SwingName),
+                FilterDescriptorMemberName = nameof(DoorLeaf.Swing),
                 Items = SwingTypes,
                 Type = typeof(Swing)
             });
             FilterableFieldsList.Add(new FilterField<EnumItem>()
             {
                 Header = "Leaf Type",
-                FilterDescriptorMemberName = nameof(DoorLeaf.LeafTypeName),
+                FilterDescriptorMemberName = nameof(DoorLeaf.LeafType),
                 Items = LeafTypes,
                 Type = typeof(DoorLeafType)
             });
             FilterableFieldsList.Add(new FilterField<EnumItem>()
             {
                 Header = "Door Stile",
-                FilterDescriptorMemberName = nameof(DoorLeaf.DoorStileName),
+                FilterDescriptorMemberName = nameof(DoorLeaf.DoorStile),
                 Items = DoorStileTypes,
                 Type = typeof(DoorStile)
             });
             FilterableFieldsList.Add(new FilterField<EnumItem>()
             {
                 Header = "Hinge",
-                FilterDescriptorMemberName = nameof(DoorLeaf.HingeName),
+                FilterDescriptorMemberName = nameof(DoorLeaf.Hinge),
                 Items = HingeTypes,
                 Type = typeof(Pivot)
             });
             FilterableFieldsList.Add(new FilterField<EnumItem>()
             {
                 Header = "Panic",
-                FilterDescriptorMemberName = nameof(DoorLeaf.PanicName),
+                FilterDescriptorMemberName = nameof(DoorLeaf.PanicType),
                 Items = PanicTypes,
                 Type = typeof(PanicType)
             });
