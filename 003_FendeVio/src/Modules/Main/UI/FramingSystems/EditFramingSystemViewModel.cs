@@ -1099,7 +1099,7 @@ namespace FendeVio.Modules.Main.UI.FramingSystems
                     _windowNavigationService,
                     _eventAggregator,
                     new RequestOpenPartsWindowEventArgs(
-                        PartsWindowTab.Profiles,
+                        PartsWindowTab.ProfileImport,
                         VendorId));
             }
             catch (Exception ex)

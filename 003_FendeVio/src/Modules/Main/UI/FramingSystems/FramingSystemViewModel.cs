@@ -37,6 +37,9 @@ namespace FendeVio.Modules.Main.UI.FramingSystems
         public ObservableCollection<GlazingOptionViewModel> GlazingOptions { get; set; } = new ObservableCollection<GlazingOptionViewModel>();
         public ObservableCollection<GlazingOptionViewModel> SsgGlazingOptions { get; set; } = new ObservableCollection<GlazingOptionViewModel>();
         public ObservableCollection<JointAssemblyViewModel> JointAssemblies { get; set; } = new ObservableCollection<JointAssemblyViewModel>();
+        public ObservableCollection<IFramingSystemAssemblyViewModel> LeftDoorJambFillerAssemblies { get; set; } = new ObservableCollection<IFramingSystemAssemblyViewModel>();
+        public ObservableCollection<IFramingSystemAssemblyViewModel> RightDoorJambFillerAssemblies { get; set; } = new ObservableCollection<IFramingSystemAssemblyViewModel>();
+        public ObservableCollection<IFramingSystemAssemblyViewModel> FlatDoorJambFillerAssemblies { get; set; } = new ObservableCollection<IFramingSystemAssemblyViewModel>();
         #endregion
         #region --Properties--
         
@@ -956,6 +959,9 @@ namespace FendeVio.Modules.Main.UI.FramingSystems
             SillFaceCoverAssemblies = new ObservableCollection<IFramingSystemAssemblyViewModel>(Assemblies.Where(fs => fs.Type == AssemblyType.SillFaceCover));
             StopAssemblies = new ObservableCollection<IFramingSystemAssemblyViewModel>(Assemblies.Where(fs => fs.Type == AssemblyType.Stop));
             OperableWindowAdapterAssemblies = new ObservableCollection<IFramingSystemAssemblyViewModel>(Assemblies.Where(fs => fs.Type == AssemblyType.OperableWindowAdapter));
+            LeftDoorJambFillerAssemblies = new ObservableCollection<IFramingSystemAssemblyViewModel>(Assemblies.Where(fs => fs.Type == AssemblyType.LeftDoorJambFillerAssembly));
+            RightDoorJambFillerAssemblies = new ObservableCollection<IFramingSystemAssemblyViewModel>(Assemblies.Where(fs => fs.Type == AssemblyType.RightDoorJambFillerAssembly));
+            FlatDoorJambFillerAssemblies = new ObservableCollection<IFramingSystemAssemblyViewModel>(Assemblies.Where(fs => fs.Type == AssemblyType.FlatDoorJambFillerAssembly));
         }
         /// <summary>
         /// UpdateAssembliesFromModelByType: Used to rebuild the assemblies collection from the model and reset
