@@ -136,6 +136,17 @@ namespace FendeVio.Core.Processing
             Description = part.Description;
             Length = part.Length;
             Drop = part.Length;
+            Weight = part.Weight;
+            Multiplier = part.Multiplier;
+        }
+
+        /// <summary>A summary bar for a part number (the stock list's yield rows): no cuts, the clean-ups kept out of the drop.</summary>
+        public StockListItem(string partNumber, double length, double headCleanup, double tailCleanup)
+        {
+            PartNumber = partNumber;
+            Length = length;
+            TailCleanup = tailCleanup;
+            Drop = length - headCleanup - tailCleanup;
         }
 
         /// <summary>A bar held in inventory: its part number and length, no part details.</summary>
@@ -144,6 +155,7 @@ namespace FendeVio.Core.Processing
             PartNumber = inventoryItem.PartNumber;
             Length = inventoryItem.Length;
             Drop = inventoryItem.Length;
+            IsInventoryItem = true;
         }
 
         /// <summary>One bar for each unit of each inventory line.</summary>
@@ -158,8 +170,23 @@ namespace FendeVio.Core.Processing
         public string Description { get; set; }
         /// <summary>The finish the bar comes in (the job's finish, as the optimizer's parts carry none).</summary>
         public string FinishName { get; set; }
-        /// <summary>The finish of the cuts on this stock (the first cut that has one).</summary>
-        public string FinishId => Cuts.Select(c => c.Finish?.Id).FirstOrDefault(id => id != null);
+        /// <summary>The finish of the cuts on this stock (the first cut that has one), unless one was set.</summary>
+        public string FinishId
+        {
+            get => _finishId ?? Cuts.Select(c => c.Finish?.Id).FirstOrDefault(id => id != null);
+            set => _finishId = value;
+        }
+        private string _finishId;
+
+        public string Id { get; set; }
+        /// <summary>A bar taken from the job's inventory rather than bought.</summary>
+        public bool IsInventoryItem { get; set; }
+        public bool IsAddedByUser { get; set; }
+        public bool IsModified { get; set; }
+        /// <summary>The part's weight, multiplier, and the bar's cost, as shown and exported with the stock list.</summary>
+        public double Weight { get; set; }
+        public float Multiplier { get; set; }
+        public decimal Cost { get; set; }
         public double Length { get; set; }
         public double Drop { get; set; }
 
@@ -167,7 +194,13 @@ namespace FendeVio.Core.Processing
         /// What the bar loses besides its pieces and its drop: one kerf per cut and the head
         /// clean-up cut. Length = pieces + Drop + Waste.
         /// </summary>
-        public double Waste => Length - Drop - Cuts.Where(c => c.Label != "CleanUpCut").Sum(c => c.Length);
+        public double Waste => Length - Drop - Used;
+
+        /// <summary>The length of the pieces cut from the bar (the clean-up cut not counted).</summary>
+        public double Used => Cuts.Where(c => c.Label != "CleanUpCut").Sum(c => c.Length);
+
+        /// <summary>Used as a percentage of the bar's length, e.g. 72 on a 144 bar gives 50.</summary>
+        public double Yield => Length > 0 ? Used / Length * 100 : 0;
         public int StockNumber { get; set; }
         public int StockNumberOf { get; set; }
         public List<CutListItem> Cuts { get; } = new List<CutListItem>();

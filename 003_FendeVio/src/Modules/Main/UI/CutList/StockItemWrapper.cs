@@ -76,7 +76,7 @@ public class StockItemWrapper : ValidatableBindableBase
 
     public double Used => Model.Used;
 
-    public int Cuts => Model.Cuts;
+    public int Cuts => Model.Cuts.Count;
 
     /// <summary>
     /// Count of the model's pieces; it is written twice to CSV, under both "Quantity Of Cuts"

@@ -664,7 +664,7 @@ namespace FendeVio.Modules.Main.UI.CutList {
                 await LoadItems();
             }
             catch (Exception ex) {
-                _ = _errorLogger.Catch2(ex, true, null);
+                _errorLogger.Catch2(ex, true, null);
             }
         }
 
