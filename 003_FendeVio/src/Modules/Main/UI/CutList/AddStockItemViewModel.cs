@@ -9,6 +9,7 @@ using System.Linq;
 using CalvaVex.MVVM.Dialogs;
 using Telerik.Windows.Controls;
 using DelegateCommand = Prism.Commands.DelegateCommand;
+using FendeVio.Core.Processing;
 using FendeVio.Data.Services;
 using FendeVio.Models;
 using FendeVio.Modules.Main.BaseViewModel;
@@ -199,17 +200,14 @@ namespace FendeVio.Modules.Main.UI.CutList
                 });
 
                 this.Elevations = request.Elevations;
-                // Only Create sets StockItem here; in Modify mode the StockItem from the request
+                // Only Create sets StockItem here; in Edit mode the StockItem from the request
                 // is not read, so StockItem stays as before.
                 if (Mode == ModificationMode.Create)
                 {
                     Title = "Create Stock Item";
                     IsPartEditable = true;
                     // A new item starts at length 0.0.
-                    StockItem = new StockItemWrapper()
-                    {
-                        Length = 0.0
-                    };
+                    StockItem = new StockItemWrapper(new StockListItem(null, 0.0, 0, 0));
                 }
             }
             catch (Exception ex)
@@ -313,7 +311,7 @@ namespace FendeVio.Modules.Main.UI.CutList
             StockItemWrapper stockItem)
         {
             VendorId = vendorId;
-            Mode = ModificationMode.Modify;
+            Mode = ModificationMode.Edit;
             Elevations = elevations;
             StockItem = stockItem;
         }
