@@ -1,6 +1,7 @@
 using System.Windows;
 using Prism.Regions;
 using Prism.Commands;
+using DelegateCommand = Prism.Commands.DelegateCommand;
 using Prism.Mvvm;
 using FendeVio.Core.Infrastructure;
 using FendeVio.Models;

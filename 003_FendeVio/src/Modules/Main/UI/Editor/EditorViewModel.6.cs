@@ -24,6 +24,7 @@ using FendeVio.UI.Main.UI.Feedback;
 using FendeVio.Core.Infrastructure;
 using Prism;
 using Prism.Commands;
+using DelegateCommand = Prism.Commands.DelegateCommand;
 using Prism.Ioc;
 using Prism.Mvvm;
 using Prism.Regions;

@@ -5,6 +5,7 @@ using CalvaVex.MVVM.Dialogs;
 using MongoDB.Bson;
 using Newtonsoft.Json;
 using Prism.Commands;
+using DelegateCommand = Prism.Commands.DelegateCommand;
 using Prism.Events;
 using Prism.Mvvm;
 using Prism.Regions;
