@@ -1,5 +1,6 @@
 using System.Linq;
 using System.Windows.Controls;
+using Telerik.Windows.Controls;
 using Telerik.Windows.Controls.GridView;
 using Telerik.Windows.Data;
 

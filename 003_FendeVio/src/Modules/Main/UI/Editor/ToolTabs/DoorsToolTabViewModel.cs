@@ -32,7 +32,6 @@ using FendeVio.Modules.Main.UI.Entrances;
 using FendeVio.Modules.Main.UI.Editor.ToolTabs.Doors;
 using FendeVio.Modules.Main.UI.Entrances.Uber;
 using FendeVio.Modules.Main.UI.Settings;
-using TelerikDataConstants = Telerik.Windows.Data.DataConstants;
 using FendeVio.Modules.Main.UI.DoorLeaves;
 
 namespace FendeVio.Modules.Main.UI.Editor.ToolTabs

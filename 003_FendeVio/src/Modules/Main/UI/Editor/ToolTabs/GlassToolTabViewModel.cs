@@ -8,6 +8,7 @@ using Prism.Regions;
 using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Input;
+using ToastNotifications.Messages;
 using ToastNotifications.Messages.Error;
 using ToastNotifications.Messages.Warning;
 using Telerik.Windows.Controls.Docking;
@@ -1353,5 +1354,14 @@ public class GlassToolTabViewModel : ActiveToolViewModel, IPaneModel, IWindowMan
         }
 
         return true;
+    }
+
+    // No controls to disable: the tab's own busy flag brackets its work.
+    public override void DisableControlsOnAsyncActionExecute()
+    {
+    }
+
+    public override void EnableControlsAfterAsyncActionExecute()
+    {
     }
 }

@@ -10,6 +10,7 @@ using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using DebugCategory = FendeVio.Core.Infrastructure.Diagnostics.DebugCategory;
 using DebugTracer = FendeVio.Core.Infrastructure.Diagnostics.DebugTracer;
+using Region = devDept.Eyeshot.Entities.Region;
 
 namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Assembly;
 

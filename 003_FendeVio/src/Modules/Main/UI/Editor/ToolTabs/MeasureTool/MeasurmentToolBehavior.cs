@@ -17,7 +17,6 @@ using System.Windows.Controls;
 using FendeVio.Modules.Main.Utils;
 using FendeVio.Modules.Main.UI.Editor.ToolTabs.Rake;
 using Prism.Events;
-using Curve = devDept.Eyeshot.Entities.Curve;
 
 namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.MeasureTool
 {

@@ -18,6 +18,7 @@ using FendeVio.Core.Extensions;
 using FendeVio.Core.Infrastructure;
 using FendeVio.Core.Metadata;
 using FendeVio.Core.Metadata.Generators;
+using FendeVio.Core.Processing;
 using FendeVio.Core.Util;
 using FendeVio.Data.Services;
 using FendeVio.Models;

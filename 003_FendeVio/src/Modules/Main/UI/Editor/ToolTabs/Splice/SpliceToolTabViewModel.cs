@@ -11,7 +11,7 @@ using FendeVio.Core.Infrastructure;
 using FendeVio.Core.Processing;
 using FendeVio.Models.Commands;
 using FendeVio.Core.Metadata;
-using FendeVio.Core.Metadata.Generators.HorizontalNortetro;
+using static FendeVio.Core.Metadata.Generators.HorizontalNortetro;
 using FendeVio.Data.Services;
 using FendeVio.UI.Common.Extensions;
 using FendeVio.Modules.Main.UI.Cad;
@@ -22,6 +22,7 @@ using Prism.Commands;
 using CalvaVex.MVVM.Dialogs;
 using Prism.Events;
 using Prism.Regions;
+using FendeVio.UI.Common.Prism;
 
 namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Splice;
 
