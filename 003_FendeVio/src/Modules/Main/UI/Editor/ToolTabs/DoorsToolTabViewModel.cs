@@ -33,6 +33,7 @@ using FendeVio.Modules.Main.UI.Editor.ToolTabs.Doors;
 using FendeVio.Modules.Main.UI.Entrances.Uber;
 using FendeVio.Modules.Main.UI.Settings;
 using FendeVio.Modules.Main.UI.DoorLeaves;
+using FendeVio.Help;
 
 namespace FendeVio.Modules.Main.UI.Editor.ToolTabs
 {

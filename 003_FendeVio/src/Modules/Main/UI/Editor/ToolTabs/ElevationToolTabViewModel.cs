@@ -26,6 +26,7 @@ using FendeVio.Modules.Main.UI.FramingSystems;
 using FendeVio.UI.Common.Prism;
 using FendeVio.UI.Common.UI;
 using FendeVio.UI.Main.UI.Editor.ToolTabs.Cascades;
+using FendeVio.Help;
 
 namespace FendeVio.Modules.Main.UI.Editor.ToolTabs;
 

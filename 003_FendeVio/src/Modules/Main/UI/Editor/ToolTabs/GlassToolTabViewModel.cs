@@ -28,6 +28,7 @@ using FendeVio.Modules.Reports.Data.FinalGlass;
 using FendeVio.UI.Common.Extensions;
 using FendeVio.UI.Common.Prism;
 using FendeVio.UI.Common.UI;
+using FendeVio.Help;
 
 namespace FendeVio.Modules.Main.UI.Editor.ToolTabs;
 

@@ -30,6 +30,7 @@ using FendeVio.Modules.Main.Services;
 using FendeVio.Modules.Main.UI.Cad;
 using FendeVio.Modules.Main.UI.Common;
 using FendeVio.UI.Common.Prism;
+using FendeVio.UI.Common.Extensions;
 
 namespace FendeVio.Modules.Main.UI.Editor.ToolTabs
 {

@@ -24,6 +24,7 @@ using FendeVio.Modules.Main.UI.Cad;
 using FendeVio.Modules.Main.UI.Common;
 using FendeVio.Modules.Main.UI.Editor.ToolTabs.Horizontal;
 using FendeVio.UI.Common.Prism;
+using FendeVio.UI.Common.Extensions;
 
 namespace FendeVio.Modules.Main.UI.Editor.ToolTabs
 {

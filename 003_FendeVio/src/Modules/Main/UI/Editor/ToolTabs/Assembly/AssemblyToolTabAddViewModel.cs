@@ -18,6 +18,7 @@ using FendeVio.Core.Metadata;
 using FendeVio.Modules.Main.UI.Assemblies;
 using FendeVio.Data.Services;
 using FendeVio.UI.Common.UI;
+using FendeVio.UI.Common.Extensions;
 
 namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Assembly
 {

@@ -21,6 +21,7 @@ using FendeVio.Models.Commands;
 using FendeVio.Models.Assemblies;
 using Entrance = FendeVio.Models.Entrance;
 using FendeVio.UI.Common.Prism;
+using FendeVio.Help;
 
 namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Assembly
 {

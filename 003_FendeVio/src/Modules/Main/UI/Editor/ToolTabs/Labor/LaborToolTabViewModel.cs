@@ -21,6 +21,7 @@ using FendeVio.UI.Common.Prism;
 using FendeVio.UI.Main.Labor;
 
 using static FendeVio.Core.Infrastructure.Diagnostics.DebugTracer;
+using FendeVio.Help;
 
 namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Labor
 {

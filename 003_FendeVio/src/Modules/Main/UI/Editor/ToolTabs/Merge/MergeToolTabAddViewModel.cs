@@ -30,6 +30,7 @@ using FendeVio.Modules.Main.UI.Common;
 using FendeVio.UI.Common.Prism;
 using FendeVio.UI.Common.UI;
 using FendeVio.UI.Main.UI.Editor.ToolTabs.Cascades;
+using FendeVio.UI.Common.Extensions;
 
 namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Merge
 {

@@ -20,6 +20,8 @@ using FendeVio.Modules.Main.UI.Cad;
 using FendeVio.Modules.Main.UI.Common;
 using FendeVio.UI.Common.Prism;
 using CalvaVex.MVVM.Dialogs;
+using FendeVio.Help;
+using FendeVio.UI.Common.Extensions;
 
 namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Merge
 {

@@ -24,6 +24,7 @@ using FendeVio.Modules.Main.UI.Common;
 using FendeVio.UI.Common.Extensions;
 using FendeVio.UI.Common.Helpers;
 using FendeVio.UI.Common.Prism;
+using FendeVio.Help;
 
 namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Panel;
 

@@ -19,6 +19,7 @@ using FendeVio.UI.Common.Prism;
 using FendeVio.UI.Main.UI.Editor.ToolTabs.Rake;
 using FendeVio.Models;
 using FendeVio.Models.Commands;
+using FendeVio.Help;
 
 namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Rake
 {

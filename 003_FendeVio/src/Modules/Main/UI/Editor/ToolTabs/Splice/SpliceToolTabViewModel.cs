@@ -23,6 +23,7 @@ using CalvaVex.MVVM.Dialogs;
 using Prism.Events;
 using Prism.Regions;
 using FendeVio.UI.Common.Prism;
+using FendeVio.Help;
 
 namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Splice;
 
