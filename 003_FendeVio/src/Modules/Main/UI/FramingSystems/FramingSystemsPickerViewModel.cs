@@ -12,6 +12,7 @@ using System.Security.Claims;
 using System.Threading;
 using System.Threading.Tasks;
 using ToastNotifications;
+using ToastNotifications.Messages;
 using FendeVio.CommonModels;
 using FendeVio.Core;
 using FendeVio.Api.Models;
@@ -105,7 +106,7 @@ namespace FendeVio.Modules.Main.UI.FramingSystems
 
                 // startTime is taken before any awaits, so the metric covers the vendor fetch and
                 // the first load.
-                _telemetry.TrackPageMetric(TrackedPages.FramingSystemsPicker.DescriptionAttr<TrackedPages>(), startTime);
+                _telemetry.TrackPageMetric(TrackedPages.Frames.DescriptionAttr<TrackedPages>(), startTime);
             }
             catch (Exception ex)
             {
@@ -254,12 +255,12 @@ namespace FendeVio.Modules.Main.UI.FramingSystems
                     if (VendorId == null) throw new InvalidOperationException("VendorId must be set before calling AddAction()");
 
                     framingSystemNavigationRequest = new EditFramingSystemNavigationRequest(
-                        VendorId: id,
-                        Mode: modificationMode,
-                        Scope: objectScope,
-                        VendorObjectCopySource: vendorObjectCopySource,
-                        Toaster: toaster,
-                        OriginalId: originalId
+                        vendorId: id,
+                        mode: modificationMode,
+                        targetScope: objectScope,
+                        copySource: vendorObjectCopySource,
+                        editorToaster: toaster,
+                        frameId: originalId
                     );
 
                     var newFramingSystem = (FendeVio.Models.FramingSystem)WindowManager.ShowDialog("EditFramingSystemView", framingSystemNavigationRequest);
@@ -320,12 +321,12 @@ namespace FendeVio.Modules.Main.UI.FramingSystems
                     var toaster = Toaster;
 
                     request = new EditFramingSystemNavigationRequest(
-                        VendorId: vendorId,
-                        Mode: mode,
-                        Scope: scope,
-                        OriginalId: originalId,
-                        VendorObjectCopySource: vendorObjectCopySource,
-                        Toaster: toaster
+                        vendorId: vendorId,
+                        mode: mode,
+                        targetScope: scope,
+                        frameId: originalId,
+                        copySource: vendorObjectCopySource,
+                        editorToaster: toaster
                     );
                 }
                 else
@@ -340,12 +341,12 @@ namespace FendeVio.Modules.Main.UI.FramingSystems
                     var toaster = Toaster;
 
                     request = new EditFramingSystemNavigationRequest(
-                        VendorId: vendorId,
-                        Mode: mode,
-                        Scope: scope,
-                        OriginalId: originalId,
-                        VendorObjectCopySource: vendorObjectCopySource,
-                        Toaster: toaster
+                        vendorId: vendorId,
+                        mode: mode,
+                        targetScope: scope,
+                        frameId: originalId,
+                        copySource: vendorObjectCopySource,
+                        editorToaster: toaster
                     );
                 }
 
@@ -445,25 +446,25 @@ namespace FendeVio.Modules.Main.UI.FramingSystems
                 if (item.IsPredefined)
                 {
                     request = new EditFramingSystemNavigationRequest(
-                        VendorId: VendorId,
-                        Mode: ModificationMode.Edit,
-                        Scope: ObjectScope.Catalog,
-                        OriginalId: SelectedItem.Model.Id,
-                        VendorObjectCopySource: VendorObjectCopySource.SelectFromCalvobex,
-                        IsPredefined: item.IsPredefined,
-                        Toaster: Toaster
+                        vendorId: VendorId,
+                        mode: ModificationMode.Edit,
+                        targetScope: ObjectScope.Catalog,
+                        frameId: SelectedItem.Model.Id,
+                        copySource: VendorObjectCopySource.SelectFromCalvobex,
+                        isPredefined: item.IsPredefined,
+                        editorToaster: Toaster
                     );
 
                 }
                 else
                 {
                     request = new EditFramingSystemNavigationRequest(
-                        VendorId: VendorId,
-                        Mode: ModificationMode.Edit,
-                        Scope: ObjectScope.Catalog,
-                        OriginalId: SelectedItem.Model.Id,
-                        VendorObjectCopySource: VendorObjectCopySource.SelectFromCalvobex,
-                        Toaster: Toaster
+                        vendorId: VendorId,
+                        mode: ModificationMode.Edit,
+                        targetScope: ObjectScope.Catalog,
+                        frameId: SelectedItem.Model.Id,
+                        copySource: VendorObjectCopySource.SelectFromCalvobex,
+                        editorToaster: Toaster
                     );
                 }
 
