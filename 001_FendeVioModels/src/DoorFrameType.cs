@@ -31,5 +31,6 @@ namespace FendeVio.Models
         SingleDoorTranSomeSideLite,
         SingleSideLite,
         Tuboflex,
+        PunchOpening,
     }
 }

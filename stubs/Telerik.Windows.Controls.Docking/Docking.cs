@@ -46,7 +46,7 @@ namespace Telerik.Windows.Controls
     using Telerik.Windows.Controls.Docking;
 
     /// <summary>A dockable pane: a tab with a header and content.</summary>
-    public class RadPane : TabItem
+    public partial class RadPane : TabItem
     {
         public static readonly DependencyProperty TitleProperty =
             DependencyProperty.Register(nameof(Title), typeof(object), typeof(RadPane));

@@ -10,7 +10,7 @@ namespace devDept.Eyeshot.Control
     public partial class Workspace : IDisposable
     {
         /// <summary>Entities drawn on top of the model for the moment (selection marks, previews).</summary>
-        public EntityList TempEntities { get; } = new();
+        public TempEntityList TempEntities { get; set; } = new();
 
         /// <summary>The drawing context; the stand-in has none, so callers skip their drawing.</summary>
         public devDept.Graphics.RenderContextBase RenderContext { get; protected set; }

@@ -198,5 +198,40 @@ namespace devDept.Eyeshot.Entities
             reversed.Add(open[0]);
             return new LinearPath(reversed);
         }
+    
+
+        /// <summary>A region bounded by the polygon through the given corners (closed for the caller).</summary>
+        public static Region CreatePolygon(Point2D[] points)
+            => CreatePolygon(Plane.XY, points);
+
+        public static Region CreatePolygon(Plane plane, Point2D[] points)
+        {
+            var corners = points.Select(p => plane.PointAt(p.X, p.Y)).ToList();
+            corners.Add((Point3D)corners[0].Clone());
+            return new Region(new LinearPath(corners)) { Plane = plane };
+        }
+
+        /// <summary>A disc of the given radius around the center, in the plane.</summary>
+        public static Region CreateCircle(Plane plane, Point2D center, double radius)
+            => new Region(new Circle(plane, plane.PointAt(center.X, center.Y), radius)) { Plane = plane };
+
+        /// <summary>Whether the point lies on a contour, within the tolerance.</summary>
+        public bool IsPointOnContour(Point3D point, double computingResolution)
+        {
+            foreach (var contour in ContourList)
+            {
+                var pts = CurveMath.Polyline(contour);
+                for (var i = 0; i + 1 < pts.Length; i++)
+                {
+                    var a = pts[i];
+                    var b = pts[i + 1];
+                    double dx = b.X - a.X, dy = b.Y - a.Y, lengthSquared = dx * dx + dy * dy;
+                    var t = lengthSquared == 0 ? 0 : Math.Clamp(((point.X - a.X) * dx + (point.Y - a.Y) * dy) / lengthSquared, 0, 1);
+                    double px = a.X + t * dx - point.X, py = a.Y + t * dy - point.Y;
+                    if (Math.Sqrt(px * px + py * py) <= computingResolution) return true;
+                }
+            }
+            return false;
+        }
     }
 }

@@ -19,4 +19,9 @@ public enum SpliceType
     // Members the v16 engine (027) uses.
     Mullion,
     Occurance,
+    // Members the screens use.
+    AllPanel,
+    Glide,
+    HorizontalBackMember,
+    HorizontalMitered,
 }

@@ -82,6 +82,9 @@ namespace FendeVio.Core.Metadata
         /// <summary>Errors found while the metadata was made; the engine hands them to the error list.</summary>
         public List<MetadataError> Errors { get; } = new List<MetadataError>();
 
+        /// <summary>Commands of the elevation that could not be placed on the drawing.</summary>
+        public List<FendeVio.Models.Commands.ElevationCommand> InvalidCommands { get; } = new List<FendeVio.Models.Commands.ElevationCommand>();
+
         /// <summary>Developer markers: areas and points where a pass went wrong.</summary>
         public List<Region> ErrorRegion { get; set; } = new List<Region>();
         public List<Circle> ErrorCircles { get; set; } = new List<Circle>();
@@ -117,6 +120,7 @@ namespace FendeVio.Core.Metadata
                     property.SetValue(this, property.GetValue(source));
             }
             Errors.AddRange(source.Errors);
+            InvalidCommands.AddRange(source.InvalidCommands);
         }
     }
 

@@ -143,6 +143,9 @@ namespace FendeVio.Core.Metadata
         /// <summary>True when the lite's outline has an arc (an arched head), alone or inside a composite curve.</summary>
         public bool IsArchedGlass =>
             LiteRegion?.ContourList.Any(c => c is Arc || (c is CompositeCurve composite && composite.CurveList.Any(p => p is Arc))) == true;
+
+        /// <summary>The id of the glass command that set this lite's product, if one did.</summary>
+        public string GlassCommandId { get; set; }
     }
 
     /// <summary>

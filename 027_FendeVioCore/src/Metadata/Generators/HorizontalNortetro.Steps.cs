@@ -36,6 +36,7 @@ namespace FendeVio.Core.Metadata.Generators
                 {
                     mergeCommand.IsValid = false;
                     metadata.AddElevationError(elevation.Id, "E006", ErrorSeverity.Warning, mergeCommand.FromPanel, mergeCommand.ToPanel);
+                    metadata.InvalidCommands.Add(mergeCommand);
                     continue;
                 }
 
@@ -44,6 +45,7 @@ namespace FendeVio.Core.Metadata.Generators
                 {
                     mergeCommand.IsValid = false;
                     metadata.AddElevationError(elevation.Id, "E007", ErrorSeverity.Warning, mergeCommand.FromPanel);
+                    metadata.InvalidCommands.Add(mergeCommand);
                     continue;
                 }
 
@@ -53,6 +55,7 @@ namespace FendeVio.Core.Metadata.Generators
                 {
                     mergeCommand.IsValid = false;
                     metadata.AddElevationError(elevation.Id, "E004", ErrorSeverity.Warning, mergeCommand.FromPanel, mergeCommand.ToPanel);
+                    metadata.InvalidCommands.Add(mergeCommand);
                     continue;
                 }
 

@@ -854,6 +854,7 @@ namespace FendeVio.Core.Metadata.Generators
                             foreach (var lite in cadLites)
                             {
                                 lite.ProductId = glassCommand.GlassId;
+                                lite.GlassCommandId = glassCommand.Id;
                             }
                         }
                         else
@@ -869,6 +870,7 @@ namespace FendeVio.Core.Metadata.Generators
                             foreach (var lite in _metadata.Lites)
                             {
                                 lite.ProductId = glassCommand.GlassId;
+                                lite.GlassCommandId = glassCommand.Id;
                             }
                         }
                         else
@@ -897,6 +899,7 @@ namespace FendeVio.Core.Metadata.Generators
                 if (foundLite != null)
                 {
                     foundLite.ProductId = glassCommand.GlassId;
+                    foundLite.GlassCommandId = glassCommand.Id;
                     glassCommand.IsNotInDrawing = false;
                 }
                 else {

@@ -223,5 +223,12 @@ namespace FendeVio.Core.Metadata.Generators
                 }
             }
         }
+    
+
+        /// <summary>
+        /// The closed path offset outward by the margins, edge by edge as <see cref="ExpandPoints"/> offsets a region.
+        /// </summary>
+        public static LinearPath ExpandPointsForLinearPath(LinearPath path, double top, double bottom, double left, double right)
+            => new LinearPath(ExpandPoints(new Region(path), top, bottom, left, right, new List<Circle>()).GetOutline());
     }
 }

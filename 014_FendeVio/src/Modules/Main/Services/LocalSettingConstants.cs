@@ -76,5 +76,15 @@ namespace FendeVio.Modules.Main.Services
         /// probe and Settings recovery path.
         /// </summary>
         public static string DisableHardwareAcceleration = "disableHardwareAcceleration";
+
+        /// <summary>
+        /// Where the horizontal tool tab measures a horizontal's height from.
+        /// </summary>
+        public static string HorizontalPointOfOrigin = "horizontalPointOfOrigin";
+
+        /// <summary>
+        /// Whether the panel tool tab takes a panel height as the height or as a distance from the top.
+        /// </summary>
+        public static string PanelHeightMeasure = "panelHeightMeasure";
     }
 }

@@ -43,6 +43,8 @@ using FendeVio.UI.Common.Extensions;
 using FendeVio.UI.Common.UI.QuickFilter;
 using Newtonsoft.Json;
 using System.ComponentModel.DataAnnotations;
+using FendeVio.UI.Main.Modules.EntranceModeling.ViewModels;
+using FendeVio.UI.Main.Modules.EntranceModeling.Views;
 
 namespace FendeVio.Modules.Main.UI.Editor.ToolTabs
 {
@@ -401,8 +403,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs
                 _pendingConflict.EndPanel,
                 _pendingConflict.DoorFrameWidth,
                 _pendingConflict.FixedPanelsWidth,
-                isMetric,
-                isObscured: false);
+                isMetric);
 
             if (dialogResult == null || dialogResult.Choice == CalvaVex.MVVM.Dialogs.FixedPanelConflictChoice.Cancel)
             {
@@ -1327,7 +1328,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs
                 {
                     if (request.EntranceId != null)
                     {
-                        if (request.CopySource == VendorObjectCopySource.Predefined)
+                        if (request.CopySource == VendorObjectCopySource.PredefinedCatalog)
                         {
                             if (Vendor.ParentId == null)
                             {

@@ -34,6 +34,8 @@ using FendeVio.Modules.Main.UI.Entrances.Uber;
 using FendeVio.Modules.Main.UI.Settings;
 using FendeVio.Modules.Main.UI.DoorLeaves;
 using FendeVio.Help;
+using FendeVio.UI.Main.Modules.EntranceModeling.ViewModels;
+using FendeVio.UI.Main.Modules.EntranceModeling.Views;
 
 namespace FendeVio.Modules.Main.UI.Editor.ToolTabs
 {
@@ -419,13 +421,12 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs
                     vendorId: _appService.Job.VendorId,
                     mode: ModificationMode.Edit,
                     scope: ObjectScope.Job,
-                    entranceEditorMode: EntranceEditorMode.InSystem,
-                    sourceContext: VendorObjectCopySource.Job,
+                    editorMode: EntranceEditorMode.Entrance,
+                    copySource: VendorObjectCopySource.Job,
                     entranceId: entrance.Id,
                     doorFrameId: entrance.DoorFrame?.Id,
                     doorLeafId: entrance.DoorLeaf1?.Id,
-                    currentPanelOnly: false,
-                    targetEntranceCommand: entranceCommand);
+                    jobCommand: entranceCommand);
 
                 // A null dialog result means the user cancelled. In that case nothing is
                 // reprocessed or saved.
@@ -469,7 +470,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs
 
                     var doorFrame = entranceSystem.DoorFrame!;
 
-                    var request = new EditDoorFrameNavigationRequest(_appService.Job.VendorId, ModificationMode.Edit, ObjectScope.Job, doorFrame.Id, VendorObjectCopySource.Job, entranceId: entranceSystem.Id, entranceCommand: entranceCommand!);
+                    var request = new EditDoorFrameNavigationRequest(_appService.Job.VendorId, ModificationMode.Edit, ObjectScope.Job, doorFrame.Id, VendorObjectCopySource.Job, entranceId: entranceSystem.Id, jobCommand: entranceCommand!);
                     var editedDoorFrame = (DoorFrame?)WindowManager.ShowDialog("EditDoorFrameView", request);
                     if (editedDoorFrame == null)
                     {
@@ -812,7 +813,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs
             // Every subscription made in Activate is removed here, so repeated activations never
             // leave duplicate handlers behind.
             _eventAggregator.GetEvent<ReloadEntrancesEvent>().Unsubscribe(LoadEntrances);
-            _eventAggregator.GetEvent<FendeVio.Modules.Main.UI.Common.DrawingFinishedEvent>().Unsubscribe(GetVerticalsInformation);
+            _eventAggregator.GetEvent<DrawingFinishedEvent>().Unsubscribe(GetVerticalsInformation);
             _eventAggregator.GetEvent<FendeVio.Modules.Main.UI.Settings.EditorSettingsUpdatedEvent>().Unsubscribe(OnEditorSettingsUpdated);
         }
 
@@ -824,7 +825,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs
             RefreshVisualEntranceEditorFlag();
             InitializeEntranceHighlighting();
             _eventAggregator.GetEvent<ReloadEntrancesEvent>().Subscribe(LoadEntrances);
-            _eventAggregator.GetEvent<FendeVio.Modules.Main.UI.Common.DrawingFinishedEvent>().Subscribe(GetVerticalsInformation);
+            _eventAggregator.GetEvent<DrawingFinishedEvent>().Subscribe(GetVerticalsInformation);
             // Settings updates are handled on the UI thread because they set a bound property.
             _eventAggregator.GetEvent<FendeVio.Modules.Main.UI.Settings.EditorSettingsUpdatedEvent>().Subscribe(OnEditorSettingsUpdated, ThreadOption.UIThread);
             ValidationMessage = null;

@@ -150,15 +150,14 @@ public class ElevationToolTabViewModel : ActiveToolViewModel, IPaneModel, IWindo
             if (WindowManager == null) { throw new NullReferenceException("WindowManager is null. Cannot complete OpenElevationFramingSystemDetailView()"); }
 
             var request = new EditFramingSystemNavigationRequest(
-                    jobVendorId: job.VendorId,
-                    modificationMode: ModificationMode.ReadOnly,
-                    acceptScope: ObjectScope.Global,
-                    selectedFramingSystemId: Elevation.Model.FrameId,
+                    vendorId: job.VendorId,
+                    mode: ModificationMode.ReadOnly,
+                    targetScope: ObjectScope.Job,
+                    frameId: Elevation.Model.FrameId,
                     copySource: VendorObjectCopySource.None,
-                    assemblyType: null,
-                    toaster: this.Toaster,
-                    settingsParts: null,
-                    model: Elevation.Model
+                    newAssembly: null,
+                    editorToaster: this.Toaster,
+                    elevationContext: Elevation.Model
             );
 
             var parameters = new Prism.Regions.NavigationParameters { { "request", request } };

@@ -302,7 +302,7 @@ public class GlassToolTabViewModel : ActiveToolViewModel, IPaneModel, IWindowMan
             // reactivation would handle each event twice.
             _eventAggregator.GetEvent<JobGlassProductsChangedEvent>().Subscribe(OnJobGlassProductsChanged, ThreadOption.UIThread);
             _eventAggregator.GetEvent<SelectedLiteEvent>();
-            _eventAggregator.GetEvent<HelpContextChangedEvent>().Publish(new HelpContextChangedEventArgs("/docs/tooltabs-glass.md"));
+            _eventAggregator.GetEvent<HelpContextChangedEvent>().Publish(new HelpContextChangedEventArgs("/docs/tooltabs-glass.md", "ToolTabChanged"));
         }
         catch (Exception ex)
         {
@@ -668,7 +668,7 @@ public class GlassToolTabViewModel : ActiveToolViewModel, IPaneModel, IWindowMan
             // First: remove all commands
             RemoveCommands();
             // A row and column of -1 mark a command that applies to the whole elevation.
-            var command = new GlassCommand(-1, -1, SelectedItem.Model.Id, isAddByElevation);
+            var command = new GlassCommand(-1, -1, SelectedItem.Model.Id, isAddByElevation, false);
             AddGlassCommand(command);
         }
 
@@ -1157,7 +1157,7 @@ public class GlassToolTabViewModel : ActiveToolViewModel, IPaneModel, IWindowMan
 
             var parameters = new NavigationParameters
             {
-                { "request", new GlassPickerRequest(GlassPickerMode.Job) }
+                { "request", new GlassPickerRequest(GlassPickerMode.Picker) }
             };
 
             // A cancelled picker returns null, which ends the method without changing the job.

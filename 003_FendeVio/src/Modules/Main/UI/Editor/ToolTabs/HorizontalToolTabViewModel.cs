@@ -252,7 +252,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs
             }
             catch (Exception ex)
             {
-                _errorLogger.Catch(ex, silent: true);
+                _errorLogger.Catch(ex, showMessage: false);
             }
         }
 
@@ -467,7 +467,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs
         {
             IEnumerable<MergeCommand> mergeCommands = elevationWrapper.ElevationCommands.OfType<MergeCommand>();
             HorizontalCommand horizontalCommand = elevationWrapper.ElevationCommands.OfType<HorizontalCommand>().FirstOrDefault(command => command.Id == horizontalId);
-            int horizontalRows = elevationMetadata.HorizontalRows;
+            int horizontalRows = elevationMetadata.HorizontalRows.Count;
 
             // Check if the horizontal command was found
             if (horizontalCommand != null)
@@ -656,7 +656,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs
             }
             catch (Exception ex)
             {
-                _errorLogger.Catch(ex, silent: true);
+                _errorLogger.Catch(ex, showMessage: false);
             }
         }
 

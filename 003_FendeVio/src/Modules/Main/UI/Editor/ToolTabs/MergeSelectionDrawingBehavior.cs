@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
+using devDept.Eyeshot;
 using devDept.Eyeshot.Control;
 using devDept.Graphics;
 using FendeVio.Core.Metadata;

@@ -746,12 +746,12 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs
             foreach (var panelSelection in SelectedPanels)
             {
                 MetaPanel panel = panelSelection.Panel;
-                if (((MetaColumn)panel).Region is null)
+                if (panel.Region is null)
                 {
                     throw new NullReferenceException($"Expected MetaPanel to have a region but it was null.");
                 }
                 // Create panel outline
-                var panelOutline = new LinearPath((((MetaColumn)panel).Region).GetOutline());
+                var panelOutline = new LinearPath((panel.Region).GetOutline());
 
                 panelOutline.Regen(0.01);
                 

@@ -63,7 +63,7 @@ public class AssemblyHighlightDrawingBehavior : DrawingSelectionBehavior {
                     if (column.Region != null) entitiesToHighlight.Add(column.Region);
                 }
                 else if (element is MetaHorizontal beam) {
-                    if (beam.BackMemberRun != null) entitiesToHighlight.Add(beam.BackMemberRun);
+                    if (beam.BackMemberRun != null) entitiesToHighlight.Add(beam.BackMemberRun.Region);
                 }
             }
 
@@ -208,7 +208,7 @@ public class AssemblyHighlightDrawingBehavior : DrawingSelectionBehavior {
         foreach (var entity in tempEntities
             .Where(e => e.EntityData is EntityDataWrapper { Type: ASSEMBLY_HIGHLIGHT_ENTITY_TYPE })
             .OfType<LinearPath>()) {
-            var newWeight = CalculateAdaptiveLineWeight(baseWeight: 2.0, zoom);
+            var newWeight = CalculateAdaptiveLineWeight(baseThickness: 2.0, zoom);
             entity.LineWeight = (float)newWeight;
         }
     }

@@ -73,7 +73,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Exclude
                     foreach (var horizontal in horizontals)
                     {
                         if (horizontal.BackMemberRun != null)
-                            regionsToHighlight.Add(horizontal.BackMemberRun);
+                            regionsToHighlight.Add(horizontal.BackMemberRun.Region);
                     }
                 }
                 else if (excludeWrapper.Model.Type == "ReceptorRun")

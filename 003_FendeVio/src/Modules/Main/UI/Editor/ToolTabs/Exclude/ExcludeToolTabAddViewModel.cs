@@ -184,7 +184,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Exclude
                     exCmd.Type = "ReceptorRun";
                     // Head is stored as 1 and every other receptor type as 0; X and Y stay at
                     // their defaults here.
-                    exCmd.Number = receptorRun.ReceptorType == ReceptorType.Head ? 1 : 0;
+                    exCmd.Number = receptorRun.ReceptorType == ReceptorType.HeadReceptor ? 1 : 0;
                 }
                 
                 // An item of any other type still adds an ExcludeCommand with no Type set.

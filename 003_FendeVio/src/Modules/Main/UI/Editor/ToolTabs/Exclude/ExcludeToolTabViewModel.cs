@@ -159,7 +159,7 @@ public class ExcludeToolTabViewModel : ActiveToolViewModel, IPaneModel, IRegionM
                 Excluded.Add(new ExcludeWrapper(excludeCommand));
             }
         }
-        _eventAggregator.GetEvent<HelpContextChangedEvent>().Publish(new HelpContextChangedEventArgs("/docs/tooltabs-excludes.md"));
+        _eventAggregator.GetEvent<HelpContextChangedEvent>().Publish(new HelpContextChangedEventArgs("/docs/tooltabs-excludes.md", "ToolTabChanged"));
     }
 
     public override void DisableControlsOnAsyncActionExecute()

@@ -87,7 +87,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Horizontal
                     // skipped.
                     if (metaHorizontal.BackMemberRun != null)
                     {
-                        allHighlightRegions.Add(metaHorizontal.BackMemberRun);
+                        allHighlightRegions.Add(metaHorizontal.BackMemberRun.Region);
                     }
                 }
 

@@ -108,7 +108,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Labor
         public override void Deactivate()
         {
             base.Deactivate();
-            _ = _eventAggregator.GetEvent<ElevationLaborConfigsChangedEvent>().Unsubscribe(RefreshActiveElevation);
+            _eventAggregator.GetEvent<ElevationLaborConfigsChangedEvent>().Unsubscribe(RefreshActiveElevation);
         }
 
         public override void OnActiveElevationChanged(ElevationWrapper elevationWrapper)
@@ -233,7 +233,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Labor
                 item.LaborConfigurationName = null;
 
                 // Reprocess the elevation to clear all labor calculations, then save to the database
-                await _appService.ProcessElevations(elevationIdToProcess: 0, regenerate: false);
+                await _appService.ProcessElevations(startAtStage: 0, beginAfterStartAtStage: false);
 
                 // If reprocessing throws, the save is skipped, but the elevation and row are
                 // already cleared in memory.

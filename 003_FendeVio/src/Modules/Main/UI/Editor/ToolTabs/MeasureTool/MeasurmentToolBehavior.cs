@@ -17,6 +17,7 @@ using System.Windows.Controls;
 using FendeVio.Modules.Main.Utils;
 using FendeVio.Modules.Main.UI.Editor.ToolTabs.Rake;
 using Prism.Events;
+using Fract = FendeVio.Core.Metadata.Fract;
 
 namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.MeasureTool
 {
@@ -31,7 +32,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.MeasureTool
         /// Never assigned here but read in OnAttached and OnMouseEnter, so it must be set before
         /// the behavior is attached.
         /// </summary>
-        public IUserSettingsService _userSettingsService;
+        public ILocalUserSettingsService _userSettingsService;
         private readonly Notifier _toaster;
         private readonly IEventAggregator _eventAggregator;
 
@@ -83,7 +84,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.MeasureTool
             if (ActiveDrawing == null)
                 return;
 
-            ActiveDrawing.SelectionColor = System.Drawing.Color.Green;
+            ActiveDrawing.Selection.Color = System.Drawing.Color.Green;
             ActiveDrawing.MouseDown += OnMouseDown;
             ActiveDrawing.MouseLeave += OnMouseLeave;
             ActiveDrawing.MouseEnter += OnMouseEnter;
@@ -306,7 +307,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.MeasureTool
             // Cleared every frame so a snap from an earlier frame never carries over.
             SnapPoint = null;
 
-            SnapPoints = Snapping.GetSnapPoints(mouseScreenLocation, ActiveDrawing);
+            SnapPoints = Snapping.GetSnapPoints(mouseScreenLocation, ActiveDrawing, ElevationMetadata);
             if (SnapPoints != null && SnapPoints.Count > 0)
             {
                 foreach (SnapPoint pt in SnapPoints)
@@ -382,11 +383,11 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.MeasureTool
                 if (ScreenFixText)
                 {
                     DrawTextInBottomRight(lengthTextOutput + "\r\nEsc = Undo\r\nHold LeftCtrl = Disable Magnet");
-                    DrawTextNextToCursor(lengthTextOutput, ScreenFixText, WorldLocation, Start);
+                    DrawTextNextToCursor(lengthTextOutput, ScreenFixText, WorldLocation);
                 }
                 else
                 {
-                    DrawTextNextToCursor(lengthTextOutput + "\r\nEsc = Undo\r\nHold LeftCtrl = Disable Magnet", ScreenFixText, WorldLocation, Start);
+                    DrawTextNextToCursor(lengthTextOutput + "\r\nEsc = Undo\r\nHold LeftCtrl = Disable Magnet", ScreenFixText, WorldLocation);
                 }
             }
             if (PointsClicked == 2)
@@ -423,12 +424,12 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.MeasureTool
                 if (ScreenFixText)
                 {
                     DrawTextInBottomRight(lengthTextOutput + "\r\nEsc = Undo\r\nC = Copy\r\nD = Deg/Rad");
-                    DrawTextNextToCursor(lengthTextOutput, ScreenFixText, End, Start);
+                    DrawTextNextToCursor(lengthTextOutput, ScreenFixText, End);
 
                 }
                 else
                 {
-                    DrawTextNextToCursor(lengthTextOutput + "\r\nEsc = Undo\r\nC = Copy", ScreenFixText, End, Start);
+                    DrawTextNextToCursor(lengthTextOutput + "\r\nEsc = Undo\r\nC = Copy", ScreenFixText, End);
                 }
             }
 

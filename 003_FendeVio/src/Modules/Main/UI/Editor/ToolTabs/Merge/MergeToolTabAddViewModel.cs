@@ -31,6 +31,7 @@ using FendeVio.UI.Common.Prism;
 using FendeVio.UI.Common.UI;
 using FendeVio.UI.Main.UI.Editor.ToolTabs.Cascades;
 using FendeVio.UI.Common.Extensions;
+using devDept.Geometry;
 
 namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Merge
 {

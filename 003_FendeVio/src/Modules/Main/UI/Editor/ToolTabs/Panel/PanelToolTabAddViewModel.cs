@@ -255,8 +255,8 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Panel
 
                 base.Activate();
 
-                var cache = ActiveDrawingContext.JobDataCache;
-                var job = ActiveDrawingContext.Job;
+                var cache = _appService.JobDataCache;
+                var job = _appService.Job;
 
                 if (cache is null)
                     throw new InvalidOperationException("Cannot activate the PanelToolTabAddView. The JobDataCache is null.");
@@ -405,7 +405,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Panel
                 if (PanelsWrapper == null)
                     return;
 
-                var elevationWrapper = ActiveDrawingContext.ActiveElevation;
+                var elevationWrapper = _appService.ActiveElevation;
                 if (elevationWrapper == null)
                     return;
 
@@ -529,7 +529,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Panel
             {
                 IsBetaEnabled = FendeVio.UI.Common.UI.BetaBadge.IsEnabled;
 
-                var elevationWrapper = ActiveDrawingContext.ActiveElevation;
+                var elevationWrapper = _appService.ActiveElevation;
                 if (elevationWrapper is null)
                     throw new InvalidOperationException("Cannot navigate to view while ActiveElevation is null");
 
@@ -644,7 +644,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Panel
                 throw new InvalidOperationException("Cannot handle SelectedPanels_CollectionChanged event in PanelToolTabAddViewModel. PanelsWrapper is null. The tool likely did not activate properly.");
             }
 
-            if (ActiveDrawingContext.ActiveElevation is null)
+            if (_appService.ActiveElevation is null)
             {
                 PanelsWrapper.CanEditWidth = false;
             }
@@ -654,7 +654,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Panel
             // and (2,4). The last vertical always closes the final section.
             var endCenterlineIndex = 0;
             var startCenterlineIndex = 0;
-            var elevationWrapper = ActiveDrawingContext.ActiveElevation;
+            var elevationWrapper = _appService.ActiveElevation;
 
             // Only check if Verticals and Panels are not null
             if (Verticals is not null && Panels is not null && elevationWrapper is not null)
@@ -793,8 +793,8 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Panel
                     throw new InvalidOperationException("Cannot handle DrawingFinishedEvent in PanelToolTabAddViewModel. PanelsWrapper is null. The tool tab likely did not activate properly.");
                 }
 
-                var cache = ActiveDrawingContext.JobDataCache;
-                var elevationWrapper = ActiveDrawingContext.ActiveElevation;
+                var cache = _appService.JobDataCache;
+                var elevationWrapper = _appService.ActiveElevation;
 
                 if (cache is null)
                     return;
@@ -846,7 +846,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Panel
             if (Verticals is null || Panels is null)
                 return;
 
-            var elevationWrapper = ActiveDrawingContext.ActiveElevation;
+            var elevationWrapper = _appService.ActiveElevation;
             if (elevationWrapper is null)
                 return;
 
@@ -988,7 +988,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Panel
                 if (!CanEditPanel())
                     return;
 
-                var elevationWrapper = ActiveDrawingContext.ActiveElevation;
+                var elevationWrapper = _appService.ActiveElevation;
                 if (elevationWrapper is null)
                     return;
 
@@ -1084,8 +1084,8 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Panel
                 await ExecuteAsyncAction(async () =>
                 {
                     elevationWrapper.UpdateModel();
-                    await ActiveDrawingContext.ProcessActiveElevation();
-                    await _apiClient.JobPatchClient.UpdateJob(ActiveDrawingContext.Job);
+                    await _appService.ProcessActiveElevation();
+                    await _apiClient.JobPatchClient.UpdateJob(_appService.Job);
                 });
 
                 // Inputs are reset so that the next command in add mode starts empty.

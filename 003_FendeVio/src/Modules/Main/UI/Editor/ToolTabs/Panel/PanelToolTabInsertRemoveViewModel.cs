@@ -181,11 +181,11 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Panel
 
                 // These checks run after base.Activate. When one fails it throws and is logged,
                 // and the subscription and hint below are skipped.
-                if (AppService.JobDataCache == null)
+                if (_appService.JobDataCache == null)
                     throw new InvalidOperationException(
                         "Cannot activate the PanelToolTabInsertRemoveView. The JobDataCache is null.");
 
-                if (AppService.Job == null)
+                if (_appService.Job == null)
                     throw new InvalidOperationException(
                         "Cannot activate the PanelToolTabInsertRemoveView. The Job is null.");
 
@@ -198,7 +198,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Panel
                         "Error activating the PanelToolTabInsertRemoveView. The elevation metadata is null.");
 
                 // Paired with the Unsubscribe in Deactivate.
-                EventAggregator.GetEvent<CancelSelectionEvent>().Subscribe(Cancel, ThreadOption.UIThread);
+                _eventAggregator.GetEvent<CancelSelectionEvent>().Subscribe(Cancel, ThreadOption.UIThread);
 
                 // Mode is still empty before the first navigation. The behavior is then attached
                 // once OnNavigatedTo sets it.
@@ -219,7 +219,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Panel
                 base.Deactivate();
                 DetachBehaviors();
                 HintMessage = null;
-                EventAggregator.GetEvent<CancelSelectionEvent>().Unsubscribe(Cancel);
+                _eventAggregator.GetEvent<CancelSelectionEvent>().Unsubscribe(Cancel);
             }
             catch (Exception ex)
             {
@@ -231,7 +231,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Panel
         {
             try
             {
-                if (AppService.ActiveElevation == null)
+                if (_appService.ActiveElevation == null)
                     throw new InvalidOperationException("Cannot navigate to view while ActiveElevation is null");
 
                 var newMode = navigationContext.Parameters.GetValue<string>("mode");
@@ -304,7 +304,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Panel
                 ValidateInputs();
                 if (!CanApply()) return;
 
-                var elevationWrapper = AppService.ActiveElevation;
+                var elevationWrapper = _appService.ActiveElevation;
                 if (elevationWrapper == null) return;
 
                 if (IsInsertMode)
@@ -326,8 +326,8 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Panel
                             elevationWrapper.UpdateModel();
                             elevationWrapper.Model.IsDirty = true;
                         });
-                        var processMs = await TimeMsAsync(() => AppService.ProcessActiveElevation());
-                        var saveMs = await TimeMsAsync(() => _apiClient.JobPatchClient.UpdateJob(AppService.Job));
+                        var processMs = await TimeMsAsync(() => _appService.ProcessActiveElevation());
+                        var saveMs = await TimeMsAsync(() => _apiClient.JobPatchClient.UpdateJob(_appService.Job));
                         DebugTracer.Write(DebugCategory.Editor, () =>
                             $"Insert panel I={insertAt} | Apply={applyMs}ms UpdateModel={updateModelMs}ms Process={processMs}ms Save={saveMs}ms | total={total.ElapsedMilliseconds}ms");
                     });
@@ -361,8 +361,8 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Panel
                             elevationWrapper.UpdateModel();
                             elevationWrapper.Model.IsDirty = true;
                         });
-                        var processMs = await TimeMsAsync(() => AppService.ProcessActiveElevation());
-                        var saveMs = await TimeMsAsync(() => _apiClient.JobPatchClient.UpdateJob(AppService.Job));
+                        var processMs = await TimeMsAsync(() => _appService.ProcessActiveElevation());
+                        var saveMs = await TimeMsAsync(() => _apiClient.JobPatchClient.UpdateJob(_appService.Job));
                         DebugTracer.Write(DebugCategory.Editor, () =>
                             $"Remove panel P={removePanel} | Apply={applyMs}ms UpdateModel={updateModelMs}ms Process={processMs}ms Save={saveMs}ms | total={total.ElapsedMilliseconds}ms");
                     });

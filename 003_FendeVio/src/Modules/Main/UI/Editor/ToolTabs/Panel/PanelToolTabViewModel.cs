@@ -102,13 +102,13 @@ public class PanelToolTabViewModel : ActiveToolViewModel, IPaneModel, IRegionMan
 
         // Subscribed only while the tab is active; Deactivate removes it so a hidden tab does not
         // rebuild Panels from drawings.
-        EventAggregator
+        _eventAggregator
             .GetEvent<DrawingFinishedEvent>()
             .Subscribe(GetVerticalsInformation,
                     ThreadOption.UIThread);
 
         
-        EventAggregator.GetEvent<HelpContextChangedEvent>()
+        _eventAggregator.GetEvent<HelpContextChangedEvent>()
             .Publish(new HelpContextChangedEventArgs
                      ("/docs/tooltabs-panels.md", "ToolTabChanged"));
 
@@ -120,7 +120,7 @@ public class PanelToolTabViewModel : ActiveToolViewModel, IPaneModel, IRegionMan
     {
         base.Deactivate();
 
-        EventAggregator
+        _eventAggregator
             .GetEvent<DrawingFinishedEvent>()
             .Unsubscribe(GetVerticalsInformation);
     }

@@ -20,7 +20,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Splice
             if (activeDrawing == null)
                 return;
 
-            ActiveDrawing.SelectionColor = Color.Green;
+            ActiveDrawing.Selection.Color = Color.Green;
 
             ActiveDrawing.MouseDown += OnMouseDown;
 

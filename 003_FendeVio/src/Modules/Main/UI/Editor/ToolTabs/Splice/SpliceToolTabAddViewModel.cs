@@ -673,7 +673,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Splice
                         horizontalSelectionDrawingBehavior?.ActiveDrawing?.Invalidate();
                     }
                 }
-                else if (CommandInEdit.Type == SpliceType.HeadSill)
+                else if (CommandInEdit.Type == SpliceType.SillHead)
                 {
                     // UsePosition is restored before SelectedSpliceType here. That way the type
                     // setter sees it and skips creating a location-picking behavior when the saved
@@ -1135,7 +1135,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Splice
                         // gets one line.
                         foreach (var bh in this.ElevationMetadata.Panels.SelectMany(p => p.Horizontals).Where(h => h.Assembly.Type == AssemblyType.HorizontalBackMember).Distinct())
                         {
-                            var line = bh.GetSpliceCenterLine(Position, ElevationMetadata);
+                            var line = bh.GetSpliceCenterLine(Position, ElevationMetadata.FrameHeight);
                             if(line is not null)
                             {
                                 HighlightPointsBehavior.Lines.Add(line);
@@ -1146,7 +1146,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Splice
                     {
                         foreach (var bh in this.ElevationMetadata.Panels.SelectMany(p => p.Horizontals).Where(h => h.Assembly.Type == AssemblyType.HeadBackMemeber).Distinct())
                         {
-                            var line = bh.GetSpliceCenterLine(Position, ElevationMetadata);
+                            var line = bh.GetSpliceCenterLine(Position, ElevationMetadata.FrameHeight);
                             if (line is not null)
                             {
                                 HighlightPointsBehavior.Lines.Add(line);
@@ -1228,7 +1228,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Splice
                     this.QuickToaster?.ShowError("Unable to add splice command. Please try renavigating to the tool tab on the elevation and try again.");
                     // Renavigating rebuilds the tab, which reloads the metadata the command
                     // builders need.
-                    RegionManager.RequestNavigate(nameof(ShellRegions.SpliceToolTabRegion), nameof(SpliceToolTabView));
+                    RegionManager.RequestNavigate(nameof(ToolTabRegionNames.SpliceToolTabRegion), nameof(SpliceToolTabView));
                     return;
                 }
 
@@ -1309,7 +1309,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Splice
         {
             SpliceCommand spliceCommand = new SpliceCommand()
             {
-                Type = SpliceType.HeadSill,
+                Type = SpliceType.SillHead,
             };
             if (this.ContinuousSillIsChecked)
             {
@@ -1445,7 +1445,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Splice
         {
             Position = 0;
             _drawingBehaviorsService.RemoveAll();
-            RegionManager.RequestNavigate(nameof(ShellRegions.SpliceToolTabRegion), nameof(SpliceToolTabView));
+            RegionManager.RequestNavigate(nameof(ToolTabRegionNames.SpliceToolTabRegion), nameof(SpliceToolTabView));
         }
 
         /// <summary>

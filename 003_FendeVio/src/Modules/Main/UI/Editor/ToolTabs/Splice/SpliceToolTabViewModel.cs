@@ -24,6 +24,7 @@ using Prism.Events;
 using Prism.Regions;
 using FendeVio.UI.Common.Prism;
 using FendeVio.Help;
+using ToastNotifications.Messages;
 
 namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Splice;
 
@@ -157,7 +158,7 @@ public class SpliceToolTabViewModel : ActiveToolViewModel,
 		}
 		catch (Exception ex)
 		{
-			_ = _errorLogger.Catch2(ex, true, null);
+			_errorLogger.Catch2(ex, true, null);
 		}
 	}
 
@@ -238,7 +239,7 @@ public class SpliceToolTabViewModel : ActiveToolViewModel,
         }
         catch (Exception ex)
         {
-            _ = _errorLogger.Catch2(ex, true, null);
+            _errorLogger.Catch2(ex, true, null);
         }
     }
     #endregion
