@@ -35,5 +35,6 @@ namespace FendeVio.Models
         MinimumHSS,
         Normal,
         Spacing,
+        AlwaysInclude,
     }
 }

@@ -258,6 +258,9 @@ namespace Telerik.Windows.Controls
 
         /// <summary>The type of the column's values (set by the screens; the stand-in only keeps it).</summary>
         public System.Type DataType { get; set; }
+
+        /// <summary>The property path the column is bound to; null for an unbound column.</summary>
+        public string GetDataMemberName() => DataMemberBinding?.Path?.Path;
     }
 
     public class GridViewDataColumn : GridViewBoundColumnBase { }

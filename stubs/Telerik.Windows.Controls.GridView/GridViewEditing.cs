@@ -361,5 +361,8 @@ namespace Telerik.Windows.Controls
         }
 
         public static readonly ICommand CancelRowEdit = new GridCommand(g => g.CancelEdit());
+
+        /// <summary>Searches the grid's rows for the text (routed to the grid; the stand-in grid has no search panel).</summary>
+        public static readonly RoutedUICommand SearchByText = new RoutedUICommand("Search by text", nameof(SearchByText), typeof(RadGridViewCommands));
     }
 }

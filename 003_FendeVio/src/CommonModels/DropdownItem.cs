@@ -204,5 +204,16 @@ namespace FendeVio.CommonModels
         {
             return PanicTypes.ToList();
         }
+
+        /// <summary>
+        /// Every assembly type in declaration order, shown by its name split into words
+        /// ("TransomHead" gives "Transom Head").
+        /// </summary>
+        public static IEnumerable<DropdownItem<FendeVio.Models.Assemblies.AssemblyType>> GetAssemblyTypes()
+        {
+            return System.Enum.GetValues(typeof(FendeVio.Models.Assemblies.AssemblyType)).Cast<FendeVio.Models.Assemblies.AssemblyType>()
+                .Select(t => new DropdownItem<FendeVio.Models.Assemblies.AssemblyType>(t, System.Text.RegularExpressions.Regex.Replace(t.ToString(), "([a-z])([A-Z])", "$1 $2")))
+                .ToList();
+        }
     }
 }

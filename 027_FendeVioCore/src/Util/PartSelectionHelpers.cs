@@ -111,6 +111,23 @@ namespace FendeVio.Core.Util
             return Tuple.Create<double, double>(cutStart, cutEnd);
 
         }
+
+        /// <summary>
+        /// The clean-up cuts of a part cut in the given finish (a cut list row's own finish): that
+        /// finish's values where set (0 included), else the vendor's defaults; none when the part
+        /// keeps its ends.
+        /// </summary>
+        public static Tuple<double, double> GetCleanUpCuts(Part part, Job jobModel, Finish finish)
+        {
+            if (part.DoNotCleanupEnds)
+                return Tuple.Create(0d, 0d);
+
+            var vendor = jobModel.Vendor ?? throw new NullReferenceException("jobModel.Vendor is unexpected null");
+
+            var cutStart = finish?.CleanUpCutStart is >= 0 ? (double)finish.CleanUpCutStart : vendor.DefaultCleanUpCutStart;
+            var cutEnd = finish?.CleanUpCutEnd is >= 0 ? (double)finish.CleanUpCutEnd : vendor.DefaultCleanUpCutEnd;
+            return Tuple.Create(cutStart, cutEnd);
+        }
     }
 
 }

@@ -259,7 +259,7 @@ public partial class JobCutListView : UserControl, INavigationAware, IClearFilte
 
         var column = PickerViewGridView.Columns
             .OfType<GridViewDataColumn>()
-            .FirstOrDefault(c => c.UniqueName == nameof(CutListGridItemViewModel.Elevations));
+            .FirstOrDefault(c => c.UniqueName == nameof(CutListGridItemViewModel.ElevationMark));
         // The Elevations column may not be in the grid. In that case nothing is filtered and the
         // export rows are left untouched.
         if (column is null)

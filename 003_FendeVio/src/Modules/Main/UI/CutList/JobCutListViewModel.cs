@@ -364,7 +364,7 @@ public class JobCutListViewModel : FractionViewModel, INavigationAware, IJobAwar
         }
         catch (Exception ex)
         {
-            _errorLogger.Catch(ex, userHasBeenNotified: true);
+            _errorLogger.Catch(ex, showMessage: false);
         }
     }
 
@@ -1035,7 +1035,7 @@ public class JobCutListViewModel : FractionViewModel, INavigationAware, IJobAwar
                 {
                     finishId = elevationCache.Model.FinishId ?? _appService.Job.FinishId;
                 }
-                (finishId, finish) = PartSelectionHelpers.DetermineFinishToUse(itemViewModel.Part, finishesById, finishId);
+                (_, finish) = PartSelectionHelpers.DetermineFinishToUse(itemViewModel.Part, finishesById, finishId);
                 itemViewModel.FinishId = finish.Id;
                 itemViewModel.FinishName = finish.Name;
 
@@ -1699,7 +1699,7 @@ public class JobCutListViewModel : FractionViewModel, INavigationAware, IJobAwar
                 }
             }
 
-            var ops = await _reportService.GetReportPersistedOptionsOrEmpty();
+            var ops = await _reportService.GetReportPersistedOptionsOrEmpty((int)CalvobexReport.OptimizedCutListReport);
             // The grid filter reaches the report through its options object. Unfiltered reports
             // keep the persisted options unchanged.
             if (HasActiveGridFilters)
@@ -1742,7 +1742,7 @@ public class JobCutListViewModel : FractionViewModel, INavigationAware, IJobAwar
                 }
             }
 
-            var ops = await _reportService.GetReportPersistedOptionsOrEmpty();
+            var ops = await _reportService.GetReportPersistedOptionsOrEmpty((int)CalvobexReport.OptimizedCutListReport);
             if (HasActiveGridFilters)
                 ops.OptimizedCutSortAndFilterOverride = CreateOptimizedCutFilterOverride();
 
