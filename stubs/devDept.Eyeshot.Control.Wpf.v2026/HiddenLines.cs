@@ -122,5 +122,8 @@ namespace devDept.Graphics
         public virtual void EnableXOR(bool enable) { }
         public virtual void SetColorWireframe(System.Drawing.Color color, bool updateShader = true) => CurrentWireColor = color;
         public System.Drawing.Color CurrentWireColor { get; protected set; } = System.Drawing.Color.Black;
+        public virtual void SetLineStipple(int factor, ushort pattern, devDept.Eyeshot.Control.Camera camera) { }
+        public virtual void EnableLineStipple(bool enable) { }
+        public virtual void DrawLineStrip(IList<devDept.Geometry.Point3D> lineStrip) { }
     }
 }

@@ -66,6 +66,37 @@ namespace devDept.Eyeshot.Entities
                 return new Point3D(Center.X + Radius * Math.Cos(mid), Center.Y + Radius * Math.Sin(mid), Center.Z);
             }
         }
+
+        /// <summary>Plane, centre, start and end point: counter-clockwise from start to end.</summary>
+        public Arc(Plane plane, Point3D center, Point3D startPoint, Point3D endPoint) : this(center, startPoint, endPoint) => Plane = plane;
+
+        /// <summary>The arc through three points, from the first by the second to the third; flip goes the other way round.</summary>
+        public Arc(Plane plane, Point2D first, Point2D second, Point2D third, bool flip)
+        {
+            Plane = plane;
+            Center = Circle.CenterThrough(first, second, third);
+            Radius = Center.DistanceTo(new Point3D(first.X, first.Y, Center.Z));
+            var a = new Point3D(first.X, first.Y, Center.Z);
+            var c = new Point3D(third.X, third.Y, Center.Z);
+            // Counter-clockwise from the first point: if the second is met before the third, that is the way.
+            double Turn(Point2D p) { var t = Math.Atan2(p.Y - Center.Y, p.X - Center.X) - Math.Atan2(a.Y - Center.Y, a.X - Center.X); return t < 0 ? t + 2 * Math.PI : t; }
+            var counterClockwise = Turn(second) < Turn(third);
+            if (counterClockwise != flip) { StartPoint = a; EndPoint = c; }
+            else { StartPoint = c; EndPoint = a; }
+        }
+
+        /// <summary>Fills Vertices with points along the arc, start to end.</summary>
+        public override void Regen(double chordalErr)
+        {
+            var a0 = Math.Atan2(StartPoint.Y - Center.Y, StartPoint.X - Center.X);
+            var a1 = Math.Atan2(EndPoint.Y - Center.Y, EndPoint.X - Center.X);
+            var sweep = a1 - a0;
+            if (sweep <= 0) sweep += 2 * Math.PI;
+            var count = Math.Max(8, (int)Math.Ceiling(sweep * 32 / Math.PI));
+            Vertices = Enumerable.Range(0, count + 1)
+                .Select(i => new Point3D(Center.X + Radius * Math.Cos(a0 + sweep * i / count), Center.Y + Radius * Math.Sin(a0 + sweep * i / count), Center.Z))
+                .ToArray();
+        }
     }
 
     public partial class BlockReference

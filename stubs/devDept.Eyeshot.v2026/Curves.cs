@@ -201,6 +201,45 @@ namespace devDept.Eyeshot.Entities
 
         /// <summary>Fills Vertices with the circle's points, closed.</summary>
         public override void Regen(double chordalErr) => Vertices = GetPointsByLength(chordalErr);
+
+        /// <summary>The circle through three points.</summary>
+        public Circle(Plane plane, Point3D first, Point3D second, Point3D third) : this(plane, CenterThrough(first, second, third), 0)
+            => Radius = Center.DistanceTo(new Point3D(first.X, first.Y, Center.Z));
+
+        /// <summary>The centre of the circle through three points (XY).</summary>
+        internal static Point3D CenterThrough(Point2D a, Point2D b, Point2D c)
+        {
+            var d = 2 * (a.X * (b.Y - c.Y) + b.X * (c.Y - a.Y) + c.X * (a.Y - b.Y));
+            if (Math.Abs(d) < 1e-12) throw new ArgumentException("The three points are in line.");
+            double a2 = a.X * a.X + a.Y * a.Y, b2 = b.X * b.X + b.Y * b.Y, c2 = c.X * c.X + c.Y * c.Y;
+            return new Point3D((a2 * (b.Y - c.Y) + b2 * (c.Y - a.Y) + c2 * (a.Y - b.Y)) / d,
+                               (a2 * (c.X - b.X) + b2 * (a.X - c.X) + c2 * (b.X - a.X)) / d,
+                               a is Point3D p ? p.Z : 0);
+        }
+
+        /// <summary>Where the circle meets <paramref name="curve"/> (taken as its polyline), in the order met along the curve.</summary>
+        public Point3D[] IntersectWith(ICurve curve)
+        {
+            var result = new List<Point3D>();
+            var pts = CurveMath.Polyline(curve);
+            for (var i = 0; i + 1 < pts.Length; i++)
+            {
+                Point3D p = pts[i], q = pts[i + 1];
+                double dx = q.X - p.X, dy = q.Y - p.Y, fx = p.X - Center.X, fy = p.Y - Center.Y;
+                double a = dx * dx + dy * dy, b = 2 * (fx * dx + fy * dy), c = fx * fx + fy * fy - Radius * Radius;
+                if (a == 0) continue;
+                var disc = b * b - 4 * a * c;
+                if (disc < 0) continue;
+                var root = Math.Sqrt(disc);
+                foreach (var t in new[] { (-b - root) / (2 * a), (-b + root) / (2 * a) }.Distinct())
+                {
+                    if (t < -1e-9 || t > 1 + 1e-9) continue;
+                    var hit = CurveMath.Lerp(p, q, Math.Clamp(t, 0, 1));
+                    if (!result.Any(r => r.DistanceTo(hit) <= 1e-9)) result.Add(hit);
+                }
+            }
+            return result.ToArray();
+        }
     }
 
     /// <summary>A curve made of curves joined end to end.</summary>

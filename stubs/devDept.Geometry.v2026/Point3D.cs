@@ -88,6 +88,9 @@ namespace devDept.Geometry
         public override int GetHashCode() => HashCode.Combine(X, Y, Z);
 
         public override string ToString() => $"{X}, {Y}, {Z}";
+
+        /// <summary>A copy of <paramref name="other"/>.</summary>
+        public Point3D(Point3D other) : this(other.X, other.Y, other.Z) { }
     }
 
     public class Vector2D : ICloneable
@@ -209,5 +212,8 @@ namespace devDept.Geometry
 
         /// <summary>A screen point as a vector (Z 0).</summary>
         public static implicit operator Vector3D(System.Drawing.Point p) => new(p.X, p.Y, 0);
+
+        /// <summary>The vector's X and Y.</summary>
+        public static explicit operator Vector2D(Vector3D v) => new(v.X, v.Y);
     }
 }

@@ -23,5 +23,10 @@ public enum ArchType
     /// <summary>
     /// A double corner round has two radii, that are used to define an arch that is the shape of a rectangle with corners rounded from the top left, to the top right, to the bottom left, to the bottom right.
     /// </summary>
-    DoubleCornerRadius // Left and right radius
+    DoubleCornerRadius, // Left and right radius
+
+    // Members the screens use.
+    Straight,
+    TrackHeadRunsContinuous,
+    StudHeadRunsContinuous,
 }

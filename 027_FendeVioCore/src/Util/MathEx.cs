@@ -144,6 +144,14 @@ namespace FendeVio.Core.Util
             return Math.Abs(a - b) < (1.0 / 64.0);
         }
 
+        /// <summary>
+        /// Checks if two values differ by at most a 16th of an inch.
+        /// </summary>
+        public static bool AreWithinASixteenth(double a, double b)
+        {
+            return Math.Abs(a - b) <= (1.0 / 16.0);
+        }
+
         // Helper to group numbers
         public static IEnumerable<IEnumerable<int>> GroupConsecutiveNumbers(this int[] numbers)
         {

@@ -364,5 +364,15 @@ namespace FendeVio.Models
         /// name for the direction arrow block
         /// </summary>
         public const string DIRECTION_ARROW_BLOCK = "WBP_DirectionArrowBlock";
+
+        /// <summary>
+        /// name for the arches tool tab in the ribbon.
+        /// </summary>
+        public const string TOOLTAB_ARCHES = "Arches";
+
+        /// <summary>
+        /// name for the test tool tab in the ribbon.
+        /// </summary>
+        public const string TOOLTAB_TEST = "Test";
     }
 }

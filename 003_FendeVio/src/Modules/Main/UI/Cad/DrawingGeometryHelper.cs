@@ -2,6 +2,7 @@ using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using devDept.Graphics;
 using System.Drawing;
+using Point = System.Drawing.Point;
 
 namespace FendeVio.Modules.Main.UI.Cad
 {

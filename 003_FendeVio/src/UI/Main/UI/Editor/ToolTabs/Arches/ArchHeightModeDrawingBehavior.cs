@@ -127,7 +127,7 @@ namespace FendeVio.UI.Main.UI.Editor.ToolTabs.Arches
 			bool hit = false;
 			// This arc is built through the three stored points, and it is what gets checked
 			// against each side wall.
-			WorldArc = new Arc(Plane.XY, EndPoint, MidPoint, StartPoint);
+			WorldArc = new Arc(Plane.XY, EndPoint, MidPoint, StartPoint, false);
 			Point3D[] leftLineResult = leftLine.IntersectWith(WorldArc);
 			if(leftLineResult.Count() > 1)
 			{
@@ -221,7 +221,7 @@ namespace FendeVio.UI.Main.UI.Editor.ToolTabs.Arches
 				}
 
 
-				double normalRadius = MathEx.RoundToPrecision(Radius, 6, false);
+				double normalRadius = MathEx.RoundToPrecision(Radius, 6);
 				string showRadius = IsFraction ? Fract.MakeFraction(normalRadius) : normalRadius.ToString();
 
 				// Dimension text
@@ -233,7 +233,7 @@ namespace FendeVio.UI.Main.UI.Editor.ToolTabs.Arches
 					textPoint = MidPoint;
 				}
 				DrawPositionMark(CenterPoint, renderContext);
-				DrawTextNextToCursor("R: " + showRadius, true, textPoint, selectionColor:SelectionColor);
+				DrawTextNextToCursor("R: " + showRadius, true, textPoint, color: SelectionColor);
 
 				DrawRadiusCenterLine(renderContext);
 
@@ -295,7 +295,7 @@ namespace FendeVio.UI.Main.UI.Editor.ToolTabs.Arches
 			Point3D centerPoint = new Point3D();
 			Vector3D lineDirection = new Vector3D();
 			LinearPath sideWall = null;
-			if (ArchType == ArchType.Arch)
+			if (ArchType == ArchType.Center)
 			{
 				centerPoint = new Point3D(ElevationMetadata.ActualRoughOpeningWidth / 2, ElevationMetadata.ActualRoughOpeningHeight);
 				lineDirection = new Vector3D(0, -1);
@@ -306,7 +306,7 @@ namespace FendeVio.UI.Main.UI.Editor.ToolTabs.Arches
 					new Point3D(0, ElevationMetadata.ActualRoughOpeningHeight)});
 
             }
-			else if (ArchType == ArchType.Flush_Right)
+			else if (ArchType == ArchType.RightCornerRadius)
 			{
 				centerPoint = new Point3D(0, ElevationMetadata.RoughOpeningHeight);
 				lineDirection = new Vector3D(1, -1);
@@ -315,7 +315,7 @@ namespace FendeVio.UI.Main.UI.Editor.ToolTabs.Arches
 					new Point3D(ElevationMetadata.ActualRoughOpeningWidth, ElevationMetadata.ActualRoughOpeningHeight) });
 
             }
-			else if (ArchType == ArchType.Flush_Left)
+			else if (ArchType == ArchType.LeftCornerRadius)
 			{
 				centerPoint = new Point3D(ElevationMetadata.ActualRoughOpeningWidth, ElevationMetadata.RoughOpeningHeight);
 				lineDirection = new Vector3D(-1, -1);
@@ -327,11 +327,11 @@ namespace FendeVio.UI.Main.UI.Editor.ToolTabs.Arches
 
             Double distance = WorldLocation.DistanceTo(centerPoint);
 			// If the limit is small enough, it will just use the half way mark, due to concave width
-			Double lowerRadiusLimit = (ArchType == ArchType.Arch) ? ElevationMetadata.ActualRoughOpeningWidth / 2 : 2;
-			Double ceilingRadiusLimit = (ArchType == ArchType.Arch) ? double.MaxValue : Math.Min(ElevationMetadata.ActualRoughOpeningWidth, ElevationMetadata.ActualRoughOpeningHeight);
+			Double lowerRadiusLimit = (ArchType == ArchType.Center) ? ElevationMetadata.ActualRoughOpeningWidth / 2 : 2;
+			Double ceilingRadiusLimit = (ArchType == ArchType.Center) ? double.MaxValue : Math.Min(ElevationMetadata.ActualRoughOpeningWidth, ElevationMetadata.ActualRoughOpeningHeight);
 			// Flush types ignore the mouse distance. The radius is always pinned to the smaller
 			// opening dimension.
-			if (ArchType != ArchType.Arch)
+			if (ArchType != ArchType.Center)
 			{
 				distance = ceilingRadiusLimit;
             }
@@ -343,7 +343,7 @@ namespace FendeVio.UI.Main.UI.Editor.ToolTabs.Arches
 			{
 				distance = ceilingRadiusLimit;
 			}
-			if (ArchType != ArchType.Arch)
+			if (ArchType != ArchType.Center)
 			{
 				// The center moves along a 45 degree diagonal, so the distance is scaled by the
 				// square root of 2. That leaves the center d across and d down from the corner.
@@ -380,10 +380,10 @@ namespace FendeVio.UI.Main.UI.Editor.ToolTabs.Arches
 
 				switch (side)
 				{
-					case Side.Front:
+					case Side.Right:
 						validPoints.Add(intersectPoint);
 						break;
-					case Side.Back:
+					case Side.Left:
 						break;
 				}
 			}
@@ -509,7 +509,7 @@ namespace FendeVio.UI.Main.UI.Editor.ToolTabs.Arches
 				Point3D centerPoint = new Point3D();
 				Vector3D lineDirection = new Vector3D();
 				LinearPath sideWall = null;
-				if (ArchType == ArchType.Arch)
+				if (ArchType == ArchType.Center)
 				{
 					centerPoint = new Point3D(ElevationMetadata.ActualRoughOpeningWidth / 2, ElevationMetadata.ActualRoughOpeningHeight);
 					lineDirection = new Vector3D(0, -1);
@@ -520,7 +520,7 @@ namespace FendeVio.UI.Main.UI.Editor.ToolTabs.Arches
 					new Point3D(0, ElevationMetadata.ActualRoughOpeningHeight)});
 
 				}
-				else if (ArchType == ArchType.Flush_Right)
+				else if (ArchType == ArchType.RightCornerRadius)
 				{
 					centerPoint = new Point3D(0, ElevationMetadata.RoughOpeningHeight);
 					lineDirection = new Vector3D(1, -1);
@@ -529,7 +529,7 @@ namespace FendeVio.UI.Main.UI.Editor.ToolTabs.Arches
 					new Point3D(ElevationMetadata.ActualRoughOpeningWidth, ElevationMetadata.ActualRoughOpeningHeight) });
 
 				}
-				else if (ArchType == ArchType.Flush_Left)
+				else if (ArchType == ArchType.LeftCornerRadius)
 				{
 					centerPoint = new Point3D(ElevationMetadata.ActualRoughOpeningWidth, ElevationMetadata.RoughOpeningHeight);
 					lineDirection = new Vector3D(-1, -1);
@@ -540,10 +540,10 @@ namespace FendeVio.UI.Main.UI.Editor.ToolTabs.Arches
 				}
 
 				// If the limit is small enough, it will just use the half way mark, due to concave width
-				Double lowerRadiusLimit = (ArchType == ArchType.Arch) ? ElevationMetadata.ActualRoughOpeningWidth / 2 : 2;
-				Double ceilingRadiusLimit = (ArchType == ArchType.Arch) ? double.MaxValue : Math.Min(ElevationMetadata.ActualRoughOpeningWidth, ElevationMetadata.ActualRoughOpeningHeight);
+				Double lowerRadiusLimit = (ArchType == ArchType.Center) ? ElevationMetadata.ActualRoughOpeningWidth / 2 : 2;
+				Double ceilingRadiusLimit = (ArchType == ArchType.Center) ? double.MaxValue : Math.Min(ElevationMetadata.ActualRoughOpeningWidth, ElevationMetadata.ActualRoughOpeningHeight);
 				double distance = 0;
-				if (ArchType == ArchType.Arch)
+				if (ArchType == ArchType.Center)
 				{
 					// The lowest start height keeps the arch inside the opening. Example: a width
 					// of 36 and a height of 80 give 80 - 36 = 44. The highest start height is 79,
@@ -573,7 +573,7 @@ namespace FendeVio.UI.Main.UI.Editor.ToolTabs.Arches
 					distance = TestArc.Radius;
 
 				}
-				else if(ArchType != ArchType.Arch)
+				else if(ArchType != ArchType.Center)
 				{
 					distance = ceilingRadiusLimit;
                 }
@@ -587,7 +587,7 @@ namespace FendeVio.UI.Main.UI.Editor.ToolTabs.Arches
 					Toaster.ShowWarning($"{ceilingRadiusLimit} is the largest allowed radius.");
 					distance = ceilingRadiusLimit;
 				}
-				if (ArchType != ArchType.Arch)
+				if (ArchType != ArchType.Center)
 				{
 					// The same diagonal scaling as the mouse path. A clamped limit of d puts the
 					// center d across and d down from the corner.
@@ -618,10 +618,10 @@ namespace FendeVio.UI.Main.UI.Editor.ToolTabs.Arches
 
 					switch (side)
 					{
-						case Side.Front:
+						case Side.Right:
 							validPoints.Add(intersectPoint);
 							break;
-						case Side.Back:
+						case Side.Left:
 							break;
 					}
 				}

@@ -131,10 +131,10 @@ public class ArchRadiusModeDrawingBehavior : DrawingSelectionBehavior {
 
 			#region Display Real-Time Height Text
 			// The rounding helps us get to a nice fraction
-			var _radius = MathEx.RoundToPrecision(this.Radius, metId: 6, isMetric: false);
+			var _radius = MathEx.RoundToPrecision(this.Radius, 6);
 			// If the user has fraction results enabled, gives the results in fractions.
 			var _radiusString = this.IsFraction
-				? Fract.MakeFraction(_radius, _isMetric: false, fractInt: 32)
+				? Fract.MakeFraction(_radius, false, 32)
 				: _radius.ToString();
 			// The radius label is anchored to the center when it lies above y = 0, otherwise to
 			// the arc midpoint.
@@ -145,7 +145,7 @@ public class ArchRadiusModeDrawingBehavior : DrawingSelectionBehavior {
 				notTop = MidPoint;
 			}
 			DrawPositionMark(CenterPoint, renderContext, 20);
-			DrawTextNextToCursor($"R: {_radiusString}", set: true, currWorldLoc: notTop, pixelOffset: 60, pointColor: SelectionColor);
+			DrawTextNextToCursor($"R: {_radiusString}", fixedText: true, end: notTop, dropDistance: 60, color: SelectionColor);
 			DrawRadiusCenterLine(renderContext);
 			#endregion Display Height Text
 
@@ -161,13 +161,13 @@ public class ArchRadiusModeDrawingBehavior : DrawingSelectionBehavior {
 	}//DrawOverlay
 
 	private void DrawFixedArc(RenderContextBase renderContext) {
-        renderContext.SetLineSize(5.0f, absolute: true);
+        renderContext.SetLineSize(5.0f, true);
         renderContext.SetColorWireframe(color: SelectionColor);
         DrawPositionMark(StartPoint, renderContext, 20);
-        DrawWorldYNextToCursor(StartPoint, fract: IsFraction, isMetric: IsMetric, pointColor: SelectionColor);
+        DrawWorldYNextToCursor(StartPoint, isFraction: IsFraction, isMetric: IsMetric, textColor: SelectionColor);
 
         DrawPositionMark(EndPoint, renderContext, 20);
-        DrawWorldYNextToCursor(EndPoint, fract: IsFraction, isMetric: IsMetric, pointColor: SelectionColor);
+        DrawWorldYNextToCursor(EndPoint, isFraction: IsFraction, isMetric: IsMetric, textColor: SelectionColor);
         
         // Built in screen coordinates so the stipple pattern and vertex density stay constant at
         // any zoom.
@@ -193,7 +193,7 @@ public class ArchRadiusModeDrawingBehavior : DrawingSelectionBehavior {
 		if (this.ActiveDrawing == null)
 			return;
 
-        renderContext.SetLineSize(5.0f, absolute: true);
+        renderContext.SetLineSize(5.0f, true);
         renderContext.SetColorWireframe(color: SelectionColor);
 
         Point3D topCorner = new Point3D(0, 0);
@@ -203,7 +203,7 @@ public class ArchRadiusModeDrawingBehavior : DrawingSelectionBehavior {
 		// the intersect path; with any other ArchType the corner stays at the origin and the path
 		// falls back to the elevation region.
 		switch(this.ArchType) { 
-			case ArchType.Full:
+			case ArchType.Center:
 				topCorner = new Point3D(_elevationMetadata.ActualRoughOpeningWidth / 2, _elevationMetadata.ActualRoughOpeningHeight);
 				normal = new Vector3D(0, -1);
 				whichTool = new LinearPath(new[] {
@@ -214,7 +214,7 @@ public class ArchRadiusModeDrawingBehavior : DrawingSelectionBehavior {
 																 new Point3D(0, _elevationMetadata.ActualRoughOpeningHeight),
 															});
 				break;
-			case ArchType.Right:
+			case ArchType.RightCornerRadius:
 				topCorner = new Point3D(0, _elevationMetadata.RoughOpeningHeight);
 				normal = new Vector3D(1, -1);
 				whichTool = new LinearPath(new[] {
@@ -223,7 +223,7 @@ public class ArchRadiusModeDrawingBehavior : DrawingSelectionBehavior {
 																 new Point3D(_elevationMetadata.ActualRoughOpeningWidth, _elevationMetadata.ActualRoughOpeningHeight)
 															});
 				break;
-			case ArchType.Left:
+			case ArchType.LeftCornerRadius:
 				topCorner = new Point3D(_elevationMetadata.ActualRoughOpeningWidth, _elevationMetadata.RoughOpeningHeight);
 				normal = new Vector3D(-1, -1);
 				whichTool = new LinearPath(new[] {
@@ -240,11 +240,11 @@ public class ArchRadiusModeDrawingBehavior : DrawingSelectionBehavior {
 		var _xRadiusEst = WorldLocation.DistanceTo(topCorner);
 		// Full arches need a radius of at least half the width so the arc can span the opening;
 		// other types accept anything from 2 up to the smaller opening side.
-		var _minRadius = this.ArchType==ArchType.Full ? _elevationMetadata.ActualRoughOpeningWidth / 2.0 : 2.0;
-		var _maxRadius = this.ArchType==ArchType.Full? double.MaxValue : Math.Min(_elevationMetadata.ActualRoughOpeningWidth,_elevationMetadata.ActualRoughOpeningHeight);
+		var _minRadius = this.ArchType==ArchType.Center ? _elevationMetadata.ActualRoughOpeningWidth / 2.0 : 2.0;
+		var _maxRadius = this.ArchType==ArchType.Center? double.MaxValue : Math.Min(_elevationMetadata.ActualRoughOpeningWidth,_elevationMetadata.ActualRoughOpeningHeight);
 		// For Right and Left the cursor distance is replaced by the max, so only Full arches
 		// follow the cursor.
-		if(this.ArchType!=ArchType.Full)
+		if(this.ArchType!=ArchType.Center)
 			_xRadiusEst = _maxRadius;
 		if (_xRadiusEst < _minRadius)
 			_xRadiusEst = _minRadius;
@@ -253,7 +253,7 @@ public class ArchRadiusModeDrawingBehavior : DrawingSelectionBehavior {
 
 		// The center moves diagonally, so the travel is the side times √2; a side of 36 gives
 		// about 50.91.
-		if (this.ArchType != ArchType.Full)
+		if (this.ArchType != ArchType.Center)
 			_xRadiusEst = Math.Sqrt(Math.Pow(_xRadiusEst, 2) + Math.Pow(_xRadiusEst,2)); //distance of linear path objects
 		#endregion Check if World X is within acceptable range.
 
@@ -261,7 +261,7 @@ public class ArchRadiusModeDrawingBehavior : DrawingSelectionBehavior {
 		Point3D _newStart = (Point3D)topCorner.Clone();
 		// Moves the corner along the normal by the clamped distance to get the center: straight
 		// down for Full, down-right or down-left for the quarter types.
-		NortetroHelpers.TransformPointOnAngleAxis(angle: normal.Angle, distance: _xRadiusEst, point: _newStart);
+		NortetroHelpers.TransformPointOnAngleAxis(angle: normal.Angle, lengthToTransform: _xRadiusEst, pointToTransform: _newStart);
 
 		// Calculate center of new radius.
 		var _center = _newStart;
@@ -309,10 +309,10 @@ public class ArchRadiusModeDrawingBehavior : DrawingSelectionBehavior {
 		this.MidPoint = _newArc.MidPoint;
 
         DrawPositionMark(_start, renderContext, 20);
-        DrawWorldYNextToCursor(_start, fract: IsFraction, isMetric: IsMetric, pointColor: SelectionColor);
+        DrawWorldYNextToCursor(_start, isFraction: IsFraction, isMetric: IsMetric, textColor: SelectionColor);
 
         DrawPositionMark(_end, renderContext, 20);
-        DrawWorldYNextToCursor(_end, fract: IsFraction, isMetric: IsMetric, pointColor: SelectionColor);
+        DrawWorldYNextToCursor(_end, isFraction: IsFraction, isMetric: IsMetric, textColor: SelectionColor);
 
         // Draw new radius.
         var _pixelRadius = this.ActiveDrawing.WorldToScreen(_center).DistanceTo(this.ActiveDrawing.WorldToScreen(_endPoint));
@@ -322,7 +322,7 @@ public class ArchRadiusModeDrawingBehavior : DrawingSelectionBehavior {
 		_pixelArc.Regen(0.01);
 
 		// Draw entities.
-		renderContext.SetLineSize(3.0f, absolute: true);
+		renderContext.SetLineSize(3.0f, true);
 		renderContext.SetColorWireframe(color: EraseColor);
 		renderContext.SetLineStipple(1, 0x0007, ActiveDrawing.ActiveViewport.Camera);
 		renderContext.EnableLineStipple(true);
@@ -383,7 +383,7 @@ public class ArchRadiusModeDrawingBehavior : DrawingSelectionBehavior {
 		_inspectionLine.Regen(0.01);
 
 		// Draw it on the viewport
-		renderContext.SetLineSize(1.0f, absolute: true);
+		renderContext.SetLineSize(1.0f, true);
 		renderContext.SetColorWireframe(color: SelectionColor);
 		renderContext.SetLineStipple(1, 0x000F, ActiveDrawing.ActiveViewport.Camera);
 		renderContext.EnableLineStipple(true);
@@ -423,7 +423,7 @@ public class ArchRadiusModeDrawingBehavior : DrawingSelectionBehavior {
 			Vector3D normal = new Vector3D();
 			LinearPath whichTool = null;
 			switch (this.ArchType) {
-				case ArchType.Full:
+				case ArchType.Center:
 					topCorner = new Point3D(_elevationMetadata.ActualRoughOpeningWidth / 2, _elevationMetadata.ActualRoughOpeningHeight);
 					normal = new Vector3D(0, -1);
 					whichTool = new LinearPath(new[] {
@@ -434,7 +434,7 @@ public class ArchRadiusModeDrawingBehavior : DrawingSelectionBehavior {
 																 new Point3D(0, _elevationMetadata.ActualRoughOpeningHeight),
 															});
 					break;
-				case ArchType.Right:
+				case ArchType.RightCornerRadius:
 					topCorner = new Point3D(0, _elevationMetadata.RoughOpeningHeight);
 					normal = new Vector3D(1, -1);
 					whichTool = new LinearPath(new[] {
@@ -443,7 +443,7 @@ public class ArchRadiusModeDrawingBehavior : DrawingSelectionBehavior {
 																 new Point3D(_elevationMetadata.ActualRoughOpeningWidth, _elevationMetadata.ActualRoughOpeningHeight)
 															});
 					break;
-				case ArchType.Left:
+				case ArchType.LeftCornerRadius:
 					topCorner = new Point3D(_elevationMetadata.ActualRoughOpeningWidth, _elevationMetadata.RoughOpeningHeight);
 					normal = new Vector3D(-1, -1);
 					whichTool = new LinearPath(new[] {
@@ -461,9 +461,9 @@ public class ArchRadiusModeDrawingBehavior : DrawingSelectionBehavior {
 			// when it gets clamped. For Right and Left the typed value is replaced by the max,
 			// which always triggers the largest-allowed warning.
 			var _xRadiusEst = customRadius;
-			var _minRadius = this.ArchType == ArchType.Full ? _elevationMetadata.ActualRoughOpeningWidth / 2.0 : 2.0;
-			var _maxRadius = this.ArchType == ArchType.Full ? double.MaxValue : Math.Min(_elevationMetadata.ActualRoughOpeningWidth, _elevationMetadata.ActualRoughOpeningHeight);
-			if (this.ArchType != ArchType.Full)
+			var _minRadius = this.ArchType == ArchType.Center ? _elevationMetadata.ActualRoughOpeningWidth / 2.0 : 2.0;
+			var _maxRadius = this.ArchType == ArchType.Center ? double.MaxValue : Math.Min(_elevationMetadata.ActualRoughOpeningWidth, _elevationMetadata.ActualRoughOpeningHeight);
+			if (this.ArchType != ArchType.Center)
 				_xRadiusEst = _maxRadius;
 			if (_xRadiusEst < _minRadius) {
 				Toaster.ShowWarning($"{_minRadius} is the smallest allowed radius.");
@@ -473,13 +473,13 @@ public class ArchRadiusModeDrawingBehavior : DrawingSelectionBehavior {
 				Toaster.ShowWarning($"{_maxRadius} is the largest allowed radius.");
 				_xRadiusEst = _maxRadius;
 			}
-			if (this.ArchType != ArchType.Full)
+			if (this.ArchType != ArchType.Center)
 				_xRadiusEst = Math.Sqrt(Math.Pow(_xRadiusEst, 2) + Math.Pow(_xRadiusEst, 2)); //distance of linear path objects
 			#endregion Check if World X is within acceptable range.
 
 			//create the new point on the final entity using the WorldLocation (over the existingX)
 			Point3D _newStart = (Point3D)topCorner.Clone();
-			NortetroHelpers.TransformPointOnAngleAxis(angle: normal.Angle, distance: _xRadiusEst, point: _newStart);
+			NortetroHelpers.TransformPointOnAngleAxis(angle: normal.Angle, lengthToTransform: _xRadiusEst, pointToTransform: _newStart);
 
 			// Calculate center of new radius.
 			var _center = _newStart;

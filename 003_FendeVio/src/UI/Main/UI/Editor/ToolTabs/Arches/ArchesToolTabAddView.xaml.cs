@@ -68,11 +68,11 @@ namespace FendeVio.UI.Main.UI.Editor.ToolTabs.Arches
 				}
 				else if (radioButton == LeftRadioButton)
 				{
-					viewmodel.ArchType = ArchType.Left;
+					viewmodel.ArchType = ArchType.LeftCornerRadius;
 				}
 				else if (radioButton == RightRadioButton)
 				{
-					viewmodel.ArchType = ArchType.Right;
+					viewmodel.ArchType = ArchType.RightCornerRadius;
 				}
 			}
 		}

@@ -350,7 +350,8 @@ namespace FendeVio.UI.Main.UI.Editor.ToolTabs.Arches
                         Plane.XY,
                         new Point3D(EndPointX, EndPointY),
                         new Point3D(MidPoint),
-                        new Point3D(StartPointX, StartPointY)
+                        new Point3D(StartPointX, StartPointY),
+                        false
                     );
             Radius = c.Radius;
         }
