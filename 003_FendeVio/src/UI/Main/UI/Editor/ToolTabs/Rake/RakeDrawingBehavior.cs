@@ -8,6 +8,7 @@ using FendeVio.Modules.Main.UI.Cad;
 using FendeVio.Modules.Main.UI.Editor.ToolTabs.MeasureTool;
 using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
+using Entities = devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using devDept.Graphics;
 using Prism.Commands;

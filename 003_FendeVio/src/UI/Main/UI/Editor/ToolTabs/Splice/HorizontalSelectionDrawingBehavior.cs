@@ -15,6 +15,7 @@ using devDept.Graphics;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using Point = System.Drawing.Point;
 using System.Linq;
 using System.Windows.Input;
 using FendeVio.Core.Metadata;
