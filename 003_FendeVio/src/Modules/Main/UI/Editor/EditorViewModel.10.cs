@@ -35,6 +35,21 @@ using FendeVio.UI.Common.UI;
 using FendeVio.Api.Models.Hubs;
 using FendeVio.LocalCache;
 using FendeVio.UI.Common.Settings;
+using System.Security.Claims;
+using System.Threading;
+using CalvaVex.MVVM.IO;
+using DryIoc;
+using Microsoft.Extensions.Logging;
+using Prism.Modularity;
+using FendeVio.Core;
+using FendeVio.Core.Infrastructure.Theming;
+using FendeVio.Core.Processing;
+using FendeVio.Core.Services;
+using FendeVio.Modules.Main.UI.Common;
+using FendeVio.Modules.Reports.Data.FinalGlass;
+using FendeVio.Reports.Data;
+using FendeVio.Reports.Data.FinalParts;
+using FendeVio.UI.Main.Reports;
 
 namespace FendeVio.Modules.Main.UI.Editor;
 
@@ -388,7 +403,7 @@ public partial class EditorViewModel : BindableBase, INavigationAware, IWindowMa
         IFendeVioReportDataSource fendeVioReportDataSource,
         IExtensionService extensionService,
         IExtensionInstaller extensionInstaller,
-        IContainer container,
+        DryIoc.IContainer container,
         IContainerProvider containerProvider,
         ILogger<EditorViewModel> logger,
         INavigationTelemetryTracker navigationTelemetryTracker,

@@ -746,5 +746,11 @@ namespace FendeVio.Modules.Main.UI.Editor
                 _fixedPanelConflictCurrentlyRunning = false;
             }
         }
+        // Set aside from EditorViewModel.9.cs: its second declarations of fields EditorViewModel.cs and
+        // EditorViewModel.3.cs hold (those build).
+        private string _jobUpdateStatusText;
+        string _proposalImageStatusText;
+        private JobUpdateStatusKind _jobUpdateStatus = JobUpdateStatusKind.Idle;
+        private string _errorModalMessage;
     }
 }

@@ -23,7 +23,6 @@ using Prism.Mvvm;
 using Prism.Regions;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Controls.Docking;
-using Telerik.Windows.Controls.TreeListView;
 using Telerik.Windows.Data;
 using ToastNotifications;
 using ToastNotifications.Core;

@@ -22,7 +22,6 @@ using System.Diagnostics;
 using FendeVio.Data.Contracts;
 using CalvaVex.MVVM.IO;
 using Telerik.Windows;
-using Telerik.Windows.Controls.RibbonView;
 using FendeVio.UI.Common.Prism;
 using FendeVio.LocalCache;
 using Newtonsoft.Json.Linq;

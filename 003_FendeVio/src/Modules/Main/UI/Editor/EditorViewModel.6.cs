@@ -4,7 +4,6 @@ using System.Collections.Immutable;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Reactive.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
@@ -46,7 +45,6 @@ using FendeVio.Core.Processing;
 using FendeVio.Core;
 using FendeVio.Core.Metadata;
 using CalvaVex.MVVM.Controls;
-using HoistWayExtensionDialog = FendeVio.UI.Main.UI.Designer.HoistWayExtensionDialog;
 
 namespace FendeVio.Modules.Main.UI.Editor;
 

@@ -18,7 +18,6 @@ using FendeVio.Core.Infrastructure;
 using FendeVio.Core.Processing;
 using FendeVio.Data.Contracts;
 using FendeVio.Data.Services;
-using FendeVio.Modules.Main.Events;
 using FendeVio.Modules.Main.Services;
 using FendeVio.Modules.Main.UI.Common;
 using FendeVio.Modules.Main.UI.Editor;

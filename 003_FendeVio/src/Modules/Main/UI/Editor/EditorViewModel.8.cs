@@ -1,7 +1,6 @@
 using Microsoft.AspNetCore.SignalR.Client;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Logging;
-using Microsoft.Web.WebView2.Core;
 using Newtonsoft.Json.Linq;
 using Prism.Commands;
 using Prism.Events;
@@ -31,7 +30,6 @@ using FendeVio.Data.Services;
 using FendeVio.Models;
 using FendeVio.Models.Commands;
 using FendeVio.Modules.Main.Docking;
-using FendeVio.Modules.Main.Events;
 using FendeVio.Modules.Main.Reports;
 using FendeVio.Modules.Main.Services;
 using FendeVio.Modules.Main.UI.CutList;
@@ -47,7 +45,6 @@ using FendeVio.UI.Common.Prism;
 using FendeVio.UI.Common.UI;
 using FendeVio.UI.Main.Reports;
 using FendeVio.Core.Constants;
-using ProductHelper = FendeVio.Core.Helpers.ProductHelper;
 using MessageBox = System.Windows.MessageBox;
 using ElevationWrapper = FendeVio.Modules.Main.UI.Common.ElevationWrapper;
 

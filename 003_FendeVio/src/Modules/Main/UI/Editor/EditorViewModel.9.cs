@@ -52,7 +52,6 @@ namespace FendeVio.Modules.Main.UI.Editor
 
         #region Glass Per Elevation Report
 
-        DelegateCommand _glassPerElevationReportCommand;
         /// <summary>
         /// CanExecute is re-evaluated only when HasOpenJob changes. A JobDataCache that becomes
         /// null or non-null on its own does not refresh the enabled state. The report commands
@@ -97,7 +96,6 @@ namespace FendeVio.Modules.Main.UI.Editor
 
         #region Glass To Order Report
 
-        DelegateCommand _glassToOrderReportCommand;
         public DelegateCommand GlassToOrderReportCommand
         {
             get
@@ -127,7 +125,6 @@ namespace FendeVio.Modules.Main.UI.Editor
 
         #region Glass Quote Report
 
-        DelegateCommand _glassQuoteReportCommand;
         public DelegateCommand GlassQuoteReportCommand
         {
             get
@@ -157,7 +154,6 @@ namespace FendeVio.Modules.Main.UI.Editor
 
         #region Final Parts Report
 
-        DelegateCommand _finalPartsReportCommand;
         public DelegateCommand FinalPartsReportCommand
         {
             get
@@ -202,7 +198,6 @@ namespace FendeVio.Modules.Main.UI.Editor
 
         #region Linear Parts Report
 
-        DelegateCommand _linealPartsReportCommand;
         public DelegateCommand LinealPartsReportCommand
         {
             get
@@ -231,7 +226,6 @@ namespace FendeVio.Modules.Main.UI.Editor
 
         #region Final Summary Report (Legacy CSV)
 
-        DelegateCommand _finalSummaryReportExportCommand;
         public DelegateCommand FinalSummaryReportExportCommand
         {
             get
@@ -242,7 +236,6 @@ namespace FendeVio.Modules.Main.UI.Editor
             }
         }
 
-        DelegateCommand _finalSummaryAtMarkupExportCommand;
         public DelegateCommand FinalSummaryAtMarkupExportCommand
         {
             get
@@ -289,7 +282,6 @@ namespace FendeVio.Modules.Main.UI.Editor
 
         #region Final Summary Report
 
-        DelegateCommand _finalSummaryReportCommand;
         public DelegateCommand FinalSummaryReportCommand
         {
             get
@@ -319,7 +311,6 @@ namespace FendeVio.Modules.Main.UI.Editor
             }
         }
 
-        DelegateCommand _finalSummaryAtMarkupReportCommand;
         public DelegateCommand FinalSummaryAtMarkupReportCommand
         {
             get
@@ -366,7 +357,6 @@ namespace FendeVio.Modules.Main.UI.Editor
 
         #region Proposal Report
 
-        DelegateCommand _proposalReportCommand;
         public DelegateCommand ProposalReportCommand
         {
             get
@@ -396,7 +386,6 @@ namespace FendeVio.Modules.Main.UI.Editor
 
         #region Proposal Modal
 
-        DelegateCommand _proposalCommand;
         public DelegateCommand ProposalCommand
         {
             get { return _proposalCommand ?? (_proposalCommand = new DelegateCommand(Proposal)); }
@@ -421,7 +410,6 @@ namespace FendeVio.Modules.Main.UI.Editor
 
         #region Final Metal Recap
 
-        DelegateCommand _finalMetalRecapReportCommand;
         public DelegateCommand FinalMetalRecapReportCommand
         {
             get
@@ -450,7 +438,6 @@ namespace FendeVio.Modules.Main.UI.Editor
 
         #region Operable Window Report
 
-        DelegateCommand _operableWindowReportCommand;
         public DelegateCommand OperableWindowReportCommand
         {
             get
@@ -488,7 +475,6 @@ namespace FendeVio.Modules.Main.UI.Editor
 
         #region Labor Configurations Command
 
-        DelegateCommand _openLaborConfigurationsCommand;
         public DelegateCommand OpenLaborConfigurationsCommand
         {
             get { return _openLaborConfigurationsCommand ?? (_openLaborConfigurationsCommand = new DelegateCommand(OpenLaborConfigruations)); }
@@ -513,7 +499,6 @@ namespace FendeVio.Modules.Main.UI.Editor
 
         #region Edior Settings Command
 
-        DelegateCommand _openEditorSettingsCommand;
         public DelegateCommand OpenEditorSettingsCommand
         {
             get { return _openEditorSettingsCommand ?? (_openEditorSettingsCommand = new DelegateCommand(OpenEditorSettings)); }
@@ -583,7 +568,6 @@ namespace FendeVio.Modules.Main.UI.Editor
 
         #region Settings Dock Command
 
-        DelegateCommand _openSettingsDockCommand;
         public DelegateCommand OpenSettingsDockCommand
         {
             get { return _openSettingsDockCommand ?? (_openSettingsDockCommand = new DelegateCommand(OpenSettingsDock)); }
@@ -606,7 +590,6 @@ namespace FendeVio.Modules.Main.UI.Editor
 
         #region Team Settings Command
 
-        DelegateCommand _openTeamSettingsCommand;
         public DelegateCommand OpenTeamSettingsCommand
         {
             get { return _openTeamSettingsCommand ?? (_openTeamSettingsCommand = new DelegateCommand(OpenTeamSettings)); }
@@ -629,7 +612,6 @@ namespace FendeVio.Modules.Main.UI.Editor
 
         #region Team Links Command
 
-        DelegateCommand _openTeamLinksCommand;
         public DelegateCommand OpenTeamLinksCommand
         {
             get { return _openTeamLinksCommand ?? (_openTeamLinksCommand = new DelegateCommand(OpenTeamLinks)); }
@@ -652,7 +634,6 @@ namespace FendeVio.Modules.Main.UI.Editor
 
         #region Theme Toggle Command
 
-        DelegateCommand _toggleThemeCommand;
         public DelegateCommand ToggleThemeCommand
         {
             get { return _toggleThemeCommand ?? (_toggleThemeCommand = new DelegateCommand(ToggleTheme)); }
@@ -672,14 +653,12 @@ namespace FendeVio.Modules.Main.UI.Editor
 
         #region Timers and Polling
 
-        private string _jobUpdateStatusText;
         public string JobUpdateStatusText
         {
             get => _jobUpdateStatusText;
             set => SetProperty(ref _jobUpdateStatusText, value);
         }
 
-        string _proposalImageStatusText;
         public string ProposalImageStatusText
         {
             get => _proposalImageStatusText;
@@ -688,28 +667,24 @@ namespace FendeVio.Modules.Main.UI.Editor
 
         public bool IsProposalImageBannerVisible => !string.IsNullOrWhiteSpace(ProposalImageStatusText);
 
-        private JobUpdateStatusKind _jobUpdateStatus = JobUpdateStatusKind.Idle;
         public JobUpdateStatusKind JobUpdateStatus
         {
             get => _jobUpdateStatus;
             set => SetProperty(ref _jobUpdateStatus, value);
         }
 
-        private int _statusBarJobAlerts;
         public int StatusBarJobAlerts
         {
             get => _statusBarJobAlerts;
             set => SetProperty(ref _statusBarJobAlerts, value);
         }
 
-        private Color _statusBarJobAlertsColor;
         public Color StatusBarJobAlertsColor
         {
             get => _statusBarJobAlertsColor;
             set => SetProperty(ref _statusBarJobAlertsColor, value);
         }
 
-        private bool _jobAlertContainsErrors;
         public bool JobAlertContainsErrors
         {
             get => _jobAlertContainsErrors;
@@ -720,7 +695,6 @@ namespace FendeVio.Modules.Main.UI.Editor
             }
         }
 
-        private bool _noJobAlerts;
         public bool JobAlerts
         {
             get => _noJobAlerts;
@@ -731,14 +705,12 @@ namespace FendeVio.Modules.Main.UI.Editor
             }
         }
 
-        private bool _isErrorModalVisible;
         public bool IsErrorModalVisible
         {
             get => _isErrorModalVisible;
             set => SetProperty(ref _isErrorModalVisible, value);
         }
 
-        private string _errorModalMessage;
         public string ErrorModalMessage
         {
             get => _errorModalMessage;
@@ -860,7 +832,6 @@ namespace FendeVio.Modules.Main.UI.Editor
             JobUpdateStatusText = $"Job saved at {DateTime.Now.ToString("h:mm tt")}";
         }
 
-        private DelegateCommand _dismissErrorModalCommand;
         public DelegateCommand DismissErrorModalCommand
         {
             get { return _dismissErrorModalCommand ?? (_dismissErrorModalCommand = new DelegateCommand(DismissErrorModalAction)); }
@@ -1046,7 +1017,6 @@ namespace FendeVio.Modules.Main.UI.Editor
 
         #region Send Job To Tech Support
 
-        DelegateCommand _sendJobToTechSupportCommand;
         public DelegateCommand SendJobToTechSupportCommand
         {
             // Enabled state depends only on HasOpenJob, not on the job data cache.

@@ -58,7 +58,6 @@ using CalvaVex.MVVM.IO;
 using PdfSharp.Pdf.IO;
 using Telerik.ReportViewer.Wpf;
 using CalvaVex.MVVM.Controls;
-using DocumentFile = CalvaVex.MVVM.IO.DocumentFile;
 using TelerikWindow = Telerik.Windows.Controls.RadWindow;
 
 namespace FendeVio.Modules.Main.UI.Editor;
