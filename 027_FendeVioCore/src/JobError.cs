@@ -140,6 +140,13 @@ namespace FendeVio.Core
             { "E029", "Reduce the assemblies Vertical Trim to be be equal to or less than the Profile." },
             { "E033", "Remove it from the source or change the handling type to 'Measure (Optimized)' via the menu (Jobs → Edit Parts...)" }
         };
+
+        // Members the editor uses (the fixed-panel entrance conflict, ENTRANCE-06).
+        /// <summary>The entrance the error is about.</summary>
+        public string EntranceId { get; set; }
+
+        /// <summary>Extra values of the error; for ENTRANCE-06 the start and end panel numbers.</summary>
+        public object[] ExData { get; set; }
     }
 
 }

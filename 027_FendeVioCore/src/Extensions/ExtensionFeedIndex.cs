@@ -25,6 +25,10 @@ public class ExtensionFeedEntry
 
     /// <summary>Optional extension id this extension depends on; it is only offered when that extension is being installed or already installed.</summary>
     public string? RequiresExtensionId { get; set; }
+
+    // Members the editor uses.
+    /// <summary>An entitlement the company must hold for the extension to be offered; none when empty.</summary>
+    public string? RequiresEntitlement { get; set; }
 }
 
 /// <summary>The update feed's extension index: host version plus one entry per extension.</summary>

@@ -25,6 +25,13 @@ public class ExtensionManifest
 
     public List<ExtensionMenuItem> MenuItems { get; set; } = new();
     public List<ProvidedContract> Provides { get; set; } = new();
+
+    // Members the editor uses.
+    /// <summary>An entitlement the company must hold for the extension to be shown; none when empty.</summary>
+    public string? RequiresEntitlement { get; set; }
+
+    /// <summary>Whether the extension is loaded as soon as the user signs in.</summary>
+    public bool LoadOnSignIn { get; set; }
 }
 
 /// <summary>One contract implementation an extension provides.</summary>

@@ -507,7 +507,7 @@ public partial class EditorViewModel : BindableBase, INavigationAware, IWindowMa
                 var result = WindowManager.ShowDialog("InSwingDoorChangeNotificationView", dialogParams);
                 // Only an explicit false clears the flags and saves; a null result leaves them
                 // true, so the prompt shows again next time.
-                if(result == false)
+                if(result is false)
                 {
                     foreach (var doorLeaf in doorsNeedsReview)
                     {
@@ -540,9 +540,9 @@ public partial class EditorViewModel : BindableBase, INavigationAware, IWindowMa
                 if (obj.NumberOfPanels <= 0 || obj.OriginalHeight <= 0 || obj.OriginalWidth <= 0)
                 {
                     // ensure the toolbar on this panel is "open"
-                    Application.Current.Dispatcher.BeginInvoke(new Action(() =>
+                    System.Windows.Application.Current.Dispatcher.BeginInvoke(new Action(() =>
                     {
-                        RegionManager.RequestNavigate("DocumentsRegion", nameof(ElevationToolTabView), (NavigationResult result) => { });
+                        RegionManager.RequestNavigate("DocumentsRegion", nameof(ToolTabs.ElevationToolTabView), (NavigationResult result) => { });
                     }));
                 }
             }
@@ -574,7 +574,7 @@ public partial class EditorViewModel : BindableBase, INavigationAware, IWindowMa
             {
                 foreach (var candidate in candidates)
                 {
-                    var isUpdate = candidate.Reason == ExtensionInstallReason.Update;
+                    var isUpdate = candidate.Reason == ExtensionInstallReason.Stale;
                     // The ".install" suffix keeps the entry's Id apart from any manifest item Id.
                     // For example, an entry "x" becomes "x.install".
                     var menuItem = new ExtensionMenuItem

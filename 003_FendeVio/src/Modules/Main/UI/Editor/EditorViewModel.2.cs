@@ -197,7 +197,7 @@ public partial class EditorViewModel
                 doorFrameWidth: args.DoorFrameWidth,
                 fixedPanelsWidth: args.FixedPanelsWidth,
                 isMetric: isMetric,
-                isErrorDialog: true);
+                isFromNortetro: true);
 
             // CopyError is handled like a cancel, so the elevation is left untouched.
             if (result == null || result.Choice == FixedPanelConflictChoice.CopyError)
@@ -331,11 +331,11 @@ public partial class EditorViewModel
     /// </summary>
     private void OpenGlassPicker()
     {
-        _telemetry.TrackPageView(EnumDescriptionHelper.DescriptionAttr(TrackedPages.GlassPickerView));
+        _telemetry.TrackPageView(EnumDescriptionHelper.DescriptionAttr(TrackedPages.GlassTable));
         var parameters = new NavigationParameters
         {
             {
-                "request", new GlassPickerRequest(GlassPickerMode.Manage)
+                "request", new GlassPickerRequest(GlassPickerMode.Catalog)
             }
         };
         
@@ -354,7 +354,7 @@ public partial class EditorViewModel
     private async void ManageVendors()
     {
         //track the page
-        _telemetry.TrackPageView(EnumDescriptionHelper.DescriptionAttr(TrackedPages.VendorManagerView));
+        _telemetry.TrackPageView(EnumDescriptionHelper.DescriptionAttr(TrackedPages.ManageVendors));
         WindowManager.ShowDialog("VendorManagerView");
 
         // The vendor menu is rebuilt after the vendor manager dialog returns, so the menu reflects
@@ -381,7 +381,7 @@ public partial class EditorViewModel
         if (vendorId == null) throw new ArgumentNullException(nameof(vendorId));
 
         //track the page
-        _telemetry.TrackPageView(EnumDescriptionHelper.DescriptionAttr(TrackedPages.EditVendorView));
+        _telemetry.TrackPageView(EnumDescriptionHelper.DescriptionAttr(TrackedPages.OpenVendorDetails));
 
         var parameters = new NavigationParameters
         {
@@ -407,7 +407,7 @@ public partial class EditorViewModel
     {
         if (vendorId == null) throw new ArgumentNullException(nameof(vendorId));
 
-        OpenPartsWindow(new RequestOpenPartsWindowEventArgs(PartsWindowTab.AddParts, vendorId));
+        OpenPartsWindow(new RequestOpenPartsWindowEventArgs(PartsWindowTab.Catalog, vendorId));
     }
 
     /// <summary>
@@ -447,7 +447,7 @@ public partial class EditorViewModel
     private void OpenPartTypeList(string vendorId)
     {
         //track the page
-        _telemetry.TrackPageView(EnumDescriptionHelper.DescriptionAttr(TrackedPages.AddPartTypeView));
+        _telemetry.TrackPageView(EnumDescriptionHelper.DescriptionAttr(TrackedPages.PartsTypes));
 
         WindowManager.ShowDialog("AddPartTypeView");
     }
@@ -468,7 +468,7 @@ public partial class EditorViewModel
         var parameters = new NavigationParameters
         {
             {
-                "request", new OperableWindowTemplateListViewNavigationRequest(PickerMode.Bidding)
+                "request", new OperableWindowTemplateListViewNavigationRequest(PickerMode.ViewAndEdit)
             }
         };
 
@@ -501,7 +501,7 @@ public partial class EditorViewModel
         if (vendorId == null) throw new ArgumentNullException(nameof(vendorId));
 
         // Finishes opens the same AddParts tab as Parts and differs only by ExpandFinishes.
-        OpenPartsWindow(new RequestOpenPartsWindowEventArgs(PartsWindowTab.AddParts, vendorId)
+        OpenPartsWindow(new RequestOpenPartsWindowEventArgs(PartsWindowTab.Catalog, vendorId)
         {
             ExpandFinishes = true //open the parts window with the finishes node selected
         });
@@ -524,7 +524,7 @@ public partial class EditorViewModel
         var parameters = new NavigationParameters
         {
             {
-                "request", new DoorLeavesPickerRequest(vendorId, false)
+                "request", new FendeVio.UI.Main.Modules.EntranceModeling.Views.DoorLeavesPickerRequest(vendorId, false)
             }
         };
 

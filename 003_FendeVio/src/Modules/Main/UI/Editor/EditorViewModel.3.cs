@@ -439,26 +439,26 @@ public partial class EditorViewModel : BindableBase, INavigationAware, IWindowMa
     // no pane takes focus while the set is built.
     Application.Current.Resources[Core.Constants.AppResourceNames.EditorInitializingDocumentRegions] = true;
     RegionManager.RequestNavigate(Core.Constants.RegionNames.DocumentsRegion, nameof(JobExplorerView), navParams);
-    RegionManager.RequestNavigate(Core.Constants.RegionNames.DocumentsRegion, nameof(ReportsExplorerView), navParams);
-    RegionManager.RequestNavigate(Core.Constants.RegionNames.DocumentsRegion, nameof(Modules.Main.UI.Editor.Elevation.Totals.ElevationTotalsView), navParams);
-    RegionManager.RequestNavigate(Core.Constants.RegionNames.DocumentsRegion, nameof(Modules.Main.UI.Editor.Conent.ElevationToolTabView), navParams);
-    RegionManager.RequestNavigate(Core.Constants.RegionNames.DocumentsRegion, nameof(Modules.Main.UI.Editor.Content.Tool.Product.Panel.PanelToolTabContainer), navParams);
-    RegionManager.RequestNavigate(Core.Constants.RegionNames.DocumentsRegion, nameof(Drawing.Product.Horizontal.HorizontalToolTabContainer), navParams);
-    RegionManager.RequestNavigate(Core.Constants.RegionNames.DocumentsRegion, nameof(Modules.Main.UI.Editor.Content.Tool.Product.Doors.DoorsToolTabContainer), navParams);
+    RegionManager.RequestNavigate(Core.Constants.RegionNames.DocumentsRegion, nameof(QuickReports.ReportsExplorerView), navParams);
+    RegionManager.RequestNavigate(Core.Constants.RegionNames.DocumentsRegion, nameof(Modules.Main.UI.Editor.Totals.ElevationTotalsView), navParams);
+    RegionManager.RequestNavigate(Core.Constants.RegionNames.DocumentsRegion, nameof(Modules.Main.UI.Editor.ToolTabs.ElevationToolTabView), navParams);
+    RegionManager.RequestNavigate(Core.Constants.RegionNames.DocumentsRegion, nameof(Modules.Main.UI.Editor.ToolTabs.Panel.PanelToolTabContainer), navParams);
+    RegionManager.RequestNavigate(Core.Constants.RegionNames.DocumentsRegion, nameof(Modules.Main.UI.Editor.ToolTabs.HorizontalToolTabContainer), navParams);
+    RegionManager.RequestNavigate(Core.Constants.RegionNames.DocumentsRegion, nameof(Modules.Main.UI.Editor.ToolTabs.DoorsToolTabContainer), navParams);
 
-    RegionManager.RequestNavigate(Core.Constants.RegionNames.DocumentsRegion, nameof(Main.UI.Editor.Content.Tool.Product.Splice.SpliceToolTabContainer), navParams);
-    RegionManager.RequestNavigate(Core.Constants.RegionNames.DocumentsRegion, nameof(Main.UI.Editor.Content.Tool.Product.Merge.MergeToolTabContainer), navParams);
-    RegionManager.RequestNavigate(Core.Constants.RegionNames.DocumentsRegion, nameof(Main.UI.Editor.Content.Tool.Product.Rake.RakeToolTabContainerView), navParams);
-    RegionManager.RequestNavigate(Core.Constants.RegionNames.DocumentsRegion, nameof(Main.UI.Editor.Content.Tool.Product.Arches.ArchesToolTabContainer), navParams);
-    RegionManager.RequestNavigate(Core.Constants.RegionNames.DocumentsRegion, nameof(Main.UI.Editor.Content.Tool.Product.Assembly.AssemblyToolTabContainer), navParams);
-    RegionManager.RequestNavigate(Core.Constants.RegionNames.DocumentsRegion, nameof(Main.UI.Editor.Content.Tool.Product.Exclude.ExcludeToolTabContainer), navParams);
-    RegionManager.RequestNavigate(Core.Constants.RegionNames.DocumentsRegion, nameof(Main.UI.Editor.Content.Tool.Product.Glass.GlassToolTabView), navParams);
-    RegionManager.RequestNavigate(Core.Constants.RegionNames.DocumentsRegion, nameof(Main.UI.Editor.Content.Tool.Product.StopAdapter.StopAdapterToolTabView), navParams);
-    RegionManager.RequestNavigate(Core.Constants.RegionNames.DocumentsRegion, nameof(Main.UI.Editor.Content.Tool.Product.Operable.OperableWindowToolTabContainerView), navParams);
-    RegionManager.RequestNavigate(Core.Constants.RegionNames.DocumentsRegion, nameof(Main.UI.Editor.Content.Tool.Annotation.AnnotationToolTabContainerView), navParams);
-    RegionManager.RequestNavigate(Core.Constants.RegionNames.DocumentsRegion, nameof(Main.UI.Editor.Content.Tool.Joints.JointsToolTabContainerView), navParams);
-    RegionManager.RequestNavigate(Core.Constants.RegionNames.DocumentsRegion, nameof(Main.UI.Editor.Content.Tool.Labor.LaborToolTabView), navParams);
-    RegionManager.RequestNavigate(Core.Constants.RegionNames.DocumentsRegion, nameof(Main.UI.Editor.Content.Settings.SettingsDockView), navParams);
+    RegionManager.RequestNavigate(Core.Constants.RegionNames.DocumentsRegion, nameof(Main.UI.Editor.ToolTabs.Splice.SpliceToolTabContainer), navParams);
+    RegionManager.RequestNavigate(Core.Constants.RegionNames.DocumentsRegion, nameof(Main.UI.Editor.ToolTabs.Merge.MergeToolTabContainer), navParams);
+    RegionManager.RequestNavigate(Core.Constants.RegionNames.DocumentsRegion, nameof(Main.UI.Editor.ToolTabs.Rake.RakeToolTabContainerView), navParams);
+    RegionManager.RequestNavigate(Core.Constants.RegionNames.DocumentsRegion, nameof(FendeVio.UI.Main.UI.Editor.ToolTabs.Arches.ArchesToolTabContainer), navParams);
+    RegionManager.RequestNavigate(Core.Constants.RegionNames.DocumentsRegion, nameof(Main.UI.Editor.ToolTabs.Assembly.AssemblyToolTabContainer), navParams);
+    RegionManager.RequestNavigate(Core.Constants.RegionNames.DocumentsRegion, nameof(Main.UI.Editor.ToolTabs.Exclude.ExcludeToolTabContainer), navParams);
+    RegionManager.RequestNavigate(Core.Constants.RegionNames.DocumentsRegion, nameof(Main.UI.Editor.ToolTabs.GlassToolTabView), navParams);
+    RegionManager.RequestNavigate(Core.Constants.RegionNames.DocumentsRegion, nameof(FendeVio.UI.Main.UI.Editor.ToolTabs.StopAdapters.StopAdapterToolTabView), navParams);
+    RegionManager.RequestNavigate(Core.Constants.RegionNames.DocumentsRegion, nameof(FendeVio.UI.Main.UI.Editor.ToolTabs.OperableWindows.OperableWindowToolTabContainerView), navParams);
+    RegionManager.RequestNavigate(Core.Constants.RegionNames.DocumentsRegion, nameof(FendeVio.UI.Main.UI.Editor.ToolTabs.Annotations.AnnotationToolTabContainerView), navParams);
+    RegionManager.RequestNavigate(Core.Constants.RegionNames.DocumentsRegion, nameof(FendeVio.UI.Main.UI.Editor.ToolTabs.Joints.JointsToolTabContainerView), navParams);
+    RegionManager.RequestNavigate(Core.Constants.RegionNames.DocumentsRegion, nameof(Main.UI.Editor.ToolTabs.Labor.LaborToolTabView), navParams);
+    RegionManager.RequestNavigate(Core.Constants.RegionNames.DocumentsRegion, nameof(Main.UI.Settings.SettingsDockView), navParams);
     Application.Current.Resources[Core.Constants.AppResourceNames.EditorInitializingDocumentRegions] = false;
 
     EventAggregator.GetEvent<TestEvent>().Subscribe(RunTestEvent, ThreadOption.UIThread);
@@ -481,10 +481,10 @@ public partial class EditorViewModel : BindableBase, INavigationAware, IWindowMa
     // collection.
     EventAggregator.GetEvent<Core.Processing.ElevationFabricationExportAllRequestedEvent>()
       .Subscribe(PublishElevationFabricationExportAllSnapshot, ThreadOption.PublisherThread, keepSubscriberReferenceAlive: true);
-    EventAggregator.GetEvent<ElevationOpenedEvent>().Subscribe(OnElevationOpened, ThreadOption.UIThread);
+    EventAggregator.GetEvent<ElevationOpenedEvent>().Subscribe(wrapper => OnElevationOpened(wrapper?.Id), ThreadOption.UIThread);
     EventAggregator.GetEvent<JobOpenedEvent>().Subscribe(OnJobOpened, ThreadOption.UIThread);
     EventAggregator.GetEvent<JobUpdatedEvent>().Subscribe(OnJobUpdatedForReadOnlyMenu, ThreadOption.UIThread);
-    EventAggregator.GetEvent<JobDeletedEvent>().Subscribe(OnJobDeleted, ThreadOption.UIThread);
+    EventAggregator.GetEvent<Jobs.JobDeletedEvent>().Subscribe(OnJobDeleted, ThreadOption.UIThread);
     EventAggregator.GetEvent<OpenJobRequestMessage>().Subscribe(OnOpenJobRequested, ThreadOption.UIThread);
 
     EventAggregator.GetEvent<ErrorListService.ErrorsChangedEvent>().Subscribe(UpdateJobAlertNumber, ThreadOption.UIThread);
@@ -564,7 +564,7 @@ public partial class EditorViewModel : BindableBase, INavigationAware, IWindowMa
       await editorView.LoadLayoutAfterPanesCreatedAsync();
     }
 
-    var lastJob = (string)_localUserSettingsService.LoadLocalSetting(LocalSettingConstants.LastJobSettingName);
+    var lastJob = (string)_localUserSettingsService.LoadLocalSetting(LocalSettingConstants.LastJobSettingName, null);
     // The last job is reopened only on a fresh start. After a prior connection, the job that is
     // already open is restored through OpenExistingJob instead.
     if (lastJob is not null && !PriorConnection)
@@ -618,7 +618,7 @@ public partial class EditorViewModel : BindableBase, INavigationAware, IWindowMa
     // The elevation tool tab is requested a second time, after the job opens, so it is navigated
     // again against the job now loaded.
     RegionManager.RequestNavigate(Core.Constants.RegionNames.DocumentsRegion,
-      nameof(Main.UI.Editor.Conent.ElevationToolTabView),
+      nameof(Main.UI.Editor.ToolTabs.ElevationToolTabView),
       new Prism.Regions.NavigationParameters());
 
     // This runs on both the fresh-start path and the prior-connection path, once startup has

@@ -642,7 +642,7 @@ namespace FendeVio.Modules.Main.UI.Editor
                 {
                     // Non-admins see only updates to extensions that are not admin-only; first
                     // installs are offered to admins alone.
-                    candidates = candidates.Where(candidate => !candidate.Entry.RequiresAdmin && candidate.Reason == ExtensionInstallReason.Update).ToList();
+                    candidates = candidates.Where(candidate => !candidate.Entry.RequiresAdmin && candidate.Reason == ExtensionInstallReason.Stale).ToList();
                 }
 
                 if (candidates.Count == 0)
@@ -664,7 +664,7 @@ namespace FendeVio.Modules.Main.UI.Editor
                     foreach (var candidate in candidates)
                     {
                         // Updates and first installs are worded differently.
-                        bool isUpdate = candidate.Reason == ExtensionInstallReason.Update;
+                        bool isUpdate = candidate.Reason == ExtensionInstallReason.Stale;
                         ExtensionMenuItem menuItem = new ExtensionMenuItem
                         {
                             Id = candidate.Entry.Id + ".install",

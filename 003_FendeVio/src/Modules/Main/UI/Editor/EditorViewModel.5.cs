@@ -567,7 +567,7 @@ public partial class EditorViewModel : BindableBase, INavigationAware, IWindowMa
             $"The HTTP status code of the response was not expected ({statusCode}).",
             statusCode,
             response,
-            new Dictionary<string, IEnumerable<string>>());
+            new Dictionary<string, IEnumerable<string>>(), null);
     }
 
     // New window Test

@@ -171,7 +171,7 @@ public partial class EditorViewModel : BindableBase, INavigationAware, IWindowMa
         }
         catch (Exception ex)
         {
-            _errorLogger.Catch(ex, showUserMessage: false);
+            _errorLogger.Catch(ex, false);
         }
     }
 
@@ -182,7 +182,7 @@ public partial class EditorViewModel : BindableBase, INavigationAware, IWindowMa
             var snapshot = UserGpuPreference.Read();
             // When the current preference cannot be read, nothing is changed, since it is unclear
             // which way to switch.
-            if (snapshot.State == UserGpuPreferenceState.Unknown)
+            if (snapshot.State == UserGpuPreferenceState.Unavailable)
             {
                 MessageDialog.ShowMessage(
                     "FendeVio could not read Windows' GPU preference for this app. Please contact CALVOBEX support.",
@@ -234,7 +234,7 @@ public partial class EditorViewModel : BindableBase, INavigationAware, IWindowMa
         }
         catch (Exception ex)
         {
-            _errorLogger.Catch(ex, showUserMessage: false);
+            _errorLogger.Catch(ex, false);
         }
     }
 
@@ -252,7 +252,7 @@ public partial class EditorViewModel : BindableBase, INavigationAware, IWindowMa
         }
         catch (Exception ex)
         {
-            _errorLogger.Catch(ex, showUserMessage: false);
+            _errorLogger.Catch(ex, false);
         }
     }
 
@@ -413,7 +413,7 @@ public partial class EditorViewModel : BindableBase, INavigationAware, IWindowMa
             // Create the export service
             var exporter = new ElevationDrawingExporter(job,
                 settings.GetShopDrawingLayerSettings(teamWbpSettings?.DrawingSettingsConfigurations), job.Vendor.IsMetric,
-                glassTypeColors, teamWbpSettings?.HandingConvention ?? HandingConvention.NAS, settings.EditorSettings.ExportInvisibleLayers);
+                glassTypeColors, teamWbpSettings?.HandingConvention ?? HandingConvention.Legacy, settings.EditorSettings.ExportInvisibleLayers);
 
             // Get metadata from job
             var cache = jobCache.Elevations;
@@ -508,7 +508,7 @@ public partial class EditorViewModel : BindableBase, INavigationAware, IWindowMa
 
     private void OpenLeaveFeedback()
     {
-        _telemetry.TrackPageView(TrackedPages.LeaveFeedback.DescriptionAttr());
+        _telemetry.TrackPageView(TrackedPages.RequestVoteFeatures.DescriptionAttr());
         Process.Start(new ProcessStartInfo
         {
             FileName = "https://feedback.example/",
@@ -520,7 +520,7 @@ public partial class EditorViewModel : BindableBase, INavigationAware, IWindowMa
 
     private void OpenBugReport()
     {
-        _telemetry.TrackPageView(TrackedPages.BugReport.DescriptionAttr());
+        _telemetry.TrackPageView(TrackedPages.SupportBugReport.DescriptionAttr());
         WindowManager.Show("BugReportView");
     }
 
@@ -531,11 +531,11 @@ public partial class EditorViewModel : BindableBase, INavigationAware, IWindowMa
         var navigationParameters = new NavigationParameters
         {
             {
-                "request", new SystemConfigurationIssueReportNavigationRequest(Vendor?.Name)
+                "request", new SystemConfigurationIssueReportNavigationRequest(Vendor?.Name, null, null)
             }
         };
 
-        WindowManager.ShowDialog<SystemConfigurationIssueReportView>("SystemConfigurationIssueReportView", navigationParameters);
+        WindowManager.ShowDialog("SystemConfigurationIssueReportView", navigationParameters);
     }
 
     public DelegateCommand StartTrainingVideosCommand => _startTrainingVideosCommand ??= new DelegateCommand(StartTrainingVideos);

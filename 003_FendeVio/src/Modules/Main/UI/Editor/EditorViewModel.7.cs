@@ -3,6 +3,7 @@
 using ValvoTec.Controls.Icons;
 using CalvaVex.MVVM;
 using CalvaVex.MVVM.Dialogs;
+using DryIoc;
 using Microsoft.Extensions.Logging;
 using Prism.Commands;
 using Prism.Events;
@@ -125,8 +126,8 @@ public partial class EditorViewModel : BindableBase, INavigationAware, IWindowMa
 			// A missing job or vendor throws here and is caught below. The parts window is then
 			// never opened with an unknown vendor.
 			var vendor = (_appService.Job ?? throw new InvalidOperationException("Job is null")).Vendor ?? throw new NullReferenceException($"Job.Vendor is null");
-			_telemetry.TrackPageView(TrackedPages.PartsCatalogFromJobMenu.DescriptionAttr());
-			var request = new RequestOpenPartsWindowEventArgs(PartsWindowTab.Parts, vendor.Id);
+			_telemetry.TrackPageView(TrackedPages.EditJobParts.DescriptionAttr());
+			var request = new RequestOpenPartsWindowEventArgs(PartsWindowTab.Job, vendor.Id);
 			OpenPartsWindow(request);
 		}
 		catch (Exception ex)
@@ -153,7 +154,7 @@ public partial class EditorViewModel : BindableBase, INavigationAware, IWindowMa
 	{
 		try
 		{
-			RegionManager.RequestNavigate(Regions.DocumentsRegion, nameof(LaborHubView), LaborHubNavigation.Create(LaborHubTab.LaborRules, null, selectElevation: false));
+			RegionManager.RequestNavigate(Regions.DocumentsRegion, nameof(LaborHubView), LaborHubNavigation.Create(LaborHubTab.LaborRules, null, filterByActiveElevation: false));
 		}
 		catch (Exception ex)
 		{
@@ -169,7 +170,7 @@ public partial class EditorViewModel : BindableBase, INavigationAware, IWindowMa
             return;
         // Falls back to the VendorId key when the Vendor object is not populated.
         var vendorId = Job.Vendor?.Id ?? Job.VendorId;
-        var request = new RequestOpenPartsWindowEventArgs(PartsWindowTab.Parts, vendorId) { ExpandFinishes = true };
+        var request = new RequestOpenPartsWindowEventArgs(PartsWindowTab.Job, vendorId) { ExpandFinishes = true };
         OpenPartsWindow(request);
     }
 
@@ -304,7 +305,7 @@ public partial class EditorViewModel : BindableBase, INavigationAware, IWindowMa
 	public DelegateCommand? OpenJobErrorsCommand => _openJobErrorsCommand ??= new DelegateCommand(OpenJobErrors, () => HasOpenJob);
 	private void OpenJobErrors()
 	{
-		_telemetry.TrackPageView(TrackedPages.Errors.DescriptionAttr());
+		_telemetry.TrackPageView(TrackedPages.JobAlerts.DescriptionAttr());
 		RegionManager.RequestNavigate(Regions.DocumentsRegion, Views.ErrorListView);
 	}
 
@@ -316,7 +317,7 @@ public partial class EditorViewModel : BindableBase, INavigationAware, IWindowMa
             if (Job is null)
                 return;
 
-            _telemetry.TrackPageView(TrackedPages.ItemGlass.DescriptionAttr());
+            _telemetry.TrackPageView(TrackedPages.EditJobGlass.DescriptionAttr());
 			RegionManager.RequestNavigate(Regions.DocumentsRegion, nameof(GlassCutsTableView));
 		}
         catch (Exception ex)
@@ -367,7 +368,7 @@ public partial class EditorViewModel : BindableBase, INavigationAware, IWindowMa
                 default:
                     Toaster.ShowError($"Error opening job: {openJobResult.FailureMessage}");
                     _logger.LogError("Unable to load job with JobId '{JobId}'. Message: {FailureMessage}", jobId, openJobResult.FailureMessage);
-                    _errorLogger.Catch(new Exception(openJobResult.FailureMessage), false, additionalData: new() { { "JobId", jobId } });
+                    _errorLogger.Catch2(new Exception(openJobResult.FailureMessage), false, data: new() { { "JobId", jobId } });
                     break;
             }
 
@@ -375,7 +376,7 @@ public partial class EditorViewModel : BindableBase, INavigationAware, IWindowMa
         }
         catch (Exception ex)
         {
-            _errorLogger.Catch(ex, additionalData: new() { { "JobId", jobId } });
+            _errorLogger.Catch2(ex, data: new() { { "JobId", jobId } });
             return null;
         }
     }
@@ -532,7 +533,7 @@ public partial class EditorViewModel : BindableBase, INavigationAware, IWindowMa
             IsBusy = false;
             BusyMessage = null;
             if (options.ShowPopups)
-                await CheckForDoorLeavesNeedingReview();
+                await CheckForInSwingDoorChanges();
 			if (User != null)
 			{
 				//Update flags to indicate (preliminaryy) that the user has now accessed this job for the given vendor catalog,

@@ -276,8 +276,8 @@ namespace FendeVio.Modules.Main.UI.Editor
             };
             RegionManager.RequestNavigate(RegionNames.DocumentsRegion, "ElevationDrawingView", parameters);
             // ElevationOpenedEvent is published right after the navigation request, carrying the
-            // wrapper's Id.
-            EventAggregator.GetEvent<ElevationOpenedEvent>().Publish(wrapper.Id);
+            // wrapper.
+            EventAggregator.GetEvent<ElevationOpenedEvent>().Publish(wrapper);
 
             // This check reads the application's current active elevation, not the elevation
             // argument.
@@ -285,10 +285,10 @@ namespace FendeVio.Modules.Main.UI.Editor
                 _appService.ActiveElevation.ElevationCommands.OfType<EntranceCommand>().FirstOrDefault() == null)
             {
                 // Punched elevations without an entrance: show the doors tool tab container.
-                RegionManager.RequestNavigate(RegionNames.DocumentsRegion, DoorsToolTabContainer.ViewName);
+                RegionManager.RequestNavigate(RegionNames.DocumentsRegion, nameof(ToolTabs.DoorsToolTabContainer));
                 // The container is requested first, and the add view is navigated into the
                 // separate entrance tool tab region.
-                RegionManager.RequestNavigate(RegionNames.EntranceToolTabRegion, DoorsToolTabAddView.ViewName);
+                RegionManager.RequestNavigate(RegionNames.EntranceToolTabRegion, nameof(ToolTabs.DoorsToolTabAddView));
             }
         }
 
@@ -387,8 +387,8 @@ namespace FendeVio.Modules.Main.UI.Editor
         {
             if (Job != null)
             {
-                _telemetry.TrackPageView(TrackedPages.JobCutList.DescriptionAttr());
-                RegionManager.RequestNavigate(RegionNames.DocumentsRegion, JobCutListView.ViewName);
+                _telemetry.TrackPageView(TrackedPages.CutList.DescriptionAttr());
+                RegionManager.RequestNavigate(RegionNames.DocumentsRegion, nameof(JobCutListView));
             }
         }
 
@@ -408,7 +408,7 @@ namespace FendeVio.Modules.Main.UI.Editor
                     return;
                 }
 
-                RegionManager.RequestNavigate(RegionNames.DocumentsRegion, ReportsView.ViewName);
+                RegionManager.RequestNavigate(RegionNames.DocumentsRegion, nameof(Reporting.ReportsView));
             }
             catch (Exception ex)
             {
@@ -429,7 +429,7 @@ namespace FendeVio.Modules.Main.UI.Editor
                     return;
                 }
 
-                WindowManager.ShowDialog(LabelMenu.ViewName);
+                WindowManager.ShowDialog(nameof(Explorer.LabelMenu));
             }
             catch (Exception ex)
             {
@@ -444,12 +444,12 @@ namespace FendeVio.Modules.Main.UI.Editor
         {
             if (Job != null)
             {
-                _telemetry.TrackPageView(TrackedPages.ReportWindowing.DescriptionAttr());
+                _telemetry.TrackPageView(TrackedPages.FinalParts.DescriptionAttr());
                 var parameters = new NavigationParameters
                 {
                     { "Vendor", Job.Vendor }
                 };
-                RegionManager.RequestNavigate(RegionNames.DocumentsRegion, FinalPartsView.ViewName, parameters);
+                RegionManager.RequestNavigate(RegionNames.DocumentsRegion, nameof(Modules.Main.UI.FinalParts.FinalPartsView), parameters);
             }
         }
 
@@ -505,7 +505,7 @@ namespace FendeVio.Modules.Main.UI.Editor
                 if (Job != null)
                 {
                     var parameters = new NavigationParameters { { "request", new MarkupViewModel.MarkupNavigationRequest(Job.Id) } };
-                    WindowManager.ShowDialog(MarkupView.ViewName, parameters);
+                    WindowManager.ShowDialog(nameof(MarkupView), parameters);
                 }
             }
             catch (Exception ex)
@@ -522,8 +522,8 @@ namespace FendeVio.Modules.Main.UI.Editor
         /// </summary>
         private void OpenStockItems()
         {
-            _telemetry.TrackPageView(TrackedPages.StockList.DescriptionAttr());
-            RegionManager.RequestNavigate(RegionNames.DocumentsRegion, StockListView.ViewName);
+            _telemetry.TrackPageView(TrackedPages.StockParts.DescriptionAttr());
+            RegionManager.RequestNavigate(RegionNames.DocumentsRegion, nameof(StockListView));
         }
 
         public DelegateCommand OpenOperableWindowListCommand => _openOperableWindowListCommand ??=
@@ -533,7 +533,7 @@ namespace FendeVio.Modules.Main.UI.Editor
         {
             try
             {
-                RegionManager.RequestNavigate(RegionNames.DocumentsRegion, JobOperableWindowListView.ViewName);
+                RegionManager.RequestNavigate(RegionNames.DocumentsRegion, nameof(FendeVio.UI.Main.UI.OperableWindows.JobOperableWindowListView));
             }
             catch (Exception ex)
             {
@@ -548,7 +548,7 @@ namespace FendeVio.Modules.Main.UI.Editor
         {
             if (Job != null)
             {
-                RegionManager.RequestNavigate(RegionNames.DocumentsRegion, JobEntrancesView.ViewName);
+                RegionManager.RequestNavigate(RegionNames.DocumentsRegion, nameof(Modules.Main.UI.Entrances.JobEntrancesView));
             }
         }
 
@@ -559,7 +559,7 @@ namespace FendeVio.Modules.Main.UI.Editor
         {
             try
             {
-                RegionManager.RequestNavigate(RegionNames.DocumentsRegion, ElevationsView.ViewName);
+                RegionManager.RequestNavigate(RegionNames.DocumentsRegion, nameof(Modules.Main.UI.Elevations.ElevationsView));
             }
             catch (Exception ex)
             {
@@ -576,7 +576,7 @@ namespace FendeVio.Modules.Main.UI.Editor
             {
                 RegionManager.RequestNavigate(
                     RegionNames.DocumentsRegion,
-                    LaborHubView.ViewName,
+                    nameof(LaborHubView),
                     LaborHubNavigation.Create(LaborHubTab.LaborBreakdown));
             }
             catch (Exception ex)
@@ -610,7 +610,7 @@ namespace FendeVio.Modules.Main.UI.Editor
                     if (cutsFromLongestFirstUserChoice.HasValue)
                     {
                         // True means longest cuts first, false means shortest first.
-                        teamSetting.CutOrder = cutsFromLongestFirstUserChoice.Value ? CutsInOrder.LongestFirst : CutsInOrder.ShortestFirst;
+                        teamSetting.CutOrder = cutsFromLongestFirstUserChoice.Value ? CutsInOrder.LongestToShortest : CutsInOrder.ShortestToLongest;
                         teamSetting.CutOrderHasBeenSet = true;
                         await _userSettingsService.UpdateTeamWbpSettingsAsync(teamSetting);
                         // The data source takes the new order so this print already uses it. When
@@ -619,7 +619,7 @@ namespace FendeVio.Modules.Main.UI.Editor
                     }
                 }
 
-                _telemetry.TrackPageView(TrackedPages.ReportPrintCutList.DescriptionAttr());
+                _telemetry.TrackPageView(TrackedPages.PrintCutList.DescriptionAttr());
                 _reportService?.ShowReport(CalvobexReport.OptimizedCutListReport);
             }
             catch (Exception ex)
@@ -639,7 +639,7 @@ namespace FendeVio.Modules.Main.UI.Editor
                 return;
             }
             
-            _telemetry.TrackPageView(TrackedPages.ReportLabor.DescriptionAttr());
+            _telemetry.TrackPageView(TrackedPages.Labor.DescriptionAttr());
             _reportService.ShowReport(CalvobexReport.LaborReport);
         }
 

@@ -396,7 +396,7 @@ namespace FendeVio.Modules.Main.UI.Editor
             try
             {
                 // The page view is tracked even when no job is open and no dialog appears.
-                _telemetry.TrackPageView(TrackedPages.ProposalView.DescriptionAttr());
+                _telemetry.TrackPageView(TrackedPages.Proposal.DescriptionAttr());
                 if (Job != null)
                     WindowManager.ShowDialog("ProposalView");
             }
@@ -484,7 +484,7 @@ namespace FendeVio.Modules.Main.UI.Editor
         {
             try
             {
-                _telemetry.TrackPageView(TrackedPages.LaborConfigurationsView.DescriptionAttr());
+                _telemetry.TrackPageView(TrackedPages.LaborConfigurations.DescriptionAttr());
                 // Opens the Labor Hub directly on the rulesets tab.
                 RegionManager.RequestNavigate(RegionNames.DocumentsRegion, "LaborHubView", LaborHubNavigation.Create(LaborHubTab.LaborRulesets));
                 return;
@@ -510,7 +510,7 @@ namespace FendeVio.Modules.Main.UI.Editor
             {
                 RegionManager.RequestNavigate(RegionNames.DocumentsRegion, ViewNames.SettingsHubView, new NavigationParameters
                 {
-                    { "Tab", SettingsHubTab.Editor }
+                    { "Tab", SettingsHubTab.General }
                 });
             }
             catch (Exception ex)
@@ -644,8 +644,8 @@ namespace FendeVio.Modules.Main.UI.Editor
             // Decides from the effective theme rather than the configured mode, so the result is
             // always an explicit Light or Dark mode.
             var newMode = _themeManager.EffectiveTheme == EffectiveTheme.Dark
-                ? ThemeMode.Light
-                : ThemeMode.Dark;
+                ? Core.Infrastructure.Theming.ThemeMode.Light
+                : Core.Infrastructure.Theming.ThemeMode.Dark;
             _themeManager.SetMode(newMode);
         }
 

@@ -366,7 +366,7 @@ public partial class EditorViewModel : BindableBase, INavigationAware, IWindowMa
                         var spliceCommandTypes = new List<SpliceType>();
                         if (involvesReceptorOrMullion)
                         {
-                            spliceCommandTypes.Add(SpliceType.ReceptorMullion);
+                            spliceCommandTypes.Add(SpliceType.Receptor);
                         }
                         if (involvesVertical)
                         {
@@ -402,7 +402,7 @@ public partial class EditorViewModel : BindableBase, INavigationAware, IWindowMa
         catch (Exception ex)
         {
             // Errors are logged and shown in the errors window, not rethrown.
-            await _errorLogger.Catch(ex, buildErrorsWindow: true);
+            await _errorLogger.Catch(ex, true);
         }
     }
 
@@ -483,7 +483,7 @@ public partial class EditorViewModel : BindableBase, INavigationAware, IWindowMa
         var width = entrance.DoorFrame.Width;
 
         // If this is a SubFrame frame, add the subframe assembly widths
-        if (entrance.DoorFrame.FrameType == DoorFrameType.SubFrame)
+        if (entrance.DoorFrame.FrameType == DoorFrameType.Subframe)
         {
             var nortetro = new SharedNortetro();
             var doorJambVerticalLeft = nortetro.GetDoorJambAssembly(entrance.DoorFrame, AssemblyType.DoorJambVerticalLeft, elevation);
@@ -580,7 +580,7 @@ public partial class EditorViewModel : BindableBase, INavigationAware, IWindowMa
         {
             // The logging task is discarded so this synchronous event handler does not block on
             // it.
-            _ = _errorLogger.Catch(ex, buildErrorsWindow: true);
+            _ = _errorLogger.Catch(ex, true);
         }
     }
 
