@@ -22,8 +22,7 @@ namespace FendeVio.Modules.Main.UI.Editor.Explorer
         }
 
         /// <summary>
-        /// Ctrl+double-click opens the elevation without saving and keeps the explorer; a plain
-        /// double-click opens it and closes the explorer.
+        /// A double-click opens the elevation (the view model's one way of opening it).
         /// </summary>
         private void treeListView_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
@@ -38,14 +37,7 @@ namespace FendeVio.Modules.Main.UI.Editor.Explorer
 
             var explorerViewModel = (JobExplorerViewModel)DataContext;
 
-            if (KeyboardModifiers.IsControlDown)
-            {
-                explorerViewModel.OpenElevation(clickedElevationListItem.Model, isNoSaveOpen: true, isCloseJobOpen: false);
-            }
-            else
-            {
-                explorerViewModel.OpenElevation(clickedElevationListItem.Model, isNoSaveOpen: false, isCloseJobOpen: true);
-            }
+            explorerViewModel.OpenElevation(clickedElevationListItem.Model);
 
             // Marked handled so the double-click does not bubble into further open handling.
             e.Handled = true;
@@ -71,7 +63,7 @@ namespace FendeVio.Modules.Main.UI.Editor.Explorer
             var clickedElevationListItem = TryResolveClickedElevation(e);
             if (clickedElevationListItem == null) return;
 
-            ((JobExplorerViewModel)DataContext).OpenElevation(clickedElevationListItem.Model, isNoSaveOpen: false, isCloseJobOpen: false);
+            ((JobExplorerViewModel)DataContext).OpenElevation(clickedElevationListItem.Model);
 
             // Do not set Handled: SelectAndKeepFocus + native left-click focus behavior still need this event.
         }

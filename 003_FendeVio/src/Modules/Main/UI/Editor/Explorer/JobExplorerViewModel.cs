@@ -46,6 +46,7 @@ using FendeVio.Modules.Main.UI.Labor.Hub;
 using FendeVio.Modules.Main.UI.PatchNotes;
 using FendeVio.Modules.Main.UI.Reporting;
 using FendeVio.Modules.Main.UI.ShopDrawings;
+using FendeVio.UI.Common.Extensions;
 using FendeVio.UI.Common.Prism;
 using FendeVio.UI.Common.UI;
 namespace FendeVio.Modules.Main.UI.Editor.Explorer
@@ -1872,10 +1873,10 @@ namespace FendeVio.Modules.Main.UI.Editor.Explorer
                 var request = new EditFramingSystemNavigationRequest(
                     j.VendorId,
                     ModificationMode.Edit,
-                    scope: ObjectScope.Job,
-                    framingSystemId: selectedItem.FrameId,
-                    copySource: VendorObjectCopySource.Catalog,
-                    toaster: Toaster);
+                    targetScope: ObjectScope.Job,
+                    frameId: selectedItem.FrameId,
+                    copySource: VendorObjectCopySource.UserCatalog,
+                    editorToaster: Toaster);
                 var parameters = new NavigationParameters { { "request", request } };
                 WindowManager.ShowDialog("EditFramingSystemView", parameters);
             }
@@ -2196,7 +2197,7 @@ namespace FendeVio.Modules.Main.UI.Editor.Explorer
             foreach (GlassProduct p in job.GlassProducts.OrderBy(gp => gp.Thickness).ThenBy(p => p.Description))
             {
                 laborConfigTable.GlassProducts.Products.Add(
-                    new ExplorerGlassProductListItem("(" + $"{MeasurementUtils.FormatMeasurement(p.Thickness, isMetric, "Fractional", 1d)} OA) " + p.Description.Replace("\r\n", " "), p.Id));
+                    new ExplorerGlassProductListItem("(" + $"{MeasurementUtils.FormatMeasurement(p.Thickness, isMetric, "Fractional")} OA) " + p.Description.Replace("\r\n", " "), p.Id));
             }
         }
 
