@@ -53,6 +53,15 @@ namespace FendeVio.Modules.Main
             RegisterSingletonIfMissing<FendeVio.Reports.Data.Markup.IMarkupCalculator, FendeVio.Reports.Data.Markup.MarkupCalculator>(containerRegistry);
             RegisterSingletonIfMissing<FendeVio.Reports.Data.OperableWindow.IOperableWindowReportDataService, FendeVio.Reports.Data.OperableWindow.OperableWindowReportDataService>(containerRegistry);
             RegisterSingletonIfMissing<FendeVio.Modules.Reports.Data.PartsPerElevation.IPartsPerElevationReportDataService, FendeVio.Modules.Reports.Data.PartsPerElevation.PartsPerElevationReportDataService>(containerRegistry);
+            RegisterSingletonIfMissing<FendeVio.Core.Infrastructure.ITelemetry, FendeVio.Core.Telemetry>(containerRegistry);
+            RegisterSingletonIfMissing<FendeVio.Core.Extensions.IExtensionService, FendeVio.Core.Extensions.ExtensionService>(containerRegistry);
+            RegisterSingletonIfMissing<FendeVio.Core.Extensions.IExtensionInstaller, FendeVio.Core.Extensions.ExtensionInstaller>(containerRegistry);
+            RegisterSingletonIfMissing<FendeVio.Core.Interop.IInteropService, FendeVio.Core.Interop.InteropService>(containerRegistry);
+            RegisterSingletonIfMissing<FendeVio.Core.Processing.ActionAlerts.IActionAlertService, FendeVio.Core.Processing.ActionAlerts.ActionAlertService>(containerRegistry);
+            RegisterSingletonIfMissing<FendeVio.Core.Services.IJobExportService, FendeVio.Core.Services.JobExportService>(containerRegistry);
+            RegisterSingletonIfMissing<FendeVio.Core.Services.IJobImportService, FendeVio.Core.Services.JobImportService>(containerRegistry);
+            RegisterSingletonIfMissing<FendeVio.Modules.Main.UI.Cad.IDrawingBehaviorsService, FendeVio.Modules.Main.UI.Cad.DrawingBehaviorsService>(containerRegistry);
+            RegisterSingletonIfMissing<FendeVio.Modules.Main.UI.Editor.ChangeLog.IChangeLogWindowService, FendeVio.Modules.Main.UI.Editor.ChangeLog.ChangeLogWindowService>(containerRegistry);
         }
 
         private static void RegisterSingletonIfMissing<TFrom, TTo>(IContainerRegistry containerRegistry) where TTo : TFrom
@@ -109,6 +118,7 @@ namespace FendeVio.Modules.Main
             containerRegistry.RegisterForNavigation<FendeVio.Modules.Main.UI.Editor.Totals.ElevationTotalsView>();
             containerRegistry.RegisterForNavigation<FendeVio.Modules.Main.UI.Elevations.ElevationsView>();
             containerRegistry.RegisterForNavigation<FendeVio.Modules.Main.UI.Entrances.EntrancesListView>();
+            containerRegistry.RegisterForNavigation<FendeVio.Modules.Main.UI.Errors.ErrorListView>();
             containerRegistry.RegisterForNavigation<FendeVio.Modules.Main.UI.Editor.ToolTabs.Exclude.ExcludeToolTabAddView>();
             containerRegistry.RegisterForNavigation<FendeVio.Modules.Main.UI.Editor.ToolTabs.Exclude.ExcludeToolTabContainer>();
             containerRegistry.RegisterForNavigation<FendeVio.Modules.Main.UI.Editor.ToolTabs.Exclude.ExcludeToolTabView>();
@@ -126,6 +136,7 @@ namespace FendeVio.Modules.Main
             containerRegistry.RegisterForNavigation<FendeVio.Modules.Main.UI.Editor.ToolTabs.HorizontalToolTabContainer>();
             containerRegistry.RegisterForNavigation<FendeVio.Modules.Main.UI.Editor.ToolTabs.HorizontalToolTabView>();
             containerRegistry.RegisterForNavigation<FendeVio.Modules.Main.UI.Editor.Explorer.ImportElevationView>();
+            containerRegistry.RegisterForNavigation<FendeVio.Modules.Main.UI.Notifications.InSwingDoorChangeNotificationView>();
             containerRegistry.RegisterForNavigation<FendeVio.Modules.Main.UI.CutList.InventoryView>();
             containerRegistry.RegisterForNavigation<FendeVio.Modules.Main.UI.ShopDrawings.JobAttributesView>();
             containerRegistry.RegisterForNavigation<FendeVio.Modules.Main.UI.CutList.JobCutListView>();
@@ -148,6 +159,7 @@ namespace FendeVio.Modules.Main
             containerRegistry.RegisterForNavigation<FendeVio.UI.Main.UI.OperableWindows.OperableWindowTemplateAddView>();
             containerRegistry.RegisterForNavigation<FendeVio.UI.Main.UI.OperableWindows.OperableWindowTemplateListView>();
             containerRegistry.RegisterForNavigation<FendeVio.UI.Main.UI.Editor.ToolTabs.OperableWindows.OperableWindowToolTabContainerView>();
+            containerRegistry.RegisterForNavigation<FendeVio.UI.Main.UI.Editor.ToolTabs.OperableWindows.OperableWindowToolTabView>();
             containerRegistry.RegisterForNavigation<FendeVio.Modules.Main.UI.Editor.ToolTabs.Panel.PanelToolTabAddView>();
             containerRegistry.RegisterForNavigation<FendeVio.Modules.Main.UI.Editor.ToolTabs.Panel.PanelToolTabContainer>();
             containerRegistry.RegisterForNavigation<FendeVio.Modules.Main.UI.Editor.ToolTabs.Panel.PanelToolTabInsertRemoveView>();
@@ -158,6 +170,7 @@ namespace FendeVio.Modules.Main
             containerRegistry.RegisterForNavigation<FendeVio.Modules.Main.UI.PatchNotes.PatchNotesView>();
             containerRegistry.RegisterForNavigation<FendeVio.Modules.Main.UI.ShopDrawings.PrintElevationsView>();
             containerRegistry.RegisterForNavigation<FendeVio.Modules.Main.UI.Parts.ProfileImportView>();
+            containerRegistry.RegisterForNavigation<FendeVio.UI.Main.UI.Proposal.ProposalView>();
             containerRegistry.RegisterForNavigation<FendeVio.UI.Main.UI.Editor.ToolTabs.Rake.RakeToolTabAddView>();
             containerRegistry.RegisterForNavigation<FendeVio.Modules.Main.UI.Editor.ToolTabs.Rake.RakeToolTabContainerView>();
             containerRegistry.RegisterForNavigation<FendeVio.Modules.Main.UI.Editor.ToolTabs.Rake.RakeToolTabView>();
@@ -166,6 +179,7 @@ namespace FendeVio.Modules.Main
             containerRegistry.RegisterForNavigation<FendeVio.Modules.Main.UI.Reporting.ReportsView>();
             containerRegistry.RegisterForNavigation<FendeVio.Modules.Main.UI.CutList.RhinoCutListExportView>();
             containerRegistry.RegisterForNavigation<FendeVio.Modules.Main.UI.Settings.SettingsDockView>();
+            containerRegistry.RegisterForNavigation<FendeVio.Modules.Main.UI.Settings.Hub.SettingsHubView>();
             containerRegistry.RegisterForNavigation<FendeVio.Modules.Main.UI.Setup.SetupCompleteView>();
             containerRegistry.RegisterForNavigation<FendeVio.Modules.Main.UI.Setup.SetupVendorsView>();
             containerRegistry.RegisterForNavigation<FendeVio.Modules.Main.UI.Setup.SetupWelcomeView>();
@@ -179,6 +193,7 @@ namespace FendeVio.Modules.Main
             containerRegistry.RegisterForNavigation<FendeVio.UI.Main.UI.Editor.ToolTabs.StopAdapters.StopAdapterToolTabView>();
             containerRegistry.RegisterForNavigation<FendeVio.UI.Main.UI.Feedback.SystemConfigurationIssueReportView>();
             containerRegistry.RegisterForNavigation<FendeVio.Modules.Main.UI.Setup.TermsAndPrivacyView>();
+            containerRegistry.RegisterForNavigation<FendeVio.UI.Main.UI.Editor.ToolTabs.TestToolTab.TestToolTabView>();
             containerRegistry.RegisterForNavigation<FendeVio.Modules.Main.UI.Setup.ThisCloudBasedSoftwareView>();
             containerRegistry.RegisterForNavigation<FendeVio.Modules.Main.UI.CutList.TigerStopExportView>();
             containerRegistry.RegisterForNavigation<FendeVio.Modules.Main.UI.Entrances.Uber.UberEntranceViewer>();
