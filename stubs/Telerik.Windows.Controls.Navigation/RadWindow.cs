@@ -20,9 +20,5 @@ namespace Telerik.Windows.Controls
             var answer = MessageBox.Show(content?.ToString() ?? string.Empty, "Confirm", MessageBoxButton.OKCancel, MessageBoxImage.Question);
             closed?.Invoke(null, new WindowClosedEventArgs { DialogResult = answer == MessageBoxResult.OK });
         }
-
-        /// <summary>Asks the question the parameters hold; their Closed handler gets the answer.</summary>
-        public static void Confirm(DialogParameters dialogParameters)
-            => Confirm(dialogParameters?.Content, dialogParameters?.Closed);
     }
 }

@@ -755,11 +755,7 @@ namespace FendeVio.Modules.Main.UI.Editor.Explorer
 
         private void DeleteJob()
         {
-            RadWindow.Confirm(new DialogParameters
-            {
-                Content = "Delete this job?",
-                Closed = OnDeleted
-            });
+            RadWindow.Confirm("Delete this job?", OnDeleted);
         }
 
         /// <summary>
