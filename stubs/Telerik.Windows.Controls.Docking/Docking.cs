@@ -46,7 +46,7 @@ namespace Telerik.Windows.Controls
     using Telerik.Windows.Controls.Docking;
 
     /// <summary>A dockable pane: a tab with a header and content.</summary>
-    public class RadPane : TabItem
+    public partial class RadPane : TabItem
     {
         public static readonly DependencyProperty TitleProperty =
             DependencyProperty.Register(nameof(Title), typeof(object), typeof(RadPane));
@@ -92,13 +92,13 @@ namespace Telerik.Windows.Controls
     public class RadDocumentPane : RadPane { }
 
     /// <summary>A group of panes shown as tabs.</summary>
-    public class RadPaneGroup : TabControl
+    public partial class RadPaneGroup : TabControl
     {
         public void AddItem(RadPane pane, DockPosition position) => Items.Add(pane);
     }
 
     /// <summary>A split area holding pane groups side by side.</summary>
-    public class RadSplitContainer : ItemsControl
+    public partial class RadSplitContainer : ItemsControl
     {
         public static readonly DependencyProperty InitialPositionProperty =
             DependencyProperty.Register(nameof(InitialPosition), typeof(DockState), typeof(RadSplitContainer));
@@ -121,7 +121,7 @@ namespace Telerik.Windows.Controls
     }
 
     /// <summary>The docking host: its items are split containers; DocumentHost holds the document area.</summary>
-    public class RadDocking : ItemsControl
+    public partial class RadDocking : ItemsControl
     {
         public static readonly DependencyProperty DocumentHostProperty =
             DependencyProperty.Register(nameof(DocumentHost), typeof(object), typeof(RadDocking));

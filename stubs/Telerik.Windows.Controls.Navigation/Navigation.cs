@@ -11,9 +11,9 @@ using System.Windows.Markup;
 
 namespace Telerik.Windows.Controls
 {
-    public class RadMenu : Menu { }
+    public partial class RadMenu : Menu { }
 
-    public class RadMenuItem : MenuItem { }
+    public partial class RadMenuItem : MenuItem { }
 
     public class RadMenuSeparatorItem : Separator { }
 

@@ -127,6 +127,12 @@ namespace FendeVio.Modules.Main.UI.Cad
       }
     }
 
+    public void UseSelectionBehavior(DrawingSelectionBehavior behavior)
+    {
+      RemoveAll();
+      AddBehavior(behavior);
+    }
+
     public void AddBehavior(DrawingSelectionBehavior behavior)
     {
       _logger.LogInformation(

@@ -16,7 +16,6 @@ using Telerik.Windows;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Controls.Animation;
 using Telerik.Windows.Controls.Docking;
-using Telerik.Windows.Controls.TabControl;
 using ToastNotifications.Messages;
 using FendeVio.Core.Infrastructure;
 using FendeVio.Core.Infrastructure.Diagnostics;
