@@ -17,7 +17,7 @@ namespace Telerik.Windows.Controls
 
     public class RadListBox : ListBox { }
 
-    public class RadWatermarkTextBox : TextBox
+    public partial class RadWatermarkTextBox : TextBox
     {
         public static readonly DependencyProperty WatermarkContentProperty =
             DependencyProperty.Register(nameof(WatermarkContent), typeof(object), typeof(RadWatermarkTextBox));
