@@ -2,6 +2,7 @@
 // Plain containers: panes sit in tab controls, nothing docks or floats.
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Markup;
@@ -32,12 +33,12 @@ namespace Telerik.Windows.Controls.Docking
 
     public class StateChangeEventArgs : RoutedEventArgs
     {
-        public StateChangeEventArgs(RoutedEvent routedEvent, object source, IEnumerable panes) : base(routedEvent, source)
+        public StateChangeEventArgs(RoutedEvent routedEvent, object source, IEnumerable<RadPane> panes) : base(routedEvent, source)
         {
             Panes = panes;
         }
 
-        public IEnumerable Panes { get; }
+        public IEnumerable<RadPane> Panes { get; }
     }
 }
 
