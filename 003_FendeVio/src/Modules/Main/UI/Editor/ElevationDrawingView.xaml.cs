@@ -247,7 +247,7 @@ namespace FendeVio.Modules.Main.UI.Editor
 					_logger.LogDebug("ElevationDrawingView.EnsureThisIsActiveElevationAndDrawing: Set active elevation and active drawing'");
 					// The active elevation is set before the event is published so subscribers
 					// reading IAppService see the new value.
-					_appService.ActiveElevation = ElevationWrapper;
+					_appService.SetActiveElevation(ElevationWrapper);
 					_eventAggregator.GetEvent<ActiveElevationChangedEvent>().Publish(ElevationWrapper);
 					EnsureThisIsTheActiveDrawing();
 					return;
@@ -281,7 +281,7 @@ namespace FendeVio.Modules.Main.UI.Editor
 				// tab leaves the active elevation untouched.
 				if (_appService.ActiveElevation?.Id == ElevationWrapper.Id)
 				{
-					_appService.ActiveElevation = null;
+					_appService.SetActiveElevation(null);
 					_eventAggregator.GetEvent<ActiveElevationChangedEvent>().Publish(null);
 					// The drawing is published as null but the view model is still passed, unlike
 					// the not-ready case, which passes null for both.
