@@ -58,7 +58,7 @@ namespace devDept.Graphics
 namespace devDept.Eyeshot.Control
 {
     /// <summary>Which mouse button drives a view action.</summary>
-    public class MouseButton
+    public partial class MouseButton
     {
         public mouseButtonsZPR Button { get; set; }
     }
@@ -147,7 +147,7 @@ namespace devDept.Eyeshot.Control
 namespace devDept.Eyeshot.Control
 {
     /// <summary>A button of a view's toolbar.</summary>
-    public class ToolBarButton
+    public partial class ToolBarButton
     {
         public object ToolTip { get; set; }
         public string ToolTipText { get; set; }
@@ -156,9 +156,9 @@ namespace devDept.Eyeshot.Control
     public class PanToolBarButton : ToolBarButton { }
 
     /// <summary>A toolbar drawn over the view.</summary>
-    public class ToolBar
+    public partial class ToolBar
     {
-        public List<ToolBarButton> Buttons { get; } = new() { new PanToolBarButton() };
+        public List<ToolBarButton> Buttons { get; set; } = new() { new PanToolBarButton() };
     }
 
     public partial class Drawing

@@ -26,7 +26,7 @@ namespace devDept.Eyeshot.Control
     }
 
     /// <summary>The camera looking at the model.</summary>
-    public class Camera
+    public partial class Camera
     {
         public devDept.Geometry.Quaternion Rotation { get; set; } = new();
         public double ZoomFactor { get; set; } = 1;
@@ -46,7 +46,7 @@ namespace devDept.Eyeshot.Control
     }
 
     /// <summary>One view onto the workspace's model; it renders nothing, so its bitmap is blank.</summary>
-    public class Viewport
+    public partial class Viewport
     {
         public BackgroundSettings Background { get; set; } = new();
         public displayType DisplayMode { get; set; }

@@ -111,6 +111,20 @@ namespace FendeVio.Core.Processing
             this.LaborSummary = new ElevationLaborSummary();
             this.LaborListItems = new List<LaborLineItemResult>();
         }
+
+        /// <summary>
+        /// The outline of each cut-list item in the drawing, by the item's key: the rectangle of the
+        /// item's box. Items without a box have no outline.
+        /// </summary>
+        public Dictionary<string, devDept.Eyeshot.Entities.Region> CutListRegionMap => CutList
+            .Where(item => item.BoxMin != null && item.BoxMax != null)
+            .GroupBy(item => item.Key)
+            .ToDictionary(group => group.Key, group =>
+            {
+                var item = group.First();
+                return new devDept.Eyeshot.Entities.Region(new devDept.Eyeshot.Entities.LinearPath(
+                    item.BoxMin.X, item.BoxMin.Y, item.BoxMax.X - item.BoxMin.X, item.BoxMax.Y - item.BoxMin.Y));
+            });
     }
 
     public class ElevationLaborSummary

@@ -37,6 +37,7 @@ using FendeVio.Modules.Main.Docking;
 using System.Windows.Media;
 using FendeVio.Core;
 using FendeVio.Modules.Main.UI.Editor;
+using FendeVio.Modules.Main.UI.Editor.Explorer;
 using FendeVio.Reports.Data;
 using Telerik.ReportViewer.Wpf;
 
@@ -291,7 +292,7 @@ namespace FendeVio.Modules.Main.UI.Editor
             set => SetProperty(ref _measureReadoutFontSize, value);
         }
 
-        private double _measureReadoutFontSize = MeasureToolFontSizeExtensions.ToPoints(MeasureToolFontSize.Default);
+        private double _measureReadoutFontSize = MeasureToolFontSizeExtensions.ToPoints(MeasureToolFontSize.Standard);
         
         public bool IsHintExpanded
         {
@@ -660,7 +661,7 @@ namespace FendeVio.Modules.Main.UI.Editor
                 
                 // When the team settings give no handing convention, ArchitecturalExterior is
                 // used. Sashes are always left out of this drawing.
-                var entities = drawingService.GenerateDrawing(elevationMetadata, isMetric, job, drawingSettings, glassTypeColors, includeSashes: false, handing: teamWbpSettings?.HandingConvention ?? HandingConvention.ArchitecturalExterior, exportInvisibleLayers: this.ExportInvisibleLayers);
+                var entities = drawingService.GenerateDrawing(elevationMetadata, isMetric, job, drawingSettings, glassTypeColors, includeSashes: false, handing: teamWbpSettings?.HandingConvention ?? HandingConvention.Legacy, exportInvisibleLayers: this.ExportInvisibleLayers);
                 // This must be set before Entities so the view reads the zoom flag when it reacts
                 // to the new entity list.
                 ResetZoomOnEntityUpdate = resetZoom;
@@ -761,7 +762,7 @@ namespace FendeVio.Modules.Main.UI.Editor
         private void ApplyMeasureReadoutFontSize(RoamingUserSettings? settings = null)
         {
             var roamingSettings = settings ?? _userSettingsService.RoamingUserSettings;
-            MeasureReadoutFontSize = (roamingSettings?.EditorSettings.MeasureToolFontSize ?? MeasureToolFontSize.Default).ToPoints();
+            MeasureReadoutFontSize = (roamingSettings?.EditorSettings.MeasureToolFontSize ?? MeasureToolFontSize.Standard).ToPoints();
         }
 
         private void Behavior_EscapePressed(object? sender, EventArgs e)
@@ -812,7 +813,7 @@ namespace FendeVio.Modules.Main.UI.Editor
             // Any stored value other than the Fraction name, including a missing setting that
             // falls back to the default, decides the flag. Only an exact match with the Fraction
             // enum name yields true.
-            _isFraction = ((string)_localUserSettingsService.LoadLocalSetting("fractionSetting", nameof(DisplayFormat.Fraction)) == nameof(DisplayFormat.Fraction)) ? true : false;
+            _isFraction = ((string)_localUserSettingsService.LoadLocalSetting("fractionSetting", nameof(DimensionMeasurmentFormat.Fraction)) == nameof(DimensionMeasurmentFormat.Fraction)) ? true : false;
             ApplyMeasureReadoutFontSize();
             ExportInvisibleLayers = _userSettingsService.RoamingUserSettings?.EditorSettings.ExportInvisibleLayers ?? false;
             _eventAggregator.GetEvent<ElevationDetailsChangedEvent>().Subscribe(UpdateTitle);
