@@ -134,6 +134,19 @@ namespace Telerik.Windows.Controls
 
         public DataTemplate ContextMenuTemplate { get; set; }
 
+        /// <summary>Whether this is its docking's active pane; setting it true makes it so.</summary>
+        public bool IsActive
+        {
+            get => ReferenceEquals(DockingLogicalTreeHelper.GetParentDocking(this)?.ActivePane, this);
+            set
+            {
+                if (value && DockingLogicalTreeHelper.GetParentDocking(this) is RadDocking docking)
+                {
+                    docking.ActivePane = this;
+                }
+            }
+        }
+
         /// <summary>Nothing floats in this stand-in: the pane stays in its group.</summary>
         public void MakeFloatingDockable()
         {
