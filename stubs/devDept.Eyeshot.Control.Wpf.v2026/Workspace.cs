@@ -31,6 +31,8 @@ namespace devDept.Eyeshot.Control
         public devDept.Geometry.Quaternion Rotation { get; set; } = new();
         public double ZoomFactor { get; set; } = 1;
         public projectionType ProjectionMode { get; set; } = projectionType.Orthographic;
+        /// <summary>The point the camera looks at.</summary>
+        public devDept.Geometry.Point3D Target { get; set; } = new();
     }
 
     /// <summary>A grid drawn in a viewport.</summary>
