@@ -93,6 +93,14 @@ namespace FendeVio.Core.Metadata
 
         public bool IsOperableWindow { get; set; }
         public string LocationLabel { get; set; }
+
+        /// <summary>
+        /// The key of the glass cut made from this lite (see GlassCut.Key): elevation, first panel,
+        /// row and, for a door leaf lite, its index.
+        /// </summary>
+        [JsonIgnore]
+        public string Key => $"{ElevationId}:{PanelNumbers.FirstOrDefault()}:{RowIndex}{(DoorLeafLiteIndex.HasValue ? "." + DoorLeafLiteIndex : "")}";
+
         [JsonIgnore]
         public AccessoryList PerLiteAccessories { get; set; }
         [JsonIgnore]
@@ -143,12 +151,6 @@ namespace FendeVio.Core.Metadata
         /// <summary>True when the lite's outline has an arc (an arched head), alone or inside a composite curve.</summary>
         public bool IsArchedGlass =>
             LiteRegion?.ContourList.Any(c => c is Arc || (c is CompositeCurve composite && composite.CurveList.Any(p => p is Arc))) == true;
-
-        /// <summary>
-        /// The key of the glass cut made from this lite (see GlassCut.Key): elevation, first panel,
-        /// row and, for a door leaf lite, its index.
-        /// </summary>
-        public string Key => $"{ElevationId}:{PanelNumbers.FirstOrDefault()}:{RowIndex}{(DoorLeafLiteIndex.HasValue ? "." + DoorLeafLiteIndex : "")}";
     }
 
     /// <summary>
