@@ -64,17 +64,17 @@ namespace FendeVio.Core.Metadata
         /// <summary>Glass perimeter in whole feet.</summary>
         public double ElevationGlassPerimeter { get; set; }
 
-        /// <summary>Member-to-member joints (two for each horizontal group and each back-member run).</summary>
-        public int Joints { get; set; }
-        public int JointCount => Joints;
-        /// <summary>Two joints at the ends of each sill and head receptor run.</summary>
-        public int ReceptorJointCount => ((SillReceptor?.ReceptorRuns.Count ?? 0) + (HeadReceptor?.ReceptorRuns.Count ?? 0)) * 2;
-        /// <summary>Two joints for each back-member run of the two jambs at the frame's edges.</summary>
-        public int EdgeJointCount => Verticals.Where(v => v.VerticalNumber == 0 || v.VerticalNumber == Verticals.Count - 1).Sum(v => v.BackMemberRuns.Count * 2);
-        /// <summary>Horizontals that bridge a vertical: one member running over more than one panel.</summary>
-        public int BridgeCount => Panels.Where(p => p.Horizontals != null).SelectMany(p => p.Horizontals)
-            .Where(h => h.StartPanel != null && h.EndPanel != null && h.StartPanel.Number != h.EndPanel.Number)
-            .Select(h => h.HorizontalGroupId).Distinct().Count();
+        /// <summary>The labor joint count (two for each horizontal group and each back-member run).</summary>
+        public int JointCount { get; set; }
+        /// <summary>The joints of the framed elevation, with their configurations (JointNortetro).</summary>
+        public List<MetaJoint> Joints { get; set; } = new List<MetaJoint>();
+        /// <summary>Pairs of joints bridged across the member they meet.</summary>
+        public List<MetaBridge> Bridges { get; set; } = new List<MetaBridge>();
+        /// <summary>Vertical ends standing on or running up to a receptor.</summary>
+        public int ReceptorJointCount => Joints.Count(j => j.JointType == JointType.Receptor);
+        /// <summary>Member ends at the opening's edges.</summary>
+        public int EdgeJointCount => Joints.Count(j => j.JointType == JointType.Edge);
+        public int BridgeCount => Bridges.Count;
 
         /// <summary>The job's glass products the lites may use.</summary>
         public List<GlassProduct> JobGlass { get; set; } = new List<GlassProduct>();

@@ -34,5 +34,8 @@ namespace FendeVio.Core.Metadata
         public MetaVerticalFragment RightStopPoints { get; set; }
         public MetaHorizontalFragment BottomStopPoints { get; set; }
         public List<MetaHorizontalFragment> TopStopFragments { get; set; } = new List<MetaHorizontalFragment>();
+
+        /// <summary>The stop adapter a StopAdapterCommand puts on this lite; null when none.</summary>
+        public StopAdapterOption StopAdapterOption { get; set; }
     }
 }

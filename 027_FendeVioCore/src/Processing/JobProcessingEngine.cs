@@ -311,7 +311,7 @@ public partial class JobProcessingEngine : IJobProcessingEngine
                 var result = processingTask.Result;
 
                 elevationDataCache.Metadata = result;
-                elevationDataCache.Joints = result.Joints;
+                elevationDataCache.Joints = result.JointCount;
 
                 foreach (var error in result.Errors)
                 {

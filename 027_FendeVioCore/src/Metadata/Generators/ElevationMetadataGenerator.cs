@@ -348,6 +348,7 @@ namespace FendeVio.Core.Metadata.Generators
             metadata.ElevationGlassPerimeter = CalculateGlassPerimeterForElevation(metadata.Lites);
 
             CalculateJoints(metadata, framingSystem);
+            new JointNortetro(elevation, framingSystem, metadata).DefineJoints();
 
             WarnIfFixedWidthOrHeightPanelsDoNotMatchElevation(elevation);
 
@@ -431,7 +432,7 @@ namespace FendeVio.Core.Metadata.Generators
                 }
             }
 
-            metadata.Joints = joints;
+            metadata.JointCount = joints;
         }
 
         private void InitializeMetadata(Elevation elevation, FramingSystem framingSystem, List<Entrance> jobEntranceSystems, Job job)

@@ -37,6 +37,45 @@ namespace FendeVio.Core.Metadata.Generators
             // stop.
             TransomOverrides(nonDoorLeafLites);
             SideLiteOverrides();
+            StopAdapterOverrides();
+        }
+
+        /// <summary>
+        /// Stop adapter commands replace the stops of the lites they name with their option's
+        /// assemblies: an elevation-wide command first, then a row's, then a single lite's, so the
+        /// narrowest wins. A side whose assembly id the framing system lacks keeps its stop.
+        /// </summary>
+        private void StopAdapterOverrides()
+        {
+            var commands = _elevation.Commands.OfType<StopAdapterCommand>().Where(c => c.Option != null)
+                .OrderBy(c => c.IsAddToElevation ? 0 : c.IsAddToRow ? 1 : 2).ToList();
+
+            foreach (var command in commands)
+            {
+                var lites = _metadata.Lites.Where(l => command.IsAddToElevation ||
+                    l.RowIndex == command.RowIndex && (command.IsAddToRow ||
+                        l.PanelNumbers.FirstOrDefault() == command.ColumnIndex && (!l.IsDoorLeafLite || l.DoorLeafLiteIndex == command.DoorLeafLiteIndex)));
+
+                foreach (var lite in lites)
+                {
+                    var option = command.Option;
+                    var stops = lite.Stops;
+                    stops.StopAdapterOption = option;
+                    stops.ContinuousType = option.ContinuousType;
+                    stops.LeftStop = FindStopAdapterAssembly(option.LeftAssemblyId) ?? stops.LeftStop;
+                    stops.RightStop = FindStopAdapterAssembly(option.RightAssemblyId) ?? stops.RightStop;
+                    stops.TopStop = FindStopAdapterAssembly(option.TopAssemblyId) ?? stops.TopStop;
+                    stops.BottomStop = FindStopAdapterAssembly(option.BottomAssemblyId) ?? stops.BottomStop;
+                }
+            }
+        }
+
+        private AssemblyBaseWithProfile FindStopAdapterAssembly(string assemblyId)
+        {
+            if (assemblyId == null || _framingSystem == null)
+                return null;
+
+            return _framingSystem.Assemblies.OfType<AssemblyBaseWithProfile>().FirstOrDefault(a => a.Id == assemblyId);
         }
 
         private void SideLiteOverrides()

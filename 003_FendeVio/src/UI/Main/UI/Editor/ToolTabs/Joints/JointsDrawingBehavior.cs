@@ -404,7 +404,7 @@ namespace FendeVio.UI.Main.UI.Editor.ToolTabs.Joints
                             // A hovered joint with no assembly gets this notice instead of a parts
                             // list.
                             var noPartsText = "NO CONFIGURATION FOR THIS JOINT";
-                            DrawTextNextToCursor(noPartsText, activeTextIsOnLeft: false, mouseWorldLocation, marginSize: 60);
+                            DrawTextNextToCursor(noPartsText, fixedText: false, mouseWorldLocation, dropDistance: 60);
                         }
                     }
                     else if (wrapper.Metadata is MetaBridge bridge)
@@ -459,12 +459,12 @@ namespace FendeVio.UI.Main.UI.Editor.ToolTabs.Joints
                         partNumbers.Select(kvp => $"{kvp.Key} {(kvp.Value > 1 ? $" x{kvp.Value}" : string.Empty)}")
                     );
 
-                    DrawTextNextToCursor(lines, activeTextIsOnLeft: false, mouseWorldLocation, marginSize: 60);
+                    DrawTextNextToCursor(lines, fixedText: false, mouseWorldLocation, dropDistance: 60);
                 }
                 else
                 {
                     var noPartsText = "NO PARTS CONFIGURED";
-                    DrawTextNextToCursor(noPartsText, activeTextIsOnLeft: false, mouseWorldLocation, marginSize: 60);
+                    DrawTextNextToCursor(noPartsText, fixedText: false, mouseWorldLocation, dropDistance: 60);
                 }
             }
             catch (Exception ex)
@@ -512,12 +512,12 @@ namespace FendeVio.UI.Main.UI.Editor.ToolTabs.Joints
                         partNumbers.Select(kvp => $"{kvp.Key} {(kvp.Value > 1 ? $" x{kvp.Value}" : string.Empty)}")
                     );
 
-                    DrawTextNextToCursor(lines, activeTextIsOnLeft: false, mouseWorldLocation, marginSize: 60);
+                    DrawTextNextToCursor(lines, fixedText: false, mouseWorldLocation, dropDistance: 60);
                 }
                 else
                 {
                     var noPartsText = "NO PARTS CONFIGURED";
-                    DrawTextNextToCursor(noPartsText, activeTextIsOnLeft: false, mouseWorldLocation, marginSize: 60);
+                    DrawTextNextToCursor(noPartsText, fixedText: false, mouseWorldLocation, dropDistance: 60);
                 }
             }
             catch (Exception ex)

@@ -18,6 +18,7 @@ using FendeVio.Models;
 using FendeVio.UI.Common.Prism;
 using FendeVio.UI.Common.UI;
 using Telerik.Windows.Controls.Docking;
+using ToastNotifications.Messages;
 
 namespace FendeVio.UI.Main.UI.Editor.ToolTabs.Joints;
 
@@ -584,13 +585,13 @@ public class JointsToolTabViewModel : ActiveToolViewModel, INavigationAware, IRe
 
             var request = new EditFramingSystemNavigationRequest(
                 vendorId: currentJob.VendorId,
-                modificationMode: ModificationMode.Edit,
-                scope: ObjectScope.Job,
-                objectId: activeElevation.Model.FrameId,
-                copySource: VendorObjectCopySource.Models,
+                mode: ModificationMode.Edit,
+                targetScope: ObjectScope.Job,
+                frameId: activeElevation.Model.FrameId,
+                copySource: VendorObjectCopySource.None,
                 null,
                 QuickToaster,
-                startTabIndex: 2
+                tabIndex: 2
             );
 
             var navParameters = new NavigationParameters

@@ -279,9 +279,9 @@ namespace FendeVio.UI.Main.UI.Editor.ToolTabs.StopAdapters
 
                 // Subscriptions made here are removed in Deactivate; the same handlers must be
                 // passed to Unsubscribe.
-                EventAggregator.GetEvent<SelectedLiteEvent>().Subscribe(SelectedLiteEventHandler, ThreadOption.UIThread);
-                EventAggregator.GetEvent<CancelSelectionEvent>().Subscribe(CancelSelection);
-                EventAggregator.GetEvent<DrawingFinishedEvent>().Subscribe(DisableZoomFitOnEntityUpdate);
+                _eventAggregator.GetEvent<SelectedLiteEvent>().Subscribe(SelectedLiteEventHandler, ThreadOption.UIThread);
+                _eventAggregator.GetEvent<CancelSelectionEvent>().Subscribe(CancelSelection);
+                _eventAggregator.GetEvent<DrawingFinishedEvent>().Subscribe(DisableZoomFitOnEntityUpdate);
             }
             catch (Exception ex)
             {
@@ -305,9 +305,9 @@ namespace FendeVio.UI.Main.UI.Editor.ToolTabs.StopAdapters
         public override void Deactivate()
         {
             base.Deactivate();
-            EventAggregator.GetEvent<SelectedLiteEvent>().Unsubscribe(SelectedLiteEventHandler);
-            EventAggregator.GetEvent<CancelSelectionEvent>().Unsubscribe(CancelSelection);
-            EventAggregator.GetEvent<DrawingFinishedEvent>().Unsubscribe(DisableZoomFitOnEntityUpdate);
+            _eventAggregator.GetEvent<SelectedLiteEvent>().Unsubscribe(SelectedLiteEventHandler);
+            _eventAggregator.GetEvent<CancelSelectionEvent>().Unsubscribe(CancelSelection);
+            _eventAggregator.GetEvent<DrawingFinishedEvent>().Unsubscribe(DisableZoomFitOnEntityUpdate);
             if (_saoDrawingBehavior is not null)
             {
                 // The behavior is dropped rather than kept, so Activate builds a new one from the
@@ -896,13 +896,13 @@ namespace FendeVio.UI.Main.UI.Editor.ToolTabs.StopAdapters
                 }
 
                 var vendorId = job.VendorId;
-                var modificationMode = ModificationMode.GlobalEdit;
-                var scope = ObjectScope.Substrate;
+                var modificationMode = ModificationMode.Edit;
+                var scope = ObjectScope.Job;
                 var frameId = elevation.Model.FrameId;
-                var sourceType = VendorObjectCopySource.Internal;
+                var sourceType = VendorObjectCopySource.None;
                 // The dialog is modal; LoadItems runs after it closes so any edits to the framing
                 // system's options show up at once.
-                var request = new EditFramingSystemNavigationRequest(vendorId, modificationMode, scope, frameId, sourceType, toaster: Toaster, modelType: 4, activeElevation: elevation.Model);
+                var request = new EditFramingSystemNavigationRequest(vendorId, modificationMode, scope, frameId, sourceType, editorToaster: Toaster, tabIndex: 4, elevationContext: elevation.Model);
                 var navigationParameters = new NavigationParameters { { "request", request } };
 
                 WindowManager.ShowDialog("EditFramingSystemView", navigationParameters);

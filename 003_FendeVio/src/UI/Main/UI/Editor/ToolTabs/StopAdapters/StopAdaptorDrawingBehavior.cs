@@ -161,9 +161,9 @@ internal class StopAdaptorDrawingBehavior : DrawingSelectionBehavior
                     continue;
 
                 StopAdapterOption? option;
-                // Outlines are drawn only in single-lite or delete mode; in other modes only the
-                // option labels appear, and the overlay then has no paths to hover.
-                if (StopAdapterType == StopAdapterType.Single || IsDelete)
+                // Outlines are drawn only for glass stop options (put on lite by lite) or in delete
+                // mode; otherwise only the option labels appear, and the overlay has no paths to hover.
+                if (StopAdapterType == StopAdapterType.Stop || IsDelete)
                 {
                     var clonedEntity = (LinearPath)linearPath.Clone();
                     clonedEntity.EntityData = new EntityDataWrapper { Metadata = metaLite, Type = GetType().Name };
