@@ -11,10 +11,10 @@ namespace FendeVio.Core.Metadata.Generators
 {
     /// <summary>
     /// Finds the joints of the framed elevation and the bridges between them: each end of a
-    /// horizontal run against the vertical (or edge) beside it, each end of a vertical back-member
-    /// run against the horizontal, receptor or opening edge it stands on or runs up to, and pairs
-    /// of ends meeting one member from opposite sides (bridges). Each joint takes the first joint
-    /// configuration of the framing system whose join and meet selections fit its two members.
+    /// horizontal piece against the vertical beside it or the opening edge, each end of a vertical
+    /// back-member run on or against a horizontal, a receptor or the opening edge, and pairs of
+    /// ends meeting one member straight across from each other (bridges). Each joint takes the
+    /// first joint configuration of the framing system whose join and meet selections fit it.
     /// </summary>
     public class JointNortetro
     {
@@ -42,129 +42,129 @@ namespace FendeVio.Core.Metadata.Generators
             if (_framingSystem == null || _elevation.IsPunchOpening)
                 return;
 
-            var horizontals = _metadata.Panels.Where(p => p.Horizontals != null).SelectMany(p => p.Horizontals)
+            var horizontals = _metadata.Panels.Where(p => p.Horizontals != null).SelectMany(p => p.Horizontals).Distinct()
                 .Where(h => !h.IsExcluded && !h.IsRaked && h.Assembly != null).ToList();
+            // Each member's pieces as the passes cut them, before splicing (a splice is no joint).
+            var fragments = horizontals.SelectMany(h => (h.BackMemberFragmentsUnspliced.Any() ? h.BackMemberFragmentsUnspliced : h.BackMemberFragments)
+                .Where(f => f.LeftPoints?.Count > 0 && f.RightPoints?.Count > 0).Select(f => (horizontal: h, fragment: f))).ToList();
+            var verticals = _metadata.Verticals.Where(v => !v.IsExcluded && !v.IsNotInDrawing && v.Assembly is AssemblyBaseWithProfile).ToList();
 
-            AddHorizontalEndJoints(horizontals);
-            AddVerticalEndJoints(horizontals);
-            DefineBridges();
+            var points = fragments.SelectMany(f => f.fragment.LeftPoints.Concat(f.fragment.RightPoints))
+                .Concat(verticals.SelectMany(v => v.BackMemberRuns).SelectMany(r => r.BottomPoints.Concat(r.TopPoints))).ToList();
+            if (points.Count == 0)
+                return;
+            _frameMinX = points.Min(p => p.X);
+            _frameMaxX = points.Max(p => p.X);
+            _frameMinY = points.Min(p => p.Y);
+            _frameMaxY = points.Max(p => p.Y);
+
+            foreach (var (horizontal, fragment) in fragments)
+            {
+                AddHorizontalEnd(horizontal, fragment.LeftPoints, Side.Left, verticals);
+                AddHorizontalEnd(horizontal, fragment.RightPoints, Side.Right, verticals);
+            }
+
+            foreach (var vertical in verticals)
+            {
+                foreach (var run in vertical.BackMemberRuns.Where(r => r.BottomPoints?.Count > 0 && r.TopPoints?.Count > 0))
+                {
+                    AddVerticalEnd(vertical, run.BottomPoints, Side.Bottom, fragments);
+                    AddVerticalEnd(vertical, run.TopPoints, Side.Top, fragments);
+                }
+            }
 
             foreach (var joint in _metadata.Joints)
                 joint.JointAssembly = FindConfiguration(joint);
+
+            DefineBridges();
         }
 
-        /// <summary>Both ends of every horizontal run (the members sharing a group id).</summary>
-        private void AddHorizontalEndJoints(List<MetaHorizontal> horizontals)
+        private double _frameMinX, _frameMaxX, _frameMinY, _frameMaxY;
+
+        /// <summary>
+        /// One end of a horizontal piece: against the vertical beside it, or at the opening's left
+        /// or right edge. An end against nothing known (a cut-out) makes no joint.
+        /// </summary>
+        private void AddHorizontalEnd(MetaHorizontal horizontal, List<Point3D> endPoints, Side side, List<MetaVertical> verticals)
         {
-            foreach (var group in horizontals.GroupBy(h => h.HorizontalGroupId))
-            {
-                var first = group.OrderBy(h => h.X).First();
-                var last = group.OrderBy(h => h.X + h.Length).Last();
-                var profile = first.Profile;
+            var x = endPoints.Average(p => p.X);
+            var middleY = endPoints.Average(p => p.Y);
+            var isLeft = side == Side.Left;
 
-                var leftVertical = VerticalOrNull(() => first.GetLeftVertical(_metadata));
-                var rightVertical = VerticalOrNull(() => last.GetRightVertical(_metadata));
+            var meet = verticals.FirstOrDefault(v =>
+                Math.Abs((isLeft ? v.X + ProfileOf(v) : v.X) - x) <= Tolerance &&
+                v.BackMemberRuns.Any(r => r.Item1 - Tolerance <= middleY && middleY <= r.Item2 + Tolerance));
 
-                AddHorizontalEnd(first, first.X, profile, Side.Left, leftVertical, -1);
-                AddHorizontalEnd(first, last.X + last.Length, profile, Side.Right, rightVertical, 1);
-            }
-        }
+            JointType jointType;
+            if (meet != null)
+                jointType = JointType.MemberToMember;
+            else if (Math.Abs(x - (isLeft ? _frameMinX : _frameMaxX)) <= Tolerance)
+                jointType = JointType.Edge;
+            else
+                return;
 
-        private void AddHorizontalEnd(MetaHorizontal horizontal, double x, double profile, Side side, MetaVertical meet, int direction)
-        {
-            var bottom = new Point3D(x, horizontal.Y);
-            var top = new Point3D(x, horizontal.Y + profile);
-            var joint = new MetaJoint
-            {
-                JointType = meet == null ? JointType.Edge : JointType.MemberToMember,
-                JoinAssemblyId = horizontal.Assembly.Id,
-                MeetEndAssemblyId = meet?.Assembly?.Id,
-                Side = side,
-                CenterOfJoint = new Point3D(x, horizontal.Y + profile / 2),
-                EdgePath = new LinearPath(bottom, top),
-                SplineVector = new Vector3D(direction, 0, 0)
-            };
-            _metadata.Joints.Add(joint);
-            _meetDepths[joint] = meet == null ? 0 : ProfileOf(meet);
-            _joinTypes[joint] = horizontal.Assembly.Type;
-            _meetTypes[joint] = meet?.Assembly?.Type;
+            AddJoint(jointType, horizontal.Assembly, meet?.Assembly, meet == null ? 0 : ProfileOf(meet), side, endPoints,
+                new Vector3D(isLeft ? -1 : 1, 0, 0));
         }
 
         /// <summary>
-        /// Both ends of every back-member run. An end on the sill or head horizontal is a joint
-        /// only when the framing system includes vertical joints at sill and head; an end on a
-        /// receptor is a receptor joint; an end with nothing under or over it is at the opening edge.
+        /// One end of a back-member run: on the horizontal under it or against the one over it (on
+        /// the sill or head only when the framing system includes vertical joints at sill and
+        /// head), on a receptor, or at the opening's bottom or top edge.
         /// </summary>
-        private void AddVerticalEndJoints(List<MetaHorizontal> horizontals)
-        {
-            foreach (var vertical in _metadata.Verticals.Where(v => !v.IsExcluded && !v.IsNotInDrawing && v.Assembly is AssemblyBaseWithProfile))
-            {
-                var profile = ProfileOf(vertical);
-                var centerX = vertical.X + profile / 2;
-                var runs = vertical.BackMemberRuns.OrderBy(r => r.Item1).ToList();
-
-                for (int i = 0; i < runs.Count; i++)
-                {
-                    AddVerticalEnd(vertical, profile, centerX, runs[i].Item1, Side.Bottom, horizontals, isFrameEnd: i == 0);
-                    AddVerticalEnd(vertical, profile, centerX, runs[i].Item2, Side.Top, horizontals, isFrameEnd: i == runs.Count - 1);
-                }
-            }
-        }
-
-        private void AddVerticalEnd(MetaVertical vertical, double profile, double centerX, double y, Side side,
-            List<MetaHorizontal> horizontals, bool isFrameEnd)
+        private void AddVerticalEnd(MetaVertical vertical, List<Point3D> endPoints, Side side,
+            List<(MetaHorizontal horizontal, MetaHorizontalFragment fragment)> fragments)
         {
             var isBottom = side == Side.Bottom;
+            var y = endPoints.Average(p => p.Y);
+            var centerX = endPoints.Average(p => p.X);
 
-            // The horizontal the end stands on (its top at y) or runs up to (its bottom at y).
-            var meetHorizontal = horizontals.FirstOrDefault(h =>
-                h.X - Tolerance <= centerX && centerX <= h.X + h.Length + Tolerance &&
-                Math.Abs((isBottom ? h.Y + h.Profile : h.Y) - y) <= Tolerance);
-
-            JointType jointType;
-            AssemblyBase meetAssembly = null;
-            double meetDepth = 0;
-
-            var receptor = isBottom ? _metadata.SillReceptor : _metadata.HeadReceptor;
-            if (meetHorizontal != null)
+            // The piece the end stands on (its top at y) or runs up to (its bottom at y).
+            var meet = fragments.FirstOrDefault(f =>
             {
-                var isSillOrHead = meetHorizontal.Assembly.Type == AssemblyType.Sill || meetHorizontal.Assembly.Type == AssemblyType.Head;
+                var piecePoints = f.fragment.LeftPoints.Concat(f.fragment.RightPoints).ToList();
+                return piecePoints.Min(p => p.X) - Tolerance <= centerX && centerX <= piecePoints.Max(p => p.X) + Tolerance &&
+                       Math.Abs((isBottom ? piecePoints.Max(p => p.Y) : piecePoints.Min(p => p.Y)) - y) <= Tolerance;
+            }).horizontal;
+
+            var isFrameEnd = Math.Abs(y - (isBottom ? _frameMinY : _frameMaxY)) <= Tolerance;
+            var receptor = isBottom ? _metadata.SillReceptor : _metadata.HeadReceptor;
+
+            if (meet != null)
+            {
+                var isSillOrHead = meet.Assembly.Type == AssemblyType.Sill || meet.Assembly.Type == AssemblyType.Head;
                 if (isSillOrHead && !_framingSystem.IncludeVerticalJointsAtSillAndHead)
                     return;
 
-                jointType = JointType.MemberToMember;
-                meetAssembly = meetHorizontal.Assembly;
-                meetDepth = meetHorizontal.Profile;
+                AddJoint(JointType.MemberToMember, vertical.Assembly, meet.Assembly, meet.Profile, side, endPoints, new Vector3D(0, isBottom ? -1 : 1, 0));
             }
-            else if (isFrameEnd && receptor?.Assembly != null &&
+            else if (receptor?.Assembly != null &&
                      receptor.ReceptorRuns.Any(r => !r.IsExcluded && r.X - Tolerance <= centerX && centerX <= r.RightX + Tolerance))
             {
-                jointType = JointType.Receptor;
-                meetAssembly = receptor.Assembly;
+                AddJoint(JointType.Receptor, vertical.Assembly, receptor.Assembly, receptor.Profile, side, endPoints, new Vector3D(0, isBottom ? -1 : 1, 0));
             }
             else if (isFrameEnd)
             {
-                jointType = JointType.Edge;
+                AddJoint(JointType.Edge, vertical.Assembly, null, 0, side, endPoints, new Vector3D(0, isBottom ? -1 : 1, 0));
             }
-            else
-            {
-                // A run that ends on nothing known (a merge or a cut-out) has no joint.
-                return;
-            }
+        }
 
+        private void AddJoint(JointType jointType, AssemblyBase joinAssembly, AssemblyBase meetAssembly, double meetDepth, Side side,
+            List<Point3D> endPoints, Vector3D splineVector)
+        {
             var joint = new MetaJoint
             {
                 JointType = jointType,
-                JoinAssemblyId = vertical.Assembly.Id,
+                JoinAssemblyId = joinAssembly.Id,
                 MeetEndAssemblyId = meetAssembly?.Id,
                 Side = side,
-                CenterOfJoint = new Point3D(centerX, y),
-                EdgePath = new LinearPath(new Point3D(vertical.X, y), new Point3D(vertical.X + profile, y)),
-                SplineVector = new Vector3D(0, isBottom ? -1 : 1, 0)
+                CenterOfJoint = new Point3D(endPoints.Average(p => p.X), endPoints.Average(p => p.Y)),
+                EdgePath = new LinearPath(endPoints.Select(p => new Point3D(p.X, p.Y)).ToList()),
+                SplineVector = splineVector
             };
             _metadata.Joints.Add(joint);
             _meetDepths[joint] = meetDepth;
-            _joinTypes[joint] = vertical.Assembly.Type;
+            _joinTypes[joint] = joinAssembly.Type;
             _meetTypes[joint] = meetAssembly?.Type;
         }
 
@@ -197,6 +197,9 @@ namespace FendeVio.Core.Metadata.Generators
                 _metadata.Bridges.Add(new MetaBridge
                 {
                     Joints = new List<MetaJoint> { joint, other },
+                    // A configuration both joints share gives its bridge parts once.
+                    BridgeParts = new[] { joint.JointAssembly, other.JointAssembly }.Where(c => c != null).Distinct()
+                        .SelectMany(c => c.BridgeParts ?? new List<AssemblyPart>()).ToList(),
                     CenterOfBridge = new Point3D((joint.CenterOfJoint.X + other.CenterOfJoint.X) / 2, (joint.CenterOfJoint.Y + other.CenterOfJoint.Y) / 2)
                 });
             }
@@ -241,11 +244,5 @@ namespace FendeVio.Core.Metadata.Generators
 
         private static double ProfileOf(MetaVertical vertical) =>
             vertical.Assembly is AssemblyBaseWithProfile withProfile ? withProfile.Profile : 0;
-
-        private static MetaVertical VerticalOrNull(Func<MetaVertical> find)
-        {
-            var vertical = find();
-            return vertical != null && !vertical.IsExcluded && vertical.Assembly != null ? vertical : null;
-        }
     }
 }

@@ -1,0 +1,138 @@
+using FendeVio.Core.Metadata;
+using FendeVio.Core.Processing;
+using FendeVio.Models;
+using FendeVio.Models.Assemblies;
+using FendeVio.Models.Commands;
+using Xunit;
+
+namespace Estimating.Tests.Core;
+
+/// <summary>
+/// The joints, bridges and stop adapters the engine puts in an elevation's metadata (what the
+/// joints and stops/adapters tool tabs show), on CoreJobBuilder's three-panel frame without a door:
+/// the sill runs the full width under the jambs and mullions, the head and the 30" horizontal run
+/// between the verticals, the mullions run to the top.
+/// </summary>
+public class JointMetadataTests
+{
+    private static async Task<ElevationMetadata> Process(Job job)
+    {
+        var (engine, _, _) = CoreJobBuilder.Engine();
+        var elevation = new JobDataCache(job).Elevations["e1"];
+        await engine.GenerateElevationMetadata(elevation, job.FramingSystems[0], job);
+        return elevation.Metadata;
+    }
+
+    private static AssemblyPart Part(string number, int quantity) =>
+        new AssemblyPart(AssemblyType.PlugPartAssembly) { PartNumber = number, Quantity = quantity };
+
+    [Fact]
+    public async Task The_engine_finds_the_joints_and_bridges_of_the_frame_with_their_configurations()
+    {
+        var job = CoreJobBuilder.BuildJob(withDoor: false);
+        var system = job.FramingSystems[0];
+        // Horizontals against mullions by assembly id; any member at the opening edge generically.
+        var horizontalToMullion = new JointConfiguration
+        {
+            JointAssemblySelections = { "Horizontal" }, MeetAssemblySelections = { "Vertical" },
+            PerJointParts = { Part("SCREW", 2) }, BridgeParts = { Part("BRIDGE", 1) }
+        };
+        var atEdge = new JointConfiguration
+        {
+            JointAssemblySelections = { "Any" }, MeetAssemblySelections = { "All Opening Edges" },
+            PlugParts = { Part("PLUG", 1) }
+        };
+        system.JointAssemblies.Add(horizontalToMullion);
+        system.JointAssemblies.Add(atEdge);
+
+        var metadata = await Process(job);
+
+        // Sill ends, the outer head ends and the mullion tops are at the opening edge; the head and
+        // horizontal pieces meet the verticals at both ends (but the horizontal's left end at the
+        // left jamb: the first panel has none). Vertical ends on the sill and under the head are
+        // no joints unless the system includes them.
+        Assert.Equal(8, metadata.Joints.Count(j => j.JointType == JointType.MemberToMember));
+        Assert.Equal(6, metadata.EdgeJointCount);
+        Assert.Equal(0, metadata.ReceptorJointCount);
+        // The engine works on a copy of the job, so configurations are told apart by their selections.
+        Assert.All(metadata.Joints.Where(j => j.JointType == JointType.Edge), j => Assert.Equal("PLUG", j.JointAssembly.PlugParts.Single().PartNumber));
+        Assert.All(metadata.Joints.Where(j => j.JoinAssemblyId == "Head" && j.MeetEndAssemblyId == "Vertical"), j => Assert.Null(j.JointAssembly));
+        // The labor count stays the engine's own.
+        Assert.Equal(12, metadata.JointCount);
+
+        // The horizontal's pieces in panels 2 and 3 meet the second mullion from both sides: a bridge.
+        var rightEnd = Assert.Single(metadata.Joints, j => j.JoinAssemblyId == "Horizontal" && j.Side == Side.Right && j.CenterOfJoint.X.AreClose(78.75));
+        Assert.Equal(JointType.MemberToMember, rightEnd.JointType);
+        Assert.Equal(new[] { "Horizontal" }, rightEnd.JointAssembly.JointAssemblySelections);
+        Assert.Equal(30.875, rightEnd.CenterOfJoint.Y, 3);
+        Assert.Equal(2, rightEnd.EdgePath.Vertices.Length);
+        Assert.True(rightEnd.IsBridged);
+
+        Assert.Equal(3, metadata.BridgeCount);
+        var bridge = Assert.Single(metadata.Bridges, b => b.Joints.Contains(rightEnd));
+        var leftEnd = bridge.Joints.Last();
+        Assert.Equal(Side.Left, leftEnd.Side);
+        Assert.Equal(80.5, leftEnd.CenterOfJoint.X, 3);
+        Assert.True(leftEnd.IsBridged);
+        Assert.Equal(79.625, bridge.CenterOfBridge!.X, 3);
+        // Both joints share the configuration, so its bridge part is listed once.
+        var bridgePart = Assert.Single(bridge.BridgeParts);
+        Assert.Equal("BRIDGE", bridgePart.PartNumber);
+
+        // The horizontal's left end at the first mullion has nothing across it.
+        Assert.False(metadata.Joints.Single(j => j.JoinAssemblyId == "Horizontal" && j.CenterOfJoint.X.AreClose(41.125)).IsBridged);
+    }
+
+    [Fact]
+    public async Task Vertical_joints_at_sill_and_head_come_with_the_framing_system_setting()
+    {
+        var job = CoreJobBuilder.BuildJob(withDoor: false);
+        job.FramingSystems[0].IncludeVerticalJointsAtSillAndHead = true;
+
+        var metadata = await Process(job);
+
+        // Each of the four verticals stands on the sill; the two jambs run up to the head.
+        var onSill = metadata.Joints.Where(j => j.MeetEndAssemblyId == "Sill").ToList();
+        Assert.Equal(4, onSill.Count);
+        Assert.All(onSill, j => Assert.Equal(Side.Bottom, j.Side));
+        Assert.Equal(2, metadata.Joints.Count(j => j.MeetEndAssemblyId == "Head" && j.Side == Side.Top));
+        Assert.Equal(14, metadata.Joints.Count(j => j.JointType == JointType.MemberToMember));
+    }
+
+    [Fact]
+    public async Task Stop_adapter_commands_put_their_option_and_stops_on_the_lites_the_narrowest_winning()
+    {
+        var job = CoreJobBuilder.BuildJob(withDoor: false);
+        var system = job.FramingSystems[0];
+        foreach (var id in new[] { "stop1", "stop2" })
+        {
+            var stop = (FramingSystemAssembly)AssemblyFactory.Create(AssemblyType.StopAssembly);
+            stop.Id = id;
+            stop.Name = id;
+            stop.Profile = 0.5;
+            system.Assemblies.Add(stop);
+        }
+        var lite = (await Process(job)).Lites.First(l => !l.IsDoorLeafLite);
+
+        var everywhere = new StopAdapterOption("Stops", "stop1", "stop1", "stop1", "stop1", ContinuousType.Vertical, StopAdapterType.Stop);
+        var one = new StopAdapterOption("Left adapter", "stop2", null, null, null, ContinuousType.Horizontal, StopAdapterType.Stop);
+        var elevation = job.Elevations[0];
+        // The lite's own command comes first, so the order of the commands does not decide.
+        elevation.Commands.Add(new StopAdapterCommand(lite.RowIndex, lite.PanelNumbers.First(), null, one));
+        elevation.Commands.Add(new StopAdapterCommand(-1, -1, null, everywhere) { IsAddToElevation = true });
+
+        var metadata = await Process(job);
+
+        var adapted = metadata.Lites.Single(l => l.RowIndex == lite.RowIndex && l.PanelNumbers.First() == lite.PanelNumbers.First());
+        Assert.Equal(one.Id, adapted.Stops.StopAdapterOption.Id);
+        Assert.Equal("stop2", adapted.Stops.LeftStop.Id);
+        // Sides the narrower option leaves open keep the elevation-wide option's stops.
+        Assert.Equal("stop1", adapted.Stops.TopStop.Id);
+        Assert.Equal(ContinuousType.Horizontal, adapted.Stops.ContinuousType);
+        Assert.All(metadata.Lites.Where(l => l != adapted), l =>
+        {
+            Assert.Equal(everywhere.Id, l.Stops.StopAdapterOption.Id);
+            Assert.Equal("stop1", l.Stops.RightStop.Id);
+        });
+    }
+}
