@@ -31,10 +31,11 @@ public class JointMetadataTests
     {
         var job = CoreJobBuilder.BuildJob(withDoor: false);
         var system = job.FramingSystems[0];
-        // Horizontals against mullions by assembly id; any member at the opening edge generically.
+        // Intermediate horizontals against intermediate verticals (mullions), and any member at the
+        // opening edge, by the generic selections the framing system editor offers.
         var horizontalToMullion = new JointConfiguration
         {
-            JointAssemblySelections = { "Horizontal" }, MeetAssemblySelections = { "Vertical" },
+            JointAssemblySelections = { "All Intermediate Horizontals" }, MeetAssemblySelections = { "All Intermediate Verticals" },
             PerJointParts = { Part("SCREW", 2) }, BridgeParts = { Part("BRIDGE", 1) }
         };
         var atEdge = new JointConfiguration
@@ -63,7 +64,7 @@ public class JointMetadataTests
         // The horizontal's pieces in panels 2 and 3 meet the second mullion from both sides: a bridge.
         var rightEnd = Assert.Single(metadata.Joints, j => j.JoinAssemblyId == "Horizontal" && j.Side == Side.Right && j.CenterOfJoint.X.AreClose(78.75));
         Assert.Equal(JointType.MemberToMember, rightEnd.JointType);
-        Assert.Equal(new[] { "Horizontal" }, rightEnd.JointAssembly.JointAssemblySelections);
+        Assert.Equal(new[] { "All Intermediate Horizontals" }, rightEnd.JointAssembly.JointAssemblySelections);
         Assert.Equal(30.875, rightEnd.CenterOfJoint.Y, 3);
         Assert.Equal(2, rightEnd.EdgePath.Vertices.Length);
         Assert.True(rightEnd.IsBridged);
@@ -79,8 +80,10 @@ public class JointMetadataTests
         var bridgePart = Assert.Single(bridge.BridgeParts);
         Assert.Equal("BRIDGE", bridgePart.PartNumber);
 
-        // The horizontal's left end at the first mullion has nothing across it.
+        // The horizontal's left end at the first mullion has nothing across it; its right end at
+        // the right jamb is no mullion joint.
         Assert.False(metadata.Joints.Single(j => j.JoinAssemblyId == "Horizontal" && j.CenterOfJoint.X.AreClose(41.125)).IsBridged);
+        Assert.Null(metadata.Joints.Single(j => j.JoinAssemblyId == "Horizontal" && j.MeetEndAssemblyId == "RightJamb").JointAssembly);
     }
 
     [Fact]

@@ -28,7 +28,7 @@ public class JointsTests
         job.VendorId = "v1";
         job.FramingSystems[0].JointAssemblies.Add(new JointConfiguration
         {
-            JointAssemblySelections = { "Horizontal" }, MeetAssemblySelections = { "Vertical" },
+            JointAssemblySelections = { "All Intermediate Horizontals" }, MeetAssemblySelections = { "All Vertical" },
             BridgeParts = { new AssemblyPart(AssemblyType.SsgBridge) { PartNumber = "BRIDGE", Quantity = 1 } }
         });
         var (engine, _, _) = CoreJobBuilder.Engine();
@@ -47,9 +47,9 @@ public class JointsTests
         events.GetEvent<ElevationsMetadataGeneratedEvent>().Publish(new ElevationsMetadataGeneratedEventArgs(job,
             new[] { new ElevationMetadataGenerationResult("e1", metadata, null) }));
 
-        // Configured of all: the horizontal's three ends at mullions (not the one at the right
-        // jamb), the one bridge whose joints are both horizontal-to-mullion.
-        Assert.Equal("3/8", viewModel.MemberToMemberJoints);
+        // Configured of all: the horizontal's four ends at verticals (not the head's), the one
+        // bridge whose joints are both horizontal-to-vertical.
+        Assert.Equal("4/8", viewModel.MemberToMemberJoints);
         Assert.Equal("0/6", viewModel.EdgeJoints);
         Assert.Equal("0/0", viewModel.ReceptorJoints);
         Assert.Equal("1/3", viewModel.BridgedJoints);
