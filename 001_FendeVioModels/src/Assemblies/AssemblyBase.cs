@@ -207,6 +207,8 @@ public abstract class AssemblyBase : MongoModel, ISupportInitialize
 		       assemblyType == AssemblyType.DoorFrameHead ||
 		       assemblyType == AssemblyType.DoorTopFrame ||
 		       assemblyType == AssemblyType.HeaderSection ||
+		       assemblyType == AssemblyType.LeftSillExtension ||
+		       assemblyType == AssemblyType.RightSillExtension ||
 		       assemblyType == AssemblyType.SecondHeaderSection ||
 		       assemblyType == AssemblyType.DoorFaceCover ||
 		       assemblyType == AssemblyType.RemovableMullion ||

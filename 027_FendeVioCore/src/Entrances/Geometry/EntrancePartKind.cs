@@ -36,5 +36,8 @@ namespace FendeVio.Core.Entrances.Geometry
         WrapLeftInner,
         WrapRight,
         WrapRightInner,
+        // Members the screens use.
+        DimensionLine,
+        TravelClearanceArc,
     }
 }

@@ -56,12 +56,12 @@ namespace FendeVio.Modules.Main.UI.Entrances.Uber.Viewer
                 typeof(EntranceElevationViewer), new PropertyMetadata(null, OnGeometryChanged));
 
         /// <summary>
-        /// Defaults to Ansi; the value is passed to the description label builder and changing it
+        /// Defaults to door handing (ANSI); the value is passed to the description label builder and changing it
         /// re-renders.
         /// </summary>
         public static readonly DependencyProperty HandingConventionProperty =
             DependencyProperty.Register(nameof(HandingConvention), typeof(HandingConvention),
-                typeof(EntranceElevationViewer), new PropertyMetadata(HandingConvention.Ansi, OnGeometryChanged));
+                typeof(EntranceElevationViewer), new PropertyMetadata(HandingConvention.DoorHanding, OnGeometryChanged));
 
         public static readonly DependencyProperty EntranceDescriptionProperty =
             DependencyProperty.Register(nameof(EntranceDescription), typeof(string),
@@ -96,7 +96,7 @@ namespace FendeVio.Modules.Main.UI.Entrances.Uber.Viewer
             DrawingHelpers.SetLineTypes(this.EyeshotControl.LineTypes, this.EyeshotControl.HatchPatterns);
             // Replace the SOLID hatch pattern with a single solid pattern line.
             devDept.Eyeshot.HatchPatternLine solidLine = new devDept.Eyeshot.HatchPatternLine(
-                0, devDept.Geometry.Point2D.Origin, 0.0, 0.0, System.Array.Empty<float>());
+                0, devDept.Geometry.Point2D.Origin, 0.0, 0.0, System.Array.Empty<double>());
             // Added after SetLineTypes so this SOLID pattern is the one that remains.
             this.EyeshotControl.HatchPatterns.AddOrReplace(new devDept.Eyeshot.HatchPattern(
                 "SOLID", new[] { solidLine }, null));
@@ -208,7 +208,7 @@ namespace FendeVio.Modules.Main.UI.Entrances.Uber.Viewer
             {
                 return;
             }
-            DrawingHelpers.AddLayers(this.EyeshotControl.Layers, s, false, ColorDisplay.ByColorSettings, false);
+            DrawingHelpers.AddLayers(this.EyeshotControl.Layers, s, false, ColorDisplay.TrueColor, false);
             // The viewport may not exist before the control is rendered; the layers are still
             // added, and the background is set again from InitializeScene.
             devDept.Eyeshot.Control.Viewport? vp = this.EyeshotControl.ActiveViewport;

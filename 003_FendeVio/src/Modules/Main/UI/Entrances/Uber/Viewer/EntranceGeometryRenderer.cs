@@ -50,7 +50,7 @@ namespace FendeVio.Modules.Main.UI.Entrances.Uber.Viewer
                 ?? new HashSet<EntrancePartKind>(highlightedParts ?? System.Array.Empty<EntrancePartKind>());
             Color highlightColor = HighlightColor(settings);
             // The "OUTLINE" pattern means no glass fill, so glass parts get only their outline.
-            string fillPattern = FillPatternName.For(FillPatterns.Glass, settings);
+            string fillPattern = FillPatternName.For(FillPatterns.NotAssigned, settings);
 
             // OrderBy is a stable sort, so parts sharing a draw order keep their geometry order.
             // Each glass fill goes in before its own outline.
@@ -85,12 +85,12 @@ namespace FendeVio.Modules.Main.UI.Entrances.Uber.Viewer
         {
             switch (part.Kind)
             {
-                case EntrancePartKind.GlassPane:
-                case EntrancePartKind.SidelightGlass:
+                case EntrancePartKind.LeafLite:
+                case EntrancePartKind.TransomLite:
                     return 0; // behind the members
                 case EntrancePartKind.DimensionLine:
                     return 1;
-                case EntrancePartKind.DoorSwing:
+                case EntrancePartKind.SwingIndicator:
                     return 3; // arcs last
                 default:
                     return 2;
@@ -99,7 +99,7 @@ namespace FendeVio.Modules.Main.UI.Entrances.Uber.Viewer
 
         private static bool IsGlass(EntrancePartKind kind)
         {
-            return kind == EntrancePartKind.GlassPane || kind == EntrancePartKind.SidelightGlass;
+            return kind == EntrancePartKind.LeafLite || kind == EntrancePartKind.TransomLite;
         }
 
         /// <summary>Swing/travel-clearance arcs are dashed — they are reference, not construction.</summary>
@@ -107,7 +107,7 @@ namespace FendeVio.Modules.Main.UI.Entrances.Uber.Viewer
         {
             // Only these two kinds use the LongDash line type; everything else draws with its
             // layer's line type.
-            return kind == EntrancePartKind.SwingArc || kind == EntrancePartKind.TravelClearanceArc;
+            return kind == EntrancePartKind.PlanSwingArc || kind == EntrancePartKind.TravelClearanceArc;
         }
 
         /// <summary>
@@ -117,24 +117,26 @@ namespace FendeVio.Modules.Main.UI.Entrances.Uber.Viewer
         {
             switch (kind)
             {
-                case EntrancePartKind.HeadMember:
-                case EntrancePartKind.MullionMember:
-                case EntrancePartKind.LeftJamb:
-                case EntrancePartKind.RightJamb:
-                case EntrancePartKind.LeftStile:
-                case EntrancePartKind.RightStile:
+                case EntrancePartKind.FrameHeader:
+                case EntrancePartKind.FrameRemovableMullion:
+                case EntrancePartKind.FrameLeftJamb:
+                case EntrancePartKind.FrameRightJamb:
+                case EntrancePartKind.LeafHingeStile:
+                case EntrancePartKind.LeafLockStile:
                     return "WBP_Frame";
                 case EntrancePartKind.Threshold:
-                case EntrancePartKind.DoorStop:
+                case EntrancePartKind.TransomStop:
                     return "WBP_Stop";
-                case EntrancePartKind.GlassPane:
-                case EntrancePartKind.SidelightGlass:
+                case EntrancePartKind.LeafLite:
+                case EntrancePartKind.TransomLite:
                     return "WBP_Glass";
-                case EntrancePartKind.DoorSwing:
+                case EntrancePartKind.SwingIndicator:
                     return "WBP_DoorSwing";
-                case EntrancePartKind.PlanOuterWall:
-                case EntrancePartKind.PlanInnerWall:
-                case EntrancePartKind.SwingArc:
+                case EntrancePartKind.WrapLeft:
+                case EntrancePartKind.WrapRight:
+                case EntrancePartKind.WrapLeftInner:
+                case EntrancePartKind.WrapRightInner:
+                case EntrancePartKind.PlanSwingArc:
                 case EntrancePartKind.TravelClearanceArc:
                     return "WBP_PlanView";
                 case EntrancePartKind.DimensionLine:
