@@ -72,6 +72,9 @@ namespace devDept.Eyeshot.Control
         public double ActualHeight => Height;
         /// <summary>Whether the user may turn the view.</summary>
         public RotateSettings Rotate { get; } = new();
+
+        /// <summary>Whether the user may zoom the view (the same settings as turning it).</summary>
+        public RotateSettings Zoom { get; } = new();
     }
 
     /// <summary>Base of the views: a WPF control holding a document (entities, blocks, layers, styles).</summary>

@@ -121,6 +121,8 @@ namespace devDept.Eyeshot.Entities
             StartPoint = Copy(StartPoint);
             EndPoint = Copy(EndPoint);
         }
+
+        public Line(double x1, double y1, double z1, double x2, double y2, double z2) : this(new Point3D(x1, y1, z1), new Point3D(x2, y2, z2)) { }
     }
 
     /// <summary>A polyline through its vertices (closed when the last equals the first).</summary>

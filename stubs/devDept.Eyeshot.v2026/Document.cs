@@ -17,7 +17,7 @@ namespace devDept.Geometry
 
 namespace devDept.Eyeshot
 {
-    public enum viewType { Top, Bottom, Front, Rear, Left, Right, Isometric, Trimetric, Dimetric, Other, Iso }
+    public enum viewType { Top, Bottom, Front, Rear, Left, Right, Isometric, Trimetric, Dimetric, Other, Iso, Axonometric }
 
     public enum hiddenLinesViewType { HiddenLinesRemoved, HiddenLinesVisible, Realistic, Wires }
 
@@ -74,6 +74,9 @@ namespace devDept.Eyeshot
     public class LineTypeKeyedCollection : NamedKeyedCollection<LinePattern>
     {
         protected override string GetKeyForItem(LinePattern item) => item.Name;
+
+        /// <summary>Adds a named dash pattern.</summary>
+        public void Add(string name, float[] pattern) => Add(new LinePattern(name, pattern));
     }
 
     public class HatchPatternKeyedCollection : NamedKeyedCollection<HatchPattern>

@@ -54,7 +54,7 @@ namespace devDept.Eyeshot.Entities
 
     public enum elementPositionType { Automatic, Inside, Outside, Left, Right }
 
-    public enum linearDimensionUnitsType { Decimal, Architectural, Engineering, Fractional, decimalFeetInchFraction }
+    public enum linearDimensionUnitsType { Decimal, Architectural, Engineering, Fractional, decimalFeetInchFraction, decimalFeetInchFraction64 }
 
     /// <summary>Base of all entities: layer, colour, line style and user data.</summary>
     public abstract partial class Entity : ICloneable
