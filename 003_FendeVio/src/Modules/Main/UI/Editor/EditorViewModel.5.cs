@@ -22,7 +22,6 @@ using System.Diagnostics;
 using FendeVio.Data.Contracts;
 using CalvaVex.MVVM.IO;
 using Telerik.Windows;
-using Telerik.Windows.Controls.RibbonView;
 using FendeVio.UI.Common.Prism;
 using FendeVio.LocalCache;
 using Newtonsoft.Json.Linq;
@@ -568,7 +567,7 @@ public partial class EditorViewModel : BindableBase, INavigationAware, IWindowMa
             $"The HTTP status code of the response was not expected ({statusCode}).",
             statusCode,
             response,
-            new Dictionary<string, IEnumerable<string>>());
+            new Dictionary<string, IEnumerable<string>>(), null);
     }
 
     // New window Test

@@ -4,7 +4,6 @@ using System.Collections.Immutable;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Reactive.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
@@ -46,7 +45,6 @@ using FendeVio.Core.Processing;
 using FendeVio.Core;
 using FendeVio.Core.Metadata;
 using CalvaVex.MVVM.Controls;
-using HoistWayExtensionDialog = FendeVio.UI.Main.UI.Designer.HoistWayExtensionDialog;
 
 namespace FendeVio.Modules.Main.UI.Editor;
 
@@ -173,7 +171,7 @@ public partial class EditorViewModel : BindableBase, INavigationAware, IWindowMa
         }
         catch (Exception ex)
         {
-            _errorLogger.Catch(ex, showUserMessage: false);
+            _errorLogger.Catch(ex, false);
         }
     }
 
@@ -184,7 +182,7 @@ public partial class EditorViewModel : BindableBase, INavigationAware, IWindowMa
             var snapshot = UserGpuPreference.Read();
             // When the current preference cannot be read, nothing is changed, since it is unclear
             // which way to switch.
-            if (snapshot.State == UserGpuPreferenceState.Unknown)
+            if (snapshot.State == UserGpuPreferenceState.Unavailable)
             {
                 MessageDialog.ShowMessage(
                     "FendeVio could not read Windows' GPU preference for this app. Please contact CALVOBEX support.",
@@ -236,7 +234,7 @@ public partial class EditorViewModel : BindableBase, INavigationAware, IWindowMa
         }
         catch (Exception ex)
         {
-            _errorLogger.Catch(ex, showUserMessage: false);
+            _errorLogger.Catch(ex, false);
         }
     }
 
@@ -254,7 +252,7 @@ public partial class EditorViewModel : BindableBase, INavigationAware, IWindowMa
         }
         catch (Exception ex)
         {
-            _errorLogger.Catch(ex, showUserMessage: false);
+            _errorLogger.Catch(ex, false);
         }
     }
 
@@ -415,7 +413,7 @@ public partial class EditorViewModel : BindableBase, INavigationAware, IWindowMa
             // Create the export service
             var exporter = new ElevationDrawingExporter(job,
                 settings.GetShopDrawingLayerSettings(teamWbpSettings?.DrawingSettingsConfigurations), job.Vendor.IsMetric,
-                glassTypeColors, teamWbpSettings?.HandingConvention ?? HandingConvention.NAS, settings.EditorSettings.ExportInvisibleLayers);
+                glassTypeColors, teamWbpSettings?.HandingConvention ?? HandingConvention.Legacy, settings.EditorSettings.ExportInvisibleLayers);
 
             // Get metadata from job
             var cache = jobCache.Elevations;
@@ -510,7 +508,7 @@ public partial class EditorViewModel : BindableBase, INavigationAware, IWindowMa
 
     private void OpenLeaveFeedback()
     {
-        _telemetry.TrackPageView(TrackedPages.LeaveFeedback.DescriptionAttr());
+        _telemetry.TrackPageView(TrackedPages.RequestVoteFeatures.DescriptionAttr());
         Process.Start(new ProcessStartInfo
         {
             FileName = "https://feedback.example/",
@@ -522,7 +520,7 @@ public partial class EditorViewModel : BindableBase, INavigationAware, IWindowMa
 
     private void OpenBugReport()
     {
-        _telemetry.TrackPageView(TrackedPages.BugReport.DescriptionAttr());
+        _telemetry.TrackPageView(TrackedPages.SupportBugReport.DescriptionAttr());
         WindowManager.Show("BugReportView");
     }
 
@@ -533,11 +531,11 @@ public partial class EditorViewModel : BindableBase, INavigationAware, IWindowMa
         var navigationParameters = new NavigationParameters
         {
             {
-                "request", new SystemConfigurationIssueReportNavigationRequest(Vendor?.Name)
+                "request", new SystemConfigurationIssueReportNavigationRequest(Vendor?.Name, null, null)
             }
         };
 
-        WindowManager.ShowDialog<SystemConfigurationIssueReportView>("SystemConfigurationIssueReportView", navigationParameters);
+        WindowManager.ShowDialog("SystemConfigurationIssueReportView", navigationParameters);
     }
 
     public DelegateCommand StartTrainingVideosCommand => _startTrainingVideosCommand ??= new DelegateCommand(StartTrainingVideos);
