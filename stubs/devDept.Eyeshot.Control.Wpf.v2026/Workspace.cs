@@ -26,11 +26,13 @@ namespace devDept.Eyeshot.Control
     }
 
     /// <summary>The camera looking at the model.</summary>
-    public class Camera
+    public partial class Camera
     {
         public devDept.Geometry.Quaternion Rotation { get; set; } = new();
         public double ZoomFactor { get; set; } = 1;
         public projectionType ProjectionMode { get; set; } = projectionType.Orthographic;
+        /// <summary>The point the camera looks at.</summary>
+        public devDept.Geometry.Point3D Target { get; set; } = new();
     }
 
     /// <summary>A grid drawn in a viewport.</summary>
@@ -46,7 +48,7 @@ namespace devDept.Eyeshot.Control
     }
 
     /// <summary>One view onto the workspace's model; it renders nothing, so its bitmap is blank.</summary>
-    public class Viewport
+    public partial class Viewport
     {
         public BackgroundSettings Background { get; set; } = new();
         public displayType DisplayMode { get; set; }

@@ -93,6 +93,14 @@ namespace FendeVio.Core.Metadata
 
         public bool IsOperableWindow { get; set; }
         public string LocationLabel { get; set; }
+
+        /// <summary>
+        /// The key of the glass cut made from this lite (see GlassCut.Key): elevation, first panel,
+        /// row and, for a door leaf lite, its index.
+        /// </summary>
+        [JsonIgnore]
+        public string Key => $"{ElevationId}:{PanelNumbers.FirstOrDefault()}:{RowIndex}{(DoorLeafLiteIndex.HasValue ? "." + DoorLeafLiteIndex : "")}";
+
         [JsonIgnore]
         public AccessoryList PerLiteAccessories { get; set; }
         [JsonIgnore]
