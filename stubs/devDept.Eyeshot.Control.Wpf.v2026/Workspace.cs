@@ -72,6 +72,9 @@ namespace devDept.Eyeshot.Control
         public double ActualHeight => Height;
         /// <summary>Whether the user may turn the view.</summary>
         public RotateSettings Rotate { get; } = new();
+
+        /// <summary>The size of a screen pixel in world units (the stand-in draws at scale 1 over the zoom).</summary>
+        public double PixelSize => 1.0 / (Camera?.ZoomFactor is > 0 ? Camera.ZoomFactor : 1.0);
     }
 
     /// <summary>Base of the views: a WPF control holding a document (entities, blocks, layers, styles).</summary>

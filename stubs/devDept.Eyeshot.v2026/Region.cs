@@ -198,13 +198,5 @@ namespace devDept.Eyeshot.Entities
             reversed.Add(open[0]);
             return new LinearPath(reversed);
         }
-
-        /// <summary>The outer contour as a closed polyline.</summary>
-        public LinearPath GetLinearPath()
-        {
-            var points = ContourList.Count == 0 ? new List<Point3D>() : CurveMath.Polyline(ContourList[0]).Select(p => (Point3D)p.Clone()).ToList();
-            if (points.Count > 1 && points[0].DistanceTo(points[^1]) > CurveMath.Tolerance) points.Add((Point3D)points[0].Clone());
-            return new LinearPath(points);
-        }
     }
 }

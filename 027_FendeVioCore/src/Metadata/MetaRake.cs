@@ -39,6 +39,6 @@ namespace FendeVio.Core.Metadata
         public int RakeCommandIndex { get; set; }
 
 
-        public Guid Id { get; set; }
+        public string Id { get; set; }
     }
 }

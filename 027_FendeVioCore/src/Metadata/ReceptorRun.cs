@@ -27,5 +27,12 @@ namespace FendeVio.Core.Metadata
         public HorizontalFragmentsList ReceptorFragmentsUnspliced { get; set; } = new HorizontalFragmentsList();
 
         public bool IsExcluded { get; set; }
+
+        /// <summary>
+        /// Whether the run's left or right end takes an end dam (the receptor assembly's
+        /// AddLengthForEndDams is added to the run's length there).
+        /// </summary>
+        public bool NeedsEndDamLeft { get; set; }
+        public bool NeedsEndDamRight { get; set; }
     }
 }

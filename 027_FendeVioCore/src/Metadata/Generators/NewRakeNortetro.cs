@@ -12,7 +12,7 @@ namespace FendeVio.Core.Metadata.Generators
     /// Turns each NewRakeCommand into a sloped region on the elevation and marks the panels and
     /// verticals it covers as raked.
     /// </summary>
-    internal class NewRakeNortetro
+    public class NewRakeNortetro
     {
         private Elevation _elevation;
         private FramingSystem _framingSystem;
@@ -78,7 +78,8 @@ namespace FendeVio.Core.Metadata.Generators
                 _metadata.Rakes.Add(new MetaRake(regionIndex)
                 {
                     Region = rakeRegion,
-                    IsTopRake = command.IsTopRake
+                    IsTopRake = command.IsTopRake,
+                    Id = command.Id
                 });
                 regionIndex++;               
             }
@@ -150,6 +151,21 @@ namespace FendeVio.Core.Metadata.Generators
                 new Point3D(command.EndX, command.EndY),
                 new Point3D(command.StartX, command.StartY),
             }));
+        }
+
+        /// <summary>
+        /// The way a rake's points run across the opening: Right when the last point lies right of
+        /// the first, Left when it lies left of it, None when they are level (or fewer than two).
+        /// </summary>
+        public static Side GetRakeDirection(IList<Point3D> points)
+        {
+            if (points == null || points.Count < 2)
+                return Side.None;
+            var first = points[0].X;
+            var last = points[points.Count - 1].X;
+            if (last > first) return Side.Right;
+            if (last < first) return Side.Left;
+            return Side.None;
         }
     }
 }

@@ -16,6 +16,7 @@ using System.Drawing;
 using System.Windows;
 using FendeVio.Core.Metadata.Generators;
 using FendeVio.Models.Commands;
+using FendeVio.Core.Util;
 
 namespace FendeVio.UI.Main.UI.Editor.ToolTabs.Rake;
 
@@ -64,11 +65,11 @@ public class RakeDrawingBehavior : DrawingSelectionBehavior
             _pointIsValid = value;
             if (_pointIsValid)
             {
-                ActiveDrawing?.RenderContext.SetColorWireframe(PreviewSelectionColor, alsoInterior: false);
+                ActiveDrawing?.RenderContext.SetColorWireframe(PreviewSelectionColor, false);
             }
             else
             {
-                ActiveDrawing?.RenderContext.SetColorWireframe(System.Drawing.Color.Red, alsoInterior: false);
+                ActiveDrawing?.RenderContext.SetColorWireframe(System.Drawing.Color.Red, false);
             }
         }
     }
@@ -786,7 +787,7 @@ public class RakeDrawingBehavior : DrawingSelectionBehavior
     /// </summary>
     public void DrawRakeChainLines(RenderContextBase renderContext)
     {
-        renderContext.SetLineSize(4, aaPoint: true, alsoInterior: false);
+        renderContext.SetLineSize(4, true, false);
 
         for (var i = 0; i < Points.Count; i++)
         {
@@ -1209,8 +1210,7 @@ public class RakeDrawingBehavior : DrawingSelectionBehavior
         }
         else
         {
-            SnapPoints = Snapping.GetSnapPoints(updatedScreenLocation, ActiveDrawing, ElevationMetadata, true,
-                useDaylightOpening: true);
+            SnapPoints = Snapping.GetSnapPoints(updatedScreenLocation, ActiveDrawing, ElevationMetadata, true);
         }
 
         SnapPoint snappedPoint = Snapping.ResolveSnap(SnapPoints, WorldLocation, ActiveDrawing, elevationRegion);

@@ -87,7 +87,7 @@ namespace FendeVio.UI.Main.UI.Editor.ToolTabs.Splice
 
             // Extrusions by part number for quick lookup
             var extrusionsByPartNumber = _appService.Job.Parts
-                .Where(p => p.Handling == PartHandling.Extrusion && !p.AllowBreaksAnywhere)
+                .Where(p => p.Handling == PartHandling.Optimize && !p.AllowBreaksAnywhere)
                 .ToDictionary(p => p.PartNumber);
 
             // Process sill receptor if it exists and has continuous sill
@@ -302,7 +302,7 @@ namespace FendeVio.UI.Main.UI.Editor.ToolTabs.Splice
         public static List<SpliceToolTabViewModel.AssemblyMaxFragmentLength> GetAssemblyMaxFragmentLengths(ElevationMetadata metadata, Job job, Elevation elevation)
         {
             var result = new List<SpliceToolTabViewModel.AssemblyMaxFragmentLength>();
-            var extrusionsByPartNumber = job.Parts.Where(p => p.Handling == PartHandling.Extrusion && !p.AllowBreaksAnywhere).ToDictionary(p => p.PartNumber);
+            var extrusionsByPartNumber = job.Parts.Where(p => p.Handling == PartHandling.Optimize && !p.AllowBreaksAnywhere).ToDictionary(p => p.PartNumber);
             // One entry per distinct vertical assembly. Verticals with a null Assembly throw here.
             var distinctAssemblys = metadata.Verticals.GroupBy(v => v.Assembly.Id);
 
@@ -470,7 +470,7 @@ namespace FendeVio.UI.Main.UI.Editor.ToolTabs.Splice
                     // job.Parts.
                     var (_, finish) = PartSelectionHelpers.DetermineFinishToUse(parts.First(p => p.PartNumber == part.PartNumber), finishDictionary, finishId);
 
-                    var (cutStart, cutEnd) = part.GetCleanUpCuts(job, finish);
+                    var (cutStart, cutEnd) = PartSelectionHelpers.GetCleanUpCuts(part, job, finish);
                     // Usable length is stock minus both clean-up cuts and the assembly's length
                     // adjustment. For example, 288 stock with cuts of 1 and 1 and an adjustment of
                     // 2 gives 284.

@@ -172,7 +172,7 @@ namespace FendeVio.UI.Main.UI.Editor.ToolTabs.Splice
                     columnCenterX,
                     snapHeightInches,
                     0.5,
-                    RelativeLocationTarget.VerticalSplice,
+                    RelativeLocationTarget.Vertical,
                     SnapPoints,
                     false);
 
@@ -185,7 +185,7 @@ namespace FendeVio.UI.Main.UI.Editor.ToolTabs.Splice
                         vert.X,
                         snapHeightInches,
                         0,
-                        RelativeLocationTarget.VerticalSplice,
+                        RelativeLocationTarget.Vertical,
                         SnapPoints,
                         false);
                 }
@@ -196,7 +196,7 @@ namespace FendeVio.UI.Main.UI.Editor.ToolTabs.Splice
                         vert.X + vert.Profile,
                         snapHeightInches,
                         1,
-                        RelativeLocationTarget.VerticalSplice,
+                        RelativeLocationTarget.Vertical,
                         SnapPoints,
                         false);
                 }
@@ -211,7 +211,7 @@ namespace FendeVio.UI.Main.UI.Editor.ToolTabs.Splice
                     panelCenterX,
                     snapHeightInches,
                     0.5,
-                    RelativeLocationTarget.PanelSplice,
+                    RelativeLocationTarget.Panel,
                     SnapPoints,
                     false);    
             }
@@ -277,7 +277,7 @@ namespace FendeVio.UI.Main.UI.Editor.ToolTabs.Splice
                         SnapPoints,
                         mouseScreenLocation,
                         ActiveDrawing,
-                        pixelRadius:20);
+                        maxSnapDistance: 20);
                 if (currentSnapPoint != null)
                 {
                     SpliceLocationSelectionDrawingBehavior.DisplaySnappedVertex(currentSnapPoint, renderContext, ActiveDrawing);
@@ -350,12 +350,12 @@ namespace FendeVio.UI.Main.UI.Editor.ToolTabs.Splice
 
             _dimensions.Update(
                 ActiveDrawing,
-                xs: selected.Select(p => p.X).Concat(bandXs),
-                yIn: selected.Average(p => p.Y),
-                offsetDY: -15,
+                xPositions: selected.Select(p => p.X).Concat(bandXs),
+                pointY: selected.Average(p => p.Y),
+                offsetY: -15,
                 color: System.Drawing.Color.HotPink,
                 formatDistance: FormatDistance,
-                scale: 2.5);
+                textHeight: 2.5);
         }
         public override void OnMouseDown(object sender, MouseButtonEventArgs e)
         {
