@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Drawing;
+using Point = System.Drawing.Point;
 using devDept.Eyeshot.Entities;
 using devDept.Graphics;
 using devDept.Eyeshot;

@@ -3,6 +3,7 @@ using devDept.Geometry;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using Point = System.Drawing.Point;
 using System.Linq;
 using devDept.Eyeshot.Control;
 using devDept.Graphics;

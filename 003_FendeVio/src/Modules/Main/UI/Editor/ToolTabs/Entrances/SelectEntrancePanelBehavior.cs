@@ -7,6 +7,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Drawing;
+using Point = System.Drawing.Point;
 using System.Linq;
 using FendeVio.Core.Metadata;
 using FendeVio.Core.Metadata.Generators;

@@ -7,6 +7,7 @@ using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using devDept.Graphics;
 using System.Drawing;
+using Point = System.Drawing.Point;
 using FendeVio.Modules.Main.Services;
 using Newtonsoft.Json;
 using ToastNotifications;
