@@ -8,6 +8,7 @@ using Prism.Regions;
 using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Input;
+using ToastNotifications.Messages;
 using ToastNotifications.Messages.Error;
 using ToastNotifications.Messages.Warning;
 using Telerik.Windows.Controls.Docking;
@@ -27,6 +28,7 @@ using FendeVio.Modules.Reports.Data.FinalGlass;
 using FendeVio.UI.Common.Extensions;
 using FendeVio.UI.Common.Prism;
 using FendeVio.UI.Common.UI;
+using FendeVio.Help;
 
 namespace FendeVio.Modules.Main.UI.Editor.ToolTabs;
 
@@ -300,7 +302,7 @@ public class GlassToolTabViewModel : ActiveToolViewModel, IPaneModel, IWindowMan
             // reactivation would handle each event twice.
             _eventAggregator.GetEvent<JobGlassProductsChangedEvent>().Subscribe(OnJobGlassProductsChanged, ThreadOption.UIThread);
             _eventAggregator.GetEvent<SelectedLiteEvent>();
-            _eventAggregator.GetEvent<HelpContextChangedEvent>().Publish(new HelpContextChangedEventArgs("/docs/tooltabs-glass.md"));
+            _eventAggregator.GetEvent<HelpContextChangedEvent>().Publish(new HelpContextChangedEventArgs("/docs/tooltabs-glass.md", "ToolTabChanged"));
         }
         catch (Exception ex)
         {
@@ -666,7 +668,7 @@ public class GlassToolTabViewModel : ActiveToolViewModel, IPaneModel, IWindowMan
             // First: remove all commands
             RemoveCommands();
             // A row and column of -1 mark a command that applies to the whole elevation.
-            var command = new GlassCommand(-1, -1, SelectedItem.Model.Id, isAddByElevation);
+            var command = new GlassCommand(-1, -1, SelectedItem.Model.Id, isAddByElevation, false);
             AddGlassCommand(command);
         }
 
@@ -1155,7 +1157,7 @@ public class GlassToolTabViewModel : ActiveToolViewModel, IPaneModel, IWindowMan
 
             var parameters = new NavigationParameters
             {
-                { "request", new GlassPickerRequest(GlassPickerMode.Job) }
+                { "request", new GlassPickerRequest(GlassPickerMode.Picker) }
             };
 
             // A cancelled picker returns null, which ends the method without changing the job.
@@ -1353,5 +1355,14 @@ public class GlassToolTabViewModel : ActiveToolViewModel, IPaneModel, IWindowMan
         }
 
         return true;
+    }
+
+    // No controls to disable: the tab's own busy flag brackets its work.
+    public override void DisableControlsOnAsyncActionExecute()
+    {
+    }
+
+    public override void EnableControlsAfterAsyncActionExecute()
+    {
     }
 }

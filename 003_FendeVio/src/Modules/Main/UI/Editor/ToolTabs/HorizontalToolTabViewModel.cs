@@ -24,6 +24,7 @@ using FendeVio.Modules.Main.UI.Cad;
 using FendeVio.Modules.Main.UI.Common;
 using FendeVio.Modules.Main.UI.Editor.ToolTabs.Horizontal;
 using FendeVio.UI.Common.Prism;
+using FendeVio.UI.Common.Extensions;
 
 namespace FendeVio.Modules.Main.UI.Editor.ToolTabs
 {
@@ -251,7 +252,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs
             }
             catch (Exception ex)
             {
-                _errorLogger.Catch(ex, silent: true);
+                _errorLogger.Catch(ex, showMessage: false);
             }
         }
 
@@ -466,7 +467,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs
         {
             IEnumerable<MergeCommand> mergeCommands = elevationWrapper.ElevationCommands.OfType<MergeCommand>();
             HorizontalCommand horizontalCommand = elevationWrapper.ElevationCommands.OfType<HorizontalCommand>().FirstOrDefault(command => command.Id == horizontalId);
-            int horizontalRows = elevationMetadata.HorizontalRows;
+            int horizontalRows = elevationMetadata.HorizontalRows.Count;
 
             // Check if the horizontal command was found
             if (horizontalCommand != null)
@@ -655,7 +656,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs
             }
             catch (Exception ex)
             {
-                _errorLogger.Catch(ex, silent: true);
+                _errorLogger.Catch(ex, showMessage: false);
             }
         }
 

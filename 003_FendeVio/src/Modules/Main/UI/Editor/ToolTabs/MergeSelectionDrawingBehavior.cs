@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using Point = System.Drawing.Point;
 using System.Linq;
+using devDept.Eyeshot;
 using devDept.Eyeshot.Control;
 using devDept.Graphics;
 using FendeVio.Core.Metadata;

@@ -10,6 +10,7 @@ using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using DebugCategory = FendeVio.Core.Infrastructure.Diagnostics.DebugCategory;
 using DebugTracer = FendeVio.Core.Infrastructure.Diagnostics.DebugTracer;
+using Region = devDept.Eyeshot.Entities.Region;
 
 namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Assembly;
 
@@ -62,7 +63,7 @@ public class AssemblyHighlightDrawingBehavior : DrawingSelectionBehavior {
                     if (column.Region != null) entitiesToHighlight.Add(column.Region);
                 }
                 else if (element is MetaHorizontal beam) {
-                    if (beam.BackMemberRun != null) entitiesToHighlight.Add(beam.BackMemberRun);
+                    if (beam.BackMemberRun != null) entitiesToHighlight.Add(beam.BackMemberRun.Region);
                 }
             }
 
@@ -207,7 +208,7 @@ public class AssemblyHighlightDrawingBehavior : DrawingSelectionBehavior {
         foreach (var entity in tempEntities
             .Where(e => e.EntityData is EntityDataWrapper { Type: ASSEMBLY_HIGHLIGHT_ENTITY_TYPE })
             .OfType<LinearPath>()) {
-            var newWeight = CalculateAdaptiveLineWeight(baseWeight: 2.0, zoom);
+            var newWeight = CalculateAdaptiveLineWeight(baseThickness: 2.0, zoom);
             entity.LineWeight = (float)newWeight;
         }
     }

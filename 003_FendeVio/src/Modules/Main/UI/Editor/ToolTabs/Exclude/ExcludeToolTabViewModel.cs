@@ -2,6 +2,7 @@ using CalvaVex.MVVM;
 using Prism.Commands;
 using Prism.Events;
 using Prism.Mvvm;
+using Prism.Regions;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -18,6 +19,7 @@ using FendeVio.Modules.Main.Services;
 using FendeVio.Modules.Main.UI.Cad;
 using FendeVio.Modules.Main.UI.Common;
 using FendeVio.UI.Common.Prism;
+using FendeVio.Help;
 
 namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Exclude;
 
@@ -157,7 +159,7 @@ public class ExcludeToolTabViewModel : ActiveToolViewModel, IPaneModel, IRegionM
                 Excluded.Add(new ExcludeWrapper(excludeCommand));
             }
         }
-        _eventAggregator.GetEvent<HelpContextChangedEvent>().Publish(new HelpContextChangedEventArgs("/docs/tooltabs-excludes.md"));
+        _eventAggregator.GetEvent<HelpContextChangedEvent>().Publish(new HelpContextChangedEventArgs("/docs/tooltabs-excludes.md", "ToolTabChanged"));
     }
 
     public override void DisableControlsOnAsyncActionExecute()

@@ -21,6 +21,7 @@ using FendeVio.UI.Common.Prism;
 using FendeVio.UI.Main.Labor;
 
 using static FendeVio.Core.Infrastructure.Diagnostics.DebugTracer;
+using FendeVio.Help;
 
 namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Labor
 {
@@ -107,7 +108,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Labor
         public override void Deactivate()
         {
             base.Deactivate();
-            _ = _eventAggregator.GetEvent<ElevationLaborConfigsChangedEvent>().Unsubscribe(RefreshActiveElevation);
+            _eventAggregator.GetEvent<ElevationLaborConfigsChangedEvent>().Unsubscribe(RefreshActiveElevation);
         }
 
         public override void OnActiveElevationChanged(ElevationWrapper elevationWrapper)
@@ -232,7 +233,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Labor
                 item.LaborConfigurationName = null;
 
                 // Reprocess the elevation to clear all labor calculations, then save to the database
-                await _appService.ProcessElevations(elevationIdToProcess: 0, regenerate: false);
+                await _appService.ProcessElevations(startAtStage: 0, beginAfterStartAtStage: false);
 
                 // If reprocessing throws, the save is skipped, but the elevation and row are
                 // already cleared in memory.

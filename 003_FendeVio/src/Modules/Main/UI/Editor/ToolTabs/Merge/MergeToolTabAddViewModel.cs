@@ -18,6 +18,7 @@ using FendeVio.Core.Extensions;
 using FendeVio.Core.Infrastructure;
 using FendeVio.Core.Metadata;
 using FendeVio.Core.Metadata.Generators;
+using FendeVio.Core.Processing;
 using FendeVio.Core.Util;
 using FendeVio.Data.Services;
 using FendeVio.Models;
@@ -29,6 +30,8 @@ using FendeVio.Modules.Main.UI.Common;
 using FendeVio.UI.Common.Prism;
 using FendeVio.UI.Common.UI;
 using FendeVio.UI.Main.UI.Editor.ToolTabs.Cascades;
+using FendeVio.UI.Common.Extensions;
+using devDept.Geometry;
 
 namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Merge
 {
