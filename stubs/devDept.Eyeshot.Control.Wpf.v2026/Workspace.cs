@@ -77,6 +77,9 @@ namespace devDept.Eyeshot.Control
 
         /// <summary>Whether the user may zoom the view (the same settings as turning it).</summary>
         public RotateSettings Zoom { get; } = new();
+
+        /// <summary>The size of a screen pixel in world units (the stand-in draws at scale 1 over the zoom).</summary>
+        public double PixelSize => 1.0 / (Camera?.ZoomFactor is > 0 ? Camera.ZoomFactor : 1.0);
     }
 
     /// <summary>Base of the views: a WPF control holding a document (entities, blocks, layers, styles).</summary>
