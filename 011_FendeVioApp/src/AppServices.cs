@@ -71,6 +71,7 @@ namespace FendeVio.App
             containerRegistry.RegisterSingleton<IOptimizerService, OptimizerService>();
             containerRegistry.RegisterSingleton<ITeamWbpSettingsService, FendeVio.Modules.Main.Services.TeamWbpSettingsService>();
             containerRegistry.RegisterSingleton<ILocalPublicApiService, LocalPublicApiServiceImpl>();
+            containerRegistry.RegisterSingleton<FendeVio.Core.Extensions.IAppInstallInfo, AppInstallInfo>();
 
             // Reports, exports and images
             containerRegistry.RegisterSingleton<IReportReadinessService, ReportReadinessService>();

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using FendeVio.Models;
 using FendeVio.Models.Commands;
 using FendeVio.Modules.Main.Services;
+using FendeVio.Modules.Main.UI.Common;
 using FendeVio.UI.Main.UI.Editor.ToolTabs.Splice;
 using Xunit;
 
