@@ -72,8 +72,8 @@ namespace FendeVio.Modules.Main.UI.Feedback
         private string _attachmentFileName;
         private BitmapImage _attachmentPreview;
         /// <summary>
-        /// Raw bytes and content type are held apart from AttachmentFileName, and ClearAttachment
-        /// resets only the name and preview.
+        /// Raw bytes and content type are held apart from AttachmentFileName; ClearAttachment resets
+        /// them with the name and preview, so a removed file is not sent.
         /// </summary>
         internal byte[] _attachmentBytes;
         internal string _attachmentContentType;
@@ -212,6 +212,8 @@ namespace FendeVio.Modules.Main.UI.Feedback
         {
             AttachmentFileName = null;
             AttachmentPreview = null;
+            _attachmentBytes = null;
+            _attachmentContentType = null;
         }
 
         /// <summary>
