@@ -109,4 +109,46 @@ public class ProposalTests
         status.Publish("Regenerating proposal elevation images..");
         Assert.False(vm.IsBusy);
     }
+
+    [Fact]
+    public void Choosing_proposal_images_turns_on_custom_layers_with_the_personal_proposal_set_saving_only_a_change()
+    {
+        var roaming = new RoamingUserSettings("u1")
+        {
+            ProposalDrawingSettingsName = "Office",
+            ProposalDrawingSettingsSourceKind = DrawingSettingsSourceKind.Team,
+        };
+        RoamingUserSettings? current = roaming;
+        var writes = 0;
+        var settings = Fake.Of<IUserSettingsService>(out var settingsFake);
+        settingsFake.On("get_RoamingUserSettings", _ => current)
+            .On(nameof(IUserSettingsService.UpdateRoamingUserSettings), _ => writes++);
+        var vm = new ProposalViewModel(null, Fake.Of<IReportService>(), Fake.Of<IReportReadinessService>(), new UpdatesPanelTests.Logger(), settings, new EventAggregator());
+        var bare = vm.ProposalImageModeOptions.Single(o => !o.UseCustomLayerSettings);
+        var proposal = vm.ProposalImageModeOptions.Single(o => o.UseCustomLayerSettings);
+        Assert.Same(bare, vm.SelectedProposalImageMode);
+
+        vm.SelectedProposalImageMode = proposal;
+        Assert.Same(proposal, vm.SelectedProposalImageMode);
+        Assert.True(roaming.UseCustomProposalLayerSettings);
+        Assert.Equal(("Proposal", DrawingSettingsSourceKind.Personal), (roaming.ProposalDrawingSettingsName, roaming.ProposalDrawingSettingsSourceKind));
+        Assert.Equal(2, writes);
+
+        // Choosing it again, or a null from the combo box rebinding, writes nothing.
+        vm.SelectedProposalImageMode = proposal;
+        vm.SelectedProposalImageMode = null!;
+        Assert.Equal(2, writes);
+        Assert.Same(proposal, vm.SelectedProposalImageMode);
+
+        vm.SelectedProposalImageMode = bare;
+        Assert.False(roaming.UseCustomProposalLayerSettings);
+        Assert.Equal("Proposal", roaming.ProposalDrawingSettingsName);
+        Assert.Equal(3, writes);
+
+        // Before the roaming settings load, the page shows bare images and changes nothing.
+        current = null;
+        vm.SelectedProposalImageMode = proposal;
+        Assert.Same(bare, vm.SelectedProposalImageMode);
+        Assert.Equal(3, writes);
+    }
 }
