@@ -195,7 +195,7 @@ namespace FendeVio.Processing
                 if (Runs(StageLabor))
                 {
                     token.ThrowIfCancellationRequested();
-                    _engine.UpdateElevationLaborSummaries(cache.Elevations.Values, job.LaborConfiguration);
+                    _engine.UpdateElevationLaborSummaries(cache.Elevations.Values, job.LaborConfiguration, job.LaborRulesets);
                     request.OnLaborSummariesUpdated?.Invoke();
                     Stage("labor");
                 }

@@ -14,7 +14,7 @@ namespace FendeVio.Core.Processing
         Task GenerateElevationMetadata(ElevationDataCache elevationDataCache, FramingSystem framingSystem, Job job);
         void OptimizeAll(JobDataCache jobDataCache);
         void OptimizePart(string partNumber, JobDataCache jobDataCache);
-        void UpdateElevationLaborSummaries(IEnumerable<ElevationDataCache> cachesToPopulate, LaborSettings jobLaborConfig);
+        void UpdateElevationLaborSummaries(IEnumerable<ElevationDataCache> cachesToPopulate, LaborSettings jobLaborConfig, IEnumerable<LaborRuleset> jobRulesets);
         GlassCutsGenerationResult[] GenerateGlassCutsForElevations(List<ElevationDataCache> elevationCaches, JobDataCache jobDataCache);
         OperableWindowGenerationResult[] GenerateOperableWindowsForElevations(List<ElevationDataCache> elevationCaches, JobDataCache jobDataCache);
     }

@@ -409,7 +409,7 @@ public partial class JobProcessingEngine : IJobProcessingEngine
         _eventAggregator.GetEvent<OptimizedEvent>().Publish();
     }
 
-    public void UpdateElevationLaborSummaries(IEnumerable<ElevationDataCache> cachesToPopulate, JobLaborConfiguration jobLaborConfig)
+    public void UpdateElevationLaborSummaries(IEnumerable<ElevationDataCache> cachesToPopulate, JobLaborConfiguration jobLaborConfig, IEnumerable<LaborRuleset> jobRulesets)
     {
         foreach (var cache in cachesToPopulate)
         {
@@ -421,8 +421,11 @@ public partial class JobProcessingEngine : IJobProcessingEngine
                 continue;
 
             var metadata = cache.Metadata;
+            // The elevation stores only its changes to its ruleset: its line items are the ruleset's
+            // rules with those changes, less the ones the user excluded.
+            var lineItems = MergeLaborConfigAndModifications(laborConfig, jobRulesets).Where(li => li.State != LaborLineItemState.Excluded).ToList();
 
-            foreach (var item in laborConfig.LineItems)
+            foreach (var item in lineItems)
             {
                 if (item.Minutes == 0)
                     continue;
@@ -534,7 +537,7 @@ public partial class JobProcessingEngine : IJobProcessingEngine
             if (metadata?.FramingSystem != null)
                 cache.LaborSummary.ResolveHourlyRates(jobLaborConfig, LaborRateCategoryMapping.FromFrameCategory(metadata.FramingSystem.Category));
 
-            var glazingLineItems = cache.Model.Labor.LineItems.Where(li => li.Application == LaborApplication.Glazing && li.Minutes != 0);
+            var glazingLineItems = lineItems.Where(li => li.Application == LaborApplication.Glazing && li.Minutes != 0);
 
             foreach (var lite in cache.GlassCuts)
             {

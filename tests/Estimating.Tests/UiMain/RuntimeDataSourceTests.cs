@@ -46,9 +46,15 @@ public class RuntimeDataSourceTests
         job.Vendor = new Vendor("v1", "Storefront Supply");
         foreach (var part in job.Parts)
             part.Prices = new List<PartFinish> { new PartFinish(job.Finish.Id) { Price = 10m } };
+        // The elevation follows a job ruleset and changes none of its rules; its excluded rule counts not.
+        job.LaborRulesets.Add(new LaborRuleset("r1", "ds", "Crew")
+        {
+            LineItems = new List<LaborRule> { new LaborRule("Assemble", LaborCategory.Fabrication, LaborApplication.Panel, 5), new LaborRule("Sweep", LaborCategory.Misc, LaborApplication.Generic, 9) }
+        });
         job.Elevations[0].Labor = new ElevationLaborRules
         {
-            LineItems = { new LaborRuleModification("Assemble", LaborCategory.Fabrication, LaborApplication.Panel, 5, LaborLineItemState.Unmodified) }
+            RulesetId = "r1",
+            LineItems = { new LaborRuleModification("Sweep", LaborCategory.Misc, LaborApplication.Generic, 9, LaborLineItemState.Excluded) }
         };
 
         var events = new EventAggregator();
