@@ -19,6 +19,8 @@ namespace FendeVio.Modules.Main.UI.Editor.Explorer
         public JobExplorerView()
         {
             InitializeComponent();
+            // Rows are dragged and dropped through the behaviour; the view model handles the drop.
+            new JobExplorerItemDragDropBehavior().Attach(radListBox);
         }
 
         /// <summary>
