@@ -48,6 +48,9 @@ namespace FendeVio.App
             containerRegistry.RegisterSingleton<IUserSettingsService, UserSettingsService>();
             containerRegistry.RegisterSingleton<IFormSettingsService, FormSettingsService>();
             containerRegistry.RegisterSingleton<IWindowNavigationService, WindowNavigationService>();
+            // A view model that takes its window manager in its constructor (the vendor manager) gets one
+            // over the window navigation service.
+            containerRegistry.Register<IWindowManager, WindowManager>();
             containerRegistry.RegisterSingleton<IGridSortService, GridSortService>();
 
             // The open job, its session and its processing
