@@ -9,7 +9,10 @@ using FendeVio.Data.Services;
 using FendeVio.Models;
 using FendeVio.Models.Validators;
 using FendeVio.Modules.Main.Services;
+using CalvaVex.MVVM.Dialogs;
 using FendeVio.Modules.Main.UI.Labor;
+using FendeVio.Modules.Main.UI.Labor.Hub;
+using FendeVio.UI.Main.UI.Labor;
 using Prism.Events;
 using Prism.Regions;
 using ToastNotifications;
@@ -93,6 +96,45 @@ public class LaborTests
         Assert.Equal(1, processed);
         Assert.Same(job, Assert.Single(updatedJobs));
         Assert.False(vm.HasUnsavedChanges());
+    }
+
+    [Fact]
+    public void The_labor_hub_opens_on_the_tab_it_was_asked_for()
+    {
+        Job? job = new Job { Name = "Lobby", Vendor = new Vendor("v1", "Vendor"), LaborRulesets = new List<LaborRuleset> { Ruleset("r1", "Crew A"), Ruleset("r2", "Crew B") } };
+        var app = Screens.Fake.Of<IAppService>(out var appFake);
+        appFake.On("get_Job", _ => job);
+        var api = Screens.Fake.Of<IApiClient>();
+        var settings = Screens.Fake.Of<IUserSettingsService>();
+        var dialog = Screens.Fake.Of<IMessageDialog>();
+        var events = new EventAggregator();
+        var logger = new UpdatesPanelTests.Logger();
+        var labor = Screens.Fake.Of<FendeVio.Reports.Data.IFendeVioReportDataSource>(out var source);
+        source.On("GetLabor", _ => new List<FendeVio.Reports.Data.LaborReportDataItem>());
+        var hub = new LaborHubViewModel(app, logger,
+            new LaborSettingsViewModel(logger, app, api, events, settings, dialog),
+            new JobLaborOverviewViewModel(app, events, api, logger, Screens.Fake.Of<ILaborRulesetOptionService>(), settings),
+            new JobLaborCurrentSettingsViewModel(logger, app, api, events, dialog),
+            new JobLaborRulesetEditViewModel(app, events, api, logger),
+            new ElevationLaborReportViewModel(app, labor, events, logger));
+        void Open(NavigationParameters parameters) =>
+            hub.OnNavigatedTo(new NavigationContext(null, new Uri("LaborHubView", UriKind.Relative), parameters));
+
+        // (Each tab change queues a WPF dispatcher resync, which this test run cannot load: the hub
+        // logs that after the tab is set.)
+        Open(LaborHubNavigation.Create(LaborHubTab.JobRulesets, "r1"));
+        Assert.Equal((int)LaborHubTab.JobRulesets, hub.SelectedTabIndex);
+        // Asked again for the open tab, the hub opens the ruleset named.
+        Open(LaborHubNavigation.Create(LaborHubTab.JobRulesets, "r2"));
+        Assert.Equal("Crew B", hub.JobRulesets.CurrentConfiguration.Name);
+
+        Open(LaborHubNavigation.Create(LaborHubTab.LaborBreakdown));
+        Assert.Equal((int)LaborHubTab.LaborBreakdown, hub.SelectedTabIndex);
+
+        // Without an open job, a job's tab gives way to the rulesets.
+        job = null;
+        Open(LaborHubNavigation.Create(LaborHubTab.JobSettings));
+        Assert.Equal((int)LaborHubTab.LaborRulesets, hub.SelectedTabIndex);
     }
 
     [Fact]

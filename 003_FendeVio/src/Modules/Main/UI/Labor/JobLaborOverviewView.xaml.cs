@@ -1,4 +1,6 @@
 using System;
+using System.Collections.ObjectModel;
+using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
@@ -33,6 +35,8 @@ namespace FendeVio.Modules.Main.UI.Labor
                 // This is paired with the removal in OnUnloaded so the view model does not keep
                 // calling into an unloaded view.
                 vm.PropertyChanged += OnViewModelPropertyChanged;
+                vm.SelectedElevations.CollectionChanged += OnSelectedElevationsChanged;
+                OnSelectedElevationsChanged(vm.SelectedElevations, null);
                 // The current filter state is applied now, since no change notification fires for
                 // a value set before the view loaded.
                 SyncElevationPanelVisibility(vm);
@@ -48,6 +52,7 @@ namespace FendeVio.Modules.Main.UI.Labor
                           $"VM.IsFilterByActiveElevation={vm.IsFilterByActiveElevationEnabled} " +
                           $"Parent={Parent?.GetType().Name ?? "null"}");
                 vm.PropertyChanged -= OnViewModelPropertyChanged;
+                vm.SelectedElevations.CollectionChanged -= OnSelectedElevationsChanged;
             }
         }
 
@@ -155,6 +160,34 @@ namespace FendeVio.Modules.Main.UI.Labor
         {
             if (DataContext is JobLaborOverviewViewModel vm)
                 vm.OnLineItemRowEditEnded(e);
+        }
+
+        /// <summary>
+        /// The elevation grid's selection and the view model's SelectedElevations follow each
+        /// other; the flag stops each copy from echoing back.
+        /// </summary>
+        private bool _syncingSelection;
+
+        private void ElevationsGrid_SelectionChanged(object sender, SelectionChangeEventArgs e)
+        {
+            if (_syncingSelection || DataContext is not JobLaborOverviewViewModel vm)
+                return;
+            _syncingSelection = true;
+            vm.SelectedElevations.Clear();
+            foreach (var item in ElevationsGrid.SelectedItems)
+                vm.SelectedElevations.Add(item);
+            _syncingSelection = false;
+        }
+
+        private void OnSelectedElevationsChanged(object sender, NotifyCollectionChangedEventArgs e)
+        {
+            if (_syncingSelection)
+                return;
+            _syncingSelection = true;
+            ElevationsGrid.SelectedItems.Clear();
+            foreach (var item in (ObservableCollection<object>)sender)
+                ElevationsGrid.SelectedItems.Add(item);
+            _syncingSelection = false;
         }
 
         private void AddLineItem_Clicked(object sender, RoutedEventArgs e)

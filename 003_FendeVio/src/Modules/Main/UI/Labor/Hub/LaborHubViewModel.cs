@@ -20,16 +20,6 @@ namespace FendeVio.Modules.Main.UI.Labor.Hub;
 /// </summary>
 public class LaborHubViewModel : BindableBase, IJobAwareDocumentPaneModel, IRegionManagerAware, IWindowManagerAware, IToasterAware
 {
-    public enum LaborHubTab
-    {
-        LaborRulesets = 0,
-        Catalog = 1,
-        ProjectLaborRules = 2,
-        BaseLaborRuleset = 3,
-        JobRulesets = 4,
-        Breakdown = 5
-    }
-
     private readonly IAppService _appService;
     private readonly IErrorLogger _errorLogger;
 
@@ -43,7 +33,7 @@ public class LaborHubViewModel : BindableBase, IJobAwareDocumentPaneModel, IRegi
     private Notifier _toasterQuickTip;
     private bool _tabResyncQueued;
 
-    /// <summary>Catalog body loaded once (Labor Rulesets and Catalog tabs).</summary>
+    /// <summary>Catalog body loaded once (Labor Rulesets and Defaults tabs).</summary>
     private bool _catalogLoaded;
 
     public LaborHubViewModel(
@@ -67,7 +57,7 @@ public class LaborHubViewModel : BindableBase, IJobAwareDocumentPaneModel, IRegi
         HasJob = _appService.Job != null;
         // This goes through ApplyTab rather than the SelectedTabIndex setter, so returning from
         // the ruleset editor skips the unsaved-changes prompt.
-        JobRulesets.ReturnToLaborRules = () => ApplyTab((int)LaborHubTab.ProjectLaborRules);
+        JobRulesets.ReturnToLaborRules = () => ApplyTab((int)LaborHubTab.LaborRules);
     }
 
     public LaborSettingsViewModel Catalog { get; }
@@ -183,7 +173,7 @@ public class LaborHubViewModel : BindableBase, IJobAwareDocumentPaneModel, IRegi
                 tab = LaborHubTab.LaborRulesets;
 
             // Clearing the flag makes each navigation to a catalog tab reload the catalog.
-            if (tab is LaborHubTab.LaborRulesets or LaborHubTab.Catalog)
+            if (tab is LaborHubTab.LaborRulesets or LaborHubTab.Defaults)
                 _catalogLoaded = false;
 
             // If this changes the tab, ApplyTab starts the catalog load and marks it loaded, so
@@ -201,7 +191,7 @@ public class LaborHubViewModel : BindableBase, IJobAwareDocumentPaneModel, IRegi
                 JobRulesets.OpenConfig(configId);
             }
 
-            if (tab is LaborHubTab.LaborRulesets or LaborHubTab.Catalog)
+            if (tab is LaborHubTab.LaborRulesets or LaborHubTab.Defaults)
                 await EnsureCatalogLoadedAsync();
         }
         catch (Exception ex)
@@ -254,7 +244,7 @@ public class LaborHubViewModel : BindableBase, IJobAwareDocumentPaneModel, IRegi
     private void ApplyTab(int value)
     {
         // Out-of-range values such as -1 or 6 fall back to the first tab.
-        if (value < (int)LaborHubTab.LaborRulesets || value > (int)LaborHubTab.Breakdown)
+        if (value < (int)LaborHubTab.LaborRulesets || value > (int)LaborHubTab.LaborBreakdown)
             value = (int)LaborHubTab.LaborRulesets;
 
         if (!HasJob && IsJobTab((LaborHubTab)value))
@@ -271,7 +261,7 @@ public class LaborHubViewModel : BindableBase, IJobAwareDocumentPaneModel, IRegi
         }
 
         // The load is not awaited; EnsureCatalogLoadedAsync logs its own failures.
-        if (_selectedTabIndex is (int)LaborHubTab.LaborRulesets or (int)LaborHubTab.Catalog)
+        if (_selectedTabIndex is (int)LaborHubTab.LaborRulesets or (int)LaborHubTab.Defaults)
             _ = EnsureCatalogLoadedAsync();
 
         if (_selectedTabIndex == (int)LaborHubTab.JobRulesets)
@@ -349,9 +339,9 @@ public class LaborHubViewModel : BindableBase, IJobAwareDocumentPaneModel, IRegi
     }
 
     /// <summary>
-    /// Every tab except LaborRulesets and Catalog needs an active job.
+    /// Every tab except LaborRulesets and Defaults needs an active job.
     /// </summary>
     private static bool IsJobTab(LaborHubTab tab) =>
-        tab is LaborHubTab.ProjectLaborRules or LaborHubTab.BaseLaborRuleset
-            or LaborHubTab.JobRulesets or LaborHubTab.Breakdown;
+        tab is LaborHubTab.LaborRules or LaborHubTab.JobSettings
+            or LaborHubTab.JobRulesets or LaborHubTab.LaborBreakdown;
 }
