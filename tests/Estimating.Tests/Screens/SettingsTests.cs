@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Estimating.Tests.UiMain;
+using FendeVio.Api.Models.Hubs;
 using FendeVio.Api.Models.Notifications;
 using FendeVio.Core.Infrastructure.Theming;
 using FendeVio.Data.Services.SignalR;
@@ -121,6 +122,28 @@ public class SettingsTests
         links.Add(Link("l4", revoked: false));
         hub.Events.GetEvent<TeamLinkChangedEvent>().Publish(new TeamLinkChange(TeamLinkChangeType.Removed, "l9", null));
         Assert.Equal(2, hub.ViewModel.TeamLinksTab.Links.Count);
+    }
+
+    [Fact]
+    public async Task Accepting_an_invite_on_the_team_links_tab_links_the_teams_at_the_hub()
+    {
+        await using var server = await Server.StandIn.StartAsync();
+        var (_, datasetA) = await server.SessionAsync("team-a", "session-a");
+        var (_, datasetB) = await server.SessionAsync("team-b", "session-b");
+        var teamA = new TeamLinkService(await server.HubAsync(datasetA.Id, "session-a"));
+        var teamB = new TeamLinkService(await server.HubAsync(datasetB.Id, "session-b"));
+        Assert.True((await teamA.SendInvite(new TeamLinkSendInviteRequest((await teamB.GetLinkCode()).Code))).Success);
+        var tab = new TeamLinksViewModel(teamB, new EventAggregator(), new RecordingMessageDialog(), new UpdatesPanelTests.Logger());
+        await tab.LoadAsync();
+        var linked = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
+        tab.Links.CollectionChanged += (_, _) => { if (tab.Links.Count > 0) linked.TrySetResult(); };
+
+        tab.AcceptInviteCommand.Execute(Assert.Single(tab.Invites));
+        await linked.Task.WaitAsync(TimeSpan.FromSeconds(15));
+
+        Assert.Equal("team-a", Assert.Single(tab.Links).TargetTeamId);
+        Assert.Empty(tab.Invites);
+        Assert.Equal("team-b", Assert.Single(await teamA.GetLinks()).TargetTeamId);
     }
 
     private static TeamLink Link(string id, bool revoked) =>

@@ -6,6 +6,7 @@ using Prism.Commands;
 using Prism.Events;
 using Prism.Mvvm;
 using Prism.Regions;
+using FendeVio.Api.Models;
 using FendeVio.Api.Models.Hubs;
 using FendeVio.Core.Infrastructure;
 using FendeVio.Data.Services.SignalR;
@@ -30,6 +31,9 @@ namespace FendeVio.Modules.Main.UI.Settings
         private SubscriptionToken _inviteChangedToken;
         private string _linkCode;
         private DelegateCommand<TeamLink> _revokeLinkCommand;
+        private DelegateCommand<TeamLinkInvite> _acceptInviteCommand;
+        private DelegateCommand<TeamLinkInvite> _declineInviteCommand;
+        private DelegateCommand<TeamLinkInvite> _cancelInviteCommand;
 
         public TeamLinksViewModel(ITeamLinkService teamLinkService, IEventAggregator eventAggregator, IMessageDialog messageDialog, IErrorLogger errorLogger)
         {
@@ -53,6 +57,16 @@ namespace FendeVio.Modules.Main.UI.Settings
         }
 
         public DelegateCommand<TeamLink> RevokeLinkCommand => _revokeLinkCommand ??= new DelegateCommand<TeamLink>(async link => await RevokeLinkAsync(link));
+
+        public DelegateCommand<TeamLinkInvite> AcceptInviteCommand => _acceptInviteCommand ??= new DelegateCommand<TeamLinkInvite>(async invite =>
+            await AnswerInviteAsync(invite, async i => (await _teamLinkService.AcceptInvite(new TeamLinkAcceptInviteRequest(i.Id))).Error));
+
+        public DelegateCommand<TeamLinkInvite> DeclineInviteCommand => _declineInviteCommand ??= new DelegateCommand<TeamLinkInvite>(async invite =>
+            await AnswerInviteAsync(invite, async i => (await _teamLinkService.DeclineInvite(new TeamLinkDeclineInviteRequest(i.Id))).Error));
+
+        /// <summary>Withdraws an invite this team sent.</summary>
+        public DelegateCommand<TeamLinkInvite> CancelInviteCommand => _cancelInviteCommand ??= new DelegateCommand<TeamLinkInvite>(async invite =>
+            await AnswerInviteAsync(invite, async i => (await _teamLinkService.CancelInvite(new TeamLinkCancelInviteRequest(i.Id))).Error));
 
         public async Task LoadAsync()
         {
@@ -86,7 +100,28 @@ namespace FendeVio.Modules.Main.UI.Settings
 
             try
             {
-                await _teamLinkService.RevokeLink(new TeamLinkRevokeRequest(link.Id));
+                var result = await _teamLinkService.RevokeLink(new TeamLinkRevokeRequest(link.Id));
+                if (!result.Success) _messageDialog.ShowError("Revoke team link", result.Error.Detail);
+                await LoadAsync();
+            }
+            catch (Exception e)
+            {
+                await _errorLogger.Catch(e, true);
+            }
+        }
+
+        /// <summary>
+        /// Sends the hub an answer to an invite; a refusal (an invite another team must answer, or
+        /// one no longer pending) is shown with the hub's reason. The lists reload either way.
+        /// </summary>
+        private async Task AnswerInviteAsync(TeamLinkInvite invite, Func<TeamLinkInvite, Task<ProblemDetails>> answer)
+        {
+            if (invite == null) return;
+
+            try
+            {
+                var error = await answer(invite);
+                if (error != null) _messageDialog.ShowError("Team link invite", error.Detail);
                 await LoadAsync();
             }
             catch (Exception e)
