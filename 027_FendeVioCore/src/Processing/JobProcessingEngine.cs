@@ -437,19 +437,19 @@ public partial class JobProcessingEngine : IJobProcessingEngine
                 {
                     switch (item.Application)
                     {
-                        case LaborApplication.Generic:
+                        case LaborApplication.PerElevation:
                             minutes = item.Minutes;
                             break;
 
-                        case LaborApplication.Panel:
+                        case LaborApplication.PerPanel:
                             minutes = item.Minutes * metadata.Panels.Count;
                             break;
 
-                        case LaborApplication.Entrance:
+                        case LaborApplication.PerEntrance:
                             minutes = item.Minutes * metadata.Entrances.Count;
                             break;
 
-                        case LaborApplication.Door:
+                        case LaborApplication.PerDoorLeaf:
                             // An entrance whose frame hand is LHR counts double. All other
                             // entrances with a first leaf count once. Entrances without DoorLeaf1
                             // are not counted.
@@ -458,32 +458,32 @@ public partial class JobProcessingEngine : IJobProcessingEngine
                             minutes = item.Minutes * ((doorLeaveSingle * 2) + doorLeaveDouble);
                             break;
 
-                        case LaborApplication.ElevationPlusRegion:
+                        case LaborApplication.PerPerimeterUnitMeasure:
                             // The perimeters are in inches, so dividing by 12 gives lineal feet.
                             // The line-item minutes are therefore per foot. The same applies to
-                            // the Pressure and Lite cases.
+                            // the pressure plate and lite perimeter cases.
                             minutes = item.Minutes * metadata.ElevationMinusCaulkRegionPerimeter / 12;
                             break;
 
-                        case LaborApplication.Pressure:
+                        case LaborApplication.PerPressurePlateUnitMeasure:
                             var plateLinealMeasure = CalculateTotalPressurePlateLinealMeasure(metadata);
                             minutes = item.Minutes * (plateLinealMeasure / 12);
                             break;
 
-                        case LaborApplication.Glass:
+                        case LaborApplication.PerCut:
                             minutes = item.Minutes * cache.CutList.Count;
                             break;
 
-                        case LaborApplication.Joint:
+                        case LaborApplication.PerJoint:
                             minutes = item.Minutes * cache.Joints;
                             break;
 
-                        case LaborApplication.Lite:
+                        case LaborApplication.PerLitePerimeter:
                             var totalPerimeter = metadata.Lites.Sum(p => p.LiteRegionPerimeter);
                             minutes = item.Minutes * (totalPerimeter / 12);
                             break;
 
-                        case LaborApplication.VMember:
+                        case LaborApplication.PerIntermediateVertical:
                             minutes = item.Minutes * metadata.Verticals.Count(x => x.BackMemberFragments.Count > 0);
                             break;
 
@@ -491,7 +491,7 @@ public partial class JobProcessingEngine : IJobProcessingEngine
                             minutes = item.Minutes * metadata.Verticals.Where(x => x.Assembly != null && (x.Assembly.Type == AssemblyType.InternalVertical || x.Assembly.Type == AssemblyType.InternalVerticalOffset)).Sum(x => x.BackMemberFragments.Count);
                             break;
 
-                        case LaborApplication.HMember:
+                        case LaborApplication.PerHorizontal:
                             // A horizontal group can appear under several panels. Distinct on
                             // HorizontalGroupId makes sure each group's fragments are counted
                             // once.
@@ -499,12 +499,12 @@ public partial class JobProcessingEngine : IJobProcessingEngine
                             minutes = item.Minutes * hsi.Sum(h => h.BackMemberFragments.Count);
                             break;
 
-                        case LaborApplication.HeadInner:
+                        case LaborApplication.PerHead:
                             var hdri = metadata.Panels.SelectMany(p => p.Horizontals).Where(h => h.Assembly.Type == AssemblyType.Head).Distinct(new MetaHorizontalEqualityComparer());
                             minutes = item.Minutes * hdri.Sum(h => Math.Max(h.BackMemberFragments.Count, h.BackMemberRevealedFragments.Count));
                             break;
 
-                        case LaborApplication.HeadSimpleInner:
+                        case LaborApplication.PerSill:
                             var sill = metadata.Panels.SelectMany(p => p.Horizontals).Where(h => h.Assembly.Type == AssemblyType.Sill).Distinct(new MetaHorizontalEqualityComparer());
                             minutes = item.Minutes * sill.Sum(h => Math.Max(h.BackMemberFragments.Count, h.BackMemberRevealedFragments.Count));
                             break;
@@ -537,7 +537,7 @@ public partial class JobProcessingEngine : IJobProcessingEngine
             if (metadata?.FramingSystem != null)
                 cache.LaborSummary.ResolveHourlyRates(jobLaborConfig, LaborRateCategoryMapping.FromFrameCategory(metadata.FramingSystem.Category));
 
-            var glazingLineItems = lineItems.Where(li => li.Application == LaborApplication.Glazing && li.Minutes != 0);
+            var glazingLineItems = lineItems.Where(li => li.Application == LaborApplication.PerGlazierPerLite && li.Minutes != 0);
 
             foreach (var lite in cache.GlassCuts)
             {
@@ -656,21 +656,21 @@ public partial class JobProcessingEngine : IJobProcessingEngine
     }
 
     /// <summary>
-    /// Entrance and Door items are kept apart from general fabrication and installation time. Any
+    /// Entrance and door leaf items are kept apart from general fabrication and installation time. Any
     /// category not listed here goes to MiscMinutes.
     /// </summary>
     private static void ApplyLaborMinutes(ElevationDataCache cache, LaborConfigurationLineItem item, double minutes)
     {
         if (item.Category == LaborCategory.Fabrication)
         {
-            if (item.Application == LaborApplication.Entrance || item.Application == LaborApplication.Door)
+            if (item.Application == LaborApplication.PerEntrance || item.Application == LaborApplication.PerDoorLeaf)
                 cache.LaborSummary.EntranceFabMinutes += minutes;
             else
                 cache.LaborSummary.FabMinutes += minutes;
         }
         else if (item.Category == LaborCategory.Installation)
         {
-            if (item.Application == LaborApplication.Entrance || item.Application == LaborApplication.Door)
+            if (item.Application == LaborApplication.PerEntrance || item.Application == LaborApplication.PerDoorLeaf)
                 cache.LaborSummary.EntranceInstallMinutes += minutes;
             else
                 cache.LaborSummary.InstallMinutes += minutes;
@@ -698,6 +698,8 @@ public partial class JobProcessingEngine : IJobProcessingEngine
             var elevationCache = elevationCaches[i];
             try
             {
+                // A reprocess starts the elevation's glass over, so its earlier cuts are not kept.
+                elevationCache.ClearGlassCuts();
                 GenerateGlassCuts(elevationCache, jobDataCache);
                 ApplyGlassModificationsToElevationGlassCuts(elevationCache, jobDataCache);
                 generatedResults[i] = new GlassCutsGenerationResult(elevationCache.ElevationId, null); // No exception
@@ -742,6 +744,7 @@ public partial class JobProcessingEngine : IJobProcessingEngine
             var elevationCache = elevationCaches[i];
             try
             {
+                elevationCache.ClearOperableWindows();
                 GenerateOperableWindows(elevationCache, jobDataCache);
                 generatedResults[i] = new OperableWindowGenerationResult(elevationCache.ElevationId, null); // No exception
             }
