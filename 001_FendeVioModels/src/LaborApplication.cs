@@ -59,21 +59,7 @@ namespace FendeVio.Models
         PerEdgeJoint,
         PerReceptorJoint,
         PerBridge,
-        // Members the v16 engine (027) uses.
-        Door,
-        ElevationPlusRegion,
-        Entrance,
-        Generic,
-        Glass,
-        Glazing,
-        HMember,
-        HeadInner,
-        HeadSimpleInner,
-        Joint,
-        Lite,
-        Panel,
-        Pressure,
-        VMember,
+        // The v16 engine (027) reads the values above; this one no screen offers.
         VMemberFabbing,
     }
 }

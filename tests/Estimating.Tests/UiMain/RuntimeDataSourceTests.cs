@@ -49,12 +49,12 @@ public class RuntimeDataSourceTests
         // The elevation follows a job ruleset and changes none of its rules; its excluded rule counts not.
         job.LaborRulesets.Add(new LaborRuleset("r1", "ds", "Crew")
         {
-            LineItems = new List<LaborRule> { new LaborRule("Assemble", LaborCategory.Fabrication, LaborApplication.Panel, 5), new LaborRule("Sweep", LaborCategory.Misc, LaborApplication.Generic, 9) }
+            LineItems = new List<LaborRule> { new LaborRule("Assemble", LaborCategory.Fabrication, LaborApplication.PerPanel, 5), new LaborRule("Sweep", LaborCategory.Misc, LaborApplication.PerElevation, 9) }
         });
         job.Elevations[0].Labor = new ElevationLaborRules
         {
             RulesetId = "r1",
-            LineItems = { new LaborRuleModification("Sweep", LaborCategory.Misc, LaborApplication.Generic, 9, LaborLineItemState.Excluded) }
+            LineItems = { new LaborRuleModification("Sweep", LaborCategory.Misc, LaborApplication.PerElevation, 9, LaborLineItemState.Excluded) }
         };
 
         var events = new EventAggregator();

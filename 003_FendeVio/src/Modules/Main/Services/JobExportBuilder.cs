@@ -446,8 +446,8 @@ public sealed class JobExportBuilder
                 CostEach = RoundMoney((decimal)result.Minutes / 60m * rate),
                 Calculation = result.Calculation ?? "",
                 IsModified = result.IsModified,
-                IsEntranceRelated = application is LaborApplication.Door or
-                    LaborApplication.PerEntrance or LaborApplication.Entrance
+                IsEntranceRelated = application is LaborApplication.PerDoorLeaf or
+                    LaborApplication.PerEntrance
             });
         }
 
