@@ -43,6 +43,7 @@ namespace FendeVio.Core
             {"E500", "An error occurred while trying to process the commands for the elevation." },
             {"E501", "An unexpected error occurred while figuring the cuts and counts of parts for the elevation." },
             {"E502", "An unexpected error occurred while figuring the cuts of glass for the elevation." },
+            {"DRAWING_GENERATION_FAILED", "An unexpected error occurred while generating the drawing for the elevation." },
 
             // Command runner validation errors
             {"E001", "Entrance starting at panel {0} could not be added because it is taller than the frame height. {1}" },
@@ -104,6 +105,7 @@ namespace FendeVio.Core
             { "E500", "It may be from an unexpected or invalid value from a recent command or other change to the elevation. If you just started getting this after modifying an elevation, try undoing the modification to get back to a good state. If the error persists, it is likely a bug and you should contact tech support." },
             {"E501", "If you just started getting this after modifying an elevation, try undoing the modification to get back to a good state. If the error persists and/or the modification causing this should be valid, it is likely a bug and you should contact tech support." },
             {"E502", "If you just started getting this after modifying an elevation, try undoing the modification to get back to a good state. If the error persists and/or the modification causing this should be valid, it is likely a bug and you should contact tech support." },
+            {"DRAWING_GENERATION_FAILED", "If you just started getting this after modifying an elevation, try undoing the modification to get back to a good state. If the error persists and/or the modification causing this should be valid, it is likely a bug and you should contact tech support." },
 
             { "E001", "Change/Edit the frame height or entrance frame height until valid."},
             { "E002", "Change/Edit the entrance frame to be type Subframe"},

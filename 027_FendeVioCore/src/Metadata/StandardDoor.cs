@@ -19,7 +19,7 @@ namespace FendeVio.Core.Metadata
         public override void Draw(IList<Entity> entities, MetaDoorLeaf doorLeaf)
         {
             // Find the first latch stile, only need the 1st
-            var elevationDLFrame = RegionWrappers.FirstOrDefault(dc => dc.Assembly.Type == AssemblyType.DoorFrameLatchStile);
+            var elevationDLFrame = RegionWrappers.FirstOrDefault(dc => dc.Assembly.Type == AssemblyType.LockStile);
             double? handleLoc = null;
 
             if (elevationDLFrame != null)
@@ -128,16 +128,16 @@ namespace FendeVio.Core.Metadata
 
                 // #2. Selecting correct stile
                 var hingeType = doorLeaf.Hand == Hand.LH
-                    ? AssemblyType.DoorFrameHingeStile
-                    : AssemblyType.DoorFrameLatchStile;
+                    ? AssemblyType.HingeStile
+                    : AssemblyType.LockStile;
                 var latchType = doorLeaf.Hand == Hand.LH
-                    ? AssemblyType.DoorFrameLatchStile
-                    : AssemblyType.DoorFrameHingeStile;
+                    ? AssemblyType.LockStile
+                    : AssemblyType.HingeStile;
 
                 var hingeStileAssembly = sharedNortetro.GetDefaultDoorLeafAssemblyByType(doorLeaf, hingeType);
                 var lockStileAssembly = sharedNortetro.GetDefaultDoorLeafAssemblyByType(doorLeaf, latchType);
-                var headerAssembly = sharedNortetro.GetDefaultDoorLeafAssemblyByType(doorLeaf, AssemblyType.DoorFrameHead);
-                var footAssembly = sharedNortetro.GetDefaultDoorLeafAssemblyByType(doorLeaf, AssemblyType.DoorFrameFoot);
+                var headerAssembly = sharedNortetro.GetDefaultDoorLeafAssemblyByType(doorLeaf, AssemblyType.TopRail);
+                var footAssembly = sharedNortetro.GetDefaultDoorLeafAssemblyByType(doorLeaf, AssemblyType.BottomRail);
 
                 // #3. Start work from member geometry (OuterSW)
                 var p1 = (Point3D)tOLPoints.First().Clone();
@@ -204,7 +204,7 @@ namespace FendeVio.Core.Metadata
                 // #8 Handle MidRail, geometry for Rail
                 if (doorLeaf.HasMidRail)
                 {
-                    var railAssembly = sharedNortetro.GetDefaultDoorLeafAssemblyByType(doorLeaf, AssemblyType.DoorFrameRail);
+                    var railAssembly = sharedNortetro.GetDefaultDoorLeafAssemblyByType(doorLeaf, AssemblyType.MidRail);
 
                     // RailCenter is shifted down by half the rail profile to give the rail's lower
                     // edge. The bottom gap and half the height deduct are then added. For example,

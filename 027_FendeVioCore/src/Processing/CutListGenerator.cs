@@ -1724,21 +1724,31 @@ namespace FendeVio.Core.Processing
 				foreach (var doorRegionsWrapper in panelEntrance.MetaDoorLeaf.RegionWrappers)
 				{
 					var length = 0.0;
-					// Top-edge assembly types take the region width, and bottom or side types take
-					// the height. D0 takes the larger of the two. Any other type stops generation.
+					// Top-edge assembly types and the leaf's rails take the region width, and
+					// bottom or side types and the leaf's stiles take the height. D0 takes the
+					// larger of the two, as does a glass stop strip. Any other type stops generation.
 					switch (doorRegionsWrapper.Assembly.Type)
 					{
 						case AssemblyType.D1_Links_Oben:
 						case AssemblyType.D2_Rechts_Oben:
 						case AssemblyType.D6_Oben:
+						case AssemblyType.TopRail:
+						case AssemblyType.BottomRail:
+						case AssemblyType.MidRail:
 							length = doorRegionsWrapper.Region.GetMaxX() - doorRegionsWrapper.Region.GetMinX();
 							break;
 						case AssemblyType.D3_Rechts_Unten:
 						case AssemblyType.D4_Links_Unten:
 						case AssemblyType.D5_Unten:
+						case AssemblyType.HingeStile:
+						case AssemblyType.LockStile:
+						case AssemblyType.Stile:
+						case AssemblyType.OpeningLeft:
+						case AssemblyType.OpeningRight:
 							length = doorRegionsWrapper.Region.GetMaxY() - doorRegionsWrapper.Region.GetMinY();
 							break;
 						case AssemblyType.D0_Links_und_unten:
+						case AssemblyType.DoorGlassStop:
 							length = Math.Max(doorRegionsWrapper.Region.GetMaxX() - doorRegionsWrapper.Region.GetMinX(),
 								doorRegionsWrapper.Region.GetMaxY() - doorRegionsWrapper.Region.GetMinY());
 							break;
