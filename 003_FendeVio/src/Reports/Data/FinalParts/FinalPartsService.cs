@@ -116,10 +116,10 @@ namespace FendeVio.Reports.Data.FinalParts
                 return new List<ExpandedMiscPartListItem>();
 
             var stocksList = new List<ExpandedMiscPartListItem>();
-            // Each stock entry counts as one unit. Entries are grouped so that every part number
-            // and finish pair becomes a single line, with both quantities equal to the entry
-            // count.
-            var list = job.StockList.GroupBy(s => new { s.PartNumber, s.FinishId });
+            // Each bought stock entry counts as one unit (a bar taken from inventory is not
+            // bought). Entries are grouped so that every part number and finish pair becomes a
+            // single line, with both quantities equal to the entry count.
+            var list = job.StockList.Where(s => !s.IsInventoryItem).GroupBy(s => new { s.PartNumber, s.FinishId });
 
             var finishesById = job.Model.Finishes.ToDictionary(f => f.Id);
             foreach (var partGroup in list)
