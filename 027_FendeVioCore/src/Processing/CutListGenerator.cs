@@ -300,6 +300,7 @@ namespace FendeVio.Core.Processing
 			// Every cut is tied to the elevation before grouping, so merged and split items all
 			// carry it.
 			cutList.ForEach(c => c.Elevation = elevation);
+			var finishesById = job.Finishes.ToDictionary(f => f.Id);
 
 			// group all cut list items to group parts with same attributes
 			var groupedCutListItems = cutList.GroupBy(e => e.Key);
@@ -339,6 +340,11 @@ namespace FendeVio.Core.Processing
 					// added above came from a jobParts lookup, except the vertical adaptor cuts,
 					// which use the glazing option's part number directly.
 					var part = jobParts[cutListItem.PartNumber];
+					// The cut is made in the finish the cut list shows for it: the elevation's,
+					// else the job's, as the part is priced in it (a part with no price list has
+					// none). Split pieces copy it.
+					if (part.Prices != null)
+						cutListItem.Finish = PartSelectionHelpers.DetermineFinishToUse(part, finishesById, elevation.FinishId ?? job.FinishId).Finish;
 					if (part.AllowBreaksAnywhere)
 					{
 						var (cutTopAdj, cutBottomAdj) = part.GetCleanUpCuts(job);

@@ -123,7 +123,7 @@ namespace FendeVio.Core.Processing
           var stock = FindAStockThatHasAvailableSpaceForThisCut(stocksToCutFrom, cut, cleanUpEnd);
 
           if (stock == null) {
-            stock = new StockListItem(part);
+            stock = new StockListItem(part) { FinishName = cut.Finish?.Name };
             // A new stock loses its start clean-up as a cut, and that cut takes kerf like any
             // other.
             if (cleanUpStart > 0) {
