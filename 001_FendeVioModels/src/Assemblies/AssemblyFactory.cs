@@ -28,7 +28,7 @@ namespace FendeVio.Models.Assemblies
                 return typeof(VerticalAssembly);
             }
 
-			if (type == AssemblyType.Receptor || type == AssemblyType.SloanChannel || type == AssemblyType.HeadReceptor || type == AssemblyType.SillReceptor)
+			if (type == AssemblyType.Receptor || type == AssemblyType.SloanChannel || type == AssemblyType.HeadReceptor || type == AssemblyType.SillReceptor || type == AssemblyType.FinHeadJamb)
 				return typeof(ReceptorAssembly);
 
 			if (AssemblyBase.IsFramingSystemFiller(type))
@@ -58,7 +58,7 @@ namespace FendeVio.Models.Assemblies
             {
                 assembly = new VerticalAssembly();
             }
-			else if (type == AssemblyType.Receptor || type == AssemblyType.SloanChannel || type == AssemblyType.HeadReceptor || type == AssemblyType.SillReceptor)
+			else if (type == AssemblyType.Receptor || type == AssemblyType.SloanChannel || type == AssemblyType.HeadReceptor || type == AssemblyType.SillReceptor || type == AssemblyType.FinHeadJamb)
 			{
 				// Setting BackMemberGap to 0 here repeats what the ReceptorAssembly constructor
 				// already does.

@@ -43,7 +43,7 @@ namespace FendeVio.Api.Validators
                 this.RuleFor(x => x.TopCaulkJoint).GreaterThanOrEqualTo(0d).LessThanOrEqualTo(50.8d);
                 this.RuleFor(x => x.LeftCaulkJoint).GreaterThanOrEqualTo(0d).LessThanOrEqualTo(50.8d);
                 this.RuleFor(x => x.RightCaulkJoint).GreaterThanOrEqualTo(0d).LessThanOrEqualTo(50.8d);
-                this.RuleFor(x => x.BottomCaulkJoint).GreaterThanOrEqualTo(0d).LessThanOrEqualTo(50d);
+                this.RuleFor(x => x.BottomCaulkJoint).GreaterThanOrEqualTo(0d).LessThanOrEqualTo(50.8d);
                 this.RuleFor(x => x.Depth).GreaterThanOrEqualTo(0d).LessThanOrEqualTo(610d);
                 //These restrictions are pretty arbitrary
                 this.RuleFor(x => x.DefaultHorizontalGlassBite).GreaterThanOrEqualTo(-200d).LessThanOrEqualTo(200d);

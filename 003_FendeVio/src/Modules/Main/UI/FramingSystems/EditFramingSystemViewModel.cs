@@ -367,7 +367,7 @@ namespace FendeVio.Modules.Main.UI.FramingSystems
                 ? null
                 : "Save this framing system before opening the Fabrication view.";
         public bool HasFabricationViewDisabledReason => FabricationViewDisabledReason != null;
-        public bool IsFabricationViewAvailable => _extensionService.IsExtensionAvailable("fendevio.fabricate");
+        public bool IsFabricationViewAvailable => DeveloperToolsEnabled && _extensionService.IsExtensionAvailable("fendevio.fabricate");
         public bool HasSaveDisabledReason => SaveDisabledReason != null;
         public bool HasSyncDisabledReason => SyncDisabledReason != null;
 
@@ -1007,7 +1007,7 @@ namespace FendeVio.Modules.Main.UI.FramingSystems
 
         private bool CanOpenFabricationView()
         {
-            return !IsBusy && FabricationViewDisabledReason == null;
+            return !IsBusy && FabricationViewDisabledReason == null && DeveloperToolsEnabled;
         }
 
         private async Task OpenFabricationViewAsync()
