@@ -87,6 +87,19 @@ internal static class CoreJobBuilder
         return assembly;
     }
 
+    /// <summary>A member of a door leaf as the leaf editor stores it: one part, the leaf's 3.5" profile.</summary>
+    public static DoorLeafAssembly LeafAssembly(AssemblyType type, string partNumber)
+    {
+        var assembly = (DoorLeafAssembly)AssemblyFactory.Create(type);
+        assembly.Name = type.ToString();
+        assembly.Profile = 3.5;
+        var part = AssemblyPartFactory.Create(type);
+        part.PartNumber = partNumber;
+        part.Quantity = 1;
+        assembly.AssemblyParts = new List<AssemblyPart> { part };
+        return assembly;
+    }
+
     private static FramingSystemAssembly Assembly(AssemblyType type, string partNumber, double profile)
     {
         var assembly = (FramingSystemAssembly)AssemblyFactory.Create(type);

@@ -1,0 +1,146 @@
+using System.Reflection;
+using Estimating.Tests.Core;
+using FendeVio.Core;
+using FendeVio.Core.Processing;
+using FendeVio.Models;
+using FendeVio.Models.Assemblies;
+using FendeVio.Models.Commands;
+using FendeVio.Modules.Main.Services;
+using FendeVio.Processing;
+using FendeVio.Reports.Data.FinalParts;
+using FendeVioReportingDemo;
+using Microsoft.Extensions.Logging.Abstractions;
+using Prism.Events;
+using Xunit;
+
+namespace Estimating.Tests.UiMain;
+
+/// <summary>
+/// A job processed by FendeVio.Core through the AppService the screens use (its scheduler and
+/// pipeline over the engine): glass on reprocess, labor rules as the screens write them, the door
+/// leaf, and the bars the reports price.
+/// </summary>
+public class AppServiceProcessingTests
+{
+    private const decimal BarPrice = 10m;
+
+    /// <summary>CoreJobBuilder's job, every part priced at 10 a bar in the job's finish.</summary>
+    private static Job PricedJob(bool withDoor = false)
+    {
+        var job = CoreJobBuilder.BuildJob(withDoor);
+        job.Finishes.Add(job.Finish);
+        job.FinishId = job.Finish.Id;
+        job.LaborConfiguration = new LaborSettings();
+        job.Vendor = new Vendor("v1", "Storefront Supply");
+        foreach (var part in job.Parts)
+        {
+            part.Prices = new List<PartFinish> { new PartFinish(job.Finish.Id) { Price = BarPrice } };
+            part.UnitsPerPackage = 1;
+            part.Type = "Extrusion";
+            part.Multiplier = 1;
+        }
+        return job;
+    }
+
+    private static async Task<AppService> Processed(Job job)
+    {
+        var events = new EventAggregator();
+        var dialog = new RecordingMessageDialog();
+        var (engine, _, _) = CoreJobBuilder.Engine();
+        var app = new AppService(events, new JobProcessingScheduler(new JobProcessingPipeline(engine)), dialog, new NoResolver(),
+            new ErrorListService(events, dialog), NullLogger<AppService>.Instance, new ErrorContext()) { Job = job };
+        await app.ProcessElevations(app.JobDataCache.Elevations.Values);
+        return app;
+    }
+
+    [Fact]
+    public async Task ReprocessingAnElevationKeepsItsGlassCutCount()
+    {
+        var job = PricedJob();
+        job.GlassProducts.Add(new GlassProduct("1in IGU", null, false) { Id = "g1", TotalMaterialThickness = 1 });
+        job.Elevations[0].Commands.Add(new GlassCommand(0, 0, "g1", true, false));
+        var app = await Processed(job);
+        var elevation = app.JobDataCache.Elevations["e1"];
+        Assert.Equal(5, elevation.GlassCuts.Count);
+
+        await app.ProcessElevations(app.JobDataCache.Elevations.Values);
+        await app.ProcessElevations(app.JobDataCache.Elevations.Values);
+
+        // The five lites of the frame (one in panel 1, two in each of panels 2 and 3), once each.
+        Assert.Equal(5, elevation.GlassCuts.Count);
+        Assert.Equal(5, elevation.GeneratedGlassCuts.Count);
+    }
+
+    [Fact]
+    public async Task APerPanelRuleAsTheScreensWriteItGivesMinutes()
+    {
+        var job = PricedJob();
+        job.LaborRulesets.Add(new LaborRuleset("r1", "ds", "Crew")
+        {
+            LineItems = new List<LaborRule> { new LaborRule("Assemble", LaborCategory.Fabrication, LaborApplication.PerPanel, 5) }
+        });
+        job.Elevations[0].Labor = new ElevationLaborRules { RulesetId = "r1" };
+
+        var app = await Processed(job);
+
+        // 5 minutes for each of the elevation's 3 panels.
+        Assert.Equal(15, app.JobDataCache.Elevations["e1"].LaborSummary.FabMinutes);
+    }
+
+    [Fact]
+    public async Task ADoorElevationGetsItsLeafMembersAndLite()
+    {
+        const string rail = "RL900";
+        var job = PricedJob(withDoor: true);
+        var leaf = job.Entrances[0].DoorLeaf1;
+        leaf.Hand = Hand.LH;
+        leaf.Assemblies.Add(CoreJobBuilder.LeafAssembly(AssemblyType.HingeStile, CoreJobBuilder.Stile));
+        leaf.Assemblies.Add(CoreJobBuilder.LeafAssembly(AssemblyType.LockStile, CoreJobBuilder.Stile));
+        leaf.Assemblies.Add(CoreJobBuilder.LeafAssembly(AssemblyType.TopRail, rail));
+        leaf.Assemblies.Add(CoreJobBuilder.LeafAssembly(AssemblyType.BottomRail, rail));
+        foreach (var number in new[] { CoreJobBuilder.Stile, rail })
+            job.Parts.Add(new Part(number, "v1") { DisplayPartNumber = number, Handling = PartHandling.Optimize, Length = 288 });
+
+        var app = await Processed(job);
+        var elevation = app.JobDataCache.Elevations["e1"];
+
+        // Two stiles the leaf's height (the floor to the head, 100 - 1.75) and two rails between
+        // them (36 - 2 x 3.5), all entrance parts; the leaf's lite joins the frame's four.
+        var leafCuts = elevation.CutList.Where(c => c.PartNumber is CoreJobBuilder.Stile or rail).ToList();
+        Assert.Equal(new[] { (CoreJobBuilder.Stile, 98.25), (CoreJobBuilder.Stile, 98.25), (rail, 29.0), (rail, 29.0) },
+            leafCuts.SelectMany(c => Enumerable.Repeat((c.PartNumber, c.Length), c.Quantity)).OrderByDescending(c => c.Length));
+        Assert.All(leafCuts, c => Assert.True(c.IsEntranceRelated));
+        Assert.Single(elevation.Metadata.Lites, l => l.IsDoorLeafLite);
+    }
+
+    [Fact]
+    public async Task ABarTakenFromInventoryIsNotPriced()
+    {
+        var job = PricedJob();
+        job.Inventory.Add(new InventoryItem(CoreJobBuilder.Mullion, 240f));
+        var app = await Processed(job);
+        var cache = app.JobDataCache;
+        var service = new FinalPartsService(null);
+
+        var parts = service.CreateFinalPartsList(cache).ToList();
+
+        // Both mullions go on the inventory bar: none is bought, every other bar is.
+        Assert.Contains(cache.StockList, s => s.IsInventoryItem && s.PartNumber == CoreJobBuilder.Mullion);
+        Assert.DoesNotContain(parts, p => p.PartNumber == CoreJobBuilder.Mullion);
+        var (stock, entrances, misc) = service.GetMaterialTotals(parts, useUnitPricing: false);
+        Assert.Equal(cache.StockList.Count(s => !s.IsInventoryItem) * BarPrice, stock + entrances + misc);
+    }
+
+    [Fact]
+    public async Task EveryBarCarriesItsFinishAndPrice()
+    {
+        var app = await Processed(PricedJob());
+        var source = new FendeVioRuntimeDataSource(app, DispatchProxy.Create<IUserSettingsService, RuntimeDataSourceTests.TeamSettingsOnly>(),
+            new FinalPartsService(null), null, new EventAggregator(), null, null, null, null);
+
+        Assert.All(app.JobDataCache.StockList, s => Assert.Equal(("f1", "Clear Anodized"), (s.FinishId, s.FinishName)));
+        var rows = source.GetStocks();
+        Assert.NotEmpty(rows);
+        Assert.All(rows, r => Assert.Equal(("Clear Anodized", BarPrice), (r.FinishName, r.PartPricePerPackage)));
+    }
+}
