@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using FendeVio.Core.Infrastructure;
 using FendeVio.Data.Services;
 using FendeVio.Models;
+using FendeVio.Modules.Main.UI.Reporting;
 
 namespace FendeVio.Modules.Main.Services
 {
@@ -20,6 +21,14 @@ namespace FendeVio.Modules.Main.Services
         private readonly Action _debouncedTeamSaveAction;
 
         private RoamingUserSettings _cachedRoamingUserSettings;
+
+        public UserSettingsService(IApiClient apiClient, IErrorLogger errorLogger)
+        {
+            _apiClient = apiClient;
+            _errorLogger = errorLogger;
+            _debouncedSaveAction = Debouncer.Debounce(ExecuteDebouncedSave);
+            _debouncedTeamSaveAction = Debouncer.Debounce(ExecuteDebouncedTeamSave);
+        }
 
         /// <summary>
         /// Each read makes a fresh deep copy, so changes to the returned object do not reach the
