@@ -315,6 +315,11 @@ namespace FendeVio.Modules.Main.UI.Jobs
             vm.Select();
         }
 
+        private void RadGridView_RowEditEnded(object sender, GridViewRowEditEndedEventArgs e)
+        {
+            ((JobsListViewModel)RadGridView.DataContext).EditCommand.Execute(e);
+        }
+
         private void CheckBox_Checked(object sender, RoutedEventArgs e)
         {
             var vm = (JobsListViewModel)RadGridView.DataContext;

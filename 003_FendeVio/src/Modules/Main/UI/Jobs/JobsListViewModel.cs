@@ -1189,9 +1189,14 @@ namespace FendeVio.Modules.Main.UI.Jobs
                     return;
                 }
 
-                // The edited row is cast to Job. If the row type is not Job, this throws and the
-                // error message is shown.
-                var job = (Job)e.EditedItem;
+                // The row is a JobListItem: the job is fetched by its id and takes the row's
+                // edited fields.
+                var row = (JobListItem)e.EditedItem;
+                var job = (await _apiClient.Jobs.GetByJobIdAsync(row.Id)).Job;
+                job.Name = row.Name;
+                job.Status = row.Status;
+                job.Estimator = row.Estimator;
+                job.BidDate = row.BidDate;
 
                 await _apiClient.JobPatchClient.UpdateJob(job);
 
