@@ -462,6 +462,7 @@ public partial class EditorViewModel : BindableBase, INavigationAware, IWindowMa
     Application.Current.Resources[Core.Constants.AppResourceNames.EditorInitializingDocumentRegions] = false;
 
     EventAggregator.GetEvent<TestEvent>().Subscribe(RunTestEvent, ThreadOption.UIThread);
+    EventAggregator.GetEvent<ConcurrentDeviceSigninEvent>().Subscribe(OnConcurrentDeviceSignin, ThreadOption.UIThread);
     EventAggregator.GetEvent<HubReconnectingEvent>().Subscribe(OnHubReconnecting, ThreadOption.UIThread);
     EventAggregator.GetEvent<HubConnectionClosedEvent>().Subscribe(OnHubConnectionClosed, ThreadOption.UIThread);
     EventAggregator.GetEvent<HubReconnectedEvent>().Subscribe(OnHubReconnected, ThreadOption.UIThread);

@@ -247,6 +247,24 @@ namespace FendeVio.Modules.Main.UI.Editor
             }
         }
 
+        /// <summary>
+        /// The hub's "Disconnect": the account signed in on another device. As the sign-out
+        /// command does, the user is told, signed out and the application restarts.
+        /// </summary>
+        private async void OnConcurrentDeviceSignin()
+        {
+            try
+            {
+                MessageDialog.ShowMessage("This account has signed in on another device. The application will sign out and restart.", "Signed In Elsewhere");
+                await new FendeVio.UI.Main.Account.SignOutWindow().Invoke();
+                ApplicationRestart.Restart();
+            }
+            catch (Exception ex)
+            {
+                await _errorLogger.Catch(ex, true);
+            }
+        }
+
         public DelegateCommand TeamMenuCommand
         {
             get { return _teamMenuCommand ?? (_teamMenuCommand = new DelegateCommand(TeamMenuCommandExecute)); }
