@@ -9,22 +9,14 @@ using FendeVio.Modules.Reports.Data.FinalGlass;
 using FendeVio.Processing;
 using FendeVio.Reports.Data.FinalParts;
 using FendeVio.Reports.Data.Markup;
-using Microsoft.EntityFrameworkCore;
-using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.Extensions.Caching.Memory;
-using Mindscape.Raygun4Net;
-using Prism.DryIoc;
-using Prism.Events;
 using Prism.Ioc;
 
 namespace Estimating.Tests.App;
 
 /// <summary>
-/// The program's composition on the DryIoc stand-in: what App.RegisterTypes registers through
-/// AppServices.Register, with what Prism registers first (the event aggregator), what RegisterTypes adds
-/// beside it (the Raygun client; the local cache as RegisterLocalCacheServices does, over a temporary
-/// file) and what sign-in adds at run time (the API client). App itself is a WPF Application and does
-/// not load without WPF, so its RegisterTypes is not called here.
+/// The program's composition on the DryIoc stand-in (<see cref="ProgramServices"/>) with what sign-in
+/// adds at run time (the API client).
 /// </summary>
 public class CompositionTests : IDisposable
 {
@@ -38,22 +30,7 @@ public class CompositionTests : IDisposable
     [Fact]
     public void Registered_services_the_jobs_use_resolve()
     {
-        var container = new DryIocContainerExtension();
-        container.RegisterSingleton<IEventAggregator, EventAggregator>();
-        container.RegisterInstance(new RaygunClient("test"));
-        AppServices.Register(container);
-
-        var options = new LocalCacheOptions { DatabasePath = Path.Combine(_folder, "LocalCache.db") };
-        var factory = new PooledDbContextFactory<LocalCacheDbContext>(
-            new DbContextOptionsBuilder<LocalCacheDbContext>().UseSqlite($"Data Source={options.DatabasePath};Pooling=False").Options);
-        LocalCacheInitializer.EnsureReady(factory, options);
-        container.RegisterInstance(options);
-        container.RegisterInstance<IDbContextFactory<LocalCacheDbContext>>(factory);
-        container.RegisterSingleton<CacheEvictionService>();
-        container.RegisterSingleton<IAuditLogCache, AuditLogCache>();
-        container.RegisterSingleton<ILocalBlobCache, EfLocalBlobCache>();
-        container.RegisterSingleton<IStoredResourceFileCache, StoredResourceFileCache>();
-        container.RegisterSingleton<IThumbnailRequestCoordinator, ThumbnailRequestCoordinator>();
+        var container = ProgramServices.Build(_folder);
 
         var api = new ApiClient("http://127.0.0.1:9", new HttpClient(), container.Resolve<IMemoryCache>());
         container.RegisterInstance<IApiClient>(api);
