@@ -19,7 +19,7 @@ namespace Estimating.Tests.Screens;
 public class StopAdaptersTests
 {
     [Fact]
-    public async Task Deleting_the_stop_adapter_commands_clears_them_from_the_elevation_and_reprocesses_it()
+    public async Task Deleting_the_stop_adapter_commands_clears_them_from_the_elevation_reprocesses_it_and_saves_the_job()
     {
         var option = new StopAdapterOption("Stops", "stop1", "stop1", "stop1", "stop1", ContinuousType.Vertical, StopAdapterType.Stop);
         var horizontal = new HorizontalCommand { Panels = new[] { 1 }, Y = 30 };
@@ -28,9 +28,14 @@ public class StopAdaptersTests
         elevation.Commands.Add(horizontal);
         elevation.Commands.Add(new StopAdapterCommand(-1, -1, null, option) { IsAddToElevation = true });
 
+        var job = new Job();
         var app = Fake.Of<IAppService>(out var appFake);
+        appFake.On("get_Job", _ => job);
+        var patch = Fake.Of<IJobPatchClient>(out var patchCalls);
+        var api = Fake.Of<IApiClient>(out var apiFake);
+        apiFake.On("get_JobPatchClient", _ => patch);
         var viewModel = new StopAdapterToolTabViewModel(app, new EventAggregator(), new MemoryLocalSettings(),
-            Fake.Of<IDrawingBehaviorsService>(), Fake.Of<IErrorLogger>(), Fake.Of<IApiClient>(), Fake.Of<IEditorPermissionContext>())
+            Fake.Of<IDrawingBehaviorsService>(), Fake.Of<IErrorLogger>(), api, Fake.Of<IEditorPermissionContext>())
         {
             ActiveElevation = new ElevationWrapper(elevation),
             // As LoadItems lists them (LoadItems itself sets the selected option, whose setter
@@ -44,5 +49,6 @@ public class StopAdaptersTests
         Assert.Equal(new ElevationCommand[] { horizontal }, elevation.Commands);
         Assert.Empty(viewModel.StopAdapterCommands);
         Assert.Contains(appFake.Calls, c => c.Name == nameof(IAppService.ProcessActiveElevation));
+        Assert.Contains(patchCalls.Calls, c => c.Name == nameof(IJobPatchClient.UpdateJob) && c.Args![0] == job);
     }
 }

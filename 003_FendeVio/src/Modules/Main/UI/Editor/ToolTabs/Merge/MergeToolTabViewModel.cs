@@ -631,67 +631,74 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Merge
 
         public async void DeleteExistingMerge(object sender, LiteSelectionChangedEventArgs e)
         {
-            // This assumes the event always carries at least one lite. An empty SelectedLites list
-            // throws here.
-            MetaLite selectedLite = e.SelectedLites[0];
-            if(_appService.ActiveElevation == null)
+            try
             {
-                throw new NullReferenceException("ActiveElevation");
-            }
-            if (selectedLite.BottomHorizontal == null)
-            {
-                throw new NullReferenceException("BottomHorizontal");
-            }
-            if (selectedLite.TopHorizontal == null)
-            {
-                throw new NullReferenceException("TopHorizontal");
-            }
-
-            /* Get a merge that is connected to at least one of the horizontals that bound the lite. */
-
-            ElevationCommand merge = null;
-            foreach (var commnad in _appService.ActiveElevation.ElevationCommands)
-            {
-                if (commnad is MergeCommand)
+                // An empty SelectedLites list throws here, and is reported below.
+                MetaLite selectedLite = e.SelectedLites[0];
+                if(_appService.ActiveElevation == null)
                 {
-                    MergeCommand mergeCommand = commnad as MergeCommand;
-                    if (mergeCommand != null)
-                    {
-                        // A merge matches a lite when its FromHorizontal equals the lite's bottom
-                        // row or its ToHorizontal equals the lite's top row. Its FromPanel and
-                        // ToPanel must also equal the lite's first and last panel numbers. For
-                        // example, a lite spanning panels 2, 3 and 4 matches only a merge from
-                        // panel 2 to panel 4.
-                        if (mergeCommand.FromHorizontal == selectedLite.BottomHorizontal.RowNumber || mergeCommand.ToHorizontal == selectedLite.TopHorizontal.RowNumber)
-                        {
-                            /* We know we have the connected merge. Now, check the number of panels aligns.*/
+                    throw new NullReferenceException("ActiveElevation");
+                }
+                if (selectedLite.BottomHorizontal == null)
+                {
+                    throw new NullReferenceException("BottomHorizontal");
+                }
+                if (selectedLite.TopHorizontal == null)
+                {
+                    throw new NullReferenceException("TopHorizontal");
+                }
 
-                            if (mergeCommand.FromPanel == selectedLite.PanelNumbers[0] && mergeCommand.ToPanel == selectedLite.PanelNumbers[selectedLite.PanelNumbers.Count() - 1])
+                /* Get a merge that is connected to at least one of the horizontals that bound the lite. */
+
+                ElevationCommand merge = null;
+                foreach (var commnad in _appService.ActiveElevation.ElevationCommands)
+                {
+                    if (commnad is MergeCommand)
+                    {
+                        MergeCommand mergeCommand = commnad as MergeCommand;
+                        if (mergeCommand != null)
+                        {
+                            // A merge matches a lite when its FromHorizontal equals the lite's bottom
+                            // row or its ToHorizontal equals the lite's top row. Its FromPanel and
+                            // ToPanel must also equal the lite's first and last panel numbers. For
+                            // example, a lite spanning panels 2, 3 and 4 matches only a merge from
+                            // panel 2 to panel 4.
+                            if (mergeCommand.FromHorizontal == selectedLite.BottomHorizontal.RowNumber || mergeCommand.ToHorizontal == selectedLite.TopHorizontal.RowNumber)
                             {
-                                // There is no break here, so if several merges match, the last one
-                                // in ElevationCommands is the one removed.
-                                merge = commnad;
+                                /* We know we have the connected merge. Now, check the number of panels aligns.*/
+
+                                if (mergeCommand.FromPanel == selectedLite.PanelNumbers[0] && mergeCommand.ToPanel == selectedLite.PanelNumbers[selectedLite.PanelNumbers.Count() - 1])
+                                {
+                                    // There is no break here, so if several merges match, the last one
+                                    // in ElevationCommands is the one removed.
+                                    merge = commnad;
+                                }
                             }
                         }
                     }
                 }
-            }
 
-            if (merge != null)
-            {
-
-                _appService.ActiveElevation.ElevationCommands.Remove(merge);
-                _appService.ActiveElevation.UpdateModel();
-                _appService.ActiveElevation.Model.IsDirty = true;
-
-                await _appService.ProcessElevations(0, false);
-                SelectedLites.Clear();
-                if (mergeSelectionDrawingBehavior != null)
+                if (merge != null)
                 {
-                    // ShowDeleteView builds and registers a fresh selection behavior, so the user
-                    // can keep picking lites after each deletion.
-                    ShowDeleteView();
+
+                    _appService.ActiveElevation.ElevationCommands.Remove(merge);
+                    _appService.ActiveElevation.UpdateModel();
+                    _appService.ActiveElevation.Model.IsDirty = true;
+
+                    await _appService.ProcessElevations(0, false);
+                    await _apiClient.JobPatchClient.UpdateJob(_appService.Job);
+                    SelectedLites.Clear();
+                    if (mergeSelectionDrawingBehavior != null)
+                    {
+                        // ShowDeleteView builds and registers a fresh selection behavior, so the user
+                        // can keep picking lites after each deletion.
+                        ShowDeleteView();
+                    }
                 }
+            }
+            catch (Exception ex)
+            {
+                _messageDialog.ShowException(ex);
             }
         }
 

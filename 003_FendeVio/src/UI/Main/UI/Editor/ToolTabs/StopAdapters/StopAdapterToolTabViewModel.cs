@@ -859,6 +859,7 @@ namespace FendeVio.UI.Main.UI.Editor.ToolTabs.StopAdapters
                 ActiveElevation.ElevationCommands.RemoveAll(x => x is StopAdapterCommand);
                 ActiveElevation.UpdateModel();
                 await _appService.ProcessActiveElevation();
+                await _apiClient.JobPatchClient.UpdateJob(_appService.Job);
             }
             catch (Exception ex)
             {
