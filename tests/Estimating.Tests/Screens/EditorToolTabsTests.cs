@@ -11,7 +11,15 @@ using FendeVio.Models.Commands;
 using FendeVio.Modules.Main.Services;
 using FendeVio.Modules.Main.UI.Cad;
 using FendeVio.Modules.Main.UI.Common;
+using FendeVio.Modules.Main.UI.Editor;
 using FendeVio.Modules.Main.UI.Editor.ToolTabs;
+using FendeVio.Modules.Main.UI.Editor.ToolTabs.Assembly;
+using FendeVio.Modules.Main.UI.Editor.ToolTabs.Exclude;
+using FendeVio.Modules.Main.UI.Editor.ToolTabs.Labor;
+using FendeVio.Modules.Main.UI.Editor.ToolTabs.Merge;
+using FendeVio.Modules.Main.UI.Editor.ToolTabs.Panel;
+using FendeVio.Modules.Main.UI.Labor;
+using Estimating.Tests.Server;
 using Prism.Events;
 using Prism.Regions;
 using Xunit;
@@ -68,5 +76,160 @@ public class EditorToolTabsTests
         Assert.True(elevation.IsDirty);
         Assert.Contains(appFake.Calls, c => c.Name == nameof(IAppService.ProcessActiveElevation));
         Assert.Contains(patchCalls.Calls, c => c.Name == nameof(IJobPatchClient.UpdateJob) && c.Args![0] == job);
+    }
+    /// <summary>The fakes of a tab that saves through IApiClient: the app service answers the job and the elevation.</summary>
+    private static (IAppService App, Fake AppFake, IApiClient Api, Fake Patch) Services(Job job, ElevationWrapper wrapper)
+    {
+        var patch = Fake.Of<IJobPatchClient>(out var patchCalls);
+        var api = Fake.Of<IApiClient>(out var apiFake);
+        apiFake.On("get_JobPatchClient", _ => patch);
+        var app = Fake.Of<IAppService>(out var appFake);
+        appFake.On("get_ActiveElevation", _ => wrapper).On("get_Job", _ => job);
+        return (app, appFake, api, patchCalls);
+    }
+
+    private static bool Saved(Fake patch, Job job) =>
+        patch.Calls.Any(c => c.Name == nameof(IJobPatchClient.UpdateJob) && c.Args![0] == job);
+
+    /// <summary>A job holding the elevation, created on the API stand-in and opened as the editor opens it.</summary>
+    private static async Task<(ApiClient Api, JobUpdateDispatcher Dispatcher, Job Job)> OpenOnStandInAsync(StandIn server, ElevationCommand command)
+    {
+        var (api, _) = await server.SessionAsync("team-a", "session-1");
+        var elevation = new Elevation { Id = "E1", Name = "A" };
+        elevation.Commands.Add(command);
+        var created = await api.Jobs.CreateAsync(new Job { Name = "Lobby", Elevations = { elevation } });
+        var model = await api.Jobs.GetByJobIdAsync(created.Id);
+        Assert.Single(model.Job.Elevations[0].Commands);
+        var dispatcher = (JobUpdateDispatcher)api.JobPatchClient;
+        dispatcher.SetSavedJobState(model);
+        return (api, dispatcher, model.Job);
+    }
+
+    [Fact]
+    public async Task Picking_a_merged_lite_in_delete_mode_removes_its_merge_and_saves_the_job()
+    {
+        var elevation = new Elevation { Id = "E1" };
+        elevation.Commands.Add(new MergeCommand { FromPanel = 1, ToPanel = 2, FromHorizontal = 0, ToHorizontal = -1 });
+        var job = new Job();
+        var (app, appFake, api, patch) = Services(job, new ElevationWrapper(elevation));
+        var dialog = new RecordingMessageDialog();
+        var viewModel = new MergeToolTabViewModel(app, new EventAggregator(), dialog, new MemoryLocalSettings(), api,
+            Fake.Of<IDrawingBehaviorsService>(), Fake.Of<IEditorPermissionContext>());
+
+        // A pick that carries no lite is reported instead of escaping the event handler.
+        viewModel.DeleteExistingMerge(null!, new LiteSelectionChangedEventArgs(new List<MetaLite>()));
+        Assert.Single(dialog.Shown);
+
+        var lite = new MetaLite { BottomHorizontal = new MetaHorizontal(null!) { RowNumber = 0 }, TopHorizontal = new MetaHorizontal(null!) { RowNumber = 1 } };
+        lite.PanelNumbers.AddRange(new[] { 1, 2 });
+        viewModel.DeleteExistingMerge(null!, new LiteSelectionChangedEventArgs(new List<MetaLite> { lite }));
+        await Task.Yield();
+
+        Assert.Empty(elevation.Commands);
+        Assert.True(elevation.IsDirty);
+        Assert.Contains(appFake.Calls, c => c.Name == nameof(IAppService.ProcessElevations));
+        Assert.True(Saved(patch, job));
+    }
+
+    [Fact]
+    public async Task Deleting_an_exclude_removes_it_from_the_list_and_the_job_saved_on_the_server()
+    {
+        await using var server = await StandIn.StartAsync();
+        var (api, dispatcher, job) = await OpenOnStandInAsync(server, new ExcludeCommand { Type = "Vertical", Number = 2 });
+        var app = Fake.Of<IAppService>(out var appFake);
+        appFake.On("get_Job", _ => job);
+        var viewModel = new ExcludeToolTabViewModel(app, new EventAggregator(), api, new MemoryLocalSettings(),
+            Fake.Of<IDrawingBehaviorsService>(), Fake.Of<IEditorPermissionContext>());
+        viewModel.OnActiveElevationChanged(new ElevationWrapper(job.Elevations[0]));
+
+        viewModel.DeleteExcludeCommand.Execute(Assert.Single(viewModel.Excluded).Id);
+        Assert.True(await dispatcher.FlushAsync());
+
+        Assert.Empty(viewModel.Excluded);
+        var saved = await api.Jobs.GetByJobIdAsync(job.Id);
+        Assert.Empty(saved.Job.Elevations[0].Commands);
+    }
+
+    [Fact]
+    public async Task Deleting_an_assembly_assignment_removes_it_from_the_job_saved_on_the_server()
+    {
+        await using var server = await StandIn.StartAsync();
+        var assignment = new UpdateAssemblyCommand { AssemblyId = "A2", Type = AssemblyType.Mullion, MetaColumnNumber = 1 };
+        var (api, dispatcher, job) = await OpenOnStandInAsync(server, assignment);
+        var app = Fake.Of<IAppService>(out var appFake);
+        appFake.On("get_Job", _ => job);
+        var viewModel = new AssemblyToolTabViewModel(app, new EventAggregator(), api, new MemoryLocalSettings(),
+            Fake.Of<IDrawingBehaviorsService>(), Fake.Of<IEditorPermissionContext>())
+        { ActiveElevation = new ElevationWrapper(job.Elevations[0]) };
+
+        viewModel.DeleteElementCommand.Execute(assignment.Id);
+        Assert.True(await dispatcher.FlushAsync());
+
+        var saved = await api.Jobs.GetByJobIdAsync(job.Id);
+        Assert.Empty(saved.Job.Elevations[0].Commands);
+        Assert.Contains(appFake.Calls, c => c.Name == nameof(IAppService.ProcessElevation));
+    }
+
+    [Fact]
+    public async Task Deleting_a_door_removes_the_entrance_command_of_its_panel_and_saves_the_job()
+    {
+        var door = new EntranceCommand { EntranceId = "EN1", StartPanel = 2, EndPanel = 3 };
+        var other = new EntranceCommand { EntranceId = "EN2", StartPanel = 4 };
+        var elevation = new Elevation { Id = "E1" };
+        elevation.Commands.AddRange(new ElevationCommand[] { door, other });
+        var wrapper = new ElevationWrapper(elevation);
+        var job = new Job();
+        var (app, _, api, patch) = Services(job, wrapper);
+        var viewModel = new DoorsToolTabViewModel(app, new EventAggregator(), new MemoryLocalSettings(), new RecordingMessageDialog(),
+            Fake.Of<IJobOperationsService>(), Fake.Of<IErrorLogger>(), api, Fake.Of<IDrawingBehaviorsService>(),
+            Fake.Of<IEditorPermissionContext>(), Fake.Of<IUserSettingsService>())
+        { ActiveElevation = wrapper };
+
+        viewModel.DeleteEntranceCommand.Execute(2);
+        await Task.Yield();
+
+        Assert.Equal(new ElevationCommand[] { other }, elevation.Commands);
+        Assert.True(Saved(patch, job));
+    }
+
+    [Fact]
+    public async Task Deleting_a_panel_width_removes_its_command_and_saves_the_job()
+    {
+        var width = new FixedWidthCommand { Width = 30, Panels = new List<int> { 1 } };
+        var elevation = new Elevation { Id = "E1" };
+        elevation.Commands.Add(width);
+        var wrapper = new ElevationWrapper(elevation);
+        var job = new Job();
+        var (app, appFake, api, patch) = Services(job, wrapper);
+        var viewModel = new PanelToolTabViewModel(app, new EventAggregator(), new RecordingMessageDialog(), new MemoryLocalSettings(),
+            api, Fake.Of<IEditorPermissionContext>())
+        { ActiveElevation = wrapper };
+
+        viewModel.DeletePanelCommand.Execute(width.Id);
+        await Task.Yield();
+
+        Assert.Empty(elevation.Commands);
+        Assert.Contains(appFake.Calls, c => c.Name == nameof(IAppService.ProcessElevation));
+        Assert.True(Saved(patch, job));
+    }
+
+    [Fact]
+    public async Task Removing_the_labor_ruleset_of_an_elevation_clears_it_and_saves_the_job()
+    {
+        var elevation = new Elevation { Id = "E1", Labor = new ElevationLaborRules { RulesetId = "R1" } };
+        var job = new Job { Elevations = { elevation } };
+        var (app, appFake, api, patch) = Services(job, new ElevationWrapper(elevation));
+        var viewModel = new LaborToolTabViewModel(app, new EventAggregator(), api, new MemoryLocalSettings(), Fake.Of<IErrorLogger>(),
+            Fake.Of<IEditorPermissionContext>());
+        var row = new ElevationWithLaborViewModel { ElevationId = "E1", LaborConfigurationId = "R1", LaborConfigurationName = "Crew A" };
+
+        viewModel.RemoveLaborConfigCommand.Execute(row);
+        await Task.Yield();
+
+        Assert.Null(elevation.Labor);
+        Assert.True(elevation.IsDirty);
+        Assert.Null(row.LaborConfigurationId);
+        Assert.Contains(appFake.Calls, c => c.Name == nameof(IAppService.ProcessElevations));
+        Assert.True(Saved(patch, job));
     }
 }

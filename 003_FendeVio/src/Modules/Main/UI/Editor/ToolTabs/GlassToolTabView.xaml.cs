@@ -28,6 +28,7 @@ public class GlassCommandWrapper
         GlassId = glassCommand.GlassId;
         IsNotInDrawing = glassCommand.IsNotInDrawing;
         DoorLeafLiteIndex = glassCommand.DoorLeafLiteIndex;
+        Description = productDescription;
 
 
         // Placement label: neither elevation nor row flag means a single cell; the row flag is

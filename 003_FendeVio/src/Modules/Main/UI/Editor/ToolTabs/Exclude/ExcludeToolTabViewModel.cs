@@ -249,6 +249,7 @@ public class ExcludeToolTabViewModel : ActiveToolViewModel, IPaneModel, IRegionM
                 // list so the two stay in step. An id that matches nothing leaves both unchanged.
                 ActiveElevation.Model.Commands.RemoveAll(ec => ec.Id == id);
                 ActiveElevation.ElevationCommands.Remove(ActiveElevation.ElevationCommands.FirstOrDefault(ec => ec.Id == id));
+                Excluded.Remove(Excluded.FirstOrDefault(w => w.Id == id));
 
 
                 ActiveElevation.UpdateModel();

@@ -7,9 +7,6 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Merge
     /// </summary>
     public partial class MergeToolTabAddView : UserControl
     {
-        /// <summary>
-        /// Code-behind only; the view defines no content of its own.
-        /// </summary>
         public MergeToolTabAddView()
         {
             InitializeComponent();

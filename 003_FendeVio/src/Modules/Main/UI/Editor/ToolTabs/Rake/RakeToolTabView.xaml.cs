@@ -7,7 +7,7 @@ public partial class RakeToolTabView : UserControl
 {
 
 	/// <summary>
-	/// The grid has no bindings in markup; only keyboard handling is set up here.
+	/// The grid's bindings are in markup; only keyboard handling is set up here.
 	/// </summary>
 	public RakeToolTabView()
     {

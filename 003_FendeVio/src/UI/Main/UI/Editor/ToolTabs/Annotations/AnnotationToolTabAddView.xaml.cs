@@ -8,7 +8,7 @@ namespace FendeVio.UI.Main.UI.Editor.ToolTabs.Annotations
     public partial class AnnotationToolTabAddView : UserControl
     {
         /// <summary>
-        /// No code-behind logic; the grid starts empty and is filled elsewhere.
+        /// No code-behind logic; the grid binds the note, its font size and Save/Cancel.
         /// </summary>
         public AnnotationToolTabAddView()
         {
