@@ -126,6 +126,19 @@ public partial class CadDetailsView : UserControl
         }
     }
 
+    /// <summary>
+    /// The view model's selection is refilled in place, so the commands that observe its count
+    /// follow the grid.
+    /// </summary>
+    private void CadDetailsGrid_SelectionChanged(object? sender, SelectionChangeEventArgs e)
+    {
+        if (DataContext is not CadDetailsViewModel viewModel) return;
+
+        viewModel.SelectedItems.Clear();
+        foreach (var item in CadDetailsGrid.SelectedItems.OfType<CadDetailHeaderViewModel>())
+            viewModel.SelectedItems.Add(item);
+    }
+
     private void ListBox_DragOver(object sender, DragEventArgs e)
     {
         // Only file drops are accepted, shown as a copy; other data is refused.
