@@ -301,7 +301,20 @@ public partial class GlassCutsTableView : UserControl
         }
     }
 
-    private void PickerViewGridView_Deleting(object sender, GridViewDeletingEventArgs e)
+    /// <summary>
+    /// Revert and delete read the view model's selection, which is refilled in place so its
+    /// change handler re-checks them.
+    /// </summary>
+    private void PickerViewGridView_SelectionChanged(object? sender, SelectionChangeEventArgs e)
+    {
+        if (DataContext is not GlassCutsTableViewModel viewModel) return;
+
+        viewModel.SelectedItems.Clear();
+        foreach (var item in PickerViewGridView.SelectedItems.OfType<GlassCutsDataRow>())
+            viewModel.SelectedItems.Add(item);
+    }
+
+        private void PickerViewGridView_Deleting(object sender, GridViewDeletingEventArgs e)
     {
         if (DataContext is null) return;
         // The grid's own removal is always cancelled so rows are removed only through the view

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -159,6 +160,12 @@ namespace FendeVio.Modules.Main.UI.Glass
             }
 
             var viewModel = (GlassPickerViewModel)DataContext;
+
+            // Select returns and Delete removes the view model's list, so it is refilled from the
+            // grid's selection.
+            viewModel.SelectedItems.Clear();
+            foreach (var item in PickerViewGridView.SelectedItems.OfType<GlassProductWrapper>())
+                viewModel.SelectedItems.Add(item);
 
             // Ensure the selected item within the ItemsSource is set as the current item - so it shows the row indicator etc.
             if (viewModel.SelectedItem != null)
