@@ -1,5 +1,7 @@
 using System.Windows;
 using FendeVio.Modules.Main.Controls;
+using FendeVio.Modules.Main.UI.Assemblies;
+using FendeVio.Modules.Main.UI.FramingSystems;
 
 namespace FendeVio.Modules.Main.UI.DoorLeaves
 {
@@ -8,6 +10,22 @@ namespace FendeVio.Modules.Main.UI.DoorLeaves
         public EditDoorLeafView()
         {
             InitializeComponent();
+        }
+
+        private void AssemblyList_Event(object sender, RoutedEventArgs e)
+        {
+            if (DataContext is EditDoorLeafViewModel viewModel)
+                AssemblyListQuickView.ForwardToCommand(e, viewModel.AddingNewAssemblyCommand, viewModel.AssemblyDeletedCommand,
+                    viewModel.EditAssemblyCommand, viewModel.CopyAssemblyCommand, viewModel.PasteAssemblyCommand);
+        }
+
+        /// <summary>
+        /// The assembly whose row took focus becomes the one a new part is created for.
+        /// </summary>
+        private void AssemblyList_GotFocus(object sender, RoutedEventArgs e)
+        {
+            if (DataContext is EditDoorLeafViewModel viewModel && (e.OriginalSource as FrameworkElement)?.DataContext is DoorLeafAssemblyViewModel assembly)
+                viewModel.AssemblyGotFocusCommand.Execute(assembly);
         }
 
         /// <summary>

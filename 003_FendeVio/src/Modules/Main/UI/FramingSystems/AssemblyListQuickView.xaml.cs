@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
 using System.Linq;
 using Prism.Commands;
 using FendeVio.Models;
@@ -81,6 +82,21 @@ namespace FendeVio.Modules.Main.UI.FramingSystems
         {
             add { AddHandler(PasteAssemblyClickedEvent, value); }
             remove { RemoveHandler(PasteAssemblyClickedEvent, value); }
+        }
+
+        /// <summary>
+        /// Hands one of these bubbling events, caught by the hosting editor, to the editor's
+        /// matching command with the event args as its parameter.
+        /// </summary>
+        public static void ForwardToCommand(RoutedEventArgs e, ICommand adding, ICommand deleted, ICommand edit, ICommand copy, ICommand paste)
+        {
+            var command = e.RoutedEvent == AddingNewAssemblyEvent ? adding
+                : e.RoutedEvent == AssemblyDeletedEvent ? deleted
+                : e.RoutedEvent == EditAssemblyClickedEvent ? edit
+                : e.RoutedEvent == CopyAssemblyClickedEvent ? copy
+                : e.RoutedEvent == PasteAssemblyClickedEvent ? paste : null;
+            if (command != null && command.CanExecute(e))
+                command.Execute(e);
         }
 
         #endregion

@@ -9,6 +9,7 @@ using Telerik.Windows.Controls;
 using ToastNotifications.Messages;
 using FendeVio.Modules.Main.Controls;
 using FendeVio.Modules.Main.UI.Parts;
+using FendeVio.Modules.Main.UI.Assemblies;
 using FendeVio.Help;
 using FendeVio.UI.Common.Controls;
 using FendeVio.UI.Common.Extensions;
@@ -65,6 +66,22 @@ namespace FendeVio.Modules.Main.UI.FramingSystems
                 }
             }
         }
+        private void AssemblyList_Event(object sender, RoutedEventArgs e)
+        {
+            if (DataContext is EditFramingSystemViewModel viewModel)
+                AssemblyListQuickView.ForwardToCommand(e, viewModel.AddingNewAssemblyCommand, viewModel.AssemblyDeletedCommand,
+                    viewModel.EditAssemblyCommand, viewModel.CopyAssemblyCommand, viewModel.PasteAssemblyCommand);
+        }
+
+        /// <summary>
+        /// The assembly whose row took focus becomes the one a new part is created for.
+        /// </summary>
+        private void AssemblyList_GotFocus(object sender, RoutedEventArgs e)
+        {
+            if (DataContext is EditFramingSystemViewModel viewModel && (e.OriginalSource as FrameworkElement)?.DataContext is IFramingSystemAssemblyViewModel assembly)
+                viewModel.AssemblyGotFocusCommand.Execute(assembly);
+        }
+
         private void TabItem_AddingNewPart(object sender, AddingNewPartEventArgs e)
         {
             if (DataContext == null) return;
