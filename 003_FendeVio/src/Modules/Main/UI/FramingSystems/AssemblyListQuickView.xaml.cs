@@ -138,13 +138,9 @@ namespace FendeVio.Modules.Main.UI.FramingSystems
             set => SetValue(IsFractionProperty, value);
         }
 
-        /// <summary>
-        /// The default here is null while the property type is bool, which does not match the
-        /// non-nullable type the getter casts to.
-        /// </summary>
         public static readonly DependencyProperty IsFractionProperty =
             DependencyProperty.Register(nameof(IsFraction), typeof(bool), typeof(AssemblyListQuickView),
-                new PropertyMetadata(null));
+                new PropertyMetadata(false));
 
         public IList? ItemsSource
         {
@@ -167,12 +163,11 @@ namespace FendeVio.Modules.Main.UI.FramingSystems
         }
 
         /// <summary>
-        /// Registered as bool while the wrapper exposes bool?; the getter can return null only if
-        /// the default stays null.
+        /// Registered as bool while the wrapper exposes bool?, so the getter never returns null.
         /// </summary>
         public static readonly DependencyProperty ShowRevealProperty =
             DependencyProperty.Register(nameof(ShowReveal), typeof(bool), typeof(AssemblyListQuickView),
-                new PropertyMetadata(null));
+                new PropertyMetadata(false));
 
         /// <summary>
         /// Moves the CollectionChanged subscription from the old list to the new one, so CanAdd
