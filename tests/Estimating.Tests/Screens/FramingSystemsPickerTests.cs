@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using CalvaVex.MVVM.Dialogs;
+using Estimating.Tests.Server;
 using FendeVio.Core.Infrastructure;
 using FendeVio.Data.Contracts;
 using FendeVio.Data.Services;
@@ -94,5 +95,30 @@ public class FramingSystemsPickerTests
         Assert.Equal(new[] { "fs-own" }, s.Vm.Items.Select(i => i.Id));
         var saved = (RoamingUserSettings)Assert.Single(s.Settings.Calls, c => c.Name == "SaveRoamingUserSettings").Args![0]!;
         Assert.True(saved.FramingSystemsList_HideCalvobexSystems);
+    }
+
+    [Fact]
+    public async Task An_inline_edit_saves_the_edited_column_to_the_stand_in_and_keeps_what_the_grid_does_not_show()
+    {
+        await using var server = await StandIn.StartAsync();
+        var (api, dataset) = await server.SessionAsync("team-a", "session-1");
+        var stored = await api.FramingSystems.CreateAsync(new FramingSystem { VendorId = "v1", DatasetId = dataset.Id, Description = "FS-450 Center", Series = "FS-450", Notes = "Thermal" });
+        var logger = new UpdatesPanelTests.Logger();
+        var vm = new FramingSystemsPickerViewModel(Fake.Of<IMessageDialog>(), new EventAggregator(), Fake.Of<IUserSettingsService>(), api,
+            Fake.Of<IAppService>(), logger, Fake.Of<ITelemetry>(), Fake.Of<IDataCacheClient>(), null!);
+        var saved = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
+        vm.PropertyChanged += (_, e) => { if (e.PropertyName == nameof(vm.IsBusy) && !vm.IsBusy) saved.TrySetResult(); };
+
+        // The grid row holds its own copy; a field the grid does not show is stale there.
+        var row = new FramingSystemRowWrapper(stored.DeepCopy()) { Description = "FS-450 Offset" };
+        row.Model.Notes = "stale";
+        vm.SaveCommand.Execute(row);
+        await saved.Task.WaitAsync(TimeSpan.FromMinutes(1));
+
+        Assert.Empty(logger.Caught);
+        var reread = await api.FramingSystems.GetAsync(stored.Id);
+        Assert.Equal("FS-450 Offset", reread.Description);
+        Assert.Equal("FS-450", reread.Series);
+        Assert.Equal("Thermal", reread.Notes);
     }
 }
