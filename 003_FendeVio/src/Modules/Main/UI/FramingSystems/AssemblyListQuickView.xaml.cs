@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
 using System.Linq;
 using Prism.Commands;
 using FendeVio.Models;
@@ -83,6 +84,21 @@ namespace FendeVio.Modules.Main.UI.FramingSystems
             remove { RemoveHandler(PasteAssemblyClickedEvent, value); }
         }
 
+        /// <summary>
+        /// Hands one of these bubbling events, caught by the hosting editor, to the editor's
+        /// matching command with the event args as its parameter.
+        /// </summary>
+        public static void ForwardToCommand(RoutedEventArgs e, ICommand adding, ICommand deleted, ICommand edit, ICommand copy, ICommand paste)
+        {
+            var command = e.RoutedEvent == AddingNewAssemblyEvent ? adding
+                : e.RoutedEvent == AssemblyDeletedEvent ? deleted
+                : e.RoutedEvent == EditAssemblyClickedEvent ? edit
+                : e.RoutedEvent == CopyAssemblyClickedEvent ? copy
+                : e.RoutedEvent == PasteAssemblyClickedEvent ? paste : null;
+            if (command != null && command.CanExecute(e))
+                command.Execute(e);
+        }
+
         #endregion
 
         #region Constructors
@@ -122,13 +138,9 @@ namespace FendeVio.Modules.Main.UI.FramingSystems
             set => SetValue(IsFractionProperty, value);
         }
 
-        /// <summary>
-        /// The default here is null while the property type is bool, which does not match the
-        /// non-nullable type the getter casts to.
-        /// </summary>
         public static readonly DependencyProperty IsFractionProperty =
             DependencyProperty.Register(nameof(IsFraction), typeof(bool), typeof(AssemblyListQuickView),
-                new PropertyMetadata(null));
+                new PropertyMetadata(false));
 
         public IList? ItemsSource
         {
@@ -151,12 +163,11 @@ namespace FendeVio.Modules.Main.UI.FramingSystems
         }
 
         /// <summary>
-        /// Registered as bool while the wrapper exposes bool?; the getter can return null only if
-        /// the default stays null.
+        /// Registered as bool while the wrapper exposes bool?, so the getter never returns null.
         /// </summary>
         public static readonly DependencyProperty ShowRevealProperty =
             DependencyProperty.Register(nameof(ShowReveal), typeof(bool), typeof(AssemblyListQuickView),
-                new PropertyMetadata(null));
+                new PropertyMetadata(false));
 
         /// <summary>
         /// Moves the CollectionChanged subscription from the old list to the new one, so CanAdd
