@@ -292,7 +292,7 @@ public class ImportElevationViewModel
             if (listItem.Model is not null)
             {
                 var newElevation = CopyElevation(listItem.Model, listItem.Name);
-                AddCommandReferencesToCurrentJob(newElevation);
+                await AddCommandReferencesToCurrentJob(newElevation);
 
                 // Punch openings keep whatever FrameId came with the copy, and no framing system
                 // is brought over for them.
@@ -346,7 +346,7 @@ public class ImportElevationViewModel
         _eventAggregator.GetEvent<ElevationsImportedEvent>().Publish(importedElevations);
     }
 
-    private async void AddCommandReferencesToCurrentJob(Elevation elevation)
+    private async Task AddCommandReferencesToCurrentJob(Elevation elevation)
     {
         // This throws while the current job is missing. A missing selected job only shows a toast
         // and adds nothing.
