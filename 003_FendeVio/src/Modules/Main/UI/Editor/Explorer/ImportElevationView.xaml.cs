@@ -58,6 +58,26 @@ public partial class ImportElevationView : UserControl, IClearFiltersHandler
         };
     }
 
+    /// <summary>
+    /// The view model's SelectedItems is kept in step with the elevations grid in place, since its
+    /// collection-changed handler refreshes the import command and the preview message.
+    /// </summary>
+    private void OnElevationsSelectionChanged(object? sender, SelectionChangeEventArgs e)
+    {
+        if (DataContext is ImportElevationViewModel vm)
+        {
+            foreach (var item in e.RemovedItems.OfType<FendeVio.UI.Main.UI.Jobs.ImportElevationListItem>())
+            {
+                vm.SelectedItems.Remove(item);
+            }
+
+            foreach (var item in e.AddedItems.OfType<FendeVio.UI.Main.UI.Jobs.ImportElevationListItem>())
+            {
+                vm.SelectedItems.Add(item);
+            }
+        }
+    }
+
     private void OnGridViewLoaded(object sender, RoutedEventArgs args)
     {
         try
