@@ -1,4 +1,6 @@
+using System.Linq;
 using System.Windows.Controls;
+using Telerik.Windows.Controls;
 
 namespace FendeVio.Modules.Main.UI.Elevations
 {
@@ -13,6 +15,25 @@ namespace FendeVio.Modules.Main.UI.Elevations
         public ElevationsSelectionView()
         {
             InitializeComponent();
+        }
+
+        /// <summary>
+        /// SelectedElevations has no setter, so the grid's selection is copied into it in place.
+        /// </summary>
+        private void OnSelectionChanged(object? sender, SelectionChangeEventArgs e)
+        {
+            if (DataContext is ElevationsSelectionViewModel vm)
+            {
+                foreach (var item in e.RemovedItems.OfType<Models.Elevation>())
+                {
+                    vm.SelectedElevations.Remove(item);
+                }
+
+                foreach (var item in e.AddedItems.OfType<Models.Elevation>())
+                {
+                    vm.SelectedElevations.Add(item);
+                }
+            }
         }
     }
     
