@@ -1,9 +1,16 @@
+using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Estimating.Tests.Server;
+using FendeVio.Data.Services;
 using FendeVio.Models;
 using FendeVio.Models.Assemblies;
 using FendeVio.Models.Commands;
 using FendeVio.Core.Processing;
+using FendeVio.Modules.Main.Services;
 using FendeVio.Modules.Main.UI.Editor.Explorer;
 using FendeVio.Modules.Main.UI.Elevations;
 using FendeVio.UI.Common.UI;
@@ -12,9 +19,23 @@ using Xunit;
 
 namespace Estimating.Tests.Screens;
 
-/// <summary>Shape-exchange openings turned into elevations, the way the bulk import creates them.</summary>
+/// <summary>Elevations imported into a job: shape-exchange openings the way the bulk import creates them, and elevations copied from another job.</summary>
 public class ElevationImportTests
 {
+    /// <summary>A UI thread's queue: work posted to it runs on the thread that pumps it, in order.</summary>
+    private sealed class UiThread : SynchronizationContext
+    {
+        private readonly BlockingCollection<Action> _work = new();
+
+        public override void Post(SendOrPostCallback d, object? state) => _work.Add(() => d(state));
+
+        public void RunUntil(Task task)
+        {
+            task.ContinueWith(_ => _work.Add(() => { }), TaskScheduler.Default);
+            while (!task.IsCompleted) _work.Take()();
+        }
+    }
+
     private static Job JobWithSystem()
     {
         var system = new FramingSystem { Id = "fs1", Description = "Storefront 451", Profile = 2 };
@@ -117,5 +138,62 @@ public class ElevationImportTests
         Assert.Equal(new[] { replaced }, changed);
         Assert.Equal(new[] { job.Elevations[1].Id }, added);
         Assert.Equal(new[] { "old", job.Elevations[1].Id }, result.ImportedElevationIds);
+    }
+
+    [Fact]
+    public async Task Importing_an_elevation_from_another_job_saves_its_entrance_and_glass_with_it()
+    {
+        await using var server = await StandIn.StartAsync();
+        var (api, _) = await server.SessionAsync("team-a", "session-1");
+        var vendor = await api.Vendors.CreateAsync(new Vendor(null, "Northline Glass"));
+        // The frame's closer is in the vendor catalogue, not in the job: adding the entrance fetches it.
+        await api.Parts.CreateAsync(new Part(null, vendor.Id) { DisplayPartNumber = "NL-100", Description = "Closer" });
+        var frame = new DoorFrame("Narrow stile") { Id = "df1", VendorId = vendor.Id };
+        frame.AccessoryLists.Add(new AccessoryList { Type = AccessoryType.PerDoorFrame, AccessoryParts = new List<AccessoryPart> { new("NL100", null) } });
+        var source = new Job { Name = "Clinic", Vendor = vendor, VendorId = vendor.Id };
+        source.Entrances.Add(new Entrance { Id = "ent1", VendorId = vendor.Id, DoorFrame = frame, DoorFrameId = "df1" });
+        source.GlassProducts.Add(new GlassProduct("1in IG Clear", GlassTypes.GetPredefinedTypes()[0].Id, false) { Id = "g1" });
+        var entry = new Elevation { Id = "e1", Code = "A", Name = "Entry", ElevationType = ElevationTypesEnum.PunchedOpening };
+        entry.Commands.Add(new EntranceCommand { EntranceId = "ent1", StartPanel = 1, EndPanel = 1 });
+        entry.Commands.Add(new GlassCommand(1, 1, "g1", true, false));
+        source.Elevations.Add(entry);
+        await api.Jobs.CreateAsync(source);
+        var target = await api.Jobs.CreateAsync(new Job { Name = "Lobby", Vendor = vendor, VendorId = vendor.Id });
+        var opened = await api.Jobs.GetByJobIdAsync(target.Id);
+        var dispatcher = (JobUpdateDispatcher)api.JobPatchClient;
+        dispatcher.SetSavedJobState(opened);
+        var job = opened.Job;
+        var cache = new JobDataCache(job);
+        var app = Fake.Of<IAppService>(out var appFake);
+        appFake.On("get_Job", _ => job).On("get_JobDataCache", _ => cache);
+        var events = new EventAggregator();
+        var imported = new TaskCompletionSource<List<Elevation>>();
+        events.GetEvent<ElevationsImportedEvent>().Subscribe(list => imported.SetResult(list));
+        var logger = new UpdatesPanelTests.Logger();
+        var vm = new ImportElevationViewModel(app, api, events, logger, Fake.Of<IUserSettingsService>(), Fake.Of<FendeVio.UI.Main.Reports.IReportService>(),
+            new JobOperationsService(events, app, api, Fake.Of<IDataCacheClient>()));
+        var loaded = new TaskCompletionSource();
+        vm.PropertyChanged += (_, e) => { if (e.PropertyName == nameof(vm.IsBusy) && !vm.IsBusy) loaded.TrySetResult(); };
+
+        vm.LoadJobsData();
+        await loaded.Task;
+        vm.SelectedJob = Assert.Single(vm.AllJobsCollection);
+        vm.SelectedItems.Add(Assert.Single(vm.SelectedJob.ElevationItems));
+        // The import runs as on the program's UI thread, where awaited calls resume from its queue.
+        var ui = new UiThread();
+        SynchronizationContext.SetSynchronizationContext(ui);
+        vm.ImportCommand.Execute();
+        ui.RunUntil(imported.Task);
+        SynchronizationContext.SetSynchronizationContext(null);
+        Assert.True(await dispatcher.FlushAsync());
+
+        Assert.Empty(logger.Caught);
+        var saved = (await api.Jobs.GetByJobIdAsync(target.Id)).Job;
+        var copy = Assert.Single(saved.Elevations);
+        Assert.Equal("A", copy.Code);
+        Assert.NotEqual("e1", copy.Id);
+        Assert.Equal("ent1", Assert.Single(saved.Entrances).Id);
+        Assert.Equal("g1", Assert.Single(saved.GlassProducts).Id);
+        Assert.Equal("NL100", Assert.Single(saved.Parts).PartNumber);
     }
 }

@@ -1,12 +1,18 @@
 using System.Linq;
 using System.Threading.Tasks;
 using FendeVio.Core.Infrastructure;
+using FendeVio.Core.Processing;
 using FendeVio.Data.Contracts;
 using FendeVio.Data.Services;
 using FendeVio.Models;
+using FendeVio.Modules.Main.Services;
 using FendeVio.Modules.Main.UI.Elevations;
 using FendeVio.Modules.Main.UI.Entrances;
+using FendeVio.Modules.Main.UI.FramingSystems;
 using FendeVio.UI.Common.Prism;
+using FendeVio.UI.Common.UI;
+using Prism.Events;
+using Prism.Regions;
 using Xunit;
 
 namespace Estimating.Tests.Screens;
@@ -44,5 +50,40 @@ public class NewElevationTests
         Assert.Null(vm.NewEntrance.DoorLeaf1Id);
         Assert.True(vm.HasSelectedDoorFrame);
         Assert.False(vm.IsBusy);
+    }
+
+    [Fact]
+    public void A_first_elevation_of_a_job_saves_once_a_framing_system_is_picked()
+    {
+        var job = new Job { Id = "j1", VendorId = "v1" };
+        job.FramingSystems.Add(new FramingSystem { Id = "fs1", Description = "Storefront 451" });
+        var app = Fake.Of<IAppService>(out var appFake);
+        var cache = new JobDataCache(job);
+        appFake.On("get_Job", _ => job).On("get_JobDataCache", _ => cache);
+        var patch = Fake.Of<IJobPatchClient>(out var patchFake);
+        var api = Fake.Of<IApiClient>(out var apiFake);
+        apiFake.On("get_JobPatchClient", _ => patch);
+        var windows = Fake.Of<IWindowManager>(out var windowsFake);
+        var logger = new UpdatesPanelTests.Logger();
+        // The navigation service and the message dialog (shown only on a mark clash) stay null: their types load WPF.
+        var vm = new NewElevationViewModel(null!, app, null!, logger,
+            new EventAggregator(), Fake.Of<IJobOperationsService>(), api, Fake.Of<IUserSettingsService>(), Fake.Of<ILocalUserSettingsService>(),
+            Fake.Of<ILaborRulesetOptionService>()) { WindowManager = windows };
+
+        vm.OnNavigatedTo(new NavigationContext(null, new System.Uri("NewElevationView", System.UriKind.Relative),
+            new NavigationParameters { { "request", new CreateEditElevationRequest(mode: ModificationMode.Create) } }));
+        vm.Elevation.Mark = "A";
+
+        // Nothing preselects a system for a job without elevations.
+        Assert.False(vm.SaveCommand.CanExecute());
+        vm.FramingSystemSelection = Assert.Single(vm.FramingSystemSelections);
+        Assert.True(vm.SaveCommand.CanExecute());
+        vm.SaveCommand.Execute();
+
+        Assert.Empty(logger.Caught);
+        var saved = Assert.Single(job.Elevations);
+        Assert.Equal(("A", "fs1"), (saved.Code, saved.FrameId));
+        Assert.Contains(patchFake.Calls, c => c.Name == nameof(IJobPatchClient.UpdateJob) && c.Args![0] == job);
+        Assert.Contains(windowsFake.Calls, c => c.Name == nameof(IWindowManager.GoBack) && c.Args!.Single() == saved);
     }
 }
