@@ -390,6 +390,26 @@ public partial class JobCutListView : UserControl, INavigationAware, IClearFilte
         }
     }
 
+    /// <summary>
+    /// Keeps the view model's SelectedItems, which Revert reads, in step with the grid's selection.
+    /// </summary>
+    private void PickerViewGridView_SelectionChanged(object? sender, SelectionChangeEventArgs e)
+    {
+        if (DataContext is not JobCutListViewModel { SelectedItems: { } selected })
+        {
+            return;
+        }
+
+        foreach (var item in e.RemovedItems.OfType<CutListGridItemViewModel>())
+        {
+            selected.Remove(item);
+        }
+        foreach (var item in e.AddedItems.OfType<CutListGridItemViewModel>())
+        {
+            selected.Add(item);
+        }
+    }
+
     private void PickerViewGridView_RowEditEnded(object? sender, GridViewRowEditEndedEventArgs e)
     {
         if (DataContext is not JobCutListViewModel viewModel)
