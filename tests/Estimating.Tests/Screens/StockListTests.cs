@@ -1,17 +1,26 @@
+using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
 using Estimating.Tests.Core;
+using Estimating.Tests.UiMain;
 using FendeVio.Core.Processing;
+using FendeVio.Data.Services;
 using FendeVio.Models;
+using FendeVio.Modules.Main.Services;
 using FendeVio.Modules.Main.UI.CutList;
+using FendeVio.UI.Common.Prism;
+using Prism.Events;
+using Prism.Regions;
 using Xunit;
 
 namespace Estimating.Tests.Screens;
 
 /// <summary>
 /// The stock list's rows over an optimized job, as LoadItems wraps them (the view model's
-/// constructor takes a grid command, so it needs WPF and is not built here).
+/// constructor takes a grid command, so it needs WPF and is not built here), and the inventory
+/// dialog its Inventory window opens.
 /// </summary>
 public class StockListTests
 {
@@ -43,5 +52,40 @@ public class StockListTests
             Assert.Equal(r.Length, r.Used + r.Drop + r.Waste, 6);
             Assert.Equal(r.Used / r.Length * 100, r.Yield, 6);
         });
+    }
+
+    [Fact]
+    public void A_new_inventory_bar_saves_only_with_a_part_number_and_goes_back_as_typed()
+    {
+        var job = CoreJobBuilder.BuildJob(withDoor: false);
+        job.Vendor = new Vendor("v1", "Acme Glass");
+        job.Finish = new Finish("f1", "v1", "Clear Anodized");
+        job.FinishId = job.Finish.Id;
+        job.Finishes.Add(job.Finish);
+        var app = Fake.Of<IAppService>(out var appFake);
+        appFake.On("get_Job", _ => job).On("get_DatasetId", _ => "d1");
+        var catalog = Fake.Of<IDataCacheClient>(out var catalogFake);
+        catalogFake.On("GetParts", _ => Task.FromResult(new List<Part>(job.Parts)));
+        var windows = Fake.Of<IWindowManager>(out var windowsFake);
+        var vm = new AddInventoryItemViewModel(null!, null!, new RecordingMessageDialog(), app,
+            Fake.Of<IJobOperationsService>(), new EventAggregator(), new MemoryLocalSettings(), catalog) { WindowManager = windows };
+
+        vm.OnNavigatedTo(new NavigationContext(null!, new Uri("AddInventoryItemView", UriKind.Relative), new NavigationParameters
+        {
+            { "request", new AddInventoryItemNavigationRequest("v1", new ObservableCollection<Elevation>(job.Elevations)) }
+        }));
+
+        Assert.Equal("Clear Anodized", vm.Finish);
+        Assert.Equal(job.Parts.Select(p => p.PartNumber), vm.PartNumbers);
+        Assert.False(vm.SaveCommand.CanExecute());
+        vm.InventoryItem.PartNumber = CoreJobBuilder.Mullion;
+        vm.InventoryItem.Length = 240f;
+        vm.InventoryItem.Note = "rack 3";
+        Assert.True(vm.SaveCommand.CanExecute());
+        vm.SaveCommand.Execute();
+
+        var item = Assert.IsType<InventoryItemWrapper>(windowsFake.Calls.Single(c => c.Name == "GoBack").Args![0]);
+        Assert.Same(vm.InventoryItem, item);
+        Assert.Equal((CoreJobBuilder.Mullion, 240f, "rack 3"), (item.Model.PartNumber, item.Model.Length, item.Model.Note));
     }
 }

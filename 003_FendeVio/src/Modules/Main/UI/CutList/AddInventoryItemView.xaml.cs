@@ -5,7 +5,8 @@ namespace FendeVio.Modules.Main.UI.CutList
     public partial class AddInventoryItemView : UserControl
     {
         /// <summary>
-        /// Shows only a Save button with no handler or command bound.
+        /// The item's part number, length, units, quantity and note, with Save and Cancel bound to the
+        /// view model.
         /// </summary>
         public AddInventoryItemView()
         {
