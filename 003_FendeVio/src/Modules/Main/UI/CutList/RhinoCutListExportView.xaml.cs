@@ -9,7 +9,7 @@ namespace FendeVio.Modules.Main.UI.CutList
     public partial class RhinoCutListExportView : UserControl
     {
         /// <summary>
-        /// The markup declares no content, so this control renders empty.
+        /// The export's scope, the open-folder choice and Export/Cancel, bound to the view model.
         /// </summary>
         public RhinoCutListExportView()
         {
