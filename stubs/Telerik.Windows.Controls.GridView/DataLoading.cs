@@ -12,5 +12,16 @@ namespace Telerik.Windows.Controls.GridView
 
         /// <summary>The row a child grid sits under; null for a top-level grid.</summary>
         public GridViewRow ParentRow { get; set; }
+
+        /// <summary>The child tables the XAML declares; kept, no child grid is built from them.</summary>
+        public System.Collections.ObjectModel.Collection<Telerik.Windows.Controls.GridViewTableDefinition> ChildTableDefinitions { get; } = new();
+    }
+}
+
+namespace Telerik.Windows.Controls
+{
+    public class GridViewTableDefinition
+    {
+        public Telerik.Windows.Data.TableRelation Relation { get; set; }
     }
 }

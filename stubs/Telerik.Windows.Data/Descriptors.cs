@@ -216,3 +216,14 @@ namespace Telerik.Windows.Data
         void ResumeNotifications();
     }
 }
+
+namespace Telerik.Windows.Data
+{
+    /// <summary>How a child table's rows are found from a parent row (kept, not applied).</summary>
+    public abstract class TableRelation { }
+
+    public class PropertyRelation : TableRelation
+    {
+        public string ParentPropertyName { get; set; }
+    }
+}

@@ -178,6 +178,21 @@ namespace FendeVio.Modules.Main.UI.FinalParts
             FinalPartsGridView.ExecutePendingCommand();
         }
 
+        /// <summary>
+        /// Keeps the view model's SelectedItems, which Reset and Change Multipliers read, in step
+        /// with the grid's selection.
+        /// </summary>
+        private void FinalPartsGridView_SelectionChanged(object sender, SelectionChangeEventArgs e)
+        {
+            if (DataContext is not FinalPartsViewModel { SelectedItems: { } selected })
+                return;
+
+            foreach (var item in e.RemovedItems.OfType<FinalPartViewModel>())
+                selected.Remove(item);
+            foreach (var item in e.AddedItems.OfType<FinalPartViewModel>())
+                selected.Add(item);
+        }
+
         private void FinalPartsGridView_Deleting(object sender, GridViewDeletingEventArgs e)
         {
             // The grid never removes rows itself; each item is routed by its source and the view
