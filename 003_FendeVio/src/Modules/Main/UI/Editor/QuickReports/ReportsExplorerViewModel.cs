@@ -295,7 +295,7 @@ namespace FendeVio.Modules.Main.UI.Editor.QuickReports
                         WindowManager.ShowDialog("CoverPageView");
                         break;
                     case "View:IrregularGlass":
-                        WindowManager.ShowDialog("GlassDrawingsView");
+                        OpenShopDrawings("GlassDrawingsView");
                         break;
 
                     default:
@@ -488,7 +488,10 @@ namespace FendeVio.Modules.Main.UI.Editor.QuickReports
         {
         }
 
-        private void OpenShopDrawings()
+        /// <summary>
+        /// Opens the shop drawings, or the irregular glass drawings, over the job's elevations.
+        /// </summary>
+        private void OpenShopDrawings(string viewName = "ShopDrawingsView")
         {
             try
             {
@@ -513,7 +516,7 @@ namespace FendeVio.Modules.Main.UI.Editor.QuickReports
 
                 var navParams = new NavigationParameters();
                 navParams.Add("elevationWrappers", elevationWrappers);
-                WindowManager.ShowDialog("ShopDrawingsView", navParams);
+                WindowManager.ShowDialog(viewName, navParams);
             }
             catch (Exception ex)
             {
