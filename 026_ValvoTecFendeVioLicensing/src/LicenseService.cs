@@ -83,7 +83,7 @@ namespace ValvoTec.FendeVio.Licensing
 				{
 					// The log goes beside the token file because that folder is shared with the
 					// token store.
-					_fileService.AppendAllText(Path.Combine(Path.GetDirectoryName(GetTokenPath()), "error.log"),
+					_fileService.AppendAllText(ErrorLogPath(),
 						"Error validating license token signature: " + ex.Message + ex.StackTrace);
 					return null;
 				}
@@ -94,7 +94,7 @@ namespace ValvoTec.FendeVio.Licensing
 				}
 				catch (Exception ex)
 				{
-					_fileService.AppendAllText(Path.Combine(Path.GetDirectoryName(GetTokenPath()), "error.log"),
+					_fileService.AppendAllText(ErrorLogPath(),
 						"Invalid license token format: " + ex.Message + ex.StackTrace);
 					return null;
 				}
@@ -141,7 +141,7 @@ namespace ValvoTec.FendeVio.Licensing
 			}
 			catch (CryptographicException cex)
 			{
-				_fileService.AppendAllText(Path.Combine(Path.GetDirectoryName(GetTokenPath()), "error.log"),
+				_fileService.AppendAllText(ErrorLogPath(),
 					cex.Message + cex.StackTrace);
 			}
 
@@ -166,6 +166,17 @@ namespace ValvoTec.FendeVio.Licensing
 		private string GetTimestamp()
 		{
 			return DateTime.UtcNow.ToString("o");
+		}
+
+		/// <summary>
+		/// error.log beside the token; its folder is made when missing (no token saved yet on this
+		/// machine), so the log is written on a first sign-in too.
+		/// </summary>
+		private string ErrorLogPath()
+		{
+			var folder = Path.GetDirectoryName(GetTokenPath());
+			Directory.CreateDirectory(folder);
+			return Path.Combine(folder, "error.log");
 		}
 
 		public string GetTokenPath()
@@ -284,7 +295,7 @@ namespace ValvoTec.FendeVio.Licensing
 			}
 			catch (Exception ex)
 			{
-				_fileService.AppendAllText(Path.Combine(Path.GetDirectoryName(GetTokenPath()), "error.log"),
+				_fileService.AppendAllText(ErrorLogPath(),
 					ex.Message + ex.StackTrace);
 				return new LicenseTokenResult("Error reading the token from the server. Please contact technical support if the issue persists.");
 			}
@@ -313,7 +324,7 @@ namespace ValvoTec.FendeVio.Licensing
 			}
 			catch (Exception ex)
 			{
-				_fileService.AppendAllText(Path.Combine(Path.GetDirectoryName(GetTokenPath()), "error.log"),
+				_fileService.AppendAllText(ErrorLogPath(),
 					ex.Message + ex.StackTrace);
 				return new LicenseTokenResult("Error reading the token from the server. Please contact technical support if the issue persists.");
 			}

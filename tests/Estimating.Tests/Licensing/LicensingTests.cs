@@ -76,9 +76,10 @@ public sealed class LicensingTests : IAsyncLifetime
     [Fact]
     public void Saved_token_with_a_bad_signature_is_refused()
     {
+        // Saving makes the token's folder, where the error log goes.
+        SaveToken(Content(_licenseService.GetMachineId()), Convert.ToBase64String(Encoding.UTF8.GetBytes("not a signature")));
         var errorLog = Path.Combine(Path.GetDirectoryName(_licenseService.GetTokenPath())!, "error.log");
         File.Delete(errorLog);
-        SaveToken(Content(_licenseService.GetMachineId()), Convert.ToBase64String(Encoding.UTF8.GetBytes("not a signature")));
 
         Assert.Null(_licenseService.GetSavedToken());
         Assert.Contains("Error validating license token signature", File.ReadAllText(errorLog));
