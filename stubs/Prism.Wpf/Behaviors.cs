@@ -296,23 +296,6 @@ namespace Prism.Regions
 
 namespace Prism.Regions.Behaviors
 {
-    /// <summary>Adds the views registered for a region's name when the region is made.</summary>
-    public class AutoPopulateRegionBehavior : RegionBehavior
-    {
-        public const string BehaviorKey = "AutoPopulate";
-
-        protected override void OnAttach() => Populate(Region);
-
-        internal static void Populate(IRegion region)
-        {
-            foreach (var factory in RegionViewRegistry.Instance.GetFactories(region.Name))
-            {
-                var view = factory();
-                if (view != null && !region.Views.Contains(view)) region.Add(view);
-            }
-        }
-    }
-
     /// <summary>Keeps IActiveAware views and view models told whether they are active.</summary>
     public class RegionActiveAwareBehavior : RegionBehavior
     {

@@ -72,7 +72,6 @@ namespace Prism
             containerRegistry.RegisterSingleton(typeof(IRegionManager), typeof(RegionManager));
             containerRegistry.RegisterSingleton(typeof(RegionAdapterMappings), typeof(RegionAdapterMappings));
             containerRegistry.RegisterSingleton(typeof(IRegionBehaviorFactory), typeof(RegionBehaviorFactory));
-            containerRegistry.RegisterSingleton(typeof(IRegionViewRegistry), typeof(RegionViewRegistry));
             containerRegistry.RegisterSingleton(typeof(IRegionNavigationContentLoader), typeof(RegionNavigationContentLoader));
             containerRegistry.RegisterSingleton(typeof(IModuleManager), typeof(ModuleManager));
             containerRegistry.Register(typeof(IRegionNavigationService), typeof(RegionNavigationService));
@@ -94,7 +93,6 @@ namespace Prism
 
         protected virtual void ConfigureDefaultRegionBehaviors(IRegionBehaviorFactory regionBehaviors)
         {
-            regionBehaviors.AddIfMissing(AutoPopulateRegionBehavior.BehaviorKey, typeof(AutoPopulateRegionBehavior));
             regionBehaviors.AddIfMissing(RegionActiveAwareBehavior.BehaviorKey, typeof(RegionActiveAwareBehavior));
             regionBehaviors.AddIfMissing(RegionMemberLifetimeBehavior.BehaviorKey, typeof(RegionMemberLifetimeBehavior));
         }

@@ -302,11 +302,6 @@ namespace Prism.Regions
     {
         IRegionCollection Regions { get; }
         IRegionManager CreateRegionManager();
-        IRegionManager AddToRegion(string regionName, object view);
-        IRegionManager AddToRegion(string regionName, string targetName);
-        IRegionManager RegisterViewWithRegion(string regionName, Type viewType);
-        IRegionManager RegisterViewWithRegion(string regionName, string targetName);
-        IRegionManager RegisterViewWithRegion(string regionName, Func<object> getContentDelegate);
         void RequestNavigate(string regionName, Uri source, Action<NavigationResult> navigationCallback);
         void RequestNavigate(string regionName, Uri source);
         void RequestNavigate(string regionName, string source, Action<NavigationResult> navigationCallback);
@@ -330,9 +325,6 @@ namespace Prism.Regions
         public static readonly DependencyProperty RegionManagerProperty =
             DependencyProperty.RegisterAttached("RegionManager", typeof(IRegionManager), typeof(RegionManager), new PropertyMetadata(null, OnRegionManagerChanged));
 
-        public static readonly DependencyProperty RegionContextProperty =
-            DependencyProperty.RegisterAttached("RegionContext", typeof(object), typeof(RegionManager), new PropertyMetadata(null));
-
         private static readonly List<WeakReference<DependencyObject>> PendingHosts = new List<WeakReference<DependencyObject>>();
         private static bool _updating;
 
@@ -353,10 +345,6 @@ namespace Prism.Regions
         public static void SetRegionManager(DependencyObject target, IRegionManager value) => target.SetValue(RegionManagerProperty, value);
 
         public static IRegionManager GetRegionManager(DependencyObject target) => (IRegionManager)target.GetValue(RegionManagerProperty);
-
-        public static void SetRegionContext(DependencyObject target, object value) => target.SetValue(RegionContextProperty, value);
-
-        public static object GetRegionContext(DependencyObject target) => target.GetValue(RegionContextProperty);
 
         private static void OnRegionNameChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
@@ -469,47 +457,6 @@ namespace Prism.Regions
 
         public IRegionManager CreateRegionManager() => new RegionManager();
 
-        public IRegionManager AddToRegion(string regionName, object view)
-        {
-            Regions[regionName].Add(view);
-            return this;
-        }
-
-        public IRegionManager AddToRegion(string regionName, string targetName)
-        {
-            var view = ContainerLocator.Container.Resolve(typeof(object), targetName);
-            return AddToRegion(regionName, view);
-        }
-
-        public IRegionManager RegisterViewWithRegion(string regionName, Type viewType)
-        {
-            RegionViewRegistry.Instance.RegisterViewWithRegion(regionName, () => ContainerLocator.Container.Resolve(viewType));
-            AddRegisteredViewsIfRegionExists(regionName);
-            return this;
-        }
-
-        public IRegionManager RegisterViewWithRegion(string regionName, string targetName)
-        {
-            RegionViewRegistry.Instance.RegisterViewWithRegion(regionName, () => ContainerLocator.Container.Resolve(typeof(object), targetName));
-            AddRegisteredViewsIfRegionExists(regionName);
-            return this;
-        }
-
-        public IRegionManager RegisterViewWithRegion(string regionName, Func<object> getContentDelegate)
-        {
-            RegionViewRegistry.Instance.RegisterViewWithRegion(regionName, getContentDelegate);
-            AddRegisteredViewsIfRegionExists(regionName);
-            return this;
-        }
-
-        private void AddRegisteredViewsIfRegionExists(string regionName)
-        {
-            if (Regions.ContainsRegionWithName(regionName))
-            {
-                Behaviors.AutoPopulateRegionBehavior.Populate(Regions[regionName]);
-            }
-        }
-
         public void RequestNavigate(string regionName, Uri source, Action<NavigationResult> navigationCallback)
             => RequestNavigate(regionName, source, navigationCallback, null);
 
@@ -540,40 +487,5 @@ namespace Prism.Regions
 
         public void RequestNavigate(string regionName, string target, NavigationParameters navigationParameters)
             => RequestNavigate(regionName, new Uri(target, UriKind.RelativeOrAbsolute), _ => { }, navigationParameters);
-    }
-
-    public interface IRegionViewRegistry
-    {
-        IEnumerable<object> GetContents(string regionName);
-        void RegisterViewWithRegion(string regionName, Func<object> getContentDelegate);
-    }
-
-    /// <summary>Views registered to appear in a region when it is made.</summary>
-    public class RegionViewRegistry : IRegionViewRegistry
-    {
-        internal static readonly RegionViewRegistry Instance = new RegionViewRegistry();
-
-        private readonly Dictionary<string, List<Func<object>>> _registered = new Dictionary<string, List<Func<object>>>();
-
-        public IEnumerable<object> GetContents(string regionName)
-            => _registered.TryGetValue(regionName, out var factories) ? factories.Select(f => f()).ToList() : new List<object>();
-
-        internal IEnumerable<Func<object>> GetFactories(string regionName)
-            => _registered.TryGetValue(regionName, out var factories) ? factories.ToList() : new List<Func<object>>();
-
-        public void RegisterViewWithRegion(string regionName, Func<object> getContentDelegate)
-        {
-            if (!_registered.TryGetValue(regionName, out var factories))
-            {
-                _registered[regionName] = factories = new List<Func<object>>();
-            }
-            factories.Add(getContentDelegate);
-        }
-    }
-
-    public static class RegionManagerExtensions
-    {
-        public static IRegionManager RegisterViewWithRegion<T>(this IRegionManager regionManager, string regionName)
-            => regionManager.RegisterViewWithRegion(regionName, typeof(T));
     }
 }

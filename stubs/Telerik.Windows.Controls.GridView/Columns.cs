@@ -25,13 +25,7 @@ namespace Telerik.Windows.Controls
 
         public GridViewLengthUnitType UnitType { get; }
 
-        public bool IsAuto => UnitType == GridViewLengthUnitType.Auto;
-
-        public bool IsStar => UnitType == GridViewLengthUnitType.Star;
-
         public bool IsAbsolute => UnitType == GridViewLengthUnitType.Pixel;
-
-        public double DisplayValue => Value;
 
         public static GridViewLength Auto => new GridViewLength(1, GridViewLengthUnitType.Auto);
 
@@ -169,10 +163,6 @@ namespace Telerik.Windows.Controls
         }
 
         public string FilterMemberPath { get; set; }
-
-        public string SortMemberPath { get; set; }
-
-        public object GroupMemberPath { get; set; }
 
         /// <summary>The grid that holds this column.</summary>
         public GridViewDataControl DataControl { get; internal set; }

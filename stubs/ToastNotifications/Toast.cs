@@ -27,12 +27,10 @@ namespace ToastNotifications.Core
     public class MessageOptions
     {
         public double? FontSize { get; set; }
-        public bool ShowCloseButton { get; set; } = true;
         public object Tag { get; set; }
         public bool FreezeOnMouseEnter { get; set; } = true;
         public bool UnfreezeOnMouseLeave { get; set; }
         public Action<NotificationBase> NotificationClickAction { get; set; }
-        public Action<NotificationBase> CloseClickAction { get; set; }
     }
 
     public abstract class NotificationBase : INotification
@@ -54,8 +52,6 @@ namespace ToastNotifications.Core
         public abstract NotificationDisplayPart DisplayPart { get; }
 
         public Action<INotification> NotifyClosed { get; set; }
-
-        public bool CanClose { get; set; } = true;
 
         public void Bind(Action<INotification> closeAction) => _closeAction = closeAction;
 
@@ -129,15 +125,6 @@ namespace ToastNotifications.Position
 
         public void Dispose() { }
     }
-
-    public class PrimaryScreenPositionProvider : IPositionProvider
-    {
-        public PrimaryScreenPositionProvider(Corner corner, double offsetX, double offsetY) { }
-
-        public Window ParentWindow => null;
-
-        public void Dispose() { }
-    }
 }
 
 namespace ToastNotifications.Lifetime
@@ -154,8 +141,6 @@ namespace ToastNotifications.Lifetime
         public int Count { get; }
 
         public static MaximumNotificationCount FromCount(int count) => new MaximumNotificationCount(count);
-
-        public static MaximumNotificationCount UnlimitedNotifications() => new MaximumNotificationCount(int.MaxValue);
     }
 
     public class TimeAndCountBasedLifetimeSupervisor : INotificationsLifetimeSupervisor
@@ -171,13 +156,6 @@ namespace ToastNotifications.Lifetime
 
         public void Dispose() { }
     }
-
-    public class CountBasedLifetimeSupervisor : INotificationsLifetimeSupervisor
-    {
-        public CountBasedLifetimeSupervisor(MaximumNotificationCount maximumNotificationCount) { }
-
-        public void Dispose() { }
-    }
 }
 
 namespace ToastNotifications.Lifetime.Clear
@@ -190,19 +168,6 @@ namespace ToastNotifications.Lifetime.Clear
     public class ClearAll : IClearStrategy
     {
         public IEnumerable<INotification> GetNotificationsToRemove(IEnumerable<INotification> notifications) => notifications.ToList();
-    }
-
-    public class ClearByMessage : IClearStrategy
-    {
-        private readonly string _message;
-
-        public ClearByMessage(string message)
-        {
-            _message = message;
-        }
-
-        public IEnumerable<INotification> GetNotificationsToRemove(IEnumerable<INotification> notifications)
-            => notifications.Where(n => n.Message == _message).ToList();
     }
 }
 
