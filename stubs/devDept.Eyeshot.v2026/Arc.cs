@@ -44,7 +44,8 @@ namespace devDept.Eyeshot.Entities
             return sweep * Radius;
         }
 
-        public Point3D[] GetPointsByLength(double step) => new[] { StartPoint, EndPoint };
+        /// <summary>Points along the arc, start to end, no more than <paramref name="step"/> apart (0: as Regen samples it).</summary>
+        public Point3D[] GetPointsByLength(double step) => Sample(step > 0 ? (int)Math.Ceiling(Length() / step) : 0);
 
         protected internal override IEnumerable<Point3D> ControlPoints => new[] { Center, StartPoint, EndPoint };
 
@@ -86,14 +87,17 @@ namespace devDept.Eyeshot.Entities
         }
 
         /// <summary>Fills Vertices with points along the arc, start to end.</summary>
-        public override void Regen(double chordalErr)
+        public override void Regen(double chordalErr) => Vertices = Sample(0);
+
+        /// <summary>count + 1 points along the arc, start to end: at least 8 segments and one per 1/64 turn.</summary>
+        private Point3D[] Sample(int count)
         {
             var a0 = Math.Atan2(StartPoint.Y - Center.Y, StartPoint.X - Center.X);
             var a1 = Math.Atan2(EndPoint.Y - Center.Y, EndPoint.X - Center.X);
             var sweep = a1 - a0;
             if (sweep <= 0) sweep += 2 * Math.PI;
-            var count = Math.Max(8, (int)Math.Ceiling(sweep * 32 / Math.PI));
-            Vertices = Enumerable.Range(0, count + 1)
+            count = Math.Max(count, Math.Max(8, (int)Math.Ceiling(sweep * 32 / Math.PI)));
+            return Enumerable.Range(0, count + 1)
                 .Select(i => new Point3D(Center.X + Radius * Math.Cos(a0 + sweep * i / count), Center.Y + Radius * Math.Sin(a0 + sweep * i / count), Center.Z))
                 .ToArray();
         }
