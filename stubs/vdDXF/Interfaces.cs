@@ -1,4 +1,5 @@
-// Types the DXF reader fragment (019) names that are not in the tree, written from its use.
+// Stand-in for VectorDraw's vdDXF library: the types its DXF reader fragment (019) names that are not
+// in the tree, written from its use.
 using System.Runtime.InteropServices;
 
 namespace vdDXF

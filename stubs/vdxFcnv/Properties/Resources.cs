@@ -1,5 +1,6 @@
-// The converter's resources: the AutoCAD plot-style table it hands to the native converter when
-// exporting print styles. The table itself is not in the tree, so it is empty here.
+// Stand-in for VectorDraw's vdxFcnv resources (vdxFcnv.Properties.Resources): the AutoCAD plot-style
+// table the converter hands to the native converter when exporting print styles. The table itself is
+// not in the tree, so it is empty here.
 namespace vdxFcnv.Properties
 {
     internal static class Resources
