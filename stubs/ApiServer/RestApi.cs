@@ -64,6 +64,9 @@ public static class RestApi
         ["StoredResources/UploadThumbnailsBatch"] = c => UploadResources(c, c.Body?["items"] as JArray),
         ["StoredResources/UploadThumbnailsBatchStreaming"] = c => UploadResources(c, c.Body as JArray),
         ["StoredResources/DownloadThumbnailsBatchStreaming"] = DownloadResources,
+        ["AdminAuditRecords/GetFeed"] = AuditFeed,
+        ["VendorUpdate/GetVendorUpdates"] = c => List(c, c.Store.Collection("VendorUpdate").Values
+            .Where(u => Matches(u, c.Query) && (Date(c.Q("request")) is not { } since || u.Value<DateTime>("createdAt") >= since)).ToList()),
     };
 
     public static void Map(WebApplication app)
@@ -76,16 +79,6 @@ public static class RestApi
             }
         });
         app.MapGet("/api/Jobs/{jobId}/processed/{token:int}", ProcessedOverlay);
-
-        // Test-only: sets a team's subscription status (a SubscriptionStatus name); unset teams are unpaid.
-        app.MapPut("/stand-in/subscriptions/{teamId}", (string teamId, string status, Store store) =>
-        {
-            lock (store.Gate)
-            {
-                store.Subscriptions[teamId] = status;
-            }
-            return Results.NoContent();
-        });
 
         app.Map("/api/{area}/{operation}", Handle);
     }
@@ -124,7 +117,15 @@ public static class RestApi
         {
             lock (store.Gate)
             {
-                return Special.TryGetValue(area + "/" + operation, out var special) ? special(call) : Generic(call);
+                store.Writer = call.Method == "GET" ? null : call.Caller;
+                try
+                {
+                    return Special.TryGetValue(area + "/" + operation, out var special) ? special(call) : Generic(call);
+                }
+                finally
+                {
+                    store.Writer = null;
+                }
             }
         }
         catch (Exception ex) when (ex is JsonException or InvalidCastException or FormatException or ArgumentException)
@@ -313,9 +314,7 @@ public static class RestApi
         collection.TryGetValue(key, out var stored);
         if (c.Method == "GET")
         {
-            stored ??= c.Area == "Me"
-                ? new JObject { ["rolesAndPermissionsEnabled"] = false, ["isCompanyOwner"] = true, ["permissions"] = new JArray() }
-                : new JObject();
+            stored ??= c.Area == "Me" ? Permissions(c) : new JObject();
             return Json(stored);
         }
         JObject record;
@@ -332,6 +331,24 @@ public static class RestApi
         }
         record["id"] = key;
         return Answer(c, c.Store.Put(name, record));
+    }
+
+    /// <summary>
+    /// The caller's permissions (MePermissionsResponse) from its company's record: owner when the
+    /// record's owner is the caller, roles and permissions as the record switches them, and then the
+    /// permissions the caller's entry among its members lists (none when off: all is allowed).
+    /// </summary>
+    private static JObject Permissions(Call c)
+    {
+        c.Store.Collection("Companies").TryGetValue(c.Caller.CompanyId, out var company);
+        var enabled = company?.Value<bool?>("rolesAndPermissionsEnabled") ?? false;
+        var member = (company?["members"] as JArray)?.OfType<JObject>().FirstOrDefault(m => StringOf(m, "id") == c.Caller.UserId);
+        return new JObject
+        {
+            ["rolesAndPermissionsEnabled"] = enabled,
+            ["isCompanyOwner"] = company?["owner"] is JObject owner && StringOf(owner, "id") == c.Caller.UserId,
+            ["permissions"] = enabled ? member?["permissions"]?.DeepClone() ?? new JArray() : new JArray(),
+        };
     }
 
     /// <summary>
@@ -507,6 +524,7 @@ public static class RestApi
             Token = next,
             AffectedElevationIds = ChangedElevations(job, patched),
         };
+        c.Store.ChangedElevations[id] = notification.AffectedElevationIds;
         _ = c.Hub.Clients.Clients(others).SendAsync("JobChanged", notification);
         return Json(next);
     }
@@ -599,15 +617,17 @@ public static class RestApi
     }
 
     /// <summary>
-    /// GET api/Jobs/{jobId}/processed/{token}: the job as processed at that token, or 409 when the
-    /// job has moved past it. The stand-in processes nothing: the overlay carries the stored job,
-    /// no elevation artifacts and no alerts.
+    /// GET api/Jobs/{jobId}/processed/{token}: the job as saved at that token, with what the
+    /// program's engine makes of the elevations its last patch changed (Processing), or 409 when the
+    /// job has moved past it.
     /// </summary>
-    private static IResult ProcessedOverlay(string jobId, int token, Store store)
+    private static async Task<IResult> ProcessedOverlay(string jobId, int token, Store store)
     {
+        JObject job;
+        List<string> changed;
         lock (store.Gate)
         {
-            if (!store.Collection("Jobs").TryGetValue(jobId, out var job))
+            if (!store.Collection("Jobs").TryGetValue(jobId, out var stored))
             {
                 return NotFound("No job with id '" + jobId + "'.");
             }
@@ -615,17 +635,40 @@ public static class RestApi
             {
                 return Problem(409, "Stale job token", "The job has moved past token " + token + ".");
             }
-            var overlay = new JObject
-            {
-                ["jobId"] = jobId,
-                ["token"] = token,
-                ["job"] = job,
-                ["elevationArtifacts"] = new JArray(),
-                ["alerts"] = new JArray(),
-            };
-            return Results.Bytes(Encoding.UTF8.GetBytes(overlay.ToString(Formatting.None)), "application/json");
+            job = (JObject)stored.DeepClone();
+            changed = store.ChangedElevations.GetValueOrDefault(jobId) ?? [];
         }
+        var overlay = await Processing.ProcessAsync(job, changed);
+        overlay["jobId"] = jobId;
+        overlay["token"] = token;
+        return Results.Bytes(Encoding.UTF8.GetBytes(overlay.ToString(Formatting.None)), "application/json");
     }
+
+    /// <summary>
+    /// The change log of the caller's dataset (the audit records the store writes), newest first:
+    /// a page of take after the cursor (beforeId, else beforeTimestamp), within since and until,
+    /// picked by collection and entity.
+    /// </summary>
+    private static IResult AuditFeed(Call c)
+    {
+        var since = Date(c.Q("since"));
+        var until = Date(c.Q("until"));
+        var before = Date(c.Q("beforeTimestamp"));
+        var beforeId = c.Q("beforeId");
+        var records = c.Store.Collection("AuditRecords").Values.Reverse()
+            .Where(r => Matches(r, c.Query) && InScope(c, r, false)
+                && (since == null || r.Value<DateTime>("timestamp") >= since) && (until == null || r.Value<DateTime>("timestamp") <= until)
+                && (beforeId != null ? string.CompareOrdinal(StringOf(r, "id"), beforeId) < 0 : before == null || r.Value<DateTime>("timestamp") < before))
+            .ToList();
+        var take = int.TryParse(c.Q("take"), out var t) ? t : 100;
+        var feed = JObject.FromObject(new AuditRecordFeed { Until = until ?? DateTime.UtcNow, Since = since, HasMore = records.Count > take }, Serializer);
+        feed["records"] = new JArray(records.Take(take));
+        return Json(feed);
+    }
+
+    /// <summary>A date argument as the clients send it (UTC, format "s").</summary>
+    private static DateTime? Date(string? value)
+        => DateTime.TryParse(value, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.AdjustToUniversal | System.Globalization.DateTimeStyles.AssumeUniversal, out var date) ? date : null;
 
     #endregion
 
@@ -648,15 +691,22 @@ public static class RestApi
     }
 
     /// <summary>
-    /// The signed-in user's team (from the token). Its subscription is unpaid unless a test set it
-    /// through PUT /stand-in/subscriptions/{teamId}.
+    /// The signed-in user's team (from the token). Its subscription is unpaid unless a test running
+    /// the server in-process set it in the store.
     /// </summary>
     private static IResult GetAssociatedTeamAccounts(Call c)
     {
-        var companies = c.Store.Collection("Companies");
-        if (!companies.ContainsKey(c.Caller.CompanyId))
+        // The company's record: its first signed-in user owns it, each one signed in is a member.
+        if (!c.Store.Collection("Companies").TryGetValue(c.Caller.CompanyId, out var company))
         {
-            c.Store.Put("Companies", new JObject { ["id"] = c.Caller.CompanyId, ["name"] = c.Caller.CompanyName });
+            var now = DateTime.UtcNow;
+            var owner = new Owner { Id = c.Caller.UserId, Email = c.Caller.Email };
+            company = c.Store.Put("Companies", JObject.FromObject(new Company(c.Caller.CompanyId, c.Caller.UserId, now, now, c.Caller.CompanyName, null, owner, null), Serializer));
+        }
+        if (company["members"] is JArray members && !members.OfType<JObject>().Any(m => StringOf(m, "id") == c.Caller.UserId))
+        {
+            members.Add(JObject.FromObject(new CompanyMember { Id = c.Caller.UserId, Email = c.Caller.Email }, Serializer));
+            c.Store.Put("Companies", company);
         }
         var status = c.Store.Subscriptions.GetValueOrDefault(c.Caller.TeamId, nameof(SubscriptionStatus.Canceled));
         var account = new JObject

@@ -4,19 +4,35 @@ using System.Collections;
 using System.Reflection;
 using System.Text;
 using FendeVio.Data.Contracts;
+using FendeVio.Models;
+using FendeVio.Models.Json;
 using MongoDB.Bson;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 namespace ApiServer;
 
 /// <summary>
 /// Everything the server holds: one collection per area (items as camelCase JSON keyed by id),
-/// job tokens and reports, team subscriptions and the hub's sessions, locks and team links.
+/// job tokens and reports, team subscriptions and the hub's sessions, locks and team links. Each
+/// write of a client is logged ("AuditRecords", the change log) and each write to the vendor
+/// catalogue ("Predefined…") is recorded as a change set of its vendor ("VendorUpdate").
 /// All access goes through <see cref="Gate"/>.
 /// </summary>
 public sealed class Store
 {
     public readonly object Gate = new();
+
+    private static readonly JsonSerializer Json = JsonSerializer.Create(JsonSettings.CreateJsonSettings());
+
+    /// <summary>The collections of the log, the change sets and the update markers: not logged themselves.</summary>
+    private static readonly HashSet<string> Unlogged = new(StringComparer.OrdinalIgnoreCase) { "AuditRecords", "VendorUpdate", "LatestUpdates" };
+
+    /// <summary>The client whose write is being answered (set under Gate for the call); null for reads.</summary>
+    public Caller? Writer { get; set; }
+
+    /// <summary>The elevations each job's last saved patch changed, which its processed overlay processes.</summary>
+    public Dictionary<string, List<string>> ChangedElevations { get; } = new();
 
     private readonly Dictionary<string, OrderedDictionary<string, JObject>> _collections = new(StringComparer.OrdinalIgnoreCase);
 
@@ -24,7 +40,7 @@ public sealed class Store
     /// <summary>The stored job report per job: its content and the job token it was accepted at.</summary>
     public Dictionary<string, (JObject Content, int Token)> JobReports { get; } = new();
     public bool JobReportsEnabled { get; set; } = true;
-    /// <summary>Subscription status per team id, set only through the test route. Missing means unpaid.</summary>
+    /// <summary>Subscription status per team id, set only by a test running the server in-process. Missing means unpaid.</summary>
     public Dictionary<string, string> Subscriptions { get; } = new();
     public Dictionary<string, Session> Sessions { get; } = new();
     public List<FendeVio.Models.Teams.TeamLinkInvite> TeamLinkInvites { get; } = [];
@@ -65,8 +81,11 @@ public sealed class Store
         {
             stored["lastUpdated"] = DateTime.UtcNow;
         }
-        Collection(collectionName)[id] = stored;
+        var collection = Collection(collectionName);
+        collection.TryGetValue(id, out var before);
+        collection[id] = stored;
         Touch(collectionName, stored);
+        Record(collectionName, before, stored);
         return stored;
     }
 
@@ -78,7 +97,81 @@ public sealed class Store
             return false;
         }
         Touch(collectionName, removed);
+        Record(collectionName, removed, null);
         return true;
+    }
+
+    /// <summary>
+    /// Logs a client's write as an audit record (AuditRecordListItem, with the dataset it belongs
+    /// to) and, for the vendor catalogue, as a change set of the vendor (CatalogChangeSetData).
+    /// </summary>
+    private void Record(string collectionName, JObject? before, JObject? after)
+    {
+        if (Writer == null || Unlogged.Contains(collectionName))
+        {
+            return;
+        }
+        var item = (after ?? before)!;
+        var id = item.Value<string>("id");
+        var changes = before == null || after == null ? [] : FieldChanges("", before, after);
+        var record = JObject.FromObject(new AuditRecordListItem
+        {
+            Id = NewId(),
+            Timestamp = DateTime.UtcNow,
+            CollectionName = collectionName,
+            EntityId = id,
+            UserId = Writer.UserId,
+            Action = before == null ? AuditAction.Create : after == null ? AuditAction.Delete : AuditAction.Update,
+            Changes = changes.Select(c => new AuditFieldChange { Path = c.Path, Operation = c.Operation, Before = c.Before?.ToString(Formatting.None), After = c.After?.ToString(Formatting.None) }).ToList(),
+        }, Json);
+        record["datasetId"] = item.Value<string>("datasetId") ?? Writer.DatasetId;
+        Collection("AuditRecords")[record.Value<string>("id")!] = record;
+
+        var entity = collectionName.StartsWith("Predefined", StringComparison.Ordinal) ? collectionName["Predefined".Length..] : null;
+        var vendorId = entity == "Vendors" ? id : item.Value<string>("vendorId");
+        if (entity == null || vendorId == null)
+        {
+            return;
+        }
+        var op = before == null ? OpType.Add : after == null ? OpType.Remove : OpType.Modify;
+        var name = item.Value<string>("name") ?? item.Value<string>("displayPartNumber") ?? item.Value<string>("description") ?? id;
+        var ops = changes.Select(c => new PatchOpData { Path = c.Path, OldValue = c.Before, Value = c.After }).ToList();
+        T? Data<T>(JObject? version) where T : class => version?.ToObject<T>(Json);
+        var set = new CatalogChangeSetData
+        {
+            VendorId = vendorId,
+            VendorName = (Collection("PredefinedVendors").TryGetValue(vendorId, out var vendor) ? vendor : item).Value<string>("name"),
+            Summary = entity + " " + name + (op == OpType.Add ? " added" : op == OpType.Remove ? " removed" : " changed"),
+            CreatedAt = DateTime.UtcNow,
+        };
+        switch (entity)
+        {
+            case "Vendors": set.Vendor = new VendorPatchData { Id = id, FriendlyName = name, Op = op, Ops = ops }; break;
+            case "Parts": set.Parts.Add(new PartChangeData { New = Data<PartData>(after) }); break;
+            case "Finishes": set.Finishes.Add(new FinishPatchData { FinishId = id, FriendlyName = name, Op = op, Ops = ops }); break;
+            case "Entrances": set.Entrances.Add(new EntranceChangeData { Old = Data<EntranceData>(before), New = Data<EntranceData>(after) }); break;
+            case "DoorFrames": set.DoorFrames.Add(new DoorFrameChangeData { Old = Data<DoorFrameData>(before), New = Data<DoorFrameData>(after) }); break;
+            case "DoorLeaves": set.DoorLeaves.Add(new DoorLeafChangeData { Old = Data<DoorLeafData>(before), New = Data<DoorLeafData>(after) }); break;
+        }
+        var changeSet = JObject.FromObject(set, Json);
+        changeSet["id"] = NewId();
+        Collection("VendorUpdate")[changeSet.Value<string>("id")!] = changeSet;
+    }
+
+    /// <summary>The changed values between two versions of a record, by JSON path, objects and lists followed down.</summary>
+    private static List<(string Path, string Operation, JToken? Before, JToken? After)> FieldChanges(string path, JToken? before, JToken? after)
+    {
+        if (before is JObject a && after is JObject b)
+        {
+            return a.Properties().Select(p => p.Name).Union(b.Properties().Select(p => p.Name))
+                .SelectMany(name => FieldChanges(path + "/" + name, a[name], b[name])).ToList();
+        }
+        if (before is JArray x && after is JArray y)
+        {
+            return Enumerable.Range(0, Math.Max(x.Count, y.Count))
+                .SelectMany(i => FieldChanges(path + "/" + i, i < x.Count ? x[i] : null, i < y.Count ? y[i] : null)).ToList();
+        }
+        return JToken.DeepEquals(before, after) ? [] : [(path, before == null ? "add" : after == null ? "remove" : "replace", before, after)];
     }
 
     private DateTime _lastUpdate;

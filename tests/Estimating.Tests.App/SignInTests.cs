@@ -67,8 +67,10 @@ public class SignInTests
         Assert.NotEqual(SubscriptionStatus.Null, team.SubscriptionStatus);
 
         // Only a test's own call makes the team paid; the program then reads Paid.
-        using var setter = new HttpClient();
-        (await setter.PutAsync($"{server.Url}/stand-in/subscriptions/{team.TeamId}?status=Paid", null)).EnsureSuccessStatusCode();
+        lock (server.Store.Gate)
+        {
+            server.Store.Subscriptions[team.TeamId] = nameof(SubscriptionStatus.Paid);
+        }
         Assert.Equal(SubscriptionStatus.Paid, Assert.Single(await api.Companies.GetAssociatedTeamAccountsAsync()).SubscriptionStatus);
     }
 }

@@ -9,13 +9,15 @@ namespace FendeVio.Core.Processing
 {
     /// <summary>
     /// The processed state of a job as the server sends it after a remote change
-    /// (GET api/Jobs/{id}/processed/{token}): per-elevation artifacts, the job's alerts, and the
-    /// optimized stock list when the server ran the optimizer.
+    /// (GET api/Jobs/{id}/processed/{token}): the job as saved at the token, per-elevation
+    /// artifacts, the job's alerts, and the optimized stock list when the server ran the optimizer.
     /// </summary>
     public class ProcessedJobApplyDto
     {
         public string JobId { get; set; }
         public int Token { get; set; }
+        /// <summary>The job as saved at <see cref="Token"/>; the artifacts were made from its elevations.</summary>
+        public Job Job { get; set; }
         public List<ProcessedElevationArtifactsDto> ElevationArtifacts { get; set; } = new();
         public List<ProcessedJobAlertDto> Alerts { get; set; } = new();
         /// <summary>Null when the server did not optimize; the client then optimizes locally.</summary>
@@ -26,6 +28,7 @@ namespace FendeVio.Core.Processing
     public class ProcessedElevationArtifactsDto
     {
         public string ElevationId { get; set; }
+        /// <summary>Null when the server sent none; the client then generates it.</summary>
         public ElevationMetadata Metadata { get; set; }
         public int Joints { get; set; }
         public List<CutListItem> CutList { get; set; } = new();
@@ -56,6 +59,8 @@ namespace FendeVio.Core.Processing
             MissingMemberHandling = MissingMemberHandling.Ignore,
             NullValueHandling = NullValueHandling.Include,
             ContractResolver = new OverlayContractResolver(),
+            // The job and the items that carry elevations hold commands, assemblies and parts by their base types.
+            Converters = FendeVio.Models.Json.JsonSettings.CreateJsonSettings().Converters,
         };
 
         /// <summary>A cut list item has two constructors; the overlay's items are made with (part number, elevation, label).</summary>

@@ -191,6 +191,43 @@ public class ServerTests
     }
 
     [Fact]
+    public async Task After_another_sessions_save_a_second_session_holds_the_saved_job_and_the_servers_processing_of_it()
+    {
+        await using var server = await StandIn.StartAsync();
+        var (api, _) = await server.SessionAsync("team-a", "session-1");
+        var (otherApi, _) = await server.SessionAsync("team-a", "session-2");
+        var created = await api.Jobs.CreateAsync(CoreJobBuilder.BuildJob(withDoor: false));
+        var (engine, _, _) = CoreJobBuilder.Engine();
+        var events = new Prism.Events.EventAggregator();
+        var dialog = new RecordingMessageDialog();
+        var errors = new ErrorListService(events, dialog);
+        var (otherModel, otherDispatcher) = await OpenJobAsync(otherApi, created.Id);
+        var app = new AppService(events, new JobProcessingScheduler(new JobProcessingPipeline(engine)),
+            dialog, new NoResolver(), errors, NullLogger<AppService>.Instance, new ErrorContext()) { Job = otherModel.Job };
+        var sync = new RemoteJobSyncService(app, otherApi, events, new ErrorLogger(dialog, null), errors, engine);
+
+        var (model, dispatcher) = await OpenJobAsync(api, created.Id);
+        var edited = model.Job.DeepCopy();
+        edited.Elevations[0].Name = "Lobby north";
+        edited.Elevations[0].OriginalWidth = 150;
+        Assert.True(await dispatcher.SaveNowAsync(edited));
+        await sync.ApplyTakingTheirsAsync(new JobChangedNotification { JobId = created.Id, Token = dispatcher.Token });
+
+        // The saved job is the second session's open job and its saved baseline.
+        Assert.Equal("Lobby north", app.Job!.Elevations[0].Name);
+        Assert.Equal("Lobby north", otherDispatcher.ServerJob.Elevations[0].Name);
+        Assert.Equal(dispatcher.Token, otherDispatcher.Token);
+        // The widened elevation's cuts are the server's processing of it, as this tree's engine makes them.
+        var local = new FendeVio.Core.Processing.JobDataCache(edited);
+        await engine.GenerateElevationMetadata(local.Elevations["e1"], edited.FramingSystems[0], edited);
+        engine.UpdateCutListsForMultipleElevations([local.Elevations["e1"]], local);
+        var received = app.JobDataCache!.Elevations["e1"];
+        Assert.NotEmpty(received.CutList);
+        Assert.Equal(local.Elevations["e1"].CutList.Select(c => (c.PartNumber, c.Length, c.Quantity)), received.CutList.Select(c => (c.PartNumber, c.Length, c.Quantity)));
+        Assert.NotNull(received.Metadata);
+    }
+
+    [Fact]
     public async Task Parts_of_a_vendor_come_through_the_data_cache_and_a_second_read_is_served_from_it()
     {
         await using var server = await StandIn.StartAsync();

@@ -20,6 +20,9 @@ internal sealed class StandIn : IAsyncDisposable
 
     public string Url { get; }
 
+    /// <summary>The server's store; a test sets in it what no client can (a team's subscription).</summary>
+    public ApiServer.Store Store => _app.Services.GetRequiredService<ApiServer.Store>();
+
     private StandIn(WebApplication app)
     {
         _app = app;

@@ -321,12 +321,36 @@ public sealed class RemoteJobSyncService : IRemoteJobSyncService
 
         try
         {
-            // Signal the UI that the job document is being replaced.
-            DocumentReplaced?.Invoke(this, new RemoteJobDocumentReplacedEventArgs(job, change));
-
             // Captured before the overlay changes the cache, so the rebase starts from the server
             // state as it was before this apply.
             var savedServerJob = _apiClient.JobPatchClient.ServerJob;
+            var rebase = !forceTakeTheirs && pending != null && savedServerJob != null;
+
+            // The server's job is taken: whole when no local edit is kept (the elevations it did
+            // not process keep what was processed here), else its processed elevations in place
+            // of the open job's, which hold no local edit (the conflict check above).
+            if (overlay.Job != null && !rebase)
+            {
+                var previous = cache;
+                _appService.Job = job = overlay.Job;
+                cache = _appService.JobDataCache;
+                cache.ApplyProcessedOverlay(Unprocessed(previous, overlay));
+            }
+            else
+            {
+                TakeServerElevations(cache, overlay);
+            }
+
+            // Signal the UI that the job document is being replaced.
+            DocumentReplaced?.Invoke(this, new RemoteJobDocumentReplacedEventArgs(job, change));
+
+            // An elevation the overlay brings no metadata for has it generated here.
+            foreach (var artifacts in overlay.ElevationArtifacts.Where(a => a.Metadata == null && cache.Elevations.ContainsKey(a.ElevationId)))
+            {
+                var elevation = cache.Elevations[artifacts.ElevationId];
+                await _processingEngine.GenerateElevationMetadata(elevation, job.FramingSystems.FirstOrDefault(fs => fs.Id == elevation.Model.FrameId), job);
+                artifacts.Metadata = elevation.Metadata;
+            }
 
             cache.ApplyProcessedOverlay(overlay);
             MergeAlerts(overlay);
@@ -337,7 +361,7 @@ public sealed class RemoteJobSyncService : IRemoteJobSyncService
 
             // With no local edits, or when taking theirs, the current job becomes the new saved
             // baseline with the overlay's token.
-            if (forceTakeTheirs || pending == null || savedServerJob == null)
+            if (!rebase)
             {
                 _apiClient.JobPatchClient.StopAndAbandon();
                 _apiClient.JobPatchClient.SetSavedJobState(
@@ -348,7 +372,7 @@ public sealed class RemoteJobSyncService : IRemoteJobSyncService
                 // The overlay is applied to a copy of the old server state and to the pending
                 // edits, so the patch client can keep the local edits on top of the new server
                 // state.
-                var newServer = savedServerJob.DeepCopy();
+                var newServer = (overlay.Job ?? savedServerJob).DeepCopy();
                 ApplyOverlayToJob(newServer, overlay);
                 ApplyOverlayToJob(pending, overlay);
                 _apiClient.JobPatchClient.RebaseSavedJobState(
@@ -439,14 +463,45 @@ public sealed class RemoteJobSyncService : IRemoteJobSyncService
     }
 
     /// <summary>
-    /// The job is wrapped in a throwaway cache only so the overlay can be applied to it; the cache
-    /// itself is discarded.
+    /// The job is wrapped in a throwaway cache only so the overlay (and the server's elevations)
+    /// can be applied to it; the cache itself is discarded.
     /// </summary>
     private static void ApplyOverlayToJob(Job job, ProcessedJobApplyDto overlay)
     {
         var cache = new JobDataCache(job);
+        TakeServerElevations(cache, overlay);
         cache.ApplyProcessedOverlay(overlay);
     }
+
+    /// <summary>
+    /// Puts the server's copy of each elevation the overlay has artifacts for in the cache's job
+    /// (added when the job lacks it), so the artifacts go with the elevation they were made from.
+    /// </summary>
+    private static void TakeServerElevations(JobDataCache cache, ProcessedJobApplyDto overlay)
+    {
+        foreach (var elevation in overlay.Job?.Elevations.Where(e => overlay.ElevationArtifacts.Any(a => a.ElevationId == e.Id)) ?? [])
+        {
+            if (cache.Elevations.ContainsKey(elevation.Id))
+                cache.ReplaceElevation(elevation.DeepCopy());
+            else
+                cache.AddElevation(elevation.DeepCopy());
+        }
+    }
+
+    /// <summary>What was processed here for the elevations the overlay has no artifacts for.</summary>
+    private static ProcessedJobApplyDto Unprocessed(JobDataCache cache, ProcessedJobApplyDto overlay) => new()
+    {
+        ElevationArtifacts = cache.Elevations.Values
+            .Where(e => overlay.ElevationArtifacts.All(a => a.ElevationId != e.ElevationId))
+            .Select(e => new ProcessedElevationArtifactsDto
+            {
+                ElevationId = e.ElevationId, Metadata = e.Metadata, Joints = e.Joints, CutList = e.CutList,
+                GeneratedCutListItems = e.GeneratedCutListItems, GeneratedMiscPartListItems = e.GeneratedMiscPartListItems,
+                GlassCuts = e.GlassCuts, GeneratedGlassCuts = e.GeneratedGlassCuts,
+                GeneratedOperableWindows = e.GeneratedOperableWindows, LaborSummary = e.LaborSummary,
+            })
+            .ToList(),
+    };
 
     private sealed class StaleOverlayException : Exception;
 }
