@@ -369,9 +369,9 @@ public sealed class RemoteJobSyncService : IRemoteJobSyncService
             }
             else
             {
-                // The overlay is applied to a copy of the old server state and to the pending
-                // edits, so the patch client can keep the local edits on top of the new server
-                // state.
+                // The overlay is applied to a copy of the server's job (of the old server state
+                // when it sent none) and to the pending edits, so the patch client can keep the
+                // local edits on top of the new server state.
                 var newServer = (overlay.Job ?? savedServerJob).DeepCopy();
                 ApplyOverlayToJob(newServer, overlay);
                 ApplyOverlayToJob(pending, overlay);
