@@ -60,6 +60,7 @@ namespace FendeVio.Data.Services.MSAccess
                 return null;
             }
 
+            job.VendorPath = vendorDirectory;
             job.Elevations = new List<ElevationModel>();
             job.Parts = jobPartService.GetJobPartsDictionary(jobId);
             job.LaborLineItems = jobLaborService.FindListByJobId(jobId);

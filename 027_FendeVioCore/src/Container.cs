@@ -457,6 +457,8 @@ namespace FendeVio.Core
             // (unbind and) rebind to accomodate the creation of the connection.
             Instance.Unbind<IVendorConnectionProvider>();
             Instance.Bind<IVendorConnectionProvider>().ToConstant(new VendorConnectionProvider(connection));
+            // The services that read the open catalog's file (final parts, lineal report) read it here.
+            kernel.Get<IAppService>().CatalogConnection = connection;
 
             var keepAliveService = kernel.Get<ConnectionKeepAliveService>();
             keepAliveService.VendorConnection = connection;

@@ -285,9 +285,8 @@ namespace FendeVio.Controls.Jobs
                     throw new Exception("Unable to find markup defaults for this user.");
                 }
 
-                // Only the markup defaults are applied here, so Settings is not filled from the
-                // user defaults.
-                ApplyMarkupDefaultsToJobModel(newJob, userDefaults);
+                // The markup defaults, and Settings from the user defaults.
+                ApplyDefaultsToJobModel(newJob, userDefaults);
 
                 newJob.VendorPath = appService.CurrentCatalog.FullPath;
 

@@ -169,9 +169,9 @@ namespace ValvoTec.FendeVio.Licensing.Web
             }
             else
             {
-                // A non-success status puts the status text in the first argument with a null
-                // second, e.g. "Not accepted: NotFound".
-                return new LicenseTokenRequestResult("Not accepted: " + response.StatusCode.ToString(), null);
+                // A non-success status comes back as the error, e.g. "Not accepted: NotFound", with
+                // no token.
+                return new LicenseTokenRequestResult(null, "Not accepted: " + response.StatusCode.ToString());
             }
 
         }

@@ -46,7 +46,8 @@ namespace FendeVio.Core.Services
         {
             DialogParameters parameters = new DialogParameters();
             parameters.Add("jobId", 0);
-            parameters.Add("partNumber", partNumber);
+            // The add form reads its prefill from "initialState", as the configurators send it.
+            parameters.Add("initialState", new Part { PartNumber = partNumber, Multiplier = 1 });
             parameters.Add("mode", "add");
 
             Part newPart = null;
@@ -82,14 +83,16 @@ namespace FendeVio.Core.Services
 
         public bool OpenUpdaterView(Catalog catalog)
         {
-            new DialogParameters()
-                .Add("catalog", catalog);
+            var parameters = new DialogParameters()
+                .Add("catalog", catalog)
+                .Add("vendorPath", catalog.FullPath);
 
             var didUpdate = false;
 
-            formNavigationService.ShowDialog("UpdaterView", result =>
+            formNavigationService.ShowDialog("UpdaterView", parameters, result =>
             {
-                didUpdate = (bool)result;
+                // A window closed without a choice gives null: no update.
+                didUpdate = (result as bool?) ?? false;
             });
 
             return didUpdate;
