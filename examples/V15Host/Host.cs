@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Threading;
@@ -70,14 +71,32 @@ namespace V15Host
             foreach (StockListItem stock in stocks)
                 Console.WriteLine("  " + stock.PartNumber + "  stock " + stock.Length + "  cuts " + stock.CutsString + "  drop " + stock.Drop);
 
-            var form = new Form { Text = "Stock list - " + loadedJob.Name, Size = new Size(900, 420) };
+            var form = new Form { Text = "Stock list and final parts - " + loadedJob.Name, Size = new Size(1000, 760) };
+            var split = new SplitContainer { Dock = DockStyle.Fill, Orientation = Orientation.Horizontal };
+            form.Controls.Add(split);
+            split.SplitterDistance = 330;
             var stockList = new StockListControl { Dock = DockStyle.Fill };
-            form.Controls.Add(stockList);
+            split.Panel1.Controls.Add(stockList);
             // The host listens to the control's selection (the control raises it for every row it selects).
             stockList.SelectedItemChanged += () => Console.WriteLine("Selected stock: " + stockList.SelectedItem.PartNumber + " " + stockList.SelectedItem.CutsString);
             stockList.Initialize(container.GetCutListViewInjectionProxy(), loadedJob);
             stockList.StockListItemService = container.GetStockListItemService();
             stockList.StockListItems = stocks;
+
+            // The job's final parts: the optimised stocks and the job's misc parts, in 007's final parts control.
+            var finalParts = new FinalPartsListControl { Dock = DockStyle.Fill };
+            split.Panel2.Controls.Add(finalParts);
+            finalParts.MiscJobPartService = container.GetMiscJobPartService();
+            finalParts.JobPartService = container.GetJobPartService();
+            finalParts.SelectedItemChanged += () => { };
+            var miscParts = container.GetMiscPartListGenerator();
+            miscParts.Job = loadedJob;
+            finalParts.Initialize(miscParts, container.GetFinalPartsService(), loadedJob, stocks, container.GetFinishService(),
+                container.GetFileService(), container.GetVendorService(), container.GetPartTypeService(), container.GetPartService(),
+                container.GetJobService(), container.GetFormNavigationService(), container.GetAppService().User, container.GetJobMapper(), vendor);
+            Console.WriteLine("Final parts:");
+            foreach (MiscPart part in finalParts.MiscPartList)
+                Console.WriteLine("  " + part.PartNumber + "  x" + part.Quantity + "  " + part.AddedBy);
             if (closeAfterSeconds > 0)
             {
                 var timer = new System.Windows.Forms.Timer { Interval = closeAfterSeconds * 1000 };
@@ -88,19 +107,20 @@ namespace V15Host
                 };
                 timer.Start();
             }
-            Console.WriteLine("Showing the stock list in 007's StockListControl");
+            Console.WriteLine("Showing the stock list and the final parts in 007's StockListControl and FinalPartsListControl");
             Application.Run(form);
             container.Shutdown();
             return 0;
         }
 
         /// <summary>
-        /// A job in the vendor catalog through the root's services: a framing system, one elevation,
-        /// two parts on the job, and the cuts the estimator listed for it.
+        /// A job in the vendor catalog through the root's services: the catalog's finish, a framing
+        /// system, one elevation, two parts on the job, and the cuts the estimator listed for it.
         /// </summary>
         private static JobModel CreateJob(Container container)
         {
-            var job = new JobModel { Name = "Main St. Storefront", Status = "Bid", Estimator = "Example", BidDate = DateTime.Today };
+            container.GetFinishService().Insert(new Finish { Name = "Clear", PartSuffix = "" });
+            var job = new JobModel { Name = "Main St. Storefront", Status = "Bid", Estimator = "Example", BidDate = DateTime.Today, Settings = new JobSettings() };
             container.GetJobService().Insert(job);
 
             var system = new FramingSystem { JobId = job.Id, Description = "Storefront 1-3/4 x 4-1/2", FrameType = "Storefront", Profile = 1.75, LastModified = DateTime.Today };
@@ -111,8 +131,8 @@ namespace V15Host
 
             var parts = new[]
             {
-                new Part { JobID = job.Id, PartID = 1, PartNumber = "FS-101", PartType = "Vertical", Description = "Jamb / mullion", Multiplier = 1, StockLength = 288, Weight = 1.2f, Price0 = 4.5m },
-                new Part { JobID = job.Id, PartID = 2, PartNumber = "FS-201", PartType = "Horizontal", Description = "Head / sill", Multiplier = 1, StockLength = 288, Weight = 1.1f, Price0 = 4.1m },
+                new Part { JobID = job.Id, PartID = 1, PartNumber = "FS-101", PartType = "Vertical", Description = "Jamb / mullion", Multiplier = 1, StockLength = 288, Weight = 1.2f, Finishes = Priced(4.5m) },
+                new Part { JobID = job.Id, PartID = 2, PartNumber = "FS-201", PartType = "Horizontal", Description = "Head / sill", Multiplier = 1, StockLength = 288, Weight = 1.1f, Finishes = Priced(4.1m) },
             };
             foreach (var part in parts)
                 container.GetJobPartService().Insert(part);
@@ -122,6 +142,11 @@ namespace V15Host
             AddCut(cuts, job, elevation, parts[1], "H1", 38.5, 6);
             AddCut(cuts, job, elevation, parts[1], "H2", 120, 1);
             return job;
+        }
+
+        private static List<PartFinish> Priced(decimal price)
+        {
+            return new List<PartFinish> { new PartFinish { Index = 0, FinishName = "Clear", UnitPrice = price } };
         }
 
         private static void AddCut(FendeVio.Data.Services.MSAccess.CutListItemService cuts, JobModel job, ElevationModel elevation, Part part, string label, double length, int quantity)

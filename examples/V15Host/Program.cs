@@ -7,7 +7,7 @@ using Estimating.Tests.V15Root;
 namespace V15Host
 {
     /// <summary>
-    /// Usage: V15Host.exe [--close-after SECONDS]. Shows the job's optimised stock list until the window
+    /// Usage: V15Host.exe [--close-after SECONDS]. Shows the job's optimised stock list and final parts until the window
     /// is closed (or for the given seconds).
     /// </summary>
     internal static class Program
