@@ -3,42 +3,67 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Security;
+using System.Windows.Forms;
+using FendeVio.Controls.Jobs;
+using FendeVio.Controls.Parts;
+using FendeVio.Controls.Vendors;
 using FendeVio.Core;
 using FendeVio.Data.Services.MSAccess;
+using FendeVio.Entities;
+using FendeVio.Entities.Lists;
+using FendeVio.UI.Controls;
+using FendeVio.UIFramework.Dialogs;
+using Ninject;
+using ValvoTec.FendeVio.Licensing;
 
 namespace Estimating.Tests.V15Root
 {
     internal static class ContainerChecks
     {
-        public static IEnumerable<KeyValuePair<string, Action>> All()
+        private static readonly Version AppVersion = new Version(15, 11, 13, 0);
+        private static Container container;
+        private static string folder;
+        private static string vendor;
+
+        /// <summary>The checks share one root (its kernel is static): the factory check, which shuts it down, runs last.</summary>
+        public static IEnumerable<KeyValuePair<string, Action>> All(string licenceServerUrl)
         {
-            yield return new KeyValuePair<string, Action>(
-                "The composition root's bindings resolve every service the IContainer factories hand out",
-                EveryFactoryResolves);
+            yield return Check("The updater the host opens reads the catalog's path, and closing it is no update", UpdaterReadsTheCatalogPath);
+            yield return Check("The add-part form the host opens holds the part number", AddPartFormHoldsThePartNumber);
+            yield return Check("A loaded job's final parts export writes its file in the job's folder", LoadedJobsFinalPartsExportWritesItsFile);
+            yield return Check("A new job has its settings from the user's defaults", NewJobHasSettings);
+            yield return Check("The final parts service runs on the connection the host set", FinalPartsServiceRunsAfterSetVendorConnection);
+            if (licenceServerUrl != null)
+                yield return Check("A refused licence request shows its status", () => RefusedLicenceRequestShowsItsStatus(licenceServerUrl));
+            yield return Check("The composition root's bindings resolve every service the IContainer factories hand out", EveryFactoryResolves);
         }
+
+        private static KeyValuePair<string, Action> Check(string name, Action check) => new KeyValuePair<string, Action>(name, check);
 
         /// <summary>
         /// What the VB6 host does at start: create the Container, initialise it, hand it the hardware,
-        /// master and vendor connections (catalog databases made from the data services' schema), then
-        /// ask its factories. The root's start ends by merging FendeVio.Controls' resources into the
-        /// WPF application: that step is WPF and does not run here; every binding is made before it.
+        /// master and vendor connections (catalog databases made from the data services' schema).
+        /// The root's start ends by merging FendeVio.Controls' resources into the WPF application:
+        /// that step is WPF and does not run here; every binding is made before it.
         /// </summary>
-        private static void EveryFactoryResolves()
+        private static Container Root()
         {
-            var folder = Path.Combine(Path.GetTempPath(), "v15root-" + Guid.NewGuid().ToString("N"));
+            if (container != null)
+                return container;
+            folder = Path.Combine(Path.GetTempPath(), "v15root-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
-            var appVersion = new Version(15, 11, 13, 0);
             var master = Path.Combine(folder, "Master.mdb");
-            var vendor = Path.Combine(folder, "Vendor.mdb");
+            vendor = Path.Combine(folder, "Vendor.mdb");
             var hardware = Path.Combine(folder, "Hardware.mdb");
-            DatabaseSchema.CreateMasterDatabase(master, appVersion);
-            DatabaseSchema.CreateVendorDatabase(vendor, appVersion);
+            DatabaseSchema.CreateMasterDatabase(master, AppVersion);
+            DatabaseSchema.CreateVendorDatabase(vendor, AppVersion);
             DatabaseSchema.CreateHardwareDatabase(hardware);
 
             // Mono's WindowsBase does not implement DispatcherSynchronizationContext, which the root
             // installs when the calling thread has no context: this thread gets a plain one.
             System.Threading.SynchronizationContext.SetSynchronizationContext(new System.Threading.SynchronizationContext());
-            var container = new Container();
+            container = new Container();
             try
             {
                 container.Initialize();
@@ -52,7 +77,129 @@ namespace Estimating.Tests.V15Root
             container.SetHardwareConnection(Open(hardware));
             container.SetMasterConnection(Open(master));
             container.SetVendorConnection(Open(vendor));
+            container.GetFinishService().Insert(new Finish { Name = "Clear", PartSuffix = "" });
+            // The user the host signs in, on its version.
+            var app = container.GetAppService();
+            app.AppVersion = AppVersion;
+            app.User = new User { Id = 7, FirstName = "Pat", LastName = "Estimator" };
+            return container;
+        }
 
+        private static void UpdaterReadsTheCatalogPath()
+        {
+            Root();
+            using (var dialogs = new DialogsWithoutWindows("UpdaterView", typeof(UpdaterViewModel)))
+            {
+                var updated = Root().GetNavigationWrapper().OpenUpdaterView(new Catalog { Name = "Vendor", FullPath = vendor });
+
+                Require(((UpdaterViewModel)dialogs.Opened).VendorFilePath == vendor, "the updater's path is not the catalog's");
+                Require(dialogs.Errors.Count == 0, "the updater showed " + string.Join(", ", dialogs.Errors));
+                Require(!updated, "closing the updater counted as an update");
+            }
+        }
+
+        /// <summary>
+        /// The form's last opening step tells WPF's CommandManager that the save command may have
+        /// changed: WPF has no code here, so that one error is shown (and only that one).
+        /// </summary>
+        private static void AddPartFormHoldsThePartNumber()
+        {
+            Root();
+            using (var dialogs = new DialogsWithoutWindows("PartDetailsView", typeof(PartDetailsViewModel)))
+            {
+                Root().GetNavigationWrapper().OpenAddPartView("SF-900");
+
+                var form = (PartDetailsViewModel)dialogs.Opened;
+                Require(form.IsInAddMode && form.Part.PartNumber == "SF-900", "the add-part form holds " + form.Part?.PartNumber);
+                Require(dialogs.Errors.All(e => e.Contains("CommandManager:InvalidateRequerySuggested")), "the form showed " + string.Join(", ", dialogs.Errors));
+            }
+        }
+
+        /// <summary>
+        /// The control's standard CSV export, clicked. Mono has no shell to open the folder in, so
+        /// the control says so: its messages are closed as they open.
+        /// </summary>
+        private static void LoadedJobsFinalPartsExportWritesItsFile()
+        {
+            var job = LoadedJob(out var stocks);
+            var control = new FinalPartsListControl();
+            control.SelectedItemChanged += () => { };
+            using (var form = new Form())
+            {
+                form.Controls.Add(control);
+                form.Show();
+                var closeMessages = new Timer { Interval = 200 };
+                closeMessages.Tick += delegate
+                {
+                    foreach (var open in Application.OpenForms.Cast<Form>().Where(f => f != form).ToList())
+                        open.Close();
+                };
+                closeMessages.Start();
+                var miscParts = Root().GetMiscPartListGenerator();
+                miscParts.Job = job;
+                control.Initialize(miscParts, Root().GetFinalPartsService(), job, stocks, Root().GetFinishService(), Root().GetFileService(),
+                    Root().GetVendorService(), Root().GetPartTypeService(), Root().GetPartService(), Root().GetJobService(),
+                    Root().GetFormNavigationService(), Root().GetAppService().User, Root().GetJobMapper(), vendor);
+                var export = (ToolStripItem)typeof(FinalPartsListControl).GetField("CsvExportButton", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(control);
+                export.PerformClick();
+                closeMessages.Dispose();
+            }
+
+            var file = Path.Combine(folder, "Jobs", job.Name, "FinalParts.csv");
+            Require(File.Exists(file) && File.ReadAllText(file).Contains("FS-101"), file + " holds no final parts");
+        }
+
+        private static void NewJobHasSettings()
+        {
+            var app = Root().GetAppService();
+            app.CurrentCatalog = new Catalog { Name = "Vendor", FullPath = vendor };
+            Root().GetSystemDefaultsService().Insert(new UserDefaults { UserId = 7, ProratePackagePrices = true });
+            var form = Container.Instance.Get<NewJobViewModel>();
+            object closedWith = null;
+            form.RequestClose += result => closedWith = result;
+
+            form.OnDialogOpening(new DialogParameters());
+            form.Name = "Lobby";
+            form.CreateCommand.Execute(null);
+
+            var settings = Root().GetJobService().FindOne((int)closedWith).Settings;
+            Require(settings != null && settings.ProratePackagePrices, "the new job has no settings from the user's defaults");
+        }
+
+        private static void FinalPartsServiceRunsAfterSetVendorConnection()
+        {
+            var job = LoadedJob(out var stocks);
+            var miscParts = Root().GetMiscPartListGenerator();
+            miscParts.Job = job;
+            miscParts.CompileMiscPartList();
+
+            var finalParts = Root().GetFinalPartsService().CreateFinalPartsList(job, stocks, miscParts.GeneratedMiscParts, miscParts.AddedMiscParts);
+
+            Require(finalParts.Cast<MiscPart>().Single(p => p.PartNumber == "FS-101").Quantity == stocks.Count, "the final parts are not the stocks");
+        }
+
+        /// <summary>The licence server answers 404 for an address it does not serve.</summary>
+        private static void RefusedLicenceRequestShowsItsStatus(string licenceServerUrl)
+        {
+            Root().GetLicenseService().ApiBaseUrl = licenceServerUrl + "no-such-route/";
+            var form = Container.Instance.Get<LicenseManagerViewModel>();
+            form.OnDialogOpening(new DialogParameters());
+            form.Email = "estimator@example.com";
+            var password = new SecureString();
+            password.AppendChar('x');
+
+            // The sign-in goes on on this thread's (WinForms) context: its messages are pumped, as the host's loop does.
+            var signIn = form.SignIn(password);
+            while (!signIn.IsCompleted)
+                Application.DoEvents();
+
+            Require(form.ErrorMessage == "Not accepted: NotFound", "the licence manager shows " + form.ErrorMessage);
+        }
+
+        /// <summary>Asks every factory of the root, as the host may.</summary>
+        private static void EveryFactoryResolves()
+        {
+            var root = Root();
             var failures = new List<string>();
             var factories = typeof(IContainer).GetMethods()
                 .Where(m => m.ReturnType != typeof(void) && m.GetParameters().Length == 0)
@@ -61,7 +208,7 @@ namespace Estimating.Tests.V15Root
             {
                 try
                 {
-                    if (factory.Invoke(container, null) == null)
+                    if (factory.Invoke(root, null) == null)
                         failures.Add(factory.Name + ": null");
                 }
                 catch (TargetInvocationException ex)
@@ -69,11 +216,46 @@ namespace Estimating.Tests.V15Root
                     failures.Add(factory.Name + ": " + ex.InnerException.GetType().Name + ": " + ex.InnerException.Message);
                 }
             }
-            container.Shutdown();
+            root.Shutdown();
 
             Console.WriteLine(factories.Count + " factories asked");
             if (failures.Count > 0)
                 throw new Exception(failures.Count + " factories failed:" + Environment.NewLine + string.Join(Environment.NewLine, failures));
+        }
+
+        /// <summary>
+        /// A job written through the root's services (a framing system, one elevation, one mullion
+        /// part on 288" stock and three 96" cuts the estimator listed), loaded as the host loads it with the catalog's folder,
+        /// then cut and optimised.
+        /// </summary>
+        private static Job LoadedJob(out StockListItems stocks)
+        {
+            var root = Root();
+            var model = new JobModel { Name = "Job " + Guid.NewGuid().ToString("N").Substring(0, 6), Status = "Bid", DefaultFinish = "Clear", BidDate = DateTime.Today, Settings = new JobSettings() };
+            root.GetJobService().Insert(model);
+            var system = new FramingSystem { JobId = model.Id, Description = "Storefront", FrameType = "Storefront", Profile = 1.75, LastModified = DateTime.Today };
+            root.GetFramingSystemService().Insert(system);
+            var elevation = new ElevationModel { JobId = model.Id, FrameId = system.Id, Name = "Front", Code = "A1", Quantity = 1, FinishColor = "Clear", OriginalWidth = 120, OriginalHeight = 96 };
+            root.GetElevationService().Insert(elevation);
+            var part = new Part
+            {
+                JobID = model.Id, PartID = 1, PartNumber = "FS-101", PartType = "Vertical", Description = "Mullion", Multiplier = 1, StockLength = 288, PackageQuantity = 1,
+                Finishes = new List<PartFinish> { new PartFinish { Index = 0, FinishName = "Clear", UnitPrice = 4.5m } },
+            };
+            root.GetJobPartService().Insert(part);
+            root.GetCutListItemService().Insert(new CutListItem
+            {
+                JobId = model.Id, ElevationId = elevation.Id, PartId = 1, PartNumber = "FS-101", PartType = "Vertical", Label = "V1", CutLengthNumber = 96, Quantity = 3, StockLength = 288, AddedBy = "Estimator",
+            });
+
+            var job = root.GetJobMapper().MapToViewModel(root.GetJobLoaderService().Load(model.Id, root.CreateSystemDefaults(), folder, false));
+            var generator = root.GetCutListGenerator();
+            generator.Job = job;
+            generator.CompileCutList();
+            var optimizer = root.GetOptimizationService();
+            optimizer.Job = job;
+            stocks = optimizer.OptimizeAllCuts(root.CreateStockListItems(), generator.CompiledCutList, job.Parts);
+            return job;
         }
 
         private static ADODB.Connection Open(string path)
@@ -81,6 +263,12 @@ namespace Estimating.Tests.V15Root
             var connection = new ADODB.Connection();
             connection.Open("Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + path + ";Persist Security Info=False");
             return connection;
+        }
+
+        private static void Require(bool condition, string what)
+        {
+            if (!condition)
+                throw new Exception(what);
         }
     }
 }

@@ -14,10 +14,10 @@ namespace Estimating.Tests.V15Root
         {
             NoWpf.Install();
             int passed = 0, failed = 0;
-            // Arguments: the check group (root, licence), and for the licence checks the licence server's address.
+            // Arguments: the check group (root, licence), and the licence server's address (the root's refusal check runs only with it).
             var checks = args.Length > 0 && args[0] == "licence"
                 ? LicenseManagerChecks.All(args[1])
-                : ContainerChecks.All();
+                : ContainerChecks.All(args.Length > 1 ? args[1] : null);
             foreach (KeyValuePair<string, Action> check in checks)
             {
                 try
