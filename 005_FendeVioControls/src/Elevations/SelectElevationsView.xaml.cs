@@ -65,5 +65,17 @@ namespace FendeVio.Controls.Elevations
                 Window window = (Window)LogicalTreeHelper.GetParent(this);
             }
         }
+
+        /// <summary>
+        /// A grid's selected rows cannot be bound: the view model's SelectedElevations follows them.
+        /// </summary>
+        private void ElevationsGrid_SelectionChanged(object sender, SelectionChangeEventArgs e)
+        {
+            var selected = ((SelectElevationsViewModel)DataContext).SelectedElevations;
+            foreach (FendeVio.Entities.Elevation elevation in e.RemovedItems)
+                selected.Remove(elevation);
+            foreach (FendeVio.Entities.Elevation elevation in e.AddedItems)
+                selected.Add(elevation);
+        }
     }
 }
