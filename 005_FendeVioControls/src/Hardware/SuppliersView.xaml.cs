@@ -18,5 +18,17 @@ namespace FendeVio.Controls.Hardware
             // Clearing the filter descriptors shows every supplier again.
             SuppliersGrid.FilterDescriptors.Clear();
         }
+
+        /// <summary>
+        /// A grid's selected rows cannot be bound: the view model's SelectedSuppliers follows them.
+        /// </summary>
+        private void SuppliersGrid_SelectionChanged(object sender, Telerik.Windows.Controls.SelectionChangeEventArgs e)
+        {
+            var selected = ((SuppliersViewModel)DataContext).SelectedSuppliers;
+            foreach (FendeVio.ViewModels.ContactViewModel supplier in e.RemovedItems)
+                selected.Remove(supplier);
+            foreach (FendeVio.ViewModels.ContactViewModel supplier in e.AddedItems)
+                selected.Add(supplier);
+        }
     }
 }

@@ -49,9 +49,9 @@ namespace FendeVio.Controls.ToolTabs
 
         void OnItemPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            // Only PanelNumber changes are reported. Other property changes on an item raise
-            // nothing.
-            if(e.PropertyName == "PanelNumber")
+            // A panel selected or unselected is reported (IsSelected is the one property an item
+            // raises changes for).
+            if(e.PropertyName == "IsSelected")
             {
                 // Call the events subscribers
                 SelectedItemsChanged?.Invoke(this, new System.EventArgs());
