@@ -152,6 +152,13 @@ namespace FendeVio.Controls.Hardware
 
         private void HardwareGrid_SelectionChanged(object sender, SelectionChangeEventArgs e)
         {
+            // A grid's selected rows cannot be bound: the view model's SelectedParts follows them.
+            var selected = ((HardwareListViewModel)DataContext).SelectedParts;
+            foreach (HardwarePartListItem part in e.RemovedItems)
+                selected.Remove(part);
+            foreach (HardwarePartListItem part in e.AddedItems)
+                selected.Add(part);
+
             if (HardwareGrid.SelectedItem != null)
             {
                 // Scrolling is deferred through the dispatcher so it runs after the selection

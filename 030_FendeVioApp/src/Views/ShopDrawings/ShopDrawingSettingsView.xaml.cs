@@ -8,7 +8,7 @@ namespace FendeVio.App.Views.ShopDrawings
     public partial class ShopDrawingSettingsView : UserControl
     {
         /// <summary>
-        /// Its check boxes have no bindings or handlers here.
+        /// Its inputs are bound to the shop drawing settings view model (the window sets it as the DataContext).
         /// </summary>
         public ShopDrawingSettingsView()
         {
