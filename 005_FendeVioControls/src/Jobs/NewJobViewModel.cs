@@ -81,6 +81,7 @@ namespace FendeVio.Controls.Jobs
 
                     if (job != null)
                     {
+                        Name = job.Name;
                         // Matches by finish name; if the job's finish is no longer in the list,
                         // SelectedFinish is null and saving asks for a finish.
                         SelectedFinish = Finishes.FirstOrDefault(f => f.Name == job.DefaultFinish);

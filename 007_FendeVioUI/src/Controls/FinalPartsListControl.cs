@@ -1008,7 +1008,7 @@ namespace FendeVio.UI.Controls
 
                 // Final Parts List Export
                 var exportFilePath = Path.Combine(this.Job.VendorPath, "Jobs", this.Job.Name, "FinalParts.csv");
-                exportService.ExportCsvToFile(finalPartsItems, this.Job.Name, vendor.VendorName, exportFilePath);
+                exportService.ExportCsvToFile(finalPartsItems, vendor.VendorName, this.Job.Name, exportFilePath);
             }
             catch (Exception ex) {
                 logger.Error(ex.ToString());
