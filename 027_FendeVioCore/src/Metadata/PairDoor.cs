@@ -9,6 +9,7 @@ using System.Linq;
 using FendeVio.Models;
 using FendeVio.Models.Assemblies;
 using FendeVio.Core.Extensions;
+using FendeVio.Core.Entrances.Geometry;
 
 namespace FendeVio.Core.Metadata
 {
@@ -32,8 +33,8 @@ namespace FendeVio.Core.Metadata
 			// bottom.
 			var doorHeight = 41.25;
 
-			var doorCWrapper = RegionWrappers.FirstOrDefault(dc => dc.Assembly.Type == AssemblyType.OpeningLeft);
-			var doorAWrapper = RegionWrappers.FirstOrDefault(dc => dc.Assembly.Type == AssemblyType.OpeningRight);
+			var doorCWrapper = RegionWrappers.FirstOrDefault(dc => dc.LeafIndex == 1 && dc.Assembly.Type is AssemblyType.LockStile or AssemblyType.MeetingStile);
+			var doorAWrapper = RegionWrappers.FirstOrDefault(dc => dc.LeafIndex == 2 && dc.Assembly.Type is AssemblyType.LockStile or AssemblyType.MeetingStile);
 
 			double? xAxis1 = null;
 
@@ -146,9 +147,12 @@ namespace FendeVio.Core.Metadata
 				var left = bottomPoints.First().X;
 				var right = bottomPoints.Last().X;
 
-				var stile = sharedLogic.GetDefaultDoorLeafAssemblyByType(leaf, AssemblyType.Stile);
-				var rightMeetingStile = sharedLogic.GetDefaultDoorLeafAssemblyByType(leaf, AssemblyType.OpeningRight);
-				var leftMeetingStile = sharedLogic.GetDefaultDoorLeafAssemblyByType(leaf, AssemblyType.OpeningLeft);
+				// Both leaves hinge on their outer stile; where they meet, an active leaf has its
+				// lock stile and an inactive one its meeting stile, as the leaf editor stores them.
+				var (leftActive, rightActive) = EntranceElevationGeometryBuilder.ResolveActiveLeaves(leaf.ActiveLeaf);
+				var stile = sharedLogic.GetDefaultDoorLeafAssemblyByType(leaf, AssemblyType.HingeStile);
+				var rightMeetingStile = sharedLogic.GetDefaultDoorLeafAssemblyByType(leaf, rightActive ? AssemblyType.LockStile : AssemblyType.MeetingStile);
+				var leftMeetingStile = sharedLogic.GetDefaultDoorLeafAssemblyByType(leaf, leftActive ? AssemblyType.LockStile : AssemblyType.MeetingStile);
 				var topRail = sharedLogic.GetDefaultDoorLeafAssemblyByType(leaf, AssemblyType.TopRail);
 				var bottomRail = sharedLogic.GetDefaultDoorLeafAssemblyByType(leaf, AssemblyType.BottomRail);
 

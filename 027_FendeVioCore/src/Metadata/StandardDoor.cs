@@ -48,7 +48,7 @@ namespace FendeVio.Core.Metadata
             if (handleLoc == null)
             {
                 // Well this is the default put the next closest to center as we could
-                if (DoorLeaf.Hand == Hand.RH)
+                if (DoorLeaf.Hand is Hand.RH or Hand.Right)
                 {
                     handleLoc = OpeningRegion.GetMinX() + 1.25;
                 }
@@ -60,7 +60,7 @@ namespace FendeVio.Core.Metadata
 
             // The handle is placed at a fixed height of 41.25, measured in drawing Y.
             var handleY = 41.25;
-            if (DoorLeaf.Hand == Hand.RH)
+            if (DoorLeaf.Hand is Hand.RH or Hand.Right)
             {
                 var handle = new BlockReference(0, 0, 0, "WBP_DoorHandleBlock", 0);
                 // For RH the block is mirrored about the origin before it is moved. The order
@@ -106,9 +106,9 @@ namespace FendeVio.Core.Metadata
                 }
 
                 var doorLeaf = entrance.DoorLeaf1;
-                // Only LH and RH are laid out here, because every step below assumes one hinge
-                // side and one latch side.
-                if (doorLeaf.Hand != Hand.RH && doorLeaf.Hand != Hand.LH)
+                // Only LH and RH (Left and Right as the leaf editor writes them) are laid out here,
+                // because every step below assumes one hinge side and one latch side.
+                if (doorLeaf.Hand is not (Hand.LH or Hand.RH or Hand.Left or Hand.Right))
                 {
                     throw new Exception("StandardDoor must be of hand type LH or RH");
                 }
@@ -127,10 +127,10 @@ namespace FendeVio.Core.Metadata
                 var maxOpeningX = bOLPoints.Last().X;
 
                 // #2. Selecting correct stile
-                var hingeType = doorLeaf.Hand == Hand.LH
+                var hingeType = doorLeaf.Hand is Hand.LH or Hand.Left
                     ? AssemblyType.HingeStile
                     : AssemblyType.LockStile;
-                var latchType = doorLeaf.Hand == Hand.LH
+                var latchType = doorLeaf.Hand is Hand.LH or Hand.Left
                     ? AssemblyType.LockStile
                     : AssemblyType.HingeStile;
 
@@ -291,7 +291,7 @@ namespace FendeVio.Core.Metadata
                 // For LH the arrow's point is at the left edge at mid height, and its open ends
                 // are at the right corners. RH draws the mirror image, with the point on the right
                 // edge.
-                if (DoorLeaf.Hand == Hand.LH)
+                if (DoorLeaf.Hand is Hand.LH or Hand.Left)
                 {
                     var arrowP1 = new Point3D(maxX, minY);
                     var arrowP2 = new Point3D(minX, minY + halfHeight);

@@ -1748,9 +1748,7 @@ namespace FendeVio.Core.Processing
 						case AssemblyType.D5_Unten:
 						case AssemblyType.HingeStile:
 						case AssemblyType.LockStile:
-						case AssemblyType.Stile:
-						case AssemblyType.OpeningLeft:
-						case AssemblyType.OpeningRight:
+						case AssemblyType.MeetingStile:
 							length = doorRegionsWrapper.Region.GetMaxY() - doorRegionsWrapper.Region.GetMinY();
 							break;
 						case AssemblyType.D0_Links_und_unten:

@@ -38,9 +38,10 @@ public class JobProcessingEngineTests
         Assert.Equal(AssemblyType.EntranceRightJamb, metadata.Verticals[1].Assembly.Type);
         Assert.Equal(1.75 + 36, metadata.Verticals[1].X, 3);
         // Sill, the horizontal at 30" and the head make three rows; panels 2 and 3 each get a
-        // lite below and above the horizontal.
+        // lite below and above the horizontal, and the door's leaf (Hand.Left) its own.
         Assert.Equal(3, metadata.HorizontalRows.Count);
-        Assert.Equal(4, metadata.Lites.Count);
+        Assert.Equal(4, metadata.Lites.Count(l => !l.IsDoorLeafLite));
+        Assert.Single(metadata.Lites, l => l.IsDoorLeafLite);
         Assert.Equal(2, metadata.Lites.Count(l => l.Height.AreClose(28.25)));
         Assert.Equal(2, metadata.Lites.Count(l => l.Height.AreClose(66.5)));
         Assert.DoesNotContain(errors.JobErrors, e => e.Severity == ErrorSeverity.Error);

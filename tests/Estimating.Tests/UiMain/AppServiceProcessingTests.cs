@@ -92,8 +92,8 @@ public class AppServiceProcessingTests
     {
         const string rail = "RL900";
         var job = PricedJob(withDoor: true);
+        // The leaf keeps the builder's Hand.Left, as the leaf editor writes a hand.
         var leaf = job.Entrances[0].DoorLeaf1;
-        leaf.Hand = Hand.LH;
         leaf.Assemblies.Add(CoreJobBuilder.LeafAssembly(AssemblyType.HingeStile, CoreJobBuilder.Stile));
         leaf.Assemblies.Add(CoreJobBuilder.LeafAssembly(AssemblyType.LockStile, CoreJobBuilder.Stile));
         leaf.Assemblies.Add(CoreJobBuilder.LeafAssembly(AssemblyType.TopRail, rail));
@@ -111,6 +111,31 @@ public class AppServiceProcessingTests
             leafCuts.SelectMany(c => Enumerable.Repeat((c.PartNumber, c.Length), c.Quantity)).OrderByDescending(c => c.Length));
         Assert.All(leafCuts, c => Assert.True(c.IsEntranceRelated));
         Assert.Single(elevation.Metadata.Lites, l => l.IsDoorLeafLite);
+    }
+
+    [Fact]
+    public async Task APairDoorGetsItsLeafMembersAndLites()
+    {
+        const string rail = "RL900", lockStile = "LS910", meetingStile = "MS920";
+        var job = PricedJob(withDoor: true);
+        var leaf = job.Entrances[0].DoorLeaf1;
+        (leaf.Hand, leaf.ActiveLeaf) = (Hand.Pair, ActiveLeaf.Left);
+        leaf.Assemblies.Add(CoreJobBuilder.LeafAssembly(AssemblyType.HingeStile, CoreJobBuilder.Stile));
+        leaf.Assemblies.Add(CoreJobBuilder.LeafAssembly(AssemblyType.LockStile, lockStile));
+        leaf.Assemblies.Add(CoreJobBuilder.LeafAssembly(AssemblyType.MeetingStile, meetingStile));
+        leaf.Assemblies.Add(CoreJobBuilder.LeafAssembly(AssemblyType.TopRail, rail));
+        leaf.Assemblies.Add(CoreJobBuilder.LeafAssembly(AssemblyType.BottomRail, rail));
+        foreach (var number in new[] { CoreJobBuilder.Stile, rail, lockStile, meetingStile })
+            job.Parts.Add(new Part(number, "v1") { DisplayPartNumber = number, Handling = PartHandling.Optimize, Length = 288 });
+
+        var app = await Processed(job);
+        var elevation = app.JobDataCache.Elevations["e1"];
+
+        // Two hinge stiles outside; the active left leaf meets the right on its lock stile, the
+        // right on its meeting stile; a top and a bottom rail for each leaf.
+        int Count(string partNumber) => elevation.CutList.Where(c => c.PartNumber == partNumber).Sum(c => c.Quantity);
+        Assert.Equal((2, 1, 1, 4), (Count(CoreJobBuilder.Stile), Count(lockStile), Count(meetingStile), Count(rail)));
+        Assert.Equal(2, elevation.Metadata.Lites.Count(l => l.IsDoorLeafLite));
     }
 
     [Fact]

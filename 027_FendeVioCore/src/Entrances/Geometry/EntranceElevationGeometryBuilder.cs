@@ -106,7 +106,7 @@ namespace FendeVio.Core.Entrances.Geometry
         /// <summary>
         /// Any ActiveLeaf value other than Left, Both or None makes only the right leaf active.
         /// </summary>
-        private static (bool Left,bool Right) ResolveActiveLeaves(ActiveLeaf activeLeaf)=>activeLeaf switch{ActiveLeaf.Left=>(true,false),ActiveLeaf.Both=>(true,true),ActiveLeaf.None=>(false,false),_=>(false,true)};
+        internal static (bool Left,bool Right) ResolveActiveLeaves(ActiveLeaf activeLeaf)=>activeLeaf switch{ActiveLeaf.Left=>(true,false),ActiveLeaf.Both=>(true,true),ActiveLeaf.None=>(false,false),_=>(false,true)};
         private void AddLeafFrameAndGlazing(List<EntrancePart> parts,DoorLeaf leaf,Opening leafRect,int leafIndex,EntrancePartKind leftStileKind,DoorLeafAssembly leftStile,EntrancePartKind rightStileKind,DoorLeafAssembly rightStile)
         { parts.Add(new EntrancePart(EntrancePartKind.LeafOutline,leafRect.Left,leafRect.Bottom,leafRect.Width,leafRect.Height,leafIndex));
             double stileA=leaf.UsesStiles?leftStile.Profile:0,stileB=leaf.UsesStiles?rightStile.Profile:0;
