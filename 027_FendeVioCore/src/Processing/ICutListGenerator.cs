@@ -7,6 +7,6 @@ namespace FendeVio.Core.Processing
     public interface ICutListGenerator
     {
         (List<CutListItem> cutList, List<MiscPartListItem> miscParts) CreateElevationPartListsFromMetadata(Job job, Dictionary<string, Part> jobParts, ElevationMetadata elevationMetadata, Elevation elevation);
-        List<CutListItem> MergeGeneratedCutsWithUserChangesSync(List<CutListItem> generatedCutList, List<CutListModification> cutListModifications, Elevation elevation);
+        List<CutListItem> MergeGeneratedCutsWithUserChangesSync(List<CutListItem> generatedCutList, List<CutListModification> cutListModifications, Elevation elevation, Job job);
     }
 }

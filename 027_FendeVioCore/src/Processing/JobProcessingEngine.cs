@@ -83,7 +83,7 @@ public partial class JobProcessingEngine : IJobProcessingEngine
                 {
                     // The raw generated list is kept separately from the merged list. This lets
                     // user changes be re-applied on the next regeneration.
-                    cutListClone = _cutListGenerator.MergeGeneratedCutsWithUserChangesSync(result, mods, dataCache.Model);
+                    cutListClone = _cutListGenerator.MergeGeneratedCutsWithUserChangesSync(result, mods, dataCache.Model, jobCacheObject.Model);
                 }
 
                 generatedResults[i] = new PartListGenerationResult(dataCache.Model.Id, result, miscResult, cutListClone);

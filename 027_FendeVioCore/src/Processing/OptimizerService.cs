@@ -152,12 +152,12 @@ namespace FendeVio.Core.Processing
 
     /// <summary>
     /// Returns the first stock in list order whose drop, after keeping the end clean-up, still fits
-    /// the cut. Returns null when no stock fits.
+    /// the cut and whose pieces are all in the cut's finish. Returns null when no stock fits.
     /// </summary>
     private StockListItem FindAStockThatHasAvailableSpaceForThisCut(IEnumerable<StockListItem> stocks, CutListItem cut, double cleanUpCutEnd)
     {
       foreach (var s in stocks)
-        if ((s.Drop - cleanUpCutEnd) >= cut.Length)
+        if ((s.Drop - cleanUpCutEnd) >= cut.Length && s.Pieces.All(c => c.Label == "CleanUpCut" || c.Finish?.Id == cut.Finish?.Id))
           return s;
       return null;
     }

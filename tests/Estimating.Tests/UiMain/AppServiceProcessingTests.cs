@@ -139,6 +139,38 @@ public class AppServiceProcessingTests
     }
 
     [Fact]
+    public async Task ABarHoldsCutsOfOneFinish()
+    {
+        var job = PricedJob();
+        var bronze = new Finish("f2", "v1", "Bronze");
+        job.Finishes.Add(bronze);
+        foreach (var part in job.Parts)
+            part.Prices.Add(new PartFinish(bronze.Id) { Price = 12m });
+        var second = CoreJobBuilder.BuildJob(withDoor: false).Elevations[0];
+        (second.Id, second.Code, second.FinishId) = ("e2", "B", bronze.Id);
+        job.Elevations.Add(second);
+
+        var app = await Processed(job);
+
+        // The mullions of both elevations would share bars; each finish gets its own.
+        var stocks = app.JobDataCache.StockList;
+        Assert.Contains(stocks, s => s.FinishName == "Bronze");
+        Assert.All(stocks, s => Assert.All(s.Pieces.Where(c => c.Label != "CleanUpCut"), c => Assert.Equal(s.FinishName, c.Finish.Name)));
+    }
+
+    [Fact]
+    public async Task ACutTheUserAddedIsMadeInTheElevationsFinish()
+    {
+        var job = PricedJob();
+        job.CutListModifications.Add(new CutListModification(CoreJobBuilder.Mullion, "e1", "extra") { Quantity = 1, Length = 50, State = CutListItemState.Added });
+
+        var app = await Processed(job);
+
+        var added = Assert.Single(app.JobDataCache.Elevations["e1"].CutList, c => c.Label == "extra");
+        Assert.Equal("Clear Anodized", added.Finish?.Name);
+    }
+
+    [Fact]
     public async Task ABarTakenFromInventoryIsNotPriced()
     {
         var job = PricedJob();
