@@ -92,8 +92,8 @@ public class AppServiceProcessingTests
     {
         const string rail = "RL900";
         var job = PricedJob(withDoor: true);
+        // The leaf keeps the builder's Hand.Left, as the leaf editor writes a hand.
         var leaf = job.Entrances[0].DoorLeaf1;
-        leaf.Hand = Hand.LH;
         leaf.Assemblies.Add(CoreJobBuilder.LeafAssembly(AssemblyType.HingeStile, CoreJobBuilder.Stile));
         leaf.Assemblies.Add(CoreJobBuilder.LeafAssembly(AssemblyType.LockStile, CoreJobBuilder.Stile));
         leaf.Assemblies.Add(CoreJobBuilder.LeafAssembly(AssemblyType.TopRail, rail));
@@ -111,6 +111,63 @@ public class AppServiceProcessingTests
             leafCuts.SelectMany(c => Enumerable.Repeat((c.PartNumber, c.Length), c.Quantity)).OrderByDescending(c => c.Length));
         Assert.All(leafCuts, c => Assert.True(c.IsEntranceRelated));
         Assert.Single(elevation.Metadata.Lites, l => l.IsDoorLeafLite);
+    }
+
+    [Fact]
+    public async Task APairDoorGetsItsLeafMembersAndLites()
+    {
+        const string rail = "RL900", lockStile = "LS910", meetingStile = "MS920";
+        var job = PricedJob(withDoor: true);
+        var leaf = job.Entrances[0].DoorLeaf1;
+        (leaf.Hand, leaf.ActiveLeaf) = (Hand.Pair, ActiveLeaf.Left);
+        leaf.Assemblies.Add(CoreJobBuilder.LeafAssembly(AssemblyType.HingeStile, CoreJobBuilder.Stile));
+        leaf.Assemblies.Add(CoreJobBuilder.LeafAssembly(AssemblyType.LockStile, lockStile));
+        leaf.Assemblies.Add(CoreJobBuilder.LeafAssembly(AssemblyType.MeetingStile, meetingStile));
+        leaf.Assemblies.Add(CoreJobBuilder.LeafAssembly(AssemblyType.TopRail, rail));
+        leaf.Assemblies.Add(CoreJobBuilder.LeafAssembly(AssemblyType.BottomRail, rail));
+        foreach (var number in new[] { CoreJobBuilder.Stile, rail, lockStile, meetingStile })
+            job.Parts.Add(new Part(number, "v1") { DisplayPartNumber = number, Handling = PartHandling.Optimize, Length = 288 });
+
+        var app = await Processed(job);
+        var elevation = app.JobDataCache.Elevations["e1"];
+
+        // Two hinge stiles outside; the active left leaf meets the right on its lock stile, the
+        // right on its meeting stile; a top and a bottom rail for each leaf.
+        int Count(string partNumber) => elevation.CutList.Where(c => c.PartNumber == partNumber).Sum(c => c.Quantity);
+        Assert.Equal((2, 1, 1, 4), (Count(CoreJobBuilder.Stile), Count(lockStile), Count(meetingStile), Count(rail)));
+        Assert.Equal(2, elevation.Metadata.Lites.Count(l => l.IsDoorLeafLite));
+    }
+
+    [Fact]
+    public async Task ABarHoldsCutsOfOneFinish()
+    {
+        var job = PricedJob();
+        var bronze = new Finish("f2", "v1", "Bronze");
+        job.Finishes.Add(bronze);
+        foreach (var part in job.Parts)
+            part.Prices.Add(new PartFinish(bronze.Id) { Price = 12m });
+        var second = CoreJobBuilder.BuildJob(withDoor: false).Elevations[0];
+        (second.Id, second.Code, second.FinishId) = ("e2", "B", bronze.Id);
+        job.Elevations.Add(second);
+
+        var app = await Processed(job);
+
+        // The mullions of both elevations would share bars; each finish gets its own.
+        var stocks = app.JobDataCache.StockList;
+        Assert.Contains(stocks, s => s.FinishName == "Bronze");
+        Assert.All(stocks, s => Assert.All(s.Pieces.Where(c => c.Label != "CleanUpCut"), c => Assert.Equal(s.FinishName, c.Finish.Name)));
+    }
+
+    [Fact]
+    public async Task ACutTheUserAddedIsMadeInTheElevationsFinish()
+    {
+        var job = PricedJob();
+        job.CutListModifications.Add(new CutListModification(CoreJobBuilder.Mullion, "e1", "extra") { Quantity = 1, Length = 50, State = CutListItemState.Added });
+
+        var app = await Processed(job);
+
+        var added = Assert.Single(app.JobDataCache.Elevations["e1"].CutList, c => c.Label == "extra");
+        Assert.Equal("Clear Anodized", added.Finish?.Name);
     }
 
     [Fact]
