@@ -20,8 +20,8 @@ public partial class LabelMenu : UserControl
     {
         InitializeComponent();
 
-        // The XAML creates a LabelMenuViewModel as the DataContext, so this cast holds only after
-        // InitializeComponent has run; before it, DataContext is still null.
+        // The navigation wires the LabelMenuViewModel (by name, through the container) once the view
+        // is made, so DataContext is still null here.
         var viewModel = (LabelMenuViewModel)DataContext;
     }
 }
