@@ -5,8 +5,12 @@ using FendeVio.Core;
 using FendeVio.Data.Services;
 using FendeVio.Models;
 using FendeVio.Modules.Main.Services;
+using FendeVio.Modules.Main.UI.Common;
 using FendeVio.Modules.Main.UI.Editor.Explorer;
+using FendeVio.Modules.Main.UI.ShopDrawings;
+using FendeVio.UI.Common.Prism;
 using Prism.Events;
+using Prism.Regions;
 using Xunit;
 
 namespace Estimating.Tests.Screens;
@@ -44,5 +48,29 @@ public class EditorJobExplorerTests
         Assert.All(patchFake.Calls, c => Assert.Same(job, c.Args![0]));
         Assert.Equal(2, patchFake.Calls.Count(c => c.Name == "UpdateJob"));
         Assert.Empty(logger.Caught);
+    }
+
+    [Fact]
+    public void Print_offers_the_jobs_elevations_and_opens_the_shop_drawings_with_the_chosen_ones()
+    {
+        var job = new Job { Id = "j1", Elevations = new List<Elevation> { new() { Id = "a", Code = "A" }, new() { Id = "b", Code = "B" } } };
+        var app = Fake.Of<IAppService>(out var appFake);
+        appFake.On("get_Job", _ => job);
+        var chosen = new List<ElevationWrapper> { new(job.Elevations[1]) };
+        var vm = new JobExplorerViewModel(new EventAggregator(), app, Fake.Of<IApiClient>(), Fake.Of<IMessageDialog>(), new UpdatesPanelTests.Logger(),
+            Fake.Of<IErrorListService>(), Fake.Of<IJobOperationsService>(), Fake.Of<ILaborRulesetOptionService>(),
+            Fake.Of<IEditorPermissionContext>())
+        {
+            Job = new ExplorerJobListItem(job),
+            WindowManager = Fake.Of<IWindowManager>(out var windows),
+        };
+        windows.On("ShowDialog", a => (string)a![0]! == "PrintElevationsView" ? chosen : null);
+
+        vm.OpenPrintCommand.Execute();
+
+        Assert.Equal(new object[] { "PrintElevationsView", "ShopDrawingsView" }, windows.Calls.Select(c => c.Args![0]));
+        var offered = (PrintNavigationRequest)((NavigationParameters)windows.Calls[0].Args![1]!)["request"];
+        Assert.Equal(new[] { "a", "b" }, offered.Elevations.Select(e => e.Id));
+        Assert.Same(chosen, ((NavigationParameters)windows.Calls[1].Args![1]!)["elevationWrappers"]);
     }
 }
