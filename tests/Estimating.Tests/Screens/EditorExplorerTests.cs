@@ -6,6 +6,7 @@ using FendeVio.Modules.Main.Services;
 using FendeVio.Modules.Main.UI.Editor;
 using FendeVio.Modules.Main.UI.Editor.Explorer;
 using FendeVio.UI.Common.Prism;
+using FendeVio.UI.Main.UI.Contacts;
 using Prism.Events;
 using Xunit;
 
@@ -77,5 +78,22 @@ public class EditorExplorerTests
         Assert.Equal(reason, vm.SaveDisabledReason);
         Assert.False(vm.SaveCommand.CanExecute());
         Assert.Empty(patch.Calls);
+    }
+
+    [Fact]
+    public void A_developer_made_from_the_dialog_is_listed_chosen_and_saved_with_the_job()
+    {
+        var job = NewJob();
+        var (vm, patch, _, windows, _) = Open(job, canEdit: true);
+        windows.On("ShowDialog", _ => new ContactViewModel(new Contact { Id = "c7", Name = "Harbor Developments" }));
+
+        vm.AddDeveloperCommand.Execute("Developer");
+
+        Assert.Equal("ContactItemView", windows.Calls.Single(c => c.Name == "ShowDialog").Args![0]);
+        Assert.Same(vm.Developer, Assert.Single(vm.Contacts));
+        Assert.Null(vm.Contractor);
+        vm.SaveCommand.Execute();
+        Assert.Equal(("c7", "Harbor Developments"), (job.Developer.Id, job.Developer.Name));
+        Assert.Same(job, patch.Calls.Single(c => c.Name == "UpdateJob").Args![0]);
     }
 }

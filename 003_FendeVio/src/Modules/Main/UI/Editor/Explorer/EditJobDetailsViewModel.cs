@@ -560,14 +560,18 @@ namespace FendeVio.Modules.Main.UI.Editor.Explorer
                 // A null result means the dialog returned no contact and nothing changes.
                 if (model != null)
                 {
+                    // The pickers list Contacts, so the new contact joins them to show as chosen.
+                    var contact = model.ToModel();
+                    Contacts = (Contacts ?? new List<Contact>()).Append(contact).ToList();
+
                     if(obj == "Contractor")
-                        this.Contractor = model.ToModel();
+                        this.Contractor = contact;
 
                     else if(obj == "Developer")
-                        this.Developer = model.ToModel();
+                        this.Developer = contact;
 
                     else
-                        this.Architect = model.ToModel();
+                        this.Architect = contact;
                 }
             }
             catch (Exception ex)
