@@ -24,8 +24,8 @@ public class FinishesTests
         return proxy;
     }
 
-    [Fact]
-    public async Task Renaming_the_jobs_chosen_finish_saves_the_job_and_tells_the_other_editors()
+    /// <summary>The job's finishes (Clear chosen, Bronze) as the Parts window opens them in job mode.</summary>
+    private static (FinishesViewModel Vm, Job Job, List<string> Saved, List<FinishesUpdatedEventArgs> Published, UpdatesPanelTests.Logger Logger) OpenJobFinishes()
     {
         var clear = new Finish("f1", "v1", "Clear");
         var job = new Job
@@ -52,6 +52,13 @@ public class FinishesTests
         var vm = new FinishesViewModel(new RecordingMessageDialog(), api, app, Proxy<ITelemetry>((_, _) => null), logger, events);
 
         vm.OnNavigatedTo(new NavigationContext(null!, null!, new NavigationParameters { { "request", new FinishListNavigationRequest(true) } }));
+        return (vm, job, saved, published, logger);
+    }
+
+    [Fact]
+    public async Task Renaming_the_jobs_chosen_finish_saves_the_job_and_tells_the_other_editors()
+    {
+        var (vm, job, saved, published, logger) = OpenJobFinishes();
         Assert.Empty(logger.Caught);
         Assert.Equal(new[] { "Clear", "Bronze" }, vm.FinishesList.Select(f => f.Name));
 
@@ -71,6 +78,21 @@ public class FinishesTests
         Assert.True(update.IsJob);
         Assert.Equal("v1", update.VendorId);
         Assert.False(update.ReloadFinishList);
+    }
+
+    [Fact]
+    public void Setting_the_selected_finish_as_the_jobs_saves_the_job_with_it()
+    {
+        var (vm, job, saved, _, logger) = OpenJobFinishes();
+        var bronze = vm.FinishesList.Single(f => f.Name == "Bronze");
+
+        Assert.True(vm.SetJobFinishCommand.CanExecute(bronze));
+        vm.SetJobFinishCommand.Execute(bronze);
+
+        Assert.Empty(logger.Caught);
+        Assert.Equal(("f2", "Bronze"), (job.FinishId, job.FinishName));
+        Assert.Single(saved);
+        Assert.Equal(new bool?[] { false, true }, vm.FinishesList.Select(f => f.IsJobFinish));
     }
 
     [Fact]
