@@ -38,11 +38,12 @@ namespace FendeVio.Models.Assemblies
 			return typeof(FramingSystemAssembly);
 		}
 
-		public static AssemblyBase Create(AssemblyType type)
+		/// <param name="doorLeaf">A member of a door leaf: its GlassStop is a leaf member too (elsewhere a framing-system stop).</param>
+		public static AssemblyBase Create(AssemblyType type, bool doorLeaf = false)
         {
             AssemblyBase assembly;
 
-			if (AssemblyBase.IsDoorLeafComponent(type))
+			if (doorLeaf || AssemblyBase.IsDoorLeafComponent(type))
             {
 				assembly = type == AssemblyType.MidRail ? new MidRailAssembly() : new DoorLeafAssembly();
 			}

@@ -28,7 +28,8 @@ public class AssemblyBaseConverter : JsonConverter
         if (jObject.TryGetValue(propertyName: "type", comparison: StringComparison.OrdinalIgnoreCase, out jType))
         {
             // Create target object based on JObject
-            var target = AssemblyFactory.Create(type: (AssemblyType)jType.Value<int>());
+            // A door leaf's list asks for DoorLeafAssembly, whatever the member's type.
+            var target = AssemblyFactory.Create(type: (AssemblyType)jType.Value<int>(), doorLeaf: typeof(DoorLeafAssembly).IsAssignableFrom(objectType));
 
             // Populate the object properties
             serializer.Populate(jObject.CreateReader(), target);

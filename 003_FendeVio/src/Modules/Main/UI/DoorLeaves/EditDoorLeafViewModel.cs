@@ -122,7 +122,7 @@ namespace FendeVio.Modules.Main.UI.DoorLeaves
                 // A paste builds a new assembly of the target type, e.Type, instead of reusing
                 // CopiedAssembly. This lets a copy taken from one assembly type be pasted into a
                 // slot of another type.
-                var newAssembly = (DoorLeafAssemblyViewModel)AssemblyViewModelFactory.CreateForDoorLeafSystem(AssemblyFactory.Create(e.Type), Vendor.IsMetric, Parts);
+                var newAssembly = (DoorLeafAssemblyViewModel)AssemblyViewModelFactory.CreateForDoorLeafSystem(AssemblyFactory.Create(e.Type, doorLeaf: true), Vendor.IsMetric, Parts);
                 newAssembly.Name = CopiedAssembly.Name;
                 newAssembly.DetailFilePath = CopiedAssembly.DetailFilePath;
 
@@ -706,7 +706,7 @@ namespace FendeVio.Modules.Main.UI.DoorLeaves
                 if (PartsList == null) throw new InvalidOperationException("This function cannot be called while the PartsList property is null");
                 if (_appService.DatasetId == null) throw new InvalidOperationException("DatasetId is null");
 
-                var newAssembly = (DoorLeafAssemblyViewModel)AssemblyViewModelFactory.CreateForDoorLeafSystem(AssemblyFactory.Create(e.AssemblyType), Vendor.IsMetric, Parts);
+                var newAssembly = (DoorLeafAssemblyViewModel)AssemblyViewModelFactory.CreateForDoorLeafSystem(AssemblyFactory.Create(e.AssemblyType, doorLeaf: true), Vendor.IsMetric, Parts);
                 // A new assembly starts with the leaf's default profile, and the user can change
                 // it in the dialog.
                 newAssembly.Profile = DoorLeaf.DefaultProfile;
@@ -737,29 +737,29 @@ namespace FendeVio.Modules.Main.UI.DoorLeaves
                 // list. Assembly types not listed here are added only to Assemblies.
                 switch (assembly.Type)
                 {
-                    case AssemblyType.DoorGlassStop:
+                    case AssemblyType.GlassStop:
                         DoorLeaf.GlassStopComponents.Add(assembly);
                         break;
 
-                    case AssemblyType.DoorBottomRail:
+                    case AssemblyType.BottomRail:
                         DoorLeaf.BottomRailComponents.Add(assembly);
                         break;
 
-                    case AssemblyType.DoorLockStile:
+                    case AssemblyType.LockStile:
                         DoorLeaf.LockStileComponents.Add(assembly);
                         break;
-                    case AssemblyType.DoorMeetingStile:
+                    case AssemblyType.MeetingStile:
                         DoorLeaf.MeetingStileComponents.Add(assembly);
                         break;
-                    case AssemblyType.DoorMidRail:
+                    case AssemblyType.MidRail:
                         DoorLeaf.MidRailComponents.Add(assembly);
                         break;
 
-                    case AssemblyType.DoorTopRail:
+                    case AssemblyType.TopRail:
                         DoorLeaf.TopRailComponents.Add(assembly);
                         break;
 
-                    case AssemblyType.DoorHingeStile:
+                    case AssemblyType.HingeStile:
                         DoorLeaf.HingeStileComponents.Add(assembly);
                         break;
 

@@ -40,17 +40,17 @@ public class LeafComponentsViewModel : EntranceComponentsViewModelBase
 
     private IEnumerable<EntranceAssemblyGroup> BuildGroups() =>
     [
-        new EntranceAssemblyGroup("Hinge Stile", AssemblyType.DoorLeafHinge, Leaf.HingeStileComponents,
+        new EntranceAssemblyGroup("Hinge Stile", AssemblyType.HingeStile, Leaf.HingeStileComponents,
             isVisible: Leaf.ShowStileAssemblies),
-        new EntranceAssemblyGroup("Lock Stile", AssemblyType.DoorLeafLock, Leaf.LockStileComponents,
+        new EntranceAssemblyGroup("Lock Stile", AssemblyType.LockStile, Leaf.LockStileComponents,
             isVisible: Leaf.ShowStileAssemblies),
-        new EntranceAssemblyGroup("Meeting Stile", AssemblyType.DoorLeafMeeting, Leaf.MeetingStileComponents,
+        new EntranceAssemblyGroup("Meeting Stile", AssemblyType.MeetingStile, Leaf.MeetingStileComponents,
             isVisible: Leaf.ShowMeetingStileAssemblies),
-        new EntranceAssemblyGroup("Top Rail", AssemblyType.Top, Leaf.TopRailComponents,
+        new EntranceAssemblyGroup("Top Rail", AssemblyType.TopRail, Leaf.TopRailComponents,
             isVisible: Leaf.ShowRailAssemblies),
-        new EntranceAssemblyGroup("Bottom Rail", AssemblyType.Bottom, Leaf.BottomRailComponents,
+        new EntranceAssemblyGroup("Bottom Rail", AssemblyType.BottomRail, Leaf.BottomRailComponents,
             isVisible: Leaf.ShowRailAssemblies),
-        new EntranceAssemblyGroup("Mid Rail / Muntin", AssemblyType.DoorLeafMidRail, Leaf.MidRailComponents,
+        new EntranceAssemblyGroup("Mid Rail / Muntin", AssemblyType.MidRail, Leaf.MidRailComponents,
             isVisible: Leaf.ShowRailAssemblies),
         new EntranceAssemblyGroup("Glass Stop", AssemblyType.GlassStop, Leaf.GlassStopComponents,
             isVisible: Leaf.ShowGlassAssemblies),
@@ -58,7 +58,7 @@ public class LeafComponentsViewModel : EntranceComponentsViewModelBase
 
     protected override object? CreateAndEditNewAssembly(AssemblyType assemblyType)
     {
-        var created = (DoorLeafAssemblyViewModel)AssemblyViewModelFactory.CreateForDoorLeafSystem(AssemblyFactory.Create(assemblyType), IsMetric, Parts);
+        var created = (DoorLeafAssemblyViewModel)AssemblyViewModelFactory.CreateForDoorLeafSystem(AssemblyFactory.Create(assemblyType, doorLeaf: true), IsMetric, Parts);
         // A new assembly starts with the leaf's default profile rather than the one the factory
         // gave it.
         created.Profile = Leaf.DefaultProfile;
@@ -123,9 +123,9 @@ public class LeafComponentsViewModel : EntranceComponentsViewModelBase
         {
             bool visible = group.AssemblyType switch
             {
-                AssemblyType.DoorLeafHinge or AssemblyType.DoorLeafLock => leaf.UsesStiles,
-                AssemblyType.DoorLeafMeeting => leaf.Hand == Hand.Pair && leaf.UsesStiles,
-                AssemblyType.Top or AssemblyType.Bottom or AssemblyType.DoorLeafMidRail => leaf.UsesRails,
+                AssemblyType.HingeStile or AssemblyType.LockStile => leaf.UsesStiles,
+                AssemblyType.MeetingStile => leaf.Hand == Hand.Pair && leaf.UsesStiles,
+                AssemblyType.TopRail or AssemblyType.BottomRail or AssemblyType.MidRail => leaf.UsesRails,
                 AssemblyType.GlassStop => leaf.UsesGlass,
                 _ => true
             };
