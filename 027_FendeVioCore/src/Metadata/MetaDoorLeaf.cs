@@ -34,12 +34,12 @@ namespace FendeVio.Core.Metadata
         public List<MetaLite> Lites { get; set; }
 
         /// <summary>
-        /// Only Glazing is answered here, as the sum of lite perimeters, so an empty Lites list
+        /// Only GlazingGasket (the leaf editor's one lineal component) is answered here, as the sum of lite perimeters, so an empty Lites list
         /// gives 0. Any other type throws unless a subclass overrides this.
         /// </summary>
         public virtual double GetLinealComponentLength(LinealComponentType type)
         {
-            if (type == LinealComponentType.Glazing)
+            if (type == LinealComponentType.GlazingGasket)
                 return Lites.Sum(l => l.LiteRegionPerimeter);
 
             throw new InvalidOperationException($"LinealComponentType \"{type}\" is not supported by door type \"{GetType().Name}\"");
@@ -156,7 +156,7 @@ namespace FendeVio.Core.Metadata
         {
             // If the leaf has no glass stop assembly this is null, and the Profile reads below
             // throw.
-            var glassStopAssembly = doorLeaf.Assemblies.FirstOrDefault(a => a.Type == AssemblyType.Glaststop);
+            var glassStopAssembly = doorLeaf.Assemblies.FirstOrDefault(a => a.Type == AssemblyType.GlassStop);
 
             // Openings that share the same min X and min Y form one group, and each group gets the
             // next leafIndex starting at 1.
@@ -223,7 +223,7 @@ namespace FendeVio.Core.Metadata
 
             var doorLeaf = entrance.DoorLeaf1;
 
-            var glassStopAssembly = doorLeaf.Assemblies.FirstOrDefault(a => a.Type == AssemblyType.Glaststop);
+            var glassStopAssembly = doorLeaf.Assemblies.FirstOrDefault(a => a.Type == AssemblyType.GlassStop);
 
             // gBiteMinus is how far the lite edge sits inside the daylight opening edge. A
             // negative value pushes the lite outward past it by the bite.

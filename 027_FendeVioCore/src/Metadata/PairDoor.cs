@@ -335,16 +335,16 @@ namespace FendeVio.Core.Metadata
 		{
 			switch (type)
 			{
-				case AccessoryType.Threshold:
+				case AccessoryType.PerEntrance:
 					return 1;
-				case AccessoryType.DoorGlass:
+				case AccessoryType.PerDoorLite:
 					if (this.DoorLeaf.HasMidRail)
 					{
 						// A mid rail splits each leaf's glass in two, giving two lites per leaf.
 						return 4;
 					}
 					return 2;
-				case AccessoryType.Closer:
+				case AccessoryType.PerDoorLeaf:
 					return 2;
 				default:
 					// Any accessory not listed here is unsupported for a pair and throws.

@@ -233,7 +233,7 @@ namespace FendeVio.Core.Metadata
                 var OpeningRegionWithoutFrames = GetOpeningRegionMinusCuts(OpeningRegion, RegionWrappers);
 
                 // Glass stops are only added when the leaf lists a glass stop assembly.
-                if (doorLeaf.Assemblies.FirstOrDefault(a => a.Type == AssemblyType.DoorGlassStop) != null)
+                if (doorLeaf.Assemblies.FirstOrDefault(a => a.Type == AssemblyType.GlassStop) != null)
                 {
                     AddGlassStops(doorLeaf, OpeningRegionWithoutFrames);
                 }
@@ -252,25 +252,25 @@ namespace FendeVio.Core.Metadata
         /// <param name="type">The accessory type</param>
         public override double GetAccessoryComponentCount(AccessoryType type)
         {
-            // Push and threshold are always one per leaf. Closures double to two when the leaf has
-            // a mid rail.
+            // The leaf editor's lists: per leaf and per entrance one each; per lite two when a mid
+            // rail splits the lite.
             switch (type)
             {
-                case AccessoryType.DoorPush:
+                case AccessoryType.PerDoorLeaf:
                     return 1;
-                case AccessoryType.DoorClosure:
+                case AccessoryType.PerDoorLite:
                     if (DoorLeaf.HasMidRail)
                     {
                         return 2; // Two for each rail;
                     }
 
                     return 1;
-                case AccessoryType.DoorThreshold:
+                case AccessoryType.PerEntrance:
                     return 1;
             }
 
-            // Any accessory type not listed above throws, so callers must only ask for push,
-            // closure or threshold.
+            // Any accessory type not listed above throws, so callers must only ask for the leaf
+            // editor's three lists.
             throw new InvalidOperationException($"Accessory Type \"{type}\" is not supported by door type \"{GetType().Name}\"");
         }
 

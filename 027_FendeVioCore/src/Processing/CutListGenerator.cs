@@ -1752,7 +1752,7 @@ namespace FendeVio.Core.Processing
 							length = doorRegionsWrapper.Region.GetMaxY() - doorRegionsWrapper.Region.GetMinY();
 							break;
 						case AssemblyType.D0_Links_und_unten:
-						case AssemblyType.DoorGlassStop:
+						case AssemblyType.GlassStop:
 							length = Math.Max(doorRegionsWrapper.Region.GetMaxX() - doorRegionsWrapper.Region.GetMinX(),
 								doorRegionsWrapper.Region.GetMaxY() - doorRegionsWrapper.Region.GetMinY());
 							break;
