@@ -1,16 +1,28 @@
 using System.Reflection;
+using AutoMapper;
+using CalvaVex.MVVM.Dialogs;
 using Estimating.Tests.Core;
+using Estimating.Tests.Screens;
 using FendeVio.Core;
+using FendeVio.Core.Infrastructure;
 using FendeVio.Core.Processing;
+using FendeVio.Data.Services;
 using FendeVio.Models;
 using FendeVio.Models.Assemblies;
 using FendeVio.Models.Commands;
 using FendeVio.Modules.Main.Services;
+using FendeVio.Modules.Main.UI.Assemblies;
+using FendeVio.Modules.Main.UI.DoorLeaves;
+using FendeVio.Modules.Main.UI.Entrances.Uber;
+using FendeVio.Modules.Main.UI.FramingSystems;
 using FendeVio.Processing;
 using FendeVio.Reports.Data.FinalParts;
+using FendeVio.UI.Common.Prism;
+using FendeVio.UI.Common.UI;
 using FendeVioReportingDemo;
 using Microsoft.Extensions.Logging.Abstractions;
 using Prism.Events;
+using Prism.Regions;
 using Xunit;
 
 namespace Estimating.Tests.UiMain;
@@ -111,6 +123,80 @@ public class AppServiceProcessingTests
             leafCuts.SelectMany(c => Enumerable.Repeat((c.PartNumber, c.Length), c.Quantity)).OrderByDescending(c => c.Length));
         Assert.All(leafCuts, c => Assert.True(c.IsEntranceRelated));
         Assert.Single(elevation.Metadata.Lites, l => l.IsDoorLeafLite);
+    }
+
+    /// <summary>
+    /// The entrance editor's leaf panel over the job's leaf, as LeafPropertiesPanelViewModel builds
+    /// it; its assembly dialog hands each new member back with one part, numbered by its type.
+    /// </summary>
+    private static LeafComponentsViewModel LeafEditor(Job job, Func<AssemblyType, string> partNumberOf)
+    {
+        var windows = Fake.Of<IWindowManager>(out var windowsFake);
+        windowsFake.On("ShowDialog", args =>
+        {
+            var request = (DoorLeafAssemblyDetailNavigationRequest)((NavigationParameters)args![1]!)["request"];
+            var made = (DoorLeafAssemblyViewModel)request.Assembly;
+            var part = AssemblyPartFactory.Create(made.Type);
+            part.Quantity = 1;
+            made.AssemblyParts.Add(new AssemblyPartViewModel(part, job.Parts.Single(p => p.PartNumber == partNumberOf(made.Type)), false));
+            return made;
+        });
+        var owner = new LeafPropertiesPanelViewModel(new EventAggregator(), Fake.Of<ILocalUserSettingsService>(), Fake.Of<IApiClient>(),
+            Fake.Of<IErrorLogger>(), Fake.Of<IMapper>(), Fake.Of<IMessageDialog>(), Fake.Of<IEditorPermissionContext>(), Fake.Of<IAppService>(),
+            Fake.Of<IJobOperationsService>());
+        // The editing state redraws on a WPF dispatcher: the context carries none.
+        var context = new EntranceEditorContext(null!, job.Vendor, ObjectScope.Job, ModificationMode.Edit, false, default, job.Parts);
+        return new LeafComponentsViewModel(owner, context, windows, Fake.Of<IErrorLogger>(), job.Entrances[0].DoorLeaf1);
+    }
+
+    /// <summary>
+    /// The panel's Add past the list's (WPF) event: a member of the group's type through the
+    /// assembly dialog into the group, then the lists written back to the leaf. The hand-off to the
+    /// (absent) editing state is unhooked first.
+    /// </summary>
+    private static void AddInLeafEditor(LeafComponentsViewModel editor, params string[] headers)
+    {
+        var create = typeof(LeafComponentsViewModel).GetMethod("CreateAndEditNewAssembly", BindingFlags.NonPublic | BindingFlags.Instance)!;
+        editor.Dispose();
+        foreach (var group in editor.Groups.Where(g => headers.Contains(g.Header)))
+            group.Items.Add(create.Invoke(editor, new object[] { group.AssemblyType }));
+        editor.CommitToDraft();
+    }
+
+    [Fact]
+    public async Task ALeafMadeInTheEntranceLeafEditorKeepsItsMembersAndGetsThemCut()
+    {
+        const string rail = "RL900";
+        var job = PricedJob(withDoor: true);
+        foreach (var number in new[] { CoreJobBuilder.Stile, rail })
+            job.Parts.Add(new Part(number, "v1") { DisplayPartNumber = number, Handling = PartHandling.Optimize, Length = 288 });
+        AddInLeafEditor(LeafEditor(job, t => t is AssemblyType.TopRail or AssemblyType.BottomRail ? rail : CoreJobBuilder.Stile),
+            "Hinge Stile", "Lock Stile", "Top Rail", "Bottom Rail");
+
+        // Opened again, the panel shows each member in its group.
+        var reopened = LeafEditor(job, _ => rail);
+        Assert.Equal(new[] { 1, 1, 1, 1 }, new[] { "Hinge Stile", "Lock Stile", "Top Rail", "Bottom Rail" }
+            .Select(h => reopened.Groups.Single(g => g.Header == h).Count));
+
+        var app = await Processed(job);
+        int Count(string partNumber) => app.JobDataCache.Elevations["e1"].CutList.Where(c => c.PartNumber == partNumber).Sum(c => c.Quantity);
+        Assert.Equal((2, 2), (Count(CoreJobBuilder.Stile), Count(rail)));
+    }
+
+    [Fact]
+    public async Task AGlassStopAddedInTheLeafEditorOutlivesAJobCopyAndIsCut()
+    {
+        const string stop = "GS950";
+        var job = PricedJob(withDoor: true);
+        job.Parts.Add(new Part(stop, "v1") { DisplayPartNumber = stop, Handling = PartHandling.Optimize, Length = 288 });
+        AddInLeafEditor(LeafEditor(job, _ => stop), "Glass Stop");
+
+        var app = await Processed(job.DeepCopy());
+
+        // Four stops around the leaf's one lite.
+        var stops = app.JobDataCache.Elevations["e1"].CutList.Where(c => c.PartNumber == stop).ToList();
+        Assert.Equal(4, stops.Sum(c => c.Quantity));
+        Assert.All(stops, c => Assert.True(c.IsEntranceRelated));
     }
 
     [Fact]
