@@ -13,17 +13,5 @@ namespace FendeVio.Modules.Main.UI.Setup
         {
             InitializeComponent();
         }
-
-        /// <summary>
-        /// The list box's picks are mirrored into the view model's SelectedVendors, which Next reads.
-        /// </summary>
-        private void VendorsListBox_SelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
-        {
-            var viewModel = (SetupVendorsViewModel)DataContext;
-            foreach (FendeVio.Models.Vendor vendor in e.RemovedItems)
-                viewModel.SelectedVendors.Remove(vendor);
-            foreach (FendeVio.Models.Vendor vendor in e.AddedItems)
-                viewModel.SelectedVendors.Add(vendor);
-        }
     }
 }
