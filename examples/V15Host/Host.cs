@@ -55,7 +55,7 @@ namespace V15Host
             Console.WriteLine("Job " + job.Id + " \"" + job.Name + "\" written to the vendor catalog");
 
             // Load the job as the host does: the loader's model, mapped to the job the services work on.
-            var jobModel = container.GetJobLoaderService().Load(job.Id, container.CreateSystemDefaults(), folder, false);
+            var jobModel = container.GetJobLoaderService().Load(job.Id, container.CreateSystemDefaults(), vendor, false);
             var loadedJob = container.GetJobMapper().MapToViewModel(jobModel);
             Console.WriteLine("Loaded \"" + loadedJob.Name + "\": " + loadedJob.Elevations.Count + " elevation(s), " + loadedJob.Parts.Count + " part(s)");
 

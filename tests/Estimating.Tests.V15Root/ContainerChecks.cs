@@ -12,6 +12,7 @@ using FendeVio.Core;
 using FendeVio.Data.Services.MSAccess;
 using FendeVio.Entities;
 using FendeVio.Entities.Lists;
+using FendeVio.Services.Drawing;
 using FendeVio.UI.Controls;
 using FendeVio.UIFramework.Dialogs;
 using Ninject;
@@ -31,7 +32,7 @@ namespace Estimating.Tests.V15Root
         {
             yield return Check("The updater the host opens reads the catalog's path, and closing it is no update", UpdaterReadsTheCatalogPath);
             yield return Check("The add-part form the host opens holds the part number", AddPartFormHoldsThePartNumber);
-            yield return Check("A loaded job's final parts export writes its file in the job's folder", LoadedJobsFinalPartsExportWritesItsFile);
+            yield return Check("A loaded job's drawing and final parts exports write in the job's folder beside the catalog", LoadedJobsExportsWriteInItsFolder);
             yield return Check("A new job has its settings from the user's defaults", NewJobHasSettings);
             yield return Check("The final parts service runs on the connection the host set", FinalPartsServiceRunsAfterSetVendorConnection);
             if (licenceServerUrl != null)
@@ -116,12 +117,16 @@ namespace Estimating.Tests.V15Root
         }
 
         /// <summary>
-        /// The control's standard CSV export, clicked. Mono has no shell to open the folder in, so
-        /// the control says so: its messages are closed as they open.
+        /// The elevation drawing export (the folder dialog's stand-in cancels), then the control's standard
+        /// CSV export, clicked. Mono has no shell to open the folder in, so the control says so: its
+        /// messages are closed as they open.
         /// </summary>
-        private static void LoadedJobsFinalPartsExportWritesItsFile()
+        private static void LoadedJobsExportsWriteInItsFolder()
         {
             var job = LoadedJob(out var stocks);
+            var jobFolder = Path.Combine(folder, "Jobs", job.Name);
+            new ElevationDrawingExportService().ExportAllElevationDrawings(job, new DrawingSettings());
+            Require(Directory.Exists(jobFolder), "the drawing export made no " + jobFolder);
             var control = new FinalPartsListControl();
             control.SelectedItemChanged += () => { };
             using (var form = new Form())
@@ -145,7 +150,7 @@ namespace Estimating.Tests.V15Root
                 closeMessages.Dispose();
             }
 
-            var file = Path.Combine(folder, "Jobs", job.Name, "FinalParts.csv");
+            var file = Path.Combine(jobFolder, "FinalParts.csv");
             Require(File.Exists(file) && File.ReadAllText(file).Contains("FS-101"), file + " holds no final parts");
         }
 
@@ -225,7 +230,7 @@ namespace Estimating.Tests.V15Root
 
         /// <summary>
         /// A job written through the root's services (a framing system, one elevation, one mullion
-        /// part on 288" stock and three 96" cuts the estimator listed), loaded as the host loads it with the catalog's folder,
+        /// part on 288" stock and three 96" cuts the estimator listed), loaded as the program loads it with the catalog's path,
         /// then cut and optimised.
         /// </summary>
         private static Job LoadedJob(out StockListItems stocks)
@@ -248,7 +253,7 @@ namespace Estimating.Tests.V15Root
                 JobId = model.Id, ElevationId = elevation.Id, PartId = 1, PartNumber = "FS-101", PartType = "Vertical", Label = "V1", CutLengthNumber = 96, Quantity = 3, StockLength = 288, AddedBy = "Estimator",
             });
 
-            var job = root.GetJobMapper().MapToViewModel(root.GetJobLoaderService().Load(model.Id, root.CreateSystemDefaults(), folder, false));
+            var job = root.GetJobMapper().MapToViewModel(root.GetJobLoaderService().Load(model.Id, root.CreateSystemDefaults(), vendor, false));
             var generator = root.GetCutListGenerator();
             generator.Job = job;
             generator.CompileCutList();

@@ -1007,7 +1007,7 @@ namespace FendeVio.UI.Controls
                 var finalPartsItems = this.GeneratePrintedReportLineItems();
 
                 // Final Parts List Export
-                var exportFilePath = Path.Combine(this.Job.VendorPath, "Jobs", this.Job.Name, "FinalParts.csv");
+                var exportFilePath = Path.Combine(Path.GetDirectoryName(this.Job.VendorPath), "Jobs", this.Job.Name, "FinalParts.csv");
                 exportService.ExportCsvToFile(finalPartsItems, vendor.VendorName, this.Job.Name, exportFilePath);
             }
             catch (Exception ex) {
@@ -1022,7 +1022,7 @@ namespace FendeVio.UI.Controls
                 var exportService = new FinalPartsExportService();
 
                 // Final Parts List Export for TRULITE Formatting
-                var exportFilePath = Path.Combine(this.Job.VendorPath, "Jobs", this.Job.Name, "FinalParts (Trulite).txt");
+                var exportFilePath = Path.Combine(Path.GetDirectoryName(this.Job.VendorPath), "Jobs", this.Job.Name, "FinalParts (Trulite).txt");
                 exportService.ExportTruliteCsvToFile(this.Job, finalPartsItems, exportFilePath);
                 this.fileService.OpenFileLocation(exportFilePath);
             }
@@ -1122,7 +1122,7 @@ namespace FendeVio.UI.Controls
                 var exportService = new FinalPartsExportService();
 
                 // Final Parts List Export for GTS Formatting
-                var exportFilePath = Path.Combine(this.Job.VendorPath, "Jobs", this.Job.Name, "FinalParts (GTS).txt");
+                var exportFilePath = Path.Combine(Path.GetDirectoryName(this.Job.VendorPath), "Jobs", this.Job.Name, "FinalParts (GTS).txt");
                 exportService.ExportGtsCsvToFile(this.Job, finalPartsItems, exportFilePath);
                 this.fileService.OpenFileLocation(exportFilePath);
             }
@@ -1169,7 +1169,7 @@ namespace FendeVio.UI.Controls
                 var exportService = new FinalPartsExportService();
 
                 // Final Parts List Export for YKK Formatting
-                var exportFilePath = Path.Combine(this.Job.VendorPath, "Jobs", this.Job.Name, "YKK AP Order.csv");
+                var exportFilePath = Path.Combine(Path.GetDirectoryName(this.Job.VendorPath), "Jobs", this.Job.Name, "YKK AP Order.csv");
                 exportService.ExportYkkCsvToFile(Job, finalPartsItems, exportFilePath);
                 this.fileService.OpenFileLocation(exportFilePath);
             }

@@ -117,7 +117,6 @@ namespace Estimating.Tests.V15Logic
                     PackagesToOrder = (int)Math.Ceiling(sum.Quantity / (sum.PackageQuantity > 0 ? sum.PackageQuantity : 1)),
                 });
             }
-            job.VendorPath = root.VendorPath;
             var export = new FinalPartsExportService();
             var previous = CultureInfo.CurrentCulture;
             CultureInfo.CurrentCulture = CultureInfo.GetCultureInfo("en-US");

@@ -32,7 +32,7 @@ namespace Estimating.Tests.V15Logic
         public void Dispose() => root.Dispose();
 
         JobModel LoadModel(int jobId) =>
-            root.Get<IJobLoaderService>().Load(jobId, new UserDefaults(), Path.GetDirectoryName(root.VendorPath), true);
+            root.Get<IJobLoaderService>().Load(jobId, new UserDefaults(), root.VendorPath, true);
 
         [Fact]
         public void ExportedJobImportsAsANewJobThatCutsTheSame()

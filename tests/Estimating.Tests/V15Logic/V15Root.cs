@@ -177,7 +177,7 @@ namespace Estimating.Tests.V15Logic
         /// <summary>The job as the program loads it (JobLoader), with Nortetro run on every elevation.</summary>
         public Job LoadJob(int jobId)
         {
-            var job = Get<JobLoader>().Load(jobId, new UserDefaults(), Path.GetDirectoryName(VendorPath), true);
+            var job = Get<JobLoader>().Load(jobId, new UserDefaults(), VendorPath, true);
             foreach (var elevation in job.Elevations)
             {
                 Get<INortetroService>().CreateAll(elevation, job.Parts, Get<IVendorSettingsService>().Find());

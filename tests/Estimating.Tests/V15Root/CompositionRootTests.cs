@@ -43,8 +43,8 @@ public class CompositionRootTests
         => Passes("The add-part form the host opens holds the part number");
 
     [Fact]
-    public void Loaded_job_final_parts_export_writes_its_file()
-        => Passes("A loaded job's final parts export writes its file in the job's folder");
+    public void Loaded_job_drawing_and_final_parts_exports_write_in_its_folder()
+        => Passes("A loaded job's drawing and final parts exports write in the job's folder beside the catalog");
 
     [Fact]
     public void New_job_has_settings_from_the_user_defaults()

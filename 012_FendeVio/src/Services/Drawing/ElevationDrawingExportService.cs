@@ -81,7 +81,7 @@ namespace FendeVio.Services.Drawing
                 throw new InvalidOperationException("VendorPath must be set to export an elevations.");
             }
 
-            var saveLocation = Path.Combine(job.VendorPath, "Jobs", job.Name);
+            var saveLocation = Path.Combine(Path.GetDirectoryName(job.VendorPath), "Jobs", job.Name);
             // The default folder is created up front so the dialog can open inside it.
             Directory.CreateDirectory(saveLocation);
 
