@@ -66,13 +66,6 @@ namespace Prism.Ioc
             _current = container;
             _lazyContainer = null;
         }
-
-        /// <summary>For tests: forgets the container.</summary>
-        public static void ResetContainer()
-        {
-            _current = null;
-            _lazyContainer = null;
-        }
     }
 
     public static class ContainerProviderExtensions

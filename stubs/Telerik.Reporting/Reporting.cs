@@ -37,7 +37,6 @@ namespace Telerik.Reporting
         public bool AllowNull { get; set; }
         public bool AllowBlank { get; set; } = true;
         public bool AutoRefresh { get; set; }
-        public bool MultiValue { get; set; }
         public AvailableValues AvailableValues { get; set; } = new();
     }
 
@@ -197,10 +196,7 @@ namespace Telerik.Reporting
     public class PictureBox : ReportItem
     {
         public object? Value { get; set; }
-        public ImageSizeMode Sizing { get; set; }
     }
-
-    public enum ImageSizeMode { AutoSize, Center, Normal, ScaleProportional, Stretch }
 
     public class Shape : ReportItem
     {
@@ -266,7 +262,6 @@ namespace Telerik.Reporting
         public TableBody Body { get; } = new();
         public List<TableGroup> ColumnGroups { get; } = new();
         public List<TableGroup> RowGroups { get; } = new();
-        public string? ColumnHeadersPrintOnEveryPage { get; set; }
     }
 
     public class Crosstab : Table { }
@@ -280,7 +275,6 @@ namespace Telerik.Reporting
         public Unit Height { get; set; }
         public bool PrintOnFirstPage { get; set; } = true;
         public bool CanShrink { get; set; }
-        public bool PrintOnLastPage { get; set; } = true;
     }
 
     public class PageHeaderSection : ReportSectionBase { }
@@ -367,13 +361,11 @@ namespace Telerik.Reporting
         public object? DataSource { get; set; }
         public string? DataMember { get; set; }
         public List<ObjectDataSourceParameter> Parameters { get; } = new();
-        public string? CalculatedFields { get; set; }
     }
 
     public class JsonDataSource : DataSource
     {
         public string? Source { get; set; }
-        public string? DataSelector { get; set; }
     }
 }
 

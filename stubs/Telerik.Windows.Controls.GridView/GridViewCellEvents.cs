@@ -1,6 +1,6 @@
 // Stand-in for Telerik UI for WPF (Telerik.Windows.Controls.GridView): the preparing-cell-for-edit, row loading,
-// selection-changing and cell selection events, the new row and the row in edit the screens handle, with their event data. No editing engine: the events are
-// raised by whoever edits the cells.
+// selection-changing and cell selection events, the new row and the row in edit the screens handle, with their event data. No editing engine: nothing
+// raises the events.
 using System;
 using System.Collections.Generic;
 using System.Windows;
@@ -72,15 +72,6 @@ namespace Telerik.Windows.Controls.GridView
         public event EventHandler<RowLoadedEventArgs> RowLoaded;
 
         public event EventHandler<GridViewSelectedCellsChangedEventArgs> SelectedCellsChanged;
-
-        /// <summary>Reports an editor about to be shown to the PreparingCellForEdit handlers.</summary>
-        public void RaisePreparingCellForEdit(GridViewPreparingCellForEditEventArgs args) => PreparingCellForEdit?.Invoke(this, args);
-
-        /// <summary>Reports a row made for an item to the RowLoaded handlers.</summary>
-        public void RaiseRowLoaded(RowLoadedEventArgs args) => RowLoaded?.Invoke(this, args);
-
-        /// <summary>Reports a change of the selected cells to the SelectedCellsChanged handlers.</summary>
-        public void RaiseSelectedCellsChanged(GridViewSelectedCellsChangedEventArgs args) => SelectedCellsChanged?.Invoke(this, args);
     }
 }
 

@@ -329,8 +329,6 @@ namespace Telerik.Windows.Controls
 
         public FilterOperator DefaultOperator1 { get; set; }
 
-        public FilterOperator DefaultOperator2 { get; set; }
-
         /// <summary>The operators the column's filter offers (the stand-in offers every one).</summary>
         public ICollection<FilterOperator> AvailableOperators { get; } = new List<FilterOperator>((FilterOperator[])Enum.GetValues(typeof(FilterOperator)));
     }

@@ -133,8 +133,6 @@ namespace Telerik.Windows.Controls.GridView
         public bool CommitEdit() => true;
 
         public bool CancelEdit() => true;
-
-        public void Rebind() => Items.Refresh();
     }
 }
 

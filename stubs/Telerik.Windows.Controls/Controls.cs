@@ -133,15 +133,6 @@ namespace Telerik.Windows.Controls
                 }
             }
         }
-
-        public static T FindChildByType<T>(this DependencyObject element) where T : DependencyObject
-        {
-            foreach (var child in element.ChildrenOfType<T>())
-            {
-                return child;
-            }
-            return null;
-        }
     }
 
     public static class ParentOfTypeExtensions

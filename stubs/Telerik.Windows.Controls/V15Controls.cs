@@ -43,8 +43,6 @@ namespace Telerik.Windows.Controls
         public static readonly DependencyProperty ThemeProperty =
             DependencyProperty.RegisterAttached("Theme", typeof(Theme), typeof(StyleManager));
 
-        public static Theme GetTheme(DependencyObject element) => (Theme)element.GetValue(ThemeProperty);
-
         public static void SetTheme(DependencyObject element, Theme value) => element.SetValue(ThemeProperty, value);
     }
 
@@ -74,8 +72,6 @@ namespace Telerik.Windows.Controls
         public bool CanExecute(object parameter) => _canExecute == null || _canExecute(parameter);
 
         public void Execute(object parameter) => _execute(parameter);
-
-        public void InvalidateCanExecute() => CanExecuteChanged?.Invoke(this, EventArgs.Empty);
     }
 
     public class RadCallout : ContentControl

@@ -128,10 +128,6 @@ namespace VectorDraw.Geometry
         public double Width => IsEmpty ? 0 : Right - Left;
         public double Height => IsEmpty ? 0 : Top - Bottom;
         public gPoint MidPoint => new gPoint((Left + Right) / 2, (Bottom + Top) / 2);
-        public gPoint LowerLeft => new gPoint(Left, Bottom);
-        public gPoint UpperRight => new gPoint(Right, Top);
-        public gPoint UpperLeft => new gPoint(Left, Top);
-        public gPoint LowerRight => new gPoint(Right, Bottom);
 
         public void AddPoint(gPoint point)
         {
@@ -181,8 +177,6 @@ namespace VectorDraw.Geometry
                 identity[i, i] = 1;
             return identity;
         }
-
-        public void IdentityMatrix() => m = Identity();
 
         public void TranslateMatrix(double dx, double dy, double dz) => Multiply(new[,] { { 1, 0, 0, 0 }, { 0, 1, 0, 0 }, { 0, 0, 1, 0 }, { dx, dy, dz, 1.0 } });
 

@@ -58,7 +58,6 @@ namespace VectorDraw.Professional.vdFigures
 
         public VdConstFill FillMode { get; set; }
         public vdColor FillColor { get; set; } = new vdColor();
-        public double HatchScale { get; set; } = 1.0;
     }
 
     public class vdPolyline : vdFigure
@@ -386,8 +385,6 @@ namespace VectorDraw.Professional.vdFigures
             attributes[tag] = value;
             return true;
         }
-
-        public string GetAttribValue(string tag) => tag != null && attributes.TryGetValue(tag, out var value) ? value : null;
 
         public override void Transformby(Matrix matrix)
         {

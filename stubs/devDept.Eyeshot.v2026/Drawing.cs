@@ -31,7 +31,6 @@ namespace devDept.Eyeshot.Entities
         public Point3D InsertionPoint { get; set; }
         public string TextString { get; set; }
         public double Height { get; set; }
-        public double WidthFactor { get; set; } = 1;
         public string StyleName { get; set; }
         public alignmentType Alignment { get; set; } = alignmentType.BaselineLeft;
 
@@ -84,7 +83,6 @@ namespace devDept.Eyeshot.Entities
         public arrowheadType LeftArrowhead { get; set; } = arrowheadType.ArrowFilled;
         public arrowheadType RightArrowhead { get; set; } = arrowheadType.ArrowFilled;
         public double ArrowheadSize { get; set; } = 1;
-        public string TextPrefix { get; set; }
         public string TextSuffix { get; set; }
         public string TextOverride { get; set; }
         public elementPositionType TextLocation { get; set; } = elementPositionType.Automatic;
@@ -131,7 +129,6 @@ namespace devDept.Eyeshot.Entities
 
         public Plane Plane { get; set; }
         public override Point3D[] Vertices { get; set; }
-        public arrowheadType ArrowheadType { get; set; } = arrowheadType.ArrowFilled;
         public double ArrowheadSize { get; set; } = 1;
 
         protected internal override IEnumerable<Point3D> ControlPoints => Vertices;
@@ -153,8 +150,6 @@ namespace devDept.Eyeshot.Entities
         public string PatternName { get; set; }
         public List<ICurve> Boundaries { get; set; }
         public Plane Plane { get; set; }
-        public double PatternScale { get; set; } = 1;
-        public double PatternRotation { get; set; }
 
         /// <summary>The outer boundary's corners.</summary>
         public override Point3D[] Vertices => Boundaries.Count == 0 ? Array.Empty<Point3D>() : CurveMath.Polyline(Boundaries[0]);

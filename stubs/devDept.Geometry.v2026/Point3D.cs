@@ -13,8 +13,6 @@ namespace devDept.Geometry
         public Point2D(double x, double y) { X = x; Y = y; }
         public static Point2D Origin => new(0, 0);
 
-        public static Point2D Origin2D => new(0, 0);
-
         public double DistanceTo(Point2D other) => Math.Sqrt((X - other.X) * (X - other.X) + (Y - other.Y) * (Y - other.Y));
         public virtual object Clone() => new Point2D(X, Y);
 
@@ -142,9 +140,6 @@ namespace devDept.Geometry
         public static Vector3D AxisX => new(1, 0, 0);
         public static Vector3D AxisY => new(0, 1, 0);
         public static Vector3D AxisZ => new(0, 0, 1);
-        public static Vector3D AxisMinusX => new(-1, 0, 0);
-        public static Vector3D AxisMinusY => new(0, -1, 0);
-        public static Vector3D AxisMinusZ => new(0, 0, -1);
         public static Vector3D Zero => new(0, 0, 0);
 
         /// <summary>The length; setting it rescales the vector, keeping its direction.</summary>
@@ -164,8 +159,6 @@ namespace devDept.Geometry
         /// (a -0 Y counts as 0, so a leftward vector is always π).</summary>
         public double Angle => Math.Atan2(Y == 0 ? 0.0 : Y, X);
 
-        public bool IsZero => X == 0 && Y == 0 && Z == 0;
-
         public void Normalize()
         {
             var length = Length;
@@ -182,16 +175,6 @@ namespace devDept.Geometry
             => new(a.Y * b.Z - a.Z * b.Y, a.Z * b.X - a.X * b.Z, a.X * b.Y - a.Y * b.X);
 
         public static double Dot(Vector3D a, Vector3D b) => a.X * b.X + a.Y * b.Y + a.Z * b.Z;
-
-        /// <summary>The angle between two vectors, in radians [0, π].</summary>
-        public static double AngleBetween(Vector3D a, Vector3D b)
-        {
-            var d = a.Length * b.Length;
-            if (d == 0) return 0;
-            return Math.Acos(Math.Clamp(Dot(a, b) / d, -1.0, 1.0));
-        }
-
-        public Point3D AsPoint => new(X, Y, Z);
 
         public void TransformBy(Transformation transformation)
         {

@@ -53,14 +53,6 @@ namespace devDept.Geometry
             }
         }
 
-        public bool IsIdentity()
-        {
-            for (var r = 0; r < 4; r++)
-                for (var c = 0; c < 4; c++)
-                    if (Matrix[r, c] != (r == c ? 1 : 0)) return false;
-            return true;
-        }
-
         /// <summary>Makes this a translation by the vector.</summary>
         public void Translation(Vector3D delta) => Translation(delta.X, delta.Y, delta.Z);
 
@@ -230,8 +222,6 @@ namespace devDept.Geometry
         }
 
         public static Plane XY => new(new Point3D(), Vector3D.AxisX, Vector3D.AxisY);
-        public static Plane XZ => new(new Point3D(), Vector3D.AxisX, Vector3D.AxisZ);
-        public static Plane YZ => new(new Point3D(), Vector3D.AxisY, Vector3D.AxisZ);
 
         public Point3D PointAt(double u, double v)
             => new(Origin.X + AxisX.X * u + AxisY.X * v, Origin.Y + AxisX.Y * u + AxisY.Y * v, Origin.Z + AxisX.Z * u + AxisY.Z * v);
