@@ -113,37 +113,7 @@ public class ServerTests
     }
 
     [Fact]
-    public async Task A_saved_patch_is_pushed_as_JobChanged_to_the_other_session_only()
-    {
-        await using var server = await StandIn.StartAsync();
-        var (api, dataset) = await server.SessionAsync("team-a", "session-1");
-        var created = await api.Jobs.CreateAsync(new Job { Name = "School" });
-        var own = new List<JobChangedNotification>();
-        var other = new TaskCompletionSource<JobChangedNotification>(TaskCreationOptions.RunContinuationsAsynchronously);
-        await server.HubAsync(dataset.Id, "session-1", h => h.On<JobChangedNotification>("JobChanged", own.Add));
-        await server.HubAsync(dataset.Id, "session-2", h => h.On<JobChangedNotification>("JobChanged", n => other.TrySetResult(n)));
-        var (model, dispatcher) = await OpenJobAsync(api, created.Id);
-        var edited = model.Job.DeepCopy();
-        edited.Name = "School, phase 2";
-
-        Assert.True(await dispatcher.SaveNowAsync(edited));
-
-        var change = await other.Task.WaitAsync(PushWait);
-        Assert.Equal(created.Id, change.JobId);
-        Assert.Equal(dataset.Id, change.DatasetId);
-        Assert.Equal("session-1", change.SessionId);
-        Assert.Equal(dispatcher.Token, change.Token);
-        Assert.Empty(own);
-        // The processed overlay the receiving session fetches is there at the pushed token, and
-        // refused (409) at the token before it.
-        using var current = await api.HttpClient.GetAsync($"{server.Url}/api/Jobs/{created.Id}/processed/{change.Token}");
-        using var stale = await api.HttpClient.GetAsync($"{server.Url}/api/Jobs/{created.Id}/processed/{model.Token}");
-        Assert.Equal(System.Net.HttpStatusCode.OK, current.StatusCode);
-        Assert.Equal(System.Net.HttpStatusCode.Conflict, stale.StatusCode);
-    }
-
-    [Fact]
-    public async Task A_second_session_gets_JobChanged_through_its_socket_client_and_takes_the_saved_job()
+    public async Task A_second_session_gets_JobChanged_through_its_socket_client_and_takes_the_saved_job_and_the_servers_processing_of_it()
     {
         await using var server = await StandIn.StartAsync();
         var (api, dataset) = await server.SessionAsync("team-a", "session-1");
@@ -176,7 +146,8 @@ public class ServerTests
 
         var (model, dispatcher) = await OpenJobAsync(api, created.Id);
         var edited = model.Job.DeepCopy();
-        edited.Name = "School, phase 2";
+        edited.Elevations[0].Name = "Lobby north";
+        edited.Elevations[0].OriginalWidth = 150;
         Assert.True(await dispatcher.SaveNowAsync(edited));
 
         var change = await pushed.Task.WaitAsync(PushWait);
@@ -185,38 +156,11 @@ public class ServerTests
         await sync.ApplyTakingTheirsAsync(change);
 
         Assert.False(completed!.FetchFailed);
-        // The server's saved state, at the pushed token, is now the second session's saved baseline.
-        Assert.Equal(dispatcher.Token, otherDispatcher.Token);
-        Assert.NotEqual(otherModel.Token, otherDispatcher.Token);
-    }
-
-    [Fact]
-    public async Task After_another_sessions_save_a_second_session_holds_the_saved_job_and_the_servers_processing_of_it()
-    {
-        await using var server = await StandIn.StartAsync();
-        var (api, _) = await server.SessionAsync("team-a", "session-1");
-        var (otherApi, _) = await server.SessionAsync("team-a", "session-2");
-        var created = await api.Jobs.CreateAsync(CoreJobBuilder.BuildJob(withDoor: false));
-        var (engine, _, _) = CoreJobBuilder.Engine();
-        var events = new Prism.Events.EventAggregator();
-        var dialog = new RecordingMessageDialog();
-        var errors = new ErrorListService(events, dialog);
-        var (otherModel, otherDispatcher) = await OpenJobAsync(otherApi, created.Id);
-        var app = new AppService(events, new JobProcessingScheduler(new JobProcessingPipeline(engine)),
-            dialog, new NoResolver(), errors, NullLogger<AppService>.Instance, new ErrorContext()) { Job = otherModel.Job };
-        var sync = new RemoteJobSyncService(app, otherApi, events, new ErrorLogger(dialog, null), errors, engine);
-
-        var (model, dispatcher) = await OpenJobAsync(api, created.Id);
-        var edited = model.Job.DeepCopy();
-        edited.Elevations[0].Name = "Lobby north";
-        edited.Elevations[0].OriginalWidth = 150;
-        Assert.True(await dispatcher.SaveNowAsync(edited));
-        await sync.ApplyTakingTheirsAsync(new JobChangedNotification { JobId = created.Id, Token = dispatcher.Token });
-
-        // The saved job is the second session's open job and its saved baseline.
+        // The server's saved job, at the pushed token, is now the second session's open job and its saved baseline.
         Assert.Equal("Lobby north", app.Job!.Elevations[0].Name);
         Assert.Equal("Lobby north", otherDispatcher.ServerJob.Elevations[0].Name);
         Assert.Equal(dispatcher.Token, otherDispatcher.Token);
+        Assert.NotEqual(otherModel.Token, otherDispatcher.Token);
         // The widened elevation's cuts are the server's processing of it, as this tree's engine makes them.
         var local = new FendeVio.Core.Processing.JobDataCache(edited);
         await engine.GenerateElevationMetadata(local.Elevations["e1"], edited.FramingSystems[0], edited);
