@@ -7,6 +7,8 @@ namespace FendeVio.Models
     {
         /// <summary>
         /// As a record with init-only members, equality compares all three doubles exactly.
+        /// Area and the bounding box dimensions are independent values, and nothing here keeps them
+        /// consistent with each other.
         /// </summary>
         public double Area { get; init; }
         public double BoundingBoxWidth { get; init; }
