@@ -35,21 +35,6 @@ using FendeVio.UI.Common.UI;
 using FendeVio.Api.Models.Hubs;
 using FendeVio.LocalCache;
 using FendeVio.UI.Common.Settings;
-using System.Security.Claims;
-using System.Threading;
-using CalvaVex.MVVM.IO;
-using DryIoc;
-using Microsoft.Extensions.Logging;
-using Prism.Modularity;
-using FendeVio.Core;
-using FendeVio.Core.Infrastructure.Theming;
-using FendeVio.Core.Processing;
-using FendeVio.Core.Services;
-using FendeVio.Modules.Main.UI.Common;
-using FendeVio.Modules.Reports.Data.FinalGlass;
-using FendeVio.Reports.Data;
-using FendeVio.Reports.Data.FinalParts;
-using FendeVio.UI.Main.Reports;
 
 namespace FendeVio.Modules.Main.UI.Editor;
 
@@ -377,94 +362,6 @@ public partial class EditorViewModel : BindableBase, INavigationAware, IWindowMa
 		}
 	}
 
-	// The four members only the older copy (EditorViewModel.11.cs and .N.2.cs, out of the build) holds.
-    public EditorViewModel(
-        IRegionManager regionManager,
-        IMessageDialog messageDialog,
-        IEventAggregator eventAggregator,
-        IAppService appService,
-        IUserSettingsService userSettingsService,
-        ILocalUserSettingsService localUserSettingsService,
-        IJobUpdateService jobUpdateService,
-        IJobExportService exportService,
-        IFileService fileService,
-        IErrorLogger errorLogger,
-        IJobImportService jobImportService,
-        IApiClient apiClient,
-        IErrorListService errorListService,
-        IReportReadinessService reportReadinessService,
-        ITelemetry telemetery,
-        IFinalPartsService finalPartsService,
-        IFinalGlassService finalGlassService,
-        IReportService reportService,
-        ICutListGenerator cutListGenerator,
-        IModuleManager moduleManager,
-        IFormSettingsService formSettingsService,
-        IFendeVioReportDataSource fendeVioReportDataSource,
-        IExtensionService extensionService,
-        IExtensionInstaller extensionInstaller,
-        DryIoc.IContainer container,
-        IContainerProvider containerProvider,
-        ILogger<EditorViewModel> logger,
-        INavigationTelemetryTracker navigationTelemetryTracker,
-        IAppUpdateCheckService appUpdateCheckService,
-        ITeamLinkService teamLinkService,
-        IThemeManager themeManager,
-        IUserPermissionsService userPermissionsService,
-        IRemoteJobSyncService remoteJobSyncService,
-        IChangeLogWindowService changeLogWindowService)
-    {
-        MessageDialog = messageDialog;
-        EventAggregator = eventAggregator;
-        _appService = appService;
-        _userSettingsService = userSettingsService;
-        _localUserSettingsService = localUserSettingsService;
-        _exportService = exportService;
-        _fileService = fileService;
-        _errorLogger = errorLogger;
-        _importService = jobImportService;
-        _apiClient = apiClient;
-        _errorListService = errorListService;
-        _reportReadinessService = reportReadinessService;
-        _telemetry = telemetery;
-        _finalPartsService = finalPartsService;
-        _finalGlassService = finalGlassService;
-        _reportService = reportService;
-        _moduleManager = moduleManager;
-        _formSettingsService = formSettingsService;
-        _fendeVioReportDataSource= fendeVioReportDataSource;
-        _extensionService = extensionService;
-        _extensionInstaller = extensionInstaller;
-        _container = container;
-        _containerProvider = containerProvider;
-        _logger = logger;
-        _navigationTelemetryTracker = navigationTelemetryTracker;
-        _appUpdateCheckService = appUpdateCheckService;
-        _teamLinkService = teamLinkService;
-        _themeManager = themeManager;
-        _userPermissionsService = userPermissionsService;
-        _remoteJobSyncService = remoteJobSyncService;
-        _changeLogWindowService = changeLogWindowService;
-
-        _remoteJobSyncService.DocumentReplaced += OnRemoteJobDocumentReplaced;
-        _remoteJobSyncService.ApplyCompleted += OnRemoteJobApplyCompleted;
-
-        JobUpdateStatus = JobUpdateStatusKind.Pending;
-        StatusBarJobAlertsColor = System.Windows.Media.Colors.Transparent;
-
-        IsAdmin = (Thread.CurrentPrincipal as ClaimsPrincipal)?.IsInRole("admin") ?? false;
-        
-        var version = System.Reflection.Assembly.GetEntryAssembly()!.GetName().Version
-                      ?? throw new NullReferenceException("Version was unexpected null");
-        
-        // Preview builds get a title with the build number
-        if (System.Reflection.Assembly.GetEntryAssembly()!.Location.Contains("\\FendeVio16-Preview\\"))
-            _windowTitleBase = $"FendeVio v{version.Major}-b{version.Revision:000} (Preview)";
-        else
-            _windowTitleBase = $"FendeVio v{version.Major}";        
-        System.Windows.Application.Current.MainWindow.Title = _windowTitleBase;
-    }
-
     /// <summary>
     /// Only DoorLeaf1 of each entrance is checked; flags left true here stay true until the user
     /// declines, and are then set to false.
@@ -523,84 +420,6 @@ public partial class EditorViewModel : BindableBase, INavigationAware, IWindowMa
             // Any failure, including the save, is logged rather than thrown, so callers never see
             // it.
             await _errorLogger.Catch(ex, true);
-        }
-    }
-
-        private void OnActiveElevationChanged(ElevationWrapper obj)
-        {
-            if (obj == null)
-                return;
-
-            // Don't navigate when the punch is opening because it will overwrite the defaulting that
-            //   the editor will do.
-            if (!obj.IsPunchOpening)
-            {
-                // An elevation with no panels or no positive size is still empty. The elevation
-                // tool tab is brought forward so its dimensions can be entered.
-                if (obj.NumberOfPanels <= 0 || obj.OriginalHeight <= 0 || obj.OriginalWidth <= 0)
-                {
-                    // ensure the toolbar on this panel is "open"
-                    System.Windows.Application.Current.Dispatcher.BeginInvoke(new Action(() =>
-                    {
-                        RegionManager.RequestNavigate("DocumentsRegion", nameof(ToolTabs.ElevationToolTabView), (NavigationResult result) => { });
-                    }));
-                }
-            }
-            // Whether the 3D view can open depends on the active elevation, so its command state
-            // is refreshed on every change, including a null elevation.
-            OpenElevationFabrication3DCommand.RaiseCanExecuteChanged();
-        }
-
-    /// <summary>
-    /// This appends install or update entries for extensions that are not usable yet. It runs
-    /// without being awaited, and any failure is only logged.
-    /// </summary>
-    private async Task AppendExtensionInstallItemsAsync()
-    {
-        IReadOnlyList<ExtensionInstallCandidate> candidates;
-        try
-        {
-            candidates = await _extensionInstaller.GetAvailableInstallsAsync();
-            // When there are no candidates, the method returns without touching the menu or
-            // HasExtensions.
-            if (candidates.Count == 0)
-            {
-                return;
-            }
-
-            // The list is bound to the UI and this code may resume off the UI thread, so the
-            // additions are marshalled to the dispatcher.
-            await System.Windows.Application.Current.Dispatcher.InvokeAsync(() =>
-            {
-                foreach (var candidate in candidates)
-                {
-                    var isUpdate = candidate.Reason == ExtensionInstallReason.Stale;
-                    // The ".install" suffix keeps the entry's Id apart from any manifest item Id.
-                    // For example, an entry "x" becomes "x.install".
-                    var menuItem = new ExtensionMenuItem
-                    {
-                        Id = candidate.Entry.Id + ".install",
-                        Text = isUpdate ? $"Update {candidate.DisplayName}…" : $"Install {candidate.DisplayName}…",
-                        Tooltip = isUpdate
-                            ? $"A build of {candidate.DisplayName} matching this version of FendeVio16 is available. The copy you have was built for a different version."
-                            : $"Download {candidate.DisplayName} and make it available the next time you start FendeVio16.",
-                    };
-                    // A minimal manifest is built here, because an installable extension has no
-                    // loaded manifest yet. Passing the candidate marks this view model as an
-                    // install action.
-                    ExtensionMenuItems.Add(CreateExtensionMenuItem(
-                        new ExtensionManifest { Id = candidate.Entry.Id, Name = candidate.DisplayName },
-                        menuItem,
-                        candidate));
-                }
-
-                HasExtensions = ExtensionMenuItems.Any();
-            });
-        }
-        catch (Exception ex)
-        {
-            // Installable-extension discovery is best-effort; the menu just won't offer these.
-            _logger.LogWarning(ex, "Could not check for installable extensions");
         }
     }
 }
