@@ -59,6 +59,28 @@ namespace FendeVio.UI.Controls
 			}
 		}
 
+		/// <summary>
+		/// Registration as an ActiveX control, for a control that declares none of its own.
+		/// </summary>
+		[EditorBrowsable(EditorBrowsableState.Never)]
+		[ComRegisterFunction]
+		static void Register(Type t) => ComRegistration.RegisterControl(t);
+
+		[EditorBrowsable(EditorBrowsableState.Never)]
+		[ComUnregisterFunction]
+		static void Unregister(Type t) => ComRegistration.UnregisterControl(t);
+
+		/// <summary>
+		/// Run by a control's constructor after InitializeComponent: hooks the focus and validation
+		/// handling and creates the control for the host.
+		/// </summary>
+		protected void InitializeForInterop()
+		{
+			LostFocus += LostFocusHandlerForInterop;
+			ControlAdded += ControlAddedHandlerForInterop;
+			OnCreateControl();
+		}
+
 		protected void LostFocusHandlerForInterop(object sender, EventArgs e)
 		{
 			ActiveXControlHelpers.HandleFocus(this);

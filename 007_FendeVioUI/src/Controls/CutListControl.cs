@@ -58,20 +58,6 @@ namespace FendeVio.UI.Controls
 		public delegate void PrintCutListReportClickedHandler();
 		public event PrintCutListReportClickedHandler PrintCutListReportClicked;
 
-		[ComRegisterFunction()]
-		[EditorBrowsable(EditorBrowsableState.Never)]
-		static void Register(Type t)
-		{
-			ComRegistration.RegisterControl(t);
-		}
-
-		[ComUnregisterFunction()]
-		[EditorBrowsable(EditorBrowsableState.Never)]
-		static void Unregister(Type t)
-		{
-			ComRegistration.UnregisterControl(t);
-		}
-
 		public CutListControl()
 		{
 			InitializeComponent();
@@ -101,16 +87,7 @@ namespace FendeVio.UI.Controls
 		public CutListItems CutListItems
 		{
 			get { return _cutListItems; }
-			set
-			{
-				if (_cutListItems == value)
-				{
-					radGridView1.Refresh();
-					return;
-				}
-				_cutListItems = value;
-				radGridView1.DataSource = _cutListItems;
-			}
+			set { SetDataSource(ref _cutListItems, value); }
 		}
 
 		public CutListItemService CutListItemService { get; set; }

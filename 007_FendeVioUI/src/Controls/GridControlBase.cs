@@ -27,6 +27,23 @@ namespace FendeVio.UI.Controls
         }
 
         /// <summary>
+        /// Sets a list property of the control and binds the grid to it.
+        /// </summary>
+        protected void SetDataSource<T>(ref T items, T value) where T : class
+        {
+            // Assigning the same instance leaves DataSource unchanged, so the grid is
+            // refreshed to redraw the data instead.
+            if (items == value)
+            {
+                //Due to this issue in Telerik controls: https://www.telerik.com/forums/radgridview-not-showing-data-in-the-grid
+                grid.Refresh();
+                return;
+            }
+            items = value;
+            grid.DataSource = items;
+        }
+
+        /// <summary>
         /// Any failure is reported to the user and logged rather than thrown, so callers never see
         /// an exception from saving.
         /// </summary>

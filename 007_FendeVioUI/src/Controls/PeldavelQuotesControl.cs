@@ -26,21 +26,10 @@ namespace FendeVio.UI.Controls
 
 		private Job job;
 
-		[EditorBrowsable(EditorBrowsableState.Never)]
-		[ComRegisterFunction]
-		static void Register(Type t) => ComRegistration.RegisterControl(t);
-
-		[EditorBrowsable(EditorBrowsableState.Never)]
-		[ComUnregisterFunction]
-		static void Unregister(Type t) => ComRegistration.UnregisterControl(t);
-
 		public PeldavelQuotesControl()
 		{
 			InitializeComponent();
-
-			LostFocus += LostFocusHandlerForInterop;
-			ControlAdded += ControlAddedHandlerForInterop;
-			OnCreateControl();
+			InitializeForInterop();
 		}
 
 		/// <summary>Setting the job lists its parts.</summary>

@@ -26,21 +26,10 @@ namespace FendeVio.UI.Controls
 
 		private QuickPanelSelector _view;
 
-		[EditorBrowsable(EditorBrowsableState.Never)]
-		[ComRegisterFunction]
-		static void Register(Type t) => ComRegistration.RegisterControl(t);
-
-		[EditorBrowsable(EditorBrowsableState.Never)]
-		[ComUnregisterFunction]
-		static void Unregister(Type t) => ComRegistration.UnregisterControl(t);
-
 		public QuickPanelSelectorHost()
 		{
 			InitializeComponent();
-
-			LostFocus += LostFocusHandlerForInterop;
-			ControlAdded += ControlAddedHandlerForInterop;
-			OnCreateControl();
+			InitializeForInterop();
 		}
 
 		public void Initialize(KernelProxy kernelProxy)

@@ -177,16 +177,7 @@ namespace FendeVio.UI.Controls
 			}
 			set
 			{
-				// Assigning the same instance leaves DataSource unchanged, so the grid is
-				// refreshed to redraw the data instead.
-				if (_StockListItems == value)
-				{
-					//Due to this issue in Telerik controls: https://www.telerik.com/forums/radgridview-not-showing-data-in-the-grid
-					radGridView1.Refresh();
-						return;
-				}
-				_StockListItems = value;
-				radGridView1.DataSource = _StockListItems;
+				SetDataSource(ref _StockListItems, value);
 			}
 		}
 

@@ -35,7 +35,6 @@ internal class OpenJobResult {
 	public string? FailureMessage { get; set; }
 }
 
-// Declared only in the older EditorViewModel.10.2.cs (out of the build); the newer code uses them too.
 public class ElevationOpenedEvent : PubSubEvent<ElevationWrapper> { }
 
 public class OpenJobRequestMessage : PubSubEvent<OpenJobRequestMessageArgs> { }

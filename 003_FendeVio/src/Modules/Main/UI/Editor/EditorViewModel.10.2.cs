@@ -15,7 +15,6 @@ namespace FendeVio.Modules.Main.UI.Editor;
 
 public class AvailableVendorsChangedEvent : PubSubEvent { }
 public class PartAddedEvent : PubSubEvent { }
-public class ElevationOpenedEvent : PubSubEvent<ElevationWrapper> { }
 internal class OpenJobResult
 {
     public OpenJobResult(Job job)
@@ -39,23 +38,5 @@ internal class OpenJobResult
 
     public string FailureMessage { get; set; }
 }
-
-public class OpenJobRequestMessage : PubSubEvent<OpenJobRequestMessageArgs> { }
-
-public class OpenJobRequestMessageArgs
-{
-    public OpenJobRequestMessageArgs(string jobId)
-    {
-        JobId = jobId;
-    }
-
-    public string JobId { get; set; }
-}
-
-public class JobOpenedEvent : PubSubEvent<Job> { }
-
-public class JobContentSyncedEvent : PubSubEvent<Job> { }
-
-public class JobUpdatedEvent : PubSubEvent<Job> { }
 
 public class FractionDecimalChangedEvent : PubSubEvent<bool> { }

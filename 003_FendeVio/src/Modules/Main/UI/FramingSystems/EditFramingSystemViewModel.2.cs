@@ -674,38 +674,6 @@ public EditFramingSystemViewModel(IAppService appService, IJobOperationsService 
       set => SetProperty(ref _isBetaEnabled, value);
   }
 
-  public bool DeveloperToolsEnabled
-  {
-    get
-    {
-      var machineValue = Environment.GetEnvironmentVariable("WBP_DEV_TOOLS_ENABLED", EnvironmentVariableTarget.Machine);
-      var userValue = Environment.GetEnvironmentVariable("WBP_DEV_TOOLS_ENABLED", EnvironmentVariableTarget.User);
-
-      // A value of "0" at either machine or user level disables the developer tools, whatever the
-      // email.
-      if (machineValue == "0" || userValue == "0")
-        return false;
-
-      var email = TryGetCurrentUserEmail();
-      // This is a case-insensitive substring match on the signed-in user's email. A missing
-      // principal or email yields false.
-      return email?.Contains("examplesoft", StringComparison.OrdinalIgnoreCase) == true;
-    }
-  }
-
-  private static string TryGetCurrentUserEmail()
-  {
-    try
-    {
-      // Any failure while reading the principal is treated as no user.
-      return System.Threading.Thread.CurrentPrincipal?.GetUserFromPrincipal()?.Email;
-    }
-    catch
-    {
-      return null;
-    }
-  }
-
   public string VendorId => Vendor?.Id;
 
   // Enum constants
