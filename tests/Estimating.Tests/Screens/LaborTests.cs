@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
+using Estimating.Tests.Server;
 using FendeVio.Core.Processing;
 using FluentValidation;
 using FendeVio.Data.Services;
@@ -214,5 +215,50 @@ public class LaborTests
 
         labor.RulesetId = "gone";
         Assert.Equal("Caulk", Assert.Single(JobProcessingEngine.MergeLaborConfigAndModifications(labor, rulesets)).Label);
+    }
+
+    [Fact]
+    public async Task A_ruleset_opened_from_the_labor_rules_tab_and_edited_on_the_job_rulesets_tab_is_saved_to_the_server()
+    {
+        await using var server = await StandIn.StartAsync();
+        var (api, dataset) = await server.SessionAsync("team-a", "session-1");
+        var rulesetId = "64b000000000000000000001";
+        var created = await api.Jobs.CreateAsync(new Job
+        {
+            Name = "Lobby",
+            LaborRulesets = new List<LaborRuleset> { Ruleset(rulesetId, "Crew A", new LaborRule("Set frame", LaborCategory.Installation, LaborApplication.PerPanel, 10)) },
+            Elevations = new List<Elevation> { new() { Id = "e1", Code = "A", Labor = new ElevationLaborRules { RulesetId = rulesetId } } },
+        });
+        var opened = await api.Jobs.GetByJobIdAsync(created.Id);
+        var dispatcher = (JobUpdateDispatcher)api.JobPatchClient;
+        dispatcher.SetSavedJobState(opened);
+        var app = Screens.Fake.Of<IAppService>(out var appFake);
+        appFake.On("get_Job", _ => opened.Job).On("get_DatasetId", _ => dataset.Id);
+        var events = new EventAggregator();
+        var logger = new UpdatesPanelTests.Logger();
+        var rules = new JobLaborOverviewViewModel(app, events, api, new UpdatesPanelTests.Logger(), Screens.Fake.Of<ILaborRulesetOptionService>(), Screens.Fake.Of<IUserSettingsService>());
+        var rulesets = new JobLaborRulesetEditViewModel(app, events, api, logger) { Toaster = new Notifier(_ => { }) };
+        // The hub hands the ruleset the labor rules tab names to its job rulesets tab
+        // (LaborHubViewModel.OnNavigatedTo, whose tab switch needs WPF's dispatcher).
+        rules.RegionManager = Screens.Fake.Of<IRegionManager>(out var regions);
+        regions.On("RequestNavigate", a =>
+        {
+            var parameters = (NavigationParameters)a![2]!;
+            Assert.Equal(("LaborHubView", LaborHubTab.JobRulesets), ((string)a[1]!, parameters[LaborHubNavigation.Tab]));
+            rulesets.OpenConfig((string)parameters[LaborHubNavigation.ConfigId]);
+            return null;
+        });
+        rules.OnNavigatedTo(new NavigationContext(null, new Uri("LaborHubView", UriKind.Relative), LaborHubNavigation.Create(LaborHubTab.LaborRules)));
+
+        rules.EditSelectedConfigCommand.Execute();
+        Assert.Same(rulesets.SelectedJobConfig, Assert.Single(rulesets.JobLaborConfigurations));
+        rulesets.CurrentConfiguration.LineItems[0].Minutes = 12;
+        rulesets.SaveCommand.Execute();
+        await Task.Yield();
+        Assert.True(await dispatcher.FlushAsync());
+
+        Assert.Empty(logger.Caught);
+        var saved = (await api.Jobs.GetByJobIdAsync(created.Id)).Job;
+        Assert.Equal(12, Assert.Single(Assert.Single(saved.LaborRulesets).LineItems).Minutes);
     }
 }
