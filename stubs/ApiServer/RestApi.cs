@@ -607,6 +607,14 @@ public static class RestApi
         var copy = (JObject)job.DeepClone();
         copy["id"] = Store.NewId();
         copy["vendorId"] = request.VendorId;
+        copy["vendor"] = c.Store.Collection("Vendors").GetValueOrDefault(request.VendorId ?? "")?.DeepClone();
+        // The job's finish is the chosen one, among the finishes of its new vendor.
+        var finishes = c.Store.Collection("Finishes").Values.Where(f => StringOf(f, "vendorId") == request.VendorId).ToList();
+        var finish = finishes.FirstOrDefault(f => StringOf(f, "id") == request.FinishId);
+        copy["finishId"] = request.FinishId;
+        copy["finish"] = finish?.DeepClone();
+        copy["finishName"] = finish == null ? null : StringOf(finish, "name");
+        copy["finishes"] = new JArray(finishes.Select(f => f.DeepClone()));
         if (request.Name != null)
         {
             copy["name"] = request.Name;
@@ -656,7 +664,7 @@ public static class RestApi
         var before = Date(c.Q("beforeTimestamp"));
         var beforeId = c.Q("beforeId");
         var records = c.Store.Collection("AuditRecords").Values.Reverse()
-            .Where(r => Matches(r, c.Query) && InScope(c, r, false)
+            .Where(r => Matches(r, c.Query) && StringOf(r, "datasetId") == c.Caller.DatasetId
                 && (since == null || r.Value<DateTime>("timestamp") >= since) && (until == null || r.Value<DateTime>("timestamp") <= until)
                 && (beforeId != null ? string.CompareOrdinal(StringOf(r, "id"), beforeId) < 0 : before == null || r.Value<DateTime>("timestamp") < before))
             .ToList();

@@ -124,7 +124,8 @@ public sealed class Store
             Action = before == null ? AuditAction.Create : after == null ? AuditAction.Delete : AuditAction.Update,
             Changes = changes.Select(c => new AuditFieldChange { Path = c.Path, Operation = c.Operation, Before = c.Before?.ToString(Formatting.None), After = c.After?.ToString(Formatting.None) }).ToList(),
         }, Json);
-        record["datasetId"] = item.Value<string>("datasetId") ?? Writer.DatasetId;
+        // A new dataset's own record belongs to that dataset (its writer has none yet).
+        record["datasetId"] = item.Value<string>("datasetId") ?? (collectionName == "Dataset" ? id : Writer.DatasetId);
         Collection("AuditRecords")[record.Value<string>("id")!] = record;
 
         var entity = collectionName.StartsWith("Predefined", StringComparison.Ordinal) ? collectionName["Predefined".Length..] : null;

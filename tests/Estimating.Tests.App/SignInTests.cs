@@ -62,6 +62,8 @@ public class SignInTests
         var team = Assert.Single(await api.Companies.GetAssociatedTeamAccountsAsync());
 
         Assert.Equal("estimator@glazing.example", login.User.FindFirst("email")?.Value);
+        // The name a new job takes as its estimator (Thread.CurrentPrincipal.Identity.Name).
+        Assert.Equal("estimator@glazing.example", login.User.Identity?.Name);
         Assert.NotEqual(SubscriptionStatus.Paid, team.SubscriptionStatus);
         Assert.NotEqual(SubscriptionStatus.Trial, team.SubscriptionStatus);
         Assert.NotEqual(SubscriptionStatus.Null, team.SubscriptionStatus);

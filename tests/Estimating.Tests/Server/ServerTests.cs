@@ -312,4 +312,38 @@ public class ServerTests
         Assert.Equal("team-a", Assert.Single(await teamB.GetLinks()).TargetTeamId);
         Assert.Empty(await teamB.GetInvites());
     }
+
+    [Fact]
+    public async Task A_job_copied_to_another_vendor_is_under_that_vendor_with_the_chosen_finish()
+    {
+        await using var server = await StandIn.StartAsync();
+        var (api, _) = await server.SessionAsync("team-a", "session-1");
+        var northline = await api.Vendors.CreateAsync(new Vendor(null, "Northline Glass"));
+        var ridge = await api.Vendors.CreateAsync(new Vendor(null, "Ridge Aluminum"));
+        var bronze = await api.Finishes.CreateAsync(new Finish(null, northline.Id, "Bronze #40"));
+        var clear = await api.Finishes.CreateAsync(new Finish(null, ridge.Id, "Clear anodized"));
+        var job = await api.Jobs.CreateAsync(new Job { Name = "Lobby", Vendor = northline, VendorId = northline.Id, Finish = bronze, FinishId = bronze.Id, FinishName = bronze.Name, Finishes = [bronze] });
+
+        var copy = await api.Jobs.CopyToVendorAsync(new CopyToVendorRequest(job.Id, ridge.Id, clear.Id) { Name = "Lobby, Ridge" });
+
+        var saved = (await api.Jobs.GetByJobIdAsync(copy.Id)).Job;
+        Assert.Equal(("Lobby, Ridge", ridge.Id, "Ridge Aluminum"), (saved.Name, saved.VendorId, saved.Vendor?.Name));
+        Assert.Equal((clear.Id, "Clear anodized", clear.Id), (saved.FinishId, saved.FinishName, saved.Finish?.Id));
+        Assert.Equal(clear.Id, Assert.Single(saved.Finishes).Id);
+        Assert.Equal(northline.Id, (await api.Jobs.GetByJobIdAsync(job.Id)).Job.VendorId);
+    }
+
+    [Fact]
+    public async Task A_teams_change_log_holds_its_own_writes_and_none_of_another_team()
+    {
+        await using var server = await StandIn.StartAsync();
+        var (other, _) = await server.SessionAsync("team-a", "session-a");
+        var (api, dataset) = await server.SessionAsync("team-b", "session-b");
+        await other.Jobs.CreateAsync(new Job { Name = "Warehouse" });
+        var job = await api.Jobs.CreateAsync(new Job { Name = "Clinic" });
+
+        var log = await api.AdminAuditRecords.GetFeedAsync(100, null, null, null, null, null, null);
+
+        Assert.Equal([("Jobs", job.Id), ("Dataset", dataset.Id)], log.Records.Select(r => (r.CollectionName, r.EntityId)));
+    }
 }
