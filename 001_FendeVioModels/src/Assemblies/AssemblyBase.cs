@@ -213,7 +213,17 @@ public abstract class AssemblyBase : MongoModel, ISupportInitialize
 		       assemblyType == AssemblyType.DoorFaceCover ||
 		       assemblyType == AssemblyType.RemovableMullion ||
 		       assemblyType == AssemblyType.TransomStop ||
-		       assemblyType == AssemblyType.SubframeHeader;
+		       assemblyType == AssemblyType.SubframeHeader ||
+		       // The rest of the members the door-frame editor files.
+		       assemblyType == AssemblyType.DoorHeader ||
+		       assemblyType == AssemblyType.TransomHeader ||
+		       assemblyType == AssemblyType.LeftJambDoorStop ||
+		       assemblyType == AssemblyType.RightJambDoorStop ||
+		       assemblyType == AssemblyType.HeaderDoorStop ||
+		       assemblyType == AssemblyType.RightDoorJambFiller ||
+		       assemblyType == AssemblyType.LeftDoorJambFiller ||
+		       assemblyType == AssemblyType.DoorWallJambFiller ||
+		       assemblyType == AssemblyType.Threshold;
 	}
 
     public abstract AssemblyBase DeepCopy();

@@ -220,10 +220,10 @@ namespace FendeVio.Core.Processing
 			if (framingSystem != null)
 			{
 				var gasketComponent = framingSystem.LinealComponents
-					.FirstOrDefault(lc => lc.Type == LinealComponentType.GLAZING_GASKET);
+					.FirstOrDefault(lc => lc.Type == LinealComponentType.GlazingGasket);
 
 				// For each glazing edge, a gasket comes from the edge's own glazing option when it
-				// has one. Otherwise it falls back to the framing system's GLAZING_GASKET lineal
+				// has one. Otherwise it falls back to the framing system's GlazingGasket lineal
 				// component, if that exists.
 				foreach (var edge in elevationMetadata.Adaptors)
 				{
@@ -1614,7 +1614,7 @@ namespace FendeVio.Core.Processing
 			}
 			else
 			{
-				var headerAssembly = doorFrame.Assemblies.FirstOrDefault(a => a.Type == AssemblyType.F13_Vordach);
+				var headerAssembly = doorFrame.Assemblies.FirstOrDefault(a => a.Type == AssemblyType.DoorHeader);
 				// The jambs run the door height plus the header profile, taking the header
 				// assembly's profile or else the frame default. For example, a height of 84 with a
 				// profile of 2 gives 86.
@@ -1632,7 +1632,7 @@ namespace FendeVio.Core.Processing
 						$"dr-hd.p{panelEntrance.Command.StartPanel}");
 				}
 
-				var rightJambAssembly = doorFrame.Assemblies.FirstOrDefault(a => a.Type == AssemblyType.P2_LinkeTuer);
+				var rightJambAssembly = doorFrame.Assemblies.FirstOrDefault(a => a.Type == AssemblyType.RightDoorJamb);
 				if (rightJambAssembly != null)
 				{
 					AddCutsOrMiscPartsForRun(jobParts,
@@ -1645,7 +1645,7 @@ namespace FendeVio.Core.Processing
 						$"dr-rj.p{panelEntrance.Command.StartPanel}");
 				}
 
-				var leftJambAssembly = doorFrame.Assemblies.FirstOrDefault(a => a.Type == AssemblyType.P1_RechteTuer);
+				var leftJambAssembly = doorFrame.Assemblies.FirstOrDefault(a => a.Type == AssemblyType.LeftDoorJamb);
 				if (leftJambAssembly != null)
 				{
 					AddCutsOrMiscPartsForRun(jobParts,
@@ -1659,7 +1659,7 @@ namespace FendeVio.Core.Processing
 				}
 			}
 
-			var leftStopAssembly = doorFrame.Assemblies.FirstOrDefault(a => a.Type == AssemblyType.M20_LinkeTuerAnschlag);
+			var leftStopAssembly = doorFrame.Assemblies.FirstOrDefault(a => a.Type == AssemblyType.LeftJambDoorStop);
 			if (leftStopAssembly != null)
 			{
 				AddCutsOrMiscPartsForRun(jobParts,
@@ -1672,7 +1672,7 @@ namespace FendeVio.Core.Processing
 					$"dr-ls.p{panelEntrance.Command.StartPanel}");
 			}
 
-			var rightStopAssembly = doorFrame.Assemblies.FirstOrDefault(a => a.Type == AssemblyType.M23_RechteTuerAnschlag);
+			var rightStopAssembly = doorFrame.Assemblies.FirstOrDefault(a => a.Type == AssemblyType.RightJambDoorStop);
 			if (rightStopAssembly != null)
 			{
 				AddCutsOrMiscPartsForRun(jobParts,
@@ -1685,7 +1685,7 @@ namespace FendeVio.Core.Processing
 					$"dr-rs.p{panelEntrance.Command.StartPanel}");
 			}
 
-			var topStopAssembly = doorFrame.Assemblies.FirstOrDefault(a => a.Type == AssemblyType.M26_Vordach_Anschlag);
+			var topStopAssembly = doorFrame.Assemblies.FirstOrDefault(a => a.Type == AssemblyType.HeaderDoorStop);
 			if (topStopAssembly != null)
 			{
 				AddCutsOrMiscPartsForRun(jobParts,
@@ -1698,7 +1698,7 @@ namespace FendeVio.Core.Processing
 					$"dr-ts.p{panelEntrance.Command.StartPanel}");
 			}
 
-			var thresholdAssembly = doorFrame.Assemblies.FirstOrDefault(a => a.Type == AssemblyType.F3_Bodenschiene);
+			var thresholdAssembly = doorFrame.Assemblies.FirstOrDefault(a => a.Type == AssemblyType.Threshold);
 			if (thresholdAssembly != null)
 			{
 				AddCutsOrMiscPartsForRun(jobParts,
@@ -1713,7 +1713,7 @@ namespace FendeVio.Core.Processing
 
 			foreach (var accessoryList in panelEntrance.DoorFrame.AccessoryLists)
 			{
-				if (accessoryList.Type == AccessoryType.DOOR_INTERIOR)
+				if (accessoryList.Type == AccessoryType.PerEntrance)
 				{
 					foreach (var accPart in accessoryList.AccessoryParts)
 					{
@@ -1730,6 +1730,7 @@ namespace FendeVio.Core.Processing
 				foreach (var doorRegionsWrapper in panelEntrance.MetaDoorLeaf.RegionWrappers)
 				{
 					var length = 0.0;
+					var across = "";
 					// Top-edge assembly types and the leaf's rails take the region width, and
 					// bottom or side types and the leaf's stiles take the height. D0 takes the
 					// larger of the two, as does a glass stop strip. Any other type stops generation.
@@ -1755,6 +1756,10 @@ namespace FendeVio.Core.Processing
 						case AssemblyType.GlassStop:
 							length = Math.Max(doorRegionsWrapper.Region.GetMaxX() - doorRegionsWrapper.Region.GetMinX(),
 								doorRegionsWrapper.Region.GetMaxY() - doorRegionsWrapper.Region.GetMinY());
+							// The top and bottom pieces fit between the side pieces: their own label
+							// keeps them from merging into the sides' length.
+							if (length > doorRegionsWrapper.Region.GetMaxY() - doorRegionsWrapper.Region.GetMinY())
+								across = "-h";
 							break;
 						default:
 							throw new InvalidOperationException(
@@ -1770,7 +1775,7 @@ namespace FendeVio.Core.Processing
 						{
 							label += $"{doorRegionsWrapper.LeafIndex}";
 						}
-						label += $"-{ap.PartNumber}-{ap.AssemblyType}.p{panelEntrance.Command.StartPanel}";
+						label += $"-{ap.PartNumber}-{ap.AssemblyType}{across}.p{panelEntrance.Command.StartPanel}";
 
 						// This indexer throws when a door-leaf part is missing from jobParts,
 						// rather than reporting E005 as the other paths do.
@@ -1819,9 +1824,9 @@ namespace FendeVio.Core.Processing
 				return;
 			}
 
-			var flatFillerAssembly = doorFrame.Assemblies.FirstOrDefault(a => a.Type == AssemblyType.P7_TuerFellaengenFlat_10);
-			var previousSidePocketFillerAssembly = doorFrame.Assemblies.FirstOrDefault(a => a.Type == AssemblyType.P8_TuerFellaengenPocket_8);
-			var nextSidePocketFillerAssembly = doorFrame.Assemblies.FirstOrDefault(a => a.Type == AssemblyType.P9_TuerFellaengenPocket_9);
+			var flatFillerAssembly = doorFrame.Assemblies.FirstOrDefault(a => a.Type == AssemblyType.DoorWallJambFiller);
+			var previousSidePocketFillerAssembly = doorFrame.Assemblies.FirstOrDefault(a => a.Type == AssemblyType.LeftDoorJambFiller);
+			var nextSidePocketFillerAssembly = doorFrame.Assemblies.FirstOrDefault(a => a.Type == AssemblyType.RightDoorJambFiller);
 
 			var verticalTrim = elevationMetadata.HeadReceptor?.Assembly?.VerticalTrim ?? 0;
 			// The jamb vertical on the previous side is StartPanel − 1. On the next side it is

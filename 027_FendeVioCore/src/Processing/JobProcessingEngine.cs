@@ -508,6 +508,87 @@ public partial class JobProcessingEngine : IJobProcessingEngine
                             var sill = metadata.Panels.SelectMany(p => p.Horizontals).Where(h => h.Assembly.Type == AssemblyType.Sill).Distinct(new MetaHorizontalEqualityComparer());
                             minutes = item.Minutes * sill.Sum(h => Math.Max(h.BackMemberFragments.Count, h.BackMemberRevealedFragments.Count));
                             break;
+
+                        // Wall jambs are the verticals of the framing system's jamb types; the
+                        // other verticals, door jambs aside, are intermediate. A splice adds a
+                        // piece to the member it cuts.
+                        case LaborApplication.PerWallJamb:
+                            minutes = item.Minutes * WallJambs(metadata).Count();
+                            break;
+
+                        case LaborApplication.PerWallJambUnitMeasure:
+                            minutes = item.Minutes * (WallJambs(metadata).Sum(v => VerticalLinealMeasure(v.BackMemberFragments)) / 12);
+                            break;
+
+                        case LaborApplication.PerJambSplice:
+                            minutes = item.Minutes * WallJambs(metadata).Sum(v => v.BackMemberFragments.SpliceCount);
+                            break;
+
+                        case LaborApplication.PerIntermediateVerticalUnitMeasure:
+                            minutes = item.Minutes * (IntermediateVerticals(metadata).Sum(v => VerticalLinealMeasure(v.BackMemberFragments)) / 12);
+                            break;
+
+                        case LaborApplication.PerVerticalSplice:
+                            minutes = item.Minutes * IntermediateVerticals(metadata).Sum(v => v.BackMemberFragments.SpliceCount);
+                            break;
+
+                        case LaborApplication.PerHeadUnitMeasure:
+                            minutes = item.Minutes * (HorizontalsOfType(metadata, AssemblyType.Head).Sum(h => HorizontalLinealMeasure(h.BackMemberFragments)) / 12);
+                            break;
+
+                        case LaborApplication.PerSillUnitMeasure:
+                            minutes = item.Minutes * (HorizontalsOfType(metadata, AssemblyType.Sill).Sum(h => HorizontalLinealMeasure(h.BackMemberFragments)) / 12);
+                            break;
+
+                        case LaborApplication.PerIntermediateHorizontalUnitMeasure:
+                            var intermediates = metadata.HorizontalRows.Where(r => r.IsIntermediateNonDoorHeadHorizontal).SelectMany(r => r.Horizontals).Distinct(new MetaHorizontalEqualityComparer());
+                            minutes = item.Minutes * (intermediates.Sum(h => HorizontalLinealMeasure(h.BackMemberFragments)) / 12);
+                            break;
+
+                        case LaborApplication.PerHeadSplice:
+                            minutes = item.Minutes * SpliceCount(metadata, AssemblyType.Head, metadata.HeadReceptor);
+                            break;
+
+                        case LaborApplication.PerSillSplice:
+                            minutes = item.Minutes * SpliceCount(metadata, AssemblyType.Sill, metadata.SillReceptor);
+                            break;
+
+                        case LaborApplication.PerHeadReceptor:
+                            minutes = item.Minutes * (metadata.HeadReceptor?.ReceptorRuns.Sum(r => r.ReceptorFragments.Count) ?? 0);
+                            break;
+
+                        case LaborApplication.PerSillReceptor:
+                            minutes = item.Minutes * (metadata.SillReceptor?.ReceptorRuns.Sum(r => r.ReceptorFragments.Count) ?? 0);
+                            break;
+
+                        case LaborApplication.PerReceptorUnitMeasure:
+                            var receptorRuns = new[] { metadata.HeadReceptor, metadata.SillReceptor }.Where(r => r != null).SelectMany(r => r.ReceptorRuns);
+                            minutes = item.Minutes * (receptorRuns.Sum(r => HorizontalLinealMeasure(r.ReceptorFragments)) / 12);
+                            break;
+
+                        case LaborApplication.PerLite:
+                            minutes = item.Minutes * metadata.Lites.Count;
+                            break;
+
+                        case LaborApplication.PerOperableWindow:
+                            minutes = item.Minutes * metadata.OperableWindows.Count;
+                            break;
+
+                        case LaborApplication.PerOperableWindowPerimeterUnitMeasure:
+                            minutes = item.Minutes * (metadata.OperableWindows.Sum(w => 2 * (w.Width + w.Height)) / 12);
+                            break;
+
+                        case LaborApplication.PerEdgeJoint:
+                            minutes = item.Minutes * metadata.EdgeJointCount;
+                            break;
+
+                        case LaborApplication.PerReceptorJoint:
+                            minutes = item.Minutes * metadata.ReceptorJointCount;
+                            break;
+
+                        case LaborApplication.PerBridge:
+                            minutes = item.Minutes * metadata.BridgeCount;
+                            break;
                     }
                 }
 
@@ -637,6 +718,31 @@ public partial class JobProcessingEngine : IJobProcessingEngine
 
         return totalLinealMeasure;
     }
+
+    private static IEnumerable<MetaVertical> WallJambs(ElevationMetadata metadata) =>
+        metadata.Verticals.Where(v => v.Assembly?.Type is AssemblyType.LeftJamb or AssemblyType.RightJamb);
+
+    private static IEnumerable<MetaVertical> IntermediateVerticals(ElevationMetadata metadata) =>
+        metadata.Verticals.Where(v => !v.IsDoorJamb && v.Assembly?.Type is not (AssemblyType.LeftJamb or AssemblyType.RightJamb));
+
+    /// <summary>Each horizontal group of the type once, as PerHead and PerSill count them.</summary>
+    private static IEnumerable<MetaHorizontal> HorizontalsOfType(ElevationMetadata metadata, AssemblyType type) =>
+        metadata.Panels.SelectMany(p => p.Horizontals).Where(h => h.Assembly.Type == type).Distinct(new MetaHorizontalEqualityComparer());
+
+    /// <summary>The pieces' lengths, measured as the pressure plates are above.</summary>
+    private static double HorizontalLinealMeasure(IEnumerable<MetaHorizontalFragment> fragments) =>
+        fragments.Where(f => f.LeftPoints.Count > 0 && f.RightPoints.Count > 0).Sum(f => f.RightPoints.Max(p => p.X) - f.LeftPoints.Min(p => p.X));
+
+    private static double VerticalLinealMeasure(IEnumerable<MetaVerticalFragment> fragments) =>
+        fragments.Where(f => f.TopPoints.Count > 0 && f.BottomPoints.Count > 0).Sum(f => f.TopPoints.Max(p => p.Y) - f.BottomPoints.Min(p => p.Y));
+
+    /// <summary>
+    /// The pieces splicing added to the heads (or sills), against their pieces before splicing,
+    /// and the splices of the head (or sill) receptor.
+    /// </summary>
+    private static int SpliceCount(ElevationMetadata metadata, AssemblyType type, MetaReceptor receptor) =>
+        HorizontalsOfType(metadata, type).Sum(h => h.BackMemberFragments.Count - h.BackMemberFragmentsUnspliced.Count)
+        + (receptor?.ReceptorRuns.Sum(r => r.ReceptorFragments.SpliceCount) ?? 0);
 
     /// <summary>
     /// Two horizontals count as equal when they share HorizontalGroupId. The hash uses the same

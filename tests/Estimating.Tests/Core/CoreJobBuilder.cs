@@ -66,9 +66,9 @@ internal static class CoreJobBuilder
     public static Entrance Entrance()
     {
         var frame = new DoorFrame("3'0 x 7'0 single") { Id = "df1", Width = 36, Height = 84, DefaultProfile = 1.75, Hand = Hand.Left, FrameType = DoorFrameType.FrameWithoutTransomHeader };
-        frame.Assemblies.Add(DoorFrameAssembly(AssemblyType.EntranceLeftJamb, DoorJamb));
-        frame.Assemblies.Add(DoorFrameAssembly(AssemblyType.EntranceRightJamb, DoorJamb));
-        frame.Assemblies.Add(DoorFrameAssembly(AssemblyType.EntranceHead, DoorHead));
+        frame.Assemblies.Add(DoorFrameAssembly(AssemblyType.LeftDoorJamb, DoorJamb));
+        frame.Assemblies.Add(DoorFrameAssembly(AssemblyType.RightDoorJamb, DoorJamb));
+        frame.Assemblies.Add(DoorFrameAssembly(AssemblyType.DoorHeader, DoorHead));
         var leaf = new DoorLeaf { Id = "dl1", Description = "Medium stile", Hand = Hand.Left, DefaultProfile = 3.5, OpeningWidth = 36, OpeningHeight = 84 };
         return new Entrance { Id = "en1", Description = "Front door", DoorFrame = frame, DoorFrameId = frame.Id, DoorLeaf1 = leaf, DoorLeaf1Id = leaf.Id };
     }

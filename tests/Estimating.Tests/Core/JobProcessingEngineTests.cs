@@ -34,8 +34,8 @@ public class JobProcessingEngineTests
         // The door takes panel 1: its jambs are the first two verticals, 36" apart.
         var entrance = Assert.Single(metadata.Entrances);
         Assert.IsType<StandardDoor>(entrance.MetaDoorLeaf);
-        Assert.Equal(AssemblyType.EntranceLeftJamb, metadata.Verticals[0].Assembly.Type);
-        Assert.Equal(AssemblyType.EntranceRightJamb, metadata.Verticals[1].Assembly.Type);
+        Assert.Equal(AssemblyType.LeftDoorJamb, metadata.Verticals[0].Assembly.Type);
+        Assert.Equal(AssemblyType.RightDoorJamb, metadata.Verticals[1].Assembly.Type);
         Assert.Equal(1.75 + 36, metadata.Verticals[1].X, 3);
         // Sill, the horizontal at 30" and the head make three rows; panels 2 and 3 each get a
         // lite below and above the horizontal, and the door's leaf (Hand.Left) its own.

@@ -12,7 +12,7 @@ using FendeVio.Models.Assemblies;
 using FendeVio.Models.Commands;
 using FendeVio.Modules.Main.Services;
 using FendeVio.Modules.Main.UI.Assemblies;
-using FendeVio.Modules.Main.UI.DoorLeaves;
+using FendeVio.Modules.Main.UI.Accessories;
 using FendeVio.Modules.Main.UI.Entrances.Uber;
 using FendeVio.Modules.Main.UI.FramingSystems;
 using FendeVio.Processing;
@@ -126,37 +126,39 @@ public class AppServiceProcessingTests
     }
 
     /// <summary>
-    /// The entrance editor's leaf panel over the job's leaf, as LeafPropertiesPanelViewModel builds
-    /// it; its assembly dialog hands each new member back with one part, numbered by its type.
+    /// The entrance editor's leaf (or frame) panel over the job's entrance, as LeafPropertiesPanelViewModel
+    /// (FramePropertiesPanelViewModel) builds it; its assembly dialog hands each new member back with
+    /// one part, numbered by its type.
     /// </summary>
-    private static LeafComponentsViewModel LeafEditor(Job job, Func<AssemblyType, string> partNumberOf)
+    private static EntranceComponentsViewModelBase EntranceEditor(Job job, Func<AssemblyType, string> partNumberOf, bool frame = false)
     {
         var windows = Fake.Of<IWindowManager>(out var windowsFake);
         windowsFake.On("ShowDialog", args =>
         {
-            var request = (DoorLeafAssemblyDetailNavigationRequest)((NavigationParameters)args![1]!)["request"];
-            var made = (DoorLeafAssemblyViewModel)request.Assembly;
+            var made = ((AssemblyDetailNavigationRequestBase)((NavigationParameters)args![1]!)["request"]).Assembly;
             var part = AssemblyPartFactory.Create(made.Type);
             part.Quantity = 1;
             made.AssemblyParts.Add(new AssemblyPartViewModel(part, job.Parts.Single(p => p.PartNumber == partNumberOf(made.Type)), false));
             return made;
         });
-        var owner = new LeafPropertiesPanelViewModel(new EventAggregator(), Fake.Of<ILocalUserSettingsService>(), Fake.Of<IApiClient>(),
-            Fake.Of<IErrorLogger>(), Fake.Of<IMapper>(), Fake.Of<IMessageDialog>(), Fake.Of<IEditorPermissionContext>(), Fake.Of<IAppService>(),
-            Fake.Of<IJobOperationsService>());
+        var owner = (EntranceComponentPanelViewModelBase)Activator.CreateInstance(frame ? typeof(FramePropertiesPanelViewModel) : typeof(LeafPropertiesPanelViewModel),
+            new EventAggregator(), Fake.Of<ILocalUserSettingsService>(), Fake.Of<IApiClient>(), Fake.Of<IErrorLogger>(), Fake.Of<IMapper>(),
+            Fake.Of<IMessageDialog>(), Fake.Of<IEditorPermissionContext>(), Fake.Of<IAppService>(), Fake.Of<IJobOperationsService>())!;
         // The editing state redraws on a WPF dispatcher: the context carries none.
         var context = new EntranceEditorContext(null!, job.Vendor, ObjectScope.Job, ModificationMode.Edit, false, default, job.Parts);
-        return new LeafComponentsViewModel(owner, context, windows, Fake.Of<IErrorLogger>(), job.Entrances[0].DoorLeaf1);
+        return frame
+            ? new FrameComponentsViewModel(owner, context, windows, Fake.Of<IErrorLogger>(), job.Entrances[0].DoorFrame)
+            : new LeafComponentsViewModel(owner, context, windows, Fake.Of<IErrorLogger>(), job.Entrances[0].DoorLeaf1);
     }
 
     /// <summary>
     /// The panel's Add past the list's (WPF) event: a member of the group's type through the
-    /// assembly dialog into the group, then the lists written back to the leaf. The hand-off to the
-    /// (absent) editing state is unhooked first.
+    /// assembly dialog into the group, then the lists written back to the leaf or frame. The
+    /// hand-off to the (absent) editing state is unhooked first.
     /// </summary>
-    private static void AddInLeafEditor(LeafComponentsViewModel editor, params string[] headers)
+    private static void AddInEditor(EntranceComponentsViewModelBase editor, params string[] headers)
     {
-        var create = typeof(LeafComponentsViewModel).GetMethod("CreateAndEditNewAssembly", BindingFlags.NonPublic | BindingFlags.Instance)!;
+        var create = editor.GetType().GetMethod("CreateAndEditNewAssembly", BindingFlags.NonPublic | BindingFlags.Instance)!;
         editor.Dispose();
         foreach (var group in editor.Groups.Where(g => headers.Contains(g.Header)))
             group.Items.Add(create.Invoke(editor, new object[] { group.AssemblyType }));
@@ -170,11 +172,11 @@ public class AppServiceProcessingTests
         var job = PricedJob(withDoor: true);
         foreach (var number in new[] { CoreJobBuilder.Stile, rail })
             job.Parts.Add(new Part(number, "v1") { DisplayPartNumber = number, Handling = PartHandling.Optimize, Length = 288 });
-        AddInLeafEditor(LeafEditor(job, t => t is AssemblyType.TopRail or AssemblyType.BottomRail ? rail : CoreJobBuilder.Stile),
+        AddInEditor(EntranceEditor(job, t => t is AssemblyType.TopRail or AssemblyType.BottomRail ? rail : CoreJobBuilder.Stile),
             "Hinge Stile", "Lock Stile", "Top Rail", "Bottom Rail");
 
         // Opened again, the panel shows each member in its group.
-        var reopened = LeafEditor(job, _ => rail);
+        var reopened = EntranceEditor(job, _ => rail);
         Assert.Equal(new[] { 1, 1, 1, 1 }, new[] { "Hinge Stile", "Lock Stile", "Top Rail", "Bottom Rail" }
             .Select(h => reopened.Groups.Single(g => g.Header == h).Count));
 
@@ -184,19 +186,90 @@ public class AppServiceProcessingTests
     }
 
     [Fact]
-    public async Task AGlassStopAddedInTheLeafEditorOutlivesAJobCopyAndIsCut()
+    public async Task AGlassStopAddedInTheLeafEditorOutlivesAJobCopyAndIsCutAroundTheLite()
     {
         const string stop = "GS950";
         var job = PricedJob(withDoor: true);
         job.Parts.Add(new Part(stop, "v1") { DisplayPartNumber = stop, Handling = PartHandling.Optimize, Length = 288 });
-        AddInLeafEditor(LeafEditor(job, _ => stop), "Glass Stop");
+        AddInEditor(EntranceEditor(job, _ => stop), "Glass Stop");
 
         var app = await Processed(job.DeepCopy());
 
-        // Four stops around the leaf's one lite.
+        // Four 3.5" stops around the leaf's one lite: the sides its full height, the top and
+        // bottom between them.
         var stops = app.JobDataCache.Elevations["e1"].CutList.Where(c => c.PartNumber == stop).ToList();
-        Assert.Equal(4, stops.Sum(c => c.Quantity));
+        Assert.Equal(new[] { (91.25, 2), (22.0, 2) }, stops.Select(c => (c.Length, c.Quantity)).OrderByDescending(c => c.Length));
         Assert.All(stops, c => Assert.True(c.IsEntranceRelated));
+    }
+
+    [Fact]
+    public async Task ADoorFrameMadeInTheEntranceFrameEditorGetsItsMembersAndHardwareCut()
+    {
+        const string stop = "DS610", threshold = "TH620", closer = "CL630";
+        var job = PricedJob(withDoor: true);
+        foreach (var number in new[] { stop, threshold })
+            job.Parts.Add(new Part(number, "v1") { DisplayPartNumber = number, Handling = PartHandling.Optimize, Length = 288 });
+        var frame = job.Entrances[0].DoorFrame;
+        // The frame reaches the head (98.25 + its 1.75 header): the head over the door is its header.
+        (frame.Height, frame.Assemblies) = (98.25, new List<DoorFrameAssembly>());
+        var editor = (FrameComponentsViewModel)EntranceEditor(job, t => t switch
+        {
+            AssemblyType.LeftDoorJamb or AssemblyType.RightDoorJamb => CoreJobBuilder.DoorJamb,
+            AssemblyType.DoorHeader => CoreJobBuilder.DoorHead,
+            AssemblyType.Threshold => threshold,
+            _ => stop
+        }, frame: true);
+        editor.Frame.PerEntranceAccessories.AccessoryParts.Add(new AccessoryListPartViewModel { Part = new Part(closer, "v1") { DisplayPartNumber = closer }, Quantity = 2 });
+        AddInEditor(editor, "Left Door Jamb", "Right Door Jamb", "Door Header", "Left Jamb Door Stop", "Right Jamb Door Stop",
+            "Door Header Door Stop", "Threshold");
+
+        var app = await Processed(job.DeepCopy());
+        var elevation = app.JobDataCache.Elevations["e1"];
+
+        // The jambs from the sill to the top (100), the header and threshold across the 36" door,
+        // the stops up both jambs (the door's 98.25) and under the header; the closer twice.
+        Assert.Equal(new[] { (CoreJobBuilder.DoorHead, 36), (CoreJobBuilder.DoorJamb, 100), (CoreJobBuilder.DoorJamb, 100), (stop, 98.25), (stop, 98.25), (stop, 36), (threshold, 36.0) },
+            elevation.CutList.Where(c => c.PartNumber is CoreJobBuilder.DoorJamb or CoreJobBuilder.DoorHead or stop or threshold)
+                .SelectMany(c => Enumerable.Repeat((c.PartNumber, c.Length), c.Quantity)).OrderBy(c => c.PartNumber).ThenByDescending(c => c.Length));
+        Assert.Equal(2, elevation.GeneratedMiscPartListItems.Where(m => m.PartNumber == closer).Sum(m => m.Quantity));
+    }
+
+    [Fact]
+    public async Task TheFramingSystemsGlazingGasketRunsRoundEveryLite()
+    {
+        const string gasket = "GK710";
+        var job = PricedJob();
+        job.Elevations[0].Commands.Clear();
+        job.Parts.Add(new Part(gasket, "v1") { DisplayPartNumber = gasket, Handling = PartHandling.Measure });
+        job.FramingSystems[0].LinealComponents.Add(new LinealComponent { Type = LinealComponentType.GlazingGasket, Parts = new List<LinealPart> { new LinealPart { PartNumber = gasket, Quantity = 1 } } });
+
+        var app = await Processed(job);
+
+        var gaskets = app.JobDataCache.Elevations["e1"].GeneratedMiscPartListItems.Where(m => m.PartNumber == gasket).ToList();
+        // The elevation without its horizontal: three lites between the 1.75" members, 113" wide
+        // together and 96.5" high, a gasket along each of their 12 edges.
+        Assert.Equal(12, gaskets.Count);
+        Assert.Equal(2 * 113 + 6 * 96.5, gaskets.Sum(m => m.Length!.Value * m.Quantity), 3);
+    }
+
+    [Fact]
+    public async Task APerLiteAndAPerFootSillRuleGiveMinutes()
+    {
+        var job = PricedJob();
+        job.LaborRulesets.Add(new LaborRuleset("r1", "ds", "Crew")
+        {
+            LineItems = new List<LaborRule>
+            {
+                new LaborRule("Glaze", LaborCategory.Fabrication, LaborApplication.PerLite, 2),
+                new LaborRule("Set sill", LaborCategory.Installation, LaborApplication.PerSillUnitMeasure, 3),
+            }
+        });
+        job.Elevations[0].Labor = new ElevationLaborRules { RulesetId = "r1" };
+
+        var summary = (await Processed(job)).JobDataCache.Elevations["e1"].LaborSummary;
+
+        // 2 minutes for each of the 5 lites; 3 a foot along the 120" (10') sill.
+        Assert.Equal((10.0, 30.0), (summary.FabMinutes, summary.InstallMinutes));
     }
 
     [Fact]

@@ -28,7 +28,7 @@ namespace FendeVio.Core.Metadata.Generators
                 // horizontal starts on, so only the first horizontal found across all panels is
                 // marked.
                 if (updateAssemblyCommand.Type == Models.Assemblies.AssemblyType.FramingSystemPressurePlate 
-                    || updateAssemblyCommand.Type == Models.Assemblies.AssemblyType.EntranceHead
+                    || updateAssemblyCommand.Type == Models.Assemblies.AssemblyType.DoorHeader
                     || updateAssemblyCommand.Type == Models.Assemblies.AssemblyType.EntranceSill
                     || updateAssemblyCommand.Type == Models.Assemblies.AssemblyType.HorizontalSegmentPlain
                     || updateAssemblyCommand.Type == Models.Assemblies.AssemblyType.FramingSystemHorizontal)
@@ -50,8 +50,8 @@ namespace FendeVio.Core.Metadata.Generators
                     {
                         vert.IsAlternated = true;
                     }
-                } else if (updateAssemblyCommand.Type == Models.Assemblies.AssemblyType.EntranceLeftJamb
-                    || updateAssemblyCommand.Type == Models.Assemblies.AssemblyType.EntranceRightJamb)
+                } else if (updateAssemblyCommand.Type == Models.Assemblies.AssemblyType.LeftDoorJamb
+                    || updateAssemblyCommand.Type == Models.Assemblies.AssemblyType.RightDoorJamb)
                 {
                     // Door jambs are matched by the assembly type already set on the vertical
                     // rather than by number, so the jamb assembly must be assigned before this

@@ -110,12 +110,12 @@ namespace FendeVio.Core.Metadata.Generators
                 }
 
                 // An extending entrance vertical starts above the door frame. For example, a door
-                // height of 84 with a head-jamb profile of 2 gives Y = 86; with no head jamb the
+                // height of 84 with a door header profile of 2 gives Y = 86; with no door header the
                 // frame's default profile is used.
                 if (vertical.IsExtendingEntrance)
                 {
                     var doorFrame = vertical.Entrance!.DoorFrame;
-                    double translateDistance = doorFrame.Assemblies.FirstOrDefault(a => a.Type == AssemblyType.HeadJamb) != null ? ((AssemblyBaseWithProfile)doorFrame.Assemblies.FirstOrDefault(a => a.Type == AssemblyType.HeadJamb)!).Profile : doorFrame.DefaultProfile;
+                    double translateDistance = doorFrame.Assemblies.FirstOrDefault(a => a.Type == AssemblyType.DoorHeader) != null ? ((AssemblyBaseWithProfile)doorFrame.Assemblies.FirstOrDefault(a => a.Type == AssemblyType.DoorHeader)!).Profile : doorFrame.DefaultProfile;
                     vertical.Y = doorFrame.Height + translateDistance;
                     vertical.BottomCaulkJoint = 0;
                 }

@@ -56,9 +56,9 @@ namespace FendeVio.Core.Metadata.Generators
                     // frame width plus both jambs plus side gaps.
                     if (_elevation.NumberOfPanels == 1 && command.StartPanel == 1)
                     {
-                        var leftJamb = shared.GetDoorJambAssembly(entranceSystem.DoorFrame, Models.Assemblies.AssemblyType.EntranceLeftJamb, _elevation);
-                        var rightJamb = shared.GetDoorJambAssembly(entranceSystem.DoorFrame, Models.Assemblies.AssemblyType.EntranceRightJamb, _elevation);
-                        var horizAssembly = shared.GetDoorFrameAssembly(entranceSystem, Models.Assemblies.AssemblyType.EntranceHead, _elevation, command.StartPanel);
+                        var leftJamb = shared.GetDoorJambAssembly(entranceSystem.DoorFrame, Models.Assemblies.AssemblyType.LeftDoorJamb, _elevation);
+                        var rightJamb = shared.GetDoorJambAssembly(entranceSystem.DoorFrame, Models.Assemblies.AssemblyType.RightDoorJamb, _elevation);
+                        var horizAssembly = shared.GetDoorFrameAssembly(entranceSystem, Models.Assemblies.AssemblyType.DoorHeader, _elevation, command.StartPanel);
 
                         _elevation.OriginalWidth = entranceSystem.DoorFrame.Width + (leftJamb?.Profile ?? 0) + (rightJamb?.Profile ?? 0) + leftCaulkJ + rightCaulkJ;
 
@@ -71,7 +71,7 @@ namespace FendeVio.Core.Metadata.Generators
                             var leftVert = shared.GeVerticalAssemblyByTypeOrDefault(_framingSystem, _elevation, Models.Assemblies.AssemblyType.Vertical, _metadata, 0);
                             var rightVert = shared.GeVerticalAssemblyByTypeOrDefault(_framingSystem, _elevation, Models.Assemblies.AssemblyType.VerticalSegment2, _metadata, 1);
                             var topHoriz = shared.GetHorizontalAssemblyOrDefault(_framingSystem, _elevation, Models.Assemblies.AssemblyType.Horizontal, _metadata, panelNumber: 1);
-                            var norm = shared.GetDefaultDoorFrameAssemblyByType(entranceSystem.DoorFrame, Models.Assemblies.AssemblyType.EntranceHead);
+                            var norm = shared.GetDefaultDoorFrameAssemblyByType(entranceSystem.DoorFrame, Models.Assemblies.AssemblyType.DoorHeader);
 
                             _elevation.OriginalWidth += (leftVert?.Profile ?? 0) + (rightVert?.Profile ?? 0);
                             double entHeightWithSF = entranceSystem.DoorFrame.Height + (norm?.Profile ?? 0) + (topHoriz?.Profile ?? 0) + frameTopClearance;
@@ -93,7 +93,7 @@ namespace FendeVio.Core.Metadata.Generators
                         {
                             throw new NullReferenceException($"{nameof(_framingSystem)} is null, but it should not be because this is not a punched opening.");
                         }
-                        double aluminumProfile = (entranceSystem.DoorFrame.Assemblies.FirstOrDefault(a => a.Type == Models.Assemblies.AssemblyType.EntranceHead))?.Profile ?? entranceSystem.DoorFrame.DefaultProfile;
+                        double aluminumProfile = (entranceSystem.DoorFrame.Assemblies.FirstOrDefault(a => a.Type == Models.Assemblies.AssemblyType.DoorHeader))?.Profile ?? entranceSystem.DoorFrame.DefaultProfile;
                         double generalElevationOfDrawing = entranceSystem.DoorFrame.Height + aluminumProfile + frameTopClearance;
                         // With pressure plates the needed height adds the plate profile, and any
                         // non-subframe door is rejected with E002.
@@ -186,8 +186,8 @@ namespace FendeVio.Core.Metadata.Generators
                         rightMember.IsDoorJamb = true;
                         leftMember.Entrance = rightMember.Entrance = entrance;
 
-                        var jambLeft = shared.GetDoorJambAssembly(entranceSystem.DoorFrame, Models.Assemblies.AssemblyType.EntranceLeftJamb, _elevation);
-                        var jambRight = shared.GetDoorJambAssembly(entranceSystem.DoorFrame, Models.Assemblies.AssemblyType.EntranceRightJamb, _elevation);
+                        var jambLeft = shared.GetDoorJambAssembly(entranceSystem.DoorFrame, Models.Assemblies.AssemblyType.LeftDoorJamb, _elevation);
+                        var jambRight = shared.GetDoorJambAssembly(entranceSystem.DoorFrame, Models.Assemblies.AssemblyType.RightDoorJamb, _elevation);
                         // Subframe entrances keep the framing mullions here; their jambs are built
                         // separately in DefineSubframeJambs.
                         if (entranceSystem.DoorFrame.FrameType != DoorFrameType.Subframe)
@@ -203,7 +203,7 @@ namespace FendeVio.Core.Metadata.Generators
                             _elevation.OriginalWidth = entranceSystem.DoorFrame.Width + (jambLeft?.Profile ?? 0) + (jambRight?.Profile ?? 0) + leftCaulkJ + rightCaulkJ;
                             double leftProfileWithCJ = jambLeft?.Profile ?? 0;
                             double rightProfileWithCJ = jambRight?.Profile ?? 0;
-                            double horizProfile = (shared.GetDoorFrameAssembly(entranceSystem, Models.Assemblies.AssemblyType.EntranceHead, _elevation, command.StartPanel))?.Profile ?? 0;
+                            double horizProfile = (shared.GetDoorFrameAssembly(entranceSystem, Models.Assemblies.AssemblyType.DoorHeader, _elevation, command.StartPanel))?.Profile ?? 0;
                             if (_elevation.ElevationType == ElevationTypesEnum.Storefront)
                             {
                                 _elevation.OriginalHeight = _elevation.OriginalHeight;
@@ -249,9 +249,9 @@ namespace FendeVio.Core.Metadata.Generators
                     var panel = originalPanels.FirstOrDefault(p => p.Number == command.StartPanel);
                     if (panel != null)
                     {
-                        var jambLeft = shared.GetDoorJambAssembly(entrance.System.DoorFrame, Models.Assemblies.AssemblyType.EntranceLeftJamb, _elevation);
-                        var jambRight = shared.GetDoorJambAssembly(entrance.System.DoorFrame, Models.Assemblies.AssemblyType.EntranceRightJamb, _elevation);
-                        var horizAssembly = shared.GetDoorHorizontalAssembly(entrance.DoorFrame, Models.Assemblies.AssemblyType.EntranceHead, _elevation, command.Id.ToString(), panel.Number);
+                        var jambLeft = shared.GetDoorJambAssembly(entrance.System.DoorFrame, Models.Assemblies.AssemblyType.LeftDoorJamb, _elevation);
+                        var jambRight = shared.GetDoorJambAssembly(entrance.System.DoorFrame, Models.Assemblies.AssemblyType.RightDoorJamb, _elevation);
+                        var horizAssembly = shared.GetDoorHorizontalAssembly(entrance.DoorFrame, Models.Assemblies.AssemblyType.DoorHeader, _elevation, command.Id.ToString(), panel.Number);
                         // VerticalNumber -1 keeps these out of number-based lookups such as
                         // exclude and alternate commands.
                         var subframeJambLeft = new MetaVertical

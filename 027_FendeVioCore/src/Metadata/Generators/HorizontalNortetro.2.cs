@@ -121,7 +121,7 @@ namespace FendeVio.Core.Metadata.Generators
                     if (entrance != null)
                     {
                         var doorFrameHeight = entrance.DoorFrame.Height;
-                        var head = entrance.DoorFrame.Assemblies.FirstOrDefault(a => a.Type == AssemblyType.DoorHead)?.Profile ?? entrance.DoorFrame.DefaultProfile;
+                        var head = entrance.DoorFrame.Assemblies.FirstOrDefault(a => a.Type == AssemblyType.DoorHeader)?.Profile ?? entrance.DoorFrame.DefaultProfile;
 
                         doorFrameHeight = entrance.DoorFrame.Height + head;
                         var entrancePoints = new List<Point3D>
@@ -318,7 +318,7 @@ namespace FendeVio.Core.Metadata.Generators
                 if (entrance != null)
                 {
                     var doorFrameHeight = entrance.DoorFrame.Height;
-                    var head = entrance.DoorFrame.Assemblies.FirstOrDefault(a => a.Type == AssemblyType.DoorHead)?.Profile ?? entrance.DoorFrame.DefaultProfile;
+                    var head = entrance.DoorFrame.Assemblies.FirstOrDefault(a => a.Type == AssemblyType.DoorHeader)?.Profile ?? entrance.DoorFrame.DefaultProfile;
 
                     doorFrameHeight = entrance.DoorFrame.Height + head;
                     // Strict comparison: a member whose Y equals the top of the door head is still

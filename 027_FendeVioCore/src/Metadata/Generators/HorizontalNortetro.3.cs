@@ -76,7 +76,7 @@ namespace FendeVio.Core.Metadata.Generators
 
             if (entrance.System.DoorFrame is DoorFrame df)
             {
-                var assy = (DoorFrameComponent)_sharedNortetro.GetDoorFrameAssembly(entrance.System, AssemblyType.DoorFrameHeader, _elevation, entrance.Command.StartPanel);
+                var assy = (DoorFrameComponent)_sharedNortetro.GetDoorFrameAssembly(entrance.System, AssemblyType.DoorHeader, _elevation, entrance.Command.StartPanel);
                 var doorFrameHeight = df.Height;
                 var headerHorizontal = new MetaHorizontal(assy)
                 {

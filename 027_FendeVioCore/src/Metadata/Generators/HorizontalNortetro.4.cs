@@ -106,7 +106,7 @@ namespace FendeVio.Core.Metadata.Generators
 
             foreach (var entrance in _metadata.Entrances.Where(e => e.Type == AssemblyType.UpAndOver))
             {
-                var doorFrameHead = _sharedNortetro.GetDefaultDoorFrameAssemblyByType(entrance.DoorFrame, AssemblyType.DoorFrameHead);
+                var doorFrameHead = _sharedNortetro.GetDefaultDoorFrameAssemblyByType(entrance.DoorFrame, AssemblyType.DoorHeader);
                 // Heads are merged only when the door frame head's top, its height plus the head
                 // profile, matches the top of the caulk-trimmed elevation within tolerance,
                 // meaning the up & over frame reaches the top of the elevation.

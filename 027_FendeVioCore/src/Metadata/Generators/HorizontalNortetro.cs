@@ -238,7 +238,7 @@ public partial class HorizontalNortetro
                     && panel.Entrance.DoorFrame.FrameType != DoorFrameType.NonFramed)
                 {
                     var doorFrameSharedNortetro = new SharedNortetro();
-                    var entranceTopFrame = doorFrameSharedNortetro.GetDefaultDoorFrameAssemblyByType(panel.Entrance.DoorFrame, AssemblyType.DoorTopFrame);
+                    var entranceTopFrame = doorFrameSharedNortetro.GetDefaultDoorFrameAssemblyByType(panel.Entrance.DoorFrame, AssemblyType.DoorHeader);
                     var doorFrameHeightWithCrossMemberOrDrip = 
                         panel.Entrance.DoorFrame.Height + entranceTopFrame.Profile;
                     var receptorFragments = _metadata.HeadReceptor.ReceptorRuns.SelectMany(r => r.ReceptorFragments);
@@ -276,7 +276,7 @@ public partial class HorizontalNortetro
                     && panel.Entrance.DoorFrame.FrameType != DoorFrameType.NonFramed)
                 {
                     var doorFrameSharedNortetro = new SharedNortetro();
-                    var entranceTopFrame = doorFrameSharedNortetro.GetDefaultDoorFrameAssemblyByType(panel.Entrance.DoorFrame, AssemblyType.DoorTopFrame);
+                    var entranceTopFrame = doorFrameSharedNortetro.GetDefaultDoorFrameAssemblyByType(panel.Entrance.DoorFrame, AssemblyType.DoorHeader);
                     var panelHeightWithoutCaulk = _metadata.ElevationMinusCaulkRegion.GetMaxY();
                     if((panel.Entrance.DoorFrame.Height + entranceTopFrame.Profile).AreApproximatelySame(panelHeightWithoutCaulk))
                     {
@@ -292,7 +292,7 @@ public partial class HorizontalNortetro
                 if(!isHeadHorizontalAdjustedToEntrance
                     && panel.Entrance.System.DoorFrame.FrameType == DoorFrameType.TransomFramed)
                 {
-                    headAssembly = _sharedNortetro.GetDoorFrameAssembly(panel.Entrance.System, AssemblyType.TransomHeaderMember, _elevation, panel.Number);
+                    headAssembly = _sharedNortetro.GetDoorFrameAssembly(panel.Entrance.System, AssemblyType.TransomHeader, _elevation, panel.Number);
                     topHorizontal.Assembly = headAssembly;
                     topHorizontal.IsTransomHeader = true;
                 }
@@ -482,9 +482,9 @@ public partial class HorizontalNortetro
                 continue;
             }
             var doorFrame = panel.Entrance.DoorFrame ?? throw new NullReferenceException("panel.Entrance.DoorFrame is unexpectedly null");
-            var doorTopFrame = _sharedNortetro.GetDoorFrameAssembly(panel.Entrance.System, AssemblyType.DoorTopFrame, _elevation, panel.Entrance.PanelNumber);
-            var doorLeftJamb = _sharedNortetro.GetDoorJambAssembly(doorFrame, AssemblyType.DoorLeftJamb, _elevation);
-            var doorRightJamb = _sharedNortetro.GetDoorJambAssembly(doorFrame, AssemblyType.DoorRightJamb, _elevation);
+            var doorTopFrame = _sharedNortetro.GetDoorFrameAssembly(panel.Entrance.System, AssemblyType.DoorHeader, _elevation, panel.Entrance.PanelNumber);
+            var doorLeftJamb = _sharedNortetro.GetDoorJambAssembly(doorFrame, AssemblyType.LeftDoorJamb, _elevation);
+            var doorRightJamb = _sharedNortetro.GetDoorJambAssembly(doorFrame, AssemblyType.RightDoorJamb, _elevation);
             MetaHorizontal doorHeader = null;
             if (panel.Number == panel.Entrance.Command.StartPanel)
             {

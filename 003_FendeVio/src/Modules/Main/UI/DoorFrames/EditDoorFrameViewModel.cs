@@ -983,7 +983,7 @@ namespace FendeVio.Modules.Main.UI.DoorFrames
             try
             {
                 if (DoorFrame == null) throw new NullReferenceException($"DoorFrame is null. Cannot execute {nameof(AddNewTransomStopAssembly)}().");
-                var assemblyToAdd = await OpenAssemblyEditView(CreateDoorFrameAssembly(AssemblyType.TransomStops, DoorFrame));
+                var assemblyToAdd = await OpenAssemblyEditView(CreateDoorFrameAssembly(AssemblyType.TransomStop, DoorFrame));
 
                 if (assemblyToAdd == null) return;
 
@@ -1022,7 +1022,7 @@ namespace FendeVio.Modules.Main.UI.DoorFrames
             // New assemblies with a profile start from the frame's default profile, except transom
             // stops, which keep their own.
             if (newAssembly is DoorFrameComponentWithProfileViewModel compWithProfile
-                && assemblyType != AssemblyType.TransomStops)
+                && assemblyType != AssemblyType.TransomStop)
             {
                 compWithProfile.Profile = doorFrame.DefaultProfile;
             }

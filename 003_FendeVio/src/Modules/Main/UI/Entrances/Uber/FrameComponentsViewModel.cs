@@ -59,7 +59,7 @@ public class FrameComponentsViewModel : EntranceComponentsViewModelBase
         new EntranceAssemblyGroup("Door Header Door Stop", AssemblyType.HeaderDoorStop, Frame.HeaderDoorStopComponents, false, true),
         new EntranceAssemblyGroup("Threshold", AssemblyType.Threshold, Frame.ThresholdComponents, false, true),
         new EntranceAssemblyGroup("Left Side Lite Filler", AssemblyType.LeftDoorJambFiller, Frame.LeftDoorJambFillerComponents, false, true),
-        new EntranceAssemblyGroup("Right Side Lite Filler", AssemblyType.DoorJambFiller, Frame.RightDoorJambFillerComponents, false, true),
+        new EntranceAssemblyGroup("Right Side Lite Filler", AssemblyType.RightDoorJambFiller, Frame.RightDoorJambFillerComponents, false, true),
         new EntranceAssemblyGroup("Flat Filler (Wall Jamb)", AssemblyType.DoorWallJambFiller, Frame.DoorWallJambFillerComponents, false, true)
     };
 
