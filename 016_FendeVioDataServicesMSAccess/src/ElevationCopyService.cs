@@ -91,7 +91,7 @@ namespace FendeVio.Data.Services.MSAccess
                 FramingSystem targetFrame = null;
                 // The frame is inserted before the elevation so the elevation can store its
                 // FrameId; the frame gets its ElevationId in an update further down.
-                if (clonedSource.Type == ElevationType.Frame)
+                if (clonedSource.Type == ElevationType.Standard)
                 {
                     targetFrame = clonedSource.Frame;
                     targetFrame.Id = 0;
@@ -113,9 +113,9 @@ namespace FendeVio.Data.Services.MSAccess
 		            cutListItemsService.Insert(item);
 	            }
                 
-                // Elevations that are not of type Frame copy only the elevation row and their
+                // Elevations that are not of type Standard copy only the elevation row and their
                 // saved cut list items.
-                if (clonedSource.Type == ElevationType.Frame)
+                if (clonedSource.Type == ElevationType.Standard)
                 {
                     // Now update the new frame with the new elevation id
                     targetFrame.ElevationId = targetElevationId;

@@ -5,7 +5,7 @@ using FendeVio.Entities;
 
 namespace FendeVio.Controls.Elevations {
     /// <summary>
-    /// Produces display text only; a Basic elevation has no frame, so it is reported as not
+    /// Produces display text only; a CutListOnly elevation has no frame, so it is reported as not
     /// applicable before the frame is read.
     /// </summary>
     public class ElevationToFrameDescriptionConverter : IValueConverter {
@@ -15,7 +15,7 @@ namespace FendeVio.Controls.Elevations {
                 return "Error converting value";
             }
 
-            if (elevationModel.Type == ElevationType.Basic) {
+            if (elevationModel.Type == ElevationType.CutListOnly) {
                 return "N/A (Basic Cut List)";
             }
 

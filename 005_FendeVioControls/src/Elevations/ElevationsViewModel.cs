@@ -192,7 +192,7 @@ namespace FendeVio.Controls.Elevations
                 {
                     // Only framed elevations own doors and door frames, so only they need those
                     // records removed first.
-                    if (elevation.Type == ElevationType.Framed)
+                    if (elevation.Type == ElevationType.Standard)
                     {
                         doorService.DeleteByElevationId(elevation.Id);
                         doorFrameService.DeleteByElevationId(elevation.Id);

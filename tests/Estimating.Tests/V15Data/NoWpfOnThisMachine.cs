@@ -49,7 +49,7 @@ namespace Estimating.Tests.V15Data
             var resultType = result.CreateType();
 
             var messageBox = module.DefineType("System.Windows.MessageBox", TypeAttributes.Public | TypeAttributes.Abstract | TypeAttributes.Sealed);
-            foreach (var parameters in new[] { new[] { typeof(string) }, new[] { typeof(string), typeof(string), buttonType } })
+            foreach (var parameters in new[] { new[] { typeof(string) }, new[] { typeof(string), typeof(string) }, new[] { typeof(string), typeof(string), buttonType } })
             {
                 var show = messageBox.DefineMethod("Show", MethodAttributes.Public | MethodAttributes.Static, resultType, parameters);
                 var il = show.GetILGenerator();

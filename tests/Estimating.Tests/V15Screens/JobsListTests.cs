@@ -1,11 +1,17 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.IO;
 using System.Linq;
+using System.Reflection;
+using FendeVio.Controls.CopyToCatalogService;
 using FendeVio.Controls.Jobs;
 using FendeVio.Data.Services.MSAccess;
 using FendeVio.Entities;
+using FendeVio.Services;
 using FendeVio.Services.Data;
+using FendeVio.UIFramework.Dialogs;
+using Ninject;
 using Xunit;
 
 namespace Estimating.Tests.V15Screens
@@ -53,6 +59,64 @@ namespace Estimating.Tests.V15Screens
             var copied = v15.Kernel.Get<IElevationService>().FindByJobId(vm.SelectedJob.Id).Single();
             Assert.Equal("A", copied.Code);
             Assert.Single(v15.Kernel.Get<IFramingSystemService>().FindByJobId(vm.SelectedJob.Id));
+        }
+
+        // Jobs list, Copy to Vendor on the open job: in the dialog the user picks another catalog (its first
+        // finish is chosen), leaves changing framing systems for later and copies. The job's framed elevation
+        // is in that catalog, on its own copy of the framing system.
+        [Fact]
+        public void CopyingTheOpenJobToAnotherVendorCopiesItsFramedElevation()
+        {
+            var jobId = v15.Root.AddJob("Main St. Storefront");
+            var other = Path.Combine(v15.Root.Folder, "Other Metal Vendor.mdb");
+            DatabaseSchema.CreateVendorDatabase(other, V15Logic.V15Root.AppVersion);
+            var otherConnection = V15Data.V15Databases.Open(other);
+            new FinishService(new VendorConnectionProvider(otherConnection)).Insert(new Finish { Name = "Bronze" });
+            otherConnection.Close();
+            // Insert writes the path with Windows separators; Update writes it as it is.
+            var catalog = new Catalog { Name = "Other Metal Vendor", FullPath = other };
+            v15.Kernel.Get<ICatalogService>().Insert(catalog);
+            v15.Kernel.Get<ICatalogService>().Update(catalog);
+            v15.Kernel.Get<IAppService>().CurrentJob = v15.Root.LoadJob(jobId);
+            var navigation = DispatchProxy.Create<IFormNavigationService, DialogUser>();
+            ((DialogUser)(object)navigation).Open = (name, parameters) =>
+            {
+                Assert.Equal("CopyJobToVendorView", name);
+                var dialog = v15.Kernel.Get<CopyJobToVendorViewModel>();
+                object result = null;
+                dialog.RequestClose += r => result = r;
+                dialog.OnDialogOpening(parameters);
+                dialog.SelectedCatalog = dialog.Catalogs.Single(c => c.Name == "Other Metal Vendor");
+                dialog.ChangeFramingSystemsWhenComplete = false;
+                dialog.CopyCommand.Execute(null);
+                return result;
+            };
+            v15.Kernel.Unbind<IFormNavigationService>();
+            v15.Kernel.Bind<IFormNavigationService>().ToConstant(navigation);
+            var vm = JobsDialog("Yes");
+
+            vm.SelectedJob = vm.Jobs.Single(j => j.Id == jobId);
+            vm.CopyJobToVendorCommand.Execute(null);
+
+            Assert.True(v15.Shown.Count == 0, string.Join("\n", v15.Shown));
+            v15.Root.SetVendorConnection(other);
+            var copy = v15.Kernel.Get<IJobService>().Find().Single();
+            var elevation = v15.Kernel.Get<IElevationService>().FindByJobId(copy.Id).Single();
+            Assert.Equal(("A", "Bronze"), (elevation.Code, elevation.FinishColor));
+            var system = v15.Kernel.Get<IFramingSystemService>().FindByJobId(copy.Id).Single();
+            Assert.Equal((elevation.FrameId, elevation.Id, "Storefront 2 x 4-1/2"), (system.Id, system.ElevationId, system.Description));
+        }
+
+        /// <summary>The dialog service without windows: <see cref="Open"/> acts as the user in the dialog and gives what it closed with.</summary>
+        public class DialogUser : DispatchProxy
+        {
+            public Func<string, DialogParameters, object> Open;
+
+            protected override object Invoke(MethodInfo targetMethod, object[] args)
+            {
+                ((Action<object>)args[2])(Open((string)args[0], (DialogParameters)args[1]));
+                return null;
+            }
         }
 
         // Jobs list, Delete: after a Yes the selected jobs go with their framing systems; a No keeps them.

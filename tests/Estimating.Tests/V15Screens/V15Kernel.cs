@@ -34,6 +34,9 @@ namespace Estimating.Tests.V15Screens
             kernel.Bind<IPartTypeService>().To<PartTypeService>();
             kernel.Bind<IFramingSystemCopyService>().To<FramingSystemCopyService>();
             kernel.Bind<ICopyJobToVendorService>().To<CopyJobToVendorService>();
+            kernel.Bind<ICatalogService>().To<CatalogService>();
+            kernel.Bind<ICatalogOpenerService>().To<CatalogOpenerService>();
+            kernel.Bind<FendeVio.Services.Migration.ICatalogUpdateService>().To<FendeVio.Services.Migration.CatalogUpdateService>();
             kernel.Bind<IJobPartSyncService>().To<JobPartSyncService>();
             kernel.Bind<IUserSettingsStore>().To<UserSettingsStore>();
             kernel.Bind<IRecentJobsStore>().To<RecentJobsStore>();

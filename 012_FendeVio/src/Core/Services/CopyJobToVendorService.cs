@@ -146,10 +146,10 @@ namespace FendeVio.Core.Services
                         elevation.DoorFrames = new DoorFrameDictionary();
                         elevation.Doors = new DoorDictionary();
 
-                        // With no target system given, the first frame elevation's own system
+                        // With no target system given, the first Standard elevation's own system
                         // becomes the target for this and all later elevations. Its components,
                         // ids and details folder are cleared so that it is inserted as a new row.
-                        if (elevation.Type == ElevationType.Frame && systemToBeCopiedTo is null)
+                        if (elevation.Type == ElevationType.Standard && systemToBeCopiedTo is null)
                         {
                             systemToBeCopiedTo = elevation.Frame;
                             systemToBeCopiedTo.Components?.Clear();
