@@ -21,11 +21,11 @@ public static class RemovableMullionOpening
     {
         // Only a double door with a removable mullion contributes width; everything else yields
         // zero.
-        if (frame.Hand != Hand.Double || !frame.HasRemovableMullion)
+        if (frame.Hand != Hand.Pair || !frame.HasRemovableMullion)
             return 0d;
 
-        // MA (assembly type 114) is the mullion assembly. Its Profile is the mullion's plastic width.
-        var mullion = frame.Assemblies?.Find(a => a.Type == AssemblyType.MullionAssembly);
+        // The frame's RemovableMullion assembly is the mullion. Its Profile is the mullion's plastic width.
+        var mullion = frame.Assemblies?.Find(a => a.Type == AssemblyType.RemovableMullion);
 
         // A missing assembly list, no mullion assembly or a null profile all count as zero.
         var plastic = mullion?.Profile ?? 0d;

@@ -110,5 +110,9 @@ public class ExportTests : IDisposable
         Assert.Equal(2, result.BlockingIssues.Count());
         Assert.True(result.IsFrameFieldInvalid(nameof(DoorFrame.Width)));
         Assert.True(result.IsLeafFieldInvalid(nameof(DoorLeaf.Hand)));
+
+        // A pair has a hinge-side gap at each jamb: 0.125 twice and the 0.25 latch gap fill a 0.5" opening.
+        var pair = new DoorLeaf { Hand = Hand.Pair, HingeSideGap = 0.125, LatchSideGap = 0.25, OpeningWidth = 0.45, OpeningHeight = 84 };
+        Assert.Contains(validator.Validate(null, pair, EntranceEditorMode.Leaf).BlockingIssues, i => i.Code == EntranceCompatibilityValidator.Codes.LeafTooWideForGaps);
     }
 }

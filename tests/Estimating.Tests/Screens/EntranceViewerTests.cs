@@ -6,6 +6,7 @@ using Estimating.Tests.Core;
 using FendeVio.Core.Entrances;
 using FendeVio.Core.Entrances.Geometry;
 using FendeVio.Models;
+using FendeVio.Models.Assemblies;
 using FendeVio.Modules.Main.UI.Entrances.Uber.Viewer;
 using Xunit;
 
@@ -73,5 +74,47 @@ public class EntranceViewerTests
         Assert.Empty(outlineOnly.OfType<Hatch>());
         Assert.All(noSettings.OfType<Hatch>(), h => Assert.Equal("SOLID", h.PatternName));
         Assert.Equal(geometry.Parts.Count(p => p.Kind == EntrancePartKind.LeafLite), noSettings.OfType<Hatch>().Count());
+    }
+
+    [Fact]
+    public void A_transom_frame_is_drawn_at_the_profiles_of_its_stored_jambs_header_and_transom_header()
+    {
+        // The members as the entrance's components panel files them (LeftDoorJamb, ..., TransomHeader).
+        var frame = CoreJobBuilder.Entrance().DoorFrame;
+        frame.FrameType = DoorFrameType.FrameWithTransomHeader;
+        frame.Assemblies.Add((DoorFrameAssembly)AssemblyFactory.Create(AssemblyType.TransomHeader));
+        foreach (var (type, profile) in new[] { (AssemblyType.LeftDoorJamb, 2.0), (AssemblyType.RightDoorJamb, 2.25), (AssemblyType.DoorHeader, 4.5), (AssemblyType.TransomHeader, 3.0) })
+            frame.Assemblies.Single(a => a.Type == type).Profile = profile;
+
+        var parts = new EntranceElevationGeometryBuilder().Build(new EntranceGeometryInput(frame, null, EntranceEditorMode.Frame)).Parts;
+        EntrancePart Part(EntrancePartKind kind) => Assert.Single(parts, p => p.Kind == kind);
+
+        Assert.Equal((2.0, 2.25), (Part(EntrancePartKind.FrameLeftJamb).Width, Part(EntrancePartKind.FrameRightJamb).Width));
+        Assert.Equal((4.5, 3.0), (Part(EntrancePartKind.FrameHeader).Height, Part(EntrancePartKind.TransomHeader).Height));
+        // The jambs run past the header and the 12" transom to the top of the transom header.
+        Assert.Equal(84 + 4.5 + 12 + 3, Part(EntrancePartKind.FrameLeftJamb).Height);
+        Assert.Equal(12, Part(EntrancePartKind.TransomLite).Height);
+    }
+
+    [Fact]
+    public void A_removable_mullion_widens_a_pair_by_its_profile_so_the_leaves_keep_their_width()
+    {
+        var entrance = CoreJobBuilder.Entrance();
+        var (frame, leaf) = (entrance.DoorFrame, entrance.DoorLeaf1);
+        (frame.Width, leaf.OpeningWidth, frame.Hand, leaf.Hand) = (72, 72, Hand.Pair, Hand.Pair);
+        double[] LeafWidths() => new EntranceElevationGeometryBuilder().Build(new EntranceGeometryInput(frame, leaf, EntranceEditorMode.Entrance))
+            .Parts.Where(p => p.Kind == EntrancePartKind.LeafOutline).Select(p => p.Width).ToArray();
+        Assert.Equal(new[] { 36.0, 36.0 }, LeafWidths());
+
+        // Turned on at 2" as the frame panel does it: the mullion made, the change in its width passed on.
+        var before = RemovableMullionOpening.WidthContribution(frame);
+        frame.HasRemovableMullion = true;
+        var mullion = (DoorFrameAssembly)AssemblyFactory.Create(AssemblyType.RemovableMullion);
+        mullion.Profile = 2;
+        frame.Assemblies.Add(mullion);
+        RemovableMullionOpening.ApplyDelta(frame, leaf, RemovableMullionOpening.WidthContribution(frame) - before);
+
+        Assert.Equal((74.0, 74.0), (frame.Width, leaf.OpeningWidth));
+        Assert.Equal(new[] { 36.0, 36.0 }, LeafWidths());
     }
 }

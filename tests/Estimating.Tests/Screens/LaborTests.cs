@@ -118,8 +118,10 @@ public class LaborTests
             new JobLaborCurrentSettingsViewModel(logger, app, api, events, dialog),
             new JobLaborRulesetEditViewModel(app, events, api, logger),
             new ElevationLaborReportViewModel(app, labor, events, logger));
+        // Prism calls a navigated view's view model through INavigationAware (the region itself needs WPF).
+        var navigated = Assert.IsAssignableFrom<INavigationAware>(hub);
         void Open(NavigationParameters parameters) =>
-            hub.OnNavigatedTo(new NavigationContext(null, new Uri("LaborHubView", UriKind.Relative), parameters));
+            navigated.OnNavigatedTo(new NavigationContext(null, new Uri("LaborHubView", UriKind.Relative), parameters));
 
         // (Each tab change queues a WPF dispatcher resync, which this test run cannot load: the hub
         // logs that after the tab is set.)

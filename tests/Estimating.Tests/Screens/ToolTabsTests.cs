@@ -2,10 +2,13 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using CalvaVex.MVVM.Dialogs;
+using Estimating.Tests.Core;
 using Estimating.Tests.UiMain;
 using FendeVio.Core.Infrastructure;
+using FendeVio.Core.Metadata;
 using FendeVio.Data.Services;
 using FendeVio.Models;
+using FendeVio.Models.Assemblies;
 using FendeVio.Models.Commands;
 using FendeVio.Modules.Main.Services;
 using FendeVio.Modules.Main.UI.Common;
@@ -129,6 +132,23 @@ public class ToolTabsTests
         Assert.DoesNotContain(spanned, elevation.ElevationCommands);
         Assert.Contains(outside, elevation.ElevationCommands);
         Assert.False(await new FixedPanelConflictResolver().ResolvByMatchingDoorFrameAsync(new Entrance(), 40.5, elevation));
+    }
+
+    [Fact]
+    public void The_doors_tool_tab_takes_a_subframe_as_wide_as_its_opening_its_stored_jambs_and_its_caulks()
+    {
+        var frame = CoreJobBuilder.Entrance().DoorFrame;
+        frame.FrameType = DoorFrameType.Subframe;
+        frame.Assemblies.Single(a => a.Type == AssemblyType.RightDoorJamb).Profile = 2.25;
+        (frame.CaulkBetweenSubFrameLeft, frame.CaulkBetweenSubFrameRight) = (0.25, 0.25);
+        var metadata = new ElevationMetadata();
+        metadata.Panels.AddRange(new[] { 1, 2, 3 }.Select(n => new MetaPanel { Number = n, Width = 42, IsFixedWidth = true }));
+
+        // The check the doors tool tab runs on an entrance over fixed-width panels.
+        var conflict = new FixedPanelConflictResolver().CheckForConflict(metadata, new[] { 2 }, new Entrance { DoorFrame = frame }, new Elevation());
+
+        // 36 + 1.75 + 2.25 + 2 x 0.25 against the fixed 42" panel.
+        Assert.Equal((40.5, 42.0), (conflict.DoorFrameWidth, conflict.FixedPanelsWidth));
     }
 
     [Fact]

@@ -33,16 +33,15 @@ namespace FendeVio.Core.Entrances.Geometry
         /// </summary>
         private static EntrancePart FromOutline(EntrancePartKind kind,IReadOnlyList<EntrancePoint> outline){var left=outline.Min(p=>p.X);var bottom=outline.Min(p=>p.Y);return new EntrancePart(kind,left,bottom,outline.Max(p=>p.X)-left,outline.Max(p=>p.Y)-bottom,0,null,outline);}
         private Opening AddFrame(List<EntrancePart> parts,DoorFrame frame)
-        { double left=FrameProfile(frame,AssemblyType.LeftSillExtension),right=FrameProfile(frame,AssemblyType.RightSillExtension),header=FrameProfile(frame,AssemblyType.HeaderSection);
+        { double left=FrameProfile(frame,AssemblyType.LeftDoorJamb),right=FrameProfile(frame,AssemblyType.RightDoorJamb),header=FrameProfile(frame,AssemblyType.DoorHeader);
             // The opening starts after the left jamb profile, so the frame's own Width and Height
             // are clear-opening sizes measured from x=left and y=0.
-            var o=new Opening(left,0,left+frame.Width,frame.Height);bool hasTransom=frame.FrameType is DoorFrameType.Transom or DoorFrameType.TransomSidelite,hasSidelites=frame.FrameType==DoorFrameType.TransomSidelite;
+            var o=new Opening(left,0,left+frame.Width,frame.Height);bool hasTransom=frame.FrameType is DoorFrameType.FrameWithTransomHeader or DoorFrameType.TransomSidelite;
             // The transom always uses the fixed nominal height above the header, whatever the
-            // frame height. The jambs run past the transom up to the top of the second header,
-            // which is only present for transom-sidelite frames.
-            double topOfJamb=o.Top+header,top=topOfJamb+(hasTransom?NominalTransomHeight:0),transomHeader=hasSidelites?FrameProfile(frame,AssemblyType.SecondHeaderSection):0,jambHeight=top+transomHeader;
+            // frame height. The jambs run past the transom up to the top of the transom header.
+            double topOfJamb=o.Top+header,top=topOfJamb+(hasTransom?NominalTransomHeight:0),transomHeader=hasTransom?FrameProfile(frame,AssemblyType.TransomHeader):0,jambHeight=top+transomHeader;
             parts.Add(new EntrancePart(EntrancePartKind.FrameLeftJamb,0,0,left,jambHeight)); parts.Add(new EntrancePart(EntrancePartKind.FrameRightJamb,o.Right,0,right,jambHeight));parts.Add(new EntrancePart(EntrancePartKind.FrameHeader,o.Left,o.Top,frame.Width,header));
-            if(hasTransom)AddTransomGlazing(parts,frame,new Opening(o.Left,topOfJamb,o.Right,top));if(hasSidelites)parts.Add(new EntrancePart(EntrancePartKind.TransomHeader,o.Left,top,frame.Width,transomHeader));return o;
+            if(hasTransom){AddTransomGlazing(parts,frame,new Opening(o.Left,topOfJamb,o.Right,top));parts.Add(new EntrancePart(EntrancePartKind.TransomHeader,o.Left,top,frame.Width,transomHeader));}return o;
         }
         private static void AddTransomGlazing(List<EntrancePart> parts,DoorFrame frame,Opening transom)
         { var left=ResolveTransomStop(frame,frame.TransomStopIdLeft);var header=ResolveTransomStop(frame,frame.TransomStopIdTop);var right=ResolveTransomStop(frame,frame.TransomStopIdRight);var bottom=ResolveTransomStop(frame,frame.TransomStopIdBottom);

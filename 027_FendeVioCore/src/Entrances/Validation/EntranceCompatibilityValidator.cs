@@ -142,7 +142,7 @@ public class EntranceCompatibilityValidator
     {
         // A single leaf has a hinge-side and a latch-side gap; a double has a hinge-side gap at each jamb and
         // one latch-side gap between its leaves.
-        var horizontalGaps = leaf.Hand == Hand.Double
+        var horizontalGaps = leaf.Hand == Hand.Pair
             ? leaf.HingeSideGap * 2 + leaf.LatchSideGap
             : leaf.HingeSideGap + leaf.LatchSideGap;
 

@@ -199,8 +199,8 @@ public partial class EditorViewModel
                 isMetric: isMetric,
                 isFromNortetro: true);
 
-            // CopyError is handled like a cancel, so the elevation is left untouched.
-            if (result == null || result.Choice == FixedPanelConflictChoice.CopyError)
+            // A cancel leaves the elevation untouched.
+            if (result == null || result.Choice == FixedPanelConflictChoice.Cancel)
             {
                 // User cancelled, nothing more to do
                 return;
@@ -233,7 +233,7 @@ public partial class EditorViewModel
             // it.
             switch (result.Choice)
             {
-                case FixedPanelConflictChoice.CopyAndReduceFrame:
+                case FixedPanelConflictChoice.IncreaseDoorFrame:
                     // Update door frame width to match fixed panels width BEFORE resolving
                     var entranceCommand = elevationWrapper.ElevationCommands
                         .OfType<EntranceCommand>()
@@ -280,7 +280,7 @@ public partial class EditorViewModel
                     QuickToaster?.ShowSuccess($"Door frame width adjusted to {args.FixedPanelsWidth:F2} and fixed width commands removed.");
                     break;
 
-                case FixedPanelConflictChoice.Unfix:
+                case FixedPanelConflictChoice.UnfixPanels:
                     await _fixedPanelConflictResolver.ResolveByUnfixingPanelsAsync(elevationWrapper, panelsToUnfix);
                     QuickToaster?.ShowSuccess($"Fixed width commands removed for entrance panels.");
                     break;

@@ -486,8 +486,8 @@ public partial class EditorViewModel : BindableBase, INavigationAware, IWindowMa
         if (entrance.DoorFrame.FrameType == DoorFrameType.Subframe)
         {
             var nortetro = new SharedNortetro();
-            var doorJambVerticalLeft = nortetro.GetDoorJambAssembly(entrance.DoorFrame, AssemblyType.DoorJambVerticalLeft, elevation);
-            var doorJambVerticalRight = nortetro.GetDoorJambAssembly(entrance.DoorFrame, AssemblyType.DoorJambVerticalRight, elevation);
+            var doorJambVerticalLeft = nortetro.GetDoorJambAssembly(entrance.DoorFrame, AssemblyType.LeftDoorJamb, elevation);
+            var doorJambVerticalRight = nortetro.GetDoorJambAssembly(entrance.DoorFrame, AssemblyType.RightDoorJamb, elevation);
 
             // Both jambs must be profiled assemblies; otherwise these casts throw
             // InvalidCastException.

@@ -266,27 +266,27 @@ public class FramePropertiesPanelViewModel : EntranceComponentPanelViewModelBase
 
     public double LeftJambProfile
     {
-        get => AssemblyProfile(AssemblyType.LeftJamb);
-        set => SetProfile(AssemblyType.LeftJamb, value);
+        get => AssemblyProfile(AssemblyType.LeftDoorJamb);
+        set => SetProfile(AssemblyType.LeftDoorJamb, value);
     }
 
-    public FieldValueSource LeftJambProfileSource => ProfileSource(AssemblyType.LeftJamb);
+    public FieldValueSource LeftJambProfileSource => ProfileSource(AssemblyType.LeftDoorJamb);
 
     public double RightJambProfile
     {
-        get => AssemblyProfile(AssemblyType.RightJamb);
-        set => SetProfile(AssemblyType.RightJamb, value);
+        get => AssemblyProfile(AssemblyType.RightDoorJamb);
+        set => SetProfile(AssemblyType.RightDoorJamb, value);
     }
 
-    public FieldValueSource RightJambProfileSource => ProfileSource(AssemblyType.RightJamb);
+    public FieldValueSource RightJambProfileSource => ProfileSource(AssemblyType.RightDoorJamb);
 
     public double DoorHeaderProfile
     {
-        get => AssemblyProfile(AssemblyType.Header);
-        set => SetProfile(AssemblyType.Header, value);
+        get => AssemblyProfile(AssemblyType.DoorHeader);
+        set => SetProfile(AssemblyType.DoorHeader, value);
     }
 
-    public FieldValueSource DoorHeaderProfileSource => ProfileSource(AssemblyType.Header);
+    public FieldValueSource DoorHeaderProfileSource => ProfileSource(AssemblyType.DoorHeader);
 
     public double TransomHeaderProfile
     {
@@ -411,9 +411,9 @@ public class FramePropertiesPanelViewModel : EntranceComponentPanelViewModelBase
         set => SetOnFrame(f => f.TransomGlassPosition = value, Frame?.TransomGlassPosition == value);
     }
 
-    // The frame's own lite glass stops
+    // The frame's own transom stops
     public IReadOnlyList<DoorFrameAssembly> TransomStopChoices
-        => Frame?.Assemblies.Where(a => a.Type == AssemblyType.LiteGlassStop).ToList() ?? (IReadOnlyList<DoorFrameAssembly>)Array.Empty<DoorFrameAssembly>();
+        => Frame?.Assemblies.Where(a => a.Type == AssemblyType.TransomStop).ToList() ?? (IReadOnlyList<DoorFrameAssembly>)Array.Empty<DoorFrameAssembly>();
 
     public string SideLiteStopId
     {
@@ -505,14 +505,14 @@ public class FramePropertiesPanelViewModel : EntranceComponentPanelViewModelBase
     {
         var frame = Frame;
         var id = frame == null ? null : StopId(frame, side);
-        // A side counts as having a stop only if its id is non-empty and matches a lite glass stop
+        // A side counts as having a stop only if its id is non-empty and matches a transom stop
         // on the frame. A dangling id reads as no stop.
         if (string.IsNullOrEmpty(id))
         {
             return null;
         }
-        // Only a lite glass stop carrying the side's id counts
-        return frame.Assemblies.FirstOrDefault(a => a.Type == AssemblyType.LiteGlassStop && a.Id == id);
+        // Only a transom stop carrying the side's id counts
+        return frame.Assemblies.FirstOrDefault(a => a.Type == AssemblyType.TransomStop && a.Id == id);
     }
 
     private double? StopProfile(TransomSide side)
@@ -525,13 +525,13 @@ public class FramePropertiesPanelViewModel : EntranceComponentPanelViewModelBase
         if (frame == null || assembly == null)
         {
             // If there is no frame or no stop, the source reports that no stop is applied.
-            return FieldValueSource.FromNoStop(AssemblyType.LiteGlassStop);
+            return FieldValueSource.FromNoStop(AssemblyType.TransomStop);
         }
 
         // More than one side may reference the same stop
         return IsSharedWithAnotherSide(frame, side, assembly)
-            ? FieldValueSource.FromSharedAssembly(AssemblyType.LiteGlassStop, assembly.Name)
-            : FieldValueSource.FromAssembly(AssemblyType.LiteGlassStop, assembly.Name);
+            ? FieldValueSource.FromSharedAssembly(AssemblyType.TransomStop, assembly.Name)
+            : FieldValueSource.FromAssembly(AssemblyType.TransomStop, assembly.Name);
     }
 
     private void ApplyStop(TransomSide side, bool applied)
@@ -556,11 +556,11 @@ public class FramePropertiesPanelViewModel : EntranceComponentPanelViewModelBase
 
     private DoorFrameAssembly StopToTurnOn(DoorFrame frame, TransomSide side)
     {
-        // A remembered stop counts only if it is still a lite glass stop on this frame. If it is
+        // A remembered stop counts only if it is still a transom stop on this frame. If it is
         // gone, the side falls through to adopting one.
         if (_detachedStops.TryGetValue(side, out var previous))
         {
-            var reattached = frame.Assemblies.FirstOrDefault(a => a.Type == AssemblyType.LiteGlassStop && a.Id == previous);
+            var reattached = frame.Assemblies.FirstOrDefault(a => a.Type == AssemblyType.TransomStop && a.Id == previous);
             if (reattached != null)
             {
                 return reattached;
@@ -621,17 +621,17 @@ public class FramePropertiesPanelViewModel : EntranceComponentPanelViewModelBase
         // The set may hold null for sides with no stop. No assembly id is compared against those
         // entries.
         var referenced = AllTransomSides.Select(s => StopId(frame, s)).ToHashSet();
-        // An orphan is a lite glass stop that no side points to, such as one left behind when its
+        // An orphan is a transom stop that no side points to, such as one left behind when its
         // last side was turned off.
-        var orphan = frame.Assemblies.FirstOrDefault(a => a.Type == AssemblyType.LiteGlassStop && !referenced.Contains(a.Id));
+        var orphan = frame.Assemblies.FirstOrDefault(a => a.Type == AssemblyType.TransomStop && !referenced.Contains(a.Id));
         if (orphan != null)
         {
             return orphan;
         }
 
-        var created = (DoorFrameAssembly)AssemblyFactory.Create(AssemblyType.LiteGlassStop);
-        created.Name = AssemblyType.LiteGlassStop.GetDescription();
-        created.Profile = DefaultProfileFor(AssemblyType.LiteGlassStop);
+        var created = (DoorFrameAssembly)AssemblyFactory.Create(AssemblyType.TransomStop);
+        created.Name = AssemblyType.TransomStop.GetDescription();
+        created.Profile = DefaultProfileFor(AssemblyType.TransomStop);
         frame.Assemblies.Add(created);
         return created;
     }
@@ -642,7 +642,7 @@ public class FramePropertiesPanelViewModel : EntranceComponentPanelViewModelBase
         // two never match in StopAssembly.
         var copy = (DoorFrameAssembly)source.DeepCopy();
         copy.Id = MongoDB.Bson.ObjectId.GenerateNewId().ToString();
-        copy.Name = $"{AssemblyType.LiteGlassStop.GetDescription()} - {side}";
+        copy.Name = $"{AssemblyType.TransomStop.GetDescription()} - {side}";
         frame.Assemblies.Add(copy);
         return copy;
     }

@@ -55,7 +55,7 @@ namespace FendeVio.Modules.Main.UI.Entrances.Uber
         /// A leaf can be removed only in door-entrance mode. Predefined and frame modes keep their
         /// leaf.
         /// </summary>
-        public bool CanRemoveLeaf => HasComponent && Context != null && Context.EditorMode == EntranceEditorMode.DoorEntrance;
+        public bool CanRemoveLeaf => HasComponent && Context != null && Context.EditorMode == EntranceEditorMode.Entrance;
 
         public bool ShowEmptyLeafState => !HasComponent && CanSelectLeaf;
 

@@ -18,7 +18,7 @@ namespace FendeVio.Modules.Main.UI.Labor.Hub;
 /// Hosts the five labor child view models as tabs and passes the region manager, window manager and
 /// notifiers on to those children that take them. Job tabs are only selectable while a job is open.
 /// </summary>
-public class LaborHubViewModel : BindableBase, IJobAwareDocumentPaneModel, IRegionManagerAware, IWindowManagerAware, IToasterAware
+public class LaborHubViewModel : BindableBase, IJobAwareDocumentPaneModel, INavigationAware, IRegionManagerAware, IWindowManagerAware, IToasterAware
 {
     private readonly IAppService _appService;
     private readonly IErrorLogger _errorLogger;
