@@ -180,7 +180,7 @@ public static class ElevationPanelInsert
 
     private static void RemapSplice(SpliceCommand splice, int insertAt)
     {
-        if (splice.Type is SpliceType.Sections && splice.Selection is not null)
+        if (splice.Type is SpliceType.Vertical && splice.Selection is not null)
         {
             splice.Selection = splice.Selection
                 .Select(n => RemapVertical(n, insertAt))

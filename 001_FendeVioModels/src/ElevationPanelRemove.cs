@@ -341,15 +341,15 @@ public static class ElevationPanelRemove
     }
 
     /// <summary>
-    /// Receptor splices are never touched. Other splices remap Selection (stock only) and
-    /// RelativeLocations, and only a stock splice left with neither is deleted.
+    /// Receptor splices are never touched. Other splices remap Selection (vertical only) and
+    /// RelativeLocations, and only a vertical splice left with neither is deleted.
     /// </summary>
     private static bool RemapSplice(SpliceCommand splice, int removePanel)
     {
         if (splice.Type == SpliceType.Receptor)
             return true;
 
-        if (splice.Type == SpliceType.Stock && splice.Selection != null)
+        if (splice.Type == SpliceType.Vertical && splice.Selection != null)
         {
             splice.Selection = splice.Selection
                 .Select(n => RemapVertical(n, removePanel))
@@ -376,7 +376,7 @@ public static class ElevationPanelRemove
                 .ToArray();
         }
 
-        if (splice.Type != SpliceType.Stock)
+        if (splice.Type != SpliceType.Vertical)
             return true;
 
         var selectionEmpty = splice.Selection == null || splice.Selection.Count == 0;

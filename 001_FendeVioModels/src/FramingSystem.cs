@@ -348,7 +348,7 @@ namespace FendeVio.Models
                     if (this.StopsOnAllLites)
                     {
                         // Make the option that most accurately represents the existing FS
-                        var stopAssembly = this.Assemblies.FirstOrDefault(a => a.Type == AssemblyType.Stop);
+                        var stopAssembly = this.Assemblies.FirstOrDefault(a => a.Type == AssemblyType.StopAssembly);
 
                         if (stopAssembly != null)
                         {

@@ -15,7 +15,7 @@ namespace FendeVio.Models.Assemblies
 		/// </summary>
 		public static bool IsATypeOfHorizontalMullion(AssemblyType assemblyType)
 		{
-			return assemblyType == AssemblyType.Horizontal || 
+			return assemblyType == AssemblyType.ExtentionMember || 
 			       assemblyType == AssemblyType.Sill || 
 			       assemblyType == AssemblyType.Head || 
 			       assemblyType == AssemblyType.DoorHead || 

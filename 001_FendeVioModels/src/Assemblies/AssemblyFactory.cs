@@ -28,7 +28,7 @@ namespace FendeVio.Models.Assemblies
                 return typeof(VerticalAssembly);
             }
 
-			if (type == AssemblyType.Receptor || type == AssemblyType.SloanChannel || type == AssemblyType.HeadReceptor || type == AssemblyType.SillReceptor || type == AssemblyType.FinHeadJamb)
+			if (type == AssemblyType.Receptor || type == AssemblyType.SloanChannel || type == AssemblyType.ContinuousHead || type == AssemblyType.ContinuousSill || type == AssemblyType.FinHeadJamb)
 				return typeof(ReceptorAssembly);
 
 			if (AssemblyBase.IsFramingSystemFiller(type))
@@ -59,7 +59,7 @@ namespace FendeVio.Models.Assemblies
             {
                 assembly = new VerticalAssembly();
             }
-			else if (type == AssemblyType.Receptor || type == AssemblyType.SloanChannel || type == AssemblyType.HeadReceptor || type == AssemblyType.SillReceptor || type == AssemblyType.FinHeadJamb)
+			else if (type == AssemblyType.Receptor || type == AssemblyType.SloanChannel || type == AssemblyType.ContinuousHead || type == AssemblyType.ContinuousSill || type == AssemblyType.FinHeadJamb)
 			{
 				// Setting BackMemberGap to 0 here repeats what the ReceptorAssembly constructor
 				// already does.

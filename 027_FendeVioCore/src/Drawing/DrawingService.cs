@@ -2244,12 +2244,12 @@ namespace FendeVio.Core.Drawing
 
                 var point1 = GetFirstIntersectingPointHorizontallyLeft(new Point3D(metadata.ActualRoughOpeningWidth * DimensionScaleX, h.Height), metadata);
                 var caulkAdd = 0.0;
-                if (_settings.StartHorizontalHeightFrom == DimensionStartY.Caulk)
+                if (_settings.StartHorizontalHeightFrom == DimensionStartY.TopOfBottomCaulk)
                 {
                     caulkAdd += metadata.CaulkJoints.Bottom;
 
                 }
-                else if (_settings.StartHorizontalHeightFrom == DimensionStartY.RoughOpeningFromSill)
+                else if (_settings.StartHorizontalHeightFrom == DimensionStartY.TopOfSubSill)
                 {
                     // Counted from the sill's vertical trim plus the bottom caulk, with the trim
                     // taken as 0 when there is no sill.
@@ -2660,11 +2660,11 @@ namespace FendeVio.Core.Drawing
             {
                 case FillPatterns.Solid:
                     return "SOLID";
-                case FillPatterns.Cross:
+                case FillPatterns.CrossHatch:
                     return "CrossHatchPattern";
                 case FillPatterns.Diagonal:
                     return "DiagonalPattern";
-                case FillPatterns.Dots:
+                case FillPatterns.Dotted:
                     return "DotPattern";
                 case FillPatterns.Outline:
                     return "OUTLINE";

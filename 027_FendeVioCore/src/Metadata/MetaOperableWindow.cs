@@ -61,9 +61,9 @@ namespace FendeVio.Core.Metadata
                 // at its own location.
                 var block = new BlockReference(arrowPoint.Location, "WBP_DirectionArrowBlock", 0);
 
-                if (direction == Side.South)
+                if (direction == Side.Bottom)
                 {
-                    // South is a half turn, East a quarter turn counter-clockwise, West a quarter
+                    // Bottom is a half turn, East a quarter turn counter-clockwise, West a quarter
                     // turn clockwise.
                     block.Rotate(Math.PI, Vector3D.AxisZ, arrowPoint.Location);
                 }
@@ -188,11 +188,11 @@ namespace FendeVio.Core.Metadata
         /// </summary>
         internal static string PatternName(FillPatterns fill, RoamingDrawingSettings settings)
         {
-            if (fill == FillPatterns.FromGlazingOption)
+            if (fill == FillPatterns.Default)
             {
-                // FromGlazingOption defers to the general glass pattern; if that is also
-                // FromGlazingOption it reaches the default and gives SOLID.
-                fill = settings.GlassPattern; //can never really be set to FromGlazingOption in database but just a failsafe extra.
+                // Default defers to the general glass pattern; if that is also Default it reaches
+                // the default and gives SOLID.
+                fill = settings.GlassPattern;
             }
 
             switch (fill)
@@ -203,9 +203,9 @@ namespace FendeVio.Core.Metadata
                     return "CrossHatchPattern";
                 case FillPatterns.Diagonal:
                     return "DiagonalPattern";
-                case FillPatterns.Dot:
+                case FillPatterns.Dotted:
                     return "DotPattern";
-                case FillPatterns.OutlineOnly:
+                case FillPatterns.Outline:
                     return "OUTLINE";
                 default:
                     return "SOLID";

@@ -42,7 +42,7 @@ namespace FendeVio.Core.Metadata
         /// </summary>
         public MetaHorizontal GetHorizontalRepresentingHead()
         {
-            var meta = Horizontals.FirstOrDefault(h => h.Assembly.Type == Models.Assemblies.AssemblyType.HeadHorizontal || h.Assembly.Type == Models.Assemblies.AssemblyType.TransomHorizontal);
+            var meta = Horizontals.FirstOrDefault(h => h.Assembly.Type == Models.Assemblies.AssemblyType.Head || h.Assembly.Type == Models.Assemblies.AssemblyType.TransomHorizontal);
 
             if (meta == null)
             {

@@ -248,7 +248,7 @@ namespace FendeVio.Core.Processing
 				}
 
 				var perimeterDesignSpacerComponent = framingSystem.LinealComponents
-					.FirstOrDefault(lc => lc.Type == LinealComponentType.PERIMETER_DESIGN_SPACER);
+					.FirstOrDefault(lc => lc.Type == LinealComponentType.FramePerimeter);
 
 				if (perimeterDesignSpacerComponent != null)
 				{
@@ -282,7 +282,7 @@ namespace FendeVio.Core.Processing
 				}
 
 				var flexibleFrameComponent = framingSystem.AccessoryLists
-					.FirstOrDefault(al => al.Type == AccessoryType.FRAME);
+					.FirstOrDefault(al => al.Type == AccessoryType.PerElevation);
 
 				if (flexibleFrameComponent != null)
 				{
@@ -1954,7 +1954,7 @@ namespace FendeVio.Core.Processing
 					var lengthMin = horizRangeOfVertical.Item1;
 					var lengthMax = horizRangeOfVertical.Item2;
 
-					if (fba != FillerAlongBulkheadSettings.DontCut)
+					if (fba != FillerAlongBulkheadSettings.NoFiller)
 					{
 						// The side panel has a bulkhead,
 						if (panelToTheSide.BulkheadHeight > horizRangeOfVertical.Item1 && !MathEx.AreApproximatelySame(panelToTheSide.BulkheadHeight, horizRangeOfVertical.Item1))
@@ -1992,7 +1992,7 @@ namespace FendeVio.Core.Processing
 									lengthMin += elevationMetadata.SillReceptor?.Assembly?.VerticalTrim ?? 0.0;
 								}
 
-								if (fba == FillerAlongBulkheadSettings.CutFillerAlongBulkhead)
+								if (fba == FillerAlongBulkheadSettings.FlatFiller)
 								{
 									if (flatFillerAssembly == null)
 									{

@@ -450,11 +450,11 @@ public partial class JobProcessingEngine : IJobProcessingEngine
                             break;
 
                         case LaborApplication.PerDoorLeaf:
-                            // An entrance whose frame hand is LHR counts double. All other
+                            // An entrance whose frame hand is Pair counts double. All other
                             // entrances with a first leaf count once. Entrances without DoorLeaf1
                             // are not counted.
-                            var doorLeaveSingle = metadata.Entrances.Count(d => d.DoorLeaf1 != null && d.DoorFrame.Hand == Hand.LHR);
-                            var doorLeaveDouble = metadata.Entrances.Count(d => d.DoorLeaf1 != null && d.DoorFrame.Hand != Hand.LHR);
+                            var doorLeaveSingle = metadata.Entrances.Count(d => d.DoorLeaf1 != null && d.DoorFrame.Hand == Hand.Pair);
+                            var doorLeaveDouble = metadata.Entrances.Count(d => d.DoorLeaf1 != null && d.DoorFrame.Hand != Hand.Pair);
                             minutes = item.Minutes * ((doorLeaveSingle * 2) + doorLeaveDouble);
                             break;
 
@@ -495,7 +495,7 @@ public partial class JobProcessingEngine : IJobProcessingEngine
                             // A horizontal group can appear under several panels. Distinct on
                             // HorizontalGroupId makes sure each group's fragments are counted
                             // once.
-                            var hsi = metadata.Panels.SelectMany(p => p.Horizontals).Where(h => h.Assembly.Type == AssemblyType.SingleStackInsert).Distinct(new MetaHorizontalEqualityComparer());
+                            var hsi = metadata.Panels.SelectMany(p => p.Horizontals).Where(h => h.Assembly.Type == AssemblyType.ExtentionMember).Distinct(new MetaHorizontalEqualityComparer());
                             minutes = item.Minutes * hsi.Sum(h => h.BackMemberFragments.Count);
                             break;
 

@@ -29,7 +29,7 @@ internal static class CoreJobBuilder
         system.Assemblies.Add(Assembly(AssemblyType.RightJamb, Jamb, 1.75));
         system.Assemblies.Add(Assembly(AssemblyType.Head, Head, 1.75));
         system.Assemblies.Add(Assembly(AssemblyType.Sill, Sill, 1.75));
-        system.Assemblies.Add(Assembly(AssemblyType.Horizontal, Horizontal, 1.75));
+        system.Assemblies.Add(Assembly(AssemblyType.ExtentionMember, Horizontal, 1.75));
 
         var elevation = new Elevation
         {
@@ -100,7 +100,8 @@ internal static class CoreJobBuilder
         return assembly;
     }
 
-    private static FramingSystemAssembly Assembly(AssemblyType type, string partNumber, double profile)
+    /// <summary>A member of the framing system as its editor stores it: one part, cut as member B.</summary>
+    public static FramingSystemAssembly Assembly(AssemblyType type, string partNumber, double profile)
     {
         var assembly = (FramingSystemAssembly)AssemblyFactory.Create(type);
         assembly.Id = type.ToString();

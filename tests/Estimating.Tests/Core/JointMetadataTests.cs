@@ -62,7 +62,7 @@ public class JointMetadataTests
         Assert.Equal(12, metadata.JointCount);
 
         // The horizontal's pieces in panels 2 and 3 meet the second mullion from both sides: a bridge.
-        var rightEnd = Assert.Single(metadata.Joints, j => j.JoinAssemblyId == "Horizontal" && j.Side == Side.Right && j.CenterOfJoint.X.AreClose(78.75));
+        var rightEnd = Assert.Single(metadata.Joints, j => j.JoinAssemblyId == "ExtentionMember" && j.Side == Side.Right && j.CenterOfJoint.X.AreClose(78.75));
         Assert.Equal(JointType.MemberToMember, rightEnd.JointType);
         Assert.Equal(new[] { "All Intermediate Horizontals" }, rightEnd.JointAssembly.JointAssemblySelections);
         Assert.Equal(30.875, rightEnd.CenterOfJoint.Y, 3);
@@ -82,8 +82,8 @@ public class JointMetadataTests
 
         // The horizontal's left end at the first mullion has nothing across it; its right end at
         // the right jamb is no mullion joint.
-        Assert.False(metadata.Joints.Single(j => j.JoinAssemblyId == "Horizontal" && j.CenterOfJoint.X.AreClose(41.125)).IsBridged);
-        Assert.Null(metadata.Joints.Single(j => j.JoinAssemblyId == "Horizontal" && j.MeetEndAssemblyId == "RightJamb").JointAssembly);
+        Assert.False(metadata.Joints.Single(j => j.JoinAssemblyId == "ExtentionMember" && j.CenterOfJoint.X.AreClose(41.125)).IsBridged);
+        Assert.Null(metadata.Joints.Single(j => j.JoinAssemblyId == "ExtentionMember" && j.MeetEndAssemblyId == "RightJamb").JointAssembly);
     }
 
     [Fact]

@@ -253,7 +253,35 @@ public class AppServiceProcessingTests
     }
 
     [Fact]
-    public async Task APerLiteAndAPerFootSillRuleGiveMinutes()
+    public async Task AFramingSystemAsItsEditorStoresItGetsItsHorizontalAndReceptorCutAndItsAccessoriesCounted()
+    {
+        const string receptor = "R810", clip = "AC820", block = "AC830", spacer = "FP840";
+        var job = PricedJob();
+        var system = job.FramingSystems[0];
+        // The editor's Continuous Head list, its per-elevation and per-lite accessories and its
+        // frame perimeter lineal; the horizontal is the builder's, from the editor's Horizontal list.
+        system.HasContinuousHead = true;
+        system.Assemblies.Add(CoreJobBuilder.Assembly(AssemblyType.ContinuousHead, receptor, 1.75));
+        system.AccessoryLists.Add(new AccessoryList { Type = AccessoryType.PerElevation, AccessoryParts = { new AccessoryPart(clip, null) { Quantity = 2 } } });
+        system.AccessoryLists.Add(new AccessoryList { Type = AccessoryType.PerLite, AccessoryParts = { new AccessoryPart(block, null) { Quantity = 4 } } });
+        system.LinealComponents.Add(new LinealComponent { Type = LinealComponentType.FramePerimeter, Parts = new List<LinealPart> { new LinealPart { PartNumber = spacer, Quantity = 1 } } });
+        job.Parts.Add(new Part(receptor, "v1") { DisplayPartNumber = receptor, Handling = PartHandling.Optimize, Length = 288 });
+        job.Parts.Add(new Part(spacer, "v1") { DisplayPartNumber = spacer, Handling = PartHandling.Measure });
+
+        var elevation = (await Processed(job)).JobDataCache.Elevations["e1"];
+
+        var cuts = elevation.CutList.Where(c => c.PartNumber is CoreJobBuilder.Horizontal or receptor)
+            .SelectMany(c => Enumerable.Repeat((c.PartNumber, c.Length), c.Quantity)).OrderBy(c => c.PartNumber).ThenByDescending(c => c.Length);
+        // The horizontal's two pieces between the verticals of panels 2 and 3, the receptor across
+        // the 120" head; the clip twice, four blocks for each of the five lites, the spacer round
+        // the 120" x 100" frame.
+        Assert.Equal(new[] { (CoreJobBuilder.Horizontal, 37.75), (CoreJobBuilder.Horizontal, 37.625), (receptor, 120.0) }, cuts);
+        double Misc(string partNumber) => elevation.GeneratedMiscPartListItems.Where(m => m.PartNumber == partNumber).Sum(m => m.Quantity * (m.Length ?? 1));
+        Assert.Equal((2.0, 20.0, 440.0), (Misc(clip), Misc(block), Misc(spacer)));
+    }
+
+    [Fact]
+    public async Task APerLiteAPerHorizontalAndAPerFootSillRuleGiveMinutes()
     {
         var job = PricedJob();
         job.LaborRulesets.Add(new LaborRuleset("r1", "ds", "Crew")
@@ -261,6 +289,7 @@ public class AppServiceProcessingTests
             LineItems = new List<LaborRule>
             {
                 new LaborRule("Glaze", LaborCategory.Fabrication, LaborApplication.PerLite, 2),
+                new LaborRule("Clip horizontal", LaborCategory.Fabrication, LaborApplication.PerHorizontal, 3),
                 new LaborRule("Set sill", LaborCategory.Installation, LaborApplication.PerSillUnitMeasure, 3),
             }
         });
@@ -268,8 +297,9 @@ public class AppServiceProcessingTests
 
         var summary = (await Processed(job)).JobDataCache.Elevations["e1"].LaborSummary;
 
-        // 2 minutes for each of the 5 lites; 3 a foot along the 120" (10') sill.
-        Assert.Equal((10.0, 30.0), (summary.FabMinutes, summary.InstallMinutes));
+        // 2 minutes for each of the 5 lites and 3 for each of the horizontal's 2 pieces; 3 a foot
+        // along the 120" (10') sill.
+        Assert.Equal((16.0, 30.0), (summary.FabMinutes, summary.InstallMinutes));
     }
 
     [Fact]

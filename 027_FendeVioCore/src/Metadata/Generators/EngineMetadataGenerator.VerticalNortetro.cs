@@ -72,8 +72,8 @@ namespace FendeVio.Core.Metadata.Generators
             }
 
             //Before proceeding, we need to compensate for varying test method requirements to Verifications
-            ReceptorAssembly headReceptor = (ReceptorAssembly)GetDefaultAssemblyByType(_framingSystem!, AssemblyType.HeadReceptor);
-            ReceptorAssembly sillReceptor = (ReceptorAssembly)GetDefaultAssemblyByType(_framingSystem!, AssemblyType.SillReceptor);
+            ReceptorAssembly headReceptor = (ReceptorAssembly)GetDefaultAssemblyByType(_framingSystem!, AssemblyType.ContinuousHead);
+            ReceptorAssembly sillReceptor = (ReceptorAssembly)GetDefaultAssemblyByType(_framingSystem!, AssemblyType.ContinuousSill);
 
             // Trim applies only when the head or sill is continuous. A missing default receptor
             // gives zero trim.
@@ -501,7 +501,7 @@ namespace FendeVio.Core.Metadata.Generators
             var spliceCommands = _elevation.Commands.OfType<SpliceCommand>();
             foreach (var spliceCommand in spliceCommands)
             {
-                if (spliceCommand.Type == SpliceType.Mullion)
+                if (spliceCommand.Type == SpliceType.Vertical)
                 {
                     var selection = new HashSet<int>(spliceCommand.Selection);
                     // A selection that contains -1 splices every vertical.

@@ -70,7 +70,7 @@ namespace FendeVio.Core.Metadata.Generators
                             }
                             var leftVert = shared.GeVerticalAssemblyByTypeOrDefault(_framingSystem, _elevation, Models.Assemblies.AssemblyType.Vertical, _metadata, 0);
                             var rightVert = shared.GeVerticalAssemblyByTypeOrDefault(_framingSystem, _elevation, Models.Assemblies.AssemblyType.VerticalSegment2, _metadata, 1);
-                            var topHoriz = shared.GetHorizontalAssemblyOrDefault(_framingSystem, _elevation, Models.Assemblies.AssemblyType.Horizontal, _metadata, panelNumber: 1);
+                            var topHoriz = shared.GetHorizontalAssemblyOrDefault(_framingSystem, _elevation, Models.Assemblies.AssemblyType.ExtentionMember, _metadata, panelNumber: 1);
                             var norm = shared.GetDefaultDoorFrameAssemblyByType(entranceSystem.DoorFrame, Models.Assemblies.AssemblyType.DoorHeader);
 
                             _elevation.OriginalWidth += (leftVert?.Profile ?? 0) + (rightVert?.Profile ?? 0);

@@ -61,7 +61,7 @@ namespace FendeVio.Core.Metadata.Generators
                 }
 
                 FramingSystemComponent assembly = _sharedNortetro.GetHorizontalAssemblyOrDefault(_framingSystem, _elevation,
-                    AssemblyType.Horizontal, _metadata, startPanelIndex, ((HorizontalCommandBase)command).AssemblyId);
+                    AssemblyType.ExtentionMember, _metadata, startPanelIndex, ((HorizontalCommandBase)command).AssemblyId);
                 // For SSG assemblies, the silicone width is used as the member's height instead of
                 // the profile.
                 var profile = assembly.IsSsg ? assembly.SiliconeWidth : ((AssemblyBaseWithProfile)assembly).Profile;
@@ -171,7 +171,7 @@ namespace FendeVio.Core.Metadata.Generators
                 {
                     var multiplePanelGroup = _metadata.Panels.Where(p => panelGroup.Contains(p.Number)).OrderBy(p => p.Number).ToList();
                     var assembly = _sharedNortetro.GetHorizontalAssemblyOrDefault(_framingSystem, _elevation,
-                        AssemblyType.Horizontal, _metadata, multiplePanelGroup.First().Number, ((HorizontalCommandBase)command).AssemblyId);
+                        AssemblyType.ExtentionMember, _metadata, multiplePanelGroup.First().Number, ((HorizontalCommandBase)command).AssemblyId);
                     // A new id per consecutive group ties the members of one continuous run
                     // together. Panels in separate groups never share it.
                     var groupId = MongoDB.Bson.ObjectId.GenerateNewId().ToString();
@@ -229,7 +229,7 @@ namespace FendeVio.Core.Metadata.Generators
                 }
 
                 FramingSystemComponent assembly = _sharedNortetro.GetHorizontalAssemblyOrDefault(_framingSystem, _elevation,
-                    AssemblyType.Horizontal, _metadata, startPanelIndex);
+                    AssemblyType.ExtentionMember, _metadata, startPanelIndex);
                 var profile = assembly.IsSsg ? assembly.SiliconeWidth : ((AssemblyBaseWithProfile)assembly).Profile;
                 var commandPanel = _metadata.Panels.FirstOrDefault(p => p.Number == startPanelIndex);
                 // Spacing is measured between the top of the lowest member and the bottom of the

@@ -98,7 +98,7 @@ namespace FendeVio.Core.Metadata.Generators
                 doorFramePanel.Horizontals.Add(headerHorizontal);
             }
 
-            if (_elevation.ElevationType == ElevationTypesEnum.Transom)
+            if (_elevation.ElevationType == ElevationTypesEnum.PunchedOpeningWithTransom)
             {
                 //assemble transom header at panel TopY - Profile - TopCaulkJoint
                 var transomHeaderAssembly = (DoorFrameComponent)_sharedNortetro.GetDoorFrameAssembly(entrance.System, AssemblyType.TransomHeader, _elevation, entrance.Command.StartPanel);

@@ -382,13 +382,13 @@ namespace FendeVio.Core.Metadata.Generators
                         panelsToMerge.Insert(0, panelAdjacentToLeftZeroWidthPanel);
                         verticalsToShorten.Add(adjacentVertical);
                     }
-                    else if (adjacentVertical.Assembly?.Type == AssemblyType.JambLeft && !_framingSystem.WallJambsInterruptHead)
+                    else if (adjacentVertical.Assembly?.Type == AssemblyType.LeftJamb && !_framingSystem.WallJambsInterruptHead)
                     {
                         AdjustmentNortetro.ExtendHorizontalLeft(vertical, rightPanel.GetHorizontalRepresentingHead(), _metadata);
                         pathTaken = true;
                     }
                 }
-                else if (adjacentVertical?.Assembly?.Type == AssemblyType.JambLeft && _framingSystem.WallJambsInterruptHead)
+                else if (adjacentVertical?.Assembly?.Type == AssemblyType.LeftJamb && _framingSystem.WallJambsInterruptHead)
                 {
                     AdjustmentNortetro.ExtendHorizontalLeft(vertical, rightPanel.GetHorizontalRepresentingHead(), _metadata);
                     pathTaken = true;
@@ -407,13 +407,13 @@ namespace FendeVio.Core.Metadata.Generators
                         panelsToMerge.Add(panelAdjacentToRightZeroWidthPanel);
                         verticalsToShorten.Add(adjacentVertical);
                     }
-                    else if (adjacentVertical.Assembly?.Type == AssemblyType.JambRight && !_framingSystem.WallJambsInterruptHead)
+                    else if (adjacentVertical.Assembly?.Type == AssemblyType.RightJamb && !_framingSystem.WallJambsInterruptHead)
                     {
                         AdjustmentNortetro.ExtendHorizontalRight(vertical, leftPanel.GetHorizontalRepresentingHead(), _metadata);
                         pathTaken = true;
                     }
                 }
-                else if (adjacentVertical?.Assembly?.Type == AssemblyType.JambRight && _framingSystem.WallJambsInterruptHead)
+                else if (adjacentVertical?.Assembly?.Type == AssemblyType.RightJamb && _framingSystem.WallJambsInterruptHead)
                 {
                     AdjustmentNortetro.ExtendHorizontalRight(vertical, leftPanel.GetHorizontalRepresentingHead(), _metadata);
                     pathTaken = true;

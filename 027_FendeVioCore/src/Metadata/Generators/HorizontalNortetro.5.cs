@@ -33,11 +33,11 @@ namespace FendeVio.Core.Metadata.Generators
               : horizontalAssembly.Type == AssemblyType.Sill ? _framingSystem.HasContinuousSill
                   : false)
       {
-        // Only Head and TransomHead use MullionReceptor. Every other type that reaches here,
-        // Head_DK included, looks up a SillMullionReceptor.
+        // Only Head and TransomHead use the ContinuousHead receptor. Every other type that reaches
+        // here, Head_DK included, looks up the ContinuousSill receptor.
         AssemblyType receptorType = horizontalAssembly.Type == AssemblyType.Head || horizontalAssembly.Type == AssemblyType.TransomHead
-            ? AssemblyType.MullionReceptor
-            : AssemblyType.SillMullionReceptor;
+            ? AssemblyType.ContinuousHead
+            : AssemblyType.ContinuousSill;
 
         if (_framingSystem == null)
         {

@@ -27,7 +27,7 @@ namespace FendeVio.Core.Metadata.Generators
 
             //I don't know why an assembly would care about pp and fc splicing. Thus it'll simply deal with those SpliceCommands. Same for Transoms below.
 
-            foreach (var splice in _elevation.Commands.OfType<SpliceCommand>().Where(sc => sc.Type == SpliceType.Mullion))
+            foreach (var splice in _elevation.Commands.OfType<SpliceCommand>().Where(sc => sc.Type == SpliceType.Vertical))
             {
                 var spliceCommandMarkers = new SpliceCommandMarkers(splice.Id.ToString());
                 IEnumerable<MetaHorizontalRow> rows;

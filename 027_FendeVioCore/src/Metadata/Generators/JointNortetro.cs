@@ -225,14 +225,14 @@ namespace FendeVio.Core.Metadata.Generators
 
         /// <summary>
         /// The metadata gives its members the framing system's assembly types (LeftJamb, Vertical,
-        /// RightJamb, Horizontal); the joint selections name them by their joint types.
+        /// RightJamb, ExtentionMember); the joint selections name them by their joint types.
         /// </summary>
         private static AssemblyType SelectionType(AssemblyType type) => type switch
         {
             AssemblyType.LeftJamb => AssemblyType.VerticalLeft,
             AssemblyType.RightJamb => AssemblyType.VerticalRight,
             AssemblyType.Vertical => AssemblyType.VerticalIntermediate,
-            AssemblyType.Horizontal => AssemblyType.HorizontalIntermediate,
+            AssemblyType.ExtentionMember => AssemblyType.HorizontalIntermediate,
             _ => type
         };
 

@@ -782,7 +782,7 @@ namespace FendeVio.Core.Metadata.Generators
             // accessories or glazing gasket.
             if (!isEntranceLite && _framingSystem != null)
             {
-                lite.PerLiteAccessories = _framingSystem.AccessoryLists.FirstOrDefault(al => al.Type == AccessoryType.ProvidedByGlassShop);
+                lite.PerLiteAccessories = _framingSystem.AccessoryLists.FirstOrDefault(al => al.Type == AccessoryType.PerLite);
                 lite.GlazingGasket = _framingSystem.LinealComponents.FirstOrDefault(al => al.Type == LinealComponentType.GlazingGasket);
             }
             // PanelNumbers lists every panel the lite spans. Labels and version-1 glass commands

@@ -53,14 +53,14 @@ namespace FendeVio.Core.Metadata.Generators
             {
                 // The cast assumes the shared lookup returns a ReceptorAssembly for continuous
                 // head types. Any other type throws here.
-                var headReceptorAssembly = (ReceptorAssembly)_sharedNortetro.GetReceptorAssemblyOrDefault(_framingSystem, _elevation, AssemblyType.HeadReceptor, _metadata);
+                var headReceptorAssembly = (ReceptorAssembly)_sharedNortetro.GetReceptorAssemblyOrDefault(_framingSystem, _elevation, AssemblyType.ContinuousHead, _metadata);
                 DefineHeadReceptors(headReceptorAssembly);
             }
 
             // Define/build the sill meta receptor
             if (_framingSystem.HasContinuousSill)
             {
-                var sillReceptorAssembly = (ReceptorAssembly)_sharedNortetro.GetReceptorAssemblyOrDefault(_framingSystem, _elevation, AssemblyType.SillReceptor, _metadata);
+                var sillReceptorAssembly = (ReceptorAssembly)_sharedNortetro.GetReceptorAssemblyOrDefault(_framingSystem, _elevation, AssemblyType.ContinuousSill, _metadata);
                 DefineSillReceptors(sillReceptorAssembly);
             }
         }
@@ -403,12 +403,12 @@ namespace FendeVio.Core.Metadata.Generators
             }
         }
         /// <summary>
-        /// Only occurrence-type splice commands are applied. Each command's markers are recorded
+        /// Only receptor splice commands are applied. Each command's markers are recorded
         /// only if at least one splice actually happened.
         /// </summary>
         internal void SpliceFragments()
         {
-            foreach (SpliceCommand splice in _elevation.Commands.OfType<SpliceCommand>().Where(sc => sc.Type == SpliceType.Occurance))
+            foreach (SpliceCommand splice in _elevation.Commands.OfType<SpliceCommand>().Where(sc => sc.Type == SpliceType.Receptor))
             {
                 var spliceCommandMarkers = new SpliceCommandMarkers(splice.Id);
 

@@ -90,7 +90,7 @@ namespace FendeVio.Core.Metadata.Generators
         /// </summary>
         public FramingSystemComponent GetHorizontalAssemblyOrDefault(FramingSystem framingSystem, Elevation elevation, AssemblyType assemblyType, ElevationMetadata metadata, int panelNumber, string commandAssemblyId = null)
         {
-            if (assemblyType != AssemblyType.Head && assemblyType != AssemblyType.Sill && assemblyType != AssemblyType.Horizontal)
+            if (assemblyType != AssemblyType.Head && assemblyType != AssemblyType.Sill && assemblyType != AssemblyType.ExtentionMember)
             {
                 throw new ArgumentException("GetHorizontalAssemblyOrDefault assemblyType parameter must be of type head, sill or horizontal.");
             }
@@ -138,7 +138,7 @@ namespace FendeVio.Core.Metadata.Generators
                 // profile is positive. Otherwise the framing system profile is used.
                 if (assemblyType == AssemblyType.Head || assemblyType == AssemblyType.Sill)
                 {
-                    AssemblyType receptor = assemblyType == AssemblyType.Head ? AssemblyType.HeadReceptor : AssemblyType.SillReceptor;
+                    AssemblyType receptor = assemblyType == AssemblyType.Head ? AssemblyType.ContinuousHead : AssemblyType.ContinuousSill;
                     // The final false branch cannot be reached from the head/sill test above; it
                     // only keeps the conditional expression complete.
                     bool canReveal = assemblyType == AssemblyType.Head ? framingSystem.HasContinuousHead : assemblyType == AssemblyType.Sill ? framingSystem.HasContinuousSill : false;
@@ -195,7 +195,7 @@ namespace FendeVio.Core.Metadata.Generators
         /// </summary>
         public FramingSystemComponent GetReceptorAssemblyOrDefault(FramingSystem framingSystem, Elevation elevation, AssemblyType assemblyType, ElevationMetadata metadata)
         {
-            if (assemblyType != AssemblyType.HeadReceptor && assemblyType != AssemblyType.SillReceptor)
+            if (assemblyType != AssemblyType.ContinuousHead && assemblyType != AssemblyType.ContinuousSill)
             {
                 throw new ArgumentException("GetHeadReceptorAssemblyOrDefaults assemblyType parameter must be of type head receptor or sill receptor.");
             }
@@ -222,9 +222,9 @@ namespace FendeVio.Core.Metadata.Generators
                     jobWarningComponentProfileZero = true;
                 }
 
-                // The type was validated above as a receptor, so anything that is not HeadReceptor
-                // is SillReceptor.
-                AssemblyType insertAssemblyType = assemblyType == AssemblyType.HeadReceptor ? AssemblyType.Head : AssemblyType.Sill;
+                // The type was validated above as a receptor, so anything that is not ContinuousHead
+                // is ContinuousSill.
+                AssemblyType insertAssemblyType = assemblyType == AssemblyType.ContinuousHead ? AssemblyType.Head : AssemblyType.Sill;
                 FramingSystemComponent insertAssembly = framingSystem.Assemblies.FirstOrDefault(a => a.Type == insertAssemblyType && a.Order == 0);
 
                 if (insertAssembly != null && insertAssembly.Profile > 0)
@@ -291,7 +291,7 @@ namespace FendeVio.Core.Metadata.Generators
         /// </summary>
         public bool GetAlternate(AssemblyType type, int metaColumnNumber, FramingSystem framingSystem, Elevation elevation, ElevationMetadata metadata, out FramingSystemComponent assembly, int? horizontalIndex = null)
         {
-            if (type == AssemblyType.Horizontal)
+            if (type == AssemblyType.ExtentionMember)
             {
                 assembly = null;
                 return false;

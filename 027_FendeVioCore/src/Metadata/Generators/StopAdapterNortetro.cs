@@ -216,10 +216,10 @@ namespace FendeVio.Core.Metadata.Generators
                 
                 var stops = metaLite.Stops;
                 // The order of cuts decides which stop owns each corner. When the stops are
-                // Independent, top and bottom are cut first and run the full width, and the side
+                // Horizontal, top and bottom are cut first and run the full width, and the side
                 // stops fit between them. Otherwise the sides are cut first and run the full
                 // height, and top and bottom fit between them.
-                if(stops.ContinuousType == FendeVio.Models.ContinuousType.Independent) 
+                if(stops.ContinuousType == FendeVio.Models.ContinuousType.Horizontal) 
                 {
                     if (stops.HasTop)
                         CreateTopStopRegion(metaLite);

@@ -145,7 +145,7 @@ namespace FendeVio.Modules.Main.UI.Assemblies
 			}
 		}
 
-		public bool IsStopAssembly => Type == AssemblyType.Stop;
+		public bool IsStopAssembly => Type == AssemblyType.StopAssembly;
 
 		public bool HorizontalsContinuousIsChecked
 		{

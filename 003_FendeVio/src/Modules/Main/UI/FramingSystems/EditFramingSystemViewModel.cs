@@ -178,40 +178,40 @@ namespace FendeVio.Modules.Main.UI.FramingSystems
                     newAssembly.SpliceFaceCoverAtEverySsg = CopiedAssembly.SpliceFaceCoverAtEverySsg;
                 }
 
-                if (newAssembly.Type == AssemblyType.HeadAssembly)
+                if (newAssembly.Type == AssemblyType.Head)
                 {
                     newAssembly.Reveal = CopiedAssembly.Reveal;
                     newAssembly.IsSsg = CopiedAssembly.IsSsg;
                     newAssembly.GlassBiteBottom = CopiedAssembly.GlassBiteBottom;
                     newAssembly.SiliconeWidth = CopiedAssembly.SiliconeWidth;
                 }
-                else if (newAssembly.Type == AssemblyType.SillAssembly)
+                else if (newAssembly.Type == AssemblyType.Sill)
                 {
                     newAssembly.Reveal = CopiedAssembly.Reveal;
                     newAssembly.IsSsg = CopiedAssembly.IsSsg;
                     newAssembly.GlassBiteTop = CopiedAssembly.GlassBiteTop;
                     newAssembly.SiliconeWidth = CopiedAssembly.SiliconeWidth;
                 }
-                else if (newAssembly.Type == AssemblyType.HorizontalAssembly)
+                else if (newAssembly.Type == AssemblyType.ExtentionMember)
                 {
                     newAssembly.GlassBiteBottom = CopiedAssembly.GlassBiteBottom;
                     newAssembly.IsSsg = CopiedAssembly.IsSsg;
                     newAssembly.GlassBiteTop = CopiedAssembly.GlassBiteTop;
                     newAssembly.SiliconeWidth = CopiedAssembly.SiliconeWidth;
                 }
-                else if (newAssembly.Type == AssemblyType.LeftJambAssembly)
+                else if (newAssembly.Type == AssemblyType.LeftJamb)
                 {
                     newAssembly.IsSsg = CopiedAssembly.IsSsg;
                     newAssembly.GlassBiteRight = CopiedAssembly.GlassBiteRight;
                     newAssembly.SiliconeWidth = CopiedAssembly.SiliconeWidth;
                 }
-                else if (newAssembly.Type == AssemblyType.RightJambAssembly)
+                else if (newAssembly.Type == AssemblyType.RightJamb)
                 {
                     newAssembly.IsSsg = CopiedAssembly.IsSsg;
                     newAssembly.GlassBiteLeft = CopiedAssembly.GlassBiteLeft;
                     newAssembly.SiliconeWidth = CopiedAssembly.SiliconeWidth;
                 }
-                else if (newAssembly.Type == AssemblyType.VerticalAssembly)
+                else if (newAssembly.Type == AssemblyType.Vertical)
                 {
                     newAssembly.GlassBiteLeft = CopiedAssembly.GlassBiteLeft;
                     newAssembly.GlassBiteRight = CopiedAssembly.GlassBiteRight;
@@ -220,7 +220,7 @@ namespace FendeVio.Modules.Main.UI.FramingSystems
                     newAssembly.DoesNotInterruptHead = CopiedAssembly.DoesNotInterruptHead;
                     newAssembly.DoesNotInterruptSill = CopiedAssembly.DoesNotInterruptSill;
                 }
-                else if (newAssembly.Type == AssemblyType.ContinuousHeadAssembly || newAssembly.Type == AssemblyType.ContinuousSillAssembly)
+                else if (newAssembly.Type == AssemblyType.ContinuousHead || newAssembly.Type == AssemblyType.ContinuousSill)
                 {
                     //For now, just copy over the values regardless.
                     newAssembly.AddLengthForEndDams = CopiedAssembly.AddLengthForEndDams;
@@ -1764,19 +1764,19 @@ namespace FendeVio.Modules.Main.UI.FramingSystems
                     if (PartsByPartNumber == null) throw new NullReferenceException($"{nameof(PartsByPartNumber)} is null");
                     FramingSystem.UpdatePartDetailsOfAssemblyParts(PartsByPartNumber);
                     //If the type has its own context, select that context instead
-                    if (assemblyType == AssemblyType.HeadAssembly) FramingSystem.HeadAssemblies.Add(newAssemblyVm);
-                    if (assemblyType == AssemblyType.ContinuousHeadAssembly) FramingSystem.ContinuousHeadAssemblies.Add(newAssemblyVm);
-                    if (assemblyType == AssemblyType.HorizontalAssembly) FramingSystem.HorizontalAssemblies.Add(newAssemblyVm);
-                    if (assemblyType == AssemblyType.LeftJambAssembly) FramingSystem.LeftJambAssemblies.Add(newAssemblyVm);
-                    if (assemblyType == AssemblyType.RightJambAssembly) FramingSystem.RightJambAssemblies.Add(newAssemblyVm);
+                    if (assemblyType == AssemblyType.Head) FramingSystem.HeadAssemblies.Add(newAssemblyVm);
+                    if (assemblyType == AssemblyType.ContinuousHead) FramingSystem.ContinuousHeadAssemblies.Add(newAssemblyVm);
+                    if (assemblyType == AssemblyType.ExtentionMember) FramingSystem.HorizontalAssemblies.Add(newAssemblyVm);
+                    if (assemblyType == AssemblyType.LeftJamb) FramingSystem.LeftJambAssemblies.Add(newAssemblyVm);
+                    if (assemblyType == AssemblyType.RightJamb) FramingSystem.RightJambAssemblies.Add(newAssemblyVm);
                     if (assemblyType == AssemblyType.LeftDoorJambFillerAssembly) FramingSystem.LeftDoorJambFillerAssemblies.Add(newAssemblyVm);
                     if (assemblyType == AssemblyType.RightDoorJambFillerAssembly) FramingSystem.RightDoorJambFillerAssemblies.Add(newAssemblyVm);
                     if (assemblyType == AssemblyType.FlatDoorJambFillerAssembly) FramingSystem.FlatDoorJambFillerAssemblies.Add(newAssemblyVm);
-                    if (assemblyType == AssemblyType.SillAssembly) FramingSystem.SillAssemblies.Add(newAssemblyVm);
-                    if (assemblyType == AssemblyType.ContinuousSillAssembly) FramingSystem.ContinuousSillAssemblies.Add(newAssemblyVm);
+                    if (assemblyType == AssemblyType.Sill) FramingSystem.SillAssemblies.Add(newAssemblyVm);
+                    if (assemblyType == AssemblyType.ContinuousSill) FramingSystem.ContinuousSillAssemblies.Add(newAssemblyVm);
                     if (assemblyType == AssemblyType.StopAssembly) FramingSystem.StopAssemblies.Add(newAssemblyVm);
                     if (assemblyType == AssemblyType.OperableWindowAdapterAssembly) FramingSystem.OperableWindowAdapterAssemblies.Add(newAssemblyVm);
-                    if (assemblyType == AssemblyType.VerticalAssembly) FramingSystem.VerticalAssemblies.Add(newAssemblyVm);
+                    if (assemblyType == AssemblyType.Vertical) FramingSystem.VerticalAssemblies.Add(newAssemblyVm);
                 }
 
                 await RefreshParts();
@@ -2307,17 +2307,17 @@ namespace FendeVio.Modules.Main.UI.FramingSystems
                 {
                     new AssemblyOption { DisplayName = "Groups of Assemblies", AssemblyId = "HEADER_DIVIDER", AssemblyTypes = new List<AssemblyType>(), AssemblyDetails = null },
                     new AssemblyOption { DisplayName = "Any", AssemblyId = null, AssemblyTypes = new List<AssemblyType>(), AssemblyDetails = "Matches any assembly type" },
-                    new AssemblyOption { DisplayName = "All Horizontal", AssemblyId = null, AssemblyTypes = new List<AssemblyType> { AssemblyType.HeadAssembly, AssemblyType.SillAssembly, AssemblyType.HorizontalAssembly }, AssemblyDetails = "Includes: Horizontal, Head, Sill, assemblies" },
-                    new AssemblyOption { DisplayName = "All Intermediate Horizontals", AssemblyId = null, AssemblyTypes = new List<AssemblyType> { AssemblyType.HorizontalAssembly }, AssemblyDetails = "Includes: Horizontal assemblies only" },
-                    new AssemblyOption { DisplayName = "All Heads", AssemblyId = null, AssemblyTypes = new List<AssemblyType> { AssemblyType.HeadAssembly }, AssemblyDetails = "Includes: Head assemblies only" },
+                    new AssemblyOption { DisplayName = "All Horizontal", AssemblyId = null, AssemblyTypes = new List<AssemblyType> { AssemblyType.Head, AssemblyType.Sill, AssemblyType.ExtentionMember }, AssemblyDetails = "Includes: Horizontal, Head, Sill, assemblies" },
+                    new AssemblyOption { DisplayName = "All Intermediate Horizontals", AssemblyId = null, AssemblyTypes = new List<AssemblyType> { AssemblyType.ExtentionMember }, AssemblyDetails = "Includes: Horizontal assemblies only" },
+                    new AssemblyOption { DisplayName = "All Heads", AssemblyId = null, AssemblyTypes = new List<AssemblyType> { AssemblyType.Head }, AssemblyDetails = "Includes: Head assemblies only" },
                     new AssemblyOption { DisplayName = "All Door Heads", AssemblyId = null, AssemblyTypes = new List<AssemblyType> { AssemblyType.DoorHeadAssembly }, AssemblyDetails = "Includes: Door Header assemblies only (entrances without a transom)" },
                     new AssemblyOption { DisplayName = "All Transom Heads", AssemblyId = null, AssemblyTypes = new List<AssemblyType> { AssemblyType.TransomHeadAssembly }, AssemblyDetails = "Includes: Transom Header assemblies only (entrances with a transom)" },
-                    new AssemblyOption { DisplayName = "All Sills", AssemblyId = null, AssemblyTypes = new List<AssemblyType> { AssemblyType.SillAssembly }, AssemblyDetails = "Includes: Sill assemblies only" },
-                    new AssemblyOption { DisplayName = "All Vertical", AssemblyId = null, AssemblyTypes = new List<AssemblyType> { AssemblyType.VerticalAssembly, AssemblyType.LeftJambAssembly, AssemblyType.RightJambAssembly }, AssemblyDetails = "Includes: Vertical, Left Jamb, and Right Jamb assemblies" },
-                    new AssemblyOption { DisplayName = "All Intermediate Verticals", AssemblyId = null, AssemblyTypes = new List<AssemblyType> { AssemblyType.VerticalAssembly }, AssemblyDetails = "Includes: Vertical assemblies only" },
-                    new AssemblyOption { DisplayName = "All Jambs", AssemblyId = null, AssemblyTypes = new List<AssemblyType> { AssemblyType.LeftJambAssembly, AssemblyType.RightJambAssembly }, AssemblyDetails = "Includes: Left Jamb and Right Jamb assemblies" },
-                    new AssemblyOption { DisplayName = "All Left Jambs", AssemblyId = null, AssemblyTypes = new List<AssemblyType> { AssemblyType.LeftJambAssembly }, AssemblyDetails = "Includes: Left Jamb assemblies only" },
-                    new AssemblyOption { DisplayName = "All Right Jambs", AssemblyId = null, AssemblyTypes = new List<AssemblyType> { AssemblyType.RightJambAssembly }, AssemblyDetails = "Includes: Right Jamb assemblies only" },
+                    new AssemblyOption { DisplayName = "All Sills", AssemblyId = null, AssemblyTypes = new List<AssemblyType> { AssemblyType.Sill }, AssemblyDetails = "Includes: Sill assemblies only" },
+                    new AssemblyOption { DisplayName = "All Vertical", AssemblyId = null, AssemblyTypes = new List<AssemblyType> { AssemblyType.Vertical, AssemblyType.LeftJamb, AssemblyType.RightJamb }, AssemblyDetails = "Includes: Vertical, Left Jamb, and Right Jamb assemblies" },
+                    new AssemblyOption { DisplayName = "All Intermediate Verticals", AssemblyId = null, AssemblyTypes = new List<AssemblyType> { AssemblyType.Vertical }, AssemblyDetails = "Includes: Vertical assemblies only" },
+                    new AssemblyOption { DisplayName = "All Jambs", AssemblyId = null, AssemblyTypes = new List<AssemblyType> { AssemblyType.LeftJamb, AssemblyType.RightJamb }, AssemblyDetails = "Includes: Left Jamb and Right Jamb assemblies" },
+                    new AssemblyOption { DisplayName = "All Left Jambs", AssemblyId = null, AssemblyTypes = new List<AssemblyType> { AssemblyType.LeftJamb }, AssemblyDetails = "Includes: Left Jamb assemblies only" },
+                    new AssemblyOption { DisplayName = "All Right Jambs", AssemblyId = null, AssemblyTypes = new List<AssemblyType> { AssemblyType.RightJamb }, AssemblyDetails = "Includes: Right Jamb assemblies only" },
                     new AssemblyOption { DisplayName = "All Door Jambs", AssemblyId = null, AssemblyTypes = new List<AssemblyType> { AssemblyType.LeftDoorJambAssembly, AssemblyType.RightDoorJambAssembly }, AssemblyDetails = "Includes: Left and Right Door Jamb assemblies on an entrance door frame. These are not picked as specific assemblies." },
                     new AssemblyOption { DisplayName = "All Left Door Jambs", AssemblyId = null, AssemblyTypes = new List<AssemblyType> { AssemblyType.LeftDoorJambAssembly }, AssemblyDetails = "Includes: Left Door Jamb assemblies on an entrance door frame. These are not picked as specific assemblies." },
                     new AssemblyOption { DisplayName = "All Right Door Jambs", AssemblyId = null, AssemblyTypes = new List<AssemblyType> { AssemblyType.RightDoorJambAssembly }, AssemblyDetails = "Includes: Right Door Jamb assemblies on an entrance door frame. These are not picked as specific assemblies." },
@@ -2340,7 +2340,7 @@ namespace FendeVio.Modules.Main.UI.FramingSystems
                     // Continuous head and sill assemblies are left out. Only mullions and fillers
                     // can be picked as specific assemblies.
                     var specificAssemblies = FramingSystem.Assemblies
-                        .Where(a => a.Type != AssemblyType.ContinuousHeadAssembly && a.Type != AssemblyType.ContinuousSillAssembly)
+                        .Where(a => a.Type != AssemblyType.ContinuousHead && a.Type != AssemblyType.ContinuousSill)
                         .Where(a => AssemblyBaseWithProfile.IsATypeOfVerticalMullion(a.Type) || AssemblyBaseWithProfile.IsATypeOfHorizontalMullion(a.Type) || AssemblyBase.IsFramingSystemFiller(a.Type))
                         .Select(a => new AssemblyOption
                         {

@@ -957,8 +957,8 @@ namespace FendeVio.Modules.Main.UI.FramingSystems
             HeadFaceCoverAssemblies = new ObservableCollection<IFramingSystemAssemblyViewModel>(Assemblies.Where(fs => fs.Type == AssemblyType.HeadFaceCover));
             HorizontalFaceCoverAssemblies = new ObservableCollection<IFramingSystemAssemblyViewModel>(Assemblies.Where(fs => fs.Type == AssemblyType.ExtentionMemberFaceCover));
             SillFaceCoverAssemblies = new ObservableCollection<IFramingSystemAssemblyViewModel>(Assemblies.Where(fs => fs.Type == AssemblyType.SillFaceCover));
-            StopAssemblies = new ObservableCollection<IFramingSystemAssemblyViewModel>(Assemblies.Where(fs => fs.Type == AssemblyType.Stop));
-            OperableWindowAdapterAssemblies = new ObservableCollection<IFramingSystemAssemblyViewModel>(Assemblies.Where(fs => fs.Type == AssemblyType.OperableWindowAdapter));
+            StopAssemblies = new ObservableCollection<IFramingSystemAssemblyViewModel>(Assemblies.Where(fs => fs.Type == AssemblyType.StopAssembly));
+            OperableWindowAdapterAssemblies = new ObservableCollection<IFramingSystemAssemblyViewModel>(Assemblies.Where(fs => fs.Type == AssemblyType.OperableWindowAdapterAssembly));
             LeftDoorJambFillerAssemblies = new ObservableCollection<IFramingSystemAssemblyViewModel>(Assemblies.Where(fs => fs.Type == AssemblyType.LeftDoorJambFillerAssembly));
             RightDoorJambFillerAssemblies = new ObservableCollection<IFramingSystemAssemblyViewModel>(Assemblies.Where(fs => fs.Type == AssemblyType.RightDoorJambFillerAssembly));
             FlatDoorJambFillerAssemblies = new ObservableCollection<IFramingSystemAssemblyViewModel>(Assemblies.Where(fs => fs.Type == AssemblyType.FlatDoorJambFillerAssembly));
@@ -1029,11 +1029,11 @@ namespace FendeVio.Modules.Main.UI.FramingSystems
                 case AssemblyType.SillFaceCover:
                     SillFaceCoverAssemblies = new ObservableCollection<IFramingSystemAssemblyViewModel>(Assemblies.Where(fs => fs.Type == AssemblyType.SillFaceCover));
                     return;
-                case AssemblyType.Stop:
-                    StopAssemblies = new ObservableCollection<IFramingSystemAssemblyViewModel>(Assemblies.Where(fs => fs.Type == AssemblyType.Stop));
+                case AssemblyType.StopAssembly:
+                    StopAssemblies = new ObservableCollection<IFramingSystemAssemblyViewModel>(Assemblies.Where(fs => fs.Type == AssemblyType.StopAssembly));
                     return;
-                case AssemblyType.OperableWindowAdapter:
-                    OperableWindowAdapterAssemblies = new ObservableCollection<IFramingSystemAssemblyViewModel>(Assemblies.Where(fs => fs.Type == AssemblyType.OperableWindowAdapter));
+                case AssemblyType.OperableWindowAdapterAssembly:
+                    OperableWindowAdapterAssemblies = new ObservableCollection<IFramingSystemAssemblyViewModel>(Assemblies.Where(fs => fs.Type == AssemblyType.OperableWindowAdapterAssembly));
                     return;
                 default:
                     throw new ArgumentOutOfRangeException(nameof(assemblyType), assemblyType, null);

@@ -628,7 +628,7 @@ namespace FendeVio.Modules.Main.UI.ShopDrawings
                     {
                         DrawingSettings.GlassPattern = FillPatterns.Solid;
                     }
-                    else if (DrawingSettings.GlassPattern == FillPatterns.Cross)
+                    else if (DrawingSettings.GlassPattern == FillPatterns.CrossHatch)
                     {
                         DrawingSettings.GlassPattern = FillPatterns.Solid;
                     }
@@ -650,7 +650,7 @@ namespace FendeVio.Modules.Main.UI.ShopDrawings
                 {
                     DrawingSettings.OperableWindowPattern = FillPatterns.Solid;
                 }
-                else if (DrawingSettings.OperableWindowPattern == FillPatterns.Cross)
+                else if (DrawingSettings.OperableWindowPattern == FillPatterns.CrossHatch)
                 {
                     DrawingSettings.OperableWindowPattern = FillPatterns.Solid;
                 }

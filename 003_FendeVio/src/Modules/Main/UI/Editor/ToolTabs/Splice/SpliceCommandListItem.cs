@@ -115,7 +115,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Splice {
                 // Removes the comma from the final ", " and leaves a trailing space. A selection
                 // with neither 0 nor 1 makes Length - 2 negative, and Remove then throws.
                 selectedText.Remove(selectedText.Length - 2, 1);
-            } else if (Type == SpliceType.Glide) {
+            } else if (Type == SpliceType.SillHead) {
                 foreach (var s in ints) {
                     switch (s) {
                         case 0:
