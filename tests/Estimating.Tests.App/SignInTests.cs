@@ -64,15 +64,14 @@ public class SignInTests
         Assert.Equal("estimator@glazing.example", login.User.FindFirst("email")?.Value);
         // The name a new job takes as its estimator (Thread.CurrentPrincipal.Identity.Name).
         Assert.Equal("estimator@glazing.example", login.User.Identity?.Name);
-        Assert.NotEqual(SubscriptionStatus.Paid, team.SubscriptionStatus);
-        Assert.NotEqual(SubscriptionStatus.Trial, team.SubscriptionStatus);
-        Assert.NotEqual(SubscriptionStatus.Null, team.SubscriptionStatus);
+        // Canceled: the gate lets in only Active and Trialing.
+        Assert.Equal(SubscriptionStatus.Canceled, team.SubscriptionStatus);
 
-        // Only a test's own call makes the team paid; the program then reads Paid.
+        // Only a test's own call makes the team paid; the program then reads Active.
         lock (server.Store.Gate)
         {
-            server.Store.Subscriptions[team.TeamId] = nameof(SubscriptionStatus.Paid);
+            server.Store.Subscriptions[team.TeamId] = nameof(SubscriptionStatus.Active);
         }
-        Assert.Equal(SubscriptionStatus.Paid, Assert.Single(await api.Companies.GetAssociatedTeamAccountsAsync()).SubscriptionStatus);
+        Assert.Equal(SubscriptionStatus.Active, Assert.Single(await api.Companies.GetAssociatedTeamAccountsAsync()).SubscriptionStatus);
     }
 }

@@ -1018,7 +1018,7 @@ namespace FendeVioReportingDemo
 
                 // Skipped lines are only dropped after finish resolution, so a missing finish can
                 // still surface for them.
-                if (cutItem.State == CutListItemState.SkipLineItem) continue;
+                if (cutItem.State == CutListItemState.Deleted) continue;
 
                 if (excludedEntranceParts && cutItem.IsEntranceRelated) continue;
 

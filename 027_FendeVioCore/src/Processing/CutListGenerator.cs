@@ -2463,9 +2463,9 @@ namespace FendeVio.Core.Processing
 				// caller's list.
 				var clonedModification = modification.DeepCopy();
 				var key = clonedModification.Key;
-				// A modification that is not Excluded becomes Modified when its key matches a
+				// A modification that is not Deleted becomes Modified when its key matches a
 				// generated cut, or Added when it does not.
-				if (clonedModification.State != CutListItemState.Excluded)
+				if (clonedModification.State != CutListItemState.Deleted)
 				{
 					if (generatedCutsByKey.ContainsKey(key))
 					{
@@ -2484,8 +2484,8 @@ namespace FendeVio.Core.Processing
 				}
 				else
 				{
-					// Modified and Excluded items replace the matching generated cut at the same
-					// position, with the match found by reference. An Excluded modification with
+					// Modified and Deleted items replace the matching generated cut at the same
+					// position, with the match found by reference. A Deleted modification with
 					// no matching key is dropped.
 					if (generatedCutsByKey.TryGetValue(key, out var originalCutListItem))
 					{

@@ -78,7 +78,7 @@ namespace FendeVio.Core.Processing
         public string End1MiterAngleText { get; set; }
         public string End2MiterAngleText { get; set; }
 
-        public bool IsExcluded => State == CutListItemState.Excluded;
+        public bool IsExcluded => State == CutListItemState.Deleted;
         public bool IsAddedByUser => State == CutListItemState.Added;
         public bool IsModified => State == CutListItemState.Modified;
 

@@ -13,7 +13,7 @@ public class JobsTests
     [Fact]
     public void An_elevation_summary_counts_its_entrances_and_leaves_and_names_its_type_and_finish()
     {
-        var pair = new Entrance { Id = "en1", DoorLeaf1Id = "l1", DoorLeaf2Id = "l2", DoorFrame = new DoorFrame("pair") { Hand = Hand.Double } };
+        var pair = new Entrance { Id = "en1", DoorLeaf1Id = "l1", DoorLeaf2Id = "l2", DoorFrame = new DoorFrame("pair") { Hand = Hand.Pair } };
         var single = new Entrance { Id = "en2", DoorLeaf1Id = "l3", DoorFrame = new DoorFrame("single") { Hand = Hand.Left } };
         var job = new Job
         {

@@ -15,6 +15,7 @@ using FendeVio.Modules.Main.UI.Assemblies;
 using FendeVio.Modules.Main.UI.Accessories;
 using FendeVio.Modules.Main.UI.Entrances.Uber;
 using FendeVio.Modules.Main.UI.FramingSystems;
+using FendeVio.Modules.Reports.Data.FinalGlass;
 using FendeVio.Processing;
 using FendeVio.Reports.Data.FinalParts;
 using FendeVio.UI.Common.Prism;
@@ -327,6 +328,24 @@ public class AppServiceProcessingTests
 
         var added = Assert.Single(app.JobDataCache.Elevations["e1"].CutList, c => c.Label == "extra");
         Assert.Equal("Clear Anodized", added.Finish?.Name);
+    }
+
+    [Fact]
+    public async Task ACutDeletedInTheCutListStaysOutWhenReprocessedAndOutOfTheExport()
+    {
+        var job = PricedJob();
+        var app = await Processed(job);
+        var mullion = app.JobDataCache.Elevations["e1"].UnexpandedCutList.First(c => c.PartNumber == CoreJobBuilder.Mullion);
+        // As the cut list stores it: a tombstone of the generated cut.
+        job.CutListModifications.Add(new CutListModification(mullion.PartNumber, "e1", mullion.Label) { Id = "d1", Quantity = mullion.Quantity, Length = mullion.Length, State = CutListItemState.Deleted });
+
+        await app.ProcessElevations(app.JobDataCache.Elevations.Values);
+
+        var elevation = app.JobDataCache.Elevations["e1"];
+        Assert.Equal(CutListItemState.Deleted, Assert.Single(elevation.UnexpandedCutList, c => c.Key == mullion.Key).State);
+        Assert.DoesNotContain(app.JobDataCache.StockList.SelectMany(s => s.Pieces), c => c.Key == mullion.Key);
+        var export = Assert.Single(new JobExportBuilder(new FinalPartsService(null), new FinalGlassService(null, new MemoryLocalSettings())).Build(app.JobDataCache, false).Elevations);
+        Assert.Equal(elevation.UnexpandedCutList.Count(c => c.PartNumber == CoreJobBuilder.Mullion) - 1, export.Parts.Count(p => p.PartNumber == CoreJobBuilder.Mullion));
     }
 
     [Fact]

@@ -475,7 +475,7 @@ public class AuthenticateViewModel : BindableBase, INavigationAware
         try
         {
             // Check subscription status
-            if (teamAccount.SubscriptionStatus == SubscriptionStatus.Null)
+            if (teamAccount.SubscriptionStatus == SubscriptionStatus.TrialNotStarted)
             {
                 _messageDialog.ShowMessage(
                         "The trial for your company account has not started yet. Contact the manager of the company account and " +
@@ -489,8 +489,8 @@ public class AuthenticateViewModel : BindableBase, INavigationAware
                 }
                 return;
             }
-            else if (teamAccount.SubscriptionStatus == SubscriptionStatus.Paid
-            || teamAccount.SubscriptionStatus == SubscriptionStatus.Trial)
+            else if (teamAccount.SubscriptionStatus == SubscriptionStatus.Active
+            || teamAccount.SubscriptionStatus == SubscriptionStatus.Trialing)
             {
                 // Persist last successfully opened team account for auto-open
                 SaveLastSelectedTeamAccount(teamAccount.TeamId);

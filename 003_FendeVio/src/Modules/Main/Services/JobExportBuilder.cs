@@ -201,7 +201,7 @@ public sealed class JobExportBuilder
             var glass = new GlassTotals();
             foreach (var cut in cache.GlassCuts)
             {
-                if (cut.State == GlassCutState.Removed || cut.GlassCutDimension == null)
+                if (cut.State == GlassCutState.Excluded || cut.GlassCutDimension == null)
                     continue;
 
                 var lite = CreateGlassLite(cut, sourceElevation.Quantity, isMetric, areaDivisor, lengthDivisor,
@@ -470,7 +470,7 @@ public sealed class JobExportBuilder
 
         foreach (var cutListItem in cache.UnexpandedCutList)
         {
-            if (cutListItem.State == CutListItemState.Removed ||
+            if (cutListItem.State == CutListItemState.Deleted ||
                 !partsByNumber.TryGetValue(cutListItem.PartNumber, out var part))
                 continue;
 

@@ -192,7 +192,7 @@ namespace FendeVio.Modules.Main.UI.CutList
         /// A row counts as new only when it was added and has not yet received an Id.
         /// </summary>
         public bool IsNewRowItem => Id == null && State == CutListItemState.Added;
-        public bool IsExcluded => State == CutListItemState.Excluded;
+        public bool IsExcluded => State == CutListItemState.Deleted;
         public bool IsModifiedByUser => State == CutListItemState.Modified;
         public bool IsAddedByUser => State == CutListItemState.Added;
 

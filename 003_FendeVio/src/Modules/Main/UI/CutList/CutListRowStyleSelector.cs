@@ -18,11 +18,11 @@ namespace FendeVio.Modules.Main.UI.CutList
         {
             if (item is CutListItemViewModel cutListItemViewModel)
             {
-                if (cutListItemViewModel.State == Models.CutListItemState.Unchanged)
+                if (cutListItemViewModel.State == Models.CutListItemState.Generated)
                 {
                     return this.UnmodifiedRowStyle;
                 }
-                if(cutListItemViewModel.State == Models.CutListItemState.Excluded)
+                if(cutListItemViewModel.State == Models.CutListItemState.Deleted)
                 {
                     return this.ExcludedRowStyle;
                 }

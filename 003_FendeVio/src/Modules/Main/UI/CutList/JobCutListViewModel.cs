@@ -1184,7 +1184,7 @@ public class JobCutListViewModel : FractionViewModel, INavigationAware, IJobAwar
 
                         partNumbersToOptimize.Add(cut.PartNumber!);
                     }
-                    else if (cut.State == CutListItemState.Default)
+                    else if (cut.State == CutListItemState.Generated)
                     {
                         cut.State = CutListItemState.Deleted;
                         // An untouched generated cut gets a fresh Id and is stored as a Deleted
@@ -1460,7 +1460,7 @@ public class JobCutListViewModel : FractionViewModel, INavigationAware, IJobAwar
         foreach (var cutVm in SelectedItems!.ToList())
         {
             // Untouched rows have nothing to revert and do not trigger optimization.
-            if (cutVm.State == CutListItemState.Default)
+            if (cutVm.State == CutListItemState.Generated)
             {
                 continue;
             }

@@ -38,9 +38,9 @@ namespace FendeVio.Modules.Main.UI.DoorFrames
 
         private Dictionary<string, DoorFrameType> FrameStyleMapping = new Dictionary<string, DoorFrameType>
         {
-            { "Up & Over (No Transom)", DoorFrameType.UpAndOver },
+            { "Up & Over (No Transom)", DoorFrameType.FrameWithoutTransom },
             { "H Frame (w/o Transom Header)", DoorFrameType.FrameWithoutTransomHeader },
-            { "Transom (w/ Transom Header)", DoorFrameType.Transom },
+            { "Transom (w/ Transom Header)", DoorFrameType.FrameWithTransomHeader },
             { "Subframe", DoorFrameType.Subframe },
         };
 

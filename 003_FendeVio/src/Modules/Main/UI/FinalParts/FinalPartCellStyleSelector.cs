@@ -21,7 +21,7 @@ namespace FendeVio.Modules.Main.UI.FinalParts
                     return RemovedItemStyle;
                 }
 
-                if (v.Adjustments.Any(a => a.Source is not FendeVio.Models.MiscPartSource.Computed))
+                if (v.Adjustments.Any(a => a.Source is not FendeVio.Models.MiscPartSource.Generated))
                 {
                     return AdjustedItemStyle;
                 }

@@ -39,8 +39,8 @@ namespace FendeVio.Modules.Main.UI.FinalParts
                     return RemovedItemStyle;
                 }
 
-                // Any non-computed adjustment, manual or otherwise, marks the row as adjusted.
-                if (p.Adjustments.Any(a => a.Source is not FendeVio.Models.MiscPartSource.Computed))
+                // Any non-generated adjustment, manual or otherwise, marks the row as adjusted.
+                if (p.Adjustments.Any(a => a.Source is not FendeVio.Models.MiscPartSource.Generated))
                 {
                     return AdjustedItemStyle;
                 }

@@ -288,9 +288,9 @@ namespace FendeVio.Modules.Main.UI.FinalParts
         public void RefreshUnitsNeeded()
         {
             UnitsNeeded = Adjustments?.Sum(a => a.Quantity) ?? 0;
-            // Any adjustment sourced from a product marks the row as Modified; otherwise it is
+            // Any adjustment added by the user marks the row as Modified; otherwise it is
             // Generated.
-            State = Adjustments?.Any(a => a.Source == MiscPartSource.Product) == true ? "Modified" : "Generated";
+            State = Adjustments?.Any(a => a.Source == MiscPartSource.UserAdded) == true ? "Modified" : "Generated";
         }
 
 
@@ -362,9 +362,9 @@ namespace FendeVio.Modules.Main.UI.FinalParts
         
         internal void ResetAdjustments()
         {
-            // Drops every product-sourced adjustment and keeps the rest, so the quantity falls
+            // Drops every adjustment added by the user and keeps the rest, so the quantity falls
             // back to the generated total.
-            Adjustments.RemoveAll(a => a.Source == MiscPartSource.Product);
+            Adjustments.RemoveAll(a => a.Source == MiscPartSource.UserAdded);
             State = "Generated";
             RaisePropertyChanged(nameof(State));
             RefreshUnitsNeeded();

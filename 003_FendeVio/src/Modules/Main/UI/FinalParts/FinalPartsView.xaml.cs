@@ -205,7 +205,7 @@ namespace FendeVio.Modules.Main.UI.FinalParts
                 {
                     // Only manual adjustments are deleted; generated and inventory entries stay
                     // and the user is told why.
-                    if (adjustment.Source == MiscPartSource.Adjustment)
+                    if (adjustment.Source == MiscPartSource.UserAdded)
                     {
                         viewModel.DeleteAdjustmentFromJob((adjustment));
                         // The handler is suspended while the adjustment leaves its parent, then

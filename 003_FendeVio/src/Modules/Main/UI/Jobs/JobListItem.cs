@@ -51,11 +51,11 @@ public class JobElevationSummary
                 // Entrance commands whose entrance is not in the job are not counted at all.
                 if (entrance == null) continue;
                 entranceCount++;
-                // Leaf 1 counts 2 on a double-egress frame, and leaf 2 always adds 1. So a
-                // double-egress entrance with both leaves gives 3, and any other hand with both
+                // Leaf 1 counts 2 on a pair frame, and leaf 2 always adds 1. So a
+                // pair entrance with both leaves gives 3, and any other hand with both
                 // gives 2.
                 if (entrance.DoorLeaf1Id != null)
-                    doorLeafCount += entrance.DoorFrame?.Hand == Hand.Double ? 2 : 1;
+                    doorLeafCount += entrance.DoorFrame?.Hand == Hand.Pair ? 2 : 1;
                 if (entrance.DoorLeaf2Id != null) doorLeafCount += 1;
             }
         }

@@ -88,7 +88,7 @@ namespace FendeVio.Modules.Main.UI.Editor.Explorer
             switch (args.State)
             {
                 case ElevationProcessingState.Queued:
-                    // Each queued event adds one; Started or Cancelled later removes one.
+                    // Each queued event adds one; Loading or Cancelled later removes one.
                     _queuedCounts[args.Kind] = _queuedCounts.GetValueOrDefault(args.Kind) + 1;
                     break;
 
@@ -96,21 +96,21 @@ namespace FendeVio.Modules.Main.UI.Editor.Explorer
                     Decrement(_queuedCounts, args.Kind);
                     break;
 
-                case ElevationProcessingState.Started:
+                case ElevationProcessingState.Loading:
                     Decrement(_queuedCounts, args.Kind);
                     _activeCounts[args.Kind] = _activeCounts.GetValueOrDefault(args.Kind) + 1;
                     // A new run of this kind clears its previous error.
                     _errors.Remove(args.Kind);
                     break;
 
-                case ElevationProcessingState.Succeeded:
+                case ElevationProcessingState.Complete:
                     Decrement(_activeCounts, args.Kind);
                     // The error is cleared only once no run of this kind is still active.
                     if (_activeCounts.GetValueOrDefault(args.Kind) == 0)
                         _errors.Remove(args.Kind);
                     break;
 
-                case ElevationProcessingState.Failed:
+                case ElevationProcessingState.Error:
                     Decrement(_activeCounts, args.Kind);
                     // An empty message still produces text, so HasProcessingError always has
                     // something to show.

@@ -756,7 +756,7 @@ public class ImportElevationViewModel
                 var orModification
                     = job.CutListModifications.Any(cli =>
                         cli.PartNumber == partNumberReferencedInSystem &&
-                        cli.State == CutListItemState.NewItem);
+                        cli.State == CutListItemState.Added);
                 if (!orModification)
                 {
                     partNumbersToAdd.Add(partNumberReferencedInSystem);
