@@ -154,7 +154,13 @@ public partial class JobProcessingEngine : IJobProcessingEngine
                     // A modification whose key matches no cut is ignored.
                     generatedGlassCuts.TryGetValue(modification.Key, out var generatedCut);
 
-                    if (generatedCut != null)
+                    // An excluded cut leaves the elevation's glass; the glass table lists it from
+                    // its modification.
+                    if (generatedCut != null && modification.State == GlassCutState.Excluded)
+                    {
+                        elevationGlassCuts.Remove(generatedCut);
+                    }
+                    else if (generatedCut != null)
                     {
                         generatedCut.Id = modification.Id;
                         generatedCut.GlassCutDimension.Width = modification.Width;

@@ -331,13 +331,17 @@ public class AppServiceProcessingTests
     }
 
     [Fact]
-    public async Task ACutDeletedInTheCutListStaysOutWhenReprocessedAndOutOfTheExport()
+    public async Task ACutDeletedAndAGlassCutExcludedStayOutWhenReprocessedAndOutOfTheExport()
     {
         var job = PricedJob();
+        job.GlassProducts.Add(new GlassProduct("1in IGU", "t1", false) { Id = "g1", TotalMaterialThickness = 1 });
+        job.Elevations[0].Commands.Add(new GlassCommand(0, 0, "g1", true, false));
         var app = await Processed(job);
         var mullion = app.JobDataCache.Elevations["e1"].UnexpandedCutList.First(c => c.PartNumber == CoreJobBuilder.Mullion);
-        // As the cut list stores it: a tombstone of the generated cut.
+        var lite = app.JobDataCache.Elevations["e1"].GlassCuts[0];
+        // As the cut list and the glass table store them: a tombstone of the generated cut, an excluded lite.
         job.CutListModifications.Add(new CutListModification(mullion.PartNumber, "e1", mullion.Label) { Id = "d1", Quantity = mullion.Quantity, Length = mullion.Length, State = CutListItemState.Deleted });
+        job.GlassListModifications.Add(new GlassCutModification(null, "g1", "e1", lite.Quantity, lite.GlassCutDimension.Width, lite.GlassCutDimension.Height, GlassCutState.Excluded) { PanelIndex = lite.PanelIndex, RowIndex = lite.RowIndex });
 
         await app.ProcessElevations(app.JobDataCache.Elevations.Values);
 
@@ -346,6 +350,8 @@ public class AppServiceProcessingTests
         Assert.DoesNotContain(app.JobDataCache.StockList.SelectMany(s => s.Pieces), c => c.Key == mullion.Key);
         var export = Assert.Single(new JobExportBuilder(new FinalPartsService(null), new FinalGlassService(null, new MemoryLocalSettings())).Build(app.JobDataCache, false).Elevations);
         Assert.Equal(elevation.UnexpandedCutList.Count(c => c.PartNumber == CoreJobBuilder.Mullion) - 1, export.Parts.Count(p => p.PartNumber == CoreJobBuilder.Mullion));
+        // The five lites of the frame but the excluded one.
+        Assert.Equal(4, export.Glass.Count);
     }
 
     [Fact]
