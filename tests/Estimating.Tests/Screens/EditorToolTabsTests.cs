@@ -32,7 +32,7 @@ public class EditorToolTabsTests
     [Fact]
     public async Task Adding_a_horizontal_above_the_frame_bottom_puts_it_on_the_selected_panels_moves_the_glass_above_up_a_row_and_saves_the_job()
     {
-        var assembly = new FramingSystemAssembly { Id = "H1", Type = AssemblyType.Horizontal, Name = "Horizontal" };
+        var assembly = new FramingSystemAssembly { Id = "H1", Type = AssemblyType.ExtentionMember, Name = "Horizontal" };
         var framingSystem = new FramingSystem();
         framingSystem.Assemblies.Add(assembly);
         var upperGlass = new GlassCommand(1, 1, "G1", false, false) { Id = "GC1" };

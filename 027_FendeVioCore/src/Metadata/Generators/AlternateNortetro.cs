@@ -31,7 +31,7 @@ namespace FendeVio.Core.Metadata.Generators
                     || updateAssemblyCommand.Type == Models.Assemblies.AssemblyType.DoorHeader
                     || updateAssemblyCommand.Type == Models.Assemblies.AssemblyType.EntranceSill
                     || updateAssemblyCommand.Type == Models.Assemblies.AssemblyType.HorizontalSegmentPlain
-                    || updateAssemblyCommand.Type == Models.Assemblies.AssemblyType.FramingSystemHorizontal)
+                    || updateAssemblyCommand.Type == Models.Assemblies.AssemblyType.ExtentionMember)
                 {
                     var horiz = _metadata.Panels.SelectMany(p => p.Horizontals).FirstOrDefault(h => h.ParentCommandId == updateAssemblyCommand.ParentCommandId && h.StartPanelNumber == updateAssemblyCommand.MetaColumnNumber);
                     if (horiz != null)
@@ -40,7 +40,7 @@ namespace FendeVio.Core.Metadata.Generators
                     }
 
                 } else if (updateAssemblyCommand.Type == Models.Assemblies.AssemblyType.VerticalSegment1
-                    || updateAssemblyCommand.Type == Models.Assemblies.AssemblyType.FramingSystemVertical
+                    || updateAssemblyCommand.Type == Models.Assemblies.AssemblyType.Vertical
                     || updateAssemblyCommand.Type == Models.Assemblies.AssemblyType.VerticalSegment2)
                 {
                     // Mullion types are matched by vertical number, which the command carries in

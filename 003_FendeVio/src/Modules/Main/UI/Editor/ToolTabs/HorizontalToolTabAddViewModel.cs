@@ -872,7 +872,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs
             {
                 foreach (var assembly in framingSystem.Assemblies)
                 {
-                    if (assembly.Type == AssemblyType.Horizontal)
+                    if (assembly.Type == AssemblyType.ExtentionMember)
                     {
                         // Copies are edited here so that the name and default changes never touch
                         // the framing system's own assemblies.

@@ -245,7 +245,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs
                 {
                     ActiveElevation.FramingSystem = framingSystem;
                     HorizontalAssemblies.Clear();
-                    HorizontalAssemblies.AddRange(framingSystem.Assemblies.Where(a => a.Type == AssemblyType.Horizontal));
+                    HorizontalAssemblies.AddRange(framingSystem.Assemblies.Where(a => a.Type == AssemblyType.ExtentionMember));
                 }
 
                 _eventAggregator.GetEvent<ActiveElevationChangedEvent>().Publish(ActiveElevation);
@@ -620,7 +620,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs
 
                     if (ActiveElevation.FramingSystem != null)
                     {
-                        HorizontalAssemblies.AddRange(ActiveElevation.FramingSystem.Assemblies.Where(a => a.Type == AssemblyType.Horizontal).ToList());
+                        HorizontalAssemblies.AddRange(ActiveElevation.FramingSystem.Assemblies.Where(a => a.Type == AssemblyType.ExtentionMember).ToList());
                     }
 
                     // This check runs after the commands and assemblies have been loaded. When it

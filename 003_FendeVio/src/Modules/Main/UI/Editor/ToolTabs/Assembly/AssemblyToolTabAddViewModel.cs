@@ -186,7 +186,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Assembly
 
             foreach (UpdateAssemblyCommand uac in _existingUpdateAssemblyCommands)
             {
-                if (uac.Type == AssemblyType.Horizontal || uac.Type == AssemblyType.TransomHead || uac.Type == AssemblyType.TransomJamb)
+                if (uac.Type == AssemblyType.ExtentionMember || uac.Type == AssemblyType.TransomHead || uac.Type == AssemblyType.TransomJamb)
                     panelsToHighlight.Add(uac.MetaColumnNumber);
                 if (uac.Type == AssemblyType.Mullion || uac.Type == AssemblyType.Jamb || uac.Type == AssemblyType.Starter)
                     highlightedVerticalsMaybe.Add(new AssemblySelection
@@ -344,9 +344,9 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Assembly
                     // the associated metadata->framingsystem when the job opened or assembly was added.
                     AddFramingFillers(AssemblyType.Closer);
                 }
-                else if (firstElementType == AssemblyType.Horizontal)
+                else if (firstElementType == AssemblyType.ExtentionMember)
                 {
-                    var horizontals = ActiveElevation.FramingSystem.Assemblies.Where(a => a.Type == AssemblyType.Horizontal);
+                    var horizontals = ActiveElevation.FramingSystem.Assemblies.Where(a => a.Type == AssemblyType.ExtentionMember);
                     Assemblies.AddRange(horizontals);
                 }
                 else if (firstElementType == AssemblyType.TransomHead)
@@ -453,7 +453,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Assembly
                     SelectedAssembly = Assemblies.FirstOrDefault();
 
                 // Any of the metal framing assemblies that are based on shape (not full door space) will get the New... option on the dropdown
-                if (firstElementType == AssemblyType.Horizontal || firstElementType == AssemblyType.TransomHead
+                if (firstElementType == AssemblyType.ExtentionMember || firstElementType == AssemblyType.TransomHead
                     || firstElementType == AssemblyType.TransomJamb || firstElementType == AssemblyType.Jamb
                     || firstElementType == AssemblyType.Starter || firstElementType == AssemblyType.Mullion)
                 {
@@ -470,7 +470,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Assembly
         /// </summary>
         private static bool UsesFramingSystemAssemblies(AssemblyType assemblyType)
         {
-            return assemblyType is AssemblyType.Horizontal
+            return assemblyType is AssemblyType.ExtentionMember
                 or AssemblyType.Mullion
                 or AssemblyType.Starter
                 or AssemblyType.TransomHead

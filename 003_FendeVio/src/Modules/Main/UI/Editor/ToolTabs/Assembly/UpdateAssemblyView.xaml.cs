@@ -83,7 +83,7 @@ public partial class UpdateAssemblyWrapper : ValidatableBindableBase, IDataError
                     return "Left Door Jamb";
                 case AssemblyType.RightDoorJamb:
                     return "Right Door Jamb";
-                case AssemblyType.Horizontal:
+                case AssemblyType.ExtentionMember:
                     return "Horizontal";
                 case AssemblyType.Vertical:
                     return "Vertical";
@@ -136,7 +136,7 @@ public partial class UpdateAssemblyWrapper : ValidatableBindableBase, IDataError
                 case AssemblyType.RightJamb:
                     return $"Vertical {Model.MetaColumnNumber}";
 
-                case AssemblyType.Horizontal:
+                case AssemblyType.ExtentionMember:
                     // Horizontals need the panel metadata for their height; without it, or without
                     // a match, the label is left empty rather than partly filled.
                     if (ElevationMetadata == null)

@@ -67,7 +67,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Assembly
                 if (Model.Type == AssemblyType.RightJamb) return "Right Jamb";
                 if (Model.Type == AssemblyType.LeftDoorJamb) return "Left Door Jamb";
                 if (Model.Type == AssemblyType.RightDoorJamb) return "Right Door Jamb";
-                if (Model.Type == AssemblyType.Horizontal) return "Horizontal";
+                if (Model.Type == AssemblyType.ExtentionMember) return "Horizontal";
                 if (Model.Type == AssemblyType.Vertical) return "Vertical";
                 if (Model.Type == AssemblyType.Head) return "Head";
                 if (Model.Type == AssemblyType.Sill) return "Sill";
@@ -99,7 +99,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Assembly
                         return $"Door at {Model.MetaColumnNumber}";
                     case AssemblyType.RightDoorJamb:
                         return $"Door at {Model.MetaColumnNumber}";
-                    case AssemblyType.Horizontal:
+                    case AssemblyType.ExtentionMember:
                         if (ElevationMetadata != null)
                         {
                             var horizontal = ElevationMetadata.Panels.SelectMany(x => x.Horizontals)
