@@ -34,10 +34,10 @@ namespace FendeVio.Core.Assemblies
                     return assemblyType == AssemblyType.Sill;
 
                 case "All Door Heads":
-                    return assemblyType == AssemblyType.DoorHead;
+                    return assemblyType == AssemblyType.DoorHeader;
 
                 case "All Transom Heads":
-                    return assemblyType == AssemblyType.TransomHead;
+                    return assemblyType == AssemblyType.TransomHeader;
 
                 // Vertical covers both jambs and intermediate verticals.
                 case "All Vertical":

@@ -43,7 +43,7 @@ namespace FendeVio.Core.Metadata
 
         /// <summary>UpAndOver for an up-and-over door frame; otherwise uncategorized.</summary>
         [JsonIgnore, BsonIgnore]
-        public AssemblyType Type => DoorFrame?.FrameType == DoorFrameType.UpAndOver ? AssemblyType.UpAndOver : AssemblyType.UNCATEGORIZED;
+        public AssemblyType Type => DoorFrame?.FrameType == DoorFrameType.FrameWithoutTransom ? AssemblyType.UpAndOver : AssemblyType.UNCATEGORIZED;
 
         [JsonIgnore, BsonIgnore]
         public DoorLeaf DoorLeaf1 => System.DoorLeaf1;

@@ -37,10 +37,11 @@ public class JobProcessingEngineTests
         Assert.Equal(AssemblyType.LeftDoorJamb, metadata.Verticals[0].Assembly.Type);
         Assert.Equal(AssemblyType.RightDoorJamb, metadata.Verticals[1].Assembly.Type);
         Assert.Equal(1.75 + 36, metadata.Verticals[1].X, 3);
-        // Sill, the horizontal at 30" and the head make three rows; panels 2 and 3 each get a
-        // lite below and above the horizontal, and the door's leaf (Hand.Left) its own.
-        Assert.Equal(3, metadata.HorizontalRows.Count);
-        Assert.Equal(4, metadata.Lites.Count(l => !l.IsDoorLeafLite));
+        // Sill, the horizontal at 30", the door's header at 84" and the head make four rows;
+        // panels 2 and 3 each get a lite below and above the horizontal, panel 1 one over the
+        // door's header, and the door's leaf (Hand.Left) its own.
+        Assert.Equal(4, metadata.HorizontalRows.Count);
+        Assert.Equal(5, metadata.Lites.Count(l => !l.IsDoorLeafLite));
         Assert.Single(metadata.Lites, l => l.IsDoorLeafLite);
         Assert.Equal(2, metadata.Lites.Count(l => l.Height.AreClose(28.25)));
         Assert.Equal(2, metadata.Lites.Count(l => l.Height.AreClose(66.5)));

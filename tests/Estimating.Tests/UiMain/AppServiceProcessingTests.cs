@@ -116,10 +116,10 @@ public class AppServiceProcessingTests
         var app = await Processed(job);
         var elevation = app.JobDataCache.Elevations["e1"];
 
-        // Two stiles the leaf's height (the floor to the head, 100 - 1.75) and two rails between
-        // them (36 - 2 x 3.5), all entrance parts; the leaf's lite joins the frame's four.
+        // Two stiles the leaf's height (the floor to the door's header, 84) and two rails between
+        // them (36 - 2 x 3.5), all entrance parts; the leaf's lite joins the frame's five.
         var leafCuts = elevation.CutList.Where(c => c.PartNumber is CoreJobBuilder.Stile or rail).ToList();
-        Assert.Equal(new[] { (CoreJobBuilder.Stile, 98.25), (CoreJobBuilder.Stile, 98.25), (rail, 29.0), (rail, 29.0) },
+        Assert.Equal(new[] { (CoreJobBuilder.Stile, 84.0), (CoreJobBuilder.Stile, 84.0), (rail, 29.0), (rail, 29.0) },
             leafCuts.SelectMany(c => Enumerable.Repeat((c.PartNumber, c.Length), c.Quantity)).OrderByDescending(c => c.Length));
         Assert.All(leafCuts, c => Assert.True(c.IsEntranceRelated));
         Assert.Single(elevation.Metadata.Lites, l => l.IsDoorLeafLite);
@@ -198,40 +198,78 @@ public class AppServiceProcessingTests
         // Four 3.5" stops around the leaf's one lite: the sides its full height, the top and
         // bottom between them.
         var stops = app.JobDataCache.Elevations["e1"].CutList.Where(c => c.PartNumber == stop).ToList();
-        Assert.Equal(new[] { (91.25, 2), (22.0, 2) }, stops.Select(c => (c.Length, c.Quantity)).OrderByDescending(c => c.Length));
+        Assert.Equal(new[] { (77.0, 2), (22.0, 2) }, stops.Select(c => (c.Length, c.Quantity)).OrderByDescending(c => c.Length));
         Assert.All(stops, c => Assert.True(c.IsEntranceRelated));
     }
 
     [Fact]
     public async Task ADoorFrameMadeInTheEntranceFrameEditorGetsItsMembersAndHardwareCut()
     {
-        const string stop = "DS610", threshold = "TH620", closer = "CL630";
+        const string stop = "DS610", threshold = "TH620", closer = "CL630", transomHeader = "TR640", transomStop = "TS650";
         var job = PricedJob(withDoor: true);
-        foreach (var number in new[] { stop, threshold })
+        foreach (var number in new[] { stop, threshold, transomHeader, transomStop })
             job.Parts.Add(new Part(number, "v1") { DisplayPartNumber = number, Handling = PartHandling.Optimize, Length = 288 });
         var frame = job.Entrances[0].DoorFrame;
-        // The frame reaches the head (98.25 + its 1.75 header): the head over the door is its header.
-        (frame.Height, frame.Assemblies) = (98.25, new List<DoorFrameAssembly>());
+        // The builder's 84" frame, with a transom above it up to the head.
+        (frame.FrameType, frame.Assemblies) = (DoorFrameType.FrameWithTransomHeader, new List<DoorFrameAssembly>());
         var editor = (FrameComponentsViewModel)EntranceEditor(job, t => t switch
         {
             AssemblyType.LeftDoorJamb or AssemblyType.RightDoorJamb => CoreJobBuilder.DoorJamb,
             AssemblyType.DoorHeader => CoreJobBuilder.DoorHead,
             AssemblyType.Threshold => threshold,
+            AssemblyType.TransomHeader => transomHeader,
+            AssemblyType.TransomStop => transomStop,
             _ => stop
         }, frame: true);
         editor.Frame.PerEntranceAccessories.AccessoryParts.Add(new AccessoryListPartViewModel { Part = new Part(closer, "v1") { DisplayPartNumber = closer }, Quantity = 2 });
         AddInEditor(editor, "Left Door Jamb", "Right Door Jamb", "Door Header", "Left Jamb Door Stop", "Right Jamb Door Stop",
-            "Door Header Door Stop", "Threshold");
+            "Door Header Door Stop", "Threshold", "Transom Header", "Transom Stops");
+        // The transom stop keeps its own profile; the frame editor files it by id under each side.
+        var transomStopMember = frame.Assemblies.Single(a => a.Type == AssemblyType.TransomStop);
+        transomStopMember.Profile = 0.75;
+        (frame.TransomStopIdLeft, frame.TransomStopIdRight, frame.TransomStopIdTop, frame.TransomStopIdBottom) = (transomStopMember.Id, transomStopMember.Id, transomStopMember.Id, transomStopMember.Id);
 
         var app = await Processed(job.DeepCopy());
         var elevation = app.JobDataCache.Elevations["e1"];
 
-        // The jambs from the sill to the top (100), the header and threshold across the 36" door,
-        // the stops up both jambs (the door's 98.25) and under the header; the closer twice.
-        Assert.Equal(new[] { (CoreJobBuilder.DoorHead, 36), (CoreJobBuilder.DoorJamb, 100), (CoreJobBuilder.DoorJamb, 100), (stop, 98.25), (stop, 98.25), (stop, 36), (threshold, 36.0) },
-            elevation.CutList.Where(c => c.PartNumber is CoreJobBuilder.DoorJamb or CoreJobBuilder.DoorHead or stop or threshold)
+        // The jambs from the sill to the top (100), the header (at the frame's 84) and threshold
+        // across the 36" door, the stops up both jambs (84) and under the header; the transom header
+        // at the head and stops round the 36 x 12.5 transom lite, the top and bottom between the
+        // sides; the closer twice.
+        Assert.Equal(new[] { (CoreJobBuilder.DoorHead, 36), (CoreJobBuilder.DoorJamb, 100), (CoreJobBuilder.DoorJamb, 100), (stop, 84), (stop, 84), (stop, 36), (threshold, 36.0),
+                (transomHeader, 36), (transomStop, 34.5), (transomStop, 34.5), (transomStop, 12.5), (transomStop, 12.5) },
+            elevation.CutList.Where(c => c.PartNumber is CoreJobBuilder.DoorJamb or CoreJobBuilder.DoorHead or stop or threshold or transomHeader or transomStop)
                 .SelectMany(c => Enumerable.Repeat((c.PartNumber, c.Length), c.Quantity)).OrderBy(c => c.PartNumber).ThenByDescending(c => c.Length));
         Assert.Equal(2, elevation.GeneratedMiscPartListItems.Where(m => m.PartNumber == closer).Sum(m => m.Quantity));
+        // The leaf's lite inside its 3.5" stiles and rails, under the header.
+        var leafLite = elevation.Metadata.Lites.Single(l => l.IsDoorLeafLite);
+        Assert.Equal((29.0, 77.0), (leafLite.Width, leafLite.Height));
+    }
+
+    /// <summary>
+    /// A punched opening as the new-elevation screen adds it (one panel, no framing system) and a
+    /// subframe door in the storefront's first panel.
+    /// </summary>
+    [Theory]
+    [InlineData(true, DoorFrameType.FrameWithoutTransom)]
+    [InlineData(false, DoorFrameType.Subframe)]
+    public async Task APunchedOpeningAndASubframeGetTheirDoorFrameCut(bool punchedOpening, DoorFrameType frameType)
+    {
+        var job = PricedJob(withDoor: true);
+        var elevation = job.Elevations[0];
+        job.Entrances[0].DoorFrame.FrameType = frameType;
+        if (punchedOpening)
+            (elevation.ElevationType, elevation.NumberOfPanels, elevation.FrameId) = (ElevationTypesEnum.PunchedOpening, 1, null);
+
+        var processed = (await Processed(job)).JobDataCache.Elevations["e1"];
+
+        // The header across the 36" door, the jambs up to its top (84 + 1.75); the leaf's lite
+        // inside its 3.5" stiles and rails.
+        Assert.Equal(new[] { (CoreJobBuilder.DoorHead, 36), (CoreJobBuilder.DoorJamb, 85.75), (CoreJobBuilder.DoorJamb, 85.75) },
+            processed.CutList.Where(c => c.PartNumber is CoreJobBuilder.DoorJamb or CoreJobBuilder.DoorHead)
+                .SelectMany(c => Enumerable.Repeat((c.PartNumber, c.Length), c.Quantity)).OrderBy(c => c.PartNumber));
+        var leafLite = processed.Metadata.Lites.Single(l => l.IsDoorLeafLite);
+        Assert.Equal((29.0, 77.0), (leafLite.Width, leafLite.Height));
     }
 
     [Fact]

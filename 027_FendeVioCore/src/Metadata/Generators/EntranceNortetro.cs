@@ -69,7 +69,7 @@ namespace FendeVio.Core.Metadata.Generators
                                 throw new NullReferenceException($"{nameof(_framingSystem)} is null, but it should not be because this is a subframe entrance.");
                             }
                             var leftVert = shared.GeVerticalAssemblyByTypeOrDefault(_framingSystem, _elevation, Models.Assemblies.AssemblyType.Vertical, _metadata, 0);
-                            var rightVert = shared.GeVerticalAssemblyByTypeOrDefault(_framingSystem, _elevation, Models.Assemblies.AssemblyType.VerticalSegment2, _metadata, 1);
+                            var rightVert = shared.GeVerticalAssemblyByTypeOrDefault(_framingSystem, _elevation, Models.Assemblies.AssemblyType.Vertical, _metadata, 1);
                             var topHoriz = shared.GetHorizontalAssemblyOrDefault(_framingSystem, _elevation, Models.Assemblies.AssemblyType.Horizontal, _metadata, panelNumber: 1);
                             var norm = shared.GetDefaultDoorFrameAssemblyByType(entranceSystem.DoorFrame, Models.Assemblies.AssemblyType.DoorHeader);
 

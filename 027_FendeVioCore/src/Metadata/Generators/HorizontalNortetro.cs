@@ -235,7 +235,7 @@ public partial class HorizontalNortetro
                 // determines if a door frame is above a head horizontal that needs to be adjusted to the header height
                 if (_framingSystem.HasContinuousHead 
                     && _metadata.HeadReceptor != null
-                    && panel.Entrance.DoorFrame.FrameType != DoorFrameType.NonFramed)
+                    && panel.Entrance.DoorFrame.FrameType != DoorFrameType.Subframe)
                 {
                     var doorFrameSharedNortetro = new SharedNortetro();
                     var entranceTopFrame = doorFrameSharedNortetro.GetDefaultDoorFrameAssemblyByType(panel.Entrance.DoorFrame, AssemblyType.DoorHeader);
@@ -273,7 +273,7 @@ public partial class HorizontalNortetro
                 }
                 // determines if head horizontal should be set to the height of a door frame that does not have crossmember or drip
                 if(!isHeadHorizontalAdjustedToEntrance
-                    && panel.Entrance.DoorFrame.FrameType != DoorFrameType.NonFramed)
+                    && panel.Entrance.DoorFrame.FrameType != DoorFrameType.Subframe)
                 {
                     var doorFrameSharedNortetro = new SharedNortetro();
                     var entranceTopFrame = doorFrameSharedNortetro.GetDefaultDoorFrameAssemblyByType(panel.Entrance.DoorFrame, AssemblyType.DoorHeader);
@@ -290,7 +290,7 @@ public partial class HorizontalNortetro
                 // This test reads the frame type from the entrance system, not from the entrance's
                 // own door frame used above.
                 if(!isHeadHorizontalAdjustedToEntrance
-                    && panel.Entrance.System.DoorFrame.FrameType == DoorFrameType.TransomFramed)
+                    && panel.Entrance.System.DoorFrame.FrameType == DoorFrameType.FrameWithTransomHeader)
                 {
                     headAssembly = _sharedNortetro.GetDoorFrameAssembly(panel.Entrance.System, AssemblyType.TransomHeader, _elevation, panel.Number);
                     topHorizontal.Assembly = headAssembly;
@@ -475,9 +475,9 @@ public partial class HorizontalNortetro
                 panel.Horizontals.Add(bottomHorizontal);
                 continue;
             }
-            // Any horizontal already carrying a group id means this panel has been handled, so it
-            // is skipped. In practice this is the header added by the start panel.
-            if (panel.Horizontals.Any(h => h.HorizontalGroupId != null))
+            // A door header already on the panel means it has been handled, so it is skipped: the
+            // header added by the start panel, or a head that became the door header.
+            if (panel.Horizontals.Any(h => h.IsDoorHeader))
             {
                 continue;
             }
@@ -504,10 +504,10 @@ public partial class HorizontalNortetro
                 };
                 doorHeader.Y = panel.Entrance.DoorFrame.Height;
                 
-                // For a non-framed door, an existing horizontal whose MaxY and Y both sit at the
+                // For a subframe door, an existing horizontal whose MaxY and Y both sit at the
                 // door height plus the top-frame profile is reused as the subframe header. No new
                 // member is made in that case.
-                if (doorFrame.FrameType == DoorFrameType.NonFramed)
+                if (doorFrame.FrameType == DoorFrameType.Subframe)
                 {
                     var approxSubHeader = panel.Horizontals.FirstOrDefault(h => h.MaxY.AreApproximatelySame(doorFrame.Height + doorTopFrame.Profile));
                     if (approxSubHeader != null
@@ -523,7 +523,7 @@ public partial class HorizontalNortetro
                     var subframeHeader = doorHeader;
                     subframeHeader.X += doorLeftJamb.Profile;
                     panel.Entrance.SubframeHeader = subframeHeader;
-                    var subframeHeaderSillAssembly = _sharedNortetro.GetHorizontalAssemblyOrDefault(_framingSystem, _elevation, AssemblyType.SubframeHeader, _metadata, panel.Number);
+                    var subframeHeaderSillAssembly = _sharedNortetro.GetHorizontalAssemblyOrDefault(_framingSystem, _elevation, AssemblyType.Horizontal, _metadata, panel.Number);
                     doorHeader = new MetaHorizontal(subframeHeaderSillAssembly)
                     {
                         X = panel.X,

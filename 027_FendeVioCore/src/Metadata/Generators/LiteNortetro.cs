@@ -62,9 +62,9 @@ namespace FendeVio.Core.Metadata.Generators
             {
                 var panelDlos = GetDayLightOpeningRegionsInPanel(dlos, panel);
 
-                var horizontals = panel.Horizontals.Where(h => h.Assembly.Type != AssemblyType.TransomHeaderComponent).ToList();
+                var horizontals = panel.Horizontals.Where(h => h.Assembly.Type != AssemblyType.TransomHeader).ToList();
                 horizontals.OrderBy(h => h.Y).ToList();
-                var dlh = panel.Horizontals.FirstOrDefault(h => h.Assembly.Type == AssemblyType.TransomHeaderComponent || h.Assembly.Type == AssemblyType.HeaderComponent);
+                var dlh = panel.Horizontals.FirstOrDefault(h => h.Assembly.Type == AssemblyType.TransomHeader || h.Assembly.Type == AssemblyType.HeaderComponent);
 
                 // A door's header is appended after the other horizontals, so it becomes the last
                 // upper bound in the pairing loop.
@@ -1032,7 +1032,7 @@ namespace FendeVio.Core.Metadata.Generators
                 // With a continuous head, transom headers with zero reveal are dropped because the
                 // head receptor fragments already cover them. Meeting rails are dropped in the
                 // same way with a continuous sill.
-                horsUsingPanelProfiles.RemoveAll(h => _framingSystem.HasContinuousHead && h.Assembly.Type == AssemblyType.TransomHeaderComponent && h.Assembly.Reveal == 0);
+                horsUsingPanelProfiles.RemoveAll(h => _framingSystem.HasContinuousHead && h.Assembly.Type == AssemblyType.TransomHeader && h.Assembly.Reveal == 0);
                 
                 horsUsingPanelProfiles.RemoveAll(h => _framingSystem.HasContinuousSill && h.Assembly.Type == AssemblyType.MeetingRailComponent && h.Assembly.Reveal == 0);
             }

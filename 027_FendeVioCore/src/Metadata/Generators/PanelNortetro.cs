@@ -115,9 +115,9 @@ namespace FendeVio.Core.Metadata.Generators
                 }
 
                 double totalPanelWidthWithMods = entrance.DoorFrame.Width;
-                // For a double swing frame, the left and right jamb profiles are added to the
-                // space to fill.
-                if (entrance.DoorFrame.FrameType == DoorFrameType.DoubleSwing)
+                // A subframe's jambs stand inside the panel, so the left and right jamb profiles are
+                // added to the space to fill.
+                if (entrance.DoorFrame.FrameType == DoorFrameType.Subframe)
                 {
                     var sm = new SharedNortetro();
                     double leftProfile = ((AssemblyBaseWithProfile) sm.GetDoorJambAssembly(entrance.System.DoorFrame,AssemblyType.LeftDoorJamb,_elevation)).Profile;

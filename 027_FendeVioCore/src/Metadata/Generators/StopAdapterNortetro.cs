@@ -80,10 +80,10 @@ namespace FendeVio.Core.Metadata.Generators
 
         private void SideLiteOverrides()
         {
-            // The top stop is replaced only when the lite sits under a DoorTransom horizontal and
+            // The top stop is replaced only when the lite sits under a DoorHeader horizontal and
             // the door frame is neither Matted nor None. It is also skipped when SideLiteStopId
-            // matches no DoorStop component.
-            var sideLiteLites = _metadata.Lites.Where(l => l.TopHorizontal != null && l.TopHorizontal.Assembly.Type == AssemblyType.DoorTransom).ToList();
+            // matches no TransomStop component.
+            var sideLiteLites = _metadata.Lites.Where(l => l.TopHorizontal != null && l.TopHorizontal.Assembly.Type == AssemblyType.DoorHeader).ToList();
             foreach (var metaLite in sideLiteLites)
             {
                 var mentrance = metaLite.TopHorizontal?.Entrance;
@@ -96,7 +96,7 @@ namespace FendeVio.Core.Metadata.Generators
                     continue;
 
                 var sideLiteAssemblyStop = df.Assemblies
-                    .Where(a => a.Type == AssemblyType.DoorStop)
+                    .Where(a => a.Type == AssemblyType.TransomStop)
                     .OfType<DoorFrameComponent>()
                     .FirstOrDefault(a => a.Id == df.SideLiteStopId);
 
@@ -151,8 +151,8 @@ namespace FendeVio.Core.Metadata.Generators
 
                 var startPanel = entrance.Command.StartPanel;
                 var endPanel = entrance.Command.EndPanel;
-                var doorFrameComponentAssemblies = df.Assemblies.Where(a => a.Type == AssemblyType.DoorStop).OfType<DoorFrameComponent>();
-                // Each of these is null when its id matches no DoorStop component. The null is
+                var doorFrameComponentAssemblies = df.Assemblies.Where(a => a.Type == AssemblyType.TransomStop).OfType<DoorFrameComponent>();
+                // Each of these is null when its id matches no TransomStop component. The null is
                 // still assigned below, so it removes any stop set earlier on that side.
                 var doorLHStop = doorFrameComponentAssemblies.FirstOrDefault(a => a.Id == df.TransomStopIdLeft);
                 var doorTopStop = doorFrameComponentAssemblies.FirstOrDefault(a => a.Id == df.TransomStopIdTop);
@@ -502,7 +502,7 @@ namespace FendeVio.Core.Metadata.Generators
         {
             return lite.PanelNumbers.Any(p => p >= startPanel && p <= endPanel)
                 && lite.BottomHorizontal != null
-                && lite.BottomHorizontal.Assembly.Type == AssemblyType.DoorTransom;
+                && lite.BottomHorizontal.Assembly.Type == AssemblyType.DoorHeader;
         }
 
         public bool LiteTouchesLeftDoorJamb(int startPanel, MetaLite lite)
@@ -511,28 +511,28 @@ namespace FendeVio.Core.Metadata.Generators
             // by panel number for the right member.
             return !lite.IsDoorLeafLite &&
                 lite.PanelNumbers.First() == startPanel
-                && _metadata.Verticals[startPanel - 1].Assembly.Type == AssemblyType.DoorFrameLeft;
+                && _metadata.Verticals[startPanel - 1].Assembly.Type == AssemblyType.LeftDoorJamb;
         }
 
         public bool LiteTouchesRightDoorJamb(int endPanel, MetaLite lite)
         {
             return !lite.IsDoorLeafLite &&
                 lite.PanelNumbers.Last() == endPanel
-                && _metadata.Verticals[endPanel].Assembly.Type == AssemblyType.DoorFrameRight;
+                && _metadata.Verticals[endPanel].Assembly.Type == AssemblyType.RightDoorJamb;
         }
 
         public bool LiteTouchesConsecutiveLeftDoorJamb(int endPanel, MetaLite lite)
         {
             return !lite.IsDoorLeafLite &&
                 lite.PanelNumbers.First() == endPanel
-                && _metadata.Verticals[endPanel].Assembly.Type == AssemblyType.DoorFrameLeft;
+                && _metadata.Verticals[endPanel].Assembly.Type == AssemblyType.LeftDoorJamb;
         }
 
         public bool LiteTouchesTransomHeader(int startPanel, int endPanel, MetaLite lite)
         {
             return lite.PanelNumbers.Any(p => p >= startPanel && p <= endPanel)
                 && lite.TopHorizontal != null
-                && (lite.TopHorizontal.Assembly).Type == AssemblyType.TransomHead;
+                && (lite.TopHorizontal.Assembly).Type == AssemblyType.TransomHeader;
         }
     }
 }

@@ -49,8 +49,8 @@ namespace FendeVio.Core.Metadata.Generators
             {
                 // Both lookups run before either assignment, so a throw leaves both verticals as
                 // they were.
-                var leftJamb = GetAssemblyPunchOpening(Models.Assemblies.AssemblyType.LeftJambPunchOpening);
-                var rightjamb = GetAssemblyPunchOpening(Models.Assemblies.AssemblyType.RightJambPunchOpening);
+                var leftJamb = GetAssemblyPunchOpening(Models.Assemblies.AssemblyType.LeftDoorJamb);
+                var rightjamb = GetAssemblyPunchOpening(Models.Assemblies.AssemblyType.RightDoorJamb);
 
                 _metadata.Verticals[0].Assembly = leftJamb;
                 _metadata.Verticals[1].Assembly = rightjamb;

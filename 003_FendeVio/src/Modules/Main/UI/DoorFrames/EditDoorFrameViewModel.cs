@@ -249,7 +249,7 @@ namespace FendeVio.Modules.Main.UI.DoorFrames
             // state stays in sync with the active job without view code-behind handlers.
             _editorPermissionContext.ActiveJobChanged += OnActiveJobPermissionChanged;
 
-            foreach (var value in EnumExtensions.ToList(typeof(Hand)))
+            foreach (var value in EnumExtensions.ToList(typeof(Hand)).Where(v => (Hand)v.Value <= Hand.Other))
             {
                 Hands.Add(value);
             }
@@ -1320,7 +1320,7 @@ namespace FendeVio.Modules.Main.UI.DoorFrames
         private void RepopulateFrameTypes()
         {
             FrameTypes.Clear();
-            foreach (var value in EnumExtensions.ToList(typeof(DoorFrameType)))
+            foreach (var value in EnumExtensions.ToList(typeof(DoorFrameType)).Where(v => (DoorFrameType)v.Value <= DoorFrameType.Subframe))
             {
                 FrameTypes.Add(value);
             }

@@ -1004,8 +1004,8 @@ namespace FendeVio.Modules.Main.UI.DoorLeaves
                 DoorStileTypes.Add(t);
 
             HandTypes.Clear();
-            // ReverseCrossbarWithExitHardware is preserved on the model for existing legacy data but is no longer offered in this editor.
-            foreach (var t in typeof(Hand).ToList()) if (t.Description != Hand.ReverseCrossbarWithExitHardware.ToString()) HandTypes.Add(t);
+            // The hands the model holds, Left to Other.
+            foreach (var t in typeof(Hand).ToList()) if ((Hand)t.Value <= Hand.Other) HandTypes.Add(t);
 
             SwingTypes.Clear();
             foreach (var t in typeof(Swing).ToList())

@@ -142,14 +142,14 @@ public class FrameComponentsViewModel : EntranceComponentsViewModelBase
         FendeVio.Models.DoorFrame draft = Frame.Model;
 
         bool isArrowShaped = draft.FrameType is FendeVio.Models.DoorFrameType.FrameWithoutTransom
-            or FendeVio.Models.DoorFrameType.TransomFramed;
+            or FendeVio.Models.DoorFrameType.FrameWithTransomHeader;
 
         foreach (EntranceAssemblyGroup group in Groups)
         {
             switch (group.AssemblyType)
             {
                 case AssemblyType.TransomHeader:
-                    group.IsVisible = draft.FrameType == FendeVio.Models.DoorFrameType.TransomFramed;
+                    group.IsVisible = draft.FrameType == FendeVio.Models.DoorFrameType.FrameWithTransomHeader;
                     break;
 
                 case AssemblyType.TransomStop:
