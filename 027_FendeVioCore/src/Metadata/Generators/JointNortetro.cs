@@ -225,7 +225,7 @@ namespace FendeVio.Core.Metadata.Generators
 
         /// <summary>
         /// The metadata gives its members the framing system's assembly types (LeftJamb, Vertical,
-        /// RightJamb, ExtentionMember); the joint selections name them by their joint types.
+        /// RightJamb, ExtentionMember, ContinuousHead/ContinuousSill); the joint selections name them by their joint types.
         /// </summary>
         private static AssemblyType SelectionType(AssemblyType type) => type switch
         {
@@ -233,6 +233,8 @@ namespace FendeVio.Core.Metadata.Generators
             AssemblyType.RightJamb => AssemblyType.VerticalRight,
             AssemblyType.Vertical => AssemblyType.VerticalIntermediate,
             AssemblyType.ExtentionMember => AssemblyType.HorizontalIntermediate,
+            AssemblyType.ContinuousHead => AssemblyType.ReceptorHead,
+            AssemblyType.ContinuousSill => AssemblyType.ReceptorSill,
             _ => type
         };
 
