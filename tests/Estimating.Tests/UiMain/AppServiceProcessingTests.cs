@@ -235,10 +235,10 @@ public class AppServiceProcessingTests
 
         // The jambs from the sill to the top (100), the header (at the frame's 84) and threshold
         // across the 36" door, the stops up both jambs (84) and under the header; the transom header
-        // at the head and stops round the 36 x 12.5 transom lite, the top and bottom between the
-        // sides; the closer twice.
+        // at the head and stops round the 36 x 12.5 transom lite, the top and bottom across it
+        // and the sides between them (the system's stops run horizontally); the closer twice.
         Assert.Equal(new[] { (CoreJobBuilder.DoorHead, 36), (CoreJobBuilder.DoorJamb, 100), (CoreJobBuilder.DoorJamb, 100), (stop, 84), (stop, 84), (stop, 36), (threshold, 36.0),
-                (transomHeader, 36), (transomStop, 34.5), (transomStop, 34.5), (transomStop, 12.5), (transomStop, 12.5) },
+                (transomHeader, 36), (transomStop, 36), (transomStop, 36), (transomStop, 11), (transomStop, 11) },
             elevation.CutList.Where(c => c.PartNumber is CoreJobBuilder.DoorJamb or CoreJobBuilder.DoorHead or stop or threshold or transomHeader or transomStop)
                 .SelectMany(c => Enumerable.Repeat((c.PartNumber, c.Length), c.Quantity)).OrderBy(c => c.PartNumber).ThenByDescending(c => c.Length));
         Assert.Equal(2, elevation.GeneratedMiscPartListItems.Where(m => m.PartNumber == closer).Sum(m => m.Quantity));
