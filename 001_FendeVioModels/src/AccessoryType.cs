@@ -22,8 +22,6 @@ public enum AccessoryType
 	DoorGlass,
 	DoorPush,
 	DoorThreshold,
-	FRAME,
-	ProvidedByGlassShop,
 	Threshold,
 	/// <summary>Hardware accessories.</summary>
 	HARDWARE,

@@ -8,8 +8,6 @@ namespace FendeVio.Models
         /// </summary>
         Horizontal,
         Vertical,
-        // Members the v16 engine (027) uses.
-        Independent,
         // Members the screens use.
         Head,
     }

@@ -11,12 +11,7 @@ namespace FendeVio.Models
         Modified = 2,
         Added = 3,
         Deleted = 4,
-        Excluded = 5,
         New = 6,
         NewElement = 7,
-        NewItem = 8,
-        Removed = 9,
-        SkipLineItem = 10,
-        Unchanged = 11
     }
 }

@@ -13,8 +13,5 @@ namespace FendeVio.Models
 		TopOfBottomCaulk,
 		[Description("Above Sub Sill (vertical trim)")]
         TopOfSubSill,
-		// Members the v16 engine (027) uses.
-		Caulk,
-		RoughOpeningFromSill,
 	}
 }

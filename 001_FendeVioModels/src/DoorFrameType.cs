@@ -14,15 +14,10 @@ namespace FendeVio.Models
         FrameWithTransomHeader,
         Subframe,
         // Members the v16 engine (027) uses.
-        UpAndOver,
-        DoubleSwing,
         Matted,
         NORMAL,
-        NonFramed,
         None,
         OHeavyDuty,
-        Transom,
-        TransomFramed,
         TransomSidelite,
         /// <summary>No frame type given.</summary>
         Undefined,

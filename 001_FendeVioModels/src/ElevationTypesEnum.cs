@@ -13,7 +13,6 @@ namespace FendeVio.Models
         PunchedOpeningWithTransom,
         // Members the v16 engine (027) uses.
         Storefront,
-        Transom,
         /// <summary>An elevation customized from a punched opening.</summary>
         Customization,
     }

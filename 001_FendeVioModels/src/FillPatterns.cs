@@ -20,11 +20,6 @@ namespace FendeVio.Models
 		[Description("Outline")]
 		Outline = 5,
 		// Members the v16 engine (027) uses.
-		Cross,
-		Dot,
-		Dots,
-		FromGlazingOption,
 		NotAssigned,
-		OutlineOnly,
 	}
 }

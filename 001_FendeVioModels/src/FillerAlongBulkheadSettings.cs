@@ -13,8 +13,5 @@ namespace FendeVio.Models
         ContinueSideLiteFiller = 1,
         [Description("No Filler")]
         NoFiller = 2,
-        // Members the v16 engine (027) uses.
-        CutFillerAlongBulkhead,
-        DontCut,
     }
 }

@@ -11,7 +11,5 @@ namespace FendeVio.Models {
         Excluded,
         // Members the v16 engine (027) uses.
         Preserved,
-        /// <summary>The cut was removed from the elevation.</summary>
-        Removed,
     }
 }

@@ -17,12 +17,9 @@ public enum Hand
     [Description("Other")]
     Other = 3,
     // Members the v16 engine (027) uses.
-    Double,
     LH,
     LHR,
     RH,
     /// <summary>No hand given.</summary>
     None,
-    // Members the screens use.
-    ReverseCrossbarWithExitHardware,
 }

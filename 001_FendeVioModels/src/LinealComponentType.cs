@@ -30,6 +30,5 @@ namespace FendeVio.Models
         // Members the v16 engine (027) uses.
         GLAZING_GASKET,
         Glazing,
-        PERIMETER_DESIGN_SPACER,
     }
 }

@@ -7,13 +7,10 @@ namespace FendeVio.Models
     public enum MiscPartSource
     {
         Generated,
-        Computed,
         UserAdded,
         AddedByUser,
         Manual,
         AdditionalPart,
-        Adjustment,
         Inventory,
-        Product
     }
 }

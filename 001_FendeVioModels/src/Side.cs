@@ -38,7 +38,6 @@ namespace FendeVio.Models
         Bottom,
         // Members the v16 engine (027) uses.
         East,
-        South,
         West,
         // Members the screens use.
         Header,

@@ -17,9 +17,5 @@ namespace FendeVio.Models
         /// TrialNotStarted takes 5 and is not placed next to Trialing; keep the number.
         /// </summary>
         TrialNotStarted = 5,
-        /// <summary>The names the sign-in gate reads: no subscription yet, paid, in trial.</summary>
-        Null = 6,
-        Paid = 7,
-        Trial = 8
     }
 }

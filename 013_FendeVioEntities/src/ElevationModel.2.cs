@@ -20,10 +20,6 @@ namespace FendeVio.Entities
         /// </summary>
         CutListOnly = 1,
         /// <summary>
-        /// Elevation of a framing system only
-        /// </summary>
-        Frame = 2,
-        /// <summary>
         /// Elevation drawn in CAD
         /// </summary>
         Cad = 3,
@@ -34,8 +30,6 @@ namespace FendeVio.Entities
         // Members the v15 dialogs (005) use.
         Unknown = 5,
         CutList = 6,
-        Basic = 7,
-        Framed = 8,
         SingleDoor = 9,
         AddAndUpgrade = 10
     }

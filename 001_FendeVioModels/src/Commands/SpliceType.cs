@@ -14,14 +14,8 @@ public enum SpliceType
     Horizontal, // Glass stops.
     Receptor, // Receptor
     SillHead, // Sillhead joint.
-    Stock, // Splices of stock lengths at the selected verticals.
-    Sections, // Splices between sections at the selected verticals.,
-    // Members the v16 engine (027) uses.
-    Mullion,
-    Occurance,
     // Members the screens use.
     AllPanel,
-    Glide,
     HorizontalBackMember,
     HorizontalMitered,
 }

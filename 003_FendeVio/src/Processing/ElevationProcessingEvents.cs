@@ -23,9 +23,6 @@ namespace FendeVio.Core.Processing
         Complete,
         Error,
         Queued,
-        Started,
-        Succeeded,
-        Failed,
         Cancelled,
     }
 

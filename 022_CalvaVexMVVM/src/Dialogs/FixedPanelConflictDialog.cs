@@ -15,9 +15,6 @@ namespace CalvaVex.MVVM.Dialogs
         AddToAlerts,
         /// <summary>Keep the opening width the Nortetro setting asks for.</summary>
         Nortetro,
-        CopyError,
-        CopyAndReduceFrame,
-        Unfix,
         ReCalculate
     }
 

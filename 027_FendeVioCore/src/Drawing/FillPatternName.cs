@@ -6,13 +6,12 @@ namespace FendeVio.Core.Drawing
     public static class FillPatternName
     {
         /// <summary>
-        /// The hatch pattern name of a fill; an unassigned fill (or one taken from the glazing
-        /// option) draws with the settings' glass pattern. "OUTLINE" means no fill; anything else
-        /// unmapped is SOLID.
+        /// The hatch pattern name of a fill; an unassigned (or default) fill draws with the
+        /// settings' glass pattern. "OUTLINE" means no fill; anything else unmapped is SOLID.
         /// </summary>
         public static string For(FillPatterns fill, RoamingDrawingSettings settings)
         {
-            if (fill is FillPatterns.NotAssigned or FillPatterns.FromGlazingOption or FillPatterns.Default)
+            if (fill is FillPatterns.NotAssigned or FillPatterns.Default)
             {
                 fill = settings?.GlassPattern ?? FillPatterns.Solid;
             }
@@ -20,16 +19,12 @@ namespace FendeVio.Core.Drawing
             switch (fill)
             {
                 case FillPatterns.CrossHatch:
-                case FillPatterns.Cross:
                     return "CrossHatchPattern";
                 case FillPatterns.Diagonal:
                     return "DiagonalPattern";
                 case FillPatterns.Dotted:
-                case FillPatterns.Dot:
-                case FillPatterns.Dots:
                     return "DotPattern";
                 case FillPatterns.Outline:
-                case FillPatterns.OutlineOnly:
                     return "OUTLINE";
                 default:
                     return "SOLID";

@@ -12,7 +12,6 @@ namespace FendeVio.Core.Entrances
         Drag3D,
         ReadOnly,
         PredefinedCatalog,
-        DoorEntrance,
         Doors,
     }
 }

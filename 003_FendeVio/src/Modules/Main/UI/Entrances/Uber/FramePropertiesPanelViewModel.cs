@@ -401,7 +401,7 @@ public class FramePropertiesPanelViewModel : EntranceComponentPanelViewModelBase
     /// <summary>
     /// Both plain transoms and topflight transoms show the transom settings.
     /// </summary>
-    public bool HasTransom => FrameType is DoorFrameType.Transom or DoorFrameType.FrameWithTransomHeader;
+    public bool HasTransom => FrameType is DoorFrameType.FrameWithTransomHeader;
 
     public bool IsSubframe => FrameType == DoorFrameType.Subframe;
 
