@@ -22,10 +22,10 @@ namespace FendeVio.Core.Assemblies
                 case "All Horizontal":
                     return assemblyType == AssemblyType.Head
                         || assemblyType == AssemblyType.Sill
-                        || assemblyType == AssemblyType.HorizontalIntermediate;
+                        || assemblyType == AssemblyType.ExtentionMember;
 
                 case "All Intermediate Horizontals":
-                    return assemblyType == AssemblyType.HorizontalIntermediate;
+                    return assemblyType == AssemblyType.ExtentionMember;
 
                 case "All Heads":
                     return assemblyType == AssemblyType.Head;
@@ -41,33 +41,42 @@ namespace FendeVio.Core.Assemblies
 
                 // Vertical covers both jambs and intermediate verticals.
                 case "All Vertical":
-                    return assemblyType == AssemblyType.VerticalLeft
-                        || assemblyType == AssemblyType.VerticalRight
-                        || assemblyType == AssemblyType.VerticalIntermediate;
+                    return assemblyType == AssemblyType.LeftJamb
+                        || assemblyType == AssemblyType.RightJamb
+                        || assemblyType == AssemblyType.Vertical;
 
                 case "All Intermediate Verticals":
-                    return assemblyType == AssemblyType.VerticalIntermediate;
+                    return assemblyType == AssemblyType.Vertical;
 
                 case "All Jambs":
-                    return assemblyType == AssemblyType.VerticalLeft
-                        || assemblyType == AssemblyType.VerticalRight;
+                    return assemblyType == AssemblyType.LeftJamb
+                        || assemblyType == AssemblyType.RightJamb;
 
                 case "All Left Jambs":
-                    return assemblyType == AssemblyType.VerticalLeft;
+                    return assemblyType == AssemblyType.LeftJamb;
 
                 case "All Right Jambs":
-                    return assemblyType == AssemblyType.VerticalRight;
+                    return assemblyType == AssemblyType.RightJamb;
+
+                case "All Door Jambs":
+                    return assemblyType == AssemblyType.LeftDoorJamb || assemblyType == AssemblyType.RightDoorJamb;
+
+                case "All Left Door Jambs":
+                    return assemblyType == AssemblyType.LeftDoorJamb;
+
+                case "All Right Door Jambs":
+                    return assemblyType == AssemblyType.RightDoorJamb;
 
                 // Receptor tokens match receptor assembly types directly, even though their
                 // options describe verticals meeting receptors.
                 case "All Receptors":
-                    return assemblyType == AssemblyType.ReceptorHead || assemblyType == AssemblyType.ReceptorSill;
+                    return assemblyType == AssemblyType.ContinuousHead || assemblyType == AssemblyType.ContinuousSill;
 
                 case "Head Receptors":
-                    return assemblyType == AssemblyType.ReceptorHead;
+                    return assemblyType == AssemblyType.ContinuousHead;
 
                 case "Sill Receptors":
-                    return assemblyType == AssemblyType.ReceptorSill;
+                    return assemblyType == AssemblyType.ContinuousSill;
 
                 // Edge tokens carry positional context an assembly type alone does not.
                 case "Left Edge":
@@ -95,12 +104,12 @@ namespace FendeVio.Core.Assemblies
             },
             new AssemblyJointOption("Any Horizontal", "All Horizontal")
             {
-                AssemblyTypes = new List<AssemblyType> { AssemblyType.Head, AssemblyType.Sill, AssemblyType.HorizontalIntermediate },
+                AssemblyTypes = new List<AssemblyType> { AssemblyType.Head, AssemblyType.Sill, AssemblyType.ExtentionMember },
                 Description = "Includes: Horizontal, Head, and Sill assemblies"
             },
             new AssemblyJointOption("Any Intermediate Horizontal", "All Intermediate Horizontals")
             {
-                AssemblyTypes = new List<AssemblyType> { AssemblyType.HorizontalIntermediate },
+                AssemblyTypes = new List<AssemblyType> { AssemblyType.ExtentionMember },
                 Description = "Includes: Horizontal assemblies only"
             },
             new AssemblyJointOption("Any Head", "All Heads")
@@ -115,27 +124,27 @@ namespace FendeVio.Core.Assemblies
             },
             new AssemblyJointOption("Any Vertical", "All Vertical")
             {
-                AssemblyTypes = new List<AssemblyType> { AssemblyType.VerticalIntermediate, AssemblyType.VerticalLeft, AssemblyType.VerticalRight },
+                AssemblyTypes = new List<AssemblyType> { AssemblyType.Vertical, AssemblyType.LeftJamb, AssemblyType.RightJamb },
                 Description = "Includes: Intermediate Vertical, Left Jamb, and Right Jamb assemblies"
             },
             new AssemblyJointOption("Any Intermediate Verticals", "All Intermediate Verticals")
             {
-                AssemblyTypes = new List<AssemblyType> { AssemblyType.VerticalIntermediate },
+                AssemblyTypes = new List<AssemblyType> { AssemblyType.Vertical },
                 Description = "Includes: Vertical assemblies only"
             },
             new AssemblyJointOption("Any Jamb", "All Jambs")
             {
-                AssemblyTypes = new List<AssemblyType> { AssemblyType.VerticalLeft, AssemblyType.VerticalRight },
+                AssemblyTypes = new List<AssemblyType> { AssemblyType.LeftJamb, AssemblyType.RightJamb },
                 Description = "Includes: Left Jamb and Right Jamb assemblies"
             },
             new AssemblyJointOption("Any Left Jamb", "All Left Jambs")
             {
-                AssemblyTypes = new List<AssemblyType> { AssemblyType.VerticalLeft },
+                AssemblyTypes = new List<AssemblyType> { AssemblyType.LeftJamb },
                 Description = "Includes: Left Jamb assemblies only"
             },
             new AssemblyJointOption("Any Right Jamb", "All Right Jambs")
             {
-                AssemblyTypes = new List<AssemblyType> { AssemblyType.VerticalRight },
+                AssemblyTypes = new List<AssemblyType> { AssemblyType.RightJamb },
                 Description = "Includes: Right Jamb assemblies only"
             },
             new AssemblyJointOption("Any Opening Edge", "All Opening Edges")

@@ -87,6 +87,31 @@ public class JointMetadataTests
     }
 
     [Fact]
+    public async Task The_editors_generic_joint_choices_match_the_members_the_framing_system_and_door_frame_store()
+    {
+        var job = CoreJobBuilder.BuildJob();
+        var system = job.FramingSystems[0];
+        system.HasContinuousHead = true;
+        system.Assemblies.Add(CoreJobBuilder.Assembly(AssemblyType.ContinuousHead, "R900", 1.75));
+        // The editor's group choices, told apart by their part.
+        foreach (var (join, meet, part) in new[] { ("Any", "All Door Jambs", "DOOR"), ("All Vertical", "Head Receptors", "RECEPTOR"), ("All Horizontal", "All Vertical", "MULLION") })
+            system.JointAssemblies.Add(new JointConfiguration { JointAssemblySelections = { join }, MeetAssemblySelections = { meet }, PerJointParts = { Part(part, 1) } });
+
+        var joints = (await Process(job)).Joints;
+        string PartOf(string join, string meet) =>
+            joints.First(j => j.JoinAssemblyId == join && j.MeetEndAssemblyId == meet).JointAssembly?.PerJointParts.Single().PartNumber;
+
+        // The head, sill and horizontal at the door frame's jamb, and its header between its jambs.
+        Assert.All(new[] { "Head", "Sill", "ExtentionMember" }, h => Assert.Equal("DOOR", PartOf(h, "RightDoorJamb")));
+        Assert.Equal("DOOR", PartOf("DoorHeader", "LeftDoorJamb"));
+        // The mullion under the head receptor (a door jamb is no framing-system vertical).
+        Assert.Equal("RECEPTOR", PartOf("Vertical", "ContinuousHead"));
+        Assert.Null(PartOf("RightDoorJamb", "ContinuousHead"));
+        // The horizontal at the mullion and at the wall jamb.
+        Assert.Equal(("MULLION", "MULLION"), (PartOf("ExtentionMember", "Vertical"), PartOf("ExtentionMember", "RightJamb")));
+    }
+
+    [Fact]
     public async Task Vertical_joints_at_sill_and_head_come_with_the_framing_system_setting()
     {
         var job = CoreJobBuilder.BuildJob(withDoor: false);

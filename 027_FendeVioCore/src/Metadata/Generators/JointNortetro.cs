@@ -212,8 +212,8 @@ namespace FendeVio.Core.Metadata.Generators
         /// </summary>
         private JointConfiguration FindConfiguration(MetaJoint joint)
         {
-            var joinType = SelectionType(_joinTypes[joint]);
-            var meetType = _meetTypes[joint] is AssemblyType met ? SelectionType(met) : (AssemblyType?)null;
+            var joinType = _joinTypes[joint];
+            var meetType = _meetTypes[joint];
             var edgeSelection = EdgeSelection(joint);
 
             return _framingSystem.JointAssemblies?.FirstOrDefault(c =>
@@ -222,21 +222,6 @@ namespace FendeVio.Core.Metadata.Generators
                     ? s == joint.MeetEndAssemblyId || AssemblyJoints.MatchesJointSelection(meetType.Value, s)
                     : edgeSelection != null && (s == edgeSelection || s == "All Opening Edges" || s == "Any")) == true);
         }
-
-        /// <summary>
-        /// The metadata gives its members the framing system's assembly types (LeftJamb, Vertical,
-        /// RightJamb, ExtentionMember, ContinuousHead/ContinuousSill); the joint selections name them by their joint types.
-        /// </summary>
-        private static AssemblyType SelectionType(AssemblyType type) => type switch
-        {
-            AssemblyType.LeftJamb => AssemblyType.VerticalLeft,
-            AssemblyType.RightJamb => AssemblyType.VerticalRight,
-            AssemblyType.Vertical => AssemblyType.VerticalIntermediate,
-            AssemblyType.ExtentionMember => AssemblyType.HorizontalIntermediate,
-            AssemblyType.ContinuousHead => AssemblyType.ReceptorHead,
-            AssemblyType.ContinuousSill => AssemblyType.ReceptorSill,
-            _ => type
-        };
 
         /// <summary>The edge selection token of an end at the opening edge; null for other joints.</summary>
         private static string EdgeSelection(MetaJoint joint)
