@@ -252,7 +252,7 @@ public partial class EditorViewModel
                             // in step.
                             var newDoorFrame = entrance.DoorFrame.DeepCopy();
                             newDoorFrame.Id = ObjectId.GenerateNewId().ToString();
-                            newDoorFrame.Width = args.FixedPanelsWidth;
+                            newDoorFrame.Width = args.FixedPanelsWidth - (args.DoorFrameWidth - entrance.DoorFrame.Width);
                             entrance.DoorFrame = newDoorFrame;
                             entrance.DoorFrameId = newDoorFrame.Id;
 
@@ -263,7 +263,7 @@ public partial class EditorViewModel
                                 // pattern as the frame.
                                 var newDoorLeaf = entrance.DoorLeaf1.DeepCopy();
                                 newDoorLeaf.Id = ObjectId.GenerateNewId().ToString();
-                                newDoorLeaf.OpeningWidth = args.FixedPanelsWidth;
+                                newDoorLeaf.OpeningWidth = newDoorFrame.Width;
                                 entrance.DoorLeaf1 = newDoorLeaf;
                                 entrance.DoorLeaf1Id = newDoorLeaf.Id;
                             }

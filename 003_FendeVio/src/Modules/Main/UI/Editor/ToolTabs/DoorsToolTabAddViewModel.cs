@@ -362,18 +362,17 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs
                 double messageProfile = 0;
                 double framingSystemProfile = metadata.FramingSystem.Profile;
                 // The picked job entrance takes precedence over the entrance being edited when
-                // choosing which frame profile to compare. Punch-opening frames are never
-                // compared.
+                // choosing which frame profile to compare. Subframes are never compared.
                 if (SelectedEntrance != null)
                 {
-                    if (SelectedEntrance.System.DoorFrame.FrameType != DoorFrameType.PunchOpening && metadata.FramingSystem.Profile != SelectedEntrance.System.DoorFrame.DefaultProfile)
+                    if (SelectedEntrance.System.DoorFrame.FrameType != DoorFrameType.Subframe && metadata.FramingSystem.Profile != SelectedEntrance.System.DoorFrame.DefaultProfile)
                     {
                         messageProfile = SelectedEntrance.System.DoorFrame.DefaultProfile;
                     }
                 }
                 else if (Entrance?.DoorFrame != null)
                 {
-                    if (Entrance.DoorFrame.FrameType != DoorFrameType.PunchOpening && metadata.FramingSystem.Profile != Entrance.DoorFrame.DefaultProfile)
+                    if (Entrance.DoorFrame.FrameType != DoorFrameType.Subframe && metadata.FramingSystem.Profile != Entrance.DoorFrame.DefaultProfile)
                     {
                         messageProfile = Entrance.DoorFrame.DefaultProfile;
                     }
@@ -428,7 +427,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs
                         // id.
                         DoorFrame newDoorFrame = Entrance.DoorFrame.DeepCopy();
                         newDoorFrame.Id = ObjectId.GenerateNewId().ToString();
-                        newDoorFrame.Width = _pendingConflict.FixedPanelsWidth;
+                        newDoorFrame.Width = _pendingConflict.FixedPanelsWidth - (_pendingConflict.DoorFrameWidth - Entrance.DoorFrame.Width);
                         Entrance.DoorFrame = newDoorFrame;
                         Entrance.DoorFrameId = newDoorFrame.Id;
                         DoorFrameId = newDoorFrame.Id;
@@ -440,7 +439,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs
                         {
                             FendeVio.Models.DoorLeaf newDoorLeaf = Entrance.DoorLeaf1.DeepCopy();
                             newDoorLeaf.Id = ObjectId.GenerateNewId().ToString();
-                            newDoorLeaf.OpeningWidth = _pendingConflict.FixedPanelsWidth;
+                            newDoorLeaf.OpeningWidth = newDoorFrame.Width;
                             Entrance.DoorLeaf1 = newDoorLeaf;
                             Entrance.DoorLeaf1Id = newDoorLeaf.Id;
                             DoorLeafId = newDoorLeaf.Id;
@@ -1542,7 +1541,7 @@ private void LoadEntrances()
 
     FramingSystem? framingSystem = this.ElevationMetadata.FramingSystem;
     bool pressurePlates = false;
-    // When the framing system has pressure plates, only punch-opening entrances are listed.
+    // When the framing system has pressure plates, only subframe entrances are listed.
     if (framingSystem != null && framingSystem.HasPressurePlates == true)
     {
         pressurePlates = true;
@@ -1550,7 +1549,7 @@ private void LoadEntrances()
 
     foreach (var entranceDefinition in _appService.JobDataCache.Entrances)
     {
-        if (pressurePlates && entranceDefinition.DoorFrame.FrameType != DoorFrameType.PunchOpening)
+        if (pressurePlates && entranceDefinition.DoorFrame.FrameType != DoorFrameType.Subframe)
         {
             continue;
         }
