@@ -1035,7 +1035,7 @@ public abstract class AssemblyDetailViewModelBase : BindableBase, IWindowManager
             MemberTypes.Clear();
             SpliceMemberTypes.Clear();
 
-            foreach (var item in EnumExtensions.ToList(typeof(MemberType)))
+            foreach (var item in EnumExtensions.ToList(typeof(MemberType)).Where(v => (MemberType)v.Value <= MemberType.FC))
             {
                 MemberTypes.Add(item);
                 SpliceMemberTypes.Add(item);

@@ -47,7 +47,7 @@ namespace FendeVio.Modules.Main.UI.Assemblies
 
 			// Populate the list of Member Types
 			MemberTypes.Clear();
-			foreach (var item in EnumExtensions.ToList(typeof(MemberType)))
+			foreach (var item in EnumExtensions.ToList(typeof(MemberType)).Where(v => (MemberType)v.Value <= MemberType.FC))
 			{
 				MemberTypes.Add(item);
 			}

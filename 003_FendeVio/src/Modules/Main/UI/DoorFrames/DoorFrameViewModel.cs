@@ -48,12 +48,12 @@ namespace FendeVio.Modules.Main.UI.DoorFrames
 
             // The setter is bypassed during construction, so the transom flags are derived here
             // from the loaded frame type, using the same rule as the FrameType setter.
-            if (FrameType == DoorFrameType.SingleDoorTranSomeSideLite || FrameType == DoorFrameType.SingleSideLite)
+            if (FrameType == DoorFrameType.FrameWithTransomHeader)
             {
                 HasTransom = true;
             }
 
-            if (FrameType == DoorFrameType.SingleDoorTranSomeSideLite)
+            if (FrameType == DoorFrameType.FrameWithTransomHeader)
             {
                 HasTransomHeader = true;
             }
@@ -163,10 +163,9 @@ namespace FendeVio.Modules.Main.UI.DoorFrames
             {
                 SetModelProperty(() => Model.FrameType, x => Model.FrameType = x, value);
 
-                // Only the transom-and-sidelite type has a transom header. Both that type and
-                // sidelite-only show transom stops.
-                HasTransomHeader = FrameType == DoorFrameType.SingleDoorTranSomeSideLite;
-                if (FrameType == DoorFrameType.SingleDoorTranSomeSideLite || FrameType == DoorFrameType.SingleSideLite)
+                // Only the Transom (w/ Transom Header) type has a transom header and transom stops.
+                HasTransomHeader = FrameType == DoorFrameType.FrameWithTransomHeader;
+                if (FrameType == DoorFrameType.FrameWithTransomHeader)
                 {
                     HasTransom = true;
                 }

@@ -253,11 +253,11 @@ namespace FendeVio.Modules.Main.UI.DoorFrames
             {
                 Hands.Add(value);
             }
-            foreach (var value in EnumExtensions.ToList(typeof(Swing)))
+            foreach (var value in EnumExtensions.ToList(typeof(Swing)).Where(v => (Swing)v.Value <= Swing.Both))
             {
                 Swings.Add(value);
             }
-            foreach (var value in EnumExtensions.ToList(typeof(Pivot)))
+            foreach (var value in EnumExtensions.ToList(typeof(Pivot)).Where(v => (Pivot)v.Value <= Pivot.ContinuousGear))
             {
                 Pivots.Add(value);
             }

@@ -808,15 +808,15 @@ namespace FendeVio.Modules.Main.UI.DoorLeaves
             {
                 DoorStileTypes.Add(item);
             }
-            foreach (var item in typeof(Hand).ToList())
+            foreach (var item in typeof(Hand).ToList().Where(v => (Hand)v.Value <= Hand.Other))
             {
                 HandTypes.Add(item);
             }
-            foreach (var item in typeof(Swing).ToList())
+            foreach (var item in typeof(Swing).ToList().Where(v => (Swing)v.Value <= Swing.Both))
             {
                 SwingTypes.Add(item);
             }
-            foreach (var item in typeof(Pivot).ToList())
+            foreach (var item in typeof(Pivot).ToList().Where(v => (Pivot)v.Value <= Pivot.ContinuousGear))
             {
                 HingeTypes.Add(item);
             }

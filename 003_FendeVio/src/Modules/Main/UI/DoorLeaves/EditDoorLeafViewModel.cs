@@ -1008,11 +1008,11 @@ namespace FendeVio.Modules.Main.UI.DoorLeaves
             foreach (var t in typeof(Hand).ToList()) if ((Hand)t.Value <= Hand.Other) HandTypes.Add(t);
 
             SwingTypes.Clear();
-            foreach (var t in typeof(Swing).ToList())
+            foreach (var t in typeof(Swing).ToList().Where(v => (Swing)v.Value <= Swing.Both))
                 SwingTypes.Add(t);
 
             HingeTypes.Clear();
-            foreach (var t in typeof(Pivot).ToList())
+            foreach (var t in typeof(Pivot).ToList().Where(v => (Pivot)v.Value <= Pivot.ContinuousGear))
                 HingeTypes.Add(t);
 
             ClosureTypes.Clear();

@@ -93,7 +93,7 @@ namespace FendeVio.Modules.Main.UI.Entrances
             _apiClient = apiClient;
             _telemetry = telemetry;
             _errorLogger = errorLogger;
-            Hands = EnumExtensions.ToList(typeof(Hand));
+            Hands = EnumExtensions.ToList(typeof(Hand)).Where(v => (Hand)v.Value <= Hand.Other).ToList();
         }
 
         #region Properties  

@@ -1411,7 +1411,7 @@ namespace FendeVio.Modules.Main.UI.Parts
         private void PopulateHandlingTypes()
         {
             HandlingTypes.Clear();
-            foreach (var item in EnumExtensions.ToList(typeof(PartHandling)))
+            foreach (var item in EnumExtensions.ToList(typeof(PartHandling)).Where(v => (PartHandling)v.Value <= PartHandling.Optimize))
             {
                 HandlingTypes.Add(item);
             }

@@ -79,8 +79,8 @@ public class FramePropertiesPanelViewModel : EntranceComponentPanelViewModelBase
 
     #region Lookups
 
-    public IEnumerable<DoorFrameType> FrameTypes => Enum.GetValues<DoorFrameType>();
-    public IEnumerable<Pivot> Pivots => Enum.GetValues<Pivot>();
+    public IEnumerable<DoorFrameType> FrameTypes => Enum.GetValues<DoorFrameType>().Where(v => v <= DoorFrameType.Subframe);
+    public IEnumerable<Pivot> Pivots => Enum.GetValues<Pivot>().Where(v => v <= Pivot.ContinuousGear);
     public IEnumerable<ClosureType> ClosureTypes => Enum.GetValues<ClosureType>();
     public IEnumerable<PanicType> PanicTypes => Enum.GetValues<PanicType>();
     public IEnumerable<FillerAlongBulkheadSettings> FillerAlongBulkheadSettings => Enum.GetValues<FillerAlongBulkheadSettings>();

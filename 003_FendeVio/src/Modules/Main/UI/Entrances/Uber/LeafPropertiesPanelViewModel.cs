@@ -104,7 +104,7 @@ namespace FendeVio.Modules.Main.UI.Entrances.Uber
             }
         }
 
-        public IEnumerable<Pivot> Pivots => System.Enum.GetValues<Pivot>();
+        public IEnumerable<Pivot> Pivots => System.Enum.GetValues<Pivot>().Where(v => v <= Pivot.ContinuousGear);
         public IEnumerable<ClosureType> ClosureTypes => System.Enum.GetValues<ClosureType>();
         public IEnumerable<PanicType> PanicTypes => System.Enum.GetValues<PanicType>();
         public IEnumerable<DoorLeafType> LeafTypes => System.Enum.GetValues<DoorLeafType>();
