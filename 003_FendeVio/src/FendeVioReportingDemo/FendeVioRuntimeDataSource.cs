@@ -820,9 +820,8 @@ namespace FendeVioReportingDemo
                 {
                     if (entrance.DoorLeaf1 is not null)
                     {
-                        // A Right-hand leaf counts as two leaves, and any other hand counts as
-                        // one.
-                        doorLeafCount += entrance.DoorLeaf1.Hand == Hand.Right ? 2 : 1;
+                        // A Pair leaf counts as two leaves, and any other hand counts as one.
+                        doorLeafCount += entrance.DoorLeaf1.Hand == Hand.Pair ? 2 : 1;
                     }
                 }
 
@@ -956,7 +955,7 @@ namespace FendeVioReportingDemo
                     glassCost.Sum(l => l.Area * l.Quantity / elevation.Quantity),
                     glassCost.Sum(l => l.Perimeter * l.Quantity / elevation.Quantity),
                     elevationCache.GlassCuts.Count,
-                    elevationCache.CutList.Count / elevation.Quantity,
+                    elevationCache.CutList.Count(c => c.State != CutListItemState.Deleted) / elevation.Quantity,
                     elevationMetadata?.JointCount ?? 0,
                     framingMaterialCostRetail,
                     hardwareMaterialCostRetail,

@@ -59,6 +59,19 @@ public class ExportTests : IDisposable
     }
 
     [Fact]
+    public async Task TigerStopCutsExportLeavesOutACutDeletedInTheCutList()
+    {
+        var (job, cache) = await OptimizedJob();
+        var cuts = cache.Elevations["e1"].CutList;
+        cuts.Single(c => c.PartNumber == CoreJobBuilder.Sill).State = CutListItemState.Deleted;
+        var file = Path.Combine(_folder, "cuts.csv");
+
+        new TigerStopCsvExportService().ExportNonOptimizedCutListToFile(job, cuts, file);
+
+        Assert.DoesNotContain(File.ReadAllLines(file), r => r.Contains("," + CoreJobBuilder.Sill + ","));
+    }
+
+    [Fact]
     public async Task GenericExportWritesEachCutAndTheDropOfEachBar()
     {
         var (job, cache) = await OptimizedJob();

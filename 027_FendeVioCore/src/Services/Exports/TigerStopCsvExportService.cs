@@ -24,6 +24,7 @@ namespace FendeVio.Core.Services.Exports
 
             // Build list of CutListExportItem
             var exportItems = items
+                .Where(item => item.State != CutListItemState.Deleted)
                 .GroupBy(item => new { item.ElevationId, item.PartNumber, item.Length })
                 .Select(g =>
                 {
