@@ -320,6 +320,48 @@ public class AppServiceProcessingTests
     }
 
     [Fact]
+    public async Task AnIntermediateHorizontalAlternatedInTheAssemblyTabIsCutFromTheAlternate()
+    {
+        const string alternate = "I410";
+        var job = PricedJob();
+        var other = CoreJobBuilder.Assembly(AssemblyType.ExtentionMember, alternate, 1.75);
+        other.Id = "H2";
+        job.FramingSystems[0].Assemblies.Add(other);
+        job.Parts.Add(new Part(alternate, "v1") { DisplayPartNumber = alternate, Handling = PartHandling.Optimize, Length = 288 });
+        var elevation = job.Elevations[0];
+        // As the assembly tab saves it for the horizontal's piece in panel 2: the piece's type and
+        // its index among that panel's horizontals (sill, horizontal, head).
+        var horizontal = elevation.Commands.OfType<HorizontalCommand>().Single();
+        elevation.Commands.Add(new UpdateAssemblyCommand { Type = AssemblyType.ExtentionMember, AssemblyId = other.Id, ParentCommandId = horizontal.Id, MetaColumnNumber = 2, HorizontalIndex = 1 });
+
+        var cuts = (await Processed(job)).JobDataCache.Elevations["e1"].CutList;
+
+        // Panel 2's piece from the alternate, panel 3's from the system's horizontal.
+        int Count(string partNumber) => cuts.Where(c => c.PartNumber == partNumber).Sum(c => c.Quantity);
+        Assert.Equal((1, 1), (Count(alternate), Count(CoreJobBuilder.Horizontal)));
+    }
+
+    [Fact]
+    public async Task TheHeadsOverAnUpAndOverPairReachingTheHeadRunAsOneHeader()
+    {
+        var job = PricedJob(withDoor: true);
+        var elevation = job.Elevations[0];
+        (elevation.OriginalWidth, elevation.NumberOfPanels, elevation.CaulkJoints) = (160, 4, new QuartetValue<double?>(0.25, 0.25, 0.25, 0.25));
+        elevation.Commands.Clear();
+        elevation.Commands.Add(new EntranceCommand { EntranceId = "en1", Code = "D1", StartPanel = 2, EndPanel = 3 });
+        // A 72 x 97.75 Up & Over pair whose 2" header reaches the head (100 less the caulk).
+        var entrance = job.Entrances[0];
+        (entrance.DoorFrame.FrameType, entrance.DoorFrame.Width, entrance.DoorFrame.Height, entrance.DoorFrame.Hand) = (DoorFrameType.FrameWithoutTransom, 72, 97.75, Hand.Pair);
+        entrance.DoorFrame.Assemblies.Single(a => a.Type == AssemblyType.DoorHeader).Profile = 2;
+        (entrance.DoorLeaf1.Hand, entrance.DoorLeaf1.OpeningWidth, entrance.DoorLeaf1.OpeningHeight) = (Hand.Pair, 72, 97.75);
+
+        var cuts = (await Processed(job)).JobDataCache.Elevations["e1"].CutList;
+
+        // One header across panels 2 and 3 and the mullion between them.
+        Assert.Equal(new[] { 72.0 }, cuts.Where(c => c.PartNumber == CoreJobBuilder.DoorHead).SelectMany(c => Enumerable.Repeat(c.Length, c.Quantity)));
+    }
+
+    [Fact]
     public async Task APerLiteAPerHorizontalAndAPerFootSillRuleGiveMinutes()
     {
         var job = PricedJob();

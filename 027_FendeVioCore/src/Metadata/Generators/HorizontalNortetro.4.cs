@@ -123,7 +123,7 @@ namespace FendeVio.Core.Metadata.Generators
 
                     var headHorizontalsInCommand = panels
                         .SelectMany(h => h.Horizontals)
-                        .Where(h => h.Assembly.Type == AssemblyType.Head || h.Assembly.Type == AssemblyType.InterlockHead)
+                        .Where(h => h.Assembly.Type == AssemblyType.DoorHeader || h.Assembly.Type == AssemblyType.InterlockHead)
                         .ToList();
 
                     if (headHorizontalsInCommand.Count() > 1)
@@ -452,7 +452,7 @@ namespace FendeVio.Core.Metadata.Generators
 
         private void SetIntermediateHorizontalAlternates()
         {
-            var alternateCommands = _elevation.Commands.OfType<UpdateAssemblyCommand>()?.Where(c => c.Type == AssemblyType.AlternateIntermediateHorizontal);
+            var alternateCommands = _elevation.Commands.OfType<UpdateAssemblyCommand>()?.Where(c => c.Type == AssemblyType.ExtentionMember);
 
             foreach (UpdateAssemblyCommand command in alternateCommands)
             {
@@ -474,7 +474,7 @@ namespace FendeVio.Core.Metadata.Generators
                         // The alternate applies only when the chosen id names an alternate
                         // intermediate horizontal assembly of the current framing system.
                         // Otherwise nothing changes.
-                        var selectedAssembly = _framingSystem.Assemblies.FirstOrDefault(a => a.Type == AssemblyType.AlternateIntermediateHorizontal && a.Id == command.AssemblyId);
+                        var selectedAssembly = _framingSystem.Assemblies.FirstOrDefault(a => a.Type == AssemblyType.ExtentionMember && a.Id == command.AssemblyId);
 
                         if (selectedAssembly != null)
                         {

@@ -25,17 +25,17 @@ namespace FendeVio.Core.Metadata.Generators
       //there is a reveal property
       double profile = horizontalAssembly.Profile;
 
-      // The ternary binds after the ORs. Head, TransomHead and Head_DK defer to HasContinuousHead,
+      // The ternary binds after the ORs. Head, TransomHeader and Head_DK defer to HasContinuousHead,
       // Sill defers to HasContinuousSill, and every other type keeps its own Profile unchanged.
-      if (horizontalAssembly.Type == AssemblyType.Head || horizontalAssembly.Type == AssemblyType.TransomHead ||
+      if (horizontalAssembly.Type == AssemblyType.Head || horizontalAssembly.Type == AssemblyType.TransomHeader ||
           horizontalAssembly.Type == AssemblyType.Head_DK
               ? _framingSystem.HasContinuousHead
               : horizontalAssembly.Type == AssemblyType.Sill ? _framingSystem.HasContinuousSill
                   : false)
       {
-        // Only Head and TransomHead use the ContinuousHead receptor. Every other type that reaches
+        // Only Head and TransomHeader use the ContinuousHead receptor. Every other type that reaches
         // here, Head_DK included, looks up the ContinuousSill receptor.
-        AssemblyType receptorType = horizontalAssembly.Type == AssemblyType.Head || horizontalAssembly.Type == AssemblyType.TransomHead
+        AssemblyType receptorType = horizontalAssembly.Type == AssemblyType.Head || horizontalAssembly.Type == AssemblyType.TransomHeader
             ? AssemblyType.ContinuousHead
             : AssemblyType.ContinuousSill;
 
@@ -478,10 +478,10 @@ namespace FendeVio.Core.Metadata.Generators
       double faceCoverOrPPGap = isFaceCoverFragment ? (leftConfig?.FaceCoverGap ?? 0.0) / 2 : (leftConfig?.PressurePlateGap ?? 0.0) / 2;
       double coverPlateOrPPGapAtEnds = isFaceCoverFragment ? framingSystemFaceCoverGapEnds : framingSystemPressurePlateGapEnds;
 
-      // The angled-end formula is used only for Head and TransomHead types with a leaning edge.
+      // The angled-end formula is used only for Head and TransomHeader types with a leaning edge.
       // All other cases divide by the cosine of the run direction. With a direction angle of 0,
       // the cosine is 1, so the offset equals the gap.
-      if (lOffset.AreApproximatelySame(0) || (leftHorizontalType != AssemblyType.Head && leftHorizontalType != AssemblyType.TransomHead))
+      if (lOffset.AreApproximatelySame(0) || (leftHorizontalType != AssemblyType.Head && leftHorizontalType != AssemblyType.TransomHeader))
       {
         if (leftVertSsg)
         {
@@ -522,7 +522,7 @@ namespace FendeVio.Core.Metadata.Generators
 
       // The right side branches on the left horizontal's type as well, so one type governs both
       // ends of a joined run.
-      if (rOffset.AreApproximatelySame(0) || (leftHorizontalType != AssemblyType.Head && leftHorizontalType != AssemblyType.TransomHead))
+      if (rOffset.AreApproximatelySame(0) || (leftHorizontalType != AssemblyType.Head && leftHorizontalType != AssemblyType.TransomHeader))
       {
         if (rightVertSsg)
         {
