@@ -717,7 +717,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Splice
                         }
                     }
                 }
-                else if (CommandInEdit.Type == SpliceType.HorizontalBackMember)
+                else if (CommandInEdit.Type == SpliceType.Receptor)
                 {
                     // The same ordering as the head/sill branch: UsePosition must be in place
                     // before the type setter decides whether to activate a selection behavior.
@@ -1370,7 +1370,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Splice
         {
             SpliceCommand spliceCommand = new SpliceCommand()
             {
-                Type = SpliceType.HorizontalBackMember,
+                Type = SpliceType.Receptor,
             };
             if (this.ContinuousSillIsChecked)
             {
