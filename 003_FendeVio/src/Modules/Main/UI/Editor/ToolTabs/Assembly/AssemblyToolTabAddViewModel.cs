@@ -188,7 +188,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Assembly
             {
                 if (uac.Type == AssemblyType.ExtentionMember || uac.Type == AssemblyType.TransomHead || uac.Type == AssemblyType.TransomJamb)
                     panelsToHighlight.Add(uac.MetaColumnNumber);
-                if (uac.Type == AssemblyType.Mullion || uac.Type == AssemblyType.Jamb || uac.Type == AssemblyType.Starter)
+                if (uac.Type == AssemblyType.Vertical || uac.Type == AssemblyType.LeftJamb || uac.Type == AssemblyType.RightJamb)
                     highlightedVerticalsMaybe.Add(new AssemblySelection
                     {
                         PanelNumber = uac.MetaColumnNumber,
@@ -359,20 +359,20 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Assembly
                     var transomJambs = ActiveElevation.FramingSystem.Assemblies.Where(a => a.Type == AssemblyType.TransomJamb);
                     Assemblies.AddRange(transomJambs);
                 }
-                else if (firstElementType == AssemblyType.Jamb)
+                else if (firstElementType == AssemblyType.LeftJamb)
                 {
-                    var jambs = ActiveElevation.FramingSystem.Assemblies.Where(a => a.Type == AssemblyType.Jamb);
+                    var jambs = ActiveElevation.FramingSystem.Assemblies.Where(a => a.Type == AssemblyType.LeftJamb);
                     Assemblies.AddRange(jambs);
                 }
-                else if (firstElementType == AssemblyType.Mullion)
+                else if (firstElementType == AssemblyType.Vertical)
                 {
-                    var mullions = ActiveElevation.FramingSystem.Assemblies.Where(a => a.Type == AssemblyType.Mullion);
+                    var mullions = ActiveElevation.FramingSystem.Assemblies.Where(a => a.Type == AssemblyType.Vertical);
                     Assemblies.AddRange(mullions);
                 }
-                else if (firstElementType == AssemblyType.Starter)
+                else if (firstElementType == AssemblyType.RightJamb)
                 {
-                    var starters = ActiveElevation.FramingSystem.Assemblies.Where(a => a.Type == AssemblyType.Starter);
-                    Assemblies.AddRange(starters);
+                    var rightJambs = ActiveElevation.FramingSystem.Assemblies.Where(a => a.Type == AssemblyType.RightJamb);
+                    Assemblies.AddRange(rightJambs);
                 }
                 else if (firstElementType == AssemblyType.DoorHeader)
                 {
@@ -454,8 +454,8 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Assembly
 
                 // Any of the metal framing assemblies that are based on shape (not full door space) will get the New... option on the dropdown
                 if (firstElementType == AssemblyType.ExtentionMember || firstElementType == AssemblyType.TransomHead
-                    || firstElementType == AssemblyType.TransomJamb || firstElementType == AssemblyType.Jamb
-                    || firstElementType == AssemblyType.Starter || firstElementType == AssemblyType.Mullion)
+                    || firstElementType == AssemblyType.TransomJamb || firstElementType == AssemblyType.LeftJamb
+                    || firstElementType == AssemblyType.RightJamb || firstElementType == AssemblyType.Vertical)
                 {
                     IsEnabledNewAssemblyType = true;
                 }
@@ -471,11 +471,11 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Assembly
         private static bool UsesFramingSystemAssemblies(AssemblyType assemblyType)
         {
             return assemblyType is AssemblyType.ExtentionMember
-                or AssemblyType.Mullion
-                or AssemblyType.Starter
+                or AssemblyType.Vertical
+                or AssemblyType.RightJamb
                 or AssemblyType.TransomHead
                 or AssemblyType.TransomJamb
-                or AssemblyType.Jamb;
+                or AssemblyType.LeftJamb;
         }
 
         private void ClearAssemblySelection()
