@@ -13,6 +13,11 @@ using FendeVio.Models.Commands;
 using FendeVio.Modules.Main.Services;
 using FendeVio.Modules.Main.UI.Assemblies;
 using FendeVio.Modules.Main.UI.Accessories;
+using FendeVio.Modules.Main.UI.Cad;
+using FendeVio.Modules.Main.UI.Common;
+using FendeVio.Modules.Main.UI.Editor.ToolTabs;
+using FendeVio.Modules.Main.UI.Editor.ToolTabs.Assembly;
+using FendeVio.Modules.Main.UI.Editor.ToolTabs.Splice;
 using FendeVio.Modules.Main.UI.Entrances.Uber;
 using FendeVio.Modules.Main.UI.FramingSystems;
 using FendeVio.Modules.Reports.Data.FinalGlass;
@@ -317,6 +322,84 @@ public class AppServiceProcessingTests
         Assert.Equal(new[] { (CoreJobBuilder.Horizontal, 37.75), (CoreJobBuilder.Horizontal, 37.625), (receptor, 120.0) }, cuts);
         double Misc(string partNumber) => elevation.GeneratedMiscPartListItems.Where(m => m.PartNumber == partNumber).Sum(m => m.Quantity * (m.Length ?? 1));
         Assert.Equal((2.0, 20.0, 440.0), (Misc(clip), Misc(block), Misc(spacer)));
+    }
+
+    /// <summary>
+    /// The processed app service as the editor's tool tabs see it with the job's elevation open: the
+    /// active elevation (its WPF dispatcher hand-off left out), its metadata and its processing.
+    /// </summary>
+    private static IAppService Editing(AppService app)
+    {
+        var job = app.Job!;
+        var wrapper = new ElevationWrapper(job.Elevations[0]) { FramingSystem = job.FramingSystems[0] };
+        var editing = Fake.Of<IAppService>(out var editingFake);
+        editingFake.On("get_Job", _ => job).On("get_ActiveElevation", _ => wrapper)
+            .On("get_CurrentElevationMetadata", _ => app.JobDataCache.Elevations[wrapper.Id].Metadata)
+            .On(nameof(IAppService.ProcessActiveElevation), _ => app.ProcessElevations(new[] { wrapper.Model }));
+        return editing;
+    }
+
+    [Fact]
+    public async Task AReceptorSpliceMadeInTheSpliceToolTabIsCut()
+    {
+        const string receptor = "R810";
+        var job = PricedJob();
+        var head = CoreJobBuilder.Assembly(AssemblyType.ContinuousHead, receptor, 1.75);
+        // A 0.25" gap at each splice, as the splice configuration screen sets it.
+        head.SpliceConfigurationModel.BackMemberGap = 0.25;
+        job.FramingSystems[0].HasContinuousHead = true;
+        job.FramingSystems[0].Assemblies.Add(head);
+        job.Parts.Add(new Part(receptor, "v1") { DisplayPartNumber = receptor, Handling = PartHandling.Optimize, Length = 288 });
+        var app = await Processed(job);
+        var saved = new TaskCompletionSource();
+        var patch = Fake.Of<IJobPatchClient>(out var patchFake);
+        patchFake.On(nameof(IJobPatchClient.UpdateJob), _ => { saved.SetResult(); return Task.CompletedTask; });
+        var api = Fake.Of<IApiClient>(out var apiFake);
+        apiFake.On("get_JobPatchClient", _ => patch);
+        var editing = Editing(app);
+        var tab = new SpliceToolTabAddViewModel(editing, Fake.Of<IDrawingBehaviorsService>(), new EventAggregator(), new RecordingMessageDialog(),
+            new MemoryLocalSettings(), api, Fake.Of<IErrorLogger>(), Fake.Of<IEditorPermissionContext>(), new ErrorContext())
+        { ActiveElevation = editing.ActiveElevation };
+
+        // "Receptors / Sub Sill" at a typed position, on the head receptor. The choices are set past
+        // their setters, which redraw the (WPF) preview lines.
+        void Choose(string field, object value) => typeof(SpliceToolTabAddViewModel).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance)!.SetValue(tab, value);
+        Choose("_usePosition", true);
+        Choose("_selectedCommandName", SpliceToolTabAddViewModel.SPLICE_TYPE_CONTINUOUS_HEAD_SILL);
+        Choose("_continuousHeadIsChecked", true);
+        Choose("_position", 50.0);
+        Assert.True(tab.AddSpliceCommand.CanExecute());
+        tab.AddSpliceCommand.Execute();
+        await saved.Task.WaitAsync(TimeSpan.FromSeconds(60));
+
+        // The 120" head receptor in two pieces either side of the gap at 50.
+        Assert.Equal(new[] { 69.875, 49.875 }, app.JobDataCache.Elevations["e1"].CutList.Where(c => c.PartNumber == receptor)
+            .SelectMany(c => Enumerable.Repeat(c.Length, c.Quantity)).OrderByDescending(l => l));
+    }
+
+    [Fact]
+    public async Task AMullionOrWallJambPickedInTheAssemblyToolTabListsTheSystemsMembersOfItsType()
+    {
+        var job = PricedJob();
+        var alternate = CoreJobBuilder.Assembly(AssemblyType.Vertical, CoreJobBuilder.Mullion, 2.5);
+        (alternate.Id, alternate.Order) = ("FM210", 1);
+        job.FramingSystems[0].Assemblies.Add(alternate);
+        var app = await Processed(job);
+        var editing = Editing(app);
+        var tab = new AssemblyToolTabAddViewModel(editing, new EventAggregator(), new RecordingMessageDialog(), Fake.Of<IDrawingBehaviorsService>(),
+            Fake.Of<IDataCacheClient>(), new MemoryLocalSettings(), null!, Fake.Of<IErrorLogger>(), Fake.Of<IEditorPermissionContext>(), new ErrorContext());
+        tab.Activate();
+        // The drawing's pick, as the tab's selection behavior raises it.
+        var pick = typeof(AssemblyToolTabAddViewModel).GetMethod("_selectionBehavior_SelectedEntitiesChanged", BindingFlags.NonPublic | BindingFlags.Instance)!;
+        IEnumerable<string> Offered(int verticalNumber)
+        {
+            pick.Invoke(tab, new object?[] { null, new AlternateSelectionEventArgs(new List<object> { editing.CurrentElevationMetadata!.Verticals[verticalNumber] }) });
+            Assert.True(tab.SaveCommand.CanExecute());
+            return tab.Assemblies.Select(a => a.Id);
+        }
+
+        Assert.Equal(new[] { "Vertical", "FM210" }, Offered(1));
+        Assert.Equal(new[] { "LeftJamb" }, Offered(0));
     }
 
     [Fact]
