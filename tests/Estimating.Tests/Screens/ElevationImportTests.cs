@@ -39,7 +39,7 @@ public class ElevationImportTests
     private static Job JobWithSystem()
     {
         var system = new FramingSystem { Id = "fs1", Description = "Storefront 451", Profile = 2 };
-        system.Assemblies.Add(new HorizontalAssembly { Id = "h1", Type = AssemblyType.HorizontalMullion, Order = 0 });
+        system.Assemblies.Add(new HorizontalAssembly { Id = "h1", Type = AssemblyType.ExtentionMember, Order = 0 });
         var job = new Job { Id = "j1" };
         job.FramingSystems.Add(system);
         return job;

@@ -129,7 +129,7 @@ namespace FendeVio.Modules.Main.UI.Elevations
 
             // Find the base horizontal assembly (type 7 in the framing system characteristics)
             var baseHorizontalAssembly = framingSystem.Assemblies
-                .FirstOrDefault(h => h.Type == AssemblyType.HorizontalMullion && h.Order == 0) as HorizontalAssembly;
+                .FirstOrDefault(h => h.Type == AssemblyType.ExtentionMember && h.Order == 0) as HorizontalAssembly;
             if (baseHorizontalAssembly == null) return;
 
             // For Shape Exchange approach, we need to create horizontal commands from the grids
@@ -239,17 +239,17 @@ namespace FendeVio.Modules.Main.UI.Elevations
 
             // Find the top and bottom horizontal assemblies
             var topHorizontalAssembly = framingSystem.Assemblies
-                .FirstOrDefault(h => h.Type == AssemblyType.TopBottomHoriz && h.Order == 0) as HorizontalAssembly;
+                .FirstOrDefault(h => h.Type == AssemblyType.Head && h.Order == 0) as HorizontalAssembly;
             var bottomHorizontalAssembly = framingSystem.Assemblies
-                .FirstOrDefault(h => h.Type == AssemblyType.BottomCaulk && h.Order == 0) as HorizontalAssembly;
+                .FirstOrDefault(h => h.Type == AssemblyType.Sill && h.Order == 0) as HorizontalAssembly;
 
             // Find the base horizontal assembly used between the lites
             var baseHorizontalAssembly = framingSystem.Assemblies
-                .FirstOrDefault(h => h.Type == AssemblyType.HorizontalMullion && h.Order == 0) as HorizontalAssembly;
+                .FirstOrDefault(h => h.Type == AssemblyType.ExtentionMember && h.Order == 0) as HorizontalAssembly;
 
             // Find the top receptor
             var topReceptor = framingSystem.Assemblies
-                .FirstOrDefault(h => h.Type == AssemblyType.TopReceptor && h.Order == 0) as ReceptorAssembly;
+                .FirstOrDefault(h => h.Type == AssemblyType.ContinuousHead && h.Order == 0) as ReceptorAssembly;
 
             // A missing top, bottom or base assembly falls back to the system profile.
             var topHorizontalProfile = topHorizontalAssembly?.Profile ?? framingSystem.Profile;
@@ -264,7 +264,7 @@ namespace FendeVio.Modules.Main.UI.Elevations
                 topReceptorHeight = topReceptor.Profile - (topHorizontalAssembly?.Profile ?? 0);
             }
             var bottomReceptor = framingSystem.Assemblies
-                .FirstOrDefault(h => h.Type == AssemblyType.BottomReceptor && h.Order == 0) as ReceptorAssembly;
+                .FirstOrDefault(h => h.Type == AssemblyType.ContinuousSill && h.Order == 0) as ReceptorAssembly;
             var bottomReceptorHeight = bottomHorizontalProfile;
 
             if (bottomReceptor != null)
