@@ -20,7 +20,6 @@ namespace FendeVio.Core.Processing
         }
         public Part Part { get; set; }
         public MiscPartSource Source { get; set; }
-        public Finish Finish { get; set; }
         public decimal PackagePrice { get; set; }
         public string AlternatePartNumber { get; set; }
         /// <summary>

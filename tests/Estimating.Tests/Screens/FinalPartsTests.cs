@@ -2,12 +2,14 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Estimating.Tests.UiMain;
+using FendeVio.Core.Processing;
 using FendeVio.Data.Contracts;
 using FendeVio.Data.Services;
 using FendeVio.Models;
 using FendeVio.Modules.Main.Services;
 using FendeVio.Modules.Main.UI.FinalParts;
 using FendeVio.Reports.Data.FinalParts;
+using Newtonsoft.Json;
 using Xunit;
 
 namespace Estimating.Tests.Screens;
@@ -21,17 +23,8 @@ public class FinalPartsTests
         var (job, cache, _, _) = await ReportDataTests.ProcessedJob();
         job.Vendor.PartSuffixStyle = PartSuffixStyle.ObeFinishAndLength;
         job.Finish.PartSuffix = "BK";
-        var app = Fake.Of<IAppService>(out var appFake);
-        appFake.On("get_Job", _ => job).On("get_JobDataCache", _ => cache);
-        var partTypes = Fake.Of<IPartTypesService>(out var typesFake);
-        typesFake.On(nameof(IPartTypesService.GetStandardAndDatasetPartTypesAsync), _ => Task.FromResult(new List<string> { "Extrusion" }));
-        var api = Fake.Of<IApiClient>(out var apiFake);
-        apiFake.On("get_PartTypes", _ => partTypes);
         var dialog = new RecordingMessageDialog();
-        var vm = new FinalPartsViewModel(dialog, app, null, null, null, null, api, null, null, null,
-            new FinalPartsService(null), null, null, null);
-
-        vm.OnNavigatedTo(null);
+        var vm = Opened(job, cache, dialog);
 
         Assert.Empty(dialog.Shown);
         Assert.False(vm.IsBusy);
@@ -42,5 +35,44 @@ public class FinalPartsTests
         Assert.Contains(rows, r => r.FullPartNumber != r.Part.DisplayPartNumber);
         Assert.Equal(rows.Sum(r => r.Total), vm.TotalCost);
         Assert.Equal(cache.StockList.Count * ReportDataTests.PackagePrice, vm.TotalCost);
+    }
+
+    [Fact]
+    public async Task A_saved_adjustment_reopened_sits_on_its_parts_row_and_resets_to_the_generated_count()
+    {
+        var (job, cache, _, _) = await ReportDataTests.ProcessedJob();
+        var row = Opened(job, cache).FinalParts.OfType<FinalPartViewModel>().First();
+        var generated = row.UnitsNeeded;
+        row.UnitsNeeded = generated + 4;
+        // Saved and read back as the job's stored adjustments.
+        job.FinalPartAdjustments = JsonConvert.DeserializeObject<List<MiscPartListItem>>(JsonConvert.SerializeObject(job.FinalPartAdjustments));
+
+        var logger = new UpdatesPanelTests.Logger();
+        var reopened = Opened(job, cache, logger: logger);
+
+        var rows = reopened.FinalParts.OfType<FinalPartViewModel>().ToList();
+        Assert.Equal(cache.StockList.Select(s => s.PartNumber).Distinct().Count(), rows.Count);
+        var adjusted = Assert.Single(rows, r => r.PartNumber == row.PartNumber);
+        Assert.Equal((generated + 4, "Modified"), (adjusted.UnitsNeeded, adjusted.State));
+        reopened.SelectedItems!.Add(adjusted);
+        reopened.ResetCommand.Execute();
+        Assert.Equal((generated, "Generated"), (adjusted.UnitsNeeded, adjusted.State));
+        Assert.Empty(job.FinalPartAdjustments);
+        Assert.Empty(logger.Caught);
+    }
+
+    /// <summary>The pane opened over the job, as the editor navigates to it.</summary>
+    private static FinalPartsViewModel Opened(Job job, JobDataCache cache, RecordingMessageDialog? dialog = null, UpdatesPanelTests.Logger? logger = null)
+    {
+        var app = Fake.Of<IAppService>(out var appFake);
+        appFake.On("get_Job", _ => job).On("get_JobDataCache", _ => cache);
+        var partTypes = Fake.Of<IPartTypesService>(out var typesFake);
+        typesFake.On(nameof(IPartTypesService.GetStandardAndDatasetPartTypesAsync), _ => Task.FromResult(new List<string> { "Extrusion" }));
+        var api = Fake.Of<IApiClient>(out var apiFake);
+        apiFake.On("get_PartTypes", _ => partTypes).On("get_JobPatchClient", _ => Fake.Of<IJobPatchClient>());
+        var vm = new FinalPartsViewModel(dialog ?? new RecordingMessageDialog(), app, null, null, null, null, api, null, null, null,
+            new FinalPartsService(null), logger ?? new UpdatesPanelTests.Logger(), null, null);
+        vm.OnNavigatedTo(null);
+        return vm;
     }
 }

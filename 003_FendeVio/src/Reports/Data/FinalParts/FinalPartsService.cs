@@ -225,7 +225,7 @@ namespace FendeVio.Reports.Data.FinalParts
                 r.Reason = mPart.Reason;
                 r.ElevationId = null;
                 r.PackagePrice = partFinish.Price.Value;
-                r.Source = MiscPartSource.AdditionalPart;
+                r.Source = MiscPartSource.UserAdded;
 
                 adjustmentsList.Add(r);
             }
@@ -261,7 +261,7 @@ namespace FendeVio.Reports.Data.FinalParts
                 var part = firstFinalPart.Part;
 
                 var hasGenerated = partGroup.Any(fp => fp.Source == MiscPartSource.Generated);
-                var hasManual = partGroup.Any(fp => fp.Source == MiscPartSource.AdditionalPart);
+                var hasManual = partGroup.Any(fp => fp.Source == MiscPartSource.UserAdded);
 
                 // The label reports "Modified" when a group mixes generated and manual lines,
                 // "Added" when it has manual lines only, and "Generated" otherwise.
