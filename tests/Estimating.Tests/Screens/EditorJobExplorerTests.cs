@@ -1,21 +1,27 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 using CalvaVex.MVVM.Dialogs;
+using Estimating.Tests.Core;
+using Estimating.Tests.UiMain;
 using FendeVio.Core;
+using FendeVio.Core.Infrastructure;
 using FendeVio.Data.Services;
 using FendeVio.Models;
 using FendeVio.Modules.Main.Services;
 using FendeVio.Modules.Main.UI.Common;
 using FendeVio.Modules.Main.UI.Editor.Explorer;
 using FendeVio.Modules.Main.UI.ShopDrawings;
+using FendeVio.Processing;
 using FendeVio.UI.Common.Prism;
+using Microsoft.Extensions.Logging.Abstractions;
 using Prism.Events;
 using Prism.Regions;
 using Xunit;
 
 namespace Estimating.Tests.Screens;
 
-/// <summary>The job explorer as the editor's pane holds an open job: elevations reordered by drag and drop.</summary>
+/// <summary>The job explorer as the editor's pane holds an open job: elevations reordered by drag and drop, each row showing its elevation's processing.</summary>
 public class EditorJobExplorerTests
 {
     [Fact]
@@ -72,5 +78,34 @@ public class EditorJobExplorerTests
         var offered = (PrintNavigationRequest)((NavigationParameters)windows.Calls[0].Args![1]!)["request"];
         Assert.Equal(new[] { "a", "b" }, offered.Elevations.Select(e => e.Id));
         Assert.Same(chosen, ((NavigationParameters)windows.Calls[1].Args![1]!)["elevationWrappers"]);
+    }
+
+    [Fact]
+    public async Task Processing_shows_on_each_elevations_row_and_a_failure_stays_on_its_row()
+    {
+        var job = CoreJobBuilder.BuildJob(withDoor: false);
+        job.Elevations.Add(new Elevation { Id = "e2", Code = "B", Quantity = 1, NumberOfPanels = 1, OriginalWidth = 60, OriginalHeight = 100, FrameId = "gone", ElevationType = ElevationTypesEnum.Storefront });
+        var events = new EventAggregator();
+        var dialog = new RecordingMessageDialog();
+        var logger = new UpdatesPanelTests.Logger();
+        var container = new DryIoc.Container();
+        container.RegisterInstance(typeof(IErrorLogger), logger);
+        var app = new AppService(events, new JobProcessingScheduler(new JobProcessingPipeline(CoreJobBuilder.Engine().engine)), dialog, container,
+            new ErrorListService(events, dialog), NullLogger<AppService>.Instance, new ErrorContext()) { Job = job };
+        var vm = new JobExplorerViewModel(events, app, Fake.Of<IApiClient>(), Fake.Of<IMessageDialog>(), logger,
+            Fake.Of<IErrorListService>(), Fake.Of<IJobOperationsService>(), Fake.Of<ILaborRulesetOptionService>(),
+            Fake.Of<IEditorPermissionContext>())
+        {
+            Job = new ExplorerJobListItem(job),
+        };
+        ExplorerElevationListItem Item(string mark) => vm.Job.Elevations.OfType<ExplorerElevationListItem>().Single(e => e.Mark == mark);
+        var shownOnA = new List<string>();
+        Item("A").PropertyChanged += (_, e) => { if (e.PropertyName == nameof(ExplorerElevationListItem.ProcessingStatusText)) shownOnA.Add(Item("A").ProcessingStatusText); };
+
+        await app.ProcessElevations(app.JobDataCache.Elevations.Values);
+
+        Assert.Equal(new[] { "Processing...", "" }, shownOnA);
+        // B's framing system is gone from the job: its metadata fails, and the row keeps saying so.
+        Assert.StartsWith("FirstPass failed: ", Item("B").ProcessingStatusText);
     }
 }

@@ -117,6 +117,7 @@ namespace FendeVio.Modules.Main.UI.Editor.Explorer
             // flag tracks the filter even before the pane is first navigated to.
             _eventAggregator.GetEvent<ActiveElevationFilterNavigationSuppressedEvent>()
                 .Subscribe(OnNavigationSuppressionChanged, ThreadOption.UIThread);
+            _eventAggregator.GetEvent<ElevationProcessingStateChangedEvent>().Subscribe(OnElevationProcessingStateChanged, ThreadOption.UIThread);
             // SelectedItems can be replaced through its setter. The setter moves this handler to
             // the new collection, so only one collection is watched at a time.
             _selectedItems.CollectionChanged += OnSelectedItemsCollectionChanged;
@@ -2270,6 +2271,11 @@ namespace FendeVio.Modules.Main.UI.Editor.Explorer
                     obj.Model = elevation;
                 }
             }
+        }
+
+        private void OnElevationProcessingStateChanged(ElevationProcessingStateChangedEventArgs args)
+        {
+            Job?.Elevations.OfType<ExplorerElevationListItem>().FirstOrDefault(e => e.Model.Id == args.ElevationId)?.ApplyProcessingState(args);
         }
 
         private void OnGlassProductsChanged(JobGlassProductsChangedEventArgs args)
