@@ -23,9 +23,6 @@ namespace FendeVio.Models
         Undefined,
         // Members the screens use.
         FourCornerTuboflex,
-        SingleDoorTranSomeSideLite,
-        SingleSideLite,
         Tuboflex,
-        PunchOpening,
     }
 }

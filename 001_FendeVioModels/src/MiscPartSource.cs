@@ -8,9 +8,6 @@ namespace FendeVio.Models
     {
         Generated,
         UserAdded,
-        AddedByUser,
-        Manual,
-        AdditionalPart,
         Inventory,
     }
 }

@@ -26,5 +26,4 @@ public enum MemberType
     FC,
     // Members the screens use.
     None,
-    noSealant,
 }

@@ -16,6 +16,5 @@ public enum SpliceType
     SillHead, // Sillhead joint.
     // Members the screens use.
     AllPanel,
-    HorizontalBackMember,
     HorizontalMitered,
 }

@@ -15,7 +15,7 @@ namespace FendeVio.Core.Processing
 
     /// <summary>
     /// The states an elevation goes through while processed. The first pass reports Loading, then
-    /// Complete or Error; a scheduled kind reports Queued, Started, then Succeeded, Failed or Cancelled.
+    /// Complete or Error; a scheduled kind reports Queued, Loading, then Complete, Error or Cancelled.
     /// </summary>
     public enum ElevationProcessingState
     {

@@ -214,7 +214,7 @@ namespace FendeVio.Modules.Main.UI.FinalParts
 
 			ret.Quantity = Quantity;
 			ret.Reason = Reason;
-			ret.Source = MiscPartSource.Manual;
+			ret.Source = MiscPartSource.UserAdded;
 			ret.Id = _id;
 
 			return ret;

@@ -50,9 +50,9 @@ namespace FendeVio.Modules.Main.UI.FinalParts
         public MiscPartSource Source { get; set; }
 
         /// <summary>
-        /// Any source other than Manual, including computed adjustments, is read-only.
+        /// Any source other than UserAdded, including computed adjustments, is read-only.
         /// </summary>
-        public bool IsReadOnly => Source is not MiscPartSource.Manual;
+        public bool IsReadOnly => Source is not MiscPartSource.UserAdded;
 
         public FinalPartViewModel Parent { get; internal set; }
 
