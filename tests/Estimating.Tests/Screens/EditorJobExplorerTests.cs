@@ -6,6 +6,7 @@ using Estimating.Tests.Core;
 using Estimating.Tests.UiMain;
 using FendeVio.Core;
 using FendeVio.Core.Infrastructure;
+using FendeVio.Core.Processing;
 using FendeVio.Data.Services;
 using FendeVio.Models;
 using FendeVio.Modules.Main.Services;
@@ -86,6 +87,8 @@ public class EditorJobExplorerTests
         var job = CoreJobBuilder.BuildJob(withDoor: false);
         job.Elevations.Add(new Elevation { Id = "e2", Code = "B", Quantity = 1, NumberOfPanels = 1, OriginalWidth = 60, OriginalHeight = 100, FrameId = "gone", ElevationType = ElevationTypesEnum.Storefront });
         var events = new EventAggregator();
+        // The test's own thread stands for the UI thread: states reach the rows as they are published.
+        events.GetEvent<ElevationProcessingStateChangedEvent>().SynchronizationContext = null;
         var dialog = new RecordingMessageDialog();
         var logger = new UpdatesPanelTests.Logger();
         var container = new DryIoc.Container();
