@@ -339,6 +339,28 @@ public class AppServiceProcessingTests
         return editing;
     }
 
+    /// <summary>
+    /// A splice of the kind named made in the splice tool tab at a typed position, processed and
+    /// saved. The choices are set past their setters, which redraw the (WPF) preview lines.
+    /// </summary>
+    private static async Task AddSpliceInTab(AppService app, string kind, double position, params (string field, object value)[] choices)
+    {
+        var saved = new TaskCompletionSource();
+        var patch = Fake.Of<IJobPatchClient>(out var patchFake);
+        patchFake.On(nameof(IJobPatchClient.UpdateJob), _ => { saved.SetResult(); return Task.CompletedTask; });
+        var api = Fake.Of<IApiClient>(out var apiFake);
+        apiFake.On("get_JobPatchClient", _ => patch);
+        var editing = Editing(app);
+        var tab = new SpliceToolTabAddViewModel(editing, Fake.Of<IDrawingBehaviorsService>(), new EventAggregator(), new RecordingMessageDialog(),
+            new MemoryLocalSettings(), api, Fake.Of<IErrorLogger>(), Fake.Of<IEditorPermissionContext>(), new ErrorContext())
+        { ActiveElevation = editing.ActiveElevation };
+        foreach (var (field, value) in choices.Append(("_usePosition", true)).Append(("_selectedCommandName", kind)).Append(("_position", position)))
+            typeof(SpliceToolTabAddViewModel).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance)!.SetValue(tab, value);
+        Assert.True(tab.AddSpliceCommand.CanExecute());
+        tab.AddSpliceCommand.Execute();
+        await saved.Task.WaitAsync(TimeSpan.FromSeconds(60));
+    }
+
     [Fact]
     public async Task AReceptorSpliceMadeInTheSpliceToolTabIsCut()
     {
@@ -351,30 +373,81 @@ public class AppServiceProcessingTests
         job.FramingSystems[0].Assemblies.Add(head);
         job.Parts.Add(new Part(receptor, "v1") { DisplayPartNumber = receptor, Handling = PartHandling.Optimize, Length = 288 });
         var app = await Processed(job);
-        var saved = new TaskCompletionSource();
-        var patch = Fake.Of<IJobPatchClient>(out var patchFake);
-        patchFake.On(nameof(IJobPatchClient.UpdateJob), _ => { saved.SetResult(); return Task.CompletedTask; });
-        var api = Fake.Of<IApiClient>(out var apiFake);
-        apiFake.On("get_JobPatchClient", _ => patch);
-        var editing = Editing(app);
-        var tab = new SpliceToolTabAddViewModel(editing, Fake.Of<IDrawingBehaviorsService>(), new EventAggregator(), new RecordingMessageDialog(),
-            new MemoryLocalSettings(), api, Fake.Of<IErrorLogger>(), Fake.Of<IEditorPermissionContext>(), new ErrorContext())
-        { ActiveElevation = editing.ActiveElevation };
 
-        // "Receptors / Sub Sill" at a typed position, on the head receptor. The choices are set past
-        // their setters, which redraw the (WPF) preview lines.
-        void Choose(string field, object value) => typeof(SpliceToolTabAddViewModel).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance)!.SetValue(tab, value);
-        Choose("_usePosition", true);
-        Choose("_selectedCommandName", SpliceToolTabAddViewModel.SPLICE_TYPE_CONTINUOUS_HEAD_SILL);
-        Choose("_continuousHeadIsChecked", true);
-        Choose("_position", 50.0);
-        Assert.True(tab.AddSpliceCommand.CanExecute());
-        tab.AddSpliceCommand.Execute();
-        await saved.Task.WaitAsync(TimeSpan.FromSeconds(60));
+        // "Receptors / Sub Sill" at a typed position, on the head receptor.
+        await AddSpliceInTab(app, SpliceToolTabAddViewModel.SPLICE_TYPE_CONTINUOUS_HEAD_SILL, 50, ("_continuousHeadIsChecked", true));
 
         // The 120" head receptor in two pieces either side of the gap at 50.
         Assert.Equal(new[] { 69.875, 49.875 }, app.JobDataCache.Elevations["e1"].CutList.Where(c => c.PartNumber == receptor)
             .SelectMany(c => Enumerable.Repeat(c.Length, c.Quantity)).OrderByDescending(l => l));
+    }
+
+    /// <summary>
+    /// PricedJob's system as the framing-system editor files it with face covers and pressure
+    /// plates: each member a B, a P ("P" + its number) and an FC ("C" + its number) row, spliced with
+    /// gaps of 0.25 (back member) and 0.125 (plate, cover). The elevation is 160 x 108, caulk 0.5,
+    /// of four 37.5625 panels with a horizontal at 36 across them.
+    /// </summary>
+    private static Job FaceCoverJob()
+    {
+        var job = PricedJob();
+        var system = job.FramingSystems[0];
+        (system.HasFaceCovers, system.HasPressurePlates) = (true, true);
+        foreach (var assembly in system.Assemblies)
+        {
+            var rows = assembly.AssemblyParts.ToList();
+            foreach (var (member, prefix) in new[] { (MemberType.P, "P"), (MemberType.FC, "C") })
+            {
+                var part = AssemblyPartFactory.Create(assembly.Type);
+                (part.PartNumber, part.Quantity, part.Member) = (prefix + rows[0].PartNumber, 1, member);
+                rows.Add(part);
+                if (!job.Parts.Any(p => p.PartNumber == part.PartNumber))
+                    job.Parts.Add(new Part(part.PartNumber, "v1") { DisplayPartNumber = part.PartNumber, Handling = PartHandling.Optimize, Length = 288 });
+            }
+            assembly.AssemblyParts = rows;
+            assembly.SpliceConfigurationModel = new SpliceConfigurationModel { BackMemberGap = 0.25, PressurePlateGap = 0.125, FaceCoverGap = 0.125 };
+        }
+        var elevation = job.Elevations[0];
+        (elevation.OriginalWidth, elevation.OriginalHeight, elevation.NumberOfPanels, elevation.CaulkJoints) = (160, 108, 4, new QuartetValue<double?>(0.5, 0.5, 0.5, 0.5));
+        elevation.Commands.Clear();
+        elevation.Commands.Add(new HorizontalCommand { Panels = new[] { 1, 2, 3, 4 }, Y = 36 });
+        return job;
+    }
+
+    private static IEnumerable<double> Cuts(AppService app, string partNumber) => app.JobDataCache.Elevations["e1"].CutList
+        .Where(c => c.PartNumber == partNumber).SelectMany(c => Enumerable.Repeat(c.Length, c.Quantity)).OrderByDescending(l => l);
+
+    [Fact]
+    public async Task AHeadAndSillSpliceMadeInTheSpliceToolTabIsCutAtItsPosition()
+    {
+        var app = await Processed(FaceCoverJob());
+
+        await AddSpliceInTab(app, SpliceToolTabAddViewModel.SPLICE_TYPE_HEAD_SILL, 60, ("_continuousSillIsChecked", true), ("_continuousHeadIsChecked", true));
+
+        // The 159 sill, its plate and cover cut at 60 (gaps 0.25, 0.125); the head over panel 2
+        // (37.5625), in which 60 falls, likewise; the end panels' heads run over the jambs.
+        Assert.Equal(new[] { 99.375, 59.375 }, Cuts(app, CoreJobBuilder.Sill));
+        Assert.Equal(new[] { 99.4375, 59.4375 }, Cuts(app, "C" + CoreJobBuilder.Sill));
+        Assert.Equal(new[] { 99.4375, 59.4375 }, Cuts(app, "P" + CoreJobBuilder.Sill));
+        Assert.Equal(new[] { 39.3125, 39.3125, 37.5625, 19, 18.3125 }, Cuts(app, CoreJobBuilder.Head));
+        Assert.Equal(new[] { 39.3125, 39.3125, 37.5625, 19.0625, 18.375 }, Cuts(app, "C" + CoreJobBuilder.Head));
+    }
+
+    [Fact]
+    public async Task AHorizontalsSpliceMadeInTheSpliceToolTabCutsTheFaceCoversAndPressurePlates()
+    {
+        var app = await Processed(FaceCoverJob());
+
+        // All rows (the tab's -1) at X 60.
+        await AddSpliceInTab(app, SpliceToolTabAddViewModel.SPLICE_TYPE_HORIZTONAL_PLATE_COVER, 60, ("_selectedHorizontals", new List<int> { -1 }));
+
+        // Each row's cover and plate in two at 60: the sill's run of 159, the horizontal's and
+        // the head's piece over panel 2; the back members whole.
+        Assert.Equal(new[] { 99.4375, 59.4375 }, Cuts(app, "C" + CoreJobBuilder.Sill));
+        Assert.Equal(new[] { 37.5625, 37.5625, 37.5625, 19.0625, 18.375 }, Cuts(app, "P" + CoreJobBuilder.Horizontal));
+        Assert.Equal(new[] { 39.3125, 39.3125, 37.5625, 19.0625, 18.375 }, Cuts(app, "C" + CoreJobBuilder.Head));
+        Assert.Equal(new[] { 159.0 }, Cuts(app, CoreJobBuilder.Sill));
+        Assert.Equal(new[] { 39.3125, 39.3125, 37.5625, 37.5625 }, Cuts(app, CoreJobBuilder.Head));
     }
 
     [Fact]

@@ -319,11 +319,12 @@ namespace FendeVio.Core.Metadata.Generators
             excludeNortetro.ExcludeElements();
 
             // Splicing runs last so that fragments removed by the alternate and exclude passes are
-            // not joined back in.
+            // not joined back in. Head/sill splices go before the face cover and plate splices,
+            // whose pass numbers the pieces of both.
+            horizontalNortetro.SpliceHorizontals();
             horizontalNortetro.SplicePressurePlatesAndFaceCovers();
             verticalNortetro2.SpliceFragments(); //splices together VIPs and PVs (BackMember, PressurePlate, FaceCover)
             metaReceptorNortetro.SpliceFragments();
-            horizontalNortetro.SpliceHorizontals();
 
             liteNortetro.SpliceContinuousAdaptors();
 

@@ -14,7 +14,7 @@ namespace FendeVio.Core.Metadata.Generators
     public partial class HorizontalNortetro
     {
         /// <summary>
-        /// Applies every Mullion-type splice command to the pressure plate and face cover runs,
+        /// Applies every Horizontal splice command to the pressure plate and face cover runs,
         /// then renumbers the fragments. Elevations with a punch opening, or with no framing
         /// system, are skipped entirely.
         /// </summary>
@@ -27,7 +27,7 @@ namespace FendeVio.Core.Metadata.Generators
 
             //I don't know why an assembly would care about pp and fc splicing. Thus it'll simply deal with those SpliceCommands. Same for Transoms below.
 
-            foreach (var splice in _elevation.Commands.OfType<SpliceCommand>().Where(sc => sc.Type == SpliceType.Vertical))
+            foreach (var splice in _elevation.Commands.OfType<SpliceCommand>().Where(sc => sc.Type == SpliceType.Horizontal))
             {
                 var spliceCommandMarkers = new SpliceCommandMarkers(splice.Id.ToString());
                 IEnumerable<MetaHorizontalRow> rows;
@@ -58,7 +58,7 @@ namespace FendeVio.Core.Metadata.Generators
                     }
                 }
 
-                // Mullion commands always add their marker set, even when it is empty.
+                // Horizontal commands always add their marker set, even when it is empty.
                 // SpliceHorizontals adds its set only when it holds points.
                 _metadata.SpliceMarkers.Add(spliceCommandMarkers);
             }
@@ -281,7 +281,7 @@ namespace FendeVio.Core.Metadata.Generators
         }
 
         /// <summary>
-        /// Splices pp, fc and back members for a transom or sill director
+        /// Splices pp, fc and back members for a head or sill director
         /// If a sill=splice is selected it will splice any head or sill assemblies in the Back Member or FC/PP Context. 
         /// </summary>
         internal void SpliceHorizontals()
@@ -291,7 +291,7 @@ namespace FendeVio.Core.Metadata.Generators
                 return;
             }
 
-            foreach (var splice in _elevation.Commands.OfType<SpliceCommand>().Where(sc => sc.Type == SpliceType.Horizontal))
+            foreach (var splice in _elevation.Commands.OfType<SpliceCommand>().Where(sc => sc.Type == SpliceType.SillHead))
             {
                 var spliceCommandMarkers = new SpliceCommandMarkers(splice.Id.ToString());
 
@@ -354,7 +354,7 @@ namespace FendeVio.Core.Metadata.Generators
                     {
                         if (_framingSystem.HasFaceCovers && (splice.SpliceFaceCovers ?? true))
                         {
-                            foreach (var item in _metadata.HorizontalRows.Where(r => r.Horizontals.Any(h => h.Assembly.Type == AssemblyType.Transom)).SelectMany(h => h.FaceCoverRuns).ToList())
+                            foreach (var item in _metadata.HorizontalRows.Where(r => r.Horizontals.Any(h => h.Assembly.Type == AssemblyType.Head)).SelectMany(h => h.FaceCoverRuns).ToList())
                             {
                                 var assembly = item.Assembly;
                                 var fcGap = assembly.SpliceConfigurationModel.FaceCoverGap;
@@ -366,7 +366,7 @@ namespace FendeVio.Core.Metadata.Generators
 
                         if (_framingSystem.HasPressurePlates && (splice.SplicePressurePlates ?? true))
                         {
-                            foreach (var item in _metadata.HorizontalRows.Where(r => r.Horizontals.Any(h => h.Assembly.Type == AssemblyType.Transom)).SelectMany(h => h.PressurePlateRuns).ToList())
+                            foreach (var item in _metadata.HorizontalRows.Where(r => r.Horizontals.Any(h => h.Assembly.Type == AssemblyType.Head)).SelectMany(h => h.PressurePlateRuns).ToList())
                             {
                                 var assembly = item.Assembly;
 
@@ -378,9 +378,9 @@ namespace FendeVio.Core.Metadata.Generators
                             }
                         }
 
-                        /* This is a repetition of the pp/fc code above but for back members. It is driven by thes transom assemblies.
+                        /* This is a repetition of the pp/fc code above but for back members. It is driven by thes head assemblies.
                          * Otherwise for simplicity sake it is the same */
-                        foreach (var assembly in _metadata.Panels.SelectMany(p => p.Horizontals).Where(h => h.Assembly.Type == AssemblyType.Transom).Distinct())
+                        foreach (var assembly in _metadata.Panels.SelectMany(p => p.Horizontals).Where(h => h.Assembly.Type == AssemblyType.Head).Distinct())
                         {
                             var gap = assembly.Assembly.SpliceConfigurationModel.BackMemberGap;
 
@@ -436,7 +436,7 @@ namespace FendeVio.Core.Metadata.Generators
                          
                             if (MetaReceptorNortetro.TryGetSplicePoint(location, gap, out double splicePointX, _metadata))
                             {
-                                /* This is a repetition of the pp/fc code above but for back members. It is driven by thes sill/transom assemblies.
+                                /* This is a repetition of the pp/fc code above but for back members. It is driven by thes sill/head assemblies.
                                 * Otherwise for simplicity sake it is the same */
                                 foreach (var assembly in _metadata.Panels.SelectMany(p => p.Horizontals).Where(h => h.Assembly.Type == AssemblyType.Sill).Distinct())
                                 {
@@ -465,7 +465,7 @@ namespace FendeVio.Core.Metadata.Generators
 
                         if (MetaReceptorNortetro.HeadWasSelectedForSplicing(splice))
                         {
-                            var headRows = _metadata.HorizontalRows.Where(r => r.Horizontals.Any(h => h.Assembly.Type == AssemblyType.Transom));
+                            var headRows = _metadata.HorizontalRows.Where(r => r.Horizontals.Any(h => h.Assembly.Type == AssemblyType.Head));
 
                             if (_framingSystem.HasFaceCovers && (splice.SpliceFaceCovers ?? true))
                             {
@@ -487,9 +487,9 @@ namespace FendeVio.Core.Metadata.Generators
                          
                             if (MetaReceptorNortetro.TryGetSplicePoint(location, gap, out double splicePointX, _metadata))
                             {
-                                /* This is a repetition of the pp/fc code above but for back members. It is driven by thes transom assemblies.
+                                /* This is a repetition of the pp/fc code above but for back members. It is driven by thes head assemblies.
                                 * Otherwise for simplicity sake it is the same */
-                                foreach (var assembly in _metadata.Panels.SelectMany(p => p.Horizontals).Where(h => h.Assembly.Type == AssemblyType.Transom).Distinct())
+                                foreach (var assembly in _metadata.Panels.SelectMany(p => p.Horizontals).Where(h => h.Assembly.Type == AssemblyType.Head).Distinct())
                                 {
                                     foreach (var fragment in assembly.BackMemberFragments.ToList())
                                     {
@@ -512,7 +512,7 @@ namespace FendeVio.Core.Metadata.Generators
                     }
                 }
 
-                // Horizontal commands that produce no marker points are left out of SpliceMarkers.
+                // Head/sill commands that produce no marker points are left out of SpliceMarkers.
                 if (spliceCommandMarkers.SpliceCenterPoints.Count > 0)
                 {
                     _metadata.SpliceMarkers.Add(spliceCommandMarkers);

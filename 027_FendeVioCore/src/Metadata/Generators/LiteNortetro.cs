@@ -1273,7 +1273,7 @@ namespace FendeVio.Core.Metadata.Generators
 
             var vATD = _framingSystem?.VerticalAdatporATD ?? 0;
 
-            foreach (var spliceCommand in _elevation.Commands.OfType<SpliceCommand>().Where(c => c.Type == SpliceType.Horizontal))
+            foreach (var spliceCommand in _elevation.Commands.OfType<SpliceCommand>().Where(c => c.Type == SpliceType.Vertical))
             {
                 // A selection containing -1 applies the splice to every vertical; otherwise only
                 // verticals whose number is listed are split.

@@ -1133,7 +1133,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Splice
                     {
                         // Back members shared by several panels are de-duplicated so that each
                         // gets one line.
-                        foreach (var bh in this.ElevationMetadata.Panels.SelectMany(p => p.Horizontals).Where(h => h.Assembly.Type == AssemblyType.HorizontalBackMember).Distinct())
+                        foreach (var bh in this.ElevationMetadata.Panels.SelectMany(p => p.Horizontals).Where(h => h.Assembly.Type == AssemblyType.Sill).Distinct())
                         {
                             var line = bh.GetSpliceCenterLine(Position, ElevationMetadata.FrameHeight);
                             if(line is not null)
@@ -1144,7 +1144,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Splice
                     }
                     if (ContinuousHeadIsChecked)
                     {
-                        foreach (var bh in this.ElevationMetadata.Panels.SelectMany(p => p.Horizontals).Where(h => h.Assembly.Type == AssemblyType.HeadBackMemeber).Distinct())
+                        foreach (var bh in this.ElevationMetadata.Panels.SelectMany(p => p.Horizontals).Where(h => h.Assembly.Type == AssemblyType.Head).Distinct())
                         {
                             var line = bh.GetSpliceCenterLine(Position, ElevationMetadata.FrameHeight);
                             if (line is not null)
