@@ -103,7 +103,7 @@ namespace FendeVio.Core
             var msg = string.Format(message, data);
             var res = string.Format(resolution, data);
 
-            _jobErrors.Add(new JobError(code, msg, res, severity) { ElevationId = elevationId });
+            _jobErrors.Add(new JobError(code, msg, res, severity) { ElevationId = elevationId, ExData = data });
             _eventAggregator.GetEvent<ErrorsChangedEvent>().Publish();
         }
 

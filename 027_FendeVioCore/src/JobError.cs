@@ -143,11 +143,11 @@ namespace FendeVio.Core
             { "E033", "Remove it from the source or change the handling type to 'Measure (Optimized)' via the menu (Jobs → Edit Parts...)" }
         };
 
-        // Members the editor uses (the fixed-panel entrance conflict, ENTRANCE-06).
+        // Members the editor uses (the fixed-panel entrance conflict, E035).
         /// <summary>The entrance the error is about.</summary>
         public string EntranceId { get; set; }
 
-        /// <summary>Extra values of the error; for ENTRANCE-06 the start and end panel numbers.</summary>
+        /// <summary>Extra values of the error; for E035 the start and end panel numbers.</summary>
         public object[] ExData { get; set; }
     }
 

@@ -256,11 +256,12 @@ public partial class JobProcessingEngine : IJobProcessingEngine
             CurrentTasks.Remove(elevationId);
         }
 
-        // Stale metadata and joints are cleared before the outcome is checked. On a fault, a
-        // timeout or a cancellation the cache is left with null Metadata and zero Joints. The
+        // Stale metadata, joints and errors are cleared before the outcome is checked. On a fault,
+        // a timeout or a cancellation the cache is left with null Metadata and zero Joints. The
         // other steps then treat the elevation as having no metadata.
         elevationDataCache.Metadata = null;
         elevationDataCache.Joints = 0;
+        _errorListService.ClearErrorsForElevation(elevationId);
 
         if (completedTask == processingTask)
         {

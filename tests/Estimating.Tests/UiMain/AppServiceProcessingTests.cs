@@ -25,6 +25,7 @@ using FendeVio.Processing;
 using FendeVio.Reports.Data.FinalParts;
 using FendeVio.UI.Common.Prism;
 using FendeVio.UI.Common.UI;
+using FendeVio.UI.Main.UI.Editor.ToolTabs.Entrances;
 using FendeVioReportingDemo;
 using Microsoft.Extensions.Logging.Abstractions;
 using Prism.Events;
@@ -442,6 +443,45 @@ public class AppServiceProcessingTests
 
         // One header across panels 2 and 3 and the mullion between them.
         Assert.Equal(new[] { 72.0 }, cuts.Where(c => c.PartNumber == CoreJobBuilder.DoorHead).SelectMany(c => Enumerable.Repeat(c.Length, c.Quantity)));
+    }
+
+    [Fact]
+    public async Task ADoorWiderThanTheFixedPanelItSitsInReachesTheEditorsConflictCheckOnceAndLeavesTheListWhenThePanelIsUnfixed()
+    {
+        var job = PricedJob(withDoor: true);
+        var elevation = job.Elevations[0];
+        // A 36" subframe (jambs 2 and 2.25, 40.25 in all) in panel 2, which a Width Panel Command fixes at 38.
+        elevation.Commands.Clear();
+        elevation.Commands.Add(new EntranceCommand { EntranceId = "en1", Code = "D1", StartPanel = 2, EndPanel = 2 });
+        elevation.Commands.Add(new FixedWidthCommand { Panels = new List<int> { 2 }, Width = 38 });
+        var frame = job.Entrances[0].DoorFrame;
+        frame.FrameType = DoorFrameType.Subframe;
+        frame.Assemblies.Single(a => a.Type == AssemblyType.LeftDoorJamb).Profile = 2;
+        frame.Assemblies.Single(a => a.Type == AssemblyType.RightDoorJamb).Profile = 2.25;
+        var (engine, errors, events) = CoreJobBuilder.Engine();
+        var app = new AppService(events, new JobProcessingScheduler(new JobProcessingPipeline(engine)), new RecordingMessageDialog(), new NoResolver(),
+            errors, NullLogger<AppService>.Instance, new ErrorContext()) { Job = job };
+        // What the editor's conflict check finds in the error list after each metadata generation.
+        var found = new List<JobError[]>();
+        events.GetEvent<ElevationsMetadataGeneratedEvent>().Subscribe(_ => found.Add(errors.JobErrors.Where(e => e.Code == "E035").ToArray()), true);
+
+        await app.ProcessElevations(app.JobDataCache.Elevations.Values);
+
+        // One conflict, with the panels its dialog reads.
+        var conflict = Assert.Single(Assert.Single(found));
+        Assert.Equal(("e1", "2-2"), (conflict.ElevationId, string.Join("-", conflict.ExData)));
+
+        // The dialog's Unfix, then the editor's reprocessing of the dirty elevation.
+        await new FixedPanelConflictResolver().ResolveByUnfixingPanelsAsync(new ElevationWrapper(elevation), new[] { 2 });
+        await app.ProcessElevations();
+
+        // The check found the conflict once and now finds nothing: the list holds no E035, and
+        // the panel takes the door's 40.25.
+        Assert.Equal(new[] { 1, 0 }, found.Select(f => f.Length));
+        Assert.DoesNotContain(errors.JobErrors, e => e.Code == "E035");
+        var metadata = app.JobDataCache.Elevations["e1"].Metadata;
+        Assert.Equal(40.25, metadata.Panels[1].Width, 6);
+        Assert.Single(metadata.Entrances);
     }
 
     [Fact]

@@ -518,7 +518,7 @@ public partial class EditorViewModel : BindableBase, INavigationAware, IWindowMa
     }
 
     /// <summary>
-    /// Checks for fixed panel entrance conflicts by looking for ENTRANCE-06 validation errors
+    /// Checks for fixed panel entrance conflicts by looking for E035 errors
     /// </summary>
     private void CheckForFixedPanelEntranceConflicts()
     {
@@ -553,9 +553,9 @@ public partial class EditorViewModel : BindableBase, INavigationAware, IWindowMa
             // Clear deferred time when processing starts
             _fixedPanelConflictDeferredUntil = null;
 
-            // Look for fixed panel conflict errors (ENTRANCE-06)
+            // Look for fixed panel conflict errors (E035)
             var fixedPanelErrors = _errorListService.JobErrors
-                .Where(e => e.Code == "ENTRANCE-06") // DoorFrameFixedPanelConflict error code
+                .Where(e => e.Code == "E035") // DoorFrameFixedPanelConflict error code
                 .ToList();
 
             // With no conflicts, no prompt appears, and the running flag stays unset.
