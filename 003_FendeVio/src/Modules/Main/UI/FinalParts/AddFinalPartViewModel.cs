@@ -307,14 +307,12 @@ public class AddFinalPartViewModel : BindableBase, IWindowManagerAware, INavigat
             if (!MiscPart.Validate())
                 return;
 
-            // New adjustments get a fresh ObjectId before conversion, so ToModel carries the id.
-            if (MiscPart.Id == null)
-                MiscPart.Id = ObjectId.GenerateNewId().ToString();
-
             var miscPart = MiscPart.ToModel();
             // The local job cache is updated first, and then the whole job model is sent to the
-            // API.
+            // API. A new adjustment (null id) gets its id from the cache; the row handed back
+            // carries it.
             _appService.JobDataCache.AddOrUpdateFinalPartAdjustment(miscPart, MiscPart.Part);
+            MiscPart.Id = miscPart.Id;
             _apiClient.JobPatchClient.UpdateJob(_appService.JobDataCache.Model);
             WindowManager.GoBack(MiscPart.ToExpandedMiscPart());
         }

@@ -619,9 +619,10 @@ namespace FendeVio.Modules.Main.UI.FinalParts
             {
                 FinalPartViewModel fpvm = new FinalPartViewModel(miscPartItem, _vendor.PartSuffixStyle);
 
-                // Rows created here do not pass through AddRangeToList, so their handler is hooked
+                // Rows created here do not pass through AddRangeToList, so their handlers are hooked
                 // directly.
                 fpvm.PropertyChanged += OnFinalPartListItemPropertyChanged;
+                fpvm.Adjustments.Single().PropertyChanged += OnAdjustmentChanged;
 
                 // Add the new parts to the main tracking list
                 finalParts.Add(fpvm);
