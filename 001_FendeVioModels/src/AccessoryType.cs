@@ -15,18 +15,11 @@ public enum AccessoryType
 	PerDoorLeaf = 6,
 	PerDoorLite = 7,
 	PerEntrance = 8,
-	// Members the v16 engine (027) uses.
-	Closer,
-	DOOR_INTERIOR,
-	DoorClosure,
-	DoorGlass,
-	DoorPush,
-	DoorThreshold,
-	Threshold,
+	// Members the v16 engine (027) uses. Stored as numbers (JSON), so they keep their numbers.
 	/// <summary>Hardware accessories.</summary>
-	HARDWARE,
+	HARDWARE = 16,
 	/// <summary>Weatherstrip accessories.</summary>
-	WEATHERSTRIP,
+	WEATHERSTRIP = 17,
 	/// <summary>Threshold accessories.</summary>
-	THRESHOLD,
+	THRESHOLD = 18,
 }

@@ -27,8 +27,5 @@ namespace FendeVio.Models
         /// The main body of a frame, including both the perimeter of the frame and the end caps on the elvation, splines and bridges.
         /// </summary>
         FramePerimeter = 5,
-        // Members the v16 engine (027) uses.
-        GLAZING_GASKET,
-        Glazing,
     }
 }

@@ -22,10 +22,6 @@ namespace FendeVio.UI.Common.UI
         /// Not a copy: the object is new.
         /// </summary>
         None,
-        /// <summary>
-        /// The object came from a file in a local folder (an imported elevation file).
-        /// </summary>
-        LocalFolder,
         // Members the screens use.
         SelectFromCalvobex,
         SelectFromOtherVendor,

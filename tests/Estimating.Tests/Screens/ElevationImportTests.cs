@@ -105,7 +105,7 @@ public class ElevationImportTests
     }
 
     [Fact]
-    public async System.Threading.Tasks.Task Import_replaces_the_elevation_of_the_same_mark_keeping_its_id_and_adds_the_new_ones()
+    public async System.Threading.Tasks.Task Import_onto_the_jobs_own_system_replaces_the_elevation_of_the_same_mark_keeping_its_id_and_adds_the_new_ones_on_that_system()
     {
         var job = JobWithSystem();
         job.Elevations.Add(new Elevation { Id = "old", Code = "A1", FrameId = "fs1", OriginalWidth = 60, OriginalHeight = 60 });
@@ -115,13 +115,21 @@ public class ElevationImportTests
         var changed = new List<Elevation>();
         events.GetEvent<ElevationAddedEvent>().Subscribe(added.Add);
         events.GetEvent<ElevationDetailsChangedEvent>().Subscribe(changed.Add);
-        var selections = new List<FramingSystemSelection> { new("fs1", "Storefront 451", "", VendorObjectCopySource.LocalFolder, job.FramingSystems[0]) };
-        var b2 = Item(new ShapeOpening());
+        // The import screen offers the job's own systems as Job.
+        var selections = new List<FramingSystemSelection> { new("fs1", "Storefront 451", "", VendorObjectCopySource.Job, job.FramingSystems[0]) };
+        var grids = new[] { new ShapeGrid { Name = "horizontals", Offsets = new double[] { 0, 48, 100 } } };
+        var b2 = Item(new ShapeOpening { Grids = grids });
         b2.Mark = "B2";
-        var items = new List<ElevationImportItem> { Item(new ShapeOpening()), b2 };
-        var importer = new ShapeExchangeImporter(null!, new UpdatesPanelTests.Logger());
+        var items = new List<ElevationImportItem> { Item(new ShapeOpening { Grids = grids }), b2 };
+        var importer = new ShapeExchangeImporter(new JobOperationsService(events, Fake.Of<IAppService>(), Fake.Of<IApiClient>(), Fake.Of<IDataCacheClient>()), new UpdatesPanelTests.Logger());
 
-        // Without overwrite an existing mark stops the import before anything changes.
+        // A row with no framing system, or without overwrite an existing mark, stops the import before anything changes.
+        var c3 = Item(new ShapeOpening());
+        c3.Mark = "C3";
+        c3.FramingSystemId = null!;
+        var noSystem = await importer.ImportElevationsAsync(job, cache, events, new List<ElevationImportItem> { b2, c3 }, selections);
+        Assert.False(noSystem.IsSuccess);
+        Assert.Contains("C3", noSystem.ErrorMessage);
         var refused = await importer.ImportElevationsAsync(job, cache, events, items, selections);
         Assert.False(refused.IsSuccess);
         Assert.Contains("A1", refused.ErrorMessage);
@@ -131,6 +139,8 @@ public class ElevationImportTests
 
         Assert.True(result.IsSuccess, result.ErrorMessage);
         Assert.Equal(new[] { "A1", "B2" }, job.Elevations.Select(e => e.Code));
+        Assert.Equal("fs1", Assert.Single(job.FramingSystems).Id);
+        Assert.All(job.Elevations, e => Assert.Equal(("fs1", "h1"), (e.FrameId, Assert.Single(e.Commands.OfType<HorizontalCommand>()).AssemblyId)));
         var replaced = job.Elevations[0];
         Assert.Equal("old", replaced.Id);
         Assert.Equal(120, replaced.OriginalWidth);

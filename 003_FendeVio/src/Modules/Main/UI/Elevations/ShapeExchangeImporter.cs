@@ -396,7 +396,7 @@ namespace FendeVio.Modules.Main.UI.Elevations
         }
         #region Helper Methods
         /// <summary>
-        /// Copies each referenced framing system that is not from the local folder into the job. It
+        /// Copies each referenced framing system that is not already the job's own into the job. It
         /// then points every import item that used the old id at the new copy.
         /// </summary>
         private async Task EnsureFramingSystemsAreSavedToJob(Job job, List<ElevationImportItem> elevationsToImport, List<FramingSystemSelection> framingSystemSelections)
@@ -405,7 +405,7 @@ namespace FendeVio.Modules.Main.UI.Elevations
             var uniqueFramingSystemIds = elevationsToImport.Select(e => e.FramingSystemId).Distinct().ToList();
 
             // Loop through the frames it needs
-            var frameSelectionsToSave = framingSystemSelections.Where(fs => uniqueFramingSystemIds.Contains(fs.FrameId) && fs.Source != VendorObjectCopySource.LocalFolder);
+            var frameSelectionsToSave = framingSystemSelections.Where(fs => uniqueFramingSystemIds.Contains(fs.FrameId) && fs.Source != VendorObjectCopySource.Job);
             foreach (var fs in frameSelectionsToSave)
             {
                 // Copy it to the cloud (if necessary)
@@ -431,8 +431,8 @@ namespace FendeVio.Modules.Main.UI.Elevations
         /// <returns>the ID of the framing system used. Could be its original or a copy of it</returns>
         private async Task<string> EnsureFramingSystemIsSavedToJob(Job job, FramingSystemSelection framingSystemSelection)
         {
-            // Is it already saved to the local folder?
-            if (framingSystemSelection.Source == VendorObjectCopySource.LocalFolder)
+            // Is it already saved to the job?
+            if (framingSystemSelection.Source == VendorObjectCopySource.Job)
             {
                 return framingSystemSelection.Model.Id;
             }
@@ -440,12 +440,12 @@ namespace FendeVio.Modules.Main.UI.Elevations
             // Okay, we need to save it
             var frame = framingSystemSelection.Model;
             // The selection and its model are changed in place. After this the selection reads as
-            // LocalFolder, so a repeated call returns the existing id instead of copying again.
+            // Job, so a repeated call returns the existing id instead of copying again.
             frame.OriginalId = frame.Id;
             frame.Id = ObjectId.GenerateNewId().ToString();
             framingSystemSelection.FrameId = frame.Id;
             framingSystemSelection.OriginalFrameId = frame.OriginalId;
-            framingSystemSelection.Source = VendorObjectCopySource.LocalFolder;
+            framingSystemSelection.Source = VendorObjectCopySource.Job;
             // The new id is assigned before saving, so the job always gets a separate copy with
             // OriginalId linking it back to the source.
             await _jobOperationsService.AddFramingSystemAndParts(job, frame);
