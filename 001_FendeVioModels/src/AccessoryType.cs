@@ -15,11 +15,4 @@ public enum AccessoryType
 	PerDoorLeaf = 6,
 	PerDoorLite = 7,
 	PerEntrance = 8,
-	// Members the v16 engine (027) uses. Stored as numbers (JSON), so they keep their numbers.
-	/// <summary>Hardware accessories.</summary>
-	HARDWARE = 16,
-	/// <summary>Weatherstrip accessories.</summary>
-	WEATHERSTRIP = 17,
-	/// <summary>Threshold accessories.</summary>
-	THRESHOLD = 18,
 }

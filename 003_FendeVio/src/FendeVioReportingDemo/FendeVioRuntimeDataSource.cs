@@ -1331,8 +1331,7 @@ namespace FendeVioReportingDemo
 
                 foreach (var list in frame.AccessoryLists ?? Enumerable.Empty<AccessoryList>())
                 {
-                    if (list.Type != AccessoryType.HARDWARE && list.Type != AccessoryType.WEATHERSTRIP &&
-                        list.Type != AccessoryType.THRESHOLD)
+                    if (list.Type != AccessoryType.PerEntrance)
                         continue;
 
                     foreach (var p in list.AccessoryParts ?? Enumerable.Empty<AccessoryPart>())

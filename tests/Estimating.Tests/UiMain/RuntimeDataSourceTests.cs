@@ -83,4 +83,27 @@ public class RuntimeDataSourceTests
             Assert.Equal(pieces.OrderByDescending(l => l), pieces);
         }
     }
+
+    [Fact]
+    public async Task TheEntrancePartsReportListsTheDoorFramesPerEntranceAccessories()
+    {
+        // The door frame editor files a frame's accessories as its one PerEntrance list.
+        var job = CoreJobBuilder.BuildJob();
+        job.Parts.Add(new Part("HW25", "v1") { DisplayPartNumber = "HW25", Description = "Closer", Handling = PartHandling.Count });
+        var accessories = new AccessoryList { Type = AccessoryType.PerEntrance };
+        accessories.AccessoryParts.Add(new AccessoryPart("HW25", "Hardware") { Quantity = 2 });
+        job.Entrances[0].DoorFrame.AccessoryLists.Add(accessories);
+
+        var events = new EventAggregator();
+        var dialog = new RecordingMessageDialog();
+        var (engine, _, _) = CoreJobBuilder.Engine();
+        var app = new AppService(events, new JobProcessingScheduler(new JobProcessingPipeline(engine)), dialog, new NoResolver(),
+            new ErrorListService(events, dialog), NullLogger<AppService>.Instance, new ErrorContext()) { Job = job };
+        await app.ProcessElevations(app.JobDataCache.Elevations.Values);
+        var source = new FendeVioRuntimeDataSource(app, DispatchProxy.Create<IUserSettingsService, TeamSettingsOnly>(), null,
+            new NullErrorLogger(), events, null, null, null, null);
+
+        var row = Assert.Single(source.GetEntranceParts(job.Elevations[0].Id), r => r.PartNumber == "HW25");
+        Assert.Equal(("D1", 2d, "PerEntrance"), (row.EntranceMark, row.Quantity, row.Component));
+    }
 }
