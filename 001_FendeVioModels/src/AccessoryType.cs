@@ -15,18 +15,4 @@ public enum AccessoryType
 	PerDoorLeaf = 6,
 	PerDoorLite = 7,
 	PerEntrance = 8,
-	// Members the v16 engine (027) uses.
-	Closer,
-	DOOR_INTERIOR,
-	DoorClosure,
-	DoorGlass,
-	DoorPush,
-	DoorThreshold,
-	Threshold,
-	/// <summary>Hardware accessories.</summary>
-	HARDWARE,
-	/// <summary>Weatherstrip accessories.</summary>
-	WEATHERSTRIP,
-	/// <summary>Threshold accessories.</summary>
-	THRESHOLD,
 }
