@@ -61,7 +61,7 @@ public class AppServiceProcessingTests
         return job;
     }
 
-    private static async Task<AppService> Processed(Job job)
+    internal static async Task<AppService> Processed(Job job)
     {
         var events = new EventAggregator();
         var dialog = new RecordingMessageDialog();

@@ -94,14 +94,9 @@ public class RuntimeDataSourceTests
         accessories.AccessoryParts.Add(new AccessoryPart("HW25", "Hardware") { Quantity = 2 });
         job.Entrances[0].DoorFrame.AccessoryLists.Add(accessories);
 
-        var events = new EventAggregator();
-        var dialog = new RecordingMessageDialog();
-        var (engine, _, _) = CoreJobBuilder.Engine();
-        var app = new AppService(events, new JobProcessingScheduler(new JobProcessingPipeline(engine)), dialog, new NoResolver(),
-            new ErrorListService(events, dialog), NullLogger<AppService>.Instance, new ErrorContext()) { Job = job };
-        await app.ProcessElevations(app.JobDataCache.Elevations.Values);
+        var app = await AppServiceProcessingTests.Processed(job);
         var source = new FendeVioRuntimeDataSource(app, DispatchProxy.Create<IUserSettingsService, TeamSettingsOnly>(), null,
-            new NullErrorLogger(), events, null, null, null, null);
+            new NullErrorLogger(), new EventAggregator(), null, null, null, null);
 
         var row = Assert.Single(source.GetEntranceParts(job.Elevations[0].Id), r => r.PartNumber == "HW25");
         Assert.Equal(("D1", 2d, "PerEntrance"), (row.EntranceMark, row.Quantity, row.Component));
