@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 
 using CalvaVex.MVVM.Dialogs;
 
-
 using Prism.Commands;
 using Prism.Events;
 using Prism.Mvvm;
