@@ -13,7 +13,7 @@ namespace CalvaVex.MVVM.Dialogs
         IncreaseDoorFrame,
         UnfixPanels,
         AddToAlerts,
-        /// <summary>Keep the opening width the Nortetro setting asks for.</summary>
+        /// <summary>Given without showing the dialog once "Don't show this message again this session" is ticked.</summary>
         Nortetro,
         ReCalculate
     }
@@ -58,10 +58,13 @@ namespace CalvaVex.MVVM.Dialogs
             });
             AddButton(panel, "Increase the door/frame to the panels' width", FixedPanelConflictChoice.IncreaseDoorFrame);
             AddButton(panel, "Unfix the panels", FixedPanelConflictChoice.UnfixPanels);
-            AddButton(panel, "Add to Job Alerts", FixedPanelConflictChoice.AddToAlerts);
             if (isFromNortetro)
             {
-                AddButton(panel, "Keep the opening width", FixedPanelConflictChoice.Nortetro);
+                AddButton(panel, "Check Again Later", FixedPanelConflictChoice.ReCalculate);
+            }
+            else
+            {
+                AddButton(panel, "Add to Job Alerts", FixedPanelConflictChoice.AddToAlerts);
             }
             AddButton(panel, "Cancel", FixedPanelConflictChoice.Cancel);
             _doNotRemind = new CheckBox
