@@ -2043,7 +2043,7 @@ namespace FendeVio.Core.Processing
 					{
 						if (pocketFillerAssembly == null)
 						{
-							if (!_errorList.ElevationAlreadyContainsThisError(elevationId, "E036", null))
+							if (!_errorList.ElevationAlreadyContainsThisError(elevationId, "E037", null))
 							{
 								_errorList.AddElevationError(elevationId, "E037", ErrorSeverity.Warning, entrancePanelNumber);
 							}

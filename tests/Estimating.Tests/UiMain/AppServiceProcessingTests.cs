@@ -557,6 +557,23 @@ public class AppServiceProcessingTests
         Assert.Single(metadata.Entrances);
     }
 
+    [Theory]
+    [InlineData(1)] // the wall beside its left jamb: the flat filler's E036 is listed too
+    [InlineData(2)] // a side panel beside each jamb
+    public async Task AnEntranceWithNoPocketFillerListsE037Once(int panel)
+    {
+        var job = PricedJob(withDoor: true);
+        job.Elevations[0].Commands.Clear();
+        job.Elevations[0].Commands.Add(new EntranceCommand { EntranceId = "en1", Code = "D1", StartPanel = panel, EndPanel = panel });
+        var (engine, errors, events) = CoreJobBuilder.Engine();
+        var app = new AppService(events, new JobProcessingScheduler(new JobProcessingPipeline(engine)), new RecordingMessageDialog(), new NoResolver(),
+            errors, NullLogger<AppService>.Instance, new ErrorContext()) { Job = job };
+
+        await app.ProcessElevations(app.JobDataCache.Elevations.Values);
+
+        Assert.Single(errors.JobErrors, e => e.Code == "E037");
+    }
+
     [Fact]
     public async Task APerLiteAPerHorizontalAndAPerFootSillRuleGiveMinutes()
     {
