@@ -72,6 +72,14 @@ public class AppServiceProcessingTests
         return app;
     }
 
+    /// <summary>An AppService whose error list and events are the ones the engine reports to.</summary>
+    private static (AppService app, ErrorListService errors, EventAggregator events) WithTheEnginesErrorList(Job job)
+    {
+        var (engine, errors, events) = CoreJobBuilder.Engine();
+        return (new AppService(events, new JobProcessingScheduler(new JobProcessingPipeline(engine)), new RecordingMessageDialog(), new NoResolver(),
+            errors, NullLogger<AppService>.Instance, new ErrorContext()) { Job = job }, errors, events);
+    }
+
     [Fact]
     public async Task ReprocessingAnElevationKeepsItsGlassCutCount()
     {
@@ -531,9 +539,7 @@ public class AppServiceProcessingTests
         frame.FrameType = DoorFrameType.Subframe;
         frame.Assemblies.Single(a => a.Type == AssemblyType.LeftDoorJamb).Profile = 2;
         frame.Assemblies.Single(a => a.Type == AssemblyType.RightDoorJamb).Profile = 2.25;
-        var (engine, errors, events) = CoreJobBuilder.Engine();
-        var app = new AppService(events, new JobProcessingScheduler(new JobProcessingPipeline(engine)), new RecordingMessageDialog(), new NoResolver(),
-            errors, NullLogger<AppService>.Instance, new ErrorContext()) { Job = job };
+        var (app, errors, events) = WithTheEnginesErrorList(job);
         // What the editor's conflict check finds in the error list after each metadata generation.
         var found = new List<JobError[]>();
         events.GetEvent<ElevationsMetadataGeneratedEvent>().Subscribe(_ => found.Add(errors.JobErrors.Where(e => e.Code == "E035").ToArray()), true);
@@ -565,9 +571,7 @@ public class AppServiceProcessingTests
         var job = PricedJob(withDoor: true);
         job.Elevations[0].Commands.Clear();
         job.Elevations[0].Commands.Add(new EntranceCommand { EntranceId = "en1", Code = "D1", StartPanel = panel, EndPanel = panel });
-        var (engine, errors, events) = CoreJobBuilder.Engine();
-        var app = new AppService(events, new JobProcessingScheduler(new JobProcessingPipeline(engine)), new RecordingMessageDialog(), new NoResolver(),
-            errors, NullLogger<AppService>.Instance, new ErrorContext()) { Job = job };
+        var (app, errors, _) = WithTheEnginesErrorList(job);
 
         await app.ProcessElevations(app.JobDataCache.Elevations.Values);
 
