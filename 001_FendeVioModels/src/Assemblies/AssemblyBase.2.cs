@@ -47,7 +47,8 @@ namespace FendeVio.Models.Assemblies
             {
                 if (value != null && value.ResourceType != "asm-profile")
                     _detailFilePath = null;
-                _detailFilePath = value;
+                else
+                    _detailFilePath = value;
             }
         }
         public FendeVioResourceName EngineeringDetail { get; set; }
