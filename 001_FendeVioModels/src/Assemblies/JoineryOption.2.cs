@@ -61,6 +61,7 @@ namespace FendeVio.Models.Assemblies
                 Type       = Type,
                 CustomName = CustomName,
                 Parts      = Parts.Select(p => p.DeepCopy()).ToList(),
+                FabDefaults = FabDefaults,
             };
         }
     }
