@@ -40,11 +40,11 @@ namespace FendeVio.Models.Commands
         public bool IsMultiPanel => EndPanel > StartPanel;
 
         /// <summary>
-        /// Only the start panel counts as a match. Panels after StartPanel up to EndPanel do not.
+        /// Every panel from StartPanel up to EndPanel, inclusive, counts as a match.
         /// </summary>
         public bool AppliesToPanel(int panelNumber)
         {
-            return panelNumber == (StartPanel);
+            return panelNumber >= StartPanel && panelNumber <= EndPanel;
         }
     }
 }
