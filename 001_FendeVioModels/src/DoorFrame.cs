@@ -171,7 +171,7 @@ namespace FendeVio.Models
 
             partNumbers.AddRange(
                 Assemblies
-                    .SelectMany(a => a.AssemblyParts)
+                    .SelectMany(a => a.AssemblyParts ?? new List<AssemblyPart>())
                     .Select(ap => ap.PartNumber)
                 );
 

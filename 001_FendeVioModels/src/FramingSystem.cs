@@ -168,12 +168,12 @@ namespace FendeVio.Models
         /// </summary>
         public HashSet<String> GetReferencedPartNumbers()
         {
-            // Assumes Assemblies, LinealComponents, AccessoryLists and each nested part list are
-            // non-null. A null list throws here.
-            var partNumbers = this.Assemblies.SelectMany(a => a.AssemblyParts).Select(ap => ap.PartNumber).ToList();
+            // Assumes Assemblies, LinealComponents, AccessoryLists and their nested part lists are
+            // non-null; an assembly's null part lists, which ClearAllParts keeps, count as empty.
+            var partNumbers = this.Assemblies.SelectMany(a => a.AssemblyParts ?? new List<AssemblyPart>()).Select(ap => ap.PartNumber).ToList();
 
-            partNumbers.AddRange(this.Assemblies.SelectMany(a => a.SpliceParts).Select(ap => ap.PartNumber));
-            partNumbers.AddRange(this.Assemblies.SelectMany(a => a.EndDamParts).Select(ap => ap.PartNumber));
+            partNumbers.AddRange(this.Assemblies.SelectMany(a => a.SpliceParts ?? new List<AssemblyPart>()).Select(ap => ap.PartNumber));
+            partNumbers.AddRange(this.Assemblies.SelectMany(a => a.EndDamParts ?? new List<AssemblyPart>()).Select(ap => ap.PartNumber));
             partNumbers.AddRange(this.LinealComponents.SelectMany(lc => lc.Parts).Select(lcp => lcp.PartNumber));
             partNumbers.AddRange(this.AccessoryLists.SelectMany(al => al.AccessoryParts).Select(ap => ap.PartNumber));
 
