@@ -159,7 +159,7 @@ public class DoorLeaf : MongoModel, IVendorObject, ISystemOfParts, ISupportIniti
     {
         var partNumbers = new List<string?>();
 
-        partNumbers.AddRange(Assemblies.SelectMany(a => a.AssemblyParts).Select(ap => ap.PartNumber));
+        partNumbers.AddRange(Assemblies.Where(a => a.AssemblyParts != null).SelectMany(a => a.AssemblyParts).Select(ap => ap.PartNumber));
         partNumbers.AddRange(LinealComponents.SelectMany(lc => lc.Parts).Select(lcp => lcp.PartNumber));
         partNumbers.AddRange(AccessoryLists.SelectMany(al => al.AccessoryParts).Select(ap => ap.PartNumber));
 
@@ -292,13 +292,13 @@ public class DoorLeaf : MongoModel, IVendorObject, ISystemOfParts, ISupportIniti
             {
                 object? heightDeduct = null;
                 ExData?.TryGetValue("doorHeightDeduct", out heightDeduct);
-                // A direct unbox, so a value stored as anything but double throws, and the outer
-                // catch then skips every later upgrade and the ExData clear.
-                var doorHeightDeduct = (double?)heightDeduct ?? 0.0;
+                // Converted rather than unboxed, so any numeric type is read and an unconvertible
+                // value reads as 0.
+                var doorHeightDeduct = TryGetExDataDouble("doorHeightDeduct");
 
                 object? thresholdHeight = null;
                 ExData?.TryGetValue("bottomDoorGap", out thresholdHeight);
-                var bottomDoorGap = (double?)thresholdHeight ?? 0.0;
+                var bottomDoorGap = TryGetExDataDouble("bottomDoorGap");
 
                 if (hasMidRail)
                 {
@@ -331,11 +331,11 @@ public class DoorLeaf : MongoModel, IVendorObject, ISystemOfParts, ISupportIniti
 
                 object? heightDeductValue = null;
                 var heightDeduct = ExData?.TryGetValue("doorHeightDeduct", out heightDeductValue) ?? false
-                    ? (double)heightDeductValue!
+                    ? TryGetExDataDouble("doorHeightDeduct")
                     : 0;
 
                 object? widthDeductValue = null;
-                var widthDeduct = ExData?.TryGetValue("doorWidthDeduct", out widthDeductValue) ?? false ? (double)widthDeductValue! : 0.0;
+                var widthDeduct = ExData?.TryGetValue("doorWidthDeduct", out widthDeductValue) ?? false ? TryGetExDataDouble("doorWidthDeduct") : 0.0;
                 
                 // The old total deduct is split evenly across both sides, for example a height
                 // deduct of 0.25 gives 0.125 top and 0.125 bottom.
