@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.ComponentModel.DataAnnotations;
 using MongoDB.Bson;
+using MongoDB.Bson.Serialization;
 using MongoDB.Bson.Serialization.Attributes;
 using Newtonsoft.Json;
 using FendeVio.Models.Commands;
@@ -160,7 +161,9 @@ namespace FendeVio.Models
 
         public Elevation DeepCopy()
         {
-            return (Elevation)MemberwiseClone();
+            var copy = (Elevation)BsonSerializer.Deserialize(this.ToBson(GetType()), GetType());
+            copy.IsDirty = IsDirty;
+            return copy;
         }
 
         public void BeginInit()
