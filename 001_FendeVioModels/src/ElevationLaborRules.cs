@@ -24,6 +24,7 @@ namespace FendeVio.Models
         {
             return new ElevationLaborRules()
             {
+                RulesetId = RulesetId,
                 LineItems = LineItems.Select(x=>x.DeepCopy()).ToList()
             };
         }
