@@ -167,6 +167,9 @@ public static class ElevationPanelInsert
 
             case NewRakeCommand:
             case ArchCommand:
+            case FixedWidthCommand:
+            case PanelHeightCommand:
+            case HorizontalCommandBase:
                 break;
 
             default:

@@ -59,6 +59,21 @@ public class ElevationEditTests
     }
 
     [Fact]
+    public void InsertKeepsAHorizontalOnEveryPanelAndCountsTheNewPanel()
+    {
+        var elevation = FourPanels();
+        elevation.Commands.Add(new GlassCommand(1, 3, "g1", true, false));
+        // No panel list: the horizontal runs across every panel, the new one included.
+        elevation.Commands.Add(new HorizontalCommand { Y = 30 });
+
+        ElevationPanelInsert.Apply(elevation, 2);
+
+        Assert.Equal(5, elevation.NumberOfPanels);
+        Assert.Equal(4, ((GlassCommand)elevation.Commands[0]).ColumnIndex);
+        Assert.Null(((HorizontalCommand)elevation.Commands[1]).Panels);
+    }
+
+    [Fact]
     public void RemoveDropsThePanelsCommandsAndIsBlockedWithoutAFlexiblePanel()
     {
         var elevation = FourPanels();
