@@ -30,16 +30,16 @@ namespace FendeVio.Models
 
             if (other == null) return false;
             if (ReferenceEquals(this, other)) return true;
-            // An Id of null throws here; two frame types with the same Id are equal whatever their
-            // Type.
-            return Id.Equals(other.Id);
+            // An Id of null is never equal to another instance; two frame types with the same Id are
+            // equal whatever their Type.
+            return Id != null && Id.Equals(other.Id);
         }
 
         public override int GetHashCode()
         {
             // The hash follows the same Id-only rule as Equals, so equal frame types hash alike in
             // sets and dictionaries.
-            return (Id).GetHashCode();
+            return Id?.GetHashCode() ?? 0;
         }
     }
 }
