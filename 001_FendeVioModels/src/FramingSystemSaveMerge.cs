@@ -159,7 +159,8 @@ namespace FendeVio.Models
 
                 // A number shared by several parts cannot say which one this part is, and
                 // guessing would copy the wrong identity onto it.
-                if (identified.Count == 1)
+                if (identified.Count == 1
+                    && !target.Any(other => string.Equals(other.Id, identified[0].Id, StringComparison.Ordinal)))
                     part.Id = identified[0].Id;
             }
         }
