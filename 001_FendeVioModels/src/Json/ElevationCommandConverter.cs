@@ -25,6 +25,11 @@ public class ElevationCommandConverter : JsonConverter
 
     public override object? ReadJson(JsonReader reader, Type objectType, object? existingValue, JsonSerializer serializer)
     {
+        if (reader.TokenType == JsonToken.Null)
+        {
+            return null;
+        }
+
         // Load JObject from stream
         JObject jObject = JObject.Load(reader);
 

@@ -24,6 +24,11 @@ namespace FendeVio.Models.Json
 
         public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
         {
+            if (reader.TokenType == JsonToken.Null)
+            {
+                return null;
+            }
+
             // Load JObject from stream
             JObject jObject = JObject.Load(reader);
 
