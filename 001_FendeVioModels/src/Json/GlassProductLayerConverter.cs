@@ -19,6 +19,11 @@ public class GlassProductLayerConverter : JsonConverter
 
     public override object? ReadJson(JsonReader reader, Type objectType, object? existingValue, JsonSerializer serializer)
     {
+        if (reader.TokenType == JsonToken.Null)
+        {
+            return null;
+        }
+
         // Load JObject from stream
         JObject jObject = JObject.Load(reader);
         // The property name is matched in any case, but the value must match one of the names
