@@ -29,7 +29,7 @@ public class LaborRuleset
         return new LaborRuleset(Id, DatasetId, Name)
         {
             IsMetric = IsMetric,
-            LineItems = LineItems.Select(x => x.DeepCopy())
+            LineItems = LineItems.Select(x => x.DeepCopy()).ToList()
         };
     }
 }
