@@ -150,9 +150,8 @@ public class StandardPanelWindowTemplate : OperableWindowTemplate
 
 		if(ExData?.TryGetValue("orientation", out object stored) ?? false)
 		{
-			// A stored value that is not an Orientation, such as a raw string from extra elements,
-			// maps to Vertical.
-			Divide = stored is Orientation orientation && orientation == Orientation.Vertical
+			// The stored value may be an Orientation, a string or a number from extra elements.
+			Divide = IsStoredVertical(stored)
 				? Orientation.Horizontal
 				: Orientation.Vertical;
 			ExData.Remove("orientation");
@@ -174,6 +173,17 @@ public class StandardPanelWindowTemplate : OperableWindowTemplate
 
 		// Set even when nothing was converted, so the next load takes the early return.
 		Version = 1;
+	}
+
+	private static bool IsStoredVertical(object stored)
+	{
+		return stored switch
+		{
+			Orientation o => o == Orientation.Vertical,
+			string s => System.Enum.TryParse(s, true, out Orientation parsed) && parsed == Orientation.Vertical,
+			int or long or double => System.Convert.ToInt64(stored) == (long)Orientation.Vertical,
+			_ => false
+		};
 	}
 }
 
