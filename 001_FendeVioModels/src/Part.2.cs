@@ -145,7 +145,7 @@ public class Part : MongoModel, IVendorObject, ISupportInitialize
 		{
 			// A zero length returns 0 instead of throwing DivideByZeroException.
 			if (this.Length == 0) return 0;
-			if (this.UnitsPerPackage == 0) return PackagePrice / (decimal) this.Length;
+			if (this.UnitsPerPackage == 0) return PackagePrice / ((decimal) this.Length / 12);
 			// For a package price of 120, Length 144 and 2 units per package: 120 / (144 / 12) / 2
 			// = 5 per foot.
 			return PackagePrice / ((decimal) this.Length / 12) / this.UnitsPerPackage;
