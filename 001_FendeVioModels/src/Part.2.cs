@@ -216,7 +216,7 @@ public class Part : MongoModel, IVendorObject, ISupportInitialize
 		// When JSON supplied only the raw part number, that value must be copied to
 		// DisplayPartNumber before it is stripped. Stripping twice is harmless because the replace
 		// is idempotent.
-		if (DisplayPartNumber == null) // So it was unmarshalled directly from JSON
+		if (DisplayPartNumber == null && PartNumber != null) // So it was unmarshalled directly from JSON
 		{
 			DisplayPartNumber = PartNumber;
 			PartNumber = InvalidPartNumberRe.Replace(PartNumber, String.Empty);

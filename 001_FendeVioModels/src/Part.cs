@@ -285,7 +285,7 @@ namespace FendeVio.Models
                 if (Length == 0.0)
                     return 0M;
                 if (UnitsPerPackage == 0)
-                    return PackagePrice / (decimal)Length;
+                    return PackagePrice / ((decimal)Length / 12.0M);
                 else
                     return ((PackagePrice / ((decimal)Length / 12.0M)) / (decimal)UnitsPerPackage);
             }
@@ -354,7 +354,7 @@ namespace FendeVio.Models
         /// </summary>
         public void EndInit()
         {
-            if (DisplayPartNumber == null)
+            if (DisplayPartNumber == null && PartNumber != null)
             {
                 DisplayPartNumber = PartNumber;
                 PartNumber = InvalidPartNumberRe.Replace(PartNumber, string.Empty);

@@ -84,6 +84,18 @@ public class ReportDataTests
     }
 
     [Fact]
+    public void UnitPricingBillsAMeasuredPartPerFootAlsoWithNoUnitsPerPackageSet()
+    {
+        var gasket = new Part("g1", "v1") { DisplayPartNumber = "G1", Type = "Gasket", Handling = PartHandling.Measure, Length = 144, UnitsPerPackage = 0, Multiplier = 1 };
+        var item = new ExpandedMiscPartListItem(gasket, new Finish("f1", "v1", "Black")) { PackagePrice = 120m, Quantity = 288 };
+
+        var (_, _, misc) = new FinalPartsService(null).GetMaterialTotals(new[] { item }, useUnitPricing: true);
+
+        // 120 for a 12' length is 10 a foot; 288" is 24'.
+        Assert.Equal(240m, misc);
+    }
+
+    [Fact]
     public async Task FinalSummaryAddsTheFrameAreaPerimeterAndMaterial()
     {
         var (_, cache, _, _) = await ProcessedJob();
