@@ -18,6 +18,21 @@ public class QuartetValueConverter : JsonConverter
             return;
         }
             
+        if (value is QuartetOfDoubles quartet)
+        {
+            writer.WriteStartObject();
+            writer.WritePropertyName("left");
+            writer.WriteValue(quartet.Left);
+            writer.WritePropertyName("top");
+            writer.WriteValue(quartet.Top);
+            writer.WritePropertyName("right");
+            writer.WriteValue(quartet.Right);
+            writer.WritePropertyName("bottom");
+            writer.WriteValue(quartet.Bottom);
+            writer.WriteEndObject();
+            return;
+        }
+
         // Assumes the value is a generic QuartetValue; its first type argument picks the branch.
         var inner = value.GetType().GenericTypeArguments[0];
         writer.WriteStartObject();
