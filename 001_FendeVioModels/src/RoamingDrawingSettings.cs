@@ -154,6 +154,7 @@ namespace FendeVio.Models
             model.OverriddenDimensionColor = Color.DimGray;
             model.PanelNumberColor = ink;
             model.FrameColor = ink;
+            model.MuntinColor = ink;
             model.CaulkColor = ink;
             model.InfillColor = ink;
             model.ReceptorColor = ink;
