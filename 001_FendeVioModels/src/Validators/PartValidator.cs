@@ -35,9 +35,9 @@ public class PartValidator : AbstractValidator<Part>
         {
             RuleFor((x) => x.Id).Null();
         });
-        // The pattern is not anchored, so one uppercase letter or digit anywhere in the value
-        // satisfies it; the rule does not reject other characters around that run.
-        RuleFor((x) => x.PartNumber).NotEmpty().Matches("[A-Z0-9]+").WithMessage("PartNumber contains invalid characters. Allowed: A-Z, 0-9");
+        // The pattern is anchored, so the whole value must consist of uppercase letters and
+        // digits; any other character is rejected.
+        RuleFor((x) => x.PartNumber).NotEmpty().Matches("^[A-Z0-9]+$").WithMessage("PartNumber contains invalid characters. Allowed: A-Z, 0-9");
         // The display number must reduce to the part number exactly, case included. For example
         // "ab-12" strips to "ab12", which does not equal "AB12", so only uppercase display text
         // can pass against an uppercase part number.
