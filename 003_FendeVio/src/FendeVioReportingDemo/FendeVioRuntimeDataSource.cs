@@ -470,7 +470,7 @@ namespace FendeVioReportingDemo
                         Height = MathEx.RoundToPrecision(glassCut.GlassCutDimension.Height, 4),
 
                         Weight = glassProduct.IsMetric
-                            ? glassProduct.TotalMaterialThickness / 1000.0 * KG_PER_CUBIC_METER_OF_GLASS // mm to meters
+                            ? glassProduct.TotalMaterialThickness / 1000.0 * KG_PER_CUBIC_METER_OF_GLASS * area // mm to meters
                             : glassProduct.TotalMaterialThickness / 0.125 * LB_PER_SQFT_OF_1_8TH_INCH_GLASS * area, // pounds per square foot of 1/8" glass
 
                         LocationCode = glassCut.Location,
@@ -571,7 +571,7 @@ namespace FendeVioReportingDemo
                     Height = MathEx.RoundToPrecision(ad.GlassCutDimension.Height, 4),
 
                     Weight = glassProduct.IsMetric
-                        ? glassProduct.TotalMaterialThickness / 1000.0 * KG_PER_CUBIC_METER_OF_GLASS // mm to meters
+                        ? glassProduct.TotalMaterialThickness / 1000.0 * KG_PER_CUBIC_METER_OF_GLASS * area // mm to meters
                         : glassProduct.TotalMaterialThickness / 0.125 * LB_PER_SQFT_OF_1_8TH_INCH_GLASS * area, // pounds per square foot of 1/8" glass
 
                     LocationCode = ad.Location,
@@ -738,12 +738,12 @@ namespace FendeVioReportingDemo
                 var finishToUse =
                 PartSelectionHelpers.DetermineFinishToUse(
                     part,
-                    job.Model.Finishes.ToDictionary(f => f.Id), miscPartModel.Key.FinishId ?? elevationId);
+                    job.Model.Finishes.ToDictionary(f => f.Id), miscPartModel.Key.FinishId ?? elevationsById[elevationId].Elevation.FinishId ?? job.Model.FinishId);
                 var partFinishToUse = finishToUse.PartFinish;
 
                 // find the service to determine the amoutn the user needs to order
                 FinalPartsReportDataItem finalPartsReportItem;
-                finalPartsReportDataItems.TryGetValue((part.PartNumber, elevationId), out finalPartsReportItem);
+                finalPartsReportDataItems.TryGetValue((part.PartNumber, finishToUse.Finish.Id), out finalPartsReportItem);
 
                 // not accounting for now; misc parts not found in the final drop list are typically larger lengths that are cut down
                 // if we need to, we'll deal with consolidated parts later
