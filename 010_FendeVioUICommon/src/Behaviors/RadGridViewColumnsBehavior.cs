@@ -21,9 +21,23 @@ namespace FendeVio.UI.Common.Behaviors
 				typeof(RadGridViewColumnsBehavior),
 				new UIPropertyMetadata(null, BindableColumnsPropertyChanged));
 
+		private static readonly DependencyProperty ColumnsChangedHandlerProperty =
+			DependencyProperty.RegisterAttached("ColumnsChangedHandler",
+				typeof(NotifyCollectionChangedEventHandler),
+				typeof(RadGridViewColumnsBehavior),
+				new PropertyMetadata(null));
+
 		private static void BindableColumnsPropertyChanged(DependencyObject source, DependencyPropertyChangedEventArgs e)
 		{
 			RadGridView dataGrid = source as RadGridView;
+			if (e.OldValue is ObservableCollection<GridViewColumn> oldColumns)
+			{
+				if (source.GetValue(ColumnsChangedHandlerProperty) is NotifyCollectionChangedEventHandler oldHandler)
+					oldColumns.CollectionChanged -= oldHandler;
+				source.ClearValue(ColumnsChangedHandlerProperty);
+				dataGrid.Columns.RemoveAll(x => (string)x.Tag == "Added");
+			}
+
 			if (!(e.NewValue is ObservableCollection<GridViewColumn> columns))
 				return;
 
@@ -33,12 +47,11 @@ namespace FendeVio.UI.Common.Behaviors
 				// XAML-declared ones in place.
 				col.Tag = "Added";
 				col.MinWidth = 100;
-                // A non-RadGridView source makes dataGrid null, and this line then throws. Each
-                // time the property is set, another CollectionChanged handler is added.
+                // A non-RadGridView source makes dataGrid null, and this line then throws.
                 dataGrid.Columns.Add(col);
             }
 
-			columns.CollectionChanged += (sender, e2) =>
+			NotifyCollectionChangedEventHandler handler = (sender, e2) =>
 			{
 				var args = e2 as NotifyCollectionChangedEventArgs;
 
@@ -103,6 +116,8 @@ namespace FendeVio.UI.Common.Behaviors
 					return;
 				}
 			};
+			columns.CollectionChanged += handler;
+			source.SetValue(ColumnsChangedHandlerProperty, handler);
 		}
 		public static void SetBindableColumns(DependencyObject element, ObservableCollection<GridViewColumn> value)
 		{

@@ -17,6 +17,8 @@ namespace FendeVio.Modules.Main.Behaviors
     {
 
         public static readonly DependencyProperty BindableColumnsProperty = DependencyProperty.RegisterAttached("BindableColumns",typeof(ObservableCollection<GridViewColumn>), typeof(RadGridViewColumnsBehavior), new UIPropertyMetadata(null, BindableColumnsPropertyChanged));
+
+        private static readonly DependencyProperty ColumnsChangedHandlerProperty = DependencyProperty.RegisterAttached("ColumnsChangedHandler", typeof(NotifyCollectionChangedEventHandler), typeof(RadGridViewColumnsBehavior), new PropertyMetadata(null));
         
         private static void BindableColumnsPropertyChanged(DependencyObject source, DependencyPropertyChangedEventArgs e)
         {
@@ -24,6 +26,18 @@ namespace FendeVio.Modules.Main.Behaviors
             // dataGrid is null and adding the first column throws.
             var dataGrid = source as RadGridView;
             var newColumnsCollection = e.NewValue as ObservableCollection<GridViewColumn>;
+            var oldColumnsCollection = e.OldValue as ObservableCollection<GridViewColumn>;
+
+            if (oldColumnsCollection != null)
+            {
+                var oldHandler = source.GetValue(ColumnsChangedHandlerProperty) as NotifyCollectionChangedEventHandler;
+                if (oldHandler != null)
+                {
+                    oldColumnsCollection.CollectionChanged -= oldHandler;
+                }
+                source.ClearValue(ColumnsChangedHandlerProperty);
+                dataGrid.Columns.RemoveAll(x => (string)x.Tag == "Added");
+            }
 
             if (newColumnsCollection == null)
             {
@@ -43,10 +57,10 @@ namespace FendeVio.Modules.Main.Behaviors
             }
 
             // since the GridView.Columns property is readonly, we need to add each column to the GridView whenever the binding collection is altered.
-            newColumnsCollection.CollectionChanged += (sender, e2) =>
+            NotifyCollectionChangedEventHandler handler = (sender, e2) =>
             {
-                // The handler is never unsubscribed, so the grid stays linked to this collection
-                // for as long as the collection lives.
+                // The handler is unsubscribed when the bound collection is replaced, so the grid
+                // stays linked to this collection only while it is bound.
                 var args = e2;
 
                 if (args.Action == NotifyCollectionChangedAction.Reset)
@@ -105,6 +119,8 @@ namespace FendeVio.Modules.Main.Behaviors
                     dataGrid.Columns[args.NewStartingIndex] = (args.NewItems[0] as GridViewColumn);
                 }
             };
+            newColumnsCollection.CollectionChanged += handler;
+            source.SetValue(ColumnsChangedHandlerProperty, handler);
         }
 
         /// <summary>
