@@ -34,7 +34,7 @@ namespace FendeVio.Modules.Main.Controls
             DependencyProperty.Register(nameof(DrawerContentTemplate), typeof(DataTemplate), typeof(DrawerHost), new PropertyMetadata(null));
 
         public static readonly DependencyProperty DrawerBackgroundProperty =
-            DependencyProperty.Register(nameof(DrawerBackground), typeof(System.Drawing.Brush), typeof(DrawerHost),
+            DependencyProperty.Register(nameof(DrawerBackground), typeof(Brush), typeof(DrawerHost),
                 new PropertyMetadata(null));
 
         /// <summary>
@@ -96,9 +96,9 @@ namespace FendeVio.Modules.Main.Controls
             set { SetValue(DrawerContentTemplateProperty, value); }
         }
 
-        public System.Drawing.Brush DrawerBackground
+        public Brush DrawerBackground
         {
-            get { return (System.Drawing.Brush)GetValue(DrawerBackgroundProperty); }
+            get { return (Brush)GetValue(DrawerBackgroundProperty); }
             set { SetValue(DrawerBackgroundProperty, value); }
         }
         public bool IsDrawerOpen
