@@ -18,7 +18,7 @@ namespace FendeVio.Modules.Main.Controls
             ComponentResourceKey resourceKey = new ComponentResourceKey(typeof(ExtendedDataGridRow), "NewRow_ControlTemplate");
             NewRowControlTemplate = FindResource(resourceKey) as ControlTemplate;
 
-            EventManager.RegisterClassHandler(typeof(ExtendedDataGridRow), FrameworkElement.MouseLeftButtonDownEvent, new MouseButtonEventHandler(OnMouseLeftButtonDown));
+            AddHandler(FrameworkElement.MouseLeftButtonDownEvent, new MouseButtonEventHandler(OnMouseLeftButtonDown));
         }
 
         public ControlTemplate DefaultRowControlTemplate { get; set; }
