@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Controls;
@@ -23,7 +24,7 @@ namespace FendeVio.Modules.Main.Controls
         }
 
         public static readonly DependencyProperty ValueProperty =
-            DependencyProperty.Register("Value", typeof(double), typeof(ExtendedValueTextBoxForGrid), new PropertyMetadata(0.0));
+            DependencyProperty.Register("Value", typeof(double), typeof(ExtendedValueTextBoxForGrid), new PropertyMetadata(0.0, (d, e) => ((ExtendedValueTextBoxForGrid)d).OnValueChanged()));
 
         public static readonly DependencyProperty UnitProperty =
             DependencyProperty.Register("Unit", typeof(MeasurementsEnum), typeof(ExtendedValueTextBoxForGrid), new PropertyMetadata(default(MeasurementsEnum)));
@@ -39,8 +40,12 @@ namespace FendeVio.Modules.Main.Controls
             get => (double)GetValue(ValueProperty);
             set
             {
+                bool unchanged = Value.Equals(value);
                 SetValue(ValueProperty, value);
-                OnValueChanged();
+                if (unchanged)
+                {
+                    OnValueChanged();
+                }
             }
         }
         public MeasurementsEnum Unit
@@ -90,7 +95,7 @@ namespace FendeVio.Modules.Main.Controls
                 }
                 else if (match2.Success)
                 {
-                    textBox.Value = double.Parse(txt);
+                    textBox.Value = double.Parse(txt, CultureInfo.InvariantCulture);
                 }
             }
         }
