@@ -93,7 +93,10 @@ public class PartNumberDataGridColumn : DataGridColumn
 
         // The box's selection is tied directly to SelectedItemBinding; with a null binding the
         // selection is left unbound.
-        BindingOperations.SetBinding(autoCompleteBox, RadAutoCompleteBox.SelectedItemProperty, SelectedItemBinding);
+        if (SelectedItemBinding != null)
+        {
+            BindingOperations.SetBinding(autoCompleteBox, RadAutoCompleteBox.SelectedItemProperty, SelectedItemBinding);
+        }
 
         autoCompleteBox.DisplayMemberPath = nameof(Part.DisplayPartNumber);
         // Searching and display both use DisplayPartNumber so the typed text is matched against
@@ -121,6 +124,11 @@ public class PartNumberDataGridColumn : DataGridColumn
 
     protected override void CancelCellEdit(FrameworkElement editingElement, object uneditedValue)
     {
+        if (editingElement is RadAutoCompleteBox autoCompleteBox)
+        {
+            autoCompleteBox.SetCurrentValue(RadAutoCompleteBox.SelectedItemProperty, uneditedValue);
+            BindingOperations.GetBindingExpressionBase(autoCompleteBox, RadAutoCompleteBox.SelectedItemProperty)?.UpdateSource();
+        }
         base.CancelCellEdit(editingElement, uneditedValue);
     }
 
