@@ -48,8 +48,8 @@ namespace FendeVio.Modules.Main.Converters
         }
 
         /// <summary>
-        /// Strips the suffix Convert added. Text with "mm" anywhere loses two characters, otherwise
-        /// one is dropped. Example: "12.5\"" gives "12.5".
+        /// Strips the suffix Convert added. Text ending in "mm" loses two characters, text ending in
+        /// an inch mark loses one, other text is kept. Example: "12.5\"" gives "12.5".
         /// </summary>
         public object[] ConvertBack(object value, Type[] targetType, object parameter, System.Globalization.CultureInfo culture)
         {
@@ -57,10 +57,12 @@ namespace FendeVio.Modules.Main.Converters
                 return new object[] { "" };
 
             string s = value.ToString();
-            if (s.Contains("mm"))
+            if (s.EndsWith("mm"))
                 return new object[] { s.Substring(0,s.Length - 2) };
-            else
+            else if (s.EndsWith("\""))
                 return new object[] { s.Substring(0,s.Length - 1) };
+            else
+                return new object[] { s };
         }
     }
 }

@@ -91,10 +91,12 @@ namespace FendeVio.Modules.Main.Converters
                 return new object[] { "" };
 
             string s = value.ToString();
-            if (s.Contains("mm"))
+            if (s.EndsWith("mm"))
                 return new object[] { s.Substring(0, s.Length - 2) };
-            else
+            else if (s.EndsWith("\""))
                 return new object[] { s.Substring(0, s.Length - 1) };
+            else
+                return new object[] { s };
         }
     }
 }
