@@ -29,7 +29,7 @@ namespace FendeVio.Modules.Main.Converters
             if (string.IsNullOrEmpty(strVal))
             {
                 // value was empty
-                return 0;
+                return 0m;
             }
 
             // remove any '%' if exists, this simple value parse needs a clean string
