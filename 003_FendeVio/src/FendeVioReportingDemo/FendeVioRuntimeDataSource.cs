@@ -521,11 +521,11 @@ namespace FendeVioReportingDemo
                     }
 
                     // Adds a 4 pixel visual clip to the edges; the path above had to be translated too.
-                    reportDataItem.Drawing = $@"<svg height=""{reportDataItem.Height + 8}"" width=""{reportDataItem.Width + 8}"">
+                    reportDataItem.Drawing = FormattableString.Invariant($@"<svg height=""{reportDataItem.Height + 8}"" width=""{reportDataItem.Width + 8}"">
   <g transform=""matrix(1 0 0 -1 0 {reportDataItem.Height})"">
     <path d=""{sb}"" shape-rendering=""crispEdges"" vector-effect=""non-scaling-stroke"" stroke=""black"" stroke-width=""1"" fill=""transparent"" />
   </g>
-</svg>";
+</svg>");
 
                     // When images are not requested, no makeup image is attached, even if the
                     // cache already holds one.

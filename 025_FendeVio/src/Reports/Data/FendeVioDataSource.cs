@@ -1328,14 +1328,14 @@ namespace FendeVio.Reports.Data
                     // origin at the bottom-left as the outline points expect. The 2 added to the
                     // canvas size leaves room for the 1-unit stroke. The path coordinates are
                     // literal numbers and do not follow the lite's Width or Height.
-                    l.Drawing =
+                    l.Drawing = FormattableString.Invariant(
 $"""
 <svg height="{l.Height + 2}" width="{l.Width + 2}">
   <g transform="matrix(1 0 0 -1 0 {l.Height})">
     <path d="M 0 0 L 31.0675 0 L 31.0675 57 L 0 63 z" stroke="black" stroke-width="1" fill="transparent" />
   </g>
 </svg>
-""";
+""");
                 }
             });
             return result;

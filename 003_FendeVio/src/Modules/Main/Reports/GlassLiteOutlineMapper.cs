@@ -75,10 +75,10 @@ internal static class GlassLiteOutlineMapper
             return;
         }
 
-        svgPath.Append($"M {points[0].X + padX} {points[0].Y + padY} ");
+        svgPath.Append(FormattableString.Invariant($"M {points[0].X + padX} {points[0].Y + padY} "));
         for (int i = 1; i < points.Count; i++)
         {
-            svgPath.Append($"L {points[i].X + padX} {points[i].Y + padY} ");
+            svgPath.Append(FormattableString.Invariant($"L {points[i].X + padX} {points[i].Y + padY} "));
         }
 
         // Z closes the path, which is why the repeated closing vertex is dropped before this.
