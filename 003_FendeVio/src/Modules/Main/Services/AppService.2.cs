@@ -638,7 +638,7 @@ sealed class AppServiceErrorReporter
             {
                 foreach (var part in es.AssemblyParts)
                 {
-                    if (!fs.HasFaceCovers && part.Member == MemberType.Mullion)
+                    if (!fs.HasFaceCovers && part.Member == MemberType.FaceCover)
                         _errorListService.EnsureJobError("FRAME-09", details: fs.Description);
                     if (!fs.HasPressurePlates && part.Member == MemberType.PressurePlate)
                         _errorListService.EnsureJobError("FRAME-10", details: fs.Description);
