@@ -72,7 +72,10 @@ namespace FendeVio.Modules.Main.Services
                         {
                             // The HashSet drops duplicate keys when several assemblies or frames
                             // share a detail file.
-                            uniqueFileKeys.Add(item.DetailFilePath.ToString());
+                            var detailWrn = item.DetailFilePath;
+                            if (job.Vendor.ParentId != null && (string.IsNullOrEmpty(detailWrn.VendorId) || detailWrn.VendorId.Length != 24))
+                                detailWrn = detailWrn with { VendorId = job.Vendor.ParentId };
+                            uniqueFileKeys.Add(detailWrn.ToString());
                         }
                     }
                 }

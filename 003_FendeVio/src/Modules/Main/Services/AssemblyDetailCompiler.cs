@@ -73,7 +73,12 @@ public class AssemblyDetailCompiler : IAssemblyDetailCompiler
             {
                 if (assembly.DetailFilePath is not null)
                 {
-                    usedFrames.Add(assembly.DetailFilePath.ToString()!);
+                    var detailWrn = assembly.DetailFilePath;
+                    if (job.Vendor.ParentId is not null && (string.IsNullOrEmpty(detailWrn.VendorId) || detailWrn.VendorId.Length != 24))
+                    {
+                        detailWrn = detailWrn with { VendorId = job.Vendor.ParentId };
+                    }
+                    usedFrames.Add(detailWrn.ToString()!);
                 }
             }
         }
