@@ -275,9 +275,8 @@ namespace FendeVio.Modules.Main.Services
             }
 
             EntityList entities = GetElevationDrawingEntities(elevationMetadata);
-            // Elevation blocks are tagged Meters when metric, while the document itself uses
-            // Millimeters.
-            linearUnitsType elevationUnit = _isMetric ? linearUnitsType.Meters : linearUnitsType.Inches;
+            // Elevation blocks are tagged Millimeters when metric, matching the document itself.
+            linearUnitsType elevationUnit = _isMetric ? linearUnitsType.Millimeters : linearUnitsType.Inches;
             // The elevation Code is used as the block name, so two elevations with the same Code
             // would give two blocks with one name.
             var block = new Block(elevation.Code, elevationUnit);
