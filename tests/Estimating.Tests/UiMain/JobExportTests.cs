@@ -1,7 +1,9 @@
 using System.Reflection;
+using Estimating.Tests.Core;
 using FendeVio.Core;
 using FendeVio.Core.Processing;
 using FendeVio.Models;
+using FendeVio.Models.Commands;
 using FendeVio.Modules.Main.Services;
 using FendeVio.Modules.Reports.Data.FinalGlass;
 using FendeVio.Reports.Data.FinalParts;
@@ -74,6 +76,25 @@ public class JobExportTests : IDisposable
         Assert.Equal(metal, (decimal)elevation["costs"]["metal"]);
         Assert.True(metal > 0);
         Assert.Equal(metal + (decimal)elevation["costs"]["glass"], (decimal)elevation["costs"]["material"]);
+    }
+
+    [Fact]
+    public async Task AMetricJobsGlassBlockAreaIsExportedInSquareMetres()
+    {
+        var job = CoreJobBuilder.BuildJob(withDoor: false);
+        job.Vendor = new Vendor("v1", "Storefront Supply") { IsMetric = true };
+        job.Finishes.Add(job.Finish);
+        foreach (var part in job.Parts)
+            part.Prices = new List<PartFinish> { new PartFinish(job.Finish.Id) { Price = 10m } };
+        job.GlassProducts.Add(new GlassProduct("6mm Clear", "t1", true) { Id = "g1", TotalMaterialThickness = 6 });
+        job.Elevations[0].Commands.Add(new GlassCommand(0, 0, "g1", true, false));
+        var app = await AppServiceProcessingTests.Processed(job);
+
+        var export = new JobExportBuilder(new FinalPartsService(null), new FinalGlassService(null, new MemoryLocalSettings())).Build(app.JobDataCache, false);
+
+        // Metric blocks are whole millimetres; a million square millimetres make a square metre, as for the lites.
+        Assert.NotEmpty(export.Glass);
+        Assert.All(export.Glass, g => Assert.Equal(Math.Ceiling(g.Width) * Math.Ceiling(g.Height) / 1_000_000, g.BlockArea, 9));
     }
 
     [Fact]

@@ -96,7 +96,7 @@ public sealed class JobExportBuilder
             BlockWidth = item.BlockWidth,
             BlockHeight = item.BlockHeight,
             Area = item.Area,
-            BlockArea = isMetric ? item.Area : item.BlockArea / 144.0,
+            BlockArea = item.BlockArea / GlassBlockMath.SquareBaseUnitsPerSquareLargeUnit(isMetric),
             MinimumBlockArea = item.MinimumBlockArea,
             IsRectangular = !item.IsSpecialShape,
             PricePerSquareUnit = item.PricePerSquareUnit,
