@@ -954,6 +954,14 @@ namespace FendeVio.Modules.Main.Services
                         return false;
                     }
                 }
+                if (entrance.DoorLeaf2 != null)
+                {
+                    var doorLeaf2Parts = entrance.DoorLeaf2.GetReferencedPartNumbers();
+                    if (doorLeaf2Parts.Any(pn => partNumbersToRemove.Contains(pn)))
+                    {
+                        return false;
+                    }
+                }
             }
 
             var removedParts = new List<Part>();
