@@ -309,6 +309,27 @@ public sealed class RemoteJobSyncService : IRemoteJobSyncService
         if (job == null || !string.Equals(job.Id, change.JobId, StringComparison.Ordinal))
             return;
 
+        // Local edits may also have been made while the fetch was awaited, so they are read and
+        // checked for conflicts again.
+        pending = _apiClient.JobPatchClient.PendingJob;
+        if (!forceTakeTheirs && pending != null &&
+            RemoteJobConflictDetector.Overlaps(
+                _apiClient.JobPatchClient.ServerJob,
+                pending,
+                dirtyAll || elevationIds.Count == 0
+                    ? null
+                    : elevationIds.ToList()))
+        {
+            ApplyCompleted?.Invoke(this, new RemoteJobApplyCompletedEventArgs
+            {
+                Conflict = true,
+                Job = job,
+                PreviousActiveElevationId = previousActiveElevationId,
+                Notification = change
+            });
+            return;
+        }
+
         if (_appService.JobDataCache is not { } cache)
         {
             ApplyCompleted?.Invoke(this, new RemoteJobApplyCompletedEventArgs
