@@ -90,7 +90,7 @@ public class SmartBuilderExportService
         jobj.Add("blockWidth", item.BlockWidth);
         jobj.Add("blockHeight", item.BlockHeight);
         jobj.Add("area", item.Area);
-        jobj.Add("blockArea", isMetric ? item.Area : item.BlockArea / 144d);
+        jobj.Add("blockArea", isMetric ? item.BlockArea / 1000000d : item.BlockArea / 144d);
         jobj.Add("minimumBlockArea", item.MinimumBlockArea);
         jobj.Add("isRectangular", !item.IsSpecialShape);
 
