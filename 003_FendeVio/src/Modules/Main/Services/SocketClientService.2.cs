@@ -115,7 +115,13 @@ namespace FendeVio.Modules.Main.Services
             _hubConnection.Reconnected -= _hubConnection_Reconnected;
             _hubConnection.Reconnecting -= _hubConnection_Reconnecting;
             _hubConnection.Remove("test");
+            _hubConnection.Remove("Disconnect");
+            _hubConnection.Remove("TeamLinkInviteChanged");
+            _hubConnection.Remove("TeamLinkChanged");
+            _hubConnection.Remove("TransferChanged");
+            _hubConnection.Remove("JobChanged");
             await _hubConnection.StopAsync();
+            _hubConnection.Closed -= _hubConnection_Closed;
         }
 
         public async Task UnlockJob()

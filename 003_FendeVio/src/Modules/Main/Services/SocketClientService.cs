@@ -106,8 +106,8 @@ namespace FendeVio.Modules.Main.Services
         }
 
         /// <summary>
-        /// Only the reconnect handlers and the "test" handler are removed here; the remaining
-        /// handlers and the Closed subscription stay attached to the connection.
+        /// All server message handlers and connection state subscriptions are removed here, the
+        /// Closed subscription only after the connection has stopped.
         /// </summary>
         public async Task CleanUpConnection()
         {
@@ -120,10 +120,16 @@ namespace FendeVio.Modules.Main.Services
             _hubConnection.Reconnected -= _hubConnection_Reconnected;
             _hubConnection.Reconnecting -= _hubConnection_Reconnecting;
             _hubConnection.Remove("test");
+            _hubConnection.Remove("Disconnect");
+            _hubConnection.Remove("TeamLinkInviteChanged");
+            _hubConnection.Remove("TeamLinkChanged");
+            _hubConnection.Remove("TransferChanged");
+            _hubConnection.Remove("JobChanged");
 
             // StopAsync raises Closed, so subscribers see a connection-closed event during
             // cleanup.
             await _hubConnection.StopAsync();
+            _hubConnection.Closed -= _hubConnection_Closed;
         }
 
         /// <summary>
