@@ -172,8 +172,7 @@ namespace FendeVio.Modules.Main.Services
         }
 
         /// <summary>
-        /// This is async void because it is invoked through the debounce Action. An exception
-        /// rethrown by the logger cannot be awaited by any caller.
+        /// This is async void because it is invoked through the debounce Action.
         /// </summary>
         private async void ExecuteDebouncedSave()
         {
@@ -188,9 +187,9 @@ namespace FendeVio.Modules.Main.Services
             }
             catch (Exception ex)
             {
-                // Whether the exception propagates from here depends on the logger, since this
+                // The exception is logged and not rethrown, since this
                 // method has no caller that could await it.
-                _errorLogger?.Catch(ex, rethrow:true);
+                _errorLogger?.Catch(ex, rethrow:false);
             }
         }
 
@@ -289,7 +288,7 @@ namespace FendeVio.Modules.Main.Services
             }
             catch (Exception ex)
             {
-                _errorLogger?.Catch(ex, rethrow: true);
+                _errorLogger?.Catch(ex, rethrow: false);
             }
         }
 
