@@ -40,4 +40,21 @@ public class AccessoriesTests
         Assert.Equal(new[] { AccessoryType.PerDoorLeaf, AccessoryType.PerDoorLite, AccessoryType.PerEntrance },
             leaf.AccessoryLists.Select(l => l.Type));
     }
+
+    [Fact]
+    public void A_stored_accessory_whose_part_is_not_in_the_catalog_is_kept_on_save()
+    {
+        var leaf = new DoorLeaf { Description = "Narrow stile" };
+        leaf.AccessoryLists.Add(new AccessoryList
+        {
+            Type = AccessoryType.PerDoorLeaf,
+            AccessoryParts = new List<AccessoryPart> { new("CL10", null) { Quantity = 2 } },
+        });
+        var wrapper = new DoorLeafWrapper(leaf, new[] { Hardware("PL-20", "Pull") }, new Vendor("v1", "Acme Glass"));
+
+        wrapper.UpdateModel();
+
+        var saved = leaf.AccessoryLists.Single(l => l.Type == AccessoryType.PerDoorLeaf).AccessoryParts;
+        Assert.Equal(new[] { ("CL10", 2) }, saved.Select(p => (p.PartNumber, p.Quantity)));
+    }
 }

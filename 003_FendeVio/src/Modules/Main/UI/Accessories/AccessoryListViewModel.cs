@@ -43,14 +43,14 @@ namespace FendeVio.Modules.Main.UI.Accessories
         public ObservableCollection<AccessoryListPartViewModel> AccessoryParts { get; set; }
 
         /// <summary>
-        /// Replaces the model's list with only the rows that have a Part selected. Blank rows, and
-        /// rows loaded from the model that have no Part set, are left out.
+        /// Replaces the model's list with only the rows that have a Part selected or a part number,
+        /// which includes rows loaded from the model. Blank rows are left out.
         /// </summary>
         public void UpdateModel()
         {
             Model.AccessoryParts =
                 new List<AccessoryPart>(
-                    AccessoryParts.Where(ap => ap.Part != null)
+                    AccessoryParts.Where(ap => ap.Part != null || ap.PartNumber != null)
                         .Select(ap => ap.Model));
         }
     }
