@@ -586,7 +586,8 @@ public abstract class AssemblyDetailViewModelBase : BindableBase, IWindowManager
 
         // The assembly is attached to the framing system before parts are checked, so its parts
         // are included in the lookup for parts missing from the job.
-        framingSystem.Assemblies.Add((FramingSystemAssembly)assembly.Model);
+        if (!framingSystem.Assemblies.Contains((FramingSystemAssembly)assembly.Model))
+            framingSystem.Assemblies.Add((FramingSystemAssembly)assembly.Model);
 
         var partsNotInJob = await _jobOperationsService.GetSystemPartsThatAreNotInJob(currJ, [framingSystem]);
 
@@ -678,6 +679,7 @@ public abstract class AssemblyDetailViewModelBase : BindableBase, IWindowManager
         }
         catch (Exception ex)
         {
+            IsBusy = false;
             messageDialog.ShowException(ex);
         }
     }
@@ -718,6 +720,7 @@ public abstract class AssemblyDetailViewModelBase : BindableBase, IWindowManager
         }
         catch (Exception ex)
         {
+            IsBusy = false;
             messageDialog.ShowException(ex);
         }
     }
@@ -758,6 +761,7 @@ public abstract class AssemblyDetailViewModelBase : BindableBase, IWindowManager
         }
         catch (Exception ex)
         {
+            IsBusy = false;
             messageDialog.ShowException(ex);
         }
     }
