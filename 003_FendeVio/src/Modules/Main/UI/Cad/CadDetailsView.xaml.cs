@@ -20,10 +20,10 @@ namespace FendeVio.Modules.Main.UI.Cad;
 public partial class CadDetailsView : UserControl
 {
     /// <summary>
-    /// This name is shared with the elevations overview layout, so both grids read and write the
-    /// same saved layout file.
+    /// This name is distinct from the elevations overview layout, so each grid reads and writes its
+    /// own saved layout file.
     /// </summary>
-    private const string LAYOUT_FILE_BASENAME = "ElevationsOverview";
+    private const string LAYOUT_FILE_BASENAME = "CadDetails";
 
     private readonly IFileService _fileService;
     private readonly IErrorLogger _errorLogger;
