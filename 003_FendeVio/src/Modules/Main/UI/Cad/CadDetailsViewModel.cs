@@ -180,8 +180,9 @@ namespace FendeVio.Modules.Main.UI.Cad
             try
             {
                 // Navigation must pass a CadDetailsPickerViewRequest under the key "request";
-                // OpenInSelectMode is not read here, so Mode keeps its default.
+                // OpenInSelectMode switches Mode to select mode, otherwise Mode keeps its default.
                 var request = navigationContext.Parameters.GetValue<CadDetailsPickerViewRequest>("request");
+                if (request.OpenInSelectMode) Mode = PickerMode.Select;
 
                 VendorId = request.VendorId;
                 await Refresh();
@@ -468,6 +469,11 @@ namespace FendeVio.Modules.Main.UI.Cad
                         // Only applied if the condition is met though so if any of the uploads fail we will get the
                         // full error right away.
                         await Task.Delay(500);
+                    }
+                    catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
+                    {
+                        fileEntry.State = FileUploadEntryState.FailedToUpload;
+                        fileEntry.StatusMessage = ex.Message;
                     }
                     catch (ApiException ex)
                     {
