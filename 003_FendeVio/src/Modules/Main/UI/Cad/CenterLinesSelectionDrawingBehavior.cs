@@ -16,14 +16,14 @@ namespace FendeVio.Modules.Main.UI.Cad
         {
             ActiveDrawing.TempEntities.Clear();
 
-            // Only vertical lines drawn as LinearPath count; if the drawing has none, Max below
-            // throws on the empty list.
+            // Only vertical lines drawn as LinearPath count; if the drawing has none, nothing is
+            // highlighted.
             var entities = (from verticalEntity in ActiveDrawing.Entities
                             where verticalEntity.EntityData is MetaVertical && verticalEntity is LinearPath
                             select verticalEntity.EntityData as MetaVertical).ToList();
             // The highest vertical number marks the last vertical, which is left out together with
             // vertical 0.
-            var maxRowIndex = entities.Max(x => x.VerticalNumber);
+            var maxRowIndex = entities.Select(x => x.VerticalNumber).DefaultIfEmpty().Max();
 
             foreach (var entity in ActiveDrawing.Entities)
             {
