@@ -198,12 +198,12 @@ public class DesignIOProxy : IDisposable
             _errorLogger.Catch2(ex,true);
 
 
-            // A throw before the source is created, such as the busy check, still yields a faulted
-            // task instead of an exception from Load.
-            tcsLoad ??= new TaskCompletionSource<bool>();
-            tcsLoad!.SetException(ex);
+            // A throw, such as the busy check, still yields a faulted task of its own instead of
+            // an exception from Load.
+            var failedLoad = new TaskCompletionSource<bool>();
+            failedLoad.SetException(ex);
 
-            return tcsLoad.Task;
+            return failedLoad.Task;
         }
     }
 
