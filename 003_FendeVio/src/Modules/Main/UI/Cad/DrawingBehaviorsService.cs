@@ -193,6 +193,12 @@ namespace FendeVio.Modules.Main.UI.Cad
         {
           if (behavior.DrawingButtons?.Count > 0)
           {
+            // The shown list may be the behavior's own list; work on a copy so its buttons stay.
+            if (ReferenceEquals(elevationDrawingViewModel.DrawingControls, behavior.DrawingButtons))
+            {
+              elevationDrawingViewModel.DrawingControls = behavior.DrawingButtons.ToList();
+            }
+
             for (int j = 0; j < behavior.DrawingButtons.Count; j++)
             {
               var currentButton = behavior.DrawingButtons[j];
