@@ -906,7 +906,7 @@ namespace FendeVio.Modules.Main.UI.Cad
     /// </summary>
     protected void RefreshHighlightedEntityLineWeights()
     {
-      if (_isRefreshing || ActiveDrawing?.TempEntities == null)
+      if (ActiveDrawing?.TempEntities == null)
         return;
 
       var currentZoomFactor = ActiveDrawing.CurrentZoomFactor;
@@ -915,9 +915,7 @@ namespace FendeVio.Modules.Main.UI.Cad
 
     protected void RefreshPreviewEntityLineWeight()
     {
-      // This guard makes zoom refreshes from RefreshAllVisualElements a no-op here, because
-      // _isRefreshing is set during those calls.
-      if (_isRefreshing || PreviewEntity == null || PreviewEntity is not LinearPath previewEntity || ActiveDrawing is null)
+      if (PreviewEntity == null || PreviewEntity is not LinearPath previewEntity || ActiveDrawing is null)
         return;
 
       var currentZoomFactor = ActiveDrawing.CurrentZoomFactor;
