@@ -480,6 +480,7 @@ namespace FendeVio.Modules.Main.UI.Cad
 					// back afterwards, then regenerated so they are drawn against the rebuilt
 					// layer table.
 					var entities = Entities.ToList();
+					Entities.Clear();
 					DrawingHelpers.AddLayers(this.Layers, DrawingSettings, IsDisposing, default(ColorDisplay), ExportInvisibleLayers);
 					//For AddLayers, we have to clear all entities and readd them. I think this is due to the fact
 					//that adding a new layer changes the indexes for some reason
