@@ -125,7 +125,7 @@ namespace FendeVio.Modules.Main.UI.Cad
                     // at once.
                     highlighted.Regen(new RegenParams(0.01, ActiveDrawing));
                     ActiveDrawing.TempEntities.Add(highlighted);
-                    highlighted.Color = EraseColor;
+                    highlighted.Color = SelectionColor;
                 }
             }
 
@@ -179,9 +179,9 @@ namespace FendeVio.Modules.Main.UI.Cad
                 if (!highlightedRegions.Add(liteData.LocationLabel))
                     continue;
 
-                // The outline is built even when the region is null, so the vertex count, not the
-                // null test, is what skips empty outlines.
-                LinearPath? outline = new LinearPath(liteData.DaylightOpeningRegion?.GetOutline());
+                // No outline is built when the region is null; the vertex count then skips empty
+                // outlines.
+                LinearPath? outline = liteData.DaylightOpeningRegion?.GetOutline() is { } outlinePoints ? new LinearPath(outlinePoints) : null;
                 if (outline == null || outline.Vertices.Count() <= 0)
                     continue;
 

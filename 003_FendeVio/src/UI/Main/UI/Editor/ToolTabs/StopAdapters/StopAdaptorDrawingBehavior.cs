@@ -200,7 +200,7 @@ internal class StopAdaptorDrawingBehavior : DrawingSelectionBehavior
 
                     // Outline the daylight opening of the window
                     var windowRegion = windowLite.DaylightOpeningRegion;
-                    var path = new LinearPath(windowRegion?.GetOutline());
+                    var path = windowRegion?.GetOutline() is { } outlinePoints ? new LinearPath(outlinePoints) : null;
                     StopAdapterOption? option;
                     if (path != null && path.Vertices.Count() > 0)
                     {
