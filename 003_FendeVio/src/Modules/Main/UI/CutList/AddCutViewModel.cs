@@ -59,6 +59,7 @@ namespace FendeVio.Modules.Main.UI.CutList
             // HasStagedCuts is computed, so a change must be raised by hand whenever the staged
             // list changes; SaveCommand observes it.
             StagedCuts.CollectionChanged += (_, __) => RaisePropertyChanged(nameof(HasStagedCuts));
+            SelectedParts.CollectionChanged += (_, __) => AddCommand.RaiseCanExecuteChanged();
             WindowManager = null!;
         }
 
@@ -331,8 +332,8 @@ namespace FendeVio.Modules.Main.UI.CutList
 
         private DelegateCommand _addCommand;
         /// <summary>
-        /// Only CutLength is observed, so the Add button does not refresh when SelectedParts
-        /// changes alone.
+        /// Only CutLength is observed here; SelectedParts changes re-raise CanExecute from the
+        /// constructor.
         /// </summary>
         public DelegateCommand AddCommand =>
             _addCommand ?? (_addCommand = new DelegateCommand(AddCommandExecute, CanAddCommandExecute)
