@@ -153,10 +153,13 @@ namespace FendeVio.Modules.Main.UI.CutList
             // the vendor dataset when missing.
             if (!_appService.JobDataCache.Model.Parts.Select(p => p.PartNumber).Contains(inventoryItem.PartNumber))
             {
-                // FirstOrDefault yields null if the dataset has no such part number, and that null
-                // is added to Parts.
+                // FirstOrDefault yields null if the dataset has no such part number, and then
+                // nothing is added to Parts.
                 var part = (await _dataCacheClient.GetParts(Vendor.Id, _appService.DatasetId)).FirstOrDefault(p => p.PartNumber == inventoryItem.PartNumber);
-                _appService.JobDataCache.Model.Parts.Add(part);
+                if (part != null)
+                {
+                    _appService.JobDataCache.Model.Parts.Add(part);
+                }
             }
             var invItem = inventoryItem.Model.DeepCopy();
             // Each stock piece gets a fresh id, which edit and save use to find it again.
@@ -171,11 +174,18 @@ namespace FendeVio.Modules.Main.UI.CutList
 
             // Order matters: persist first, then recalculate layouts, then refresh the list from
             // the cache.
-            await apiClient.JobPatchClient.UpdateJob(_appService.JobDataCache.Model);
+            try
+            {
+                await apiClient.JobPatchClient.UpdateJob(_appService.JobDataCache.Model);
 
-            await _appService.ProcessElevations(_appService.JobDataCache.Model.Elevations);
+                await _appService.ProcessElevations(_appService.JobDataCache.Model.Elevations);
 
-            await LoadItems();
+                await LoadItems();
+            }
+            catch (Exception e)
+            {
+                _messageDialog.ShowException(e);
+            }
         }
 
 
@@ -207,11 +217,20 @@ namespace FendeVio.Modules.Main.UI.CutList
             invItem.Units = inventoryItem.Units;
             invItem.Note = inventoryItem.Note;
 
-            await apiClient.JobPatchClient.UpdateJob(_appService.JobDataCache.Model);
+            try
+            {
+                await apiClient.JobPatchClient.UpdateJob(_appService.JobDataCache.Model);
 
-            // Unlike add and save, the list is not reloaded here; rows show the cached values
-            // through their wrappers.
-            await _appService.ProcessElevations(_appService.JobDataCache.Model.Elevations);
+                // As in add and save, the list is reloaded afterwards so rows show the cached
+                // values.
+                await _appService.ProcessElevations(_appService.JobDataCache.Model.Elevations);
+
+                await LoadItems();
+            }
+            catch (Exception e)
+            {
+                _messageDialog.ShowException(e);
+            }
         }
 
         public ICommand SaveCommand { get; }
@@ -239,6 +258,10 @@ namespace FendeVio.Modules.Main.UI.CutList
                 await _appService.ProcessElevations(_appService.JobDataCache.Model.Elevations);
 
                 await LoadItems();
+            }
+            catch (Exception e)
+            {
+                _messageDialog.ShowException(e);
             }
             finally
             {
@@ -271,11 +294,18 @@ namespace FendeVio.Modules.Main.UI.CutList
                 }
             }
 
-            await apiClient.JobPatchClient.UpdateJob(_appService.JobDataCache.Model);
+            try
+            {
+                await apiClient.JobPatchClient.UpdateJob(_appService.JobDataCache.Model);
 
-            await _appService.ProcessElevations(_appService.JobDataCache.Model.Elevations);
+                await _appService.ProcessElevations(_appService.JobDataCache.Model.Elevations);
 
-            await LoadItems();
+                await LoadItems();
+            }
+            catch (Exception e)
+            {
+                _messageDialog.ShowException(e);
+            }
         }
 
         public DelegateCommand<Telerik.Windows.Controls.RadGridView> PrintListCommand { get; set; }
