@@ -629,7 +629,12 @@ namespace FendeVio.Modules.Main.UI.CutList {
 
             // Reloads after the dialog call so that inventory changes are reflected in the grid
             // and the yields.
-            await LoadItems();
+            try {
+                await LoadItems();
+            }
+            catch (Exception e) {
+                _messageDialog.ShowException(e);
+            }
         }
 
         public void OnActiveJobChangedAndLoaded(Job job) { }
