@@ -95,9 +95,8 @@ namespace FendeVio.Modules.Main.UI.DoorFrames
       var dataRow = row.DataContext as AssemblyPartViewModel;
       if (dataRow != null && dataRow.PartNumber != null)
       {
-        // Throws if the part number is missing from PartsList, because FirstOrDefault then yields
-        // null.
-        string value = viewModel.PartsList.FirstOrDefault(x => x.PartNumber == dataRow.PartNumber).Description;
+        // A part number missing from PartsList leaves the tooltip empty.
+        string value = viewModel.PartsList.FirstOrDefault(x => x.PartNumber == dataRow.PartNumber)?.Description;
 
         row.ToolTip = value;
       }
@@ -105,9 +104,9 @@ namespace FendeVio.Modules.Main.UI.DoorFrames
       if (row.Cells != null && row.Cells.Count > 0)
       {
         var memberTypeCell = (GridViewCell)row.Cells.First(c => c.Column.UniqueName == "MemberTypeName");
-        // Matches the member type by the first character of the cell value only, so two types
-        // sharing a first letter resolve to whichever comes first; an empty value throws.
-        string description = viewModel.MemberTypes.First(x => x.Description.StartsWith(memberTypeCell.Value?.ToString().First().ToString())).Description ?? "null";
+        // Matches the member type by its name (e.g. "FC" for Face Cap); an empty or unmatched value shows "null".
+        var memberTypeValue = memberTypeCell.Value?.ToString();
+        string description = string.IsNullOrEmpty(memberTypeValue) ? "null" : viewModel.MemberTypes.FirstOrDefault(x => x.Value.ToString() == memberTypeValue)?.Description ?? "null";
         memberTypeCell.ToolTip = description;
       }
     }
@@ -124,11 +123,10 @@ namespace FendeVio.Modules.Main.UI.DoorFrames
       var viewModel = SplicePartsGridView.DataContext as DoorFrameAssemblyDetailViewModel;
 
       var dataRow = row.DataContext as AssemblyPartViewModel;
-      // Unlike the parts grid, a row whose data is not an AssemblyPartViewModel is not guarded
-      // here.
-      if (dataRow.PartNumber != null)
+      // As in the parts grid, a row whose data is not an AssemblyPartViewModel is skipped.
+      if (dataRow != null && dataRow.PartNumber != null)
       {
-        string value = viewModel.SplicePartsList.FirstOrDefault(x => x.PartNumber == dataRow.PartNumber).Description;
+        string value = viewModel.SplicePartsList.FirstOrDefault(x => x.PartNumber == dataRow.PartNumber)?.Description;
 
         row.ToolTip = value;
       }
