@@ -134,15 +134,25 @@ namespace FendeVio.Modules.Main.UI.DoorFrames
         public Hand Hand
         {
             get => this.Model.Hand;
-            // Written without change notification or validation, so a bound HandingAcronym does
-            // not refresh on Hand changes.
-            set => this.Model.Hand = value;
+            // Written without validation; HandingAcronym and ActiveLeafDescription are notified too.
+            set
+            {
+                Model.Hand = value;
+                RaisePropertyChanged(nameof(Hand));
+                RaisePropertyChanged(nameof(HandingAcronym));
+                RaisePropertyChanged(nameof(ActiveLeafDescription));
+            }
         }
 
         public Swing Swing
         {
             get => this.Model.Swing;
-            set => this.Model.Swing = value;
+            set
+            {
+                Model.Swing = value;
+                RaisePropertyChanged(nameof(Swing));
+                RaisePropertyChanged(nameof(HandingAcronym));
+            }
         }
 
         public ActiveLeaf ActiveLeaf
