@@ -106,9 +106,9 @@ namespace FendeVio.Modules.Main.UI.DoorFrames
             {
                 var viewModel = (DoorFramesPickerViewModel)DataContext;
                 viewModel.DisplayedResults = SystemsGrid.Items.Count;
-                // Both counters are read from the grid's item collection, so they follow its
-                // current filtering.
-                viewModel.TotalResults = SystemsGrid.Items.TotalItemCount;
+                // The displayed counter follows the grid's current filtering. The total counter
+                // is read from the unfiltered source collection.
+                viewModel.TotalResults = (viewModel.Items as ObservableCollection<DoorFramePickerRow>)?.Count ?? SystemsGrid.Items.TotalItemCount;
             }
         }
 
