@@ -61,10 +61,11 @@ public partial class DoorLeafAssemblyDetailView : UserControl
             var memberTypeCell =
                 (GridViewCell)gridRow.Cells.First(c => c.Column.UniqueName == "MemberTypeName");
             // The member type is matched only on the first character of the cell text against each
-            // description's start, so the first description sharing that letter wins. First throws
-            // when nothing matches.
-            var memberTypeItem =
-                viewModel.MemberTypes.First(x => x.Description.StartsWith(memberTypeCell.Value?.ToString().First().ToString())).Description ??
+            // description's start, so the first description sharing that letter wins. No match
+            // shows "null".
+            var memberTypeText = memberTypeCell.Value?.ToString();
+            var memberTypeItem = string.IsNullOrEmpty(memberTypeText) ? null :
+                viewModel.MemberTypes.FirstOrDefault(x => x.Description.StartsWith(memberTypeText.First().ToString()))?.Description ??
                 "null";
             memberTypeCell.ToolTip = memberTypeItem;
         }
