@@ -91,9 +91,9 @@ public class DoorLeafPickerRow : ValidatableBindableBase
 		set
 		{
 			Model.Hand = value;
-			// Only IsPairDoorLeaf raises a change here; HandingAcronym and ActiveLeafDescription
-			// depend on Hand but are not refreshed.
 			IsPairDoorLeaf = value == Hand.Pair;
+			RaisePropertyChanged (nameof (HandingAcronym));
+			RaisePropertyChanged (nameof (ActiveLeafDescription));
 		}
 	}
 
@@ -201,7 +201,10 @@ public class DoorLeafPickerRow : ValidatableBindableBase
 		set
 		{
 			Model.Hand = (Hand)Enum.Parse (typeof (Hand), value);
+			IsPairDoorLeaf = Model.Hand == Hand.Pair;
 			RaisePropertyChanged (nameof (HandName));
+			RaisePropertyChanged (nameof (HandingAcronym));
+			RaisePropertyChanged (nameof (ActiveLeafDescription));
 			ValidateProperty (nameof (HandName), value);
 		}
 	}
