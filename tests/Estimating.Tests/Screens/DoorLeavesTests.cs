@@ -44,6 +44,16 @@ public class DoorLeavesTests
     }
 
     [Fact]
+    public void A_metric_vendors_leaf_is_checked_against_the_metric_profile_cap_on_save()
+    {
+        // A 4.5 inch profile is 114.3 mm.
+        var leaf = Leaf(915, 2134, 114.3);
+        var wrapper = new DoorLeafWrapper(leaf, new List<Part>(), new Vendor("v1", "Acme Glass") { IsMetric = true });
+
+        Assert.True(wrapper.Validate());
+    }
+
+    [Fact]
     public void The_profile_cap_is_100_inches_in_either_unit()
     {
         // A 4.5 inch profile is 114.3 mm: a real metric leaf.

@@ -1061,7 +1061,7 @@ namespace FendeVio.Modules.Main.UI.DoorLeaves
             set;
         }
 
-        private bool UseMetricValidation { get; set; }
+        private bool UseMetricValidation => Vendor.IsMetric;
 
         protected override ValidationResult ValidateProperty(string propertyName)
         {
