@@ -731,8 +731,8 @@ namespace FendeVio.Modules.Main.UI.DoorLeaves
 
             // 0 stands for "no width/height filter requested" and never matches a tile, because
             // non-positive sizes are skipped below.
-            int selectedWidthValue = 0;
-            int selectedHeightValue = 0;
+            float selectedWidthValue = 0;
+            float selectedHeightValue = 0;
             bool widthIsInFilteredResults = false;
             var datacontext = (DoorLeavesPickerViewModel)DataContext!;
             if (DataContext != null)
@@ -740,17 +740,17 @@ namespace FendeVio.Modules.Main.UI.DoorLeaves
                 var vm = (DoorLeavesPickerViewModel)DataContext;
                 if (vm.WidthFilter.HasValue)
                 {
-                    selectedWidthValue = (int)vm.WidthFilter.Value;
+                    selectedWidthValue = (float)vm.WidthFilter.Value;
                 }
                 if (vm.HeightFilter.HasValue)
                 {
-                    selectedHeightValue = (int)vm.HeightFilter.Value;
+                    selectedHeightValue = (float)vm.HeightFilter.Value;
                 }
             }
 
             foreach (var width in widths)
             {
-                if (width == selectedWidthValue)
+                if ((float)width == selectedWidthValue)
                 {
                     widthIsInFilteredResults = true;
                 }
@@ -779,7 +779,7 @@ namespace FendeVio.Modules.Main.UI.DoorLeaves
             widthIsInFilteredResults = false;
             foreach (var height in heights)
             {
-                if (height == selectedHeightValue)
+                if ((float)height == selectedHeightValue)
                 {
                     widthIsInFilteredResults = true;
                 }
