@@ -31,6 +31,8 @@ public static class ChangeLogChangePresenter
         // Header-less rows use the empty string as their key, so every un-rewritten path lands in
         // one group with a null header.
         Dictionary<string, List<ChangeLogChangeLine>> bucketByHeader = new(StringComparer.Ordinal);
+        // Rewritten labels drop command indexes, so the source path tells apart lines that share a label.
+        Dictionary<ChangeLogChangeLine, string> pathByLine = new(ReferenceEqualityComparer.Instance);
         if (changes == null) return groups;
 
         foreach (AuditFieldChange change in changes)
@@ -57,11 +59,18 @@ public static class ChangeLogChangePresenter
             }
 
             // Edits to the same place are one change: keep the original "before", take the latest value.
-            ChangeLogChangeLine? last = FindCoalesceTarget(bucket, description);
+            ChangeLogChangeLine? last = rewriteJobPaths
+                ? bucket.LastOrDefault(l => l.Description == description
+                    && string.Equals(pathByLine[l], change.Path, StringComparison.OrdinalIgnoreCase))
+                : FindCoalesceTarget(bucket, description);
             // A new line is added when no earlier line has this description or when the earlier
             // line refuses to merge with this operation.
             if (last == null || !last.TryCoalesce(change.Operation, change.Before, change.After))
-                bucket.Add(new ChangeLogChangeLine(description, change.Operation, change.Before, change.After, change.Path));
+            {
+                ChangeLogChangeLine added = new(description, change.Operation, change.Before, change.After, change.Path);
+                bucket.Add(added);
+                pathByLine[added] = change.Path;
+            }
         }
 
         // Images are resolved only after merging so each surviving line does it once, against the
