@@ -692,9 +692,12 @@ namespace FendeVio.Modules.Main.UI.Jobs
                     {
                         _messageDialog.ShowMessage("The application appears to be using an older API Version and requires an update. Try restarting the application. Contact tech support if the issue persists after restarting it.", "Application Requires Update");
                     }
+                    else
+                    {
+                        _errorLogger.Catch(ex, true);
+                    }
                     
-                    // On any ApiException, including unknown problem types that are neither logged
-                    // nor shown, the view leaves the job list.
+                    // On any ApiException the view leaves the job list.
                     WindowManager.GoBack();
                     return;
                 }

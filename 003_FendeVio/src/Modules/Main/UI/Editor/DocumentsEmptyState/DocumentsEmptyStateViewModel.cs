@@ -230,6 +230,10 @@ namespace FendeVio.Modules.Main.UI.Editor.DocumentsEmptyState
 				{
 					_messageDialog.ShowMessage("The application appears to be using an older API Version and requires an update. Try restarting the application. Contact tech support if the issue persists after restarting it.", "Application Requires Update");
 				}
+				else
+				{
+					_errorLogger?.Catch2(ex, true, null);
+				}
 
 			}
 			catch (Exception ex)
