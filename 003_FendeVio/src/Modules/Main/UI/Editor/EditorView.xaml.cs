@@ -332,7 +332,7 @@ namespace FendeVio.Modules.Main.UI.Editor
             }
             catch (InvalidOperationException)
             {
-                InvalidateCachedDocumentHost();
+                _cachedDocumentHost = null;
                 ScheduleEmptyStateBoundsRetry();
             }
         }
