@@ -275,7 +275,14 @@ public partial class EditorViewModel : BindableBase, INavigationAware, IWindowMa
     {
         _telemetry.TrackPageView(EnumDescriptionHelper.DescriptionAttr(TrackedPages.VendorManager));
         WindowManager.ShowDialog(nameof(VendorManagerView));
-        await RefreshVendorList();
+        try
+        {
+            await RefreshVendorList();
+        }
+        catch (Exception exception)
+        {
+            await _errorLogger.Catch(exception);
+        }
     }
 
     #endregion

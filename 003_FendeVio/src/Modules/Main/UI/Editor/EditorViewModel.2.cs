@@ -359,7 +359,14 @@ public partial class EditorViewModel
 
         // The vendor menu is rebuilt after the vendor manager dialog returns, so the menu reflects
         // changes made there.
-        await RefreshVendorList();
+        try
+        {
+            await RefreshVendorList();
+        }
+        catch (Exception exception)
+        {
+            await _errorLogger.Catch(exception);
+        }
     }
 
     #endregion
