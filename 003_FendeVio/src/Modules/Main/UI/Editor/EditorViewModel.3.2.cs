@@ -378,7 +378,12 @@ namespace FendeVio.Modules.Main.UI.Editor
                     }
                     else if (problem.Type.EndsWith("missing_api_version"))
                     {
-                        MessageDialog.ShowMessage("");
+                        MessageDialog.ShowMessage("The application appears to be using an older API Version and requires an update. Try restarting the application. Contact tech support if the issue persists after restarting it.", "Application Requires Update");
+                    }
+                    else
+                    {
+                        _localUserSettingsService.SaveLocalSetting(LocalSettingConstants.LastJobSettingName, null, CreateShowErrorAction(Toaster));
+                        _errorLogger.Catch2(ex, true);
                     }
                 }
                 catch (Exception ex)
@@ -482,11 +487,23 @@ namespace FendeVio.Modules.Main.UI.Editor
 
         public DelegateCommand TeamMenuCommand => _teamMenuCommand ?? (_teamMenuCommand = new DelegateCommand(TeamMenuCommandExecute));
 
-        private void TeamMenuCommandExecute()
+        private async void TeamMenuCommandExecute()
         {
-            // The job is closed without saving before re-authentication, so no pending changes are
+            // The job is saved and closed before re-authentication, so no pending changes are
             // written under the new team.
-            _appService.CloseJobWithoutSaving();
+            if (_appService.Job != null)
+            {
+                try
+                {
+                    await _appService.SaveAndCloseJob();
+                }
+                catch (Exception e)
+                {
+                    // A failed save is logged and the job is closed as before, so the switch goes on.
+                    await _errorLogger.Catch(e, true);
+                    _appService.CloseJobWithoutSaving();
+                }
+            }
             var parms = new NavigationParameters
             {
                 { "Reconnect", true }

@@ -270,10 +270,20 @@ namespace FendeVio.Modules.Main.UI.Editor
             get { return _teamMenuCommand ?? (_teamMenuCommand = new DelegateCommand(TeamMenuCommandExecute)); }
         }
 
-        private void TeamMenuCommandExecute()
+        private async void TeamMenuCommandExecute()
         {
-            // The job closes without saving, so unsaved changes are lost when switching teams.
-            _appService.CloseJobWithoutSaving();
+            // The job is saved and closed before re-authentication, so its pending changes are kept
+            // and none are written under the new team.
+            try
+            {
+                await _appService.SaveAndCloseJob();
+            }
+            catch (Exception ex)
+            {
+                // A failed save is logged and the job is closed as before, so the switch goes on.
+                await _errorLogger.Catch(ex, true);
+                _appService.CloseJobWithoutSaving();
+            }
 
             var parameters = new NavigationParameters
             {
