@@ -188,8 +188,10 @@ public sealed class DoorFramesPickerViewModel : BindableBase, INavigationAware, 
                 return false;
 
             var email = TryGetCurrentUserEmail();
-            // An unreadable principal gives a null email, which counts as disabled.
-            return email?.Contains("valvotec", StringComparison.OrdinalIgnoreCase) == true;
+            // An unreadable principal gives a null email, which counts as disabled. The label before
+            // the top-level domain of the address's domain part must be the company's.
+            return email?.Split('@') is { Length: > 1 } parts && parts[^1].Split('.') is { Length: >= 2 } labels
+                && string.Equals(labels[^2], "valvotec", StringComparison.OrdinalIgnoreCase);
         }
     }
 

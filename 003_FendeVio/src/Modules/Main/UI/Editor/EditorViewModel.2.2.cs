@@ -944,7 +944,8 @@ public partial class EditorViewModel : BindableBase, INavigationAware, IWindowMa
     public bool DeveloperToolsEnabled =>
         Environment.GetEnvironmentVariable("WBP_DEV_TOOLS_ENABLED", EnvironmentVariableTarget.Machine) != "0"
         && Environment.GetEnvironmentVariable("WBP_DEV_TOOLS_ENABLED", EnvironmentVariableTarget.User) != "0"
-        && _user?.Email?.Contains("valvotec", StringComparison.OrdinalIgnoreCase) == true;
+        && _user?.Email?.Split('@') is { Length: > 1 } parts && parts[^1].Split('.') is { Length: >= 2 } labels
+        && string.Equals(labels[^2], "valvotec", StringComparison.OrdinalIgnoreCase);
 
     public bool PriorConnection
     {

@@ -247,9 +247,14 @@ public partial class EditorViewModel : BindableBase, INavigationAware, IWindowMa
       if (Environment.GetEnvironmentVariable("WBP_DEV_TOOLS_ENABLED", EnvironmentVariableTarget.User) == "0")
         return false;
 
-      // The match is a case-insensitive substring match, so the text can appear anywhere in the
-      // address. A null user or email gives false.
-      return _user?.Email?.Contains("valvotec", StringComparison.OrdinalIgnoreCase) == true;
+      // The match is a case-insensitive comparison of the label before the top-level domain of the
+      // address's domain part. A null user or email gives false.
+      var email = _user?.Email;
+      var at = email?.LastIndexOf('@') ?? -1;
+      if (at < 0)
+        return false;
+      var labels = email.Substring(at + 1).Split('.');
+      return labels.Length >= 2 && string.Equals(labels[labels.Length - 2], "valvotec", StringComparison.OrdinalIgnoreCase);
     }
   }
 
@@ -591,9 +596,10 @@ public partial class EditorViewModel : BindableBase, INavigationAware, IWindowMa
         catch
         {
         }
-        // If the response body cannot be parsed as problem details, or has no type, the error is
-        // treated like any other failure: the last-job setting is cleared and the error is logged.
-        if (problem is null || problem.Type is null)
+        // If the response body cannot be parsed as problem details, has no type, or has a type other
+        // than a missing API version, the error is treated like any other failure: the last-job
+        // setting is cleared and the error is logged.
+        if (problem is null || problem.Type is null || !problem.Type.EndsWith("missing_api_version"))
         {
           _localUserSettingsService.SaveLocalSetting(LocalSettingConstants.LastJobSettingName, null, CreateShowErrorAction(Toaster));
           _errorLogger.Catch2(e, true);
@@ -601,7 +607,7 @@ public partial class EditorViewModel : BindableBase, INavigationAware, IWindowMa
         }
         else if(problem.Type.EndsWith("missing_api_version"))
         {
-          MessageDialog.ShowMessage("");
+          MessageDialog.ShowMessage("The application appears to be using an older API Version and requires an update. Try restarting the application. Contact tech support if the issue persists after restarting it.", "Application Requires Update");
         }
       }
       catch (Exception e)

@@ -619,7 +619,9 @@ namespace FendeVio.Modules.Main.UI.FramingSystems
                 if (userValue == "0") return false;
 
                 var email = TryGetCurrentUserEmail();
-                return email?.Contains("valvotec", StringComparison.OrdinalIgnoreCase) == true;
+                // The label before the top-level domain of the address's domain part must be the company's.
+                return email?.Split('@') is { Length: > 1 } parts && parts[^1].Split('.') is { Length: >= 2 } labels
+                    && string.Equals(labels[^2], "valvotec", StringComparison.OrdinalIgnoreCase);
             }
         }
 

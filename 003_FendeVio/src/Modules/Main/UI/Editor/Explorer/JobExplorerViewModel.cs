@@ -160,9 +160,11 @@ namespace FendeVio.Modules.Main.UI.Editor.Explorer
             set
             {
                 SetProperty(ref _user, value);
-                // The flag is derived from the email text, with case ignored. A null user or null
-                // email gives false. It gates the ID copy and ID display menu entries.
-                IsValvoTecUser = value?.Email?.Contains("valvotec", StringComparison.OrdinalIgnoreCase) == true;
+                // The flag is set when the label before the top-level domain of the email's domain part
+                // is the company's, with case ignored. A null user or null email gives false. It gates
+                // the ID copy and ID display menu entries.
+                IsValvoTecUser = value?.Email?.Split('@') is { Length: > 1 } parts && parts[^1].Split('.') is { Length: >= 2 } labels
+                    && string.Equals(labels[^2], "valvotec", StringComparison.OrdinalIgnoreCase);
             }
         }
 
