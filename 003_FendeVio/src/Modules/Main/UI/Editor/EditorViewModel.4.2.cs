@@ -649,50 +649,58 @@ public partial class EditorViewModel
 
     public DelegateCommand UploadTitleBlockCommand => _uploadTitleBlockCommand ??= new(TitleBlockUploader);
     /// <summary>
-    /// This method has no try/catch. A failed read of the dialog or a failed upload escapes an
-    /// async void handler.
+    /// A failed read of the dialog or a failed upload is caught here, logged and shown as an
+    /// error toast.
     /// </summary>
     private async void TitleBlockUploader()
     {
-        string filter = "CAD File (.dxf,.dwg)|*.dwg;*.dxf";
-
-        var openOptions = new OpenFileDialogOptions()
+        try
         {
-            Filter = filter,
-            Multiselect = true
-        };
+            string filter = "CAD File (.dxf,.dwg)|*.dwg;*.dxf";
 
-        var filenames = _fileService.OpenFileDialog(openOptions);
-        // A cancelled dialog may give either null or an empty array, and both end the method
-        // without doing anything.
-        if (filenames == null ||filenames.Length == 0)
-        {
-            return;
-        }
-
-        foreach (var filePath in filenames)
-        {
-            var buffer = _fileService.ReadAllBytes(filePath);
-            var filename = System.IO.Path.GetFileName(filePath);
-            // Files that cannot be read are skipped with a toast, and the loop goes on to the
-            // rest.
-            if (buffer == null || filename == null)
+            var openOptions = new OpenFileDialogOptions()
             {
-                QuickToaster.ShowError($"File {filePath} could not be read. Skipping.");
-                continue;
-            }
-
-            var tb = new TitleBlock
-            {
-                FileName = filename,
-                Bytes = buffer
+                Filter = filter,
+                Multiselect = true
             };
 
-            // Uploads run one after another, and the first failure stops the remaining files.
-            await _apiClient.TitleBlocks.UploadDWGFileAsync(tb);
+            var filenames = _fileService.OpenFileDialog(openOptions);
+            // A cancelled dialog may give either null or an empty array, and both end the method
+            // without doing anything.
+            if (filenames == null ||filenames.Length == 0)
+            {
+                return;
+            }
+
+            foreach (var filePath in filenames)
+            {
+                var buffer = _fileService.ReadAllBytes(filePath);
+                var filename = System.IO.Path.GetFileName(filePath);
+                // Files that cannot be read are skipped with a toast, and the loop goes on to the
+                // rest.
+                if (buffer == null || filename == null)
+                {
+                    QuickToaster.ShowError($"File {filePath} could not be read. Skipping.");
+                    continue;
+                }
+
+                var tb = new TitleBlock
+                {
+                    FileName = filename,
+                    Bytes = buffer
+                };
+
+                // Uploads run one after another, and the first failure stops the remaining files.
+                await _apiClient.TitleBlocks.UploadDWGFileAsync(tb);
+            }
+            // The success toast appears even when some files were skipped.
+            QuickToaster.ShowSuccess("DWG file(s) uploaded successfully.");
         }
-        // The success toast appears even when some files were skipped.
-        QuickToaster.ShowSuccess("DWG file(s) uploaded successfully.");
+        catch (Exception ex)
+        {
+            _errorLogger.Catch2(ex, true, null);
+            QuickToaster.ShowError($"Error uploading DWG file(s): {ex.Message}");
+        }
     }
 
     public DelegateCommand ThrowSimpleErrorCommand => _throwSimpleError ??= new(ThrowSimpleError);
