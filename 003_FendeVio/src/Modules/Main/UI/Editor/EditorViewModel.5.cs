@@ -430,6 +430,8 @@ public partial class EditorViewModel : BindableBase, INavigationAware, IWindowMa
     public DelegateCommand UploadTitleBlockCommand => _uploadTitleBlockCommand ??= new DelegateCommand(TitleBlockUploader);
     async void TitleBlockUploader()
     {
+        try
+        {
         string filter = "CAD File (.dxf,.dwg)|*.dwg;*.dxf";
         var details = new OpenFileDialogOptions()
         {
@@ -468,7 +470,12 @@ public partial class EditorViewModel : BindableBase, INavigationAware, IWindowMa
 
 
         QuickToaster.ShowSuccess("DWG file(s) uploaded successfully.");
-
+        }
+        catch (Exception ex)
+        {
+            _errorLogger.Catch2(ex);
+            QuickToaster.ShowError("Error uploading title block files: " + ex.Message);
+        }
     }
 
     // Simple Error Testing
