@@ -240,16 +240,23 @@ public partial class EditorViewModel : BindableBase, INavigationAware, IWindowMa
 
     private async void OnJobDeleted()
     {
-        // The job list is fetched before anything is cleared, so the current job is closed only
-        // when the fresh list no longer contains it.
-        var jobs = await _apiClient.Jobs.GetByDatasetIdAsync();
-
-        _errorListService.ClearAllErrors();
-
-        if (!jobs.Contains(Job))
+        try
         {
-            // The current job was deleted, so it is closed without saving.
-            _appService.CloseJobWithoutSaving();
+            // The job list is fetched before anything is cleared, so the current job is closed only
+            // when the fresh list no longer contains it.
+            var jobs = await _apiClient.Jobs.GetByDatasetIdAsync();
+
+            _errorListService.ClearAllErrors();
+
+            if (!jobs.Contains(Job))
+            {
+                // The current job was deleted, so it is closed without saving.
+                _appService.CloseJobWithoutSaving();
+            }
+        }
+        catch (System.Exception e)
+        {
+            _errorLogger.Catch(e);
         }
     }
 

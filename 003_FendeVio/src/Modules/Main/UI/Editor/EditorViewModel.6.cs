@@ -714,15 +714,22 @@ public partial class EditorViewModel : BindableBase, INavigationAware, IWindowMa
 
     private async void OnJobDeleted()
     {
-        // The dataset's job list is fetched again after a delete; if the current job is no longer
-        // in it, the open job is closed without saving. Membership uses the Job type's equality.
-        var jobs = await _apiClient.Jobs.GetByDatasetIdAsync();
-        _errorListService.ClearAllErrors();
-
-        // That means the job was deleted
-        if (!jobs.Contains(Job))
+        try
         {
-            _appService.CloseJobWithoutSaving();
+            // The dataset's job list is fetched again after a delete; if the current job is no longer
+            // in it, the open job is closed without saving. Membership uses the Job type's equality.
+            var jobs = await _apiClient.Jobs.GetByDatasetIdAsync();
+            _errorListService.ClearAllErrors();
+
+            // That means the job was deleted
+            if (!jobs.Contains(Job))
+            {
+                _appService.CloseJobWithoutSaving();
+            }
+        }
+        catch (Exception e)
+        {
+            await _errorLogger.Catch(e);
         }
     }
 
