@@ -127,9 +127,8 @@ public partial class EditorViewModel : BindableBase, INavigationAware, IWindowMa
         // on whether one of them is an Error.
         JobAlerts = true;
 
-        // Severity is checked across all JobErrors, silenced ones included, so a silenced Error
-        // still turns the indicator red when at least one other alert remains visible.
-        if (_errorListService.JobErrors.Where(e => e.Severity == ErrorSeverity.Error).Count() > 0)
+        // Only unsilenced Error-severity entries turn the indicator red.
+        if (_errorListService.JobErrors.Where(e => e.Severity == ErrorSeverity.Error && !Job.SilencedCodes.Contains(e.Code)).Count() > 0)
         {
             StatusBarJobAlertsColor = Colors.Red;
             JobAlertContainsErrors = true;

@@ -737,8 +737,8 @@ namespace FendeVio.Modules.Main.UI.Editor
 
             JobAlerts = true;
 
-            // Any Error-severity entry makes the badge red. Warnings alone make it dark orange.
-            if (_errorListService.JobErrors.Where(e => e.Severity == ErrorSeverity.Error).Count() > 0)
+            // Any unsilenced Error-severity entry makes the badge red. Warnings alone make it dark orange.
+            if (_errorListService.JobErrors.Where(e => e.Severity == ErrorSeverity.Error && !Job.SilencedCodes.Contains(e.Code)).Count() > 0)
             {
                 StatusBarJobAlertsColor = Colors.Red;
                 JobAlertContainsErrors = true;
