@@ -417,8 +417,9 @@ namespace FendeVio.Modules.Main.UI.Editor.Explorer
             FinalPartsPONumber = job.FinalPartsPONumber;
             AutoSpliceAtLength = job.Settings.AutoSpliceAtLength;
             DoNotAskAgainAutoSplice = job.Settings.DoNotAskAgainAutoSplice;
-            // Developer and Contractor are not set here. LoadContacts assigns them, together with
-            // Architect, once contacts arrive.
+            // LoadContacts replaces these with the matching list entries once contacts arrive.
+            Developer = job.Developer;
+            Contractor = job.Contractor;
             Architect = job.Architect;
 
             // Set before IsReadOnly, so that the setter's refresh of SaveDisabledReason already
@@ -562,9 +563,9 @@ namespace FendeVio.Modules.Main.UI.Editor.Explorer
         private void BuildJobVendorFinishesList(Job job)
         {
             List<Finish> tempList = job.Finishes;
-            // This appends to the existing list without clearing it and does not raise a change
-            // notification, so navigating here again adds the finishes a second time.
-            JobVendorFinishesList.AddRange(tempList);
+            // A new list replaces the previous one, so navigating here again does not duplicate
+            // entries and the binding is notified.
+            JobVendorFinishesList = new List<Finish>(tempList);
         }
 
         /// <summary>
