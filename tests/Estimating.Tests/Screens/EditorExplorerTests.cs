@@ -67,6 +67,23 @@ public class EditorExplorerTests
         Assert.Equal("Lobby and stair", windows.Calls.Single(c => c.Name == "GoBack").Args![0]);
     }
 
+    [Fact]
+    public void Reopened_on_another_job_the_dialog_lists_and_saves_only_that_jobs_finishes_and_contacts()
+    {
+        var first = NewJob();
+        first.Developer = new Contact { Id = "c7", Name = "Harbor Developments" };
+        var (vm, _, app, _, _) = Open(first, canEdit: true);
+        var bronze = new Finish("f3", "v1", "Bronze");
+        var second = new Job { Id = "j2", Name = "Annex", Finish = bronze, Finishes = new List<Finish> { bronze }, Elevations = new List<Elevation>() };
+        app.On("get_Job", _ => second);
+
+        vm.OnNavigatedTo(null);
+        vm.SaveCommand.Execute();
+
+        Assert.Equal(new[] { "Bronze" }, vm.JobVendorFinishesList.Select(f => f.Name));
+        Assert.Null(second.Developer);
+    }
+
     [Theory]
     [InlineData(5.0, true, "Saw blade thickness must be between 0 and 4.")]
     [InlineData(0.125, false, "You don't have permission to edit this job.")]

@@ -381,6 +381,8 @@ namespace FendeVio.Modules.Main.UI.Editor.Explorer
             AutoSpliceAtLength = job_.Settings.AutoSpliceAtLength;
             DoNotAskAgainAutoSplice = job_.Settings.DoNotAskAgainAutoSplice;
             Architect = job_.Architect;
+            Developer = job_.Developer;
+            Contractor = job_.Contractor;
             // The loaded read-only state is kept separately so the save rules can tell an
             // unchecked box from a job that was never read only.
             _jobWasReadOnly = job_.IsReadOnly;
@@ -520,9 +522,9 @@ namespace FendeVio.Modules.Main.UI.Editor.Explorer
         void BuildJobVendorFinishesList(Job job)
         {
             var jobVendorsFinishes_ = job.Finishes;
-            // Appends to the existing list, so each navigation to this view adds the job's
-            // finishes again.
-            this.JobVendorFinishesList.AddRange(jobVendorsFinishes_);
+            // Replaces the existing list, so each navigation to this view shows only this job's
+            // finishes.
+            this.JobVendorFinishesList = new List<Finish>(jobVendorsFinishes_);
         }
 
         public bool IsNavigationTarget(NavigationContext navigationContext)
