@@ -58,6 +58,29 @@ public class EditorJobExplorerTests
     }
 
     [Fact]
+    public void Dropping_the_last_elevation_below_the_one_above_it_keeps_the_order_and_saves_the_job()
+    {
+        var job = new Job { Id = "j1", Elevations = new List<Elevation> { new() { Id = "a", Code = "A" }, new() { Id = "b", Code = "B" } } };
+        var app = Fake.Of<IAppService>(out var appFake);
+        appFake.On("get_Job", _ => job);
+        var patch = Fake.Of<IJobPatchClient>(out var patchFake);
+        var api = Fake.Of<IApiClient>(out var apiFake);
+        apiFake.On("get_JobPatchClient", _ => patch);
+        var vm = new JobExplorerViewModel(new EventAggregator(), app, api, Fake.Of<IMessageDialog>(), new UpdatesPanelTests.Logger(),
+            Fake.Of<IErrorListService>(), Fake.Of<IJobOperationsService>(), Fake.Of<ILaborRulesetOptionService>(),
+            Fake.Of<IEditorPermissionContext>())
+        {
+            Job = new ExplorerJobListItem(job),
+        };
+        var rows = vm.Job.Elevations.OfType<ExplorerElevationListItem>().ToList();
+
+        vm.MoveAfter(rows[1], rows[0]);
+
+        Assert.Equal("AB", string.Concat(job.Elevations.Select(e => e.Code)));
+        Assert.Single(patchFake.Calls, c => c.Name == "UpdateJob");
+    }
+
+    [Fact]
     public void Print_offers_the_jobs_elevations_and_opens_the_shop_drawings_with_the_chosen_ones()
     {
         var job = new Job { Id = "j1", Elevations = new List<Elevation> { new() { Id = "a", Code = "A" }, new() { Id = "b", Code = "B" } } };

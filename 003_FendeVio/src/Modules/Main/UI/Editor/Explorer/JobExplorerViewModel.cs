@@ -92,6 +92,7 @@ namespace FendeVio.Modules.Main.UI.Editor.Explorer
         /// tab, and cleared on exit.
         /// </summary>
         private bool _tabAlreadyOpen;
+        private bool _eventsSubscribed;
 
         public JobExplorerViewModel(IEventAggregator eventAggregator, IAppService appService
             , IApiClient apiClient, IMessageDialog messageDialog, IErrorLogger errorLogger
@@ -278,9 +279,12 @@ namespace FendeVio.Modules.Main.UI.Editor.Explorer
             { User = user; }
 
 
-            // These subscriptions are added each time the pane is navigated to. Prism's default
-            // subscriptions hold weak references keyed by delegate, so listeners register as many
-            // times as navigation happens.
+            // These subscriptions are added only the first time the pane is navigated to. Prism's
+            // default subscriptions hold weak references keyed by delegate, so listeners register
+            // once.
+            if (!_eventsSubscribed)
+            {
+                _eventsSubscribed = true;
             _eventAggregator.GetEvent<JobOpenedEvent>().Subscribe(CompileExplorerListItems, ThreadOption.UIThread);
             _eventAggregator.GetEvent<JobContentSyncedEvent>().Subscribe(CompileExplorerListItems, ThreadOption.UIThread);
             _eventAggregator.GetEvent<JobUpdatedEvent>().Subscribe(OnJobUpdated, ThreadOption.UIThread);
@@ -297,6 +301,7 @@ namespace FendeVio.Modules.Main.UI.Editor.Explorer
             _eventAggregator.GetEvent<ElevationLaborConfigsChangedEvent>().Subscribe(LoadLaborConfigurations, ThreadOption.UIThread);
             _eventAggregator.GetEvent<JobGlassProductsChangedEvent>().Subscribe(OnGlassProductsChanged, ThreadOption.UIThread);
             _eventAggregator.GetEvent<JobFramingSystemsChangedEvent>().Subscribe(OnFramingSystemsChanged, ThreadOption.UIThread);
+            }
             // This assumes the application resources define "BetaEnabled" as a bool. A missing key
             // yields null, and the cast then throws.
             IsBetaEnabled = (bool)System.Windows.Application.Current.Resources["BetaEnabled"];
@@ -1652,6 +1657,8 @@ namespace FendeVio.Modules.Main.UI.Editor.Explorer
         /// </summary>
         private async void PurgeUnusedJobFramingSystems()
         {
+            try
+            {
             Job job = _appService.Job;
             if (job is null) return;
 
@@ -1681,6 +1688,11 @@ namespace FendeVio.Modules.Main.UI.Editor.Explorer
             else
             {
                 QuickToaster.ShowSuccess("Nothing To Purge");
+            }
+            }
+            catch (Exception ex)
+            {
+                _errorLogger.Catch2(ex);
             }
         }
 
@@ -2903,6 +2915,7 @@ namespace FendeVio.Modules.Main.UI.Editor.Explorer
             var elevation = jobModelElevations[oldIndex];
             jobModelElevations.RemoveAt(oldIndex);
 
+            adjustedNewIndex = newIndex + 1;
             if (oldIndex < newIndex)
             {
                 adjustedNewIndex = newIndex;
