@@ -495,7 +495,7 @@ namespace FendeVio.Modules.Main.UI.Editor.Explorer
         public DelegateCommand GenerateLabelsCommand =>
             _generateLabelsCommand ?? (_generateLabelsCommand = new DelegateCommand(GenerateLabels));
 
-        public void GenerateLabels()
+        public async void GenerateLabels()
         {
             try
             {
@@ -511,7 +511,7 @@ namespace FendeVio.Modules.Main.UI.Editor.Explorer
                     throw new InvalidOperationException("Job.Vendor is null");
                 }
 
-                SaveReportSettings();
+                await SaveReportSettings();
 
                 var reportOptions = new ReportOptions();
 
