@@ -749,9 +749,15 @@ namespace FendeVio.Modules.Main.UI.Editor.QuickReports
                 }
 
                 // Save favorite items (unified list) and their order
-                var favoriteList = FavoriteItems.ToList();
-                // FavoriteItems is the saved source, so the saved ids and order are exactly what
-                // the list currently holds.
+                var visibleFavorites = new Queue<QuickAccessItemViewModel>(FavoriteItems);
+                var favoriteList = AllReports.Concat(AllExports).Concat(AllViews)
+                    .Where(item => item.IsFavorite)
+                    .OrderBy(item => item.FavoriteOrder)
+                    .ThenBy(item => item.Name)
+                    .Select(item => FavoriteItems.Contains(item) ? visibleFavorites.Dequeue() : item)
+                    .ToList();
+                // Every favourite is saved, including those hidden by the search. The positions of
+                // the shown favourites follow the order FavoriteItems currently holds.
                 userSettings.QuickReportsSettings.FavoriteItemIds = favoriteList.Select(f => f.UniqueId).ToList();
                 // The order map is rebuilt from scratch, so removed favourites drop out. Its
                 // values are the positions 0..n-1.
