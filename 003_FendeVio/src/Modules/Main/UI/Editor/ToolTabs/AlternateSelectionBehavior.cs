@@ -309,8 +309,8 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs
         }
 
         /// <summary>
-        /// Clears everything and redraws the full highlight set, then re-sends each vertical
-        /// according to its current Selected state.
+        /// Clears everything and redraws the full highlight set, then selects each vertical
+        /// that is not already selected.
         /// </summary>
         private void SelectVerticals()
         {
@@ -320,7 +320,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs
                 var wrapper = entity.EntityData as EntityDataWrapper;
                 if (wrapper != null && wrapper.Metadata is MetaVertical)
                 {
-                    if (entity.Selected)
+                    if (!entity.Selected)
                     {
                         this.SelectEntity(entity);
                     }
