@@ -546,8 +546,8 @@ public class AssemblyToolTabAddViewModel : ActiveToolViewModel, IRegionManagerAw
                         throw new NullReferenceException("Error accessing panel data when assigning horizontal assembly.");
                     }
 
-                    // Now find horizontal within panel using parent command Id
-                    MetaHorizontal panelHorizontal = panel.Horizontals.FirstOrDefault(x => horizontal.ParentCommandId == x.ParentCommandId);
+                    // Now find horizontal within panel using parent command Id and position
+                    MetaHorizontal panelHorizontal = panel.Horizontals.FirstOrDefault(x => horizontal.ParentCommandId == x.ParentCommandId && x.X == horizontal.X && x.Y == horizontal.Y);
                     if (panelHorizontal == null)
                     {
                         throw new NullReferenceException("Error with assigning alternate horizontal assembly index.");
@@ -715,70 +715,78 @@ public class AssemblyToolTabAddViewModel : ActiveToolViewModel, IRegionManagerAw
 
     public async void OpenAssemblyWindow(AssemblyType type)
     {
-        // Open the framing system assembly detail view
-        Job job = _appService.Job;
-        if (job == null)
+        try
         {
-            throw new InvalidOperationException("Cannot open assembly window while the job is null");
+            // Open the framing system assembly detail view
+            Job job = _appService.Job;
+            if (job == null)
+            {
+                throw new InvalidOperationException("Cannot open assembly window while the job is null");
+            }
+
+            if (ActiveElevation == null)
+            {
+                throw new InvalidOperationException("Cannot open assembly window without an active elevation");
+            }
+
+            if (ActiveElevation.FramingSystem == null)
+            {
+                throw new InvalidOperationException("Cannot open assembly window for an elevation type that does not have a framing system.");
+            }
+
+            var vendorId = job.VendorId;
+
+            // Background data call to get details
+            var parts = await _dataCacheClient.GetParts(vendorId, _appService.DatasetId);
+
+            // Instantiate view, viewmodel, and model
+            var availableParts = new ObservableCollection<Part>(parts);
+            var availablePartsByPartNumber = availableParts.ToDictionary(p => p.PartNumber);
+
+            var framingSystem = new FramingSystemViewModel(ActiveElevation.FramingSystem, availablePartsByPartNumber, job.Vendor.IsMetric);
+            var assemblyModel = AssemblyViewModelFactory.CreateForFramingSystem(AssemblyFactory.Create(type), framingSystem, job.Vendor.IsMetric, parts);
+
+            assemblyModel.Profile = framingSystem.Profile;
+
+            // Set default order to 1 by default
+            assemblyModel.Order = 1;
+
+            if (assemblyModel.Type == AssemblyType.Stiffener)
+            {
+                assemblyModel.Profile = 0.5;
+            }
+
+            assemblyModel.DefaultVerticalGlassBite = framingSystem.DefaultVerticalGlassBite;
+            assemblyModel.DefaultHorizontalGlassBite = framingSystem.DefaultHorizontalGlassBite;
+
+            assemblyModel.GlassBiteTop = assemblyModel.GlassBiteBottom = null;
+            assemblyModel.GlassBiteLeft = assemblyModel.GlassBiteRight = null;
+
+            var request = new FramingSystemAssemblyDetailNavigationRequest(
+                vendorId: vendorId,
+                assemblyDetailModel: assemblyModel,
+                mode: ModificationMode.Create,
+                parts: availableParts.ToList(),
+                framingSystem: framingSystem,
+                allowUserToInvertOrientation: true
+            );
+
+            var parameters = new NavigationParameters
+            {
+                {"request", request}
+            };
+
+            var updatedAssembly = (IFramingSystemAssemblyViewModel)WindowManager.ShowDialog(nameof(FramingSystemAssemblyDetailView), parameters);
+            if (updatedAssembly != null)
+            {
+                UpdateAssemblies();
+                SelectedAssembly = updatedAssembly.Model;
+            }
         }
-
-        if (ActiveElevation == null)
+        catch (Exception ex)
         {
-            throw new InvalidOperationException("Cannot open assembly window without an active elevation");
-        }
-
-        if (ActiveElevation.FramingSystem == null)
-        {
-            throw new InvalidOperationException("Cannot open assembly window for an elevation type that does not have a framing system.");
-        }
-
-        var vendorId = job.VendorId;
-
-        // Background data call to get details
-        var parts = await _dataCacheClient.GetParts(vendorId, _appService.DatasetId);
-
-        // Instantiate view, viewmodel, and model
-        var availableParts = new ObservableCollection<Part>(parts);
-        var availablePartsByPartNumber = availableParts.ToDictionary(p => p.PartNumber);
-
-        var framingSystem = new FramingSystemViewModel(ActiveElevation.FramingSystem, availablePartsByPartNumber, job.Vendor.IsMetric);
-        var assemblyModel = AssemblyViewModelFactory.CreateForFramingSystem(AssemblyFactory.Create(type), framingSystem, job.Vendor.IsMetric, parts);
-
-        assemblyModel.Profile = framingSystem.Profile;
-
-        // Set default order to 1 by default
-        assemblyModel.Order = 1;
-
-        if (assemblyModel.Type == AssemblyType.Stiffener)
-        {
-            assemblyModel.Profile = 0.5;
-        }
-
-        assemblyModel.DefaultVerticalGlassBite = framingSystem.DefaultVerticalGlassBite;
-        assemblyModel.DefaultHorizontalGlassBite = framingSystem.DefaultHorizontalGlassBite;
-
-        assemblyModel.GlassBiteTop = assemblyModel.GlassBiteBottom = null;
-        assemblyModel.GlassBiteLeft = assemblyModel.GlassBiteRight = null;
-
-        var request = new FramingSystemAssemblyDetailNavigationRequest(
-            vendorId: vendorId,
-            assemblyDetailModel: assemblyModel,
-            mode: ModificationMode.Create,
-            parts: availableParts.ToList(),
-            framingSystem: framingSystem,
-            allowUserToInvertOrientation: true
-        );
-
-        var parameters = new NavigationParameters
-        {
-            {"request", request}
-        };
-
-        var updatedAssembly = (IFramingSystemAssemblyViewModel)WindowManager.ShowDialog(nameof(FramingSystemAssemblyDetailView), parameters);
-        if (updatedAssembly != null)
-        {
-            UpdateAssemblies();
-            SelectedAssembly = updatedAssembly.Model;
+            QuickToaster?.ShowError($"Error creating new assembly: {ex.Message}");
+            _errorLogger.Catch(ex, true);
         }
     }
 }

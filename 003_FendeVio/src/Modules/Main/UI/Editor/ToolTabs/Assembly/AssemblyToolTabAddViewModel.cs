@@ -639,13 +639,13 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Assembly
                         throw new NullReferenceException("Error accessing panel data when assigning horizontal assembly.");
 
                     var existingHoriz = startPanel.Horizontals
-                        .FirstOrDefault(x => mHoriz.ParentCommandId == x.ParentCommandId);
+                        .FirstOrDefault(x => mHoriz.ParentCommandId == x.ParentCommandId && x.X == mHoriz.X && x.Y == mHoriz.Y);
                     if (existingHoriz == null)
                         throw new NullReferenceException("Error with assigning alternate horizontal assembly index.");
 
                     // The command stores the horizontal's position among the start panel's
-                    // horizontals in the cached metadata. The match is on ParentCommandId, so the
-                    // first horizontal from the same parent command wins. IndexOf cannot return -1
+                    // horizontals in the cached metadata. The match is on ParentCommandId and the
+                    // horizontal's X/Y position. IndexOf cannot return -1
                     // here because existingHoriz came from the same list.
                     var horizontalIndex = startPanel.Horizontals
                             .IndexOf(existingHoriz);
@@ -792,11 +792,13 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Assembly
         }
 
         /// <summary>
-        /// This is async void and nothing catches it: the exceptions thrown here are not seen by
+        /// This is async void, so it catches its own exceptions: they are not seen by
         /// NewAssembly's try/catch once the method has awaited.
         /// </summary>
         public async void OpenAssemblyWindow(AssemblyType type)
         {
+          try
+          {
             var job = _appService.Job ?? throw new InvalidOperationException("Cannot open assembly window while the job is null");
             if (ActiveElevation == null)
                 throw new InvalidOperationException("Cannot open assembly window without an active elevation");
@@ -845,6 +847,12 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Assembly
                 UpdateAssemblies(); // The dialog closed. Update the assemblies to make sure cache is reflected.
                 SelectedAssembly = result.Model; // Continue using the the result's Model. The framing system window added it.
             }
+          }
+          catch (Exception ex)
+          {
+              QuickToaster?.ShowError("Error creating new assembly: " + ex.Message);
+              _errorLogger.Catch(ex, true);
+          }
         }
 
         #endregion
