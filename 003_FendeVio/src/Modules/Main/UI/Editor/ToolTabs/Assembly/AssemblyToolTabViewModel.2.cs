@@ -238,12 +238,12 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Assembly
                 if (alternate.Type == AssemblyType.LeftDoorJamb || alternate.Type == AssemblyType.RightDoorJamb ||
                    alternate.Type == AssemblyType.DoorHeader || alternate.Type == AssemblyType.TransomHeader)
                 {
-                    // Door alternates take their choices from the entrance door frame. First
-                    // throws if no entrance command starts at this column or the entrance id is
-                    // not in the job, so the null check below never fires.
+                    // Door alternates take their choices from the entrance door frame. If no
+                    // entrance command starts at this column or the entrance id is not in the job,
+                    // the alternate gets no choices.
                     var pilasterCommand = ActiveElevation.ElevationCommands.OfType<EntranceCommand>().
-                        First(ec => ec.StartPanel == alternate.MetaColumnNumber);
-                    var entrance = _appService.Job.Entrances.First(e => e.Id == pilasterCommand.EntranceId);
+                        FirstOrDefault(ec => ec.StartPanel == alternate.MetaColumnNumber);
+                    var entrance = pilasterCommand == null ? null : _appService.Job.Entrances.FirstOrDefault(e => e.Id == pilasterCommand.EntranceId);
                     if (entrance != null)
                     {
                         selectableAssemblies.AddRange(entrance.DoorFrame.Assemblies.Where(x => x.Type == alternate.Type));
