@@ -22,6 +22,7 @@ using FendeVio.UI.Common.Prism;
 using Prism.Commands;
 using Prism.Events;
 using Prism.Regions;
+using ToastNotifications.Messages;
 
 namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Assembly
 {
@@ -319,9 +320,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Assembly
             }
             catch (Exception e)
             {
-                // Exceptions, including those from the save, stop here and are not shown to the
-                // user.
-                e.GetBaseException();
+                QuickToaster?.ShowError(e.GetBaseException().Message);
             }
         }
 

@@ -22,6 +22,7 @@ using FendeVio.Models.Assemblies;
 using Entrance = FendeVio.Models.Entrance;
 using FendeVio.UI.Common.Prism;
 using FendeVio.Help;
+using ToastNotifications.Messages;
 
 namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Assembly
 {
@@ -488,7 +489,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Assembly
             }
             catch (Exception ex)
             {
-                ex.GetBaseException();
+                QuickToaster?.ShowError(ex.GetBaseException().Message);
             }
         }
 
