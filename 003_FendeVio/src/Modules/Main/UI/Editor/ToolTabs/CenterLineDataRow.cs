@@ -79,13 +79,13 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs
 
                 //Get filled panel width
                 int leftCriticalVerticalIndex = 0;
-                // Index math treats VerticalNumber as a position in Verticals and panel i as lying
-                // between verticals i and i+1, hence Panels[i - 1].
-                int rightCriticalVerticalIndex = VerticalNumber;
-                int leftUnEquePanelCountEndIndex = verticals.Last().VerticalNumber;
+                // Index math maps VerticalNumber to its position in Verticals. Panel n lies between
+                // vertical numbers n - 1 and n, hence Panels[n - 1].
+                int rightCriticalVerticalIndex = Verticals.FindIndex((x) => x.VerticalNumber == VerticalNumber);
+                int leftUnEquePanelCountEndIndex = Verticals.IndexOf(verticals.Last());
                 // Walks left to the nearest fixed vertical; if none is found the span starts at
                 // index 0.
-                for (int i = Model.VerticalNumber - 1; i >= 0; i--)
+                for (int i = rightCriticalVerticalIndex - 1; i >= 0; i--)
                 {
                     if (Verticals[i].IsFixed)
                     {
@@ -110,7 +110,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs
                 }
                 double fixedLeftPanelWidth = 0.0;
                 int leftUnEquePanelCount = default;
-                for (int i = leftCriticalVerticalIndex + 1; i <= rightCriticalVerticalIndex; i++)
+                for (int i = Verticals[leftCriticalVerticalIndex].VerticalNumber + 1; i <= Verticals[rightCriticalVerticalIndex].VerticalNumber; i++)
                 {
                     var panel = Panels[i - 1];
                     if (panel.IsFixedWidth)
@@ -124,7 +124,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs
                 }
 
                 //Get unfilled panel width
-                for (int i = Model.VerticalNumber + 1; i <= Verticals.Last().VerticalNumber; i++)
+                for (int i = rightCriticalVerticalIndex + 1; i < Verticals.Count; i++)
                 {
                     if (Verticals[i].IsFixed)
                     {
@@ -148,7 +148,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs
                 }
                 double fixedRightPanelWidth = 0.0;
                 int rightUnEquePanelCount = default;
-                for (int i = rightCriticalVerticalIndex + 1; i <= leftUnEquePanelCountEndIndex; i++)
+                for (int i = Verticals[rightCriticalVerticalIndex].VerticalNumber + 1; i <= Verticals[leftUnEquePanelCountEndIndex].VerticalNumber; i++)
                 {
                     var panel = Panels[i - 1];
                     if (panel.IsFixedWidth)
