@@ -180,10 +180,7 @@ public class EditorToolTabsTests
         var wrapper = new ElevationWrapper(elevation);
         var job = new Job();
         var (app, _, api, patch) = Services(job, wrapper);
-        var viewModel = new DoorsToolTabViewModel(app, new EventAggregator(), new MemoryLocalSettings(), new RecordingMessageDialog(),
-            Fake.Of<IJobOperationsService>(), Fake.Of<IErrorLogger>(), api, Fake.Of<IDrawingBehaviorsService>(),
-            Fake.Of<IEditorPermissionContext>(), Fake.Of<IUserSettingsService>())
-        { ActiveElevation = wrapper };
+        var viewModel = DoorsToolTab(app, api, wrapper);
 
         viewModel.DeleteEntranceCommand.Execute(2);
         await Task.Yield();
@@ -191,6 +188,32 @@ public class EditorToolTabsTests
         Assert.Equal(new ElevationCommand[] { other }, elevation.Commands);
         Assert.True(Saved(patch, job));
     }
+
+    [Fact]
+    public async Task Editing_a_door_drops_the_generated_splices_of_its_verticals_only()
+    {
+        var door = new EntranceCommand { EntranceId = "EN1", StartPanel = 3, EndPanel = 4 };
+        var atDoor = new SpliceCommand { Type = SpliceType.Vertical, IsAutomaticallyGenerated = true, Selection = new List<int> { 3 } };
+        var beyondDoor = new SpliceCommand { Type = SpliceType.Vertical, IsAutomaticallyGenerated = true, Selection = new List<int> { 5 } };
+        var elevation = new Elevation { Id = "E1" };
+        elevation.Commands.AddRange(new ElevationCommand[] { door, atDoor, beyondDoor });
+        var wrapper = new ElevationWrapper(elevation);
+        var job = new Job();
+        var (app, _, api, patch) = Services(job, wrapper);
+        var viewModel = DoorsToolTab(app, api, wrapper);
+
+        viewModel.UpdateAssemblyCommand(door);
+        await Task.Yield();
+
+        Assert.Equal(new ElevationCommand[] { beyondDoor, door }, elevation.Commands);
+        Assert.True(Saved(patch, job));
+    }
+
+    private static DoorsToolTabViewModel DoorsToolTab(IAppService app, IApiClient api, ElevationWrapper wrapper) =>
+        new(app, new EventAggregator(), new MemoryLocalSettings(), new RecordingMessageDialog(),
+            Fake.Of<IJobOperationsService>(), Fake.Of<IErrorLogger>(), api, Fake.Of<IDrawingBehaviorsService>(),
+            Fake.Of<IEditorPermissionContext>(), Fake.Of<IUserSettingsService>())
+        { ActiveElevation = wrapper };
 
     [Fact]
     public async Task Deleting_a_panel_width_removes_its_command_and_saves_the_job()

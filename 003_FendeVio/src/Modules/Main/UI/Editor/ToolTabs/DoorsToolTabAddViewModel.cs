@@ -325,7 +325,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs
                             }
                         }
                     }
-                    else if (selectedPanels.Any(x => x.BulkheadHeight > 0))
+                    if (selectedPanels.Any(x => x.BulkheadHeight > 0))
                     {
                         AlertText = $"Selected panels cannot contain a bulkhead.";
                     }
@@ -571,8 +571,9 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs
             {
                 string vendorId = Vendor.Id;
                 string datasetId = _appService.DatasetId;
-                DoorFrame newDoorFrame = entrance.DoorFrame;
+                DoorFrame newDoorFrame = entrance.DoorFrame.DeepCopy();
                 newDoorFrame.Id = ObjectId.GenerateNewId().ToString();
+                entrance.DoorFrame = newDoorFrame;
                 newDoorFrame.DatasetId = datasetId;
                 newDoorFrame.VendorId = vendorId;
                 DoorFrameId = newDoorFrame.Id;
@@ -598,8 +599,9 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs
             {
                 string vendorId = Vendor.Id;
                 string datasetId = _appService.DatasetId;
-                DoorLeaf newDoorLeaf = entrance.DoorLeaf1;
+                DoorLeaf newDoorLeaf = entrance.DoorLeaf1.DeepCopy();
                 newDoorLeaf.Id = ObjectId.GenerateNewId().ToString();
+                entrance.DoorLeaf1 = newDoorLeaf;
                 newDoorLeaf.DatasetId = datasetId;
                 newDoorLeaf.VendorId = vendorId;
                 DoorLeafId = newDoorLeaf.Id;
@@ -922,17 +924,17 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs
             elev.ElevationCommands.Add(entranceCommand);
 
             // Cut glass above the entrance opening
-            if (Entrance.DoorFrame != null)
+            if (entranceSystem.DoorFrame != null)
             {
-                RemoveGlassOverlappingWithEntrance(SelectedRange[0], SelectedRange[^1], Entrance.DoorFrame.Height);
+                RemoveGlassOverlappingWithEntrance(SelectedRange[0], SelectedRange[^1], entranceSystem.DoorFrame.Height);
             }
 
-            // Enumerable.Range takes a start and a count, so the count here is the highest panel
-            // number, not an end index. For example, panels 2 to 3 give start 1 and count 3, which
-            // is indexes 1, 2 and 3.
+            // Enumerable.Range takes a start and a count, so the count here is the number of
+            // verticals from the span's left edge to its right edge. For example, panels 2 to 3
+            // give start 1 and count 3, which is indexes 1, 2 and 3.
             List<int> affectedIndexes = Enumerable.Range(
                 Math.Min(entranceCommand.StartPanel, entranceCommand.EndPanel) - 1,
-                Math.Max(entranceCommand.StartPanel, entranceCommand.EndPanel)).ToList();
+                Math.Abs(entranceCommand.EndPanel - entranceCommand.StartPanel) + 2).ToList();
             SpliceCascades.RemoveGeneratedVerticalSpliceCommands(ActiveElevation, affectedIndexes);
             // Generated splice and sill-receptor commands are removed before the model is updated
             // and the elevation is reprocessed.

@@ -772,9 +772,9 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs
             // Sill receptor and vertical splice commands generated for the old panel span are
             // removed before the model is rebuilt for the new span.
             SpliceCascades.RemoveGeneratedSillReceptorCommands(ActiveElevation);
-            // Enumerable.Range takes a count as its second argument, not an end value. For panels
-            // 3 to 4 this gives Range(2, 4), which is 2, 3, 4, 5.
-            List<int> secondPanelInAPair = Enumerable.Range(Math.Min(entranceCommand.StartPanel, entranceCommand.EndPanel) - 1, Math.Max(entranceCommand.StartPanel, entranceCommand.EndPanel)).ToList();
+            // Enumerable.Range takes a count as its second argument: the verticals from the span's
+            // left edge to its right edge. For panels 3 to 4 this gives Range(2, 3), which is 2, 3, 4.
+            List<int> secondPanelInAPair = Enumerable.Range(Math.Min(entranceCommand.StartPanel, entranceCommand.EndPanel) - 1, Math.Abs(entranceCommand.EndPanel - entranceCommand.StartPanel) + 2).ToList();
             SpliceCascades.RemoveGeneratedVerticalSpliceCommands(ActiveElevation, secondPanelInAPair);
 
 
