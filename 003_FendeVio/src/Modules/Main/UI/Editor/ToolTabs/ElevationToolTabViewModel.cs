@@ -118,6 +118,7 @@ public class ElevationToolTabViewModel : ActiveToolViewModel, IPaneModel, IWindo
 
             // 3. Update UI properties based on actual root metadata
             ActualElevationWidth = meta.ActualRoughOpeningWidth;
+            ActualElevationHeight = meta.FrameHeight;
 
             // Compare actual RO width vs. the original width requested by the user
             IsActualWidthDifferent = meta.ActualRoughOpeningWidth != Elevation.OriginalWidth;
@@ -285,6 +286,7 @@ public class ElevationToolTabViewModel : ActiveToolViewModel, IPaneModel, IWindo
         if (job != null)
         {
             Elevation.FramingSystem = job.FramingSystems.FirstOrDefault(f => f.Id == elevation.FrameId);
+            OpenElevationFramingSystemDetailViewCommand.RaiseCanExecuteChanged();
             if (job.Vendor == null)
             {
                 // A job without a vendor counts as an error here rather than leaving Vendor stale.
