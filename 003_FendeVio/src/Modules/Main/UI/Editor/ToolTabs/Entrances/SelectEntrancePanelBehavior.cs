@@ -475,6 +475,11 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Entrances
 
          if (panelNumbers == null || panelNumbers.Length == 0)
          {
+            SelectedPanel = null;
+            SelectedEntity = null;
+            SecondSelectedPanel = null;
+            SecondSelectedEntity = null;
+            HighlightSelectableEntities();
             DeselectOtherPanels(null);
             ActiveDrawing.Invalidate();
             return;
