@@ -153,7 +153,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Exclude
             _saveCommand ?? (_saveCommand = new DelegateCommand(Save));
 
         /// <summary>
-        /// async void: an exception from the recalculation or the server update is not caught here.
+        /// async void: an exception from the recalculation or the server update is caught here and the added excludes are removed again.
         /// </summary>
         private async void Save()
         {
@@ -198,8 +198,18 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Exclude
 
             // The elevation is processed before the job is sent, so the server gets the
             // recalculated result.
-            await _appService.ProcessActiveElevation();
-            await apiClient.JobPatchClient.UpdateJob(_appService.Job);
+            try
+            {
+                await _appService.ProcessActiveElevation();
+                await apiClient.JobPatchClient.UpdateJob(_appService.Job);
+            }
+            catch (Exception ex)
+            {
+                excludeCommands.ForEach(ec => ActiveElevation.Model.Commands.Remove(ec));
+                excludeCommands.ForEach(ec => ActiveElevation.ElevationCommands.Remove(ec));
+                MessageBox.Show(ex.Message);
+                return;
+            }
 
             // Returns to the exclude list view only after a successful save.
             RegionManager.RequestNavigate("ExcludeToolTabRegion", "ExcludeToolTabView");
