@@ -229,6 +229,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Exclude
         protected async override void OnActiveElevationMetadataChanged(ActiveElevationMetadataChangedEventArgs args)
         {
             base.OnActiveElevationMetadataChanged(args);
+            ShowExcludeViewCommand.RaiseCanExecuteChanged();
 
             // Metadata can arrive while the tab is inactive, and the behavior is then still null,
             // so it is created instead of refreshed.
@@ -279,7 +280,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Exclude
             }
             catch (Exception ex)
             {
-                ex.GetBaseException();
+                RadWindow.Alert(ex.GetBaseException().Message);
             }
         }
         #endregion
