@@ -20,6 +20,7 @@ using FendeVio.Modules.Main.UI.Cad;
 using FendeVio.Modules.Main.UI.Common;
 using FendeVio.UI.Common.Prism;
 using FendeVio.Help;
+using ToastNotifications.Messages;
 
 namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Exclude;
 
@@ -214,6 +215,7 @@ public class ExcludeToolTabViewModel : ActiveToolViewModel, IPaneModel, IRegionM
     protected override async void OnActiveElevationMetadataChanged(ActiveElevationMetadataChangedEventArgs args)
     {
         base.OnActiveElevationMetadataChanged(args);
+        ShowExcludeViewCommand.RaiseCanExecuteChanged();
 
         // On the first metadata change without a behavior, the behavior is only created and the
         // selection is kept. Otherwise highlights are cleared and the selection is set to null.
@@ -268,6 +270,7 @@ public class ExcludeToolTabViewModel : ActiveToolViewModel, IPaneModel, IRegionM
         catch (Exception exception)
         {
             var error = exception.GetBaseException();
+            QuickToaster?.ShowError(error.Message);
         }
     }
 }
