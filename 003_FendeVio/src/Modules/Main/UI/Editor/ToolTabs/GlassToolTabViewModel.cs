@@ -649,7 +649,7 @@ public class GlassToolTabViewModel : ActiveToolViewModel, IPaneModel, IWindowMan
         if (!isAddByElevation && !isAddByRow)
         {
             // First: remove all commands for this lite
-            RemoveCommandsByLite(glassEntityData.RowIndex, glassEntityData.PanelNumbers.First());
+            RemoveCommandsByLite(glassEntityData.RowIndex, glassEntityData.PanelNumbers.First(), glassEntityData.DoorLeafLiteIndex);
 
             // Add a new one
             var command = new GlassCommand(glassEntityData.RowIndex, glassEntityData.PanelNumbers.First(), SelectedItem.Model.Id, isAddByElevation, isAddByRow, glassEntityData.DoorLeafLiteIndex);
