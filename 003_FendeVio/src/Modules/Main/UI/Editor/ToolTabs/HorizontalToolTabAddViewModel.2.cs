@@ -293,8 +293,15 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs
                 {
                     // The job's vendor is loaded once and cached on the job, so later activations
                     // skip the API call.
-                    Vendor = await _apiClient.Vendors.GetByIdAsync(_appService.Job.VendorId);
-                    _appService.Job.Vendor = Vendor;
+                    try
+                    {
+                        Vendor = await _apiClient.Vendors.GetByIdAsync(_appService.Job.VendorId);
+                        _appService.Job.Vendor = Vendor;
+                    }
+                    catch (Exception ex)
+                    {
+                        _errorLogger.Catch(ex, true);
+                    }
                 }
                 else
                 {
@@ -305,7 +312,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs
             if (ActiveElevation != null)
             {
                 UpdateAssemblyList(ActiveElevation.FramingSystem);
-                SelectedAssembly = HorizontalAssemblies.FirstOrDefault();
+                SelectedAssembly = SelectedAssembly ?? HorizontalAssemblies.FirstOrDefault();
                 LoadBehavior();
             }
             

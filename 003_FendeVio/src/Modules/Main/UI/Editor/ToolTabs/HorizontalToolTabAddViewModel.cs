@@ -354,8 +354,15 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs
                 if (_appService.Job.Vendor == null)
                 {
                     // The vendor is fetched once and cached on the job for later activations.
-                    Vendor = await _apiClient.Vendors.GetByIdAsync(_appService.Job.VendorId);
-                    _appService.Job.Vendor = Vendor;
+                    try
+                    {
+                        Vendor = await _apiClient.Vendors.GetByIdAsync(_appService.Job.VendorId);
+                        _appService.Job.Vendor = Vendor;
+                    }
+                    catch (Exception e)
+                    {
+                        _errorLogger.Catch(e, true);
+                    }
                 }
                 else
                 {
@@ -366,7 +373,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs
             if (ActiveElevation != null)
             {
                 UpdateAssemblyList(ActiveElevation.FramingSystem);
-                SelectedAssembly = HorizontalAssemblies.FirstOrDefault();
+                SelectedAssembly = SelectedAssembly ?? HorizontalAssemblies.FirstOrDefault();
                 LoadBehavior();
             }
 
