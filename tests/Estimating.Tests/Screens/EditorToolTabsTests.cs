@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using Estimating.Tests.UiMain;
 using FendeVio.Core.Infrastructure;
 using FendeVio.Core.Metadata;
+using FendeVio.Core.Processing;
 using FendeVio.Data.Services;
 using FendeVio.Models;
 using FendeVio.Models.Assemblies;
@@ -77,6 +78,31 @@ public class EditorToolTabsTests
         Assert.Contains(appFake.Calls, c => c.Name == nameof(IAppService.ProcessActiveElevation));
         Assert.Contains(patchCalls.Calls, c => c.Name == nameof(IJobPatchClient.UpdateJob) && c.Args![0] == job);
     }
+    [Fact]
+    public async Task Deleting_equally_spaced_horizontals_keeps_the_glass_of_the_bottom_row_in_its_row_and_saves_the_job()
+    {
+        var spaced = new SpacedHorizontalCommand { Count = 2, AssemblyId = "H1" };
+        var bottomGlass = new GlassCommand(0, 1, "G1", false, false) { Id = "GC0" };
+        var elevation = new Elevation { Id = "E1" };
+        elevation.Commands.AddRange(new ElevationCommand[] { spaced, bottomGlass });
+        var wrapper = new ElevationWrapper(elevation);
+        var metadata = new ElevationMetadata { FrameHeight = 100 };
+        metadata.Lites.Add(new MetaLite { Y = 0, GlassCommandId = "GC0" });
+        var job = new Job { Vendor = new Vendor("V1", "Vendor") };
+        var (app, appFake, api, patch) = Services(job, wrapper);
+        appFake.On("get_CurrentElevationMetadata", _ => metadata).On("get_JobDataCache", _ => new JobDataCache(job));
+        var viewModel = new HorizontalToolTabViewModel(app, new EventAggregator(), new RecordingMessageDialog(), new MemoryLocalSettings(),
+            Fake.Of<IErrorLogger>(), api, Fake.Of<IDrawingBehaviorsService>(), Fake.Of<IEditorPermissionContext>());
+        viewModel.OnActiveElevationChanged(wrapper);
+
+        viewModel.DeleteHorizontalCommand.Execute(spaced.Id);
+        await Task.Yield();
+
+        Assert.Equal(new ElevationCommand[] { bottomGlass }, elevation.Commands);
+        Assert.Equal(0, bottomGlass.RowIndex);
+        Assert.True(Saved(patch, job));
+    }
+
     /// <summary>The fakes of a tab that saves through IApiClient: the app service answers the job and the elevation.</summary>
     private static (IAppService App, Fake AppFake, IApiClient Api, Fake Patch) Services(Job job, ElevationWrapper wrapper)
     {

@@ -391,7 +391,8 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs
                     double position = HorizontalWrappers.FirstOrDefault(hw => hw.Id == horizontalId).Position;
 
                     // Modify lite index if lite is before added horizontal
-                    if (ElevationMetadata != null && _appService.ActiveElevation != null)
+                    if (ElevationMetadata != null && _appService.ActiveElevation != null
+                        && HorizontalCommands.FirstOrDefault(hc => hc.Id == horizontalId) is HorizontalCommand)
                     {
                         // Both shifts must run while the horizontal is still in ElevationCommands.
                         // ShiftMergeIndex looks the horizontal up there and does nothing once it
@@ -428,7 +429,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs
             }
             catch (Exception exc)
             {
-                exc.GetBaseException();
+                _errorLogger.Catch(exc);
             }
         }
         
@@ -607,6 +608,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs
         {
             try
             {
+                ClearHorizontalWrappers();
                 HorizontalCommands.Clear();
                 HorizontalAssemblies.Clear();
                 // Re-evaluates the add command, because its availability depends on the elevation
@@ -664,7 +666,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs
         /// Only changes to position, count or assembly are written back. Each such change marks the
         /// model dirty, reprocesses the elevation and sends the job.
         /// </summary>
-        private void HorizontalWrapperPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+        private async void HorizontalWrapperPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
             if (ActiveElevation == null)
                 return;
@@ -685,8 +687,15 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs
                     // Don't call ActiveElevation.UpdateModel() as it would recreate the wrapper
                     
                     // Trigger elevation reprocessing
-                    _appService.ProcessActiveElevation();
-                    _apiClient.JobPatchClient.UpdateJob(_appService.Job);
+                    try
+                    {
+                        await _appService.ProcessActiveElevation();
+                        await _apiClient.JobPatchClient.UpdateJob(_appService.Job);
+                    }
+                    catch (Exception ex)
+                    {
+                        _errorLogger.Catch(ex, showMessage: false);
+                    }
                 }
             }
         }
