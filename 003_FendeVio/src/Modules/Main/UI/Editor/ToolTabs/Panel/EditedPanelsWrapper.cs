@@ -373,14 +373,13 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Panel
                         // always an error.
                         if (endCenterlineIndex == ElevationWrapper.NumberOfPanels)
                         {
-                            // Width is multiplied by the total selected count across all groups,
-                            // not by the number selected in this group.
-                            if (Width * SelectedPanels.Count() > remainingAvailableWidth && !AllowElevationWidthChange)
+                            // Width is multiplied by the number selected in this group.
+                            if (Width * notChangedPanels.Count > remainingAvailableWidth && !AllowElevationWidthChange)
                             {
                                 return "Selected value will change elevation width.";
                             }
                         }
-                        else if (Width * SelectedPanels.Count() > remainingAvailableWidth)
+                        else if (Width * notChangedPanels.Count > remainingAvailableWidth)
                         {
                             return $"The total width of unequal panels, doors, and vertical profiles is too large to fit between verticals {startCenterlineIndex} and {endCenterlineIndex}.";
                         }
@@ -389,7 +388,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Panel
                     {
                         var notChangedPanels = Panels.Where(x => x <= endCenterlineIndex && x > startCenterlineIndex)
                             .ToList();
-                        if (notFixedWidthPanelsNumber + Panels.Count() == notChangedPanels.Count)
+                        if (notFixedWidthPanelsNumber + notChangedPanels.Count == notChangedPanels.Count)
                         {
                             if (!AllowElevationWidthChange)
                             {
@@ -401,10 +400,10 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Panel
                         
                         if (endCenterlineIndex == ElevationWrapper.NumberOfPanels)
                         {
-                            var widthSum = Width * Panels.Count();
+                            var widthSum = Width * notChangedPanels.Count;
 
                             double fixedWidthPanelWidthSum = 0;
-                            foreach (var panel in Panels)
+                            foreach (var panel in notChangedPanels)
                             {
                                 // The current widths of these panels are added back, because that
                                 // space is released when they are given the new width.
@@ -416,7 +415,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Panel
                                 return "Selected value will change elevation width.";
                             }
                         }
-                        else if (Width * Panels.Count() > remainingAvailableWidth)
+                        else if (Width * notChangedPanels.Count > remainingAvailableWidth)
                         {
                             return $"The total width of unequal panels, doors, and vertical profiles is too large to fit between verticals {startCenterlineIndex} and {endCenterlineIndex}.";
                         }
