@@ -309,18 +309,6 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Panel
                         "Cannot activate the PanelToolTabAddView. The ActiveElevation is null.");
                 }
 
-                // The vendor is fetched only once and cached on the job, so later activations
-                // reuse it.
-                if (job.Vendor is null)
-                {
-                    Vendor = await _apiClient.Vendors.GetByIdAsync(job.VendorId);
-                    job.Vendor = Vendor;
-                }
-                else
-                {
-                    Vendor = job.Vendor;
-                }
-
                 if (ElevationMetadata is null)
                 {
                     throw new InvalidOperationException(
@@ -354,6 +342,18 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Panel
 
                 SyncDrawingBehavior();
                 UpdateHintMessage();
+
+                // The vendor is fetched only once and cached on the job, so later activations
+                // reuse it.
+                if (job.Vendor is null)
+                {
+                    Vendor = await _apiClient.Vendors.GetByIdAsync(job.VendorId);
+                    job.Vendor = Vendor;
+                }
+                else
+                {
+                    Vendor = job.Vendor;
+                }
             }
             catch (Exception ex)
             {
@@ -1329,9 +1329,12 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Panel
         {
             base.OnActiveElevationChanged(elevationWrapper);
 
-            // The mode is cleared first, so SyncDrawingBehavior rebuilds the behavior for the new
-            // elevation instead of returning early.
-            _drawingMode = null;
+            // When metadata is available the mode is cleared first, so SyncDrawingBehavior
+            // rebuilds the behavior for the new elevation instead of returning early.
+            if (ElevationMetadata is not null)
+            {
+                _drawingMode = null;
+            }
             SyncDrawingBehavior();
         }
 

@@ -265,18 +265,6 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Panel
                 if (ActiveElevation is null)
                     throw new InvalidOperationException("Cannot activate the PanelToolTabAddView. The ActiveElevation is null.");
 
-                // A job loaded without its vendor gets it fetched once and cached on the job for
-                // later use.
-                if (job.Vendor is null)
-                {
-                    Vendor = await _apiClient.Vendors.GetByIdAsync(job.VendorId);
-                    job.Vendor = Vendor;
-                }
-                else
-                {
-                    Vendor = job.Vendor;
-                }
-                
                 if (ElevationMetadata is null)
                     throw new InvalidOperationException("Error activating the PanelToolTabAddView. The elevation metadata is null.");
 
@@ -303,6 +291,18 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Panel
 
                 SyncDrawingBehavior();
                 UpdateHintMessage();
+
+                // A job loaded without its vendor gets it fetched once and cached on the job for
+                // later use.
+                if (job.Vendor is null)
+                {
+                    Vendor = await _apiClient.Vendors.GetByIdAsync(job.VendorId);
+                    job.Vendor = Vendor;
+                }
+                else
+                {
+                    Vendor = job.Vendor;
+                }
             }
             catch (Exception e)
             {
