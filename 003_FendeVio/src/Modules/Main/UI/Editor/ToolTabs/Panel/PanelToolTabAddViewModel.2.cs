@@ -999,10 +999,10 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Panel
                         if (endCenterlineIndex == elevationWrapper.NumberOfPanels)
                         {
                             // This applies when the last course still has a free panel. The prompt
-                            // appears only if the requested width times the whole selection count
-                            // exceeds the space left. For example, a width of 30 over 3 panels is
-                            // 90, which is more than 64, so the user is asked.
-                            if (width * wrapper.SelectedPanels.Count() > availableWidthOfCourse)
+                            // appears only if the requested width times the selected panels of the
+                            // course exceeds the space left. For example, a width of 30 over 3
+                            // panels is 90, which is more than 64, so the user is asked.
+                            if (width * selectedPanelsInCourseList.Count > availableWidthOfCourse)
                             {
                                 if (wrapper.ConfirmedElevationWidthChange is false)
                                 {

@@ -927,7 +927,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Panel
                         // When some variable panels stay free, a prompt only comes up if the
                         // section is the last one and the requested widths exceed what remains.
                         // For 2 panels at 40 against 66, 80 > 66, so it asks.
-                        if (endCenterlineIndex == elevationWrapper.NumberOfPanels && width * wrapper.SelectedPanels.Count() > openingWidth)
+                        if (endCenterlineIndex == elevationWrapper.NumberOfPanels && width * selectedPanelsInBetweenCenterlines.Count > openingWidth)
                         {
                             if (!wrapper.ConfirmedElevationWidthChange)
                             {
@@ -1323,7 +1323,8 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Panel
             base.OnActiveElevationChanged(elevationWrapper);
             // Clearing the mode forces SyncDrawingBehavior to detach and reload the panel behavior
             // for the new elevation.
-            _drawingMode = null; // force LoadPanelBehavior() to run
+            if (ElevationMetadata != null)
+                _drawingMode = null; // force LoadPanelBehavior() to run
             SyncDrawingBehavior();
         }
 

@@ -190,7 +190,7 @@ public class PanelToolTabViewModel : ActiveToolViewModel, IPaneModel, IRegionMan
                 {
                     // For the last group, the user is asked only when the widened panels no longer
                     // fit the remaining width and the new width is larger than the current one.
-                    if (width * Enumerable.Count(wrapper.Panels) > remainingWidth && width > wrapper.Width && !wrapper.ConfirmedElevationWidthChange)
+                    if (width * panelIndices.Count > remainingWidth && width > wrapper.Width && !wrapper.ConfirmedElevationWidthChange)
                     {
                         if (MessageBox.Show("Editing width of selected panels will change elevation width. Do you want to proceed?", "Question",
                                 MessageBoxButton.YesNo,

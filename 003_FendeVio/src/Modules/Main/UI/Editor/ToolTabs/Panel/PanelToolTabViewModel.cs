@@ -222,7 +222,7 @@ public class PanelToolTabViewModel : ActiveToolViewModel, IPaneModel, IRegionMan
                     }
                 }
                 else if (endCenterlineIndex == ActiveElevation.NumberOfPanels &&
-                         width * wrapper.Panels.Count() > panelTotalWidthCanChange &&
+                         width * listOfCheckedPanels.Count() > panelTotalWidthCanChange &&
                          width > wrapper.Width && !wrapper.ConfirmedElevationWidthChange)
                 {
                     var result = MessageBox.Show("Editing width of selected panels will change elevation width. Do you want to proceed?", "Question",
