@@ -163,7 +163,7 @@ public class PanelToolTabViewModel : ActiveToolViewModel, IPaneModel, IRegionMan
                 var panelIndices = wrapper.Panels.Where(x => x <= endCenterlineIndex && x > startCenterlineIndex).ToList();
                 // The dialog is shown only when this count equality holds; it is not a check that
                 // every panel in the group is selected.
-                if (fractionalPanelWidthCount + Enumerable.Count(wrapper.Panels) == panelIndices.Count)
+                if (fractionalPanelWidthCount == panelIndices.Count)
                 {
                     // ConfirmedElevationWidthChange makes sure the question is asked only once per
                     // wrapper, whatever the answer was.
@@ -330,9 +330,9 @@ public class PanelToolTabViewModel : ActiveToolViewModel, IPaneModel, IRegionMan
         }
         catch (Exception e)
         {
-            // Exceptions are swallowed because this async void method would otherwise let them go
-            // unhandled.
-            e.GetBaseException();
+            // Exceptions are caught because this async void method would otherwise let them go
+            // unhandled; the user is shown the error.
+            MessageBox.Show(e.GetBaseException().Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
         }
     }
 
@@ -473,8 +473,15 @@ public class PanelToolTabViewModel : ActiveToolViewModel, IPaneModel, IRegionMan
         {
             // The loaded vendor is stored on the job, so later activations reuse it instead of
             // calling the API again.
-            Vendor = await _apiClient.Vendors.GetByIdAsync(coz.Job.VendorId) ?? throw new InvalidOperationException($"Vendor '{coz.Job.VendorId}' for job '{coz.Job.Id}' not found.");
-            coz.Job.Vendor = Vendor;
+            try
+            {
+                Vendor = await _apiClient.Vendors.GetByIdAsync(coz.Job.VendorId) ?? throw new InvalidOperationException($"Vendor '{coz.Job.VendorId}' for job '{coz.Job.Id}' not found.");
+                coz.Job.Vendor = Vendor;
+            }
+            catch (Exception e)
+            {
+                MessageBox.Show(e.GetBaseException().Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+            }
         }
         else
         {

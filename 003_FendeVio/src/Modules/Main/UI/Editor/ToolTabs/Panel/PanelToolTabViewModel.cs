@@ -198,9 +198,9 @@ public class PanelToolTabViewModel : ActiveToolViewModel, IPaneModel, IRegionMan
             {
                 var listOfCheckedPanels =
                     wrapper.Panels.Where(x => x <= endCenterlineIndex && x > startCenterlineIndex).ToList();
-                // The checked list is a subset of the selection, so this holds only when the
-                // segment has no non-fixed panel and every selected panel lies in it.
-                if (countOfNonFixedPanels + wrapper.Panels.Count() == listOfCheckedPanels.Count())
+                // Holds when the panels of the wrapper in this segment are all its non-fixed
+                // panels.
+                if (countOfNonFixedPanels == listOfCheckedPanels.Count())
                 {
                     // Either answer marks the wrapper confirmed, so the question is not asked
                     // again. Only Yes allows the width change, and it saves at once.
@@ -386,7 +386,7 @@ public class PanelToolTabViewModel : ActiveToolViewModel, IPaneModel, IRegionMan
         }
         catch (Exception ex)
         {
-            ex.GetBaseException();
+            _messageDialog.ShowException(ex.GetBaseException());
         }
     }
 
@@ -563,12 +563,19 @@ public class PanelToolTabViewModel : ActiveToolViewModel, IPaneModel, IRegionMan
         }
         else
         {
-            var job = await _apiClient.Vendors.GetByIdAsync(_appService.Job.VendorId);
+            try
+            {
+                var job = await _apiClient.Vendors.GetByIdAsync(_appService.Job.VendorId);
 
-            Vendor = job
-                     ?? throw new InvalidOperationException($"Vendor '{_appService.Job.VendorId}' for job '{_appService.Job.Id}' not found.");
+                Vendor = job
+                         ?? throw new InvalidOperationException($"Vendor '{_appService.Job.VendorId}' for job '{_appService.Job.Id}' not found.");
 
-            _appService.Job.Vendor = Vendor;
+                _appService.Job.Vendor = Vendor;
+            }
+            catch (Exception e)
+            {
+                _messageDialog.ShowException(e.GetBaseException());
+            }
         }
     }
 
