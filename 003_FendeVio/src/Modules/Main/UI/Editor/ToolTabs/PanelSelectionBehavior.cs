@@ -413,7 +413,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs
                         // The panel is a rectangle LinearPath; use the metadata bounds of its panel
                         double actualLeft = ((MetaColumn)entityPanel).X;
                         double actualRight = ((MetaColumn)entityPanel).X + entityPanel.Width;
-                        double actualBottom = ((MetaColumn)entityPanel).BulkheadHeight;
+                        double actualBottom = entityPanel.Y;
                         double actualTop = ((MetaColumn)entityPanel).TopY;
                         
                         bool actualIntersects = !(dragRight < actualLeft || dragLeft > actualRight || 
