@@ -111,9 +111,9 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Rake
 
             RemoveHighlightedEntities();
 
-            // RakePreview was added to TempEntities, not Entities, so this removal does not take
-            // it out of the temp list.
-            ActiveDrawing.Entities.Remove(RakePreview);
+            // RakePreview was added to TempEntities, not Entities, so it is removed from the
+            // temp list.
+            ActiveDrawing.TempEntities.Remove(RakePreview);
 
             ActiveDrawing = null;
             ModifyID = "0";
