@@ -45,7 +45,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs {
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture) {
             string selectedList = (string)value;
-            if (string.IsNullOrWhiteSpace("")) {
+            if (string.IsNullOrWhiteSpace(selectedList)) {
                 return null;
             }
 
