@@ -93,9 +93,10 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Splice {
                         selectedText.Append(s.ToString());
                         selectedText.Append(",");
                     }
-                    // Removes the trailing comma. An empty selection makes Length - 1 negative,
-                    // and Remove then throws.
-                    selectedText.Remove(selectedText.Length - 1, 1);
+                    // Removes the trailing comma, if any.
+                    if (selectedText.Length > 0) {
+                        selectedText.Remove(selectedText.Length - 1, 1);
+                    }
                 }
             } else if (Type == SpliceType.Receptor) {
                 foreach (var s in ints) {
@@ -112,9 +113,10 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Splice {
                             break;
                     }
                 }
-                // Removes the comma from the final ", " and leaves a trailing space. A selection
-                // with neither 0 nor 1 makes Length - 2 negative, and Remove then throws.
-                selectedText.Remove(selectedText.Length - 2, 1);
+                // Removes the final ", ", if any.
+                if (selectedText.Length > 0) {
+                    selectedText.Remove(selectedText.Length - 2, 2);
+                }
             } else if (Type == SpliceType.SillHead) {
                 foreach (var s in ints) {
                     switch (s) {
@@ -130,7 +132,9 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Splice {
                             break;
                     }
                 }
-                selectedText.Remove(selectedText.Length - 2, 1);
+                if (selectedText.Length > 0) {
+                    selectedText.Remove(selectedText.Length - 2, 2);
+                }
             } else {
                 // For other splice types, -1 means every row.
                 if (ints.Contains(-1)) {
@@ -142,8 +146,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Splice {
                     }
                 }
 
-                // The length check keeps an empty selection from throwing here, unlike the
-                // branches above.
+                // The length check keeps an empty selection from throwing here.
                 if (selectedText.Length > 0) {
                     selectedText.Remove(selectedText.Length - 1, 1);
                 }
