@@ -1182,10 +1182,10 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Splice
 
         private DelegateCommand _addSpliceCommand;
         /// <summary>
-        /// The command observes Position and the splice type. The other inputs raise
-        /// CanExecuteChanged from their own setters.
+        /// The command observes Position, the splice type, the selected verticals and the
+        /// position mode. The other inputs raise CanExecuteChanged from their own setters.
         /// </summary>
-        public DelegateCommand AddSpliceCommand => _addSpliceCommand ?? (_addSpliceCommand = new DelegateCommand(AddSplice, CanAddSplice).ObservesProperty(() => Position).ObservesProperty(() => SelectedSpliceType));
+        public DelegateCommand AddSpliceCommand => _addSpliceCommand ?? (_addSpliceCommand = new DelegateCommand(AddSplice, CanAddSplice).ObservesProperty(() => Position).ObservesProperty(() => SelectedSpliceType).ObservesProperty(() => SelectedVerticals).ObservesProperty(() => UsePosition));
 
         /// <summary>
         /// Vertical splices need a positive position and at least one vertical. The other types
