@@ -236,6 +236,7 @@ public class SpliceToolTabViewModel : ActiveToolViewModel,
             // New metadata can change the commands, so the list is rebuilt; failures are logged
             // instead of thrown out of the event handler.
             RefreshCommands();
+            ShowAddSpliceViewCommand.RaiseCanExecuteChanged();
         }
         catch (Exception ex)
         {
@@ -417,11 +418,18 @@ public class SpliceToolTabViewModel : ActiveToolViewModel,
         AutoSplice.AutoApplyVerticalSplices(ElevationMetadata, ActiveElevation, _appService, _apiClient, QuickToaster, _errorLogger);
 
         // Processing and saving run only when the auto-splice step marked the model dirty.
-        if (ActiveElevation.Model.IsDirty)
+        try
         {
-            await _appService.ProcessActiveElevation();
-            await _apiClient.JobPatchClient.UpdateJob(_appService.Job);
-            RefreshCommands();
+            if (ActiveElevation.Model.IsDirty)
+            {
+                await _appService.ProcessActiveElevation();
+                await _apiClient.JobPatchClient.UpdateJob(_appService.Job);
+                RefreshCommands();
+            }
+        }
+        catch (Exception e)
+        {
+            await _errorLogger.Catch(new Exception("Error while auto-applying vertical splices", e), true);
         }
     }
 
@@ -461,11 +469,18 @@ public class SpliceToolTabViewModel : ActiveToolViewModel,
 
         AutoSplice.AutoApplyReceptorSplices(ElevationMetadata, ActiveElevation, _appService, _apiClient, QuickToaster, _errorLogger);
 
-        if (ActiveElevation.Model.IsDirty)
+        try
         {
-            await _appService.ProcessActiveElevation();
-            await _apiClient.JobPatchClient.UpdateJob(_appService.Job);
-            RefreshCommands();
+            if (ActiveElevation.Model.IsDirty)
+            {
+                await _appService.ProcessActiveElevation();
+                await _apiClient.JobPatchClient.UpdateJob(_appService.Job);
+                RefreshCommands();
+            }
+        }
+        catch (Exception e)
+        {
+            await _errorLogger.Catch(new Exception("Error while auto-applying receptor splices", e), true);
         }
     }
 
