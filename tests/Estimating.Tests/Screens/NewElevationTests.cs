@@ -5,6 +5,7 @@ using FendeVio.Core.Processing;
 using FendeVio.Data.Contracts;
 using FendeVio.Data.Services;
 using FendeVio.Models;
+using FendeVio.Models.Commands;
 using FendeVio.Modules.Main.Services;
 using FendeVio.Modules.Main.UI.Elevations;
 using FendeVio.Modules.Main.UI.Entrances;
@@ -85,5 +86,42 @@ public class NewElevationTests
         Assert.Equal(("A", "fs1"), (saved.Code, saved.FrameId));
         Assert.Contains(patchFake.Calls, c => c.Name == nameof(IJobPatchClient.UpdateJob) && c.Args![0] == job);
         Assert.Contains(windowsFake.Calls, c => c.Name == nameof(IWindowManager.GoBack) && c.Args!.Single() == saved);
+    }
+
+    [Fact]
+    public void Editing_a_punched_opening_to_reuse_another_job_entrance_changes_the_jobs_elevation()
+    {
+        var job = new Job { Id = "j1", VendorId = "v1" };
+        // Stored ids are ObjectIds: the edit works on a BSON deep copy.
+        string NewId() => MongoDB.Bson.ObjectId.GenerateNewId().ToString();
+        Entrance EntranceOf(double width) => new Entrance
+        {
+            Id = NewId(),
+            DoorFrame = new DoorFrame("Frame") { Id = NewId(), FrameType = DoorFrameType.FrameWithoutTransom, Width = width, Height = 84 },
+        };
+        job.Entrances.Add(EntranceOf(36));
+        job.Entrances.Add(EntranceOf(72));
+        var opening = new Elevation { Id = NewId(), Code = "A", Name = "Opening", ElevationType = ElevationTypesEnum.PunchedOpening, OriginalWidth = 36, OriginalHeight = 84 };
+        opening.Commands.Add(new EntranceCommand { EntranceId = job.Entrances[0].Id });
+        job.Elevations.Add(opening);
+        var app = Fake.Of<IAppService>(out var appFake);
+        var cache = new JobDataCache(job);
+        appFake.On("get_Job", _ => job).On("get_JobDataCache", _ => cache);
+        var api = Fake.Of<IApiClient>(out var apiFake);
+        apiFake.On("get_JobPatchClient", _ => Fake.Of<IJobPatchClient>());
+        var logger = new UpdatesPanelTests.Logger();
+        var vm = new NewElevationViewModel(null!, app, null!, logger,
+            new EventAggregator(), Fake.Of<IJobOperationsService>(), api, Fake.Of<IUserSettingsService>(), Fake.Of<ILocalUserSettingsService>(),
+            Fake.Of<ILaborRulesetOptionService>()) { WindowManager = Fake.Of<IWindowManager>() };
+
+        vm.OnNavigatedTo(new NavigationContext(null, new System.Uri("NewElevationView", System.UriKind.Relative),
+            new NavigationParameters { { "request", new CreateEditElevationRequest(opening, ModificationMode.Edit) } }));
+        vm.UseExistingEntrance = true;
+        vm.SelectedEntrance = job.Entrances[1];
+        vm.SaveCommand.Execute();
+
+        Assert.Empty(logger.Caught);
+        Assert.Equal(job.Entrances[1].Id, opening.Commands.OfType<EntranceCommand>().Single().EntranceId);
+        Assert.Equal((72d, true), (opening.OriginalWidth, opening.IsDirty));
     }
 }

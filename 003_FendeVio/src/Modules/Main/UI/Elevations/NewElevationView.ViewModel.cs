@@ -1098,12 +1098,12 @@ public class NewElevationViewModel : BindableBase, INavigationAware, IWindowMana
                 {
                     // First() throws if an edited punched opening has no EntranceCommand. The
                     // opening size is reset to the entrance frame's size.
-                    Elevation.Model.Commands.OfType<EntranceCommand>().First().EntranceId = entrance.Id;
-                    Elevation.Model.OriginalWidth = entrance.DoorFrame.Width;
-                    Elevation.Model.OriginalHeight = entrance.DoorFrame.Height;
+                    elevationModel.Commands.OfType<EntranceCommand>().First().EntranceId = entrance.Id;
+                    elevationModel.OriginalWidth = entrance.DoorFrame.Width;
+                    elevationModel.OriginalHeight = entrance.DoorFrame.Height;
                     elevationModel.Name = Elevation.Description;
                     elevationModel.Code = Elevation.Mark;
-                    Elevation.Model.IsDirty = true;
+                    elevationModel.IsDirty = true;
                 }
             }
             else
