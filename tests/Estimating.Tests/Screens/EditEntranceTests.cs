@@ -3,6 +3,7 @@ using System.Threading.Tasks;
 using AutoMapper;
 using CalvaVex.MVVM.Dialogs;
 using FendeVio.Core.Infrastructure;
+using FendeVio.Data.Contracts;
 using FendeVio.Data.Services;
 using FendeVio.Models;
 using FendeVio.Modules.Main.Services;
@@ -53,5 +54,31 @@ public class EditEntranceTests
         Assert.NotEqual("catalog-leaf", saved.DoorLeaf1Id);
         Assert.Equal("catalog-leaf", leaf.Id);
         Assert.Equal("job-dataset", saved.DoorLeaf1.DatasetId);
+    }
+
+    [Fact]
+    public async Task A_catalogue_frame_picked_for_an_entrance_is_fetched_from_the_parent_vendors_catalogue()
+    {
+        var full = new DoorFrame("Catalogue frame") { Id = "pf1", VendorId = "parent" };
+        var frames = Fake.Of<IDoorFramesService>(out var framesFake);
+        framesFake.On(nameof(IDoorFramesService.GetPredefinedAsync), a => Task.FromResult(a![1] as string == "parent" ? full : null));
+        var api = Fake.Of<IApiClient>(out var apiFake);
+        apiFake.On("get_DoorFrames", _ => frames);
+        var windows = Fake.Of<IWindowManager>(out var windowsFake);
+        windowsFake.On(nameof(IWindowManager.ShowDialog), _ => new DoorFrame("Picked row") { Id = "pf1" });
+
+        var vm = new EditEntranceViewModel(Fake.Of<IErrorLogger>(), Fake.Of<IEventAggregator>(), api, Fake.Of<IMapper>(),
+            Fake.Of<IAppService>(), Fake.Of<IDataCacheClient>(), Fake.Of<IMessageDialog>())
+        {
+            Scope = ObjectScope.Catalog,
+            Vendor = new Vendor("v1", "Vendor") { ParentId = "parent" },
+            WindowManager = windows,
+            Entrance = new EntranceDataRow(new Entrance { Id = "e1" }),
+        };
+
+        await vm.SelectDoorFrameAction();
+
+        Assert.Same(full, vm.Entrance.DoorFrame);
+        Assert.Equal(("pf1", "pf1"), (vm.Entrance.DoorFrameId, vm.DoorFrameId));
     }
 }

@@ -1487,7 +1487,7 @@ public class NewElevationViewModel : BindableBase, INavigationAware, IWindowMana
 
             IsBusy = true;
             DoorFrame frame = selectedFrame.DatasetId == null
-                ? await _apiClient.DoorFrames.GetPredefinedAsync(selectedFrame.Id, VendorId)
+                ? await _apiClient.DoorFrames.GetPredefinedAsync(selectedFrame.Id, Vendor.ParentId)
                 : await _apiClient.DoorFrames.GetByIdAsync(selectedFrame.Id, VendorId);
 
             // A fresh frame choice starts clean - a leaf picked against the old frame has no

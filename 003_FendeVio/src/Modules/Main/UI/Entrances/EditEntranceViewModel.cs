@@ -283,7 +283,14 @@ namespace FendeVio.Modules.Main.UI.Entrances
             {
                 return _selectedDoorFrameCommand ??= new DelegateCommand(async () =>
                         {
-                            await SelectDoorFrameAction();
+                            try
+                            {
+                                await SelectDoorFrameAction();
+                            }
+                            catch (Exception ex)
+                            {
+                                await _errorLogger.Catch(ex, true);
+                            }
                         })
                     .ObservesProperty(() => DoorFrameId);
             }
@@ -305,7 +312,7 @@ namespace FendeVio.Modules.Main.UI.Entrances
                 // predefined endpoint.
                 if (frame.DatasetId == null)
                 {
-                    data = await _apiClient.DoorFrames.GetPredefinedAsync(DoorFrameId, request.VendorId);
+                    data = await _apiClient.DoorFrames.GetPredefinedAsync(DoorFrameId, Vendor.ParentId);
                 }
                 else
                 {
@@ -797,6 +804,7 @@ namespace FendeVio.Modules.Main.UI.Entrances
 
                     theEntranceModel = await this._apiClient.Entrances.GetAsync(request.EntranceId);
                     theEntranceModel.DoorFrame = await this._apiClient.DoorFrames.GetByIdAsync(theEntranceModel.DoorFrameId, theEntranceModel.VendorId);
+                    DoorFrameId = theEntranceModel.DoorFrameId;
                     
                     if (theEntranceModel.DoorLeaf1Id != null)
                     {

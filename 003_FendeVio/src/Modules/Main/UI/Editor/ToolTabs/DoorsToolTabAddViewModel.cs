@@ -689,7 +689,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs
                 DoorFrame frame;
                 if (doorFrame.DatasetId == null)
                 {
-                    frame = await apiClient.DoorFrames.GetPredefinedAsync(DoorFrameId, request.VendorId);
+                    frame = await apiClient.DoorFrames.GetPredefinedAsync(DoorFrameId, Vendor.ParentId);
                 }
                 else
                 {
