@@ -145,7 +145,7 @@ namespace FendeVio.Modules.Main.UI.Entrances
 
         /// <summary>
         /// Every value derived from the frame has to be re-raised here or the grid shows stale
-        /// values. Hand, Swing, Width and Height are not raised.
+        /// values. Hand, Swing, Width and Height are raised as well.
         /// </summary>
         public DoorFrame DoorFrame
         { 
@@ -160,6 +160,13 @@ namespace FendeVio.Modules.Main.UI.Entrances
                 RaisePropertyChanged(nameof(IsHeightInvalid));
                 RaisePropertyChanged(nameof(FrameType));
                 RaisePropertyChanged(nameof(HandingAcronym));
+                RaisePropertyChanged(nameof(Hand));
+                RaisePropertyChanged(nameof(Swing));
+                RaisePropertyChanged(nameof(Width));
+                RaisePropertyChanged(nameof(Height));
+                RaisePropertyChanged(nameof(Closure));
+                RaisePropertyChanged(nameof(Pivot));
+                RaisePropertyChanged(nameof(HandName));
                 ValidateProperty(nameof(DoorFrame), value);
             }
         }
