@@ -203,7 +203,7 @@ namespace FendeVio.Modules.Main.UI.Entrances
                     selectedEntrance = await _apiClient.Entrances.GetPredefinedAsync(selectedItem.Model.Id);
                     // The frame and leaf are loaded before returning, so the caller receives a
                     // complete entrance. The leaf is skipped when DoorLeaf1Id is null.
-                    selectedEntrance.DoorFrame = await _apiClient.DoorFrames.GetPredefinedAsync(selectedEntrance.DoorFrameId, VendorId);
+                    selectedEntrance.DoorFrame = await _apiClient.DoorFrames.GetPredefinedAsync(selectedEntrance.DoorFrameId, selectedEntrance.VendorId);
                     if (selectedEntrance.DoorLeaf1Id != null)
                         selectedEntrance.DoorLeaf1 = await _apiClient.DoorLeaves.GetPredefinedAsync(selectedEntrance.DoorLeaf1Id, selectedEntrance.VendorId);
                 }
@@ -503,19 +503,19 @@ namespace FendeVio.Modules.Main.UI.Entrances
                 selectedEntrance.DoorFrameId = picked.Id;
 
                 DoorFrame pickedFrame;
-                // A null DatasetId marks a predefined frame. Both the frame and the current leaf
-                // are then read through the predefined endpoints, and SaveEntrance copies them
+                // A null DatasetId marks a predefined frame or leaf. Each is read through the
+                // predefined endpoints when it is predefined itself, and SaveEntrance copies it
                 // into the vendor's own data.
                 if (picked.DatasetId == null)
-                    pickedFrame = await _apiClient.DoorFrames.GetPredefinedAsync(picked.Id, request.VendorId);
+                    pickedFrame = await _apiClient.DoorFrames.GetPredefinedAsync(picked.Id, Vendor.ParentId);
                 else
                     pickedFrame = await _apiClient.DoorFrames.GetByIdAsync(picked.Id, request.VendorId);
 
                 DoorLeaf? refreshedLeaf = null;
                 if (selectedEntrance.DoorLeaf1Id != null)
                 {
-                    if (picked.DatasetId == null)
-                        refreshedLeaf = await _apiClient.DoorLeaves.GetPredefinedAsync(selectedEntrance.DoorLeaf1Id, selectedEntrance.Model.VendorId);
+                    if (selectedEntrance.DoorLeaf1 != null && selectedEntrance.DoorLeaf1.DatasetId == null)
+                        refreshedLeaf = await _apiClient.DoorLeaves.GetPredefinedAsync(selectedEntrance.DoorLeaf1Id, Vendor.ParentId);
                     else
                         refreshedLeaf = await _apiClient.DoorLeaves.GetByIdAsync(selectedEntrance.DoorLeaf1Id, selectedEntrance.Model.VendorId);
                 }
@@ -621,6 +621,14 @@ namespace FendeVio.Modules.Main.UI.Entrances
                 DoorFrame? editedFrame = (DoorFrame?)WindowManager.ShowDialog("EditDoorFrameView", request);
                 if (editedFrame == null) return;
 
+                if (doorFrame.DatasetId == null)
+                {
+                    var entrance = await _apiClient.Entrances.GetAsync(selectedEntrance.Id);
+                    entrance.DoorFrameId = editedFrame.Id;
+                    await _apiClient.Entrances.UpdateAsync(entrance);
+                    selectedEntrance.DoorFrameId = editedFrame.Id;
+                }
+
                 selectedEntrance.DoorFrame = editedFrame;
                 // Removing and re-adding the row makes the grid pick up the replaced frame. The
                 // row moves to the end of the list.
@@ -672,6 +680,14 @@ namespace FendeVio.Modules.Main.UI.Entrances
 
                 DoorLeaf? editedLeaf = (DoorLeaf?)WindowManager.ShowDialog("EditDoorLeafView", request);
                 if (editedLeaf == null) return;
+
+                if (doorLeaf.DatasetId == null)
+                {
+                    var entrance = await _apiClient.Entrances.GetAsync(selectedEntrance.Id);
+                    entrance.DoorLeaf1Id = editedLeaf.Id;
+                    await _apiClient.Entrances.UpdateAsync(entrance);
+                    selectedEntrance.DoorLeaf1Id = editedLeaf.Id;
+                }
 
                 selectedEntrance.DoorLeaf1 = editedLeaf;
                 // The row is re-added so the grid refreshes the changed leaf. This also moves the
@@ -933,7 +949,7 @@ namespace FendeVio.Modules.Main.UI.Entrances
                                 hasAutoFiltered = true;
                         }
                     }
-                    if (DoorFrameTypeFilter != null)
+                    if (DoorFrameTypeFilter != null && DoorFrameTypeFilter != DoorFrameType.None)
                     {
                         // If the filter is null it is treated as DoorFrameType.None (which means any frame)
                         var doorFilter = DoorFrameTypeFilter != null ? DoorFrameTypeFilter : DoorFrameType.None;  
