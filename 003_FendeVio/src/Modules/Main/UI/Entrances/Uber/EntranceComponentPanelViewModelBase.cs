@@ -296,8 +296,9 @@ namespace FendeVio.Modules.Main.UI.Entrances.Uber
                 Context.State.PropertyChanged -= OnStatePropertyChanged;
                 Context.ViewState.PropertyChanged -= OnViewStateChanged;
             }
-            // Disposes the mounted panel without committing it, so panel edits since its last
-            // commit are not written to the draft on navigation away.
+            // Commits the mounted panel before disposing it, so panel edits since its last
+            // commit reach the draft on navigation away.
+            Components?.CommitToDraft();
             Components = null;
             // Reset so the next OnNavigatedTo starts from properties mode and ApplyActiveTab
             // builds a panel if the tab is active.
