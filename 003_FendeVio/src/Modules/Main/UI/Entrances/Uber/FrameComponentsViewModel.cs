@@ -153,7 +153,7 @@ public class FrameComponentsViewModel : EntranceComponentsViewModelBase
                     break;
 
                 case AssemblyType.TransomStop:
-                    group.IsVisible = isArrowShaped;
+                    group.IsVisible = isArrowShaped && Frame.HasTransom;
                     break;
 
                 case AssemblyType.RemovableMullion:
