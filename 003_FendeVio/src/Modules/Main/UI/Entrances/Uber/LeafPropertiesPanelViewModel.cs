@@ -431,7 +431,10 @@ namespace FendeVio.Modules.Main.UI.Entrances.Uber
             if (MidRails.Count == models.Count
                 && MidRails.Select(r => r.Model).SequenceEqual(models)
                 && MidRailAssemblies.SequenceEqual(assemblies))
+            {
+                ApplyEquallySpacedPreview();
                 return;
+            }
 
             MidRailAssemblies = assemblies;
             MidRails.Clear();
