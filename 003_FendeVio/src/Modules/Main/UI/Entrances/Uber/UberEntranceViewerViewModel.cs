@@ -510,6 +510,7 @@ namespace FendeVio.Modules.Main.UI.Entrances.Uber
                     EditorMode, loadedFrame, loadedLeaf, loadedEntrance, _vendor.IsMetric, IncludesPlanView(DrawingSettings));
                 _panelContext = new EntranceEditorContext(
                     State, _vendor, Scope, Mode, request.IsPredefined, handingConvention, parts, request.EntranceId, request.JobCommand);
+                _panelsNavigated = false;
                 // If the view has not loaded yet this does nothing, and OnViewLoaded performs the
                 // navigation instead.
                 TryNavigatePanels();
@@ -834,7 +835,7 @@ namespace FendeVio.Modules.Main.UI.Entrances.Uber
         /// </summary>
         private void TryNavigatePanels()
         {
-            // Runs at most once, and only after both the view load and LoadAsync have finished,
+            // Runs once per panel context, and only after both the view load and LoadAsync have finished,
             // whichever comes last.
             if (_panelsNavigated || !_isViewLoaded || _panelContext == null)
             {
