@@ -93,9 +93,9 @@ namespace FendeVio.Modules.Main.UI.FinalParts
 
 		public string Description 
 		{ 
-			// Unlike the other part-derived values this is not null-guarded, so reading it before
-			// Part is set throws.
-			get => Part.Description; 
+			// Like the other part-derived values this is null-guarded, so reading it before
+			// Part is set yields null.
+			get => Part?.Description; 
 		}
 
 		public string Reason
