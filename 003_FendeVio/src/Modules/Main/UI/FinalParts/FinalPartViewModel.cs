@@ -32,6 +32,8 @@ namespace FendeVio.Modules.Main.UI.FinalParts
                 else
                 {
                     _part = value;
+                    _fullPartNumber = null;
+                    _altFinishPartNumber = null;
                     RaisePropertyChanged(nameof(this.PartNumber));
                     RaisePropertyChanged(nameof(this.Description));
                     RaisePropertyChanged(nameof(this.PartTypeName));
@@ -40,8 +42,8 @@ namespace FendeVio.Modules.Main.UI.FinalParts
                     RaisePropertyChanged(nameof(this.Multiplier));
                     RaisePropertyChanged(nameof(this.PackagePrice));
                     RaisePropertyChanged(nameof(this.Weight));
-                    // FullPartNumber and AltFinishPartNumber are cached on first read, so raising
-                    // them here does not recompute them; the grid rereads the old cached text.
+                    // FullPartNumber and AltFinishPartNumber are cached on first read; their caches
+                    // are cleared above, so the grid rereads freshly computed text.
                     RaisePropertyChanged(nameof(this.FullPartNumber));
                     RaisePropertyChanged(nameof(this.AltFinishPartNumber));
                 }
@@ -127,7 +129,7 @@ namespace FendeVio.Modules.Main.UI.FinalParts
         public string PartNumber => Part?.PartNumber;
         private string _fullPartNumber;
         /// <summary>
-        /// Computed once and never reset, even when Part or the finish changes.
+        /// Cached on first read and reset when Part changes, but not when the finish changes.
         /// </summary>
         public string FullPartNumber => _fullPartNumber ?? (_fullPartNumber = ComputeFullPartNumber());
         private string _altFinishPartNumber;
