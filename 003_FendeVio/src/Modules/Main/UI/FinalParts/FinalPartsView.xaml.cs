@@ -120,10 +120,10 @@ namespace FendeVio.Modules.Main.UI.FinalParts
                 grid.Columns.Add(column3);
 
                 var viewModel = ((FinalPartsViewModel)DataContext);
-                // Takes the child grid's current selection before the selection is replaced on the
-                // next line.
+                // Takes the child grid's current selection before the selection is bound to the
+                // view model on the next line.
                 viewModel.SelectedAdjustment = (FinalPartAdjustment)grid.SelectedItem;
-                grid.SelectedItem = new Binding("Reason");
+                grid.SetBinding(GridViewDataControl.SelectedItemProperty, new Binding("SelectedAdjustment") { Source = viewModel, Mode = BindingMode.TwoWay });
             }
         }
 
