@@ -37,6 +37,9 @@ public class FinishWrapper : ValidatableBindableBase
     // What was loaded for editing. Null unless a row is being edited.
     private Finish _editSnapshot;
 
+    // IsDirty as it was when editing began, so CancelEdit can put it back.
+    private bool _isDirtyBeforeEdit;
+
     // The CALVOBEX link a finish could have in each multiplier state, remembered so choosing a
     // different one does not make the user pick a link twice. Forgotten on EndEdit and
     // CancelEdit.
@@ -559,6 +562,7 @@ public class FinishWrapper : ValidatableBindableBase
         // The snapshot is a deep copy, so later edits to Model cannot change it. CancelEdit relies
         // on this.
         _editSnapshot = Model.DeepCopy();
+        _isDirtyBeforeEdit = IsDirty;
 
         // The link shown while editing comes from what was just loaded, not from something
         // remembered on an earlier visit.
@@ -608,7 +612,7 @@ public class FinishWrapper : ValidatableBindableBase
         _calvobexBaseError = null;
 
         ForgetCalvobexLinks();
-        IsDirty = false;
+        IsDirty = _isDirtyBeforeEdit;
         ClearErrors();
         SyncCalvobexLinkChoices();
         // An empty name tells bindings that every property may have changed.
