@@ -175,6 +175,8 @@ namespace FendeVio.Modules.Main.UI.FramingSystems
         private void StopAdapterType_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             var stopAdapterType = (EnumerationMember)((RadComboBox)sender).SelectedItem;
+            if (stopAdapterType is null)
+                return;
             var stopAdapterOption = (StopAdapterOptionViewModel)((RadComboBox)sender).DataContext;
 
             // Types are compared by their string names; operable window types get the adapter
