@@ -184,8 +184,8 @@ public class EditFramingSystemViewModel : BaseViewModel.FractionViewModel, IWind
       newAssembly.DefaultVerticalGlassBite = CopiedAssembly.DefaultVerticalGlassBite;
 
       // The splice configuration is deep-copied, so splice edits on the pasted assembly stay
-      // separate. A null SpliceConfigurationModel on the copy would throw here.
-      newAssembly.SpliceConfigurationModel = CopiedAssembly.SpliceConfigurationModel.DeepCopy();
+      // separate. A null SpliceConfigurationModel on the copy stays null.
+      newAssembly.SpliceConfigurationModel = CopiedAssembly.SpliceConfigurationModel?.DeepCopy();
 
         // Receptors copy only the vertical trim. Stop adapters copy none of the glass stop,
         // continuous or end-gap settings.
@@ -1910,12 +1910,12 @@ public EditFramingSystemViewModel(IAppService appService, IJobOperationsService 
       if (newAssembly != null)
       {
         FramingSystem.Assemblies.Add(newAssembly);
+        FramingSystem.Model.Assemblies.Add(newAssembly.Model);
         if (PartsByPartNumber == null)
           throw new NullReferenceException("PartsByPartNumber is null");
         FramingSystem.UpdatePartDetailsOfAssemblyParts(PartsByPartNumber);
 
-        // These per-type lists back the grouped tabs. Unlike AddAssembly, this path never adds the
-        // new assembly to FramingSystem.Model.Assemblies.
+        // These per-type lists back the grouped tabs.
         if (assemblyType == AssemblyType.Head)
           FramingSystem.HeadAssemblies.Add(newAssembly);
         if (assemblyType == AssemblyType.HeadDam)
@@ -2411,10 +2411,13 @@ public EditFramingSystemViewModel(IAppService appService, IJobOperationsService 
   {
     try
     {
-      // With no framing system loaded, continuationCallback is never called, so the navigation is
-      // neither confirmed nor rejected here.
+      // With no framing system loaded, there is nothing to compare, so the navigation is
+      // confirmed.
       if (FramingSystem == null)
+      {
+        continuationCallback(true);
         return;
+      }
 
       // The edited state goes through the same serializer settings as FrameUnmodified. Any string
       // difference, even in a field the user cannot see, triggers the exit prompt.

@@ -151,7 +151,7 @@ namespace FendeVio.Modules.Main.UI.FramingSystems
                 newAssembly.Profile = CopiedAssembly.Profile;
                 newAssembly.DefaultHorizontalGlassBite = CopiedAssembly.DefaultHorizontalGlassBite;
                 newAssembly.DefaultVerticalGlassBite = CopiedAssembly.DefaultVerticalGlassBite;
-                newAssembly.SpliceConfigurationModel = CopiedAssembly.SpliceConfigurationModel.DeepCopy();
+                newAssembly.SpliceConfigurationModel = CopiedAssembly.SpliceConfigurationModel?.DeepCopy();
                 if (newAssembly is ReceptorAssemblyViewModel newAssemblyReceptor &&
                     CopiedAssembly is ReceptorAssemblyViewModel copiedAssemblyReceptor)
                 {
@@ -1761,6 +1761,7 @@ namespace FendeVio.Modules.Main.UI.FramingSystems
                 if (newAssemblyVm != null)
                 {
                     FramingSystem.Assemblies.Add(newAssemblyVm);
+                    FramingSystem.Model.Assemblies.Add((FramingSystemAssembly)newAssemblyVm.Model);
                     if (PartsByPartNumber == null) throw new NullReferenceException($"{nameof(PartsByPartNumber)} is null");
                     FramingSystem.UpdatePartDetailsOfAssemblyParts(PartsByPartNumber);
                     //If the type has its own context, select that context instead
