@@ -2201,7 +2201,11 @@ namespace FendeVio.Modules.Main.UI.FramingSystems
         {
             try
             {
-                if (FramingSystem == null) return;
+                if (FramingSystem == null)
+                {
+                    continuationCallback(true);
+                    return;
+                }
 
                 var jsonString = JsonConvert.SerializeObject(
                     FramingSystem.Model,
