@@ -136,11 +136,12 @@ namespace FendeVio.Modules.Main.UI.FramingSystems
                     {
                         return; // Ensure cell exists and has a value
                     }
-                    // Matches on the first character of the cell value only. First() throws if no
-                    // member type description starts with it, or if the value is an empty string.
+                    // The cell holds the member type's name (B, P, FC); the tooltip is that
+                    // member's description. No match gives "null".
+                    string cellValue = memberTypeCell.Value.ToString();
                     string abbreviation = viewModel.MemberTypes
-                        .First(x => x.Description.StartsWith(memberTypeCell.Value.ToString().First().ToString()))
-                        .Description ?? "null";
+                        .FirstOrDefault(x => x.Value.ToString() == cellValue)
+                        ?.Description ?? "null";
 
                     memberTypeCell.ToolTip = abbreviation;
                 }
