@@ -303,10 +303,10 @@ namespace FendeVio.Modules.Main.UI.FramingSystems
             set
             {
                 // The value is pushed to the assemblies only when it actually changed. Only those
-                // items in Assemblies that are FramingSystemAssembly receive it.
+                // items in Assemblies whose model is a FramingSystemAssembly receive it.
                 if (SetProperty(ref _defaultVerticalGlassBite, value))
                 {
-                    foreach (FramingSystemAssembly assembly in Assemblies.OfType<FramingSystemAssembly>())
+                    foreach (FramingSystemAssembly assembly in Assemblies.Select(a => a.Model).OfType<FramingSystemAssembly>())
                     {
                         assembly.DefaultVerticalGlassBite = value;
                     }
@@ -320,7 +320,7 @@ namespace FendeVio.Modules.Main.UI.FramingSystems
             {
                 if (SetProperty(ref _defaultHorizontalGlassBite, value))
                 {
-                    foreach (FramingSystemAssembly assembly in Assemblies.OfType<FramingSystemAssembly>())
+                    foreach (FramingSystemAssembly assembly in Assemblies.Select(a => a.Model).OfType<FramingSystemAssembly>())
                     {
                         assembly.DefaultHorizontalGlassBite = value;
                     }
@@ -686,9 +686,9 @@ namespace FendeVio.Modules.Main.UI.FramingSystems
         #region Update Stop Adapter Options
         private void UpdateStopAdaptorOptions()
         {
-            // Select is deferred, so ToModel runs each time Model.StopAdaptorOptions is enumerated
-            // and reflects the option view models as they are at that moment.
-            var updatedOptionModels = StopAdapterOptions.Select(o => o.ToModel());
+            // The option models are copied into a list, so Model.StopAdaptorOptions reflects the
+            // option view models as they are at this moment.
+            var updatedOptionModels = StopAdapterOptions.Select(o => o.ToModel()).ToList();
             Model.StopAdaptorOptions = updatedOptionModels;
         }
         #endregion
@@ -705,9 +705,9 @@ namespace FendeVio.Modules.Main.UI.FramingSystems
         #region Update Glazing Options
         private void UpdateModelGlazingOptions()
         {
-            // These are deferred LINQ queries over the option view models, not copies.
-            Model.GlazingOptions = GlazingOptions.Select(go => go.ToModel());
-            Model.SsgGlazingOptions = SsgGlazingOptions.Select(go => go.ToModel());
+            // These are copies of the option view models taken at this moment.
+            Model.GlazingOptions = GlazingOptions.Select(go => go.ToModel()).ToList();
+            Model.SsgGlazingOptions = SsgGlazingOptions.Select(go => go.ToModel()).ToList();
             Model.VerticalAdatporATD = VerticalAdatporATD;
             Model.VerticalGasketATD = VerticalGasketATD;
             Model.HorizontalAdaptorATD = HorizontalAdaptorATD;
