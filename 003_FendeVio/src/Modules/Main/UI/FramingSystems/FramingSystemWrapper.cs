@@ -782,13 +782,12 @@ namespace FendeVio.Modules.Main.UI.FramingSystems
         }
 
         /// <summary>
-        /// GlazingOptions is stored as a lazy Select, so ToModel runs each time the model's
-        /// sequence is enumerated, not here.
+        /// GlazingOptions is stored as a list built here, so ToModel runs once, at this call.
         /// </summary>
         private void UpdateModelGlazingOptions()
         {
-            Model.GlazingOptions = GlazingOptions.Select(go => go.ToModel());
-            Model.SsgGlazingOptions = SsgGlazingOptions.Select(go => go.ToModel());
+            Model.GlazingOptions = GlazingOptions.Select(go => go.ToModel()).ToList();
+            Model.SsgGlazingOptions = SsgGlazingOptions.Select(go => go.ToModel()).ToList();
             Model.VerticalAdatporATD = VerticalAdatporATD;
             Model.VerticalGasketATD = VerticalGasketATD;
             Model.HorizontalAdaptorATD = HorizontalAdaptorATD;
