@@ -664,7 +664,16 @@ namespace FendeVio.Modules.Main.UI.FramingSystems
                         predefinedSystems = await _apiClient.FramingSystems.GetAllPredefinedByVendorIdAsync(Vendor.ParentId);
                     }
 
-                    Items.AddRange(predefinedSystems.Select(x => new FramingSystemRowWrapper(x)), System.Collections.Specialized.NotifyCollectionChangedAction.Add);
+                    var predefinedWrapped = predefinedSystems.Select(x => new FramingSystemRowWrapper(x)).ToList();
+                    var pins = await _apiClient.UserPins.GetByCategoryAsync(GridCategory.FramingSystems);
+
+                    foreach (var row in predefinedWrapped)
+                    {
+                        if (pins.Any(p => p.ObjectId == row.Id))
+                            row.IsPinned = true;
+                    }
+
+                    Items.AddRange(predefinedWrapped, System.Collections.Specialized.NotifyCollectionChangedAction.Add);
                 }
                 else
                 {
