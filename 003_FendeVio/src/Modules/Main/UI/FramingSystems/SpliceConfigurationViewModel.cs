@@ -354,7 +354,7 @@ namespace FendeVio.Modules.Main.UI.FramingSystems
                 // Positions are on a fixed 16-unit span with the splice centred at 8. With an
                 // offset of 0.5 and a gap of 0.25, the first piece is 8 + 0.5 - 0.125 = 8.375
                 // long. The second piece starts at 8.625 and is 7.375 long, so the total stays 16.
-                double upperBlockHeight = fullHeight / 2 + PressurePlateOffset - PressurePlateGap / 2;
+                double upperBlockHeight = fullHeight / 2 + (PressurePlateOffsetDirection == OffsetDirection.UpOrRight ? PressurePlateOffset : -PressurePlateOffset) - PressurePlateGap / 2;
                 double lowerBlockHeight = fullHeight - upperBlockHeight - PressurePlateGap;
 
                 Mesh lowerPressurePlateMesh = Mesh.CreateBox(upperBlockHeight, 0.375, 2.375);
@@ -373,7 +373,8 @@ namespace FendeVio.Modules.Main.UI.FramingSystems
             {
                 // The face cover is positioned relative to the pressure plate splice, so both
                 // offsets are added. This matches the cumulative value written by Save.
-                double upperBlockHeight = fullHeight / 2 + PressurePlateOffset + FaceCoverOffset - FaceCoverGap / 2;
+                double upperBlockHeight = fullHeight / 2 + (PressurePlateOffsetDirection == OffsetDirection.UpOrRight ? PressurePlateOffset : -PressurePlateOffset)
+                    + (FaceCoverOffsetDirection == OffsetDirection.UpOrRight ? FaceCoverOffset : -FaceCoverOffset) - FaceCoverGap / 2;
                 double lowerBlockHeight = fullHeight - upperBlockHeight - FaceCoverGap;
 
                 Mesh lowerFaceCoverMesh = Mesh.CreateBox(upperBlockHeight, 1, 2.5);
@@ -848,7 +849,7 @@ namespace FendeVio.Modules.Main.UI.FramingSystems
             entities.Add(rightMesh);
             if (HasPressurePlate == true)
             {
-                double upperBlockHeight = fullHeight / 2 + PressurePlateOffset - PressurePlateGap / 2;
+                double upperBlockHeight = fullHeight / 2 + (PressurePlateOffsetDirection == OffsetDirection.UpOrRight ? PressurePlateOffset : -PressurePlateOffset) - PressurePlateGap / 2;
                 double lowerBlockHeight = fullHeight - upperBlockHeight - PressurePlateGap;
 
                 Mesh upper = Mesh.CreateBox(upperBlockHeight, 0.375, 2.375);
@@ -865,7 +866,8 @@ namespace FendeVio.Modules.Main.UI.FramingSystems
 
             if (HasFaceCap == true)
             {
-                double upperBlockHeight = fullHeight / 2 + PressurePlateOffset + FaceCoverOffset - FaceCoverGap / 2;
+                double upperBlockHeight = fullHeight / 2 + (PressurePlateOffsetDirection == OffsetDirection.UpOrRight ? PressurePlateOffset : -PressurePlateOffset)
+                    + (FaceCoverOffsetDirection == OffsetDirection.UpOrRight ? FaceCoverOffset : -FaceCoverOffset) - FaceCoverGap / 2;
                 double lowerBlockHeight = fullHeight - upperBlockHeight - FaceCoverGap;
 
                 Mesh upper = Mesh.CreateBox(upperBlockHeight, 1, 2.5);
