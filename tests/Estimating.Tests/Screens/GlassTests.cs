@@ -170,6 +170,33 @@ public class GlassTests
         Assert.Null(added.PanelIndex);
     }
 
+    [Fact]
+    public void A_glass_cut_whose_job_save_failed_is_added_once_when_saved_again()
+    {
+        var job = new Job { GlassProducts = new List<GlassProduct> { new("Clear", "t1", false) { Id = "g1" } } };
+        var saves = 0;
+        var patch = Fake.Of<IJobPatchClient>(out var patchFake);
+        patchFake.On("UpdateJob", _ => ++saves == 1 ? Task.FromException(new System.Exception("offline")) : Task.CompletedTask);
+        var api = Fake.Of<IApiClient>(out var apiFake);
+        apiFake.On("get_JobPatchClient", _ => patch);
+        var app = Fake.Of<IAppService>(out var appFake);
+        appFake.On("get_Job", _ => job);
+
+        var vm = new AddEditGlassCutsViewModel(api, new UpdatesPanelTests.Logger(), app) { WindowManager = Fake.Of<IWindowManager>() };
+        vm.OnNavigatedTo(null!);
+        vm.Quantity = 2;
+        vm.Width = 24;
+        vm.Height = 36;
+
+        vm.SaveCommand.Execute();
+        Assert.Equal("Unexpected error: offline", vm.ErrorMessage);
+        vm.SaveCommand.Execute();
+
+        Assert.Null(vm.ErrorMessage);
+        var cut = Assert.Single(job.GlassListModifications);
+        Assert.Equal((2, 24.0, 36.0), (cut.Quantity, cut.Width, cut.Height));
+    }
+
     private static T DispatchProxy<T>(System.Func<string, object?[]?, object?> handler)
     {
         var proxy = System.Reflection.DispatchProxy.Create<T, UpdatesPanelTests.FakeApi>();

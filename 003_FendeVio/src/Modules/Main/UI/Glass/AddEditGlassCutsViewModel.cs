@@ -187,8 +187,16 @@ namespace FendeVio.Modules.Main.UI.Glass
                 _appService.Job?.GlassListModifications.Add(glassCut);
                 // Must run after the cut is added to the job's modification list and before the
                 // job is patched, so the saved job includes the processed result.
-                await _appService.ProcessElevations(20);
-                await _apiClient.JobPatchClient.UpdateJob(_appService.Job);
+                try
+                {
+                    await _appService.ProcessElevations(20);
+                    await _apiClient.JobPatchClient.UpdateJob(_appService.Job);
+                }
+                catch
+                {
+                    _appService.Job?.GlassListModifications.Remove(glassCut);
+                    throw;
+                }
 
                 // Returns the new cut to the caller; on any failure the window stays open with the
                 // error shown.
