@@ -42,12 +42,13 @@ namespace FendeVio.Modules.Main.UI.Glass
         {
             if (DataContext == null) return;
 
-            // Cancelled edits are ignored, and only inserted rows are sent on; edits to existing
-            // rows are not passed to the view model here.
+            // Cancelled edits are ignored; inserted rows and edits to existing rows are both
+            // passed to the view model here.
             if (e.EditAction == GridViewEditAction.Cancel) return;
 
-            // If the operation was a new row being added
-            if (e.EditOperationType == GridViewEditOperationType.Insert)
+            // If the operation was a new row being added or an existing row being edited
+            if (e.EditOperationType == GridViewEditOperationType.Insert
+                || e.EditOperationType == GridViewEditOperationType.Edit)
             {
                 GlassTypeViewModel newGlassType = (GlassTypeViewModel)e.NewData;
 
