@@ -171,14 +171,14 @@ public class AddGlassTypeViewModel : BindableBase, IWindowManagerAware, INavigat
             catch (ApiException apiEx)
             {
                 // A 409 or 404 shows the server's message and keeps the item in the lists. Any
-                // other ApiException is swallowed here and the item is still removed locally, as
-                // if the delete had succeeded.
+                // other ApiException is rethrown and logged below, and the item stays in the lists.
                 if (apiEx.StatusCode == 409 || apiEx.StatusCode == 404)
                 {
                     var problemDetails = apiEx.GetProblemDetails();
                     Toaster.ShowError(problemDetails.Detail);
                     return;
                 }
+                throw;
 
             }
 
@@ -285,11 +285,13 @@ public class AddGlassTypeViewModel : BindableBase, IWindowManagerAware, INavigat
 
     /// <summary>
     /// Overrides are applied to the built-in models before they are wrapped. Built-in types are
-    /// listed first, then user types. A failure here is not caught, and because the method is async
-    /// void it is not observed.
+    /// listed first, then user types. A failure here is caught and logged, since the method is async
+    /// void.
     /// </summary>
     public async void OnNavigatedTo(NavigationContext navigationContext)
     {
+        try
+        {
         // Get predefined types
         var predefinedTypes = GlassTypes.GetPredefinedTypes();
 
@@ -326,6 +328,11 @@ public class AddGlassTypeViewModel : BindableBase, IWindowManagerAware, INavigat
 
         // A copy is taken, so clearing GlassTypesList in Search does not empty the master list.
         _unfilteredList = GlassTypesList.ToList();
+        }
+        catch (Exception ex)
+        {
+            _errorLogger.Catch(ex);
+        }
     }
 
     private void Search()
