@@ -40,12 +40,13 @@ public class BatchEditGlassCutsViewModel : FractionViewModel, IWindowManagerAwar
         IsEnabled = HasUserLock;
 
         CancelCommand = new DelegateCommand(CancelCommandExecute);
-        // Only GlassCut replacement is observed. Validation changes inside BatchEditGlassCut do
-        // not re-query CanExecute from here.
+        // GlassCut replacement is observed. Validation changes inside BatchEditGlassCut re-query
+        // CanExecute through ErrorsChanged.
         ApplyCommand = new DelegateCommand(ApplyCommandExecute, CanApplyCommandExecute)
             .ObservesProperty(() => GlassCut);
 
         GlassCut = new BatchEditGlassCut();
+        GlassCut.ErrorsChanged += (_, _) => ApplyCommand.RaiseCanExecuteChanged();
     }
 
     public IWindowManager WindowManager { get; set; }
@@ -89,6 +90,11 @@ public class BatchEditGlassCutsViewModel : FractionViewModel, IWindowManagerAwar
     public void ApplyCommandExecute()
     {
         Debug.Assert(GlassCut != null, nameof(GlassCut) + " != null");
+
+        if (!CanApplyCommandExecute())
+        {
+            return;
+        }
 
         try
         {
