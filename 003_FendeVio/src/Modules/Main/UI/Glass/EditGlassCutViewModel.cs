@@ -121,8 +121,9 @@ public class EditGlassCutViewModel : FractionViewModel, IWindowManagerAware, INa
         IsBusy = true;
         EnabledSaving = false;
 
-        // The vendor is fetched once and cached on the job so later opens reuse it. This step sits
-        // outside the try, so a failed fetch is not logged or handled here.
+        try
+        {
+        // The vendor is fetched once and cached on the job so later opens reuse it.
         if (_appService.Job != null)
         {
             if (_appService.Job.Vendor == null)
@@ -138,11 +139,10 @@ public class EditGlassCutViewModel : FractionViewModel, IWindowManagerAware, INa
 
 
 
-        try
-        {
             var request = (EditGlassCutNavigationRequest)context.Parameters["request"];
 
             // GlassTypes
+            GlassTypes.Clear();
             GlassTypes.AddRange(await _apiClient.GlassTypes.GetAllAsync());
 
 
