@@ -263,6 +263,8 @@ namespace FendeVio.Modules.Main.UI.Glass
         public async Task LoadItems()
         {
             IsBusy = true;
+            try
+            {
 
             // Glass types must be loaded before items are built, because GetFinalGlassListItems
             // looks up type names from GlassTypes.
@@ -276,8 +278,11 @@ namespace FendeVio.Modules.Main.UI.Glass
             // raised after Items is replaced.
             RaisePropertyChanged(nameof(TotalGlassArea));
             RaisePropertyChanged(nameof(TotalGlassPrice));
-
-            IsBusy = false;
+            }
+            finally
+            {
+                IsBusy = false;
+            }
         }
 
         private async Task PopulateGlassTypes()
