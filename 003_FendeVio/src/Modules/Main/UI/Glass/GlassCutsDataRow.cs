@@ -98,6 +98,9 @@ public class GlassCutsDataRow : ValidatableBindableBase
             Model.Product.PricePerSquareMeterOrFoot = value;
             RaisePropertyChanged();
             ValidateProperty(nameof(PricePerFoot), value);
+            RaisePropertyChanged(nameof(PricePerSquareUnit));
+            RaisePropertyChanged(nameof(BlockPrice));
+            RaisePropertyChanged(nameof(TotalPriceByBlock));
         }
     }
 
@@ -176,6 +179,7 @@ public class GlassCutsDataRow : ValidatableBindableBase
             Model.Quantity = value;
             RaisePropertyChanged();
             ValidateProperty(nameof(Quantity), value);
+            RaisePropertyChanged(nameof(TotalPriceByBlock));
         }
     }
 
@@ -249,8 +253,8 @@ public class GlassCutsDataRow : ValidatableBindableBase
     }
 
     /// <summary>
-    /// Same model field as PricePerFoot; setting either changes both, but each setter raises only
-    /// its own name.
+    /// Same model field as PricePerFoot; setting either changes both, and each setter also raises
+    /// the other.
     /// </summary>
     public decimal PricePerSquareUnit
     {
@@ -260,6 +264,9 @@ public class GlassCutsDataRow : ValidatableBindableBase
             Model.Product.PricePerSquareMeterOrFoot = value;
             RaisePropertyChanged();
             ValidateProperty(nameof(PricePerSquareUnit), value);
+            RaisePropertyChanged(nameof(PricePerFoot));
+            RaisePropertyChanged(nameof(BlockPrice));
+            RaisePropertyChanged(nameof(TotalPriceByBlock));
         }
     }
 
@@ -271,6 +278,10 @@ public class GlassCutsDataRow : ValidatableBindableBase
             Model.Product.MinimumBlockArea = value;
             RaisePropertyChanged();
             ValidateProperty(nameof(MinimumBlockArea), value);
+            RaisePropertyChanged(nameof(UnderMinimum));
+            RaisePropertyChanged(nameof(IsMinOk));
+            RaisePropertyChanged(nameof(BlockPrice));
+            RaisePropertyChanged(nameof(TotalPriceByBlock));
         }
     }
 
@@ -310,7 +321,7 @@ public class GlassCutsDataRow : ValidatableBindableBase
 
     public string ProductId => Product.Id;
     /// <summary>
-    /// Example: a BlockPrice of 12.50 with Quantity 4 gives 50.00. Quantity changes do not raise
+    /// Example: a BlockPrice of 12.50 with Quantity 4 gives 50.00. Quantity changes raise
     /// this property.
     /// </summary>
     public decimal TotalPriceByBlock => BlockPrice * Quantity;
