@@ -535,7 +535,7 @@ namespace FendeVio.Modules.Main.UI.Glass
 
                 // The new cut is reselected by Id after the reload, because LoadItems builds new
                 // row objects.
-                LoadItems();
+                await LoadItemsAsync();
                 SelectedItem = Items.FirstOrDefault(g => g.Id == newGlass.Id);
             }
             catch (Exception ex)
@@ -550,7 +550,7 @@ namespace FendeVio.Modules.Main.UI.Glass
         public DelegateCommand EditCommand => _editCommand ?? (_editCommand = new DelegateCommand(EditAction, () => SelectedItem != null)
             .ObservesProperty(() => SelectedItem));
 
-        private void EditAction()
+        private async void EditAction()
         {
             var request = new EditGlassCutNavigationRequest(SelectedItem.Model);
 
@@ -561,13 +561,25 @@ namespace FendeVio.Modules.Main.UI.Glass
 
             // The elevation and glass type names are taken from the current selection before
             // LoadItems replaces it.
-            SaveRowModification(new GlassCutsDataRow(editedPart, SelectedItem.ElevationName, SelectedItem.GlassTypeName));
-            LoadItems();
-            SelectedItem = Items.FirstOrDefault(x => x.Id == editedPart.Id);
+            try
+            {
+                await SaveRowModificationAsync(new GlassCutsDataRow(editedPart, SelectedItem.ElevationName, SelectedItem.GlassTypeName));
+                await LoadItemsAsync();
+                SelectedItem = Items.FirstOrDefault(x => x.Id == editedPart.Id);
+            }
+            catch (Exception ex)
+            {
+                _errorLogger.Catch2(ex);
+            }
         }
 
         public DelegateCommand<GlassCutsDataRow> SaveCommand => _saveCommand ?? (_saveCommand = new DelegateCommand<GlassCutsDataRow>(SaveRowModification));
         private async void SaveRowModification(GlassCutsDataRow row)
+        {
+            await SaveRowModificationAsync(row);
+        }
+
+        private async Task SaveRowModificationAsync(GlassCutsDataRow row)
         {
             IsBusy = true;
             try
@@ -915,6 +927,18 @@ namespace FendeVio.Modules.Main.UI.Glass
 
         public async void LoadItems()
         {
+            try
+            {
+                await LoadItemsAsync();
+            }
+            catch (Exception ex)
+            {
+                _errorLogger.Catch2(ex);
+            }
+        }
+
+        private async Task LoadItemsAsync()
+        {
             if (_appService.JobDataCache == null)
                 throw new InvalidOperationException("Cannot call LoadItems() while JobDataCache is null");
 
@@ -955,6 +979,9 @@ namespace FendeVio.Modules.Main.UI.Glass
             foreach (var cut in glassCuts)
             {
                 cut.Product = _appService.Job.GlassProducts.FirstOrDefault(jg => jg.Id == cut.ProductId);
+
+                if (cut.Product == null)
+                    continue;
                 string elevationName = _appService.Job.Elevations.FirstOrDefault(x => x.Id == cut.ElevationId)?.Code ?? string.Empty;
 
                 // A type id not in the lookup leaves the name null, which is shown as an empty
