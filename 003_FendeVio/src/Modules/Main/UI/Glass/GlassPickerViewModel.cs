@@ -324,7 +324,7 @@ namespace FendeVio.Modules.Main.UI.Glass
             WindowManager.ShowDialog(nameof(AddGlassTypeView));
             // The glass type list is rebuilt after the dialog closes so newly added types appear
             // in the grid's dropdowns.
-            await LoadItems(shouldRebuildGlassTypesList: true);
+            await this.AsyncAction(() => LoadItems(shouldRebuildGlassTypesList: true));
         }
 
         /// <summary>
@@ -365,7 +365,7 @@ namespace FendeVio.Modules.Main.UI.Glass
         private void SelectAction()
         {
             // select the item here and then...
-            WindowManager.GoBack(SelectedItems.ToList());
+            WindowManager.GoBack(ResolveItemsToDelete());
         }
 
         /// <summary>
@@ -858,7 +858,7 @@ namespace FendeVio.Modules.Main.UI.Glass
                 PanesTypes.Add(item);
             }
             
-            await LoadItems(shouldRebuildGlassTypesList: true);
+            await this.AsyncAction(() => LoadItems(shouldRebuildGlassTypesList: true));
         }
 
         public bool IsNavigationTarget(NavigationContext navigationContext)
