@@ -527,6 +527,7 @@ namespace FendeVio.Modules.Main.UI.GlassDrawings {
             
             this._pageNumber = 1;
             this._glassPageData.Clear();
+            this._scaledSheets.Clear();
             
             var glassDatas = InitializeGlassData(drawingService, this.Metadata, this.Job);
 
@@ -692,10 +693,9 @@ namespace FendeVio.Modules.Main.UI.GlassDrawings {
                 }
                 else {
                     // Nothing was placed on the current sheet yet, so the empty sheet is dropped
-                    // and its page number given back before the oversized pane gets its own sheet.
+                    // before the oversized pane gets its own sheet.
                     if(this.ViewportLayout2.Entities.Count == 0 && rowList.Count == 0) {
                         this.ViewportLayout2.Sheets.Remove(this.ViewportLayout2.ActiveSheet);
-                        this._pageNumber -= 1;
                     } 
                     else {
                         // The pending row is placed and its sheet closed before the oversized pane
@@ -737,7 +737,6 @@ namespace FendeVio.Modules.Main.UI.GlassDrawings {
             // Nothing is pending, so the trailing empty sheet is removed.
             if (this.ViewportLayout2.Entities.Count == 0 && rowList.Count == 0) {
                 this.ViewportLayout2.Sheets.Remove(this.ViewportLayout2.ActiveSheet);
-                this._pageNumber -= 1;
                 return;
             }
             
@@ -1599,7 +1598,8 @@ namespace FendeVio.Modules.Main.UI.GlassDrawings {
                 }
             }
             
-            entities.Add(glassPath);
+            if (glassPath != null)
+                entities.Add(glassPath);
 
         }
         
@@ -1695,7 +1695,7 @@ namespace FendeVio.Modules.Main.UI.GlassDrawings {
             double transDownBroke = 2.5;
             // Half a letter length per character. For "A12" with letter length 2, it shifts left
             // by 3 so the label sits near the center.
-            var labelLength = lite.LocationLabel.Count() * letterLength / 2;
+            var labelLength = (lite.LocationLabel ?? string.Empty).Count() * letterLength / 2;
             var x = labelX;
             var y = labelY;
 

@@ -994,6 +994,7 @@ namespace FendeVio.Modules.Main.UI.ShopDrawings
             var drawingService = new DrawingService();
             _pageNumber = 1;
             _elevationsPageData.Clear();
+            _scaledSheets.Clear();
             var data = InitializeElevationsData(drawingService, Metadata, Job);
             // A selected scale of 0 means every elevation is drawn on its own page, scaled to fit.
             if (ScaledWithUnits == 0)
@@ -1158,7 +1159,6 @@ namespace FendeVio.Modules.Main.UI.ShopDrawings
                     if (ViewportLayout1.Entities.Count == 0 && pageElevationBlockRefs.Count == 0)
                     {
                         ViewportLayout1.Sheets.Remove(ViewportLayout1.ActiveSheet);
-                        _pageNumber--;
                     }
                     else
                     {
@@ -1201,7 +1201,6 @@ namespace FendeVio.Modules.Main.UI.ShopDrawings
             if (ViewportLayout1.Entities.Count == 0 && pageElevationBlockRefs.Count == 0)
             {
                 ViewportLayout1.Sheets.Remove(ViewportLayout1.ActiveSheet);
-                _pageNumber--;
             }
             else
             {
