@@ -146,6 +146,9 @@ public class GlassDrawingsViewModel : BindableBase,
     {
         try
         {
+            var drawingSettingsChangedEvent = _eventAggregator.GetEvent<DrawingSettingsChangedEvent>();
+            if (!drawingSettingsChangedEvent.Contains(OnDrawingSettingsChanged))
+                drawingSettingsChangedEvent.Subscribe(OnDrawingSettingsChanged);
             if (_appService?.Job == null)
                 throw new InvalidOperationException("Cannot navigate to ShopDrawingsView without an open job");
 

@@ -195,6 +195,9 @@ namespace FendeVio.Modules.Main.UI.ShopDrawings
         {
             try
             {
+                var drawingSettingsChangedEvent = _eventAggregator.GetEvent<DrawingSettingsChangedEvent>();
+                if (!drawingSettingsChangedEvent.Contains(OnDrawingSettingsChanged))
+                    drawingSettingsChangedEvent.Subscribe(OnDrawingSettingsChanged);
                 // Both the job and its data cache are read below, so navigation without either is
                 // refused.
                 if (_appService?.Job == null)
