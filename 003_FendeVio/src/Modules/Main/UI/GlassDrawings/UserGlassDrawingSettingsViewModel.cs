@@ -546,12 +546,10 @@ namespace FendeVio.Modules.Main.UI.GlassDrawings
                 paperSizeViewModels.Add(new PaperSizeViewModel((System.Drawing.Printing.PaperSize)paperSize));
             }
 
-            // Keeps the existing list instance when there is one and replaces its contents. A new
-            // list is assigned only the first time.
+            // Assigns a new list instance each time so that bindings are notified of the change.
             if (this.PaperSizes != null)
             {
-                this.PaperSizes.Clear();
-                this.PaperSizes.AddRange(paperSizeViewModels);
+                this.PaperSizes = paperSizeViewModels;
             }
             else
             {
@@ -698,6 +696,7 @@ namespace FendeVio.Modules.Main.UI.GlassDrawings
 
             if (SelectedPrinter != null)
             {
+                printerSettings.PrinterName = SelectedPrinter;
                 var defaultPaperSize = printerSettings.DefaultPageSettings.PaperSize;
 
                 // Picks the paper matching the default page settings by name. If there is no
