@@ -69,9 +69,8 @@ namespace FendeVio.Modules.Main.UI.Jobs
 
         public string FinishId
         {
-            // Unlike Finish, this getter throws when no finish matches, since it dereferences the
-            // Find result.
-            get { return Finishes.Find(x => x.Id == Job.FinishId).Id; }
+            // Like Finish, this getter returns null when no finish matches the job's FinishId.
+            get { return Finishes.Find(x => x.Id == Job.FinishId)?.Id; }
             set { Job.FinishId = value; RaisePropertyChanged(); ValidateProperty(value); }
         }
 
