@@ -1,4 +1,7 @@
 using System.Collections.Generic;
+using System.Threading.Tasks;
+using FendeVio.Data.Contracts;
+using FendeVio.Data.Services;
 using FendeVio.Models;
 using FendeVio.Models.Commands;
 using FendeVio.Modules.Main.UI.Jobs;
@@ -47,5 +50,31 @@ public class JobsTests
         summary = JobElevationSummary.FromElevation(elevation, job);
         Assert.Equal("Bronze", summary.FinishName);
         Assert.Equal("Standard", summary.ElevationType);
+    }
+
+    [Fact]
+    public async Task A_reload_started_while_the_jobs_list_loads_lists_each_job_once()
+    {
+        var pending = new List<TaskCompletionSource<List<JobMetadata>>>();
+        var jobs = Fake.Of<IJobsService>(out var jobsFake);
+        jobsFake.On("GetByDatasetIdJobMetadataAsync", _ =>
+        {
+            pending.Add(new TaskCompletionSource<List<JobMetadata>>());
+            return pending[^1].Task;
+        });
+        var pins = Fake.Of<IUserPinsService>(out var pinsFake);
+        pinsFake.On("GetByUserAsync", _ => Task.FromResult(new List<UserPin>()));
+        var api = Fake.Of<IApiClient>(out var apiFake);
+        apiFake.On("get_Jobs", _ => jobs).On("get_UserPins", _ => pins);
+        var vm = new JobsListViewModel(null!, null!, api, null!, null!, null!, null!, new UpdatesPanelTests.Logger(), null!, null!, null!);
+
+        var first = vm.LoadJobsData();
+        var second = vm.LoadJobsData();
+        foreach (var load in pending)
+            load.SetResult(new List<JobMetadata> { new(null) { Id = "j1", Name = "Lobby" } });
+        await Task.WhenAll(first, second);
+
+        Assert.Equal("j1", Assert.Single(vm.AllJobsCollection).Id);
+        Assert.False(vm.IsBusy);
     }
 }

@@ -53,6 +53,7 @@ namespace FendeVio.Modules.Main.UI.Jobs
         private readonly IUserPermissionsService _userPermissionsService;
         private IEnumerable<UserPin> _pinnedJobs;
         private List<JobListItem> _allJobsList = new List<JobListItem>();
+        private int _loadJobsVersion;
         public string Title { get; }
         private bool _showArchivedJobs;
         private bool _showPinnedOnly;
@@ -658,12 +659,13 @@ namespace FendeVio.Modules.Main.UI.Jobs
 
         public async Task LoadJobsData()
         {
+            var version = ++_loadJobsVersion;
             IsBusy = true;
 
             try
             {
-                // Clear the list of jobs
-                _allJobsList.Clear();
+                // Start a new list of jobs
+                var jobsList = new List<JobListItem>();
 
                 List<JobMetadata> jobMetadataList;
                 try
@@ -726,11 +728,17 @@ namespace FendeVio.Modules.Main.UI.Jobs
                         BidDate = jobMetadata.BidDate,
                         CreatedAt = jobMetadata.CreatedAt
                     };
-                    _allJobsList.Add(jobListItem);
+                    jobsList.Add(jobListItem);
                 }
 
                 // Get current users pinned jobs
                 var userPins = await _apiClient.UserPins.GetByUserAsync();
+
+                // A newer load has started, so this one's results are dropped.
+                if (version != _loadJobsVersion)
+                    return;
+
+                _allJobsList = jobsList;
                 // Pins for other grid categories are skipped. Pins whose job isn't in the loaded
                 // list, such as archived jobs while they are hidden, are ignored.
                 _pinnedJobs = userPins.Where(p => p.Category == GridCategory.Jobs);
@@ -756,7 +764,8 @@ namespace FendeVio.Modules.Main.UI.Jobs
             }
             finally
             {
-                IsBusy = false;
+                if (version == _loadJobsVersion)
+                    IsBusy = false;
             }
         }
 
