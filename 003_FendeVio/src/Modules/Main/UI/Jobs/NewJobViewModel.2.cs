@@ -110,12 +110,16 @@ namespace FendeVio.Modules.Main.UI.Jobs
                 finishes.Sort((f1, f2) => f1.Name.CompareTo(f2.Name));
                 Finishes = finishes;
                 
-                // A vendor with no finishes leaves FinishId untouched, which keeps Save disabled
-                // until one is chosen.
+                // A vendor with no finishes clears FinishId, which keeps Save disabled until one
+                // is chosen.
                 if (NewJob != null && Finishes.Count() > 0)
                 {
                     NewJob.FinishId = Finishes.First().Id;
                     NewJob.Model.Finishes = finishes;
+                }
+                else if (NewJob != null)
+                {
+                    NewJob.FinishId = null;
                 }
             }
             catch (Exception ex)

@@ -123,12 +123,16 @@ public class NewJobViewModel : BindableBase, IWindowManagerAware, INavigationAwa
             // alphabetically first finish and not the server's order.
             finishes.Sort((f1, f2) => f1.Name.CompareTo(f2.Name));
             Finishes = finishes;
-            // With no finishes for the vendor, FinishId keeps its previous value, which may belong
-            // to another vendor.
+            // With no finishes for the vendor, FinishId is cleared so no finish from another
+            // vendor remains selected.
             if (NewJob != null && Finishes.Count() > 0)
             {
                 NewJob.FinishId = Finishes.First().Id;
                 NewJob.Model.Finishes = finishes;
+            }
+            else if (NewJob != null)
+            {
+                NewJob.FinishId = null;
             }
 
         }
