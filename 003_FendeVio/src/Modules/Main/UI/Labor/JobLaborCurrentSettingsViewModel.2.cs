@@ -190,16 +190,33 @@ namespace FendeVio.Modules.Main.UI.Labor
             var job = _appService.Job;
             if (job != null)
             {
+                var previousConfiguration = job.LaborConfiguration;
                 job.LaborConfiguration = openJobLaborSettings.ToModel();
 
-                await _apiClient.JobPatchClient.UpdateJob(job);
+                try
+                {
+                    await _apiClient.JobPatchClient.UpdateJob(job);
+                }
+                catch ( Exception ex )
+                {
+                    job.LaborConfiguration = previousConfiguration;
+                    await _errorLogger.Catch( ex, true );
+                    return;
+                }
 
                 _eventAggregator.GetEvent<JobUpdatedEvent>().Publish(job);
 
                 // Every elevation is flagged dirty before reprocessing so the new labor
                 // configuration is applied to all of them, not just ones already changed.
                 job.Elevations.ForEach( e => { e.IsDirty = true; } );
-                await _appService.ProcessElevations( 40, false );
+                try
+                {
+                    await _appService.ProcessElevations( 40, false );
+                }
+                catch ( Exception ex )
+                {
+                    await _errorLogger.Catch( ex, true );
+                }
                 // Reloading rebuilds the editor from the saved job, replacing the edited copy with
                 // a fresh one.
                 LoadJobLaborSettings();

@@ -210,16 +210,33 @@ namespace FendeVio.Modules.Main.UI.Labor
             {
                 // A fresh model is built here rather than reusing the validated one, so the job
                 // never shares an instance with the editor.
+                var previousConfiguration = job.LaborConfiguration;
                 job.LaborConfiguration = vm.ToModel();
 
-                await _apiClient.JobPatchClient.UpdateJob(job);
+                try
+                {
+                    await _apiClient.JobPatchClient.UpdateJob(job);
+                }
+                catch (Exception ex)
+                {
+                    job.LaborConfiguration = previousConfiguration;
+                    await _errorLogger.Catch(ex);
+                    return;
+                }
 
                 _eventAggregator.GetEvent<JobUpdatedEvent>().Publish(job);
                 // Elevations are flagged only after the job is stored, and before processing, so
                 // the run covers every elevation under the new labor settings.
                 job.Elevations.ForEach(e => e.IsDirty = true);
 
-                await _appService.ProcessElevations();
+                try
+                {
+                    await _appService.ProcessElevations();
+                }
+                catch (Exception ex)
+                {
+                    await _errorLogger.Catch(ex);
+                }
 
                 // Reloads a new copy from the saved job so the editor no longer holds the instance
                 // just assigned.
