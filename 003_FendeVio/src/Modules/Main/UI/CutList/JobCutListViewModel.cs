@@ -1787,6 +1787,9 @@ public class JobCutListViewModel : FractionViewModel, INavigationAware, IJobAwar
         // does not write it back to the roaming settings.
         _isChained = _userSettingsService.RoamingUserSettings?.EditorSettings?.ChainActiveElevationAndSplitScreen ?? false;
         RaisePropertyChanged(nameof(IsChained));
+        // Leaving the view released suppression, so it is published again while the filter is on.
+        if (_isFilterByActiveElevationEnabled)
+            PublishNavigationSuppressionState();
         await LoadItems();
     }
 

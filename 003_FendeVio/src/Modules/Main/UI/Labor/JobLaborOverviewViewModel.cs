@@ -269,6 +269,8 @@ public class JobLaborOverviewViewModel : BindableBase, IJobAwareDocumentPaneMode
         // Respect any navigation parameter passed by the caller (e.g. from the Elevation Explorer).
         if (navigationContext.Parameters.TryGetValue<bool>("filterByActiveElevation", out bool filterOn) && filterOn)
             IsFilterByActiveElevationEnabled = true;
+        // Unsubscribing above released suppression, so the current state is published again.
+        PublishNavigationSuppressionState();
 
         if (navigationContext.Parameters.ContainsKey("selectedLaborOverviewTabIndex")
             && navigationContext.Parameters.TryGetValue<int>("selectedLaborOverviewTabIndex", out var tabIdx))

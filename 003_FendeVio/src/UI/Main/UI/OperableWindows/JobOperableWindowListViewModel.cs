@@ -149,6 +149,9 @@ public class JobOperableWindowListViewModel : FractionViewModel, INavigationAwar
 
     public void OnNavigatedTo(NavigationContext navigationContext)
     {
+        // Leaving the view released suppression, so it is published again while the filter is on.
+        if (_isFilterByActiveElevationEnabled)
+            PublishNavigationSuppressionState();
         LoadItems();
     }
 
