@@ -100,6 +100,22 @@ public class LaborTests
     }
 
     [Fact]
+    public void Reopening_the_ruleset_being_edited_keeps_its_unsaved_edits()
+    {
+        var job = new Job { Name = "Lobby", Vendor = new Vendor("v1", "Vendor"), LaborRulesets = new List<LaborRuleset> { Ruleset("r1", "Crew A", new LaborRule("Set frame", LaborCategory.Installation, LaborApplication.PerPanel, 10)) } };
+        var app = Screens.Fake.Of<IAppService>(out var appFake);
+        appFake.On("get_Job", _ => job);
+        var vm = new JobLaborRulesetEditViewModel(app, new EventAggregator(), Screens.Fake.Of<IApiClient>(), new UpdatesPanelTests.Logger());
+
+        vm.OpenConfig("r1");
+        vm.CurrentConfiguration.LineItems[0].Minutes = 12;
+        vm.OpenConfig("r1");
+
+        Assert.Equal(12, vm.CurrentConfiguration.LineItems[0].Minutes);
+        Assert.True(vm.HasUnsavedChanges());
+    }
+
+    [Fact]
     public void The_labor_hub_opens_on_the_tab_it_was_asked_for()
     {
         Job? job = new Job { Name = "Lobby", Vendor = new Vendor("v1", "Vendor"), LaborRulesets = new List<LaborRuleset> { Ruleset("r1", "Crew A"), Ruleset("r2", "Crew B") } };

@@ -218,6 +218,10 @@ namespace FendeVio.Modules.Main.UI.Labor
             // Asks only when moving to a different ruleset; reopening the one being edited keeps
             // the pending edits without a prompt.
             if (!string.IsNullOrEmpty(configId) && HasUnsavedChanges() &&
+                CurrentConfiguration?.Id == configId)
+                return;
+
+            if (!string.IsNullOrEmpty(configId) && HasUnsavedChanges() &&
                 CurrentConfiguration?.Id != configId)
             {
                 BeginCloseWithUnsavedCheck(() => OpenConfigCore(configId));
@@ -576,7 +580,7 @@ namespace FendeVio.Modules.Main.UI.Labor
                     RefreshConfigList();
                     var match = JobLaborConfigurations.FirstOrDefault(c => c.Id == savedId);
                     if (match != null)
-                        CurrentConfiguration = match;
+                        CurrentConfiguration = new LaborRulesetViewModel(match.ToModel().DeepCopy());
 
                     // Set through the field so the setter does not run CopySelectedToCurrent and
                     // make another deep copy of the row just matched.
@@ -651,9 +655,9 @@ namespace FendeVio.Modules.Main.UI.Labor
                 // in-memory job keeps the change.
                 JobOperationsService.TryAddOrReplaceLaborRuleset(job, model, true);
 
-                // The saved Id is read back by exact name match; if two job rulesets share a name,
-                // the first one found is used.
-                var saved = job.LaborRulesets.FirstOrDefault(c => c.Name == model.Name);
+                // The saved Id is read back by name, since a ruleset added under a new name gets a
+                // new Id. The saved one is appended last, so a ruleset sharing its name is skipped.
+                var saved = job.LaborRulesets.LastOrDefault(c => c.Name == model.Name);
                 if (saved != null)
                     CurrentConfiguration.Id = saved.Id;
 
