@@ -104,7 +104,7 @@ namespace FendeVio.Modules.Main.UI.Labor
                 Name = Name,
                 IsMetric = IsMetric,
                 // Clone the items to be safe.
-                LineItems = LineItems.Select(x => x.DeepCopy())
+                LineItems = LineItems.Select(x => x.DeepCopy()).ToList()
             };
 
             return model;
