@@ -385,6 +385,8 @@ namespace FendeVio.Modules.Main.UI.Labor
 				return;
 			}
 
+			try
+			{
 			var job = _appService.Job;
 			if (job != null)
 			{
@@ -413,6 +415,11 @@ namespace FendeVio.Modules.Main.UI.Labor
 			else
 			{
 				ValidationMessage = "Job cannot be null.";
+			}
+			}
+			catch (Exception err)
+			{
+				await _errorLogger.Catch(err, true);
 			}
 		}
 
@@ -536,6 +543,10 @@ namespace FendeVio.Modules.Main.UI.Labor
 						return;
 
 					await _apiClient.LaborConfigurations.UpdateAsync(updateConfigModel);
+					LaborConfigurations.FirstOrDefault(x => x.Id == updateConfigModel.Id)?.FromModel(updateConfigModel);
+					var cachedIndex = _allConfigurations.FindIndex(x => x.Id == updateConfigModel.Id);
+					if (cachedIndex >= 0)
+						_allConfigurations[cachedIndex] = updateConfigModel;
 					SavedMessage = "Config Saved";
 				}
 			}
@@ -717,6 +728,7 @@ namespace FendeVio.Modules.Main.UI.Labor
 			{
 				laborConfig = null;
 			}
+			DefaultLaborConfiguration = null;
 			if (laborConfig == null)
 			{
 				// Starting values are used when nothing is stored. They stay unsaved until Save
