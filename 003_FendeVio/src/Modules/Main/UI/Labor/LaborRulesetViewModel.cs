@@ -66,12 +66,11 @@ public class LaborRulesetViewModel : BindableBase
 
     public LaborRuleset ToModel()
     {
-        // LineItems is a lazy Select, so the copies are made each time the result is enumerated,
-        // not here.
+        // LineItems is materialised here, so the model holds its own copies.
         return new LaborRuleset(Id, DatasetId, Name)
         {
             IsMetric = IsMetric,
-            LineItems = LineItems.Select(x => x.DeepCopy())
+            LineItems = LineItems.Select(x => x.DeepCopy()).ToList()
         };
     }
 
