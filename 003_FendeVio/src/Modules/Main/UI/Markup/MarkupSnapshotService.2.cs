@@ -232,7 +232,7 @@ namespace FendeVio.Modules.Main.UI.Markup
             // This rounds through an invariant-culture string, so the decimal separator is always
             // a period whatever the UI culture. "F" formatting rounds midpoints away from zero:
             // 2.345 becomes 2.35.
-            decimal rounded = decimal.Parse(next.ToString("F" + decimals, System.Globalization.CultureInfo.InvariantCulture));
+            decimal rounded = decimal.Parse(next.ToString("F" + decimals, System.Globalization.CultureInfo.InvariantCulture), System.Globalization.CultureInfo.InvariantCulture);
             // Compares against the rounded value, so a stored 10.00 and a computed 10.004 count as
             // equal and no setter fires.
             if (current == rounded) return false;
