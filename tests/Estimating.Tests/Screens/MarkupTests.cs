@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 using CalvaVex.MVVM.Dialogs;
@@ -68,6 +69,30 @@ public class MarkupTests
         Assert.Equal(120m * qty / 60m * 40m, job.MarkupSummary.Fabrication);
         Assert.True(job.MarkupSummary.TotalMetal > 0);
         Assert.Equal(job.MarkupSummary.TotalMaterial + job.MarkupSummary.TotalLabor + job.MarkupSummary.TotalOutsideCosts, job.MarkupSummary.JobGrandTotal);
+    }
+
+    [Fact]
+    public async Task The_snapshot_prices_the_same_under_a_comma_decimal_culture()
+    {
+        var (job, cache, _, _) = await ReportDataTests.ProcessedJob();
+        job.MarkupSummary = new MarkupSummary();
+        Snapshot().ApplySnapshot(job, cache);
+        decimal metal = job.MarkupSummary.TotalMetal;
+
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = CultureInfo.GetCultureInfo("de-DE");
+        try
+        {
+            job.MarkupSummary = new MarkupSummary();
+            Snapshot().ApplySnapshot(job, cache);
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
+
+        Assert.True(metal > 0);
+        Assert.Equal(metal, job.MarkupSummary.TotalMetal);
     }
 
     [Fact]

@@ -240,7 +240,7 @@ namespace FendeVio.Modules.Main.UI.Markup
             // Rounds by formatting and parsing in the invariant culture. "F" uses away-from-zero
             // rounding, so 1.005 becomes 1.01. Comparing the rounded value means a result that
             // differs only beyond the given places reports no change.
-            decimal rounded = decimal.Parse(next.ToString("F" + decimals, CultureInfo.InvariantCulture));
+            decimal rounded = decimal.Parse(next.ToString("F" + decimals, CultureInfo.InvariantCulture), CultureInfo.InvariantCulture);
             if (current == rounded)
             {
                 return false;
