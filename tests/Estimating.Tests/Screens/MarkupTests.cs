@@ -17,6 +17,7 @@ using FendeVio.Reports.Data.FinalParts;
 using FendeVio.Reports.Data.Markup;
 using FendeVio.UI.Main.Reports;
 using FendeVio.UI.Main.Services;
+using ToastNotifications;
 using Xunit;
 
 namespace Estimating.Tests.Screens;
@@ -47,6 +48,29 @@ public class MarkupTests
         Assert.True(metal > 0);
         Assert.Equal(before + metal * 0.25m, vm.JobGrandTotal, 2);
         Assert.Equal(0m, job.MarkupSummary.MetalAndMiscMarkupRate);
+    }
+
+    [Fact]
+    public async Task An_edit_after_a_save_stays_off_the_saved_job()
+    {
+        var (job, cache, _, _) = await ReportDataTests.ProcessedJob();
+        var app = Fake.Of<IAppService>(out var appFake);
+        appFake.On("get_Job", _ => job).On("get_JobDataCache", _ => cache);
+        var api = Fake.Of<IApiClient>(out var apiFake);
+        apiFake.On("get_JobPatchClient", _ => Fake.Of<IJobPatchClient>());
+        var logger = new UpdatesPanelTests.Logger();
+        var vm = new MarkupViewModel(new RecordingMessageDialog(), app, Fake.Of<IUserSettingsService>(), api,
+            Fake.Of<IReportService>(), logger, Fake.Of<IErrorListService>(), Fake.Of<IReportReadinessService>(),
+            new MarkupCalculator(), Snapshot(), Fake.Of<IEditorPermissionContext>(), Fake.Of<IExportService>(), new MemoryLocalSettings())
+        { QuickToaster = new Notifier(_ => { }) };
+
+        vm.LoadItems();
+        vm.MetalMiscMarkupRate = 0.25m;
+        vm.SaveCommand.Execute();
+        vm.MetalMiscMarkupRate = 0.5m;
+
+        Assert.Empty(logger.Caught);
+        Assert.Equal(0.25m, job.MarkupSummary.MetalAndMiscMarkupRate);
     }
 
     [Fact]

@@ -1413,11 +1413,12 @@ namespace FendeVio.Modules.Main.UI.Markup
             get { return _surchargeTaxRate; }
             set
             {
-                // The rate is stored on the view model and reaches the calculator only if the
-                // summary already holds the same value.
+                // The rate is stored on the view model and copied into the summary, which is what
+                // is saved and reported.
                 SetProperty(ref _surchargeTaxRate, value);
-                // The surcharge tax rate setter does not copy the value into _summary, unlike the
-                // other rate setters. The calculation reads whatever the summary already holds.
+                // Like the other rate setters, this copies the value into _summary before
+                // recalculating.
+                _summary.SurchargeTaxRate = value;
                 CalculateAndUpdateMarkupSummary();
             }
         }
@@ -3048,10 +3049,9 @@ namespace FendeVio.Modules.Main.UI.Markup
                 // Throwing here sends a missing job through the same error logger as a failed API
                 // call.
                 if (_appService.Job == null) throw new InvalidOperationException("Job is null");
-                // The working summary instance is attached to the job without copying. Later edits
-                // in this editor therefore also change the job's summary object until the next
-                // load makes a fresh copy.
-                _appService.Job.MarkupSummary = _summary;
+                // A copy of the working summary is attached to the job, so later edits in this
+                // editor stay separate from the saved baseline.
+                _appService.Job.MarkupSummary = _summary.DeepCopy();
                 await _apiClient.JobPatchClient.UpdateJob(_appService.Job);
                 // The extension is called as a static method, with the same effect as
                 // QuickToaster.ShowSuccess.
@@ -3059,8 +3059,8 @@ namespace FendeVio.Modules.Main.UI.Markup
             }
             catch (Exception e)
             {
-                // A failed save shows no success toast, and the job's summary keeps the working
-                // instance attached above.
+                // A failed save shows no success toast, and the job's summary keeps the copy
+                // attached above.
                 await _errorLogger.Catch(e, true);
             }
         }
@@ -3107,7 +3107,7 @@ namespace FendeVio.Modules.Main.UI.Markup
         {
             // Normalize decimal values before comparison
             decimal NormalizeDecimal(decimal value, int decimals) =>
-                decimal.Parse(value.ToString($"F{decimals}", CultureInfo.InvariantCulture));
+                decimal.Parse(value.ToString($"F{decimals}", CultureInfo.InvariantCulture), CultureInfo.InvariantCulture);
 
             // Amounts are normalized to two decimals and rates to four
             summary.StockMaterialTotal = NormalizeDecimal(summary.StockMaterialTotal, 2);
