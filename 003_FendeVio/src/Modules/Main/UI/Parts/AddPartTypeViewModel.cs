@@ -81,12 +81,19 @@ public class AddPartTypeViewModel : BindableBase, IWindowManagerAware, INavigati
     }
 
     /// <summary>
-    /// async void because it is a navigation callback; a failure in LoadPartTypes is not caught
-    /// here.
+    /// async void because it is a navigation callback; a failure in LoadPartTypes is caught and
+    /// logged here.
     /// </summary>
     public async void OnNavigatedTo(NavigationContext context)
     {
-        await LoadPartTypes();
+        try
+        {
+            await LoadPartTypes();
+        }
+        catch (Exception ex)
+        {
+            _errorLogger.Catch2(ex, true);
+        }
     }
 
     private async Task LoadPartTypes()
@@ -155,7 +162,14 @@ public class AddPartTypeViewModel : BindableBase, IWindowManagerAware, INavigati
             PartTypeList.Add(item);
             SelectedPartType = item;
             NewPartType = "";
-            await UpdateList();
+            try
+            {
+                await UpdateList();
+            }
+            catch (Exception ex)
+            {
+                _errorLogger.Catch2(ex, true);
+            }
         }
         else
         {
