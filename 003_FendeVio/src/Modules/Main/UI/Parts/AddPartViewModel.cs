@@ -833,7 +833,7 @@ namespace FendeVio.Modules.Main.UI.Parts
 
         public bool CanSaveCommandExecute()
         {
-            return Part != null && !Part.HasErrors;
+            return Part != null && !Part.HasErrors && !IsBusy;
         }
 
         /// <summary>
@@ -859,6 +859,9 @@ namespace FendeVio.Modules.Main.UI.Parts
                 if (_appService.DatasetId == null)
                     throw new InvalidOperationException("DatasetId is null.");
 
+                if (Mode == ModificationMode.Create)
+                    TrimWhiteSpaces();
+
                 var model = Part.ToModel();
                 UpdateModelPricesFromViewModel(model);
 
@@ -879,9 +882,8 @@ namespace FendeVio.Modules.Main.UI.Parts
 
                 if (Mode == ModificationMode.Create)
                 {
-                    // Trimming is done on the form after the model has already been built, so the
-                    // "Create" rule set validates the untrimmed values.
-                    TrimWhiteSpaces();
+                    // Trimming is done on the form before the model is built, so the "Create" rule
+                    // set validates the trimmed values.
                     var validator = new PartValidator();
                     var results = validator.Validate(model, options =>
                     {
