@@ -231,8 +231,9 @@ namespace FendeVio.Modules.Main.UI.Parts
             Id = model.Id;
             Type = model.Type;
             // DisplayPartNumber is set before PartNumber, so its setter's check is skipped on
-            // first load. On a later load the earlier PartNumber is still set at this point and
-            // the check can throw.
+            // first load. On a later load the earlier PartNumber is cleared first so the check
+            // is skipped as well.
+            PartNumber = null;
             DisplayPartNumber = model.DisplayPartNumber;
             PartNumber = model.PartNumber;
             Description = model.Description;

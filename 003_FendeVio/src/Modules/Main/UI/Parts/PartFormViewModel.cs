@@ -247,8 +247,9 @@ namespace FendeVio.Modules.Main.UI.Parts
             Series = model.Series != null ? new List<string>(model.Series) : null;
             // Raised explicitly because the Series setter raises nothing when Series stays null.
             RaisePropertyChanged(nameof(SeriesText));
-            // On a fresh form PartNumber is still null here, so the superfluous-character check is
-            // skipped.
+            // PartNumber is cleared first, so the superfluous-character check is skipped on a fresh
+            // form and on a later load alike.
+            PartNumber = null;
             DisplayPartNumber = model.DisplayPartNumber;
             PartNumber = model.PartNumber;
             Description = model.Description;
