@@ -186,7 +186,10 @@ namespace FendeVio.Modules.Main.UI.Parts
                 // Cleared before the semaphore is released, so a later collection change can
                 // schedule a new check.
                 _isProcessing = false;
-                _autoDetectSemaphore.Release();
+                if (!_isDisposed)
+                {
+                    _autoDetectSemaphore.Release();
+                }
             }
         }
 
