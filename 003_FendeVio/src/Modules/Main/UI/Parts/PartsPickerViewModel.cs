@@ -527,6 +527,7 @@ namespace FendeVio.Modules.Main.UI.Parts
 
                     // Refetches the vendor's parts so the cache no longer returns the deleted
                     // part.
+                    _dataCacheClient.Invalidate();
                     await _dataCacheClient.GetParts(VendorId, _appService.DatasetId);
 
                     Items.Remove(item);
@@ -689,6 +690,7 @@ namespace FendeVio.Modules.Main.UI.Parts
 
                 // The parts cache is refetched before the event is published, so listeners that
                 // refresh read the updated catalog.
+                _dataCacheClient.Invalidate();
                 await _dataCacheClient.GetParts(VendorId, _appService.DatasetId);
                 _eventAggregator.GetEvent<CatalogPartsUpdatedEvent>().Publish(new CatalogPartsUpdatedEventArgs(VendorId));
 
@@ -776,7 +778,7 @@ namespace FendeVio.Modules.Main.UI.Parts
                 // The rows are rebuilt directly from the job only in the job view. Catalog views
                 // show catalog data, which this method does not change.
                 if (Mode == PartsPickerMode.JobPartsViewer)
-                    PutPartsIntoRows(Job.Parts);
+                    await PutPartsIntoRows(Job.Parts);
 
                 // The job is saved after every in-memory change, so a failure earlier leaves the
                 // stored job as it was.
@@ -1027,16 +1029,15 @@ namespace FendeVio.Modules.Main.UI.Parts
                 }
             }
 
-            PutPartsIntoRows(partsToDisplay);
+            await PutPartsIntoRows(partsToDisplay);
         }
 
         /// <summary>
-        /// Items is cleared at once, but rows are added only after the pins load. The grid is empty
+        /// Items is cleared and refilled only after the pins load. The grid keeps its old rows
         /// for that await.
         /// </summary>
-        private async void PutPartsIntoRows(IEnumerable<Part> parts)
+        private async Task PutPartsIntoRows(IEnumerable<Part> parts)
         {
-            Items.Clear();
             List<PartsPickerDataRow> partRows = new List<PartsPickerDataRow>();
             foreach (Part part in parts)
             {
@@ -1052,6 +1053,7 @@ namespace FendeVio.Modules.Main.UI.Parts
             }
 
             // The rows are added as one Reset notification, instead of one notification per row.
+            Items.Clear();
             Items.AddRange(partRows, NotifyCollectionChangedAction.Reset);
         }
 
