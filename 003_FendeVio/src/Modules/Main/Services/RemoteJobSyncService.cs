@@ -254,18 +254,22 @@ public sealed class RemoteJobSyncService : IRemoteJobSyncService
             return;
 
         var previousActiveElevationId = _appService.ActiveElevation?.Id;
-        var pending = _apiClient.JobPatchClient.PendingJob;
+        Job pending = null;
 
-        // A conflict is only possible when there are unsaved local edits; passing null asks the
-        // detector to compare every elevation.
-        if (!forceTakeTheirs && pending != null &&
-            RemoteJobConflictDetector.Overlaps(
-                _apiClient.JobPatchClient.ServerJob,
-                pending,
-                dirtyAll || elevationIds.Count == 0
-                    ? null
-                    : elevationIds.ToList()))
+        // Reads the unsaved local edits. A conflict is only possible when there are some; passing
+        // null asks the detector to compare every elevation.
+        bool ReportedConflict()
         {
+            pending = _apiClient.JobPatchClient.PendingJob;
+            if (forceTakeTheirs || pending == null ||
+                !RemoteJobConflictDetector.Overlaps(
+                    _apiClient.JobPatchClient.ServerJob,
+                    pending,
+                    dirtyAll || elevationIds.Count == 0
+                        ? null
+                        : elevationIds.ToList()))
+                return false;
+
             // On conflict nothing is fetched or changed; subscribers decide, for example by
             // offering Take Theirs.
             ApplyCompleted?.Invoke(this, new RemoteJobApplyCompletedEventArgs
@@ -275,8 +279,11 @@ public sealed class RemoteJobSyncService : IRemoteJobSyncService
                 PreviousActiveElevationId = previousActiveElevationId,
                 Notification = change
             });
-            return;
+            return true;
         }
+
+        if (ReportedConflict())
+            return;
 
         ProcessedJobApplyDto overlay;
         try
@@ -311,24 +318,8 @@ public sealed class RemoteJobSyncService : IRemoteJobSyncService
 
         // Local edits may also have been made while the fetch was awaited, so they are read and
         // checked for conflicts again.
-        pending = _apiClient.JobPatchClient.PendingJob;
-        if (!forceTakeTheirs && pending != null &&
-            RemoteJobConflictDetector.Overlaps(
-                _apiClient.JobPatchClient.ServerJob,
-                pending,
-                dirtyAll || elevationIds.Count == 0
-                    ? null
-                    : elevationIds.ToList()))
-        {
-            ApplyCompleted?.Invoke(this, new RemoteJobApplyCompletedEventArgs
-            {
-                Conflict = true,
-                Job = job,
-                PreviousActiveElevationId = previousActiveElevationId,
-                Notification = change
-            });
+        if (ReportedConflict())
             return;
-        }
 
         if (_appService.JobDataCache is not { } cache)
         {
