@@ -172,8 +172,15 @@ namespace FendeVio.Modules.Main.UI.CutList
             }
             _appService.JobDataCache.Model.Inventory.Add(invItem);
 
-            // Order matters: persist first, then recalculate layouts, then refresh the list from
-            // the cache.
+            await SaveProcessAndReload();
+        }
+
+        /// <summary>
+        /// Order matters: persist first, then recalculate layouts, then refresh the list from the
+        /// cache. A failure is shown to the user.
+        /// </summary>
+        private async Task SaveProcessAndReload()
+        {
             try
             {
                 await apiClient.JobPatchClient.UpdateJob(_appService.JobDataCache.Model);
@@ -217,20 +224,8 @@ namespace FendeVio.Modules.Main.UI.CutList
             invItem.Units = inventoryItem.Units;
             invItem.Note = inventoryItem.Note;
 
-            try
-            {
-                await apiClient.JobPatchClient.UpdateJob(_appService.JobDataCache.Model);
-
-                // As in add and save, the list is reloaded afterwards so rows show the cached
-                // values.
-                await _appService.ProcessElevations(_appService.JobDataCache.Model.Elevations);
-
-                await LoadItems();
-            }
-            catch (Exception e)
-            {
-                _messageDialog.ShowException(e);
-            }
+            // As in add and save, the list is reloaded afterwards so rows show the cached values.
+            await SaveProcessAndReload();
         }
 
         public ICommand SaveCommand { get; }
@@ -294,18 +289,7 @@ namespace FendeVio.Modules.Main.UI.CutList
                 }
             }
 
-            try
-            {
-                await apiClient.JobPatchClient.UpdateJob(_appService.JobDataCache.Model);
-
-                await _appService.ProcessElevations(_appService.JobDataCache.Model.Elevations);
-
-                await LoadItems();
-            }
-            catch (Exception e)
-            {
-                _messageDialog.ShowException(e);
-            }
+            await SaveProcessAndReload();
         }
 
         public DelegateCommand<Telerik.Windows.Controls.RadGridView> PrintListCommand { get; set; }
