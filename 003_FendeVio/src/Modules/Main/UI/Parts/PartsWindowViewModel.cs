@@ -365,9 +365,9 @@ namespace FendeVio.Modules.Main.UI.Parts
                     return;
                 }
 
-                // With no open job, a JobParts request still maps to index 0 here, and ClearJobTab
-                // will have moved the selection to 1 beforehand.
-                SelectedTabIndex = request.Tab == PartsWindowTab.Catalog ? 1 : 0;
+                // With no open job, every request maps to index 1 here, matching where ClearJobTab
+                // will have moved the selection beforehand.
+                SelectedTabIndex = request.Tab == PartsWindowTab.Catalog || !HasOpenJob ? 1 : 0;
                 if( request.Tab == PartsWindowTab.Job && HasOpenJob )
                     SelectedTabIndex = 0;
 
