@@ -188,6 +188,7 @@ public class UpdatesPanelViewModel : BindableBase
         {
             IsBusy = true;
             var view = await _apiClient.UpdatePosts.GetAsync(id);
+            if (_selectedSummary?.Id != id) return;
             ApplyView(view);
         }
         catch (Exception ex)
