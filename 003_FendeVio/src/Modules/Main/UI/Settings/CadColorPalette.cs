@@ -41,7 +41,7 @@ public static class CadColorPalette
             (Colors.Gold, "FFFFD700", "Gold"),
             (Colors.Yellow, "FFFF00", "Yellow"),
             (Colors.LimeGreen, "FF32CD32", "LimeGreen"),
-            (Colors.Green, "00FF00", "Green"),
+            (Color.FromRgb(0x00, 0xFF, 0x00), "00FF00", "Green"),
             (Colors.Cyan, "00FFFF", "Cyan"),
             (Colors.Blue, "0000FF", "Blue"),
             (Color.FromRgb(0x80, 0x00, 0x80), "800080", "Purple"),
@@ -94,7 +94,7 @@ public static class CadColorPalette
         return new ObservableCollection<ColorItem>
         {
             new(Colors.Red, "FF0000"),
-            new(Colors.Green, "00FF00"),
+            new(Color.FromRgb(0x00, 0xFF, 0x00), "00FF00"),
             new(Colors.Blue, "0000FF"),
             new(Colors.Yellow, "FFFF00"),
             new(Colors.Cyan, "00FFFF"),
