@@ -81,6 +81,22 @@ public class SettingsTests
     }
 
     [Fact]
+    public void Save_is_requeried_when_the_loaded_saw_blade_thickness_is_edited()
+    {
+        var hub = new Hub();
+        hub.Open(SettingsHubTab.Team);
+        var save = hub.ViewModel.TeamTab.SaveCommand;
+        var requeried = 0;
+        save.CanExecuteChanged += (_, _) => requeried++;
+
+        hub.ViewModel.TeamTab.TeamSettings!.SawBladeThickness = 0;
+
+        // The Save button re-reads CanExecute only when told, so without this it stays enabled.
+        Assert.Equal(1, requeried);
+        Assert.False(save.CanExecute());
+    }
+
+    [Fact]
     public void Declining_a_new_handing_convention_saves_nothing()
     {
         var hub = new Hub();

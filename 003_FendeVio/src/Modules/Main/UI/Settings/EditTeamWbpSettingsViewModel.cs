@@ -89,11 +89,12 @@ namespace FendeVio.Modules.Main.UI.Settings
         #region Commands
 
         /// <summary>
-        /// ObservesProperty re-evaluates CanSave only when TeamSettings is replaced, not when its
+        /// ObservesProperty re-evaluates CanSave when TeamSettings is replaced and when its
         /// thickness changes.
         /// </summary>
         public DelegateCommand SaveCommand =>
-            _saveCommand ??= new DelegateCommand(Save, CanSave).ObservesProperty(() => TeamSettings);
+            _saveCommand ??= new DelegateCommand(Save, CanSave).ObservesProperty(() => TeamSettings)
+                .ObservesProperty(() => TeamSettings!.SawBladeThickness);
 
         private bool CanSave()
         {
