@@ -1292,9 +1292,19 @@ namespace FendeVio.Modules.Main.UI.Settings
         /// </summary>
         private async void OnRoamingUserSettingsChangedEvent()
         {
-            isInitializing = true;
-            await RefreshDrawingSettingsAsync();
-            isInitializing = false;
+            try
+            {
+                isInitializing = true;
+                await RefreshDrawingSettingsAsync();
+            }
+            catch (Exception ex)
+            {
+                _errorLogger.Catch(ex, true);
+            }
+            finally
+            {
+                isInitializing = false;
+            }
         }
 
         #endregion
