@@ -86,6 +86,24 @@ public class SetupTests
         Assert.Equal(1, agreed);
     }
 
+    [Fact]
+    public void A_failed_fetch_of_the_predefined_vendors_is_shown_and_the_vendors_step_is_not_left_busy()
+    {
+        var api = Proxy<IApiClient>((name, _) => name == "get_Vendors"
+            ? Proxy<IVendorsService>((n, _) => n == "GetPredefinedAsync"
+                ? Task.FromException<List<Vendor>>(new System.Net.Http.HttpRequestException("No connection"))
+                : null)
+            : null);
+        var dialog = new RecordingMessageDialog();
+        var vendors = new SetupVendorsViewModel(api, Proxy<IRegionManager>((_, _) => null), dialog, new EventAggregator());
+
+        vendors.OnNavigatedTo(null!);
+
+        Assert.False(vendors.IsBusy);
+        Assert.Null(vendors.AvailableVendors);
+        Assert.Equal("No connection", Assert.Single(dialog.Shown).Message);
+    }
+
     private static T Record<T>(List<T> list, T item)
     {
         list.Add(item);

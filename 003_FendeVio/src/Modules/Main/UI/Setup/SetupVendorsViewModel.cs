@@ -75,13 +75,23 @@ namespace FendeVio.Modules.Main.UI.Setup
         }
 
         /// <summary>
-        /// async void: a failed fetch is not caught here, and IsBusy would then stay true.
+        /// async void: a failed fetch is caught and shown here, and IsBusy is always reset.
         /// </summary>
         public async void OnNavigatedTo(NavigationContext navigationContext)
         {
             IsBusy = true;
-           AvailableVendors = await apiClient.Vendors.GetPredefinedAsync();
-            IsBusy = false;
+            try
+            {
+               AvailableVendors = await apiClient.Vendors.GetPredefinedAsync();
+            }
+            catch (Exception ex)
+            {
+                messageDialog.ShowException(ex);
+            }
+            finally
+            {
+                IsBusy = false;
+            }
         }
         public bool IsNavigationTarget(NavigationContext navigationContext)
         {
