@@ -411,9 +411,8 @@ namespace FendeVio.Modules.Main.UI.ShopDrawings
                 // Scale cover page sheet to match printer settings if needed
                 ApplyCoverPageScaling(coverPageSheet, vm);
 
-                // The template cover goes only into GeneratedPages, while the fallback cover is
-                // also inserted into ViewportLayout1.Sheets; print-all indexes
-                // ViewportLayout1.Sheets, so the two paths lead to different sheet lists.
+                // GetCoverPageSheet has already inserted the template cover at index 0 of
+                // ViewportLayout1.Sheets, as the fallback cover is; print-all indexes that list.
                 GeneratedPages.Insert(0, coverPageSheet);
 
                 ViewportLayout1.Invalidate();
@@ -914,6 +913,7 @@ namespace FendeVio.Modules.Main.UI.ShopDrawings
 
                             titlePaddingBottom = _margin + _settings.TitlePaddingLeft;
                             yP = yP - rowHeight - _settings.DetailSpacing;
+                            rowHeight = blockExtents.Y;
 
                             br.InsertionPoint = new Point(-blockBottomLeft.X + titlePaddingBottom, yP - blockHeight);
                             titlePaddingBottom = br.InsertionPoint.X + blockBottomLeft.X + blockExtents.X + _settings.DetailSpacing;
@@ -959,6 +959,10 @@ namespace FendeVio.Modules.Main.UI.ShopDrawings
                         }
                     }
                     //End main Loop
+                }
+                else
+                {
+                    ViewportLayout1.Sheets.Remove(sheet);
                 }
             }
             ViewportLayout1.Entities.Regen();
