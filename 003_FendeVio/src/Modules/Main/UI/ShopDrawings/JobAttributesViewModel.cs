@@ -117,6 +117,7 @@ public class JobAttributesViewModel : Prism.Mvvm.BindableBase, INavigationAware,
 
 
         var loaded = coverPageHelpers.LoadAttributeEntities(items, readFile, _job);
+        TitleBlockAttributes.Clear();
         if (items.Any())
         {
             // Saved items go in first, then those loaded from the file.
@@ -242,9 +243,21 @@ public class JobAttributesViewModel : Prism.Mvvm.BindableBase, INavigationAware,
 
         // The job is changed in memory before the update call. Navigation back happens only after
         // the call completes.
+        var previousTitleBlocks = _job.NewTitleBlockAttributes;
+        var previousImageMappings = _job.TitleBlockImageMappings;
         _job.NewTitleBlockAttributes = titleBlocks;
         _job.TitleBlockImageMappings = imageMappings;
-        await _apiClient.JobPatchClient.UpdateJob(_appService.Job);
+        try
+        {
+            await _apiClient.JobPatchClient.UpdateJob(_appService.Job);
+        }
+        catch (Exception ex)
+        {
+            _job.NewTitleBlockAttributes = previousTitleBlocks;
+            _job.TitleBlockImageMappings = previousImageMappings;
+            _loggerFactory.CreateLogger<JobAttributesViewModel>().LogError(ex, "Saving title block attributes failed.");
+            return;
+        }
         this.WindowManager.GoBack(true);
     }
 }
