@@ -644,6 +644,8 @@ namespace FendeVio.Modules.Main.UI.ShopDrawings
                 {
                     var systemPrinterSettings = new System.Drawing.Printing.PrinterSettings();
                     SelectedPrinter = systemPrinterSettings.PrinterName;
+                    RefreshPaperSizes();
+                    SelectedPaperSize = null;
                     settings.PrinterName = SelectedPrinter;
                     settings.PaperName = systemPrinterSettings.DefaultPageSettings.PaperSize.PaperName;
                     settingsChanged = true;
@@ -684,7 +686,7 @@ namespace FendeVio.Modules.Main.UI.ShopDrawings
                     }
                 }
                 
-                if (settingsChanged)
+                if (settingsChanged && SelectedPaperSize != null)
                 {
                     SaveShopDrawingSettingsToRoaming();
                 }
