@@ -544,7 +544,7 @@ namespace FendeVio.Modules.Main.UI.ShopDrawings
         /// </summary>
         private bool CanOpenXAttributes()
         {
-            return ShopDrawingSettingsViewModel.IncludeTitleBlock && ShopDrawingSettingsViewModel.TitleBlockFilePath != null;
+            return ShopDrawingSettingsViewModel?.IncludeTitleBlock == true && ShopDrawingSettingsViewModel.TitleBlockFilePath != null;
         }
 
         public async void OpenXAttributes()
@@ -674,7 +674,9 @@ namespace FendeVio.Modules.Main.UI.ShopDrawings
             // ShopDrawingSettingsViewModel, which makes bindings to it re-read and the preview
             // redraw even though the instance is the same.
             ShopDrawingSettingsViewModel = null;
+            RaisePropertyChanged(nameof(ShopDrawingSettingsViewModel));
             ShopDrawingSettingsViewModel = zip;
+            RaisePropertyChanged(nameof(ShopDrawingSettingsViewModel));
         }
     }
 }
