@@ -191,7 +191,7 @@ namespace FendeVio.Modules.Main.UI.VendorManager
                             await _apiClient.Vendors.UpdateAsync(copiedVendor);
                             var child = new VendorViewModel(copiedVendor);
                             Vendors.Add(child);
-                            row.ChildVendor = child;
+                            CurrentRow(row).ChildVendor = child;
                             nameUnique = true;
                             return;
                         }
@@ -202,7 +202,7 @@ namespace FendeVio.Modules.Main.UI.VendorManager
                 // that name unchanged.
                 var clonedVendor = new VendorViewModel(await _apiClient.Vendors.CopyPredefinedAsync(predefined.Id));
                 Vendors.Add(clonedVendor);
-                row.ChildVendor = clonedVendor;
+                CurrentRow(row).ChildVendor = clonedVendor;
             }
             catch (ApiException apiEx) when (apiEx.StatusCode == 403)
             {
@@ -214,19 +214,18 @@ namespace FendeVio.Modules.Main.UI.VendorManager
             }
             finally
             {
-                row.IsPreparing = false;
+                CurrentRow(row).IsPreparing = false;
             }
         }
+
+        private CatalogVendorRowViewModel CurrentRow(CatalogVendorRowViewModel row) =>
+            CatalogVendors.FirstOrDefault(r => r.Predefined.Id == row.Predefined.Id) ?? row;
 
         private async void ReloadCatalog()
         {
             // The reload button stays disabled until the finally block, so a second reload cannot
             // start while one is running.
             CanBeReloaded = false;
-            // IsPreparing flags are captured before the rows are cleared. A copy in progress then
-            // keeps its row locked after the rebuild.
-            var preparingIds = new HashSet<string>(
-                CatalogVendors.Where(r => r.IsPreparing).Select(r => r.Predefined.Id));
             try
             {
                 var dbVendors = await _apiClient.Vendors.GetAllAsync();
@@ -234,6 +233,11 @@ namespace FendeVio.Modules.Main.UI.VendorManager
                 // All three fetches finish before anything is cleared. A failure leaves the
                 // previous lists on screen instead of empty ones.
                 var confidenceByVendorId = await LoadPredefinedQualityByVendorIdAsync();
+
+                // IsPreparing flags are captured before the rows are cleared. A copy in progress then
+                // keeps its row locked after the rebuild.
+                var preparingIds = new HashSet<string>(
+                    CatalogVendors.Where(r => r.IsPreparing).Select(r => r.Predefined.Id));
 
                 Vendors.Clear();
                 PredefinedVendors.Clear();
