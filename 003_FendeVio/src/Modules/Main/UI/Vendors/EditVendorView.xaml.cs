@@ -25,7 +25,17 @@ namespace FendeVio.Modules.Main.UI.Vendors
             {
                 // Any supported file is loaded through System.Drawing, then resized to 140 by 70
                 // before it is shown.
-                var originalImg = System.Drawing.Image.FromFile(openFileDialog.FileName);
+                System.Drawing.Image originalImg;
+                try
+                {
+                    originalImg = System.Drawing.Image.FromFile(openFileDialog.FileName);
+                }
+                catch (System.OutOfMemoryException)
+                {
+                    // System.Drawing reports an unreadable image format this way (e.g. SVG).
+                    System.Windows.MessageBox.Show("The selected file could not be read as an image.", "Select a logo");
+                    return;
+                }
                 ImgLogo.Source = Helpers.ToBitmapImage(Helpers.ResizeImage(originalImg, 140, 70));
             }
         }
