@@ -84,7 +84,7 @@ public static class FractionConverter
         var val = value.Replace('\\', '/');
     
         //strip off negative if necessary (we'll put it back on with our final calculation)
-        if (val[0] == '-')
+        if (val.StartsWith('-'))
             val = val.Substring(1, val.Length - 1);
 
         var ret = -1m;
@@ -140,7 +140,7 @@ public static class FractionConverter
             }
         }
         //re-add a minus sign if we have one (we stripped it at the beginning so we didn't have to deal with it here)
-        if (value[0] == '-' )
+        if (value.StartsWith('-'))
             return -ret;
         else
             return ret;
@@ -193,6 +193,11 @@ public static class FractionConverter
         // Inches are rounded to two places before the 1/128 fraction rounding, e.g. 5.5 -> 5' and
         // 0.5 * 12 = 6 -> "5' 6\"".
         inches = Math.Round(inches*12, 2);
+        if (inches >= 12)
+        {
+            feet += 1;
+            inches -= 12;
+        }
         
         var feetString = feet == 0 ? "" : feet.ToString() + "'";
         var inchesString = (inches == 0) ? "" : Convert(inches, false, 0.0078125m) + "\"";
