@@ -95,6 +95,20 @@ public class ReportDataTests
         Assert.Equal(240m, misc);
     }
 
+    [Theory]
+    [InlineData(PartHandling.Count, 3, 30)]
+    [InlineData(PartHandling.Measure, 288, 20)]
+    public void PackagePricingTakesOneUnitPerPackageWhenNoUnitsPerPackageIsSet(PartHandling handling, double quantity, int total)
+    {
+        var gasket = new Part("g1", "v1") { DisplayPartNumber = "G1", Type = "Gasket", Handling = handling, Length = 144, UnitsPerPackage = 0, Multiplier = 1 };
+        var item = new ExpandedMiscPartListItem(gasket, new Finish("f1", "v1", "Black")) { PackagePrice = 10m, Quantity = quantity };
+
+        var (_, _, misc) = new FinalPartsService(null).GetMaterialTotals(new[] { item }, useUnitPricing: false);
+
+        // As the report rows count them: 3 pieces are 3 packages, 288" of 144" lengths are 2.
+        Assert.Equal(total, misc);
+    }
+
     [Fact]
     public async Task FinalSummaryAddsTheFrameAreaPerimeterAndMaterial()
     {

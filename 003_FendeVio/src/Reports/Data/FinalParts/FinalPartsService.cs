@@ -59,7 +59,7 @@ namespace FendeVio.Reports.Data.FinalParts
                 var netOrderedQty = partGroup.Sum(p => p.Quantity);
 
                 var first = partGroup.First();
-                var unitsPerPackage = first.Part.UnitsPerPackage;
+                var unitsPerPackage = Math.Max(first.Part.UnitsPerPackage, 1);
                 var packagePrice = first.PackagePrice;
                 var handling = first.Part.Handling;
 
@@ -428,14 +428,14 @@ namespace FendeVio.Reports.Data.FinalParts
                             // Length is in inches, so dividing by 12 gives a price per foot. For
                             // example, 2 × 144 inches is 24 feet, and 48.00 / 24 gives 2.00 per
                             // foot.
-                            unitPrice = item.PricePerPackage / (decimal)(item.UnitsPerPackage * item.Length.Value / 12d);
+                            unitPrice = item.PricePerPackage / (decimal)(Math.Max(item.UnitsPerPackage, 1) * item.Length.Value / 12d);
                             // The quantity in inches is converted to feet to match the per-foot
                             // unit price computed above.
                             unitTotal = Math.Max(0, (decimal)item.Quantity / 12) * unitPrice * (decimal)item.Multiplier;
                         }
                         else
                         {
-                            unitPrice = item.PricePerPackage / (decimal)item.UnitsPerPackage;
+                            unitPrice = item.PricePerPackage / (decimal)Math.Max(item.UnitsPerPackage, 1);
                             unitTotal = Math.Max(0, (decimal)item.Quantity) * unitPrice * (decimal)item.Multiplier;
                         }
 
