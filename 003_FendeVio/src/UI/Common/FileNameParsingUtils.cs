@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Text.RegularExpressions;
 
@@ -37,8 +38,8 @@ namespace FendeVio.UI.Common
 
             if (match.Success && match.Groups.Count >= 3)
             {
-                // TryParse reads the number with the current culture's format.
-                if (double.TryParse(match.Groups[1].Value, out double width) && double.TryParse(match.Groups[2].Value, out double height))
+                // TryParse reads the number with the invariant culture's format.
+                if (double.TryParse(match.Groups[1].Value, NumberStyles.Float, CultureInfo.InvariantCulture, out double width) && double.TryParse(match.Groups[2].Value, NumberStyles.Float, CultureInfo.InvariantCulture, out double height))
                 {
                     return (width, height, isPortrait);
                 }
@@ -49,12 +50,12 @@ namespace FendeVio.UI.Common
             // For example, "Unit 3 Glass 12" gives (3, 12) and "Pane 40" gives (40, null).
             if (matches.Count >= 2)
             {
-                if (double.TryParse(matches[0].Value, out double w) && double.TryParse(matches[1].Value, out double h))
+                if (double.TryParse(matches[0].Value, NumberStyles.Float, CultureInfo.InvariantCulture, out double w) && double.TryParse(matches[1].Value, NumberStyles.Float, CultureInfo.InvariantCulture, out double h))
                 {
                     return (w, h, isPortrait);
                 }
             }
-            else if (matches.Count == 1 && double.TryParse(matches[0].Value, out double w1))
+            else if (matches.Count == 1 && double.TryParse(matches[0].Value, NumberStyles.Float, CultureInfo.InvariantCulture, out double w1))
             {
                 return (w1, null, isPortrait);
             }
