@@ -30,6 +30,7 @@ namespace FendeVio.UI.Main.Services
         private readonly GlassProductDrawingService _bitmapRenderer = new GlassProductDrawingService();
 
         private DrawingBitmapGeneratorView? window;
+        private readonly object _windowLock = new object();
 
         /// <summary>
         /// Generates all required elevation images in a hidden, off-screen window on a background STA thread.
@@ -53,6 +54,7 @@ namespace FendeVio.UI.Main.Services
             var tcs = new TaskCompletionSource<Dictionary<string, Image>>(TaskCreationOptions.RunContinuationsAsynchronously);
             var thread = new Thread(() =>
             {
+                lock (_windowLock)
                 try
                 {
                     // Placed far off-screen, not activated and kept off the taskbar, yet shown, so
@@ -65,6 +67,7 @@ namespace FendeVio.UI.Main.Services
                         Left = -10000,
                         Top = -10000
                     };
+                    window.Closed += (_, _) => Dispatcher.CurrentDispatcher.BeginInvokeShutdown(DispatcherPriority.Background);
                     window.Loaded += (_, _) =>
                     {
                         try

@@ -16,6 +16,7 @@ public class GlassProductImageService : IGlassProductImageService
 {
     private readonly GlassProductDrawingService _drawingService;
     private DrawingBitmapGeneratorView window;
+    private readonly object _windowLock = new object();
 
     public GlassProductImageService()
     {
@@ -48,6 +49,7 @@ public class GlassProductImageService : IGlassProductImageService
         // and a message loop. The returned task completes from that thread.
         var thread = new Thread(() =>
         {
+            lock (_windowLock)
             try
             {
                 // Hidden window that hosts the design control used for image generation.
