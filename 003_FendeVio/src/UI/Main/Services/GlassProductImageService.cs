@@ -77,13 +77,17 @@ public class GlassProductImageService : IGlassProductImageService
                             }
                             window.Close();
                             window = null;
+                            Dispatcher.CurrentDispatcher.BeginInvokeShutdown(DispatcherPriority.Background);
                         });
                     }
                     catch (Exception ex)
                     {
-                        // A failure here is recorded but never completes the task, so an awaiting
-                        // caller would keep waiting.
+                        // A failure here is recorded and completes the task with the error.
                         threadException = ex;
+                        tcs.SetException(new Exception("Error generating glass product images", ex));
+                        window.Close();
+                        window = null;
+                        Dispatcher.CurrentDispatcher.BeginInvokeShutdown(DispatcherPriority.Background);
                     }
                 };
 
@@ -96,11 +100,12 @@ public class GlassProductImageService : IGlassProductImageService
             {
                 threadException = ex;
                 tcs.SetException(new Exception("Error creating image generation window in the background.", ex));
+                Dispatcher.CurrentDispatcher.BeginInvokeShutdown(DispatcherPriority.Background);
             }
             finally
             {
-                // This runs even after an error, so the thread's message loop keeps going after
-                // the window closes.
+                // This runs even after an error; the thread's message loop ends once shutdown
+                // is requested.
                 Dispatcher.Run();
             }
 
