@@ -313,9 +313,8 @@ public class CoverPageHelpers
     }
 
     /// <summary>
-    /// Collects plain Text entities, excluding Attribute and MultilineText. Entities with no anchor
-    /// are kept as static template text; entities that contain anchors register them as attributes
-    /// and are not stored.
+    /// Collects plain Text entities, excluding Attribute and MultilineText. Every entity is stored;
+    /// entities that contain anchors also register them as attributes.
     /// </summary>
     private void LoadTextEntities(CoverPageProfileViewModel jcp, ReadAutodesk readAutodesk, Drawing eyeshotControl,
         Job job)
@@ -350,10 +349,7 @@ public class CoverPageHelpers
                 }
             }
 
-            if (matchesForAnchors.Count == 0)
-            {
-                Entities?.Add(entity);
-            }
+            Entities?.Add(entity);
         }
     }
 
@@ -912,7 +908,7 @@ public class CoverPageHelpers
         EyeshotControl.ActiveSheet = sheet;
 
         // The sheet number, sheet count and scale values are set before loading so the drawing
-        // picks them up. When no attribute exists yet, a new one is created without the given
+        // picks them up. When no attribute exists yet, a new one is created with the given
         // value.
         OverrideAnchors(jcp, job, SheetNumberAnchor, "1");
         OverrideAnchors(jcp, job, TotalSheetsAnchor, totalSheetCount);
@@ -935,6 +931,7 @@ public class CoverPageHelpers
         else
         {
             var attributeViewModel = new CoverPageAttributeViewModel(anchorName, job, true);
+            attributeViewModel.Body = body;
             jcp.AddAttribute(attributeViewModel);
         }
     }
