@@ -200,7 +200,11 @@ namespace FendeVio.UI.Main.UI.CoverPage
 
 		void UpdateToDefaultPageSettings()
 		{
-			var ps = new System.Drawing.Printing.PrinterSettings();
+			var ps = new System.Drawing.Printing.PrinterSettings { PrinterName = SelectedPrinter };
+			if (!ps.IsValid)
+			{
+				ps = new System.Drawing.Printing.PrinterSettings();
+			}
 			if (SelectedPrinter != null)
 			{
 				var defaultPainterSettings = ps.DefaultPageSettings.PaperSize;
