@@ -317,9 +317,10 @@ namespace FendeVio.UI.Main.UI.CoverPage
                 var item = _cachedTeamWbpSettings.CoverPageProfiles.First(c => c.Name?.Trim().ToLower() == JobCoverPageProfile!.Name.Trim()!.ToLower());
                 var index = _cachedTeamWbpSettings.CoverPageProfiles.IndexOf(item);
 
-                // Unlike saving over a profile through the name prompt, this stores every
-                // attribute, including job-specific ones.
-                _cachedTeamWbpSettings.CoverPageProfiles[index] = JobCoverPageProfile.ToModel();
+                // As when saving over a profile through the name prompt, job-specific attributes
+                // are left out of the shared profile.
+                var userAttributes = JobCoverPageProfile.Attributes.Where(a => !CoverPageProfileViewModel.JobSpecificAttributes.Contains(a.BaseAnchor)).Select(a => a.ToModel()).ToList();
+                _cachedTeamWbpSettings.CoverPageProfiles[index] = JobCoverPageProfile.ToModel(userAttributes);
                 await UserSettingsService.UpdateTeamWbpSettingsAsync(_cachedTeamWbpSettings);
                 await LoadCoverPageProfilesAsync();
                 QuickToaster?.ShowSuccess("Cover page profile updated.\r\n" + JobCoverPageProfile.Name);
@@ -765,6 +766,8 @@ namespace FendeVio.UI.Main.UI.CoverPage
 
         private async void DownloadCoverPages(bool isStartup = false)
         {
+            try
+            {
             var Docs = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments);
             var dir = Path.Combine(Docs, @"FendeVio\16\Cover Pages");
             // On startup the download runs only when the folder does not exist yet. The manual
@@ -813,6 +816,13 @@ namespace FendeVio.UI.Main.UI.CoverPage
             }
             if (downloaded)
                 QuickToaster?.ShowSuccess("New v16 Title Blocks downloaded and added to the " + @"FendeVio\16\Title Blocks" + " folder.");
+            }
+            catch (Exception ex)
+            {
+                QuickToaster?.ShowError("Error downloading cover pages" +
+                        "\r\n" + ex.Message);
+                ErrorLogger.Catch2(ex);
+            }
         }
 
         private static bool IsPathInsideFolder(string folder, string path)
@@ -835,7 +845,7 @@ namespace FendeVio.UI.Main.UI.CoverPage
                 Job = _appService.Job;
 
                 // This call is not awaited, so downloading runs alongside the cover page load
-                // below and its failures are not caught by this handler.
+                // below; it catches and reports its own failures.
                 DownloadCoverPages(true);
 
                 // The job cover page must be loaded before the profiles, because the profile load
