@@ -65,7 +65,7 @@ namespace FendeVio.UI.Main.UI.CoverPage
             {
                 // The stored image goes first and is selected, so the slot opens showing what was
                 // saved.
-                var image = GetImageFromBytes(RawBytes);
+                var image = TryGetImageFromBytes(RawBytes);
 
                 if(image != null)
                 {
@@ -82,7 +82,7 @@ namespace FendeVio.UI.Main.UI.CoverPage
                 {
                     var bytes = job.Contractor.Logo;
 
-                    var img = GetImageFromBytes(bytes);
+                    var img = TryGetImageFromBytes(bytes);
 
                     if(img != null)
                         Options.Add(img as BitmapImage);
@@ -92,7 +92,7 @@ namespace FendeVio.UI.Main.UI.CoverPage
                 {
                     var bytes = job.Developer.Logo;
 
-                    var img = GetImageFromBytes(bytes);
+                    var img = TryGetImageFromBytes(bytes);
 
                     if (img != null)
                         Options.Add(img as BitmapImage);
@@ -102,7 +102,7 @@ namespace FendeVio.UI.Main.UI.CoverPage
                 {
                     var bytes = job.Architect.Logo;
 
-                    var img = GetImageFromBytes(bytes);
+                    var img = TryGetImageFromBytes(bytes);
 
                     if (img != null)
                         Options.Add(img as BitmapImage);
@@ -294,6 +294,18 @@ namespace FendeVio.UI.Main.UI.CoverPage
                 bmp.EndInit();
                 bmp.Freeze();
                 return bmp;
+            }
+        }
+
+        private BitmapImage TryGetImageFromBytes(byte[] bytes)
+        {
+            try
+            {
+                return GetImageFromBytes(bytes);
+            }
+            catch
+            {
+                return null;
             }
         }
 
