@@ -243,10 +243,13 @@ namespace FendeVio.UI.Main.UI.Editor.ToolTabs.Annotations
                 };
 
                 annotationPreviewDrawingBehavior.LeaderLinearPath = LeaderLinearPath;
-                // Needs at least two stored points: First() and Skip(1).First() throw on fewer,
-                // and only the first two set the preview's start and end.
-                annotationPreviewDrawingBehavior.LeaderStart = new Point3D(points.First().X, points.First().Y);
-                annotationPreviewDrawingBehavior.LeaderEnd = new Point3D(points.Skip(1).First().X, points.Skip(1).First().Y);
+                // Start and end are set only when at least two points are stored, and only the
+                // first two set the preview's start and end.
+                if (points.Count >= 2)
+                {
+                    annotationPreviewDrawingBehavior.LeaderStart = new Point3D(points.First().X, points.First().Y);
+                    annotationPreviewDrawingBehavior.LeaderEnd = new Point3D(points.Skip(1).First().X, points.Skip(1).First().Y);
+                }
             }
 
             // These handlers are removed in Cancel; every navigation adds a fresh behaviour, so
@@ -306,6 +309,7 @@ namespace FendeVio.UI.Main.UI.Editor.ToolTabs.Annotations
                 FontSize = 4;
                 Color = _userSettings.RoamingUserSettings.EditorSettings.LastUsedAnnotationColor;
                 OriginPoint = null;
+                LeaderLinearPath = null;
                 RegionManager.RequestNavigate("AnnotationToolTabRegion", "AnnotationToolTabView");
             }
         }
