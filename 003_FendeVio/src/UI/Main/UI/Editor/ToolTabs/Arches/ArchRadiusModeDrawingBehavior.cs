@@ -301,7 +301,7 @@ public class ArchRadiusModeDrawingBehavior : DrawingSelectionBehavior {
 		var _end = _crossings.Last();
 
 		// Make the arc.
-		var _newArc = new Arc(plane: Plane.XY, center: _center, endPoint: _end, startPoint: _start);
+		var _newArc = new Arc(plane: Plane.XY, center: _center, endPoint: _start, startPoint: _end);
 		this.StartPoint = _start;
 		this.EndPoint = _end;
 		this.Radius = _radius;
@@ -513,7 +513,7 @@ public class ArchRadiusModeDrawingBehavior : DrawingSelectionBehavior {
 			var _end = _crossings.Last();
 
 			// Make the arc.
-			var _newArc = new Arc(plane: Plane.XY, center: _center, endPoint: _end, startPoint: _start);
+			var _newArc = new Arc(plane: Plane.XY, center: _center, endPoint: _start, startPoint: _end);
 			this.StartPoint = _start;
 			this.EndPoint = _end;
 			this.Radius = _radius;
