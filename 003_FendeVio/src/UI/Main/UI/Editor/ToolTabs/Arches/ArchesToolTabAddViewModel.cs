@@ -417,7 +417,7 @@ namespace FendeVio.UI.Main.UI.Editor.ToolTabs.Arches
         }
 
         /// <summary>
-        /// Drops the behavior of the other mode, builds a new one for the current mode, loads edit
+        /// Drops the behaviors of both modes, builds a new one for the current mode, loads edit
         /// or default values, then subscribes and registers it. Throws if the job or metadata is
         /// missing.
         /// </summary>
@@ -431,6 +431,7 @@ namespace FendeVio.UI.Main.UI.Editor.ToolTabs.Arches
             if (IsInRadiusMode)
             {
                 CleanupArchHeightModeBehavior();
+                CleanupArchRadiusModeBehavior();
 
                 ArchRadiusModeDrawingBehavior = new ArchRadiusModeDrawingBehavior(QuickToaster, _appService.Job.Vendor.IsMetric);
                 if (EditRequest != null)
@@ -493,7 +494,7 @@ namespace FendeVio.UI.Main.UI.Editor.ToolTabs.Arches
                 CleanupArchRadiusModeBehavior();
                 if (ArchHeightModeDrawingBehavior != null)
                 {
-                    CleanupArchRadiusModeBehavior();
+                    CleanupArchHeightModeBehavior();
                 }
                 ArchHeightModeDrawingBehavior = new ArchHeightModeDrawingBehavior(QuickToaster, _appService.Job.Vendor.IsMetric, ElevationMetadata);
                 if (EditRequest != null)
