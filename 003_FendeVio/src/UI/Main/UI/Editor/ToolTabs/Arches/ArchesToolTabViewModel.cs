@@ -263,9 +263,9 @@ namespace FendeVio.UI.Main.UI.Editor.ToolTabs.Arches
 
         /// <summary>
         /// Runs as async void because it is bound to a command, so an exception thrown by either
-        /// await is not returned to a caller. The steps run in a fixed order: remove from the
-        /// panel, remove from the elevation, rebuild the model, mark it dirty, save locally, then
-        /// send the job.
+        /// await is not returned to a caller; it is shown and logged here. The steps run in a fixed
+        /// order: remove from the panel, remove from the elevation, rebuild the model, mark it dirty,
+        /// save locally, then send the job.
         /// </summary>
         public async void DeleteArch(string id)
         {
@@ -297,11 +297,19 @@ namespace FendeVio.UI.Main.UI.Editor.ToolTabs.Arches
                 // that follows.
                 ActiveElevation.Model.IsDirty = true;
                 
-                // save the model to the local db to have local in memory cache of drawing with updated model
-                await _appService.ProcessActiveElevation();
-                
-                //save the job to the cloud to persist
-                await _apiClient.JobPatchClient.UpdateJob(_appService.Job);
+                try
+                {
+                    // save the model to the local db to have local in memory cache of drawing with updated model
+                    await _appService.ProcessActiveElevation();
+                    
+                    //save the job to the cloud to persist
+                    await _apiClient.JobPatchClient.UpdateJob(_appService.Job);
+                }
+                catch (Exception ex)
+                {
+                    QuickToaster?.ShowError("Unable to save the job after deleting the arch command.");
+                    _errorLogger.Catch2(ex, false, null);
+                }
 
             }
             else
