@@ -379,12 +379,11 @@ namespace FendeVio.UI.Main.UI.Editor.ToolTabs.Joints
 
                 HighlightClosestJoint(mouseWorldLocation);
 
-                // When the hover target changes, every tracked part-number text is removed. That
-                // includes the texts placed on the drawing by HighlightSelectableEntities, not
-                // only hover ones.
+                // When the hover target changes while part numbers are switched off, any tracked
+                // part-number texts still on the drawing are removed.
                 if (_lastHoveredEntity != MatchingEntity)
                 {
-                    if (_lastHoveredEntity != null)
+                    if (_lastHoveredEntity != null && !ShowPartNumbers)
                     {
                         RemovePartNumberEntities();
                     }
@@ -414,7 +413,7 @@ namespace FendeVio.UI.Main.UI.Editor.ToolTabs.Joints
                 }
                 else if (MatchingEntity == null && _lastHoveredEntity != null)
                 {
-                    RemovePartNumberEntities();
+                    if (!ShowPartNumbers) RemovePartNumberEntities();
                     _lastHoveredEntity = null;
                 }
             }
