@@ -437,17 +437,18 @@ namespace FendeVio.UI.Main.UI.Editor.ToolTabs.OperableWindows
         }
 
         /// <summary>
-        /// IsBusy is always cleared in finally, including on the early returns below.
+        /// Once set, IsBusy is always cleared in finally, including on the early returns below.
         /// </summary>
         private async void DeleteOpCommand(OperableWindowCommand opWinCmd)
         {
+            if (IsBusy)
+            { 
+                QuickToaster?.ShowWarning("Please wait for the current operation to complete before trying to delete another operable window command.");
+                return;
+            }
+
             try
             {
-                if (IsBusy)
-                { 
-                    QuickToaster?.ShowWarning("Please wait for the current operation to complete before trying to delete another operable window command.");
-                }
-
                 IsBusy = true;
 
                 if (opWinCmd == null)
