@@ -292,6 +292,12 @@ public class RakeDrawingBehavior : DrawingSelectionBehavior
         // The flag is set before the base detach, so an overlay redraw during teardown returns
         // early instead of touching disposed state.
         _isDetaching = true;
+        if (ActiveDrawing is not null)
+        {
+            ActiveDrawing.KeyDown -= OnKeyDown;
+            ActiveDrawing.KeyUp -= OnKeyUp;
+        }
+
         base.OnDetached();
     }
 
