@@ -215,10 +215,11 @@ namespace FendeVio.UI.Main.UI.Editor.ToolTabs.Rake
                 IsValidRake = e.IsValidRake;
                 IsTopRake = e.IsTopRake;
 
-                // The list is rebuilt only when the point count changes. Moves that keep the count
-                // are not copied into Points here. Validity and top/bottom still update every
-                // time.
-                if (Points.Count == e.PointList.Count)
+                // The list is rebuilt only when the point count or a coordinate changes. Typed edits
+                // that already match the behaviour leave Points as it is. Validity and top/bottom
+                // still update every time.
+                if (Points.Count == e.PointList.Count &&
+                    Points.Select(p => (p.X, p.Y)).SequenceEqual(e.PointList.Select(p => (p.X, p.Y))))
                     return;
 
                 // Handlers are detached from the old instances before the list is replaced, so
