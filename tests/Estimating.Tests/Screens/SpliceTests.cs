@@ -1,9 +1,13 @@
 using System.Collections.Generic;
+using FendeVio.Core.Infrastructure;
+using FendeVio.Core.Metadata;
+using FendeVio.Data.Services;
 using FendeVio.Models;
 using FendeVio.Models.Commands;
 using FendeVio.Modules.Main.Services;
 using FendeVio.Modules.Main.UI.Common;
 using FendeVio.UI.Main.UI.Editor.ToolTabs.Splice;
+using ToastNotifications;
 using Xunit;
 
 namespace Estimating.Tests.Screens;
@@ -30,5 +34,22 @@ public class SpliceTests
         Assert.Equal(0, AutoSplice.GetSpliceConfigurationOffset(new SpliceConfigurationModel
         { PressurePlateOffset = 0.1, PressurePlateGap = 1, FaceCoverOffset = 0, FaceCoverGap = 2 }));
         Assert.Equal(0, AutoSplice.GetSpliceConfigurationOffset(null!));
+    }
+
+    [Fact]
+    public void Auto_splicing_that_finds_no_receptor_splice_still_saves_the_removal_of_the_old_ones()
+    {
+        var elevation = new Elevation { Id = "E1" };
+        elevation.Commands.Add(new SpliceCommand { Type = SpliceType.Receptor, Selection = new List<int> { 0 } });
+        var wrapper = new ElevationWrapper(elevation);
+        var app = Fake.Of<IAppService>(out var appFake);
+        appFake.On("get_Job", _ => new Job());
+        var metadata = new ElevationMetadata { FramingSystem = new FramingSystem() };
+
+        AutoSplice.AutoApplyReceptorSplices(metadata, wrapper, app, Fake.Of<IApiClient>(), new Notifier(_ => { }), Fake.Of<IErrorLogger>());
+
+        Assert.Empty(wrapper.ElevationCommands);
+        Assert.Empty(elevation.Commands);
+        Assert.True(elevation.IsDirty);
     }
 }

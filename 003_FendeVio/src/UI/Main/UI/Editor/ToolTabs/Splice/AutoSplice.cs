@@ -80,6 +80,7 @@ namespace FendeVio.UI.Main.UI.Editor.ToolTabs.Splice
             if (elevation == null) return;
 
             // Clear existing receptor splices for this elevation
+            int removedSplices = elevation.ElevationCommands.OfType<SpliceCommand>().Count(c => c.Type == SpliceType.Receptor);
             DeleteElevationCommandsBySpliceType(elevation, SpliceType.Receptor);
 
             // Calculate splice positions
@@ -280,9 +281,9 @@ namespace FendeVio.UI.Main.UI.Editor.ToolTabs.Splice
             }
 
             // Mark elevation as dirty if we made changes
-            if (totalSplices > 0)
+            if (totalSplices > 0 || removedSplices > 0)
             {
-                // The model is only refreshed and flagged dirty when commands were actually added.
+                // The model is only refreshed and flagged dirty when commands were actually added or removed.
                 elevation.UpdateModel();
                 elevation.Model.IsDirty = true;
             }
@@ -331,6 +332,7 @@ namespace FendeVio.UI.Main.UI.Editor.ToolTabs.Splice
             var vendor = job.Vendor ?? throw new NullReferenceException("Vendor must not be null on the job when calling AutoApplyVerticalSplices");
 
             // Existing vertical splices are cleared before new ones are generated.
+            int removedSplices = elevation.ElevationCommands.OfType<SpliceCommand>().Count(c => c.Type == SpliceType.Vertical);
             DeleteElevationCommandsBySpliceType(elevation, SpliceType.Vertical);
 
             var assemblyAndMaxFragments = GetAssemblyMaxFragmentLengths(metadata, job, elevation.Model);
@@ -421,6 +423,12 @@ namespace FendeVio.UI.Main.UI.Editor.ToolTabs.Splice
                 elevation.UpdateModel();
                 elevation.Model.IsDirty = true;
                 result += $"Vertical splice added at: {newSpliceCommand.SplicePosition:F2}\r\nIn Vertical(s): {string.Join(", ", verticalNumbers.Select(n => n.ToString()))}\r\n";
+            }
+
+            if (totalSplices == 0 && removedSplices > 0)
+            {
+                elevation.UpdateModel();
+                elevation.Model.IsDirty = true;
             }
 
             if (totalSplices == 0)
