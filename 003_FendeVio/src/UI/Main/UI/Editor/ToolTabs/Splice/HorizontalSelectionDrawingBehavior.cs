@@ -118,14 +118,16 @@ namespace FendeVio.UI.Main.UI.Editor.ToolTabs.Splice
             {
                 throw new Exception("ActiveDrawing was unexpectedly null");
             }
-            // Temp entities are rebuilt from scratch, but RowRegions and SnapPoints are not
-            // cleared here, so a repeat call appends to both.
+            // Temp entities, RowRegions and SnapPoints are all rebuilt from scratch.
             ActiveDrawing.TempEntities.Clear();
+            RowRegions.Clear();
+            SnapPoints.Clear();
+            currentSnapPoint = null;
             _dimensions.Reset();
 
-            // The null-conditional does not guard the loop: a null ElevationMetadata still throws
-            // when foreach reads HorizontalRows.
-            foreach (var horRow in ElevationMetadata?.HorizontalRows)
+            // Rows are only read when ElevationMetadata is set.
+            if (ElevationMetadata != null)
+            foreach (var horRow in ElevationMetadata.HorizontalRows)
             {
                 var rowOutline = horRow.RowOutline;
                 if (rowOutline != null)
