@@ -425,7 +425,7 @@ namespace FendeVio.UI.Main.UI.Editor.ToolTabs.StopAdapters
             }
         }
 
-        private async void AddToLites(Entity selectedEntity, ElevationMetadata elevationMetadata)
+        private void AddToLites(Entity selectedEntity, ElevationMetadata elevationMetadata)
         {
             // Add mode needs an option; the handler returns earlier when none is selected.
             if (SelectedItem == null)
