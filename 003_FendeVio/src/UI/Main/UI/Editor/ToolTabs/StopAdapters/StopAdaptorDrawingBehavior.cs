@@ -189,10 +189,10 @@ internal class StopAdaptorDrawingBehavior : DrawingSelectionBehavior
             {
                 // Use the location label as the unique identifier for the window
                 var windowLite = metaOperableWindow.MetaLite;
-                // A window without a location label stops the whole pass, not just this entity, so
-                // any lites after it in Entities get no outline or label.
+                // A window without a location label is skipped, and the lites after it in Entities
+                // are still outlined and labeled.
                 if (windowLite.LocationLabel == null)
-                    return;
+                    continue;
                 if (!addedWindowIds.Contains(windowLite.LocationLabel))
                 {
                     // Track this window ID to prevent duplicates
