@@ -266,7 +266,7 @@ public class OperableWindowTemplateListViewModel : FractionViewModel, INavigatio
             }
 
             // This runs on the row being shown, so the panel arrows match the edited panels.
-            SelectedItem.GenerateCharacteristicsDescription();
+            SelectedItem?.GenerateCharacteristicsDescription();
         }
     }
 
@@ -285,14 +285,21 @@ public class OperableWindowTemplateListViewModel : FractionViewModel, INavigatio
 
     /// <summary>
     /// Called with the row id after an inline cell edit. An unknown id is ignored. Exceptions are
-    /// not caught here.
+    /// logged.
     /// </summary>
     private async void SaveCellEdit(string id)
     {
         var item = Items.FirstOrDefault(x => x.Id == id);
         if (item != null)
         {
-            await _apiClient.OperableWindowTemplates.UpdateAsync(item.ToModel());
+            try
+            {
+                await _apiClient.OperableWindowTemplates.UpdateAsync(item.ToModel());
+            }
+            catch (Exception ex)
+            {
+                _errorLogger.Log(ex);
+            }
         }
     }
 
@@ -342,13 +349,20 @@ public class OperableWindowTemplateListViewModel : FractionViewModel, INavigatio
         // example, "Slider" is saved as "Slider - Copy".
         item.Id = null; // Clear the ID to create a new entity
         item.Description = $"{item.Description} - Copy"; // Append " - Copy" to the description
-        var newItem = await _apiClient.OperableWindowTemplates.CreateAsync(item);
-
-        if (newItem != null)
+        try
         {
-            // Reloads, then selects the copy by its new id.
-            await LoadItems();
-            SelectedItem = Items.FirstOrDefault(x => x.Id == newItem.Id);
+            var newItem = await _apiClient.OperableWindowTemplates.CreateAsync(item);
+
+            if (newItem != null)
+            {
+                // Reloads, then selects the copy by its new id.
+                await LoadItems();
+                SelectedItem = Items.FirstOrDefault(x => x.Id == newItem.Id);
+            }
+        }
+        catch (Exception ex)
+        {
+            _errorLogger.Log(ex);
         }
     }
 
