@@ -97,6 +97,38 @@ public class OperableWindowsTests
         Assert.Equal(Orientation.Vertical, back.Divide);
     }
 
+    [Fact]
+    public void Fewer_panels_on_a_hung_template_drop_the_highest_numbered_panels()
+    {
+        var model = new HungWindowTemplate("Triple hung")
+        {
+            Id = "h1",
+            WindowPanels = new List<WindowPanel> { new() { Swing = Side.Top }, new() { Swing = Side.Bottom }, new() { Swing = Side.None } },
+        };
+        var updated = new List<OperableWindowTemplate>();
+        var templates = Proxy<IOperableWindowTemplateService>((name, args) =>
+        {
+            if (name == "UpdateAsync") updated.Add((OperableWindowTemplate)args![0]!);
+            return Task.CompletedTask;
+        });
+        var api = Proxy<IApiClient>((name, _) => name == "get_OperableWindowTemplates" ? templates : null);
+        var logger = new UpdatesPanelTests.Logger();
+        var vm = new OperableWindowTemplateAddViewModel(null!, null!, null!, null!, new EventAggregator(), null!, api, logger)
+        {
+            WindowManager = Proxy<IWindowManager>((_, _) => null),
+        };
+        var template = new HungWindowTemplateViewModel(model);
+        var request = new OperableWindowTemplateAddNavigationRequest(ModificationMode.Edit, ObjectScope.Catalog, template);
+        vm.OnNavigatedTo(new NavigationContext(null, null, new NavigationParameters { { "request", request } }));
+
+        vm.NumberOfPanels = 2;
+        vm.SaveCommand.Execute();
+
+        Assert.Empty(logger.Caught);
+        var saved = Assert.IsType<HungWindowTemplate>(Assert.Single(updated));
+        Assert.Equal(new[] { Side.Top, Side.Bottom }, saved.WindowPanels.Select(p => p.Swing));
+    }
+
     private static T Proxy<T>(System.Func<string, object?[]?, object?> handler)
     {
         var proxy = System.Reflection.DispatchProxy.Create<T, UpdatesPanelTests.FakeApi>();

@@ -103,11 +103,11 @@ public class OperableWindowTemplateAddViewModel : BindableBase, INavigationAware
 				}
 				else if (sp.WindowPanels.Count > NumberOfPanels)
 				{
-					// Removes from the end, so going from 4 to 2 drops the last two entries in
-					// list order.
+					// Removes the highest-numbered panels, so going from 4 to 2 drops panels 3 and
+					// 4; for hung templates these are at the front of the list.
 					for (int i = sp.WindowPanels.Count; i > NumberOfPanels; i--)
 					{
-						sp.WindowPanels.RemoveAt(i-1);
+						sp.WindowPanels.RemoveAt(WindowTemplate is HungWindowTemplateViewModel ? 0 : i-1);
 					}
 				}
 				// The list is changed in place, so the template property is raised again to make
@@ -293,10 +293,9 @@ public class OperableWindowTemplateAddViewModel : BindableBase, INavigationAware
 	private DelegateCommand _saveCommand;
 
 	public DelegateCommand SaveCommand =>
-		_saveCommand ?? (_saveCommand = new DelegateCommand(SaveWindowTemplate, CanSave));
+		_saveCommand ?? (_saveCommand = new DelegateCommand(SaveWindowTemplate, CanSave).ObservesProperty(() => WindowTemplate));
 	/// <summary>
-	/// CanSave is not re-queried when WindowTemplate changes, so the button state reflects only the
-	/// last evaluation.
+	/// CanSave is re-queried whenever WindowTemplate changes.
 	/// </summary>
 	private bool CanSave()
 	{
