@@ -256,9 +256,16 @@ public class ProposalViewModel : BindableBase, INavigationAware, IWindowManagerA
     private async void PrintCommandExecute()
     {
         // The user is prompted about job errors; a true result stops the print.
-        if (_reportReadinessService.JobHasErrorsPrompt()) return;
+        try
+        {
+            if (_reportReadinessService.JobHasErrorsPrompt()) return;
 
-        await _reportService.ShowReport(CalvobexReport.ProposalReport, BuildOptions());
+            await _reportService.ShowReport(CalvobexReport.ProposalReport, BuildOptions());
+        }
+        catch (Exception e)
+        {
+            await _errorLogger.Catch(e, true);
+        }
     }
 
     private DelegateCommand _saveCommand;
@@ -344,9 +351,9 @@ public class ProposalViewModel : BindableBase, INavigationAware, IWindowManagerA
         _eventAggregator.GetEvent<JobFramingSystemsChangedEventArgs.ProposalImageStatusEvent>()
             .Subscribe(OnProposalImageStatus, ThreadOption.UIThread);
 
-        if (_reportService.IsRegeneratingProposalImages)
+        IsBusy = _reportService.IsRegeneratingProposalImages;
+        if (IsBusy)
         {
-            IsBusy = true;
             BusyMessage = _reportService.ProposalImageStatusMessage ?? BusyMessage;
         }
 
