@@ -93,9 +93,7 @@ namespace FendeVio.ViewModels
         }
 
         /// <summary>
-        /// Loads fewer fields than ToModel writes: StockLength, Multiplier, JobName and
-        /// RecordNumber keep their current values, so ToModel after CopyFrom on a fresh object
-        /// writes zeros or null for them.
+        /// Loads the persisted fields that ToModel writes, together with State and AddedBy.
         /// </summary>
         public void CopyFrom(CutListItem item)
         {
@@ -111,6 +109,10 @@ namespace FendeVio.ViewModels
             this.FinishIndex = item.FinishIndex;
             this.Quantity = item.Quantity;
             this.Save = item.Save;
+            this.StockLength = item.StockLength;
+            this.Multiplier = item.Multiplier;
+            this.JobName = item.JobName;
+            this.RecordNumber = item.RecordNumber;
         }
 
         #region ViewModel CutListItem Properties
