@@ -155,7 +155,7 @@ namespace FendeVio.Controls.CatalogFinishes
                 }
                 if(OldFinishName == null)
                 {
-                    Finish finish = new Finish() { Name = vm.Name};
+                    Finish finish = vm.ToModel();
                     finishService.Insert(finish);
                     // The index assigned by the insert is copied back so later deletes clear
                     // prices for the right finish slot.
@@ -219,8 +219,8 @@ namespace FendeVio.Controls.CatalogFinishes
         }
 
         /// <summary>
-        /// Deletes need a yes for each selected finish; any "No" cancels the grid removal, though
-        /// finishes confirmed earlier in the same loop are already deleted.
+        /// Deletes need a yes for each selected finish; any "No" cancels the grid removal before
+        /// any finish is deleted.
         /// </summary>
         private void ExecuteDeleteFinishComand(GridViewDeletingEventArgs e)
         {
@@ -230,7 +230,7 @@ namespace FendeVio.Controls.CatalogFinishes
             }
 
             // The last remaining finish is kept, so a catalog never ends with no finishes.
-            if(Finishes.Count == 1)
+            if(e.Items.Cast<object>().Count() >= Finishes.Count)
             {
                 e.Cancel = true;
                 MessageBox.Show("At least 1 finish is required. Finish could not be deleted.");
@@ -241,19 +241,20 @@ namespace FendeVio.Controls.CatalogFinishes
             {
                 foreach (FinishViewModel vm in e.Items)
                 {
-                    if (MessageBox.Show("This cannot be undone except with a backup. Delete '" + vm.Name + "' price data for all parts in the catalog list?", "Delete Finish '" + vm.Name + "'?", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
-                    {
-                        finishService.Delete(vm.Name);
-                        // Prices are cleared only for a non-negative index; a negative index has
-                        // no price slot to clear.
-                        if(vm.Index >= 0)
-                        {
-                            partService.ClearAllPricesForFinish(vm.Index);
-                        }
-                    }
-                    else
+                    if (MessageBox.Show("This cannot be undone except with a backup. Delete '" + vm.Name + "' price data for all parts in the catalog list?", "Delete Finish '" + vm.Name + "'?", MessageBoxButton.YesNo) != MessageBoxResult.Yes)
                     {
                         e.Cancel = true;
+                        return;
+                    }
+                }
+                foreach (FinishViewModel vm in e.Items)
+                {
+                    finishService.Delete(vm.Name);
+                    // Prices are cleared only for a non-negative index; a negative index has
+                    // no price slot to clear.
+                    if(vm.Index >= 0)
+                    {
+                        partService.ClearAllPricesForFinish(vm.Index);
                     }
                 }
             }
