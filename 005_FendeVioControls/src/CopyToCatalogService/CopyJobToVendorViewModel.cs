@@ -86,6 +86,7 @@ namespace FendeVio.Controls.CopyToCatalogService
         public void OnCatalogSelected()
         {
             CatalogFinishes = null;
+            SelectedFinish = null;
             if (SelectedCatalog == null)
             {
                 return;

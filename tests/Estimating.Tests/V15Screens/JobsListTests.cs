@@ -107,6 +107,36 @@ namespace Estimating.Tests.V15Screens
             Assert.Equal((elevation.FrameId, elevation.Id, "Storefront 2 x 4-1/2"), (system.Id, system.ElevationId, system.Description));
         }
 
+        // Copy to Vendor: after a catalog whose finish was chosen, picking one that will not open leaves no
+        // finish chosen and Copy off, rather than copying with the first catalog's finish.
+        [Fact]
+        public void PickingACatalogThatWillNotOpenClearsTheFinishAndTurnsCopyOff()
+        {
+            var jobId = v15.Root.AddJob("Main St. Storefront");
+            var other = Path.Combine(v15.Root.Folder, "Other Metal Vendor.mdb");
+            DatabaseSchema.CreateVendorDatabase(other, V15Logic.V15Root.AppVersion);
+            var otherConnection = V15Data.V15Databases.Open(other);
+            new FinishService(new VendorConnectionProvider(otherConnection)).Insert(new Finish { Name = "Bronze" });
+            otherConnection.Close();
+            foreach (var catalog in new[] { new Catalog { Name = "Other Metal Vendor", FullPath = other },
+                                            new Catalog { Name = "Moved Vendor", FullPath = Path.Combine(v15.Root.Folder, "Moved Vendor.mdb") } })
+            {
+                v15.Kernel.Get<ICatalogService>().Insert(catalog);
+                v15.Kernel.Get<ICatalogService>().Update(catalog);
+            }
+            var dialog = v15.Kernel.Get<CopyJobToVendorViewModel>();
+            dialog.OnDialogOpening(new DialogParameters().Add("jobId", jobId));
+
+            dialog.SelectedCatalog = dialog.Catalogs.Single(c => c.Name == "Other Metal Vendor");
+            Assert.Equal("Bronze", dialog.SelectedFinish.Name);
+            dialog.SelectedCatalog = dialog.Catalogs.Single(c => c.Name == "Moved Vendor");
+
+            Assert.Contains(v15.Shown, s => s.StartsWith("ShowError: Error Loading Target Catalog"));
+            Assert.Null(dialog.SelectedFinish);
+            Assert.False(dialog.CopyCommand.CanExecute(null));
+            dialog.CanCloseDialog();
+        }
+
         /// <summary>The dialog service without windows: <see cref="Open"/> acts as the user in the dialog and gives what it closed with.</summary>
         public class DialogUser : DispatchProxy
         {
