@@ -130,6 +130,10 @@ namespace FendeVio.Controls.CutList
 				var finish = autoSuggestBox.Text;
                 var selectedItem = autoSuggestBox.DataContext as CutListItemViewModel;
                 var part = vm.Parts.FirstOrDefault(p => p.PartNumber == autoSuggestBox.Text);
+				if (selectedItem == null || part == null)
+				{
+					return;
+				}
 				var defaultFinish = part.Finishes.FirstOrDefault(pf => pf.Index == vm.Job.DefaultFinishIndex);
 				if (defaultFinish == null)
 				{
