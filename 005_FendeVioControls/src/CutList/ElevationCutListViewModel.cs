@@ -413,7 +413,14 @@ namespace FendeVio.Controls.CutList
                 // compile marks the row invalid so the edit stays open.
                 if (args.EditOperationType == GridViewEditOperationType.Insert)
                 {
-                    InsertTheCutListItem(cli);
+                    if (cli.Id == 0)
+                    {
+                        InsertTheCutListItem(cli);
+                    }
+                    else
+                    {
+                        this.UpdateTheCutListItem(cli);
+                    }
                     appService.CutListGenerator.CompileCutList();
                 }
                 else if (args.EditOperationType == GridViewEditOperationType.Edit)
@@ -582,9 +589,19 @@ namespace FendeVio.Controls.CutList
             if (eventName == "CutListItemAdded")
             {
                 var args = JsonConvert.DeserializeObject<CutListItemEventArgs>(data, new JsonSerializerSettings() { Culture = CultureInfo.InvariantCulture });
-                // Added items are not filtered by elevation and get no part or job fields filled
-                // in.
-                CutListItems.Add(new CutListItemViewModel(args.CutListItem));
+                // Only items stored under this elevation are added, with part and job fields
+                // filled in.
+                var item = cutListItemService.FindByElevationId(Elevation.Id).FirstOrDefault(c => c.Id == args.CutListItem.Id);
+                if (item != null)
+                {
+                    var clvm = new CutListItemViewModel(item);
+                    this.RefreshPartInfoOfCutListItem(clvm);
+                    clvm.JobName = Job.Name;
+                    clvm.ElevationCode = Elevation.Code;
+                    clvm.ElevationName = Elevation.Name;
+                    clvm.ElevationSortIndex = Elevation.SortIndex;
+                    CutListItems.Add(clvm);
+                }
             }
             else if (eventName == "CutListItemUpdated")
             {

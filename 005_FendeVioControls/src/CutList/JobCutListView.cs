@@ -176,6 +176,7 @@ namespace FendeVio.Controls.CutList
                         var copy = selected.Copy();
 						// Zeroed so the copy is a new record rather than a duplicate of the source
 						// row's identity and stock results.
+						copy.Id = 0;
 						copy.RecordNumber = 0;
 						copy.StockNumber = 0;
 						copy.Finish = vm.Job.DefaultFinish;
