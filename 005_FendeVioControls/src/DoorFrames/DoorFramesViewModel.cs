@@ -300,7 +300,7 @@ namespace FendeVio.Controls.DoorFrames
 
         /// <summary>
         /// Asks for confirmation first. Only an explicit Yes deletes. After the reload the
-        /// selection refers to an object that is no longer listed.
+        /// selection is cleared.
         /// </summary>
         private void ExecuteDeleteCommand()
         {
@@ -314,6 +314,7 @@ namespace FendeVio.Controls.DoorFrames
 
                 doorFrameService.DeleteById(SelectedSystem.Id);
                 RefreshSystems();
+                SelectedSystem = null;
             }
             catch (Exception ex)
             {

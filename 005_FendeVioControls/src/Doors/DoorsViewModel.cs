@@ -250,10 +250,10 @@ namespace FendeVio.Controls.Doors
                 if (result != MessageBoxResult.Yes)
                     return;
 
-                // Deletes by Id and then reloads. After the reload, SelectedSystem still holds the
-                // removed object.
+                // Deletes by Id and then reloads. After the reload the selection is cleared.
                 doorService.DeleteById(SelectedSystem.Id);
                 RefreshSystems();
+                SelectedSystem = null;
             }
             catch (Exception ex)
             {

@@ -338,9 +338,10 @@ namespace FendeVio.Controls.FramingSystems
                 }
                 
                 // The delete is permanent once the user confirms, and the list is reloaded from
-                // the store afterwards.
+                // the store afterwards and the selection cleared.
                 framingSystemService.Delete(SelectedSystem.Id);
                 RefreshSystems();
+                SelectedSystem = null;
             }
             catch (Exception error)
             {
