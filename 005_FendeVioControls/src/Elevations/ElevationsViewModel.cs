@@ -170,7 +170,7 @@ namespace FendeVio.Controls.Elevations
         public RelayCommand<object> DeleteCommand =>
                    _deleteCommand ?? (_deleteCommand = new RelayCommand<object>(
                        ExecuteDeleteCommand,
-                       (e) => ((GridViewDeletedEventArgs)e).Items.Count() > 0));
+                       (e) => (e as GridViewDeletedEventArgs)?.Items.Count() > 0));
 
         private void ExecuteDeleteCommand(object e)
         {
@@ -206,6 +206,7 @@ namespace FendeVio.Controls.Elevations
                         appService.CurrentElevation = null;
                     }
                     appService.CurrentJob.Elevations.RemoveAll(elev => elev.Id == elevation.Id);
+                    Elevations.RemoveAll(elev => elev.Id == elevation.Id);
                 }
 
                 // re-order elevations
