@@ -399,7 +399,7 @@ namespace FendeVio.Controls.Elevations
                 // When editing, the elevation's own code is skipped. In new and copy modes
                 // Elevation is either null or the copy source, so the source's code also counts as
                 // taken.
-                if (elevation.Code == elevationCode && elevation.Id != this.Elevation?.Id)
+                if (elevation.Code == elevationCode && (Mode != "edit" || elevation.Id != this.Elevation?.Id))
                 {
                     ErrorMessage = "An Elevation with the Code '" + elevationCode + "' already exists.";
                     return;
