@@ -62,7 +62,7 @@ namespace FendeVio.Controls.Elevations
                     // if there is a problem with saving the layout, just ignore it
                 }
                 // The parent window found here is never used.
-                Window window = (Window)LogicalTreeHelper.GetParent(this);
+                Window window = LogicalTreeHelper.GetParent(this) as Window;
             }
         }
 
