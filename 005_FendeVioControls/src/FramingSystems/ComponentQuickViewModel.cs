@@ -189,7 +189,7 @@ namespace FendeVio.Controls.FramingSystems
         {
             try {
                 if (cpvm.Part == null && !string.IsNullOrEmpty(cpvm.InputText)) {
-                    if (FindPart(cpvm.PartNumber) == null) {
+                    {
                         // Give the owner a chance to add this as a new part if it wants to
                         var part = FindPart(cpvm.PartNumber);
                         if (part == null) {
