@@ -149,8 +149,8 @@ namespace FendeVio.Controls.FramingSystems
         }
         public bool IsCopyFromMaster
         {
-            // True when OriginalFrameId is 0, or when there is no system yet.
-            get => (FramingSystem?.OriginalFrameId ?? 0) == 0;
+            // True when OriginalFrameId is non-zero. False when there is no system yet.
+            get => (FramingSystem?.OriginalFrameId ?? 0) != 0;
         }
         #endregion
 
