@@ -460,15 +460,15 @@ namespace FendeVio.Controls.FramingSystems
             }
         }
         /// <summary>
-        /// WallJambsCanInterruptHeadReceptor reads this flag, but this setter does not notify it,
-        /// so a binding to that property updates only when HasHeadReceptor changes.
+        /// WallJambsCanInterruptHeadReceptor reads this flag, so this setter also notifies it.
         /// </summary>
         public bool WallJambsInterruptHead
         {
             get { return _wallJambsInterruptHead; }
             set
             {
-                Set(() => WallJambsInterruptHead, ref _wallJambsInterruptHead, value);
+                if (Set(() => WallJambsInterruptHead, ref _wallJambsInterruptHead, value))
+                    RaisePropertyChanged(() => WallJambsCanInterruptHeadReceptor);
             }
         }
         public bool WallJambsInterruptHeadReceptor
@@ -492,7 +492,7 @@ namespace FendeVio.Controls.FramingSystems
             }
         }
         /// <summary>
-        /// Like WallJambsInterruptHead, this setter does not notify
+        /// Like WallJambsInterruptHead, this setter also notifies
         /// WallJambsCanInterruptSillReceptor.
         /// </summary>
         public bool WallJambsInterruptSill
@@ -500,7 +500,8 @@ namespace FendeVio.Controls.FramingSystems
             get { return _wallJambsInterruptSill; }
             set
             {
-                Set(() => WallJambsInterruptSill, ref _wallJambsInterruptSill, value);
+                if (Set(() => WallJambsInterruptSill, ref _wallJambsInterruptSill, value))
+                    RaisePropertyChanged(() => WallJambsCanInterruptSillReceptor);
             }
         }
         public bool WallJambsInterruptSillReceptor
