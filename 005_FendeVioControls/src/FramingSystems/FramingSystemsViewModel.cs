@@ -236,8 +236,12 @@ namespace FendeVio.Controls.FramingSystems
 
         void ExecuteSelectCommand()
         {
-            // Passes the id, not the entity, to the caller. This throws if nothing is selected,
-            // because SelectCommand has no CanExecute guard.
+            // Passes the id, not the entity, to the caller. Nothing happens if no system is
+            // selected, because SelectCommand has no CanExecute guard.
+            if (SelectedSystem == null)
+            {
+                return;
+            }
             RequestClose?.Invoke(SelectedSystem.Id);
         }
 
