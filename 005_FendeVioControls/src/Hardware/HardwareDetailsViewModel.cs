@@ -189,11 +189,15 @@ namespace FendeVio.Controls.Hardware
             else
             {
                 // Copying from an initial part adds a finish row priced 0 for each catalogue
-                // finish, on top of the ones the view model built. PartID is reset to 0 so the
+                // finish the view model did not already build. PartID is reset to 0 so the
                 // copy is inserted as a new part.
                 Part = new HardwarePartViewModel(initialPart, Finishes);
                 foreach (Finish f in Finishes)
                 {
+                    if (Part.Finishes.Any(pf => pf.Index == f.Index))
+                    {
+                        continue;
+                    }
                     Part.Finishes.Add(new HardwarePartFinishViewModel()
                     {
                         Name = f.Name,
