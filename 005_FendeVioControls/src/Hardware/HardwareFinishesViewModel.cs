@@ -133,8 +133,8 @@ namespace FendeVio.Controls.Hardware
                 return;
             }
 
-            // Counts only the rows shown, so removing several at once can still reach zero.
-            if (Finishes.Count == 1)
+            // Counts the rows shown against the rows being removed, so at least one always stays.
+            if (Finishes.Count <= e.Items.Count())
             {
                 e.Cancel = true;
                 MessageBox.Show("At least 1 finish is required. Finish could not be deleted.");
@@ -143,17 +143,18 @@ namespace FendeVio.Controls.Hardware
             try
             {
                 // Each selected finish is confirmed on its own. Declining one cancels the grid
-                // delete, but finishes already confirmed in this loop stay deleted in storage.
+                // delete before any finish is deleted in storage.
                 foreach (HardwareFinishViewModel finish in e.Items)
                 {
-                    if (MessageBox.Show("This cannot be undone except with a backup. Delete '" + finish.Name + "' price data for all parts in the hardware list?", "Delete Finish '" + finish.Name + "'?", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
-                    {
-                        hardwareFinishService.Delete(finish.Name);
-                    }
-                    else
+                    if (MessageBox.Show("This cannot be undone except with a backup. Delete '" + finish.Name + "' price data for all parts in the hardware list?", "Delete Finish '" + finish.Name + "'?", MessageBoxButton.YesNo) != MessageBoxResult.Yes)
                     {
                         e.Cancel = true;
+                        return;
                     }
+                }
+                foreach (HardwareFinishViewModel finish in e.Items)
+                {
+                    hardwareFinishService.Delete(finish.Name);
                 }
             }
             catch (Exception ex)
