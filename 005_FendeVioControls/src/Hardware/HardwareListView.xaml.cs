@@ -182,7 +182,7 @@ namespace FendeVio.Controls.Hardware
             try
             {
                 var csv = HardwareGrid.ToCsv(HardwareGrid.Items, true);
-                new FileService().WriteAllText("C:\\Users\\jdoe\\Desktop\\test.csv", csv);
+                new FileService().WriteAllText(System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory), "test.csv"), csv);
             }
             catch (Exception)
             {
