@@ -268,6 +268,10 @@ namespace FendeVio.Controls.Hardware
             set
             {
                 Set(ref this._PackageQuantity, value);
+                for (int i = 0; i < 10; i++)
+                {
+                    RaisePropertyChanged("UnitPrice" + i);
+                }
             }
         }
 
