@@ -617,7 +617,7 @@ namespace FendeVio.Controls.Jobs
       {
         return _importFromFileCommand ?? (_importFromFileCommand =
           new RelayCommand(ExecuteImportFromFileCommand,
-                           () => SelectedJob != null)
+                           () => true)
         );
       }
     }

@@ -137,6 +137,16 @@ namespace Estimating.Tests.V15Screens
             dialog.CanCloseDialog();
         }
 
+        // Jobs list on a catalog with no jobs: Import from file is on, as it needs no selected job.
+        [Fact]
+        public void ImportFromFileIsOnWhenTheCatalogHasNoJobs()
+        {
+            var vm = JobsDialog("No");
+
+            Assert.Empty(vm.Jobs);
+            Assert.True(vm.ImportFromFileCommand.CanExecute(null));
+        }
+
         /// <summary>The dialog service without windows: <see cref="Open"/> acts as the user in the dialog and gives what it closed with.</summary>
         public class DialogUser : DispatchProxy
         {
