@@ -22,7 +22,7 @@ namespace FendeVio.Controls
             DefaultStyleKeyProperty.OverrideMetadata(typeof(PanelQuickSelector), new FrameworkPropertyMetadata(typeof(PanelQuickSelector)));
         }
 
-        private event EventHandler<EventArgs> SelectedPanelsChanged;
+        public event EventHandler<EventArgs> SelectedPanelsChanged;
 
         public static readonly DependencyProperty SelectablePanelsProperty;
         public IEnumerable<PanelQuickSelectorItem> SelectablePanels
