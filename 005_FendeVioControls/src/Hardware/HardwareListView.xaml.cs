@@ -184,8 +184,9 @@ namespace FendeVio.Controls.Hardware
                 var csv = HardwareGrid.ToCsv(HardwareGrid.Items, true);
                 new FileService().WriteAllText(System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory), "test.csv"), csv);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                MessageBox.Show(ex.Message);
             }
         }
 

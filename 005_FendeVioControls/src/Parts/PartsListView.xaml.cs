@@ -210,10 +210,11 @@ namespace FendeVio.Controls.Parts
             try
             {
                 var content = PartsListGrid.ToCsv(PartsListGrid.Items, skipHeader: true);
-                new FileService().WriteAllText("C:\\Users\\User\\Desktop\\test.csv", content);
+                new FileService().WriteAllText(System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory), "test.csv"), content);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                MessageBox.Show(ex.Message);
             }
         }
 
