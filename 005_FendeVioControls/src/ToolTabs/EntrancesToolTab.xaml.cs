@@ -200,8 +200,8 @@ namespace FendeVio.Controls.ToolTabs
         }
         /// <summary>
         /// Deletes the frame, its leaf if any, and the panel's "doorframe" command in one
-        /// transaction. A failure inside it is rolled back without a message, and the elevation is
-        /// still marked dirty and republished.
+        /// transaction. A failure inside it is rolled back and reported, and the elevation is not
+        /// marked dirty or republished.
         /// </summary>
         private void ExecuteRemoveEntranceCommand()
         {
@@ -244,6 +244,7 @@ namespace FendeVio.Controls.ToolTabs
                 catch (Exception)
                 {
                     conn.RollbackTrans();
+                    throw;
                 }
 
                 this.appService.CurrentElevation.IsDirty = true;
@@ -395,8 +396,8 @@ namespace FendeVio.Controls.ToolTabs
             }
         }
         /// <summary>
-        /// The old frame is deleted before the dialog result is checked against the database, so a
-        /// failing FindOne or copy leaves the panel with no frame. The elevation command is left as
+        /// The old frame is deleted and the chosen frame copied in one transaction, so a failing
+        /// FindOne or copy leaves the old frame in place. The elevation command is left as
         /// it is.
         /// </summary>
         private void ExecuteSwapDoorFrameCommand()
@@ -407,10 +408,22 @@ namespace FendeVio.Controls.ToolTabs
                 if(doorFrameId == 0)
                     return;
 
-                this.doorFrameService.DeleteById(SelectedEntrance.DoorFrameId);
-                var doorframe = this.doorFrameService.FindOne(doorFrameId, true);
+                ADODB.Connection conn = this.connectionProvider.Connection;
+                conn.BeginTrans();
+                try
+                {
+                    this.doorFrameService.DeleteById(SelectedEntrance.DoorFrameId);
+                    var doorframe = this.doorFrameService.FindOne(doorFrameId, true);
 
-                this.elevationDoorFrameService.CopyDoorFrameToElevation(this.appService.CurrentElevation, doorframe, this.appService.CurrentJob.Parts, this.SelectedEntrance.PanelNumber);
+                    this.elevationDoorFrameService.CopyDoorFrameToElevation(this.appService.CurrentElevation, doorframe, this.appService.CurrentJob.Parts, this.SelectedEntrance.PanelNumber);
+
+                    conn.CommitTrans();
+                }
+                catch (Exception)
+                {
+                    conn.RollbackTrans();
+                    throw;
+                }
 
                 this.appService.CurrentElevation.IsDirty = true;
                 this.eventAggregator.Publish("ElevationUpdated");
@@ -450,13 +463,25 @@ namespace FendeVio.Controls.ToolTabs
                 if (doorId == 0)
                     return;
 
-                if (this.SelectedEntrance.DoorLeafId > 0)
+                ADODB.Connection conn = this.connectionProvider.Connection;
+                conn.BeginTrans();
+                try
                 {
-                    this.doorService.DeleteById(SelectedEntrance.DoorLeafId);
-                }
-                var door = this.doorService.FindOne(doorId, true);
+                    if (this.SelectedEntrance.DoorLeafId > 0)
+                    {
+                        this.doorService.DeleteById(SelectedEntrance.DoorLeafId);
+                    }
+                    var door = this.doorService.FindOne(doorId, true);
 
-                this.elevationDoorService.CopyDoorToElevation(this.appService.CurrentElevation, door, this.appService.CurrentJob.Parts, this.SelectedEntrance.PanelNumber);
+                    this.elevationDoorService.CopyDoorToElevation(this.appService.CurrentElevation, door, this.appService.CurrentJob.Parts, this.SelectedEntrance.PanelNumber);
+
+                    conn.CommitTrans();
+                }
+                catch (Exception)
+                {
+                    conn.RollbackTrans();
+                    throw;
+                }
 
                 // Defers the dirty flag and the publish until the dispatcher processes its queue,
                 // after the current call finishes.
