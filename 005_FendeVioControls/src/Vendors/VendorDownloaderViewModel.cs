@@ -283,7 +283,7 @@ namespace FendeVio.Controls.Vendors
                 {
                     if (cancellationToken.IsCancellationRequested)
                     {
-                        return;
+                        cancellationToken.ThrowIfCancellationRequested();
                     }
 
                     // This is resolved before the existence check, so an entry pointing outside
