@@ -573,7 +573,7 @@ namespace FendeVio.Controls.Vendors
                 MessageBoxResult result = messageDialog.Show("The selected catalog(s) will be removed from the list, but will still exist on your computer. Continue?", "Remove the catalog(s)?", MessageBoxButton.YesNo);
 
                 // Exit if the user chooses not to remove the catalogs
-                if (result != MessageBoxResult.Yes) { return; }
+                if (result != MessageBoxResult.Yes) { e.Cancel = true; return; }
 
                 // The grid removes the rows itself after this handler returns, so only the
                 // database entries are deleted here.
@@ -586,7 +586,7 @@ namespace FendeVio.Controls.Vendors
             {
                 messageDialog.ShowError("Error removing catalogs", ex);
                 // Cancelling keeps the rows in the grid when the delete fails. Declining the
-                // prompt returns without cancelling.
+                // prompt also cancels.
                 e.Cancel = true;
             }
         }
