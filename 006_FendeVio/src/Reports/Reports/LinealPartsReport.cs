@@ -447,7 +447,7 @@ namespace FendeVio.Reports.Reports
             textBox5.Style.Font.Size = Unit.Point(9.5);
             textBox5.Style.Padding.Right = Unit.Point(5d);
             textBox5.Style.TextAlign = HorizontalAlign.Right;
-            textBox5.Value = "= Sum(Fields.PartHandling = 2 ? (Fields.UnitPrice/Fields.StockLength) * Fields.Quantity : Fields.UnitPrice * Fields.Quantity)";
+            textBox5.Value = "= Sum(Fields.PartHandling = 2 ? (Fields.UnitPrice/Fields.StockLength) * Fields.StockQuantity : Fields.UnitPrice * Fields.Quantity)";
             textBox4.Location = new PointU(Unit.Inch(5.7), Unit.Inch(1.9));
             textBox4.Name = "textBox4";
             textBox4.Size = new SizeU(Unit.Inch(1.248), Unit.Inch(0.236));
