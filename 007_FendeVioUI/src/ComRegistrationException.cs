@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
+using System.Runtime.Serialization;
 
 namespace FendeVio.UI
 {
@@ -15,6 +16,10 @@ namespace FendeVio.UI
 		}
 
 		public ComRegistrationException(string message, Exception inner) : base(message, inner)
+		{
+		}
+
+		protected ComRegistrationException(SerializationInfo info, StreamingContext context) : base(info, context)
 		{
 		}}
 }
