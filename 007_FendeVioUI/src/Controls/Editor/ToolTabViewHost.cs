@@ -220,6 +220,10 @@ namespace FendeVio.UI.Controls.Editor
             {
                 components.Dispose();
             }
+            if (disposing && eventAggregator != null)
+            {
+                eventAggregator.EventPublished -= AppEventHandler;
+            }
             base.Dispose(disposing);
         }
 
