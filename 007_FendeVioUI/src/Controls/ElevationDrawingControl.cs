@@ -332,10 +332,10 @@ namespace FendeVio.UI.Controls
                     doc.Model.Entities.Add(txt);
 
                     var ext = txt.BoundingBox;
-                    // The window runs from just below and left of the text's top-left insertion
-                    // point out to three times its width and five times its height, leaving margin
-                    // around the prompt. For a 40 by 6 text box the window is (-5,-5) to (120,30).
-                    doc.ZoomWindow(new gPoint(-5, -5), new gPoint(ext.Width * 3, ext.Height * 5));
+                    // The window runs from just below and left of the text's bottom-left corner
+                    // out to three times its width and five times its height, leaving margin
+                    // around the prompt. For a 40 by 6 text box the window is (-5,-11) to (120,30).
+                    doc.ZoomWindow(new gPoint(-5, -ext.Height - 5), new gPoint(ext.Width * 3, ext.Height * 5));
                     doc.Invalidate();
                 }
             }
