@@ -405,7 +405,7 @@ namespace FendeVio.UI.Controls
 
 		private void EditDoorFrameButton_Click(object sender, EventArgs e)
 		{
-			var listItem = radGridView1.CurrentRow.DataBoundItem as EntrancesListItem ?? null;
+			var listItem = radGridView1.CurrentRow?.DataBoundItem as EntrancesListItem ?? null;
 			if (listItem == null) { return; }
 
 			EditDoorFrameClicked?.Invoke(listItem.DoorFrame.Id);
@@ -413,7 +413,7 @@ namespace FendeVio.UI.Controls
 
 		private void EditDoorButton_Click(object sender, EventArgs e)
 		{
-			var listItem = radGridView1.CurrentRow.DataBoundItem as EntrancesListItem ?? null;
+			var listItem = radGridView1.CurrentRow?.DataBoundItem as EntrancesListItem ?? null;
 			if (listItem == null) { return; }
 
 			// Relies on the button being enabled only when the current item has a Door.
