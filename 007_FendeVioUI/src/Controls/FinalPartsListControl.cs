@@ -724,6 +724,7 @@ namespace FendeVio.UI.Controls
             // Inventory rows hold negative quantities, so negating gives a positive count to add
             // back; with no inventory row this is 0.
             var existingInventory = -this.GetInventoryQuantity(sumItem);
+            var existingAdjustments = sumItem.SourceItems.Where(mp => mp.Save && mp.AddedBy != "Inventory").Sum(mp => mp.Quantity);
 
             // Assumes the sum item has at least one source row, since First throws on an empty
             // list. The copy keeps part, finish and price fields, but its note is cleared and it
@@ -736,10 +737,11 @@ namespace FendeVio.UI.Controls
             // shows it without a recompile.
             sumItem.SourceItems.Add(itemCopy);
             
-            // The new row's quantity is chosen so generated + inventory + this adjustment equals
-            // the edited total. Example: generated 10, inventory -4, user sets the total to 3:
+            // The new row's quantity is chosen so generated + inventory + saved rows + this
+            // adjustment equals the edited total. Example: generated 10, inventory -4, no saved
+            // rows, user sets the total to 3:
             // existingInventory is 4, so the quantity is (3 + 4) - 10 = -3, and 10 - 4 - 3 = 3.
-            itemCopy.Quantity = (sumItem.Quantity + existingInventory) - unitCount;
+            itemCopy.Quantity = (sumItem.Quantity + existingInventory) - unitCount - existingAdjustments;
 
             this.MiscJobPartService.InsertOrReplace(itemCopy);
         }
@@ -850,7 +852,7 @@ namespace FendeVio.UI.Controls
 
             foreach (var id in updatedPartIds) {
                 JobPartService.UpdateMultiplier(this.Job.Id, id, multiplierValue);
-                this.Job.Parts[id].Multiplier = multiplierValue;
+                if (this.Job.Parts.ContainsKey(id)) this.Job.Parts[id].Multiplier = multiplierValue;
             }
 
             this.RecompileFinalParts();
@@ -1087,6 +1089,7 @@ namespace FendeVio.UI.Controls
             // part. Parts missing from the main catalog are skipped as well.
             var updatedParts = new HashSet<string>();
             foreach (var part in this.MiscPartList) {
+                if (!this.Job.Parts.ContainsKey(part.PartId)) continue;
                 var jobPart = this.Job.Parts[part.PartId];
                 if (updatedParts.Contains(jobPart.PartNumber)) continue;
                 var masterPart = this.partService.FindOne(jobPart.PartNumber);

@@ -21,6 +21,7 @@ namespace Estimating.Tests.Mono.V15WinForms
         public static IEnumerable<KeyValuePair<string, Action>> All()
         {
             yield return Check.Test("FinalPartsListControlSumsTheStocksAndAdjustmentsOfAJob", FinalPartsListControlSumsTheStocksAndAdjustmentsOfAJob);
+            yield return Check.Test("FinalPartsListControlEditedTotalCountsTheStoredAdjustments", FinalPartsListControlEditedTotalCountsTheStoredAdjustments);
         }
 
         /// <summary>
@@ -49,6 +50,25 @@ namespace Estimating.Tests.Mono.V15WinForms
                     Check.Equal(9.75m, (decimal)rows[1].Cells["UnitPrice"].Value, "sill unit price");
                     // Priced by the package (the job's default): 3 packages of 1 at 9.75.
                     Check.Equal(29.25m, (decimal)rows[1].Cells["TotalPrice"].Value, "sill total");
+                }
+            }
+        }
+
+        /// <summary>
+        /// The sill total (the optimizer's 1 and the stored adjustment of 2) edited to 5: the new
+        /// adjustment makes up only the difference, so the optimizer's and the stored rows add up to 5.
+        /// </summary>
+        private static void FinalPartsListControlEditedTotalCountsTheStoredAdjustments()
+        {
+            using (V15Jobs jobs = new V15Jobs())
+            {
+                FinalPartsListControl control = NewFilledControl(jobs, out StockListItems stocks);
+                using (Form form = V15Jobs.Show(control))
+                {
+                    V15Jobs.GridOf(control).Rows.ToList()[1].Cells["Quantity"].Value = 5f;
+
+                    float stored = control.MiscJobPartService.FindByJobId(control.Job.Id).Where(p => p.PartId == 9).Sum(p => p.Quantity);
+                    Check.Equal(5f, 1 + stored, "the sill's optimizer and stored rows");
                 }
             }
         }
