@@ -761,8 +761,7 @@ namespace FendeVio.UI.Controls
 
         private void gridViewHelper_SelectedItemChanged(object sender, CurrentRowChangedEventArgs e) {
             this.SelectedItem = (MiscPart)e.CurrentRow.DataBoundItem;
-            // Invoked without a null check, so this throws if no handler is attached.
-            this.SelectedItemChanged.Invoke();
+            this.SelectedItemChanged?.Invoke();
         }
 
         private void gridViewHelper_CellValidating(object sender, CellValidatingEventArgs e) {

@@ -296,7 +296,7 @@ namespace FendeVio.UI.Controls
 		private void gridViewHelper_SelectedItemChanged(object sender, CurrentRowChangedEventArgs e)
 		{
 			SelectedItem = (StockListItem)e.CurrentRow.DataBoundItem;
-			SelectedItemChanged();
+			SelectedItemChanged?.Invoke();
 		}
 
 		//When a row has been updated:
@@ -338,7 +338,7 @@ namespace FendeVio.UI.Controls
 
 						if (methodInfo != null)
 						{
-							allInitialValuesAreEqual = (bool)(dynamic)methodInfo.Invoke(kvp.Value, new object[] { e.Row.Cells[kvp.Key].Value });
+							allInitialValuesAreEqual &= (bool)(dynamic)methodInfo.Invoke(kvp.Value, new object[] { e.Row.Cells[kvp.Key].Value });
 						}
 					}
 					// When the values count as unchanged, this returns before StockListUpdated is
@@ -429,7 +429,7 @@ namespace FendeVio.UI.Controls
 		}
 
 		/// <summary>
-		/// Unlike DeleteSelectedItems, this leaves Id and IsFromInventory unchanged on the item.
+		/// Like DeleteSelectedItems, this resets Id and IsFromInventory on the item.
 		/// </summary>
 		private void DeleteIfFromInventory(GridViewRowInfo row)
 		{
@@ -437,6 +437,9 @@ namespace FendeVio.UI.Controls
 			if (spart.IsFromInventory)
 			{
 				StockListItemService.DeleteOne(spart.Id);
+				spart.Id = 0;
+				spart.IsFromInventory = false;
+				row.InvalidateRow();
 			}
 		}
 
