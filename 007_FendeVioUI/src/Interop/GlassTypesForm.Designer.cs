@@ -9,6 +9,10 @@ namespace Interop
     [Guid("aa5a7e44-5008-4b1c-a5d2-0ef9c11076ec")]
     public class GlassTypesForm : InteropFormProxyBase
     {
+	    public GlassTypesForm() : base()
+	    {
+	    }
+
 	    public GlassTypesForm(FendeVio.Data.Services.MSAccess.IGlassTypeService glassTypeService) : base()
 	    {
 		    FormInstance = new FendeVio.UI.Forms.Glass.GlassTypesForm(glassTypeService);
