@@ -15,7 +15,7 @@ namespace FendeVio.UI.Utilities
     {
         private RadGridView radGridView1;
 
-        internal Dictionary<int, object> InitialValues { get; set; }
+        internal Dictionary<int, object> InitialValues { get; set; } = new Dictionary<int, object>();
 
         public bool RowHasChanges
         {
@@ -90,11 +90,10 @@ namespace FendeVio.UI.Utilities
         {
             try
             {
+                // A fresh dictionary per row, including rows without a bound item.
+                InitialValues = new Dictionary<int, object>();
                 if (e.CurrentRow != null && e.CurrentRow.DataBoundItem != null)
                 {
-                    // A fresh dictionary per row; rows without a bound item keep the previous
-                    // row's dictionary.
-                    InitialValues = new Dictionary<int, object>();
                     OnSelectedItemChanged(e);
                 }
             }
