@@ -44,14 +44,22 @@ public class ListBoxSelectedItemsBehavior : Behavior<ListBox>
     }
 
     /// <summary>
-    /// Only the ListBox side is hooked here; the collection side is hooked when SelectedItems is
+    /// Both sides are hooked here; the collection side is also hooked when SelectedItems is
     /// set.
     /// </summary>
     protected override void OnAttached()
     {
         base.OnAttached();
 
-        ListBox.SelectionChanged += ListBoxOnSelectionChanged;
+        UnsubscribeFromEvents();
+        SubscribeToEvents();
+    }
+
+    protected override void OnDetaching()
+    {
+        UnsubscribeFromEvents();
+
+        base.OnDetaching();
     }
 
     void ContextSelectedItemsCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)

@@ -42,9 +42,16 @@ namespace FendeVio.UI.Common
         protected override void OnAttached()
         {
             base.OnAttached();
-            // Only the list box is subscribed here; the bound collection is subscribed when the
+            // Both sides are subscribed here; the bound collection is also subscribed when the
             // property is set.
-            ListBox.SelectionChanged += ListBoxOnSelectionChanged;
+            UnsubscribeFromEvents();
+            SubscribeToEvents();
+        }
+
+        protected override void OnDetaching()
+        {
+            UnsubscribeFromEvents();
+            base.OnDetaching();
         }
 
         private void ContextSelectedItemsCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
