@@ -12,6 +12,9 @@ namespace FendeVio.UI.Common.Behaviors
         public static readonly DependencyProperty OnMouseEnterCommandProperty =
             DependencyProperty.RegisterAttached("OnMouseEnterCommand", typeof(ICommand), typeof(MouseEnterCommandBehavior),
                 new PropertyMetadata(OnCommandChanged));
+        private static readonly DependencyProperty MouseEnterHandlerProperty =
+            DependencyProperty.RegisterAttached("MouseEnterHandler", typeof(MouseEventHandler), typeof(MouseEnterCommandBehavior),
+                new PropertyMetadata(null));
         public static ICommand GetOnMouseEnterCommand(DependencyObject obj)
         {
             return (ICommand)obj.GetValue(OnMouseEnterCommandProperty);
@@ -21,22 +24,31 @@ namespace FendeVio.UI.Common.Behaviors
             obj.SetValue(OnMouseEnterCommandProperty, value);
         }
         /// <summary>
-        /// Every change adds a new MouseEnter handler and never removes the old one, so after the
-        /// command is set twice both commands run on hover.
+        /// Every change removes the previous MouseEnter handler and adds one for the new command,
+        /// so only the current command runs on hover.
         /// </summary>
         private static void OnCommandChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             if (d is UIElement el)
             {
+                var oldHandler = el.GetValue(MouseEnterHandlerProperty) as MouseEventHandler;
+                if (oldHandler != null)
+                {
+                    el.MouseEnter -= oldHandler;
+                    el.ClearValue(MouseEnterHandlerProperty);
+                }
+
                 // A RoutedCommand is run with the element as its target, so the command routes
                 // from the element that was hovered, not from the focused element.
                 var cmd = e.NewValue as RoutedCommand; // for RoutedCommand case
                 if (cmd != null)
                 {
-                    el.MouseEnter += (s, args) =>
+                    MouseEventHandler handler = (s, args) =>
                     {
                         cmd.Execute(null, el);
                     };
+                    el.MouseEnter += handler;
+                    el.SetValue(MouseEnterHandlerProperty, handler);
                     // Returning here keeps a RoutedCommand from also matching the ICommand branch
                     // below and running twice.
                     return;
@@ -45,7 +57,9 @@ namespace FendeVio.UI.Common.Behaviors
                 var cmd2 = e.NewValue as ICommand;     // for ICommand case
                 if (cmd2 != null)
                 {
-                    el.MouseEnter += (s, args) => cmd2.Execute(null);
+                    MouseEventHandler handler2 = (s, args) => cmd2.Execute(null);
+                    el.MouseEnter += handler2;
+                    el.SetValue(MouseEnterHandlerProperty, handler2);
                 }
             }
         }
