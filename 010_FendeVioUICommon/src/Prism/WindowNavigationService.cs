@@ -293,6 +293,10 @@ public class WindowNavigationService : IWindowNavigationService
 			// Clear any toast messages that were from a previous use of the Owner window.
 			window.Owner.ClearToasterMessages();
 
+			// Set once a confirmation answered later allows the close, so the repeated close does
+			// not ask again.
+			var closeConfirmed = false;
+
 			// Listen for the window close event to pass the view's ViewModel if it implements
 			// IConfirmNavigationRequest, and to dispose of the views and regions
 			window.Closing += async (s, e) =>
@@ -316,9 +320,10 @@ public class WindowNavigationService : IWindowNavigationService
 				}
 
 				var navigationEntry = FindNavigationEntryForWindow(window);
+				var deferred = false;
 
 				// Confirm if the window can close
-				if (contentView is IConfirmNavigationRequest confirmNavItem)
+				if (contentView is IConfirmNavigationRequest confirmNavItem && !closeConfirmed)
 				{
 					var tcs = new TaskCompletionSource<bool>();
 
@@ -326,6 +331,13 @@ public class WindowNavigationService : IWindowNavigationService
 					{
 						tcs.SetResult(allowCancel);
 					});
+
+					// An answer that is not in yet holds the close; it is repeated once allowed.
+					if (!tcs.Task.IsCompleted)
+					{
+						e.Cancel = true;
+						deferred = true;
+					}
 
 					if (!await tcs.Task)
 					{
@@ -335,7 +347,7 @@ public class WindowNavigationService : IWindowNavigationService
 				}
 
 				// The view model is asked even after its view agreed; either one can cancel.
-				if (contentView is FrameworkElement frameworkElement && frameworkElement.DataContext is IConfirmNavigationRequest confirmNavItemVM)
+				if (contentView is FrameworkElement frameworkElement && frameworkElement.DataContext is IConfirmNavigationRequest confirmNavItemVM && !closeConfirmed)
 				{
 					var tcs = new TaskCompletionSource<bool>();
 
@@ -344,11 +356,24 @@ public class WindowNavigationService : IWindowNavigationService
 						tcs.SetResult(allowCancel);
 					});
 
+					if (!tcs.Task.IsCompleted)
+					{
+						e.Cancel = true;
+						deferred = true;
+					}
+
 					if (!await tcs.Task)
 					{
 						e.Cancel = true;
 						return;
 					}
+				}
+
+				if (deferred)
+				{
+					closeConfirmed = true;
+					window.Close();
+					return;
 				}
 
 				// Allow confirmed views to save state while their controls are still bound.
