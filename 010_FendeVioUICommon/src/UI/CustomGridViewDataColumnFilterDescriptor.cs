@@ -60,6 +60,7 @@ namespace FendeVio.UI.Common.UI
                     // an Item indexer that takes a string. Otherwise Expression throws
                     // ArgumentException, which the catch below handles.
                     Expression indexedProperty = Expression.Property(entityProperty, "Item", Expression.Constant(indexerStr));
+                    Expression indexedEntry = indexedProperty;
 
                     if (this.Member.Contains("]."))
                     {
@@ -81,7 +82,11 @@ namespace FendeVio.UI.Common.UI
                     // Value must be a string at runtime. A null, a number or any other type fails
                     // argument checking here and falls to the catch.
                     MethodCallExpression containsCall = Expression.Call(convertToStringCall, _containsMethodInfo, propValue);
-                    filterExpression = containsCall;
+                    filterExpression = AddNullGuard(indexedProperty, containsCall, propValue);
+                    if (indexedEntry != indexedProperty)
+                    {
+                        filterExpression = AddNullGuard(indexedEntry, filterExpression, propValue);
+                    }
                 }
                 else
                 {
@@ -95,7 +100,7 @@ namespace FendeVio.UI.Common.UI
                     }
 
                     MethodCallExpression containsCall = Expression.Call(convertToStringCall, _containsMethodInfo, propValue);
-                    filterExpression = containsCall;
+                    filterExpression = AddNullGuard(prop1, containsCall, propValue);
                 }
             }
             catch (ArgumentException)
@@ -106,6 +111,21 @@ namespace FendeVio.UI.Common.UI
             }
 
             return filterExpression;
+        }
+
+        /// <summary>
+        /// A null member reads as empty text, so it passes only an empty filter, as every other
+        /// row does.
+        /// </summary>
+        private Expression AddNullGuard(Expression instance, Expression body, Expression value)
+        {
+            if (instance.Type.IsValueType)
+            {
+                return body;
+            }
+
+            return Expression.Condition(Expression.ReferenceEqual(instance, Expression.Constant(null, instance.Type)),
+                Expression.Call(Expression.Constant(String.Empty), _containsMethodInfo, value), body);
         }
     }
 }
