@@ -143,7 +143,7 @@ namespace FendeVio.UI.Common.UI
                 ColumnGroupDescriptor columnDescriptor = group as ColumnGroupDescriptor;
                 // The group is recorded only for a bound column with a unique name; otherwise an
                 // empty descriptor with a null Member is still added.
-                if (columnDescriptor.Column is GridViewBoundColumnBase boundColumn && boundColumn.UniqueName != null)
+                if (columnDescriptor?.Column is GridViewBoundColumnBase boundColumn && boundColumn.UniqueName != null)
                 {
                     layoutDescriptor.Member = boundColumn.UniqueName;
                     layoutDescriptor.SortDirection = columnDescriptor.SortDirection;
