@@ -62,16 +62,16 @@ namespace FendeVio.UI.Common.UI
                     // Only the most recently created composite is tracked, so a single
                     // DisplayPartNumber column is assumed.
                     displayPartNumberFilterDescriptor = new CompositeFilterDescriptor { LogicalOperator = FilterCompositionLogicalOperator.Or };
-                    displayPartNumberFilterDescriptor.FilterDescriptors.Add(new FilterDescriptor(member, FilterOperator.Contains, OperatorValueFilterDescriptorBase.UnsetValue));
-                    displayPartNumberFilterDescriptor.FilterDescriptors.Add(new FilterDescriptor(member, FilterOperator.Contains, OperatorValueFilterDescriptorBase.UnsetValue));
+                    displayPartNumberFilterDescriptor.FilterDescriptors.Add(new FilterDescriptor(member, FilterOperator.Contains, value));
+                    displayPartNumberFilterDescriptor.FilterDescriptors.Add(new FilterDescriptor(member, FilterOperator.Contains, value is string ? (object)Part.InvalidPartNumberRe.Replace((string)value, string.Empty) : OperatorValueFilterDescriptorBase.UnsetValue));
 
                     this.FilterDescriptors.Add(displayPartNumberFilterDescriptor);
                 }
                 else if (member == "PartNumber")
                 {
-                    // The PartNumber clause starts out unset. SetValue gives it the raw value,
-                    // with no stripping.
-                    this.FilterDescriptors.Add(new FilterDescriptor(member, FilterOperator.Contains, OperatorValueFilterDescriptorBase.UnsetValue));
+                    // The PartNumber clause starts out with the current raw value. SetValue gives
+                    // it the raw value, with no stripping.
+                    this.FilterDescriptors.Add(new FilterDescriptor(member, FilterOperator.Contains, value));
                 }
                 else if (!(column is DummyGridColumn))
                 {
