@@ -94,10 +94,10 @@ namespace FendeVio.UI.Common.UI
                     // Columns are matched by the header's ToString text, so two columns with equal
                     // header text share one saved entry; columns absent from the file keep their
                     // current visibility.
-                    if (loadGridViewVisibilityRows.FirstOrDefault(x => x.ColumnName == gridViewColumn.Header.ToString()) != null)
+                    if (loadGridViewVisibilityRows.FirstOrDefault(x => x.ColumnName == (gridViewColumn.Header?.ToString() ?? string.Empty)) != null)
                     {
                         gridViewColumn.IsVisible = loadGridViewVisibilityRows.FirstOrDefault(x =>
-                            x.ColumnName == gridViewColumn.Header.ToString())?.IsVisible ?? false;
+                            x.ColumnName == (gridViewColumn.Header?.ToString() ?? string.Empty))?.IsVisible ?? false;
                     }
                 }
             }
@@ -122,7 +122,7 @@ namespace FendeVio.UI.Common.UI
 						
 						// The processed set stops a column from being matched twice when several
 						// saved rows carry the same name.
-						if (!processed.Contains(gridViewColumn) && rower.ColumnName == gridViewColumn.Header.ToString())
+						if (!processed.Contains(gridViewColumn) && rower.ColumnName == (gridViewColumn.Header?.ToString() ?? string.Empty))
 						{
 							if (i < gridView.Columns.Count)
 							{
