@@ -51,7 +51,7 @@ namespace FendeVio.UI.Common.UI
 
             var printTicket = new PrintTicket
             {
-                PageMediaSize = new PageMediaSize(pageSettings.PaperSize.Kind.ConvertPaperKindToPageMediaSize(), pageSettings.PaperSize.Width, pageSettings.PaperSize.Height)
+                PageMediaSize = new PageMediaSize(pageSettings.PaperSize.Kind.ConvertPaperKindToPageMediaSize(), pageSettings.PaperSize.Width * 96.0 / 100.0, pageSettings.PaperSize.Height * 96.0 / 100.0)
             };
 
             if (pageSettings.Landscape)
@@ -86,9 +86,14 @@ namespace FendeVio.UI.Common.UI
             printDialog.UserPageRangeEnabled = true;
             printDialog.SelectedPagesEnabled = true;
             printDialog.CurrentPageEnabled = true;
-            // The default queue's ticket replaces the one the preview was built with, so page size
-            // and orientation come from the printer defaults unless changed in the dialog.
-            printDialog.PrintTicket = printDialog.PrintQueue.DefaultPrintTicket;
+            // The default queue's ticket is used, with page size and orientation taken from the
+            // settings the preview was built with unless changed in the dialog.
+            printDialog.PrintTicket = printDialog.PrintQueue.DefaultPrintTicket.Clone();
+            if (_pageSettings != null)
+            {
+                printDialog.PrintTicket.PageMediaSize = new PageMediaSize(_pageSettings.PaperSize.Kind.ConvertPaperKindToPageMediaSize(), _pageSettings.PaperSize.Width * 96.0 / 100.0, _pageSettings.PaperSize.Height * 96.0 / 100.0);
+                printDialog.PrintTicket.PageOrientation = _pageSettings.Landscape ? PageOrientation.Landscape : PageOrientation.Portrait;
+            }
             
             if (printDialog.ShowDialog() == true)
             {
