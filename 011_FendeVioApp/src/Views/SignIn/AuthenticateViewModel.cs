@@ -565,7 +565,7 @@ public class AuthenticateViewModel : BindableBase, INavigationAware
                     // The old hub and socket service come out of the container so the new
                     // registrations below take their place instead of the stale singletons being
                     // resolved again.
-                    kernel!.Unregister<HubConnection>(oldHubConnection);
+                    kernel!.Unregister<HubConnection>();
                     kernel!.Unregister<ISocketClientService>();
 
                 }
@@ -820,10 +820,21 @@ public class AuthenticateViewModel : BindableBase, INavigationAware
         bool reconnect = (bool)navigationContext.Parameters["Reconnect"];
         if (reconnect)
         {
-            apiClient = kernel.Resolve<ApiClient>();            
-            List<TeamAccount> teams = await apiClient.Companies.GetAssociatedTeamAccountsAsync();
-            SetDatasets(teams);
-            ShowDatasetSelection = true;
+            try
+            {
+                apiClient = kernel.Resolve<ApiClient>();            
+                List<TeamAccount> teams = await apiClient.Companies.GetAssociatedTeamAccountsAsync();
+                SetDatasets(teams);
+                ShowDatasetSelection = true;
+            }
+            catch (Exception ex)
+            {
+                if (ex.InnerException is SocketException)
+                {
+                    _messageDialog.SocketException();
+                }
+                ErrorMessage = $"Unexpected error: {ex}";
+            }
         }
         else
         {
