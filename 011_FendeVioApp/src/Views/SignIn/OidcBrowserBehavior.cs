@@ -19,6 +19,10 @@ public class OidcBrowserBehavior : Behavior<WebView2>
     {
         base.OnAttached();
         WebBrowser.NavigationStarting += NavigatingHandler;
+        if (StartUrl is not null)
+        {
+            WebBrowser.Source = new System.Uri(StartUrl, System.UriKind.Absolute);
+        }
     }
 
     protected override void OnDetaching()
@@ -137,7 +141,7 @@ public class OidcBrowserBehavior : Behavior<WebView2>
         }
 
         // A null or relative StartUrl throws here. A value set before the behavior is attached is
-        // not applied later, because this handler returns early when there is no browser.
+        // applied in OnAttached, because this handler returns early when there is no browser.
         webBrowser.Source = new System.Uri(newStartUrl, System.UriKind.Absolute);
     }
 
