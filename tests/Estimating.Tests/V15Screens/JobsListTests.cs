@@ -6,6 +6,7 @@ using System.Linq;
 using System.Reflection;
 using FendeVio.Controls.CopyToCatalogService;
 using FendeVio.Controls.Jobs;
+using FendeVio.Core.Services;
 using FendeVio.Data.Services.MSAccess;
 using FendeVio.Entities;
 using FendeVio.Services;
@@ -145,6 +146,25 @@ namespace Estimating.Tests.V15Screens
 
             Assert.Empty(vm.Jobs);
             Assert.True(vm.ImportFromFileCommand.CanExecute(null));
+        }
+
+        // Copy to Vendor: a lite the user added to the job by hand goes with the copy into the other catalog.
+        [Fact]
+        public void CopyingAJobToAnotherVendorTakesItsHandAddedLitesThere()
+        {
+            var jobId = v15.Root.AddJob("Main St. Storefront");
+            v15.Kernel.Get<ILiteService>().Insert(new Lite { JobId = jobId, Label = "G9", Width = 30.5, Height = 40.25, Save = true });
+            var other = Path.Combine(v15.Root.Folder, "Other Metal Vendor.mdb");
+            DatabaseSchema.CreateVendorDatabase(other, V15Logic.V15Root.AppVersion);
+            var otherConnection = V15Data.V15Databases.Open(other);
+
+            var copyId = v15.Kernel.Get<ICopyJobToVendorService>().Copy(new CopyToVendorParameters
+            {
+                SourceJobId = jobId, TargetConnection = otherConnection, User = new User { Id = 1 }, TargetFinishName = "Bronze",
+            });
+
+            Assert.Equal("G9", new LiteService(new VendorConnectionProvider(otherConnection)).FindAllByJobId(copyId).Single().Label);
+            otherConnection.Close();
         }
 
         /// <summary>The dialog service without windows: <see cref="Open"/> acts as the user in the dialog and gives what it closed with.</summary>

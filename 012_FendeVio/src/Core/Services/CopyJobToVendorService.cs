@@ -211,7 +211,7 @@ namespace FendeVio.Core.Services
                             lite.JobId = jobId;
                             lite.ElevationId = elevationId;
 
-                            liteService.Insert(lite);
+                            this.liteService.Insert(lite);
                         }
                     }
 
@@ -232,7 +232,7 @@ namespace FendeVio.Core.Services
                         // A zero glass id unlinks the lite from the source catalog's glass.
                         lite.GlassId = 0;
                             
-                        liteService.Insert(lite);
+                        this.liteService.Insert(lite);
                     }
 
                     vendorConnection.CommitTrans();
