@@ -97,6 +97,20 @@ namespace Estimating.Tests.V15Logic
         }
 
         [Fact]
+        public void MachineToolCampExportedAgainIntoTheSameFolderHoldsOneProgramAFile()
+        {
+            var directory = Path.Combine(root.Folder, "gcode");
+            var exporter = root.Get<MachineToolCampExporter>();
+            exporter.Export(stocks.ToList(), directory);
+            var first = File.ReadAllText(Path.Combine(directory, "SF-1_Clear_288.txt"));
+
+            exporter.Export(stocks.ToList(), directory);
+
+            // The second export replaces the program, so the saw runs each cut once.
+            Assert.Equal(first, File.ReadAllText(Path.Combine(directory, "SF-1_Clear_288.txt")));
+        }
+
+        [Fact]
         public void FinalPartsFilesHoldWhatEachSupplierReads()
         {
             var misc = root.Get<IMiscPartListGenerator>();

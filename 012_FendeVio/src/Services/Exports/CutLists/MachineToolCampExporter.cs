@@ -3,6 +3,7 @@ namespace FendeVio.Services.Exports.CutLists
     using System;
     using System.Collections.Generic;
     using System.Diagnostics;
+    using System.Globalization;
     using System.Linq;
     using System.Runtime.InteropServices;
     using System.Text;
@@ -66,8 +67,8 @@ namespace FendeVio.Services.Exports.CutLists
             {
                 var fileName = Path.Combine(directory, string.Format("{0}_{1}_{2}.txt", stockGrouping.Key.PartNumber, stockGrouping.Key.FinishName, stockGrouping.Key.Length));
                 var gcodeProgram = CreateGCodeProgramForStocks(stockGrouping);
-                // Text is appended, so exporting twice into the same folder adds a second program
-                // to each file.
+                // Any earlier file is removed first so each file holds exactly one program.
+                File.Delete(fileName);
                 fileService.AppendAllText(fileName, gcodeProgram);
             }
 
@@ -116,7 +117,7 @@ namespace FendeVio.Services.Exports.CutLists
 
         private void AddLoadingMaterialSequence(StringBuilder sb, StockState stockState)
         {
-            sb.AppendFormat(LOAD_MATERIAL_SEQ_FORMAT, stockState.StopPosition);
+            sb.AppendFormat(CultureInfo.InvariantCulture, LOAD_MATERIAL_SEQ_FORMAT, stockState.StopPosition);
         }
 
         private void AddInitialCleanupCut(StringBuilder sb, StockState stockState)
@@ -124,7 +125,7 @@ namespace FendeVio.Services.Exports.CutLists
             // Half a kerf is added back. Example: length 240, cleanup 0.5, kerf 0.125 gives 240 -
             // 0.4375 = 239.5625.
             stockState.StopPosition -= (stockState.Stock.CleanupFromStart - (stockState.Stock.SawBladeKerf / 2.0));
-            sb.AppendLine("G01 F1000. A" + stockState.StopPosition.ToString("0.0##########") + "   //Cleanup cut of " + stockState.Stock.CleanupFromStart + "in.");
+            sb.AppendLine("G01 F1000. A" + stockState.StopPosition.ToString("0.0##########", CultureInfo.InvariantCulture) + "   //Cleanup cut of " + stockState.Stock.CleanupFromStart + "in.");
             sb.AppendLine("M98 P2000 // Clamp, cut, wait for any safety stuff");
             sb.AppendLine();
         }
@@ -146,7 +147,7 @@ namespace FendeVio.Services.Exports.CutLists
             // cut and 0.125 kerf gives 191.4375.
             stockState.StopPosition -= (cutLength + stockState.Stock.SawBladeKerf);
 
-            sb.AppendLine("G01 F1000. A" + stockState.StopPosition.ToString("0.0##########") + "; // " + cutLength + "in cut. + sawBlade ");
+            sb.AppendLine("G01 F1000. A" + stockState.StopPosition.ToString("0.0##########", CultureInfo.InvariantCulture) + "; // " + cutLength + "in cut. + sawBlade ");
             // Below 18 the stop is sent back to 18, but StopPosition keeps the lower value for
             // later cuts.
             if (stockState.StopPosition < 18.0)
@@ -167,7 +168,7 @@ namespace FendeVio.Services.Exports.CutLists
             }
 
             stockState.StopPosition = stockState.Stock.CleanupFromEnd - stockState.Stock.SawBladeKerf;
-            sb.AppendLine("G01 F1000. A" + stockState.StopPosition.ToString("0.0##########"));
+            sb.AppendLine("G01 F1000. A" + stockState.StopPosition.ToString("0.0##########", CultureInfo.InvariantCulture));
             sb.AppendLine("M98 P2000 // Clamp, cut, wait for any safety stuff");
             sb.AppendLine();
         }
