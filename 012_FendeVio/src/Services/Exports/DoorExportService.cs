@@ -92,9 +92,8 @@ namespace FendeVio.Services.Exports
             // The whole finish list goes out so the importer can match finish prices by name.
             exportObject.FinishList = _finishService.Find().ToList();
 
-            // Update mode appends to an existing archive; a file chosen twice would get a second
-            // system.json entry.
-            using (var zip = ZipFile.Open(ans, ZipArchiveMode.Update))
+            // The file is created fresh, replacing any existing archive at the chosen path.
+            using (var zip = new ZipArchive(new FileStream(ans, FileMode.Create), ZipArchiveMode.Create))
             {
                 string serializedJson = JsonConvert.SerializeObject(exportObject);
                 var jsonBytes = Encoding.UTF8.GetBytes(serializedJson);
