@@ -90,8 +90,8 @@ namespace FendeVio.Services.Exports
             exportObj.Parts = GetPartsUsedByDoorFrame(system);
             exportObj.FinishList = _finishService.Find().ToList();
 
-            // Update mode opens an existing file at the chosen path rather than replacing it.
-            using (var zip = ZipFile.Open(filePath, ZipArchiveMode.Update))
+            // Any existing file at the chosen path is replaced by the new archive.
+            using (var zip = new ZipArchive(File.Create(filePath), ZipArchiveMode.Create))
             {
                 string jsonString = JsonConvert.SerializeObject(exportObj);
                 Byte[] info = Encoding.UTF8.GetBytes(jsonString);
