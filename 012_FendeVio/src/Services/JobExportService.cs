@@ -56,8 +56,8 @@ namespace FendeVio.Services
             IFileService fileService = new FileService();
 
             // Quotes are stripped from the name, and the ID keeps exports of jobs with the same
-            // name apart. Other characters that are invalid in file names are kept.
-            var fileName = Path.Combine(directory, job.Name.Replace("'", "").Replace("\"", "") + " (ID " + job.Id.ToString() + ").wbpj");
+            // name apart. Other characters that are invalid in file names are removed as well.
+            var fileName = Path.Combine(directory, new string(job.Name.Replace("'", "").Replace("\"", "").Where(c => !Path.GetInvalidFileNameChars().Contains(c)).ToArray()) + " (ID " + job.Id.ToString() + ").wbpj");
             var jsonOutput = this.ExportJobToJson(job, applicationVersion);
 
             fileService.WriteAllText(fileName, jsonOutput);

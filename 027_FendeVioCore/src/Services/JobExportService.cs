@@ -50,7 +50,7 @@ namespace FendeVio.Core.Services
             // Quotes are stripped from the job name, and the id keeps jobs with the same name from
             // overwriting each other. For example, Bob's Shop with id 7 becomes "Bobs Shop (ID
             // 7).wbpj".
-            var uri = Path.Combine(directory, job.Name.Replace("'", "").Replace("\"", "") + " (ID " + job.Id + ").wbpj");
+            var uri = Path.Combine(directory, new string(job.Name.Replace("'", "").Replace("\"", "").Where(c => !Path.GetInvalidFileNameChars().Contains(c)).ToArray()) + " (ID " + job.Id + ").wbpj");
             string json = ExportJobToJson(job, applicationVersion);
             fileService.WriteAllText(uri, json);
 
