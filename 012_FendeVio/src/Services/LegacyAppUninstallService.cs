@@ -158,7 +158,18 @@ namespace FendeVio.Services
             {
                 proc.StartInfo = psi;
 
-                if (!proc.Start())
+                bool started;
+                try
+                {
+                    started = proc.Start();
+                }
+                catch (System.ComponentModel.Win32Exception ex)
+                {
+                    sw.Error(ex.Message);
+                    started = false;
+                }
+
+                if (!started)
                 {
                     sw.Error("Failed to start uninstaller.");
 
