@@ -101,7 +101,7 @@ namespace FendeVio.Services
                         oData.Verticals[i].Slope = 0;
                     }
                 }
-                else if (command.CommandName == "miter" & command.Panel >= 0)
+                else if (command.CommandName == "miter" & command.Panel >= 0 & command.Panel <= oElevation.NumberOfPanels)
                 {
                     // miter specification
                     var v = oData.Verticals[command.Panel];
