@@ -518,7 +518,8 @@ namespace FendeVio.Services
                     SetOpeningGlassBitesAndStops(elevation.Frame, elevation.Metadata.Verticals, panel, panel, glassWidth, 0, lastOpening);
 
                     panel.Openings.Add(lastOpening);
-                    ApplyHorizontalStopsToTransomOpening(elevation.Metadata.Panels, lastOpening);
+                    if (lastOpening.DoorFrame != null)
+                        ApplyHorizontalStopsToTransomOpening(elevation.Metadata.Panels, lastOpening);
 
 
                 }
