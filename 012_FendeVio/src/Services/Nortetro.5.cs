@@ -138,9 +138,9 @@ namespace FendeVio.Services
                     assemblyCut.Label = vertComp.Label;
                     assemblyCut.PartType = vertComp.ComponentName;
                     assemblyCut.IsAlternate = vertComp.ComponentId == 0;
-                    // A piece never exceeds the longest stock length of the component, and never
-                    // runs past the computed top of the vertical.
-                    pVerSecondY = Math.Min(pVerFirstY + pMaxLen, pVerEndY);
+                    // A piece never exceeds the longest stock length of the component when one is
+                    // known, and never runs past the computed top of the vertical.
+                    pVerSecondY = pMaxLen > 0 ? Math.Min(pVerFirstY + pMaxLen, pVerEndY) : pVerEndY;
                     double pSplice;
                     pSplice = GetNextSplice(oElevation.Splices, pVerFirstY, pVerSecondY);
                     // GetNextSplice returns endY when no splice lies strictly inside the span, so
