@@ -213,11 +213,11 @@ namespace FendeVio.Services
                                 if (VerticalIsMiteredAtTop(elevation, i - 1))
                                 {
                                     current.MiterTopLeft = leftVertical.Profile;
-                                    current.TopLeftY = pVertFinalY[0] - CalvobexMath.Hipo(current.Slope) * frame.HeadReceptorProfile;
+                                    current.TopLeftY = pVertFinalY[i - 1] - CalvobexMath.Hipo(current.Slope) * frame.HeadReceptorProfile;
                                 }
                                 else if (!VerticalInterruptsHead(elevation, i - 1))
                                 {
-                                    current.TopLeftY = pVertFinalY[0] - CalvobexMath.Hipo(current.Slope) * frame.HeadReceptorProfile;
+                                    current.TopLeftY = pVertFinalY[i - 1] - CalvobexMath.Hipo(current.Slope) * frame.HeadReceptorProfile;
                                 }
                                 else
                                 {
@@ -756,7 +756,7 @@ namespace FendeVio.Services
                         // horizontal's end.
                         if (stopPanelNumber != h.PanelNumber - 1 || currentPanelCoverProfile != stopPanelCoverProfile)
                         {
-                            AddHorizontalCapCut(startX, hRow.Y, stopX - startX, currentPieceLetter, hRowIndex, h.Profile, elevation, dJobParts);
+                            AddHorizontalCapCut(startX, hRow.Y, stopX - startX, currentPieceLetter, hRowIndex, stopPanelCoverProfile, elevation, dJobParts);
                             startX = startPanel.X;
                             stopX = stopPanel.X + stopPanel.Width;
                             currentPieceLetter++;
@@ -770,7 +770,7 @@ namespace FendeVio.Services
                         stopPanelCoverProfile = currentPanelCoverProfile;
                 }
 
-                AddHorizontalCapCut(startX, hRow.Y, stopX - startX, currentPieceLetter, hRowIndex, h.Profile, elevation, dJobParts);
+                AddHorizontalCapCut(startX, hRow.Y, stopX - startX, currentPieceLetter, hRowIndex, stopPanelCoverProfile, elevation, dJobParts);
             }
         }
 
