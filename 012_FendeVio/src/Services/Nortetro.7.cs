@@ -531,7 +531,7 @@ namespace FendeVio.Services
                 MetaPanel panel = oElevation.Metadata.Panels[i - 1];
                 double slopeVert = panel.Width * panel.Slope;
                 double slopeHoriz = slopeVert * panel.Width / 2;
-                double basicarea = (panel.TopLeftY + slopeVert - panel.Y + panel.TopCaulkJoint + panel.BottomCaulkJoint) * panel.Width;
+                double basicarea = (panel.TopLeftY - panel.Y + panel.TopCaulkJoint + panel.BottomCaulkJoint) * panel.Width;
                 oElevation.FrameArea += (basicarea + slopeHoriz);
             }
 
@@ -539,7 +539,7 @@ namespace FendeVio.Services
             {
                 double slopeVert = vertical.Profile * vertical.Slope;
                 double slopeHoriz = slopeVert * vertical.Profile / 2;
-                double basicarea = (vertical.TopLeftY + slopeVert - vertical.Y + vertical.TopCaulkJoint + vertical.BottomCaulkJoint) * vertical.Profile;
+                double basicarea = (vertical.TopLeftY - vertical.Y + vertical.TopCaulkJoint + vertical.BottomCaulkJoint) * vertical.Profile;
                 oElevation.FrameArea += (basicarea + slopeHoriz);
             }
 
@@ -579,15 +579,17 @@ namespace FendeVio.Services
                         oElevation.FramePerimeter = oElevation.FramePerimeter + panelBottomY[k - 1];
                     }
                 }
-                // The && binds before ||, so this reads k == 1 || (k == last && more than one
-                // panel). The test on panelBottomY[k + 1] indexes one past the last panel when k
-                // is the last.
-                if (k == 1 || k == oElevation.NumberOfPanels && oElevation.NumberOfPanels > 1)
+                // The first panel checks its right neighbour and the last panel its left
+                // neighbour, each only when there is more than one panel.
+                if (k == 1 && oElevation.NumberOfPanels > 1)
                 {
                     if (doorOpeningHeight[1] > 0 && panelBottomY[k + 1] > 0)
                     {
                         oElevation.FramePerimeter = oElevation.FramePerimeter + panelBottomY[k + 1];
                     }
+                }
+                if (k == oElevation.NumberOfPanels && oElevation.NumberOfPanels > 1)
+                {
                     if (doorOpeningHeight[oElevation.NumberOfPanels] > 0 && panelBottomY[oElevation.NumberOfPanels - 1] > 0)
                     {
                         oElevation.FramePerimeter = oElevation.FramePerimeter + panelBottomY[oElevation.NumberOfPanels - 1];

@@ -105,5 +105,18 @@ namespace Estimating.Tests.V15Logic
             Assert.Equal(10, manual.Quantity);
             Assert.Equal(3, generator.CompiledMiscParts.Count);
         }
+
+        [Fact]
+        public void FrameAreaOfARakedElevationIsTheAreaOfItsOutline()
+        {
+            var jobId = root.AddJob();
+            var elevationId = root.Get<FendeVio.Data.Services.MSAccess.IElevationService>().FindByJobId(jobId).Single().Id;
+            root.Get<FendeVio.Data.Services.MSAccess.IElevationCommandService>().Insert(new ElevationCommand { ElevationId = elevationId, CommandName = "raketop", Panel = 1, EndPanel = 2, Y = 84, EndY = 96 }, jobId);
+
+            var elevation = root.LoadJob(jobId).Elevations.Single();
+
+            // 102 wide, 84 high at the left jamb and 96 at the right: 9180 sq in, 64 sq ft rounded.
+            Assert.Equal(64, elevation.FrameArea);
+        }
     }
 }
