@@ -99,7 +99,7 @@ namespace FendeVio.Services
 
                         if (spacedCount <= 0) continue;
 
-                        SaveCountedPart(elevation, part, componentName, cp.Quantity, spacedCount);
+                        SaveCountedPart(elevation, part, componentName, spacedCount, cp.Quantity);
 
                         continue;
                     }
