@@ -27,8 +27,8 @@ namespace FendeVio.Services
 
             var lineItemErrorsOccurred = false;
             
-            // The loop stops before the last list item, so that item is never added.
-            for (var i = 0; i < listItems.Count-1; ++i)
+            // The loop adds every list item, including the last.
+            for (var i = 0; i < listItems.Count; ++i)
             {
                 var item = listItems[i];
                 // Quantities round up to whole units, e.g. 2.1 becomes 3; line numbers start at 1.
