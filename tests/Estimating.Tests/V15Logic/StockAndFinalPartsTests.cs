@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using FendeVio.Data.Services.MSAccess;
 using FendeVio.Entities;
@@ -98,6 +99,22 @@ namespace Estimating.Tests.V15Logic
             // 58 ft of glazing vinyl a unit.
             Assert.Equal(6 * 58, sums["MX-24"].Quantity);
             Assert.Equal(5m, sums["MX-24"].UnitPrice);
+        }
+
+        [Fact]
+        public void FinalPartsListDeductsInventoryStockOfAPartWithoutTheJobFinish()
+        {
+            // The job is in Bronze; the head comes only in Clear, and one of its three bars is taken from inventory.
+            job.Finishes = new List<Finish> { new Finish { Name = "Clear", Index = 0 }, new Finish { Name = "Bronze", Index = 1 } };
+            job.DefaultFinish = "Bronze";
+            var stocks = Optimize();
+            stocks.First(s => s.PartId == root.PartIds[1]).IsFromInventory = true;
+
+            var finalParts = root.Get<IFinalPartsService>();
+            var list = finalParts.CreateFinalPartsList(job, stocks, new MiscPartList(), new MiscPartList());
+            var heads = finalParts.GetFinalPartsItemSums(list, true).Cast<FinalPartsSumItem>().Where(s => s.PartId == root.PartIds[1]);
+
+            Assert.Equal(3 - 1, Assert.Single(heads).Quantity);
         }
     }
 }

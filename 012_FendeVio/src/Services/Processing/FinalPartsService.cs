@@ -246,7 +246,7 @@ namespace FendeVio.Services.Processing
                     Description = part.Description,
                     Weight = part.Weight,
                     Supplier = part.Supplier,
-                    FinishName = job.DefaultFinish
+                    FinishName = jobPartFinish.FinishName
                 };
                 miscPartList.Add(miscPart);
             }
