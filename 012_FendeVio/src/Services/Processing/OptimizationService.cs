@@ -68,6 +68,7 @@ namespace FendeVio.Services.Processing
                                             }
                                             return result;
                                         });
+                OptimizedStocks = allOptimizedStocks;
                 return allOptimizedStocks;
             }
             catch (Exception e)
