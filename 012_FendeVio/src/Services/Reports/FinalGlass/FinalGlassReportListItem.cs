@@ -13,6 +13,15 @@ namespace FendeVio.Services.Reports.FinalGlass
         /// </summary>
         Lite Lite { get; set; }
 
+        public FinalGlassReportListItem()
+        {
+        }
+
+        public FinalGlassReportListItem(Lite lite)
+        {
+            Lite = lite;
+        }
+
         public int Quantity { get; set; }
         public int ElevationId => Lite.ElevationId;
         public string Description { get; set; }
