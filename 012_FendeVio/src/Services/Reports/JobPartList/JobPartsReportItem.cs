@@ -51,7 +51,7 @@ namespace FendeVio.Services.Reports.JobPartList
   /// </summary>
   public string Component
   {
-   get { return MiscPart == null ? Cut?.PartType ?? "" : Part?.PartType; }
+   get { return MiscPart == null ? Cut?.PartType ?? "" : Part?.PartType ?? ""; }
   }
   // Part With Cut Information
   public CutListItem Cut { get; set; }
