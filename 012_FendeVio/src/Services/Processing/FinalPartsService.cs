@@ -275,7 +275,7 @@ namespace FendeVio.Services.Processing
                 // "None" at price 0.
                 var partFinish =
                     part.Finishes.FirstOrDefault(f => f.FinishName == jobFinish.Name) ??
-                    part.Finishes.FirstOrDefault(f => f.UnitPrice != 0) ??
+                    part.Finishes.FirstOrDefault(f => f.UnitPrice.GetValueOrDefault() != 0) ??
                     part.Finishes.FirstOrDefault() ??
                     new PartFinish
                     {

@@ -70,7 +70,7 @@ namespace FendeVio.Services.Reports.LinealReport
      .FirstOrDefault(f => f.FinishName == jobFinish.Name);
     if (partFinish == null)
      partFinish = part.Finishes
-     .FirstOrDefault(f => f.UnitPrice != 0);
+     .FirstOrDefault(f => f.UnitPrice.GetValueOrDefault() != 0);
     if (partFinish == null)
      partFinish = part.Finishes.FirstOrDefault();
     if (partFinish == null)
