@@ -28,6 +28,7 @@ namespace FendeVio.Services.Reports.MetalRecap
        {
         PartId = g.Key.PartId,
         Length = g.Key.CutLengthNumber,
+        StockLength = (float)g.Key.StockLength,
         Quantity = g.Sum(cli => cli.Quantity),
         StockQuantity = g.First().StocksRequired
        };
