@@ -200,7 +200,7 @@ namespace FendeVio.Entities
 		/// <summary>
 		/// Gets the first finish name that is neither blank nor "NoFinish".
 		/// </summary>
-		public string FirstValidFinish() => this.ToArray().First(f => !String.IsNullOrWhiteSpace(f) && f != "NoFinish");
+		public string FirstValidFinish() => this.ToArray().FirstOrDefault(f => !String.IsNullOrWhiteSpace(f) && f != "NoFinish");
 
 		/// <summary>
 		/// Sets the colorName for a given finishIndex.  By default, this will set the colorName to be "NoFinish" if there is nothing but
