@@ -39,7 +39,7 @@ namespace FendeVio.Entities.Serialization
                 // A missing property casts to a null string, which TryAddLegacyFinish skips.
                 TryAddLegacyFinish(v, 0, (string)jObject.Property("Finish0"));
                 TryAddLegacyFinish(v, 1, (string)jObject.Property("Finish1"));
-                // Finish2 is never read here, so a legacy "Finish2" value is dropped on load.
+                TryAddLegacyFinish(v, 2, (string)jObject.Property("Finish2"));
                 TryAddLegacyFinish(v, 3, (string)jObject.Property("Finish3"));
                 TryAddLegacyFinish(v, 4, (string)jObject.Property("Finish4"));
                 TryAddLegacyFinish(v, 5, (string)jObject.Property("Finish5"));
