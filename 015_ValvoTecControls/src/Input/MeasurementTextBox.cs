@@ -55,8 +55,7 @@ namespace ValvoTec.Controls.Input
         }
 
         /// <summary>
-        /// Formats a new Measurement into Text; this path always uses the imperial formatter, even
-        /// when IsMetric is set.
+        /// Formats a new Measurement into Text, honouring IsMetric.
         /// </summary>
         private void HandleInitializedChanged()
         {
@@ -78,7 +77,7 @@ namespace ValvoTec.Controls.Input
                         DisplayFormat = this.DisplayUnit,
                         IsMetric = IsMetric
                     };
-                    MeasurementUtils.FormatImperialMeasurement(args);
+                    MeasurementUtils.FormatMeasurement(args);
                     Text = args.Text;
                 }
                 else
