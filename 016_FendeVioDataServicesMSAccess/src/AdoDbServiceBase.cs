@@ -63,7 +63,7 @@ namespace FendeVio.Data.Services.MSAccess
             }
 
             // Access date literals are enclosed in #, for example #2020-01-31 14:05:00#.
-            return string.Concat("#", d.Value.ToString("yyyy-MM-dd HH:mm:ss"), "#");
+            return string.Concat("#", d.Value.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture), "#");
         }
 
         protected string DoubleToDateString(double? d)
@@ -75,7 +75,7 @@ namespace FendeVio.Data.Services.MSAccess
 
             // The value is an OLE Automation date, where 0 is 1899-12-30 00:00:00. It is written
             // as a quoted text literal.
-            return string.Concat("'", DateTime.FromOADate((double)d).ToString("yyyy-MM-dd HH:mm:ss"), "'");
+            return string.Concat("'", DateTime.FromOADate((double)d).ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture), "'");
         }
 
         /// <summary>
