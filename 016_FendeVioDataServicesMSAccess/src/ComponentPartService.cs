@@ -157,7 +157,7 @@ namespace FendeVio.Data.Services.MSAccess
                     Quantity = (f[QuantityFieldName].Value as short?) ?? 1,
                     LastModified = f[EditDateFieldName].Value != DBNull.Value ? Convert.ToDateTime(f[EditDateFieldName].Value) : DateTime.Now,
                     Spacing = f[SpacingFieldName].Value as double?,
-                    DistanceFromTheEnds = (f[DistanceFromTheEndsFieldName].Value as double?) ?? 1
+                    DistanceFromTheEnds = f[DistanceFromTheEndsFieldName].Value as double?
                 };
 
             return componentPart;
