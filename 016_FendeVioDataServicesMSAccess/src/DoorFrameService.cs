@@ -418,9 +418,8 @@ namespace FendeVio.Data.Services.MSAccess
         {
             var doorFrame = this.FindOneWithQuery(query);
 
-            // A miss from FindOneWithQuery with components requested passes a null into
-            // LoadDoorFrameComponents, which reads doorFrame.Id there.
-            if (includeComponents is true)
+            // A miss from FindOneWithQuery returns null without loading components.
+            if (includeComponents is true && doorFrame != null)
             {
                 this.LoadDoorFrameComponents(doorFrame);
             }
