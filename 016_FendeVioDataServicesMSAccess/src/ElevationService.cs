@@ -339,6 +339,7 @@ namespace FendeVio.Data.Services.MSAccess
             query.Append(FrameIdFieldName); query.Append(" = "); query.Append(elevation.FrameId); query.AppendLine(", ");
             query.Append(NameFieldName); query.Append(" = "); query.Append(EscapedStringWithQuotes(elevation.Name)); query.AppendLine(", ");
             query.Append(CodeFieldName); query.Append(" = "); query.Append(EscapedStringWithQuotes(elevation.Code)); query.AppendLine(", ");
+            query.Append(TypeFieldName); query.Append(" = "); query.Append((int)elevation.Type); query.AppendLine(", ");
             query.Append(SortIndexFieldName); query.Append(" = "); query.Append(elevation.SortIndex); query.AppendLine(", ");
             query.Append(QuantityFieldName); query.Append(" = "); query.Append(elevation.Quantity); query.AppendLine(", ");
             query.Append(FinishColorFieldName); query.Append(" = "); query.Append(EscapedStringWithQuotes(elevation.FinishColor)); query.AppendLine(", ");
