@@ -13,9 +13,8 @@ namespace FendeVio.Data.Validation
         /// </summary>
         protected override IEnumerable<ValidationResult> Validate(User entity)
         {
-            // Trim runs on FirstName directly, so a null FirstName throws instead of yielding a
-            // result.
-            if (entity.FirstName.Trim().Length == 0)
+            // A null, empty or whitespace-only FirstName yields a result.
+            if (String.IsNullOrWhiteSpace(entity.FirstName))
             {
                 yield return new ValidationResult(nameof(User.FirstName), "Name is Required");
             }
