@@ -315,10 +315,10 @@ namespace FendeVio.Data.Services.MSAccess
             query.Append($"{framingSystem.VerticalsInterruptSill}, ");
             query.Append($"{framingSystem.DoorJambsInterruptSillReceptor}, ");
             query.Append($"{framingSystem.TrimByProfile}, ");
-            query.Append($"{framingSystem.WJambTrim}, ");
-            query.Append($"{framingSystem.AddHdDaylight}, ");
-            query.Append($"{framingSystem.AddSillDaylight}, ");
-            query.Append($"{framingSystem.AddJambDaylight}, ");
+            query.Append($"{framingSystem.WJambTrim.ToString(System.Globalization.CultureInfo.InvariantCulture)}, ");
+            query.Append($"{framingSystem.AddHdDaylight.ToString(System.Globalization.CultureInfo.InvariantCulture)}, ");
+            query.Append($"{framingSystem.AddSillDaylight.ToString(System.Globalization.CultureInfo.InvariantCulture)}, ");
+            query.Append($"{framingSystem.AddJambDaylight.ToString(System.Globalization.CultureInfo.InvariantCulture)}, ");
             query.Append($"{ValueOrNull(framingSystem.VerticalTrimAtSillReceptor)}, ");
             query.Append($"{framingSystem.UseStopsOnAllLites}");
             query.Append(")");
