@@ -91,7 +91,7 @@ namespace FendeVio.Data.Services.MSAccess {
             sb.Append(" SET ");
             sb.Append(string.Join(",", updateStatements));
             sb.AppendLine(" WHERE ");
-            sb.AppendLine($"Name = {EscapedStringWithQuotes(oldName)}");
+            sb.AppendLine($"[Name] = {EscapedStringWithQuotes(oldName)}");
             var query = sb.ToString();
             _logger.Debug(query);
             object recordsAffected;

@@ -89,7 +89,7 @@ namespace FendeVio.Data.Services.MSAccess
             queryText.AppendLine("WHERE ");
             // The match on the old name is exact. Zero matches or more than one match makes the
             // update throw, and the caller rolls back.
-            queryText.AppendLine("Name = " + EscapedStringWithQuotes(oldName));
+            queryText.AppendLine("[Name] = " + EscapedStringWithQuotes(oldName));
 
             object recordsAffected;
             Connection.Execute(queryText.ToString(), out recordsAffected);
