@@ -237,8 +237,8 @@ namespace FendeVio.Data.Services.MSAccess
 			var part = new HardwarePart();
 			part.PartID = (int)fields[PartIdFieldName].Value;
 			part.SupplierId = (int)fields[SupplierIdFieldName].Value;
-			// Part numbers are trimmed on read because updates and deletes match on sPartNumber; a
-			// null column becomes an empty string.
+			// Part numbers are trimmed on read because deletes match on sPartNumber; a null column
+			// becomes an empty string.
 			part.PartNumber = (fields[PartNumberFieldName].Value as string ?? string.Empty).Trim();
 			part.Description = fields[DescriptionFieldName].Value as string;
 			part.Multiplier = fields[MultiplierFieldName].Value as float? ?? 1;
@@ -381,10 +381,9 @@ namespace FendeVio.Data.Services.MSAccess
 			sqlBuilder.Append(DateToDbString(editDate));
 			sqlBuilder.AppendLine(" ");
 			sqlBuilder.AppendLine("WHERE ");
-			// Rows are matched by part number, not PartID, so changing PartNumber on the entity
-			// makes this look for the new number and the update fails unless exactly one row has
-			// it.
-			sqlBuilder.AppendLine(@"sPartNumber = " + EscapedStringWithQuotes(part.PartNumber));
+			// Rows are matched by PartID, not part number, so changing PartNumber on the entity
+			// renames the stored part.
+			sqlBuilder.AppendLine(PartIdFieldName + " = " + part.PartID);
 
 			object recordsAffected;
 			Connection.Execute(sqlBuilder.ToString(), out recordsAffected);

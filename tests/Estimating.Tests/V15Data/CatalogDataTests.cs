@@ -170,5 +170,29 @@ namespace Estimating.Tests.V15Data
                 target.Close();
             }
         }
+
+        [Fact]
+        public void AHardwarePartWhoseNumberIsChangedIsUpdatedInItsOwnRow()
+        {
+            var path = System.IO.Path.Combine(dbs.Folder, "Hardware2.mdb");
+            DatabaseSchema.CreateHardwareDatabase(path);
+            var hardware = V15Databases.Open(path);
+            try
+            {
+                var parts = new HardwarePartService(new HardwareConnectionProvider(hardware));
+                var pull = new HardwarePart { PartNumber = "PULL-10", Description = "Door pull", SupplierId = 1, Multiplier = 1, LastModified = DateTime.Today };
+                parts.Insert(pull);
+
+                pull.PartNumber = "PULL-12";
+                parts.Update(pull);
+
+                Assert.Equal("PULL-12", parts.FindOne(pull.PartID).PartNumber);
+                Assert.Null(parts.FindOne("PULL-10"));
+            }
+            finally
+            {
+                hardware.Close();
+            }
+        }
     }
 }
