@@ -129,6 +129,8 @@ namespace FendeVio.Data.Services.MSAccess
             sql.Append(", ");
             sql.Append(CatalogPageFieldName);
             sql.Append(", ");
+            sql.Append(DetailNameFieldName);
+            sql.Append(", ");
             sql.Append(DoesNotNeedCleanupCutsFieldName);
             sql.Append(", ");
             sql.Append(SupplierFieldName);
@@ -176,6 +178,8 @@ namespace FendeVio.Data.Services.MSAccess
             sql.Append(EscapedStringWithQuotes(part.CatalogCode));
             sql.Append(", ");
             sql.Append(EscapedStringWithQuotes(part.CatalogPage));
+            sql.Append(", ");
+            sql.Append(EscapedStringWithQuotes(part.DetailName));
             sql.Append(", ");
             // The bool is appended through its default string form, True or False, which the
             // database must accept as a literal.

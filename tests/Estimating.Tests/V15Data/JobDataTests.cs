@@ -164,5 +164,17 @@ namespace Estimating.Tests.V15Data
 
             Assert.Throws<InvalidOperationException>(() => locks.ObtainJobLock(job.Id + 1, "user-a"));
         }
+
+        [Fact]
+        public void AJobPartKeepsItsDetailName()
+        {
+            var job = NewJob("Job with parts");
+            new JobService(provider).Insert(job);
+            var jobParts = new JobPartService(provider, new FinishService(provider));
+
+            jobParts.Insert(new Part { JobID = job.Id, PartID = 7, PartNumber = "SILL-450", PartType = "Stock", DetailName = "Sill 2", Multiplier = 1, StockLength = 288 });
+
+            Assert.Equal("Sill 2", jobParts.FindOne(7, job.Id).DetailName);
+        }
     }
 }
