@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using FendeVio.Data.Services.MSAccess;
 using FendeVio.Entities;
@@ -163,6 +164,29 @@ namespace Estimating.Tests.V15Data
             Assert.Null(locks.GetUidOfUserWithLock(job.Id));
 
             Assert.Throws<InvalidOperationException>(() => locks.ObtainJobLock(job.Id + 1, "user-a"));
+        }
+
+        [Fact]
+        public void AJobIsSavedWhereTheDecimalSeparatorIsAComma()
+        {
+            var culture = CultureInfo.CurrentCulture;
+            var comma = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+            comma.NumberFormat.NumberDecimalSeparator = ",";
+            CultureInfo.CurrentCulture = comma;
+            try
+            {
+                var jobs = new JobService(provider);
+                var job = NewJob("Comma job");
+                jobs.Insert(job);
+
+                var found = jobs.FindOne(job.Id);
+                Assert.Equal(12.5f, found.StockMarkupRate);
+                Assert.Equal(150.25m, found.AddToMaterial);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]
