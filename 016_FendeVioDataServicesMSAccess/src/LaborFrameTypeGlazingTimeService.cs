@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Runtime.InteropServices;
 using System.Text;
 using log4net;
@@ -54,14 +55,14 @@ namespace FendeVio.Data.Services.MSAccess
             sb.Append(MinutesFieldName );
             sb.Append(") VALUES (");
             // FrameType is the only text column. It goes through EscapedStringWithQuotes, and the
-            // numeric values are appended as they are.
+            // numeric values are appended in the invariant culture.
             sb.Append(EscapedStringWithQuotes(entity.FrameType));
             sb.Append(", ");
             sb.Append(entity.FrameTypeId);
             sb.Append(", ");
-            sb.Append(entity.Laborers);
+            sb.Append(entity.Laborers.ToString(CultureInfo.InvariantCulture));
             sb.Append(", ");
-            sb.Append(entity.Minutes);
+            sb.Append(entity.Minutes.ToString(CultureInfo.InvariantCulture));
             sb.Append(")");
 
             object recordsAffected;
