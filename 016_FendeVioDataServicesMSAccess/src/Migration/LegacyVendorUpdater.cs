@@ -248,9 +248,9 @@ namespace FendeVio.Data.Services.MSAccess.Migration
 						Execute("ALTER TABLE DoorFrames ALTER COLUMN sDoorThresholdFileName TEXT(255)");
 					}
 
-					// This checks against 255 but resizes to 200. A column already at 200 still
-					// passes the check, so the ALTER runs again on every update.
-					if (IsDefinedSize("DoorFrames", "sDescription", 255))
+					// This checks against 200 and resizes to 200, so a column already at 200 or
+					// wider is left as it is.
+					if (IsDefinedSize("DoorFrames", "sDescription", 200))
 						Execute("ALTER TABLE DoorFrames ALTER COLUMN sDescription TEXT(200)");
 
 					// Needed when the group check above found sDoorLeftJambDetLbl already present
@@ -334,13 +334,13 @@ namespace FendeVio.Data.Services.MSAccess.Migration
 					}
 
 					//add Component Type
-					EnsureComponentTypeExists("Meeting Rail", "From Stock");
-					EnsureComponentTypeExists("Per Hoz 2", "Qty per Item");
-					EnsureComponentTypeExists("Per Hoz 3/4", "Qty per Item");
-					// Runs after the three EnsureComponentTypeExists calls above. It then sets the
+					// Runs before the three EnsureComponentTypeExists calls below. It sets the
 					// rows with ComponentID 111 to 114 to fixed type names, or adds a row when an
 					// ID is not found.
 					FixComponentTypeIDs();
+					EnsureComponentTypeExists("Meeting Rail", "From Stock");
+					EnsureComponentTypeExists("Per Hoz 2", "Qty per Item");
+					EnsureComponentTypeExists("Per Hoz 3/4", "Qty per Item");
 					EnsureComponentTypeExists("WeatherStrip", "From Roll");
 
 					//add new cover sheet report fields
