@@ -50,6 +50,8 @@ namespace FendeVio.Data.Services.MSAccess.Migration.Migrations
                     continue;
                 }
 
+                if (isNonStandardNoFinish) { continue; }
+
                 MigrateIfUserUsedThisNoFinishColumnForPricing(provider, existingFinishes, ref noFinishColumnCount, finish);
             }
         }
