@@ -1002,7 +1002,7 @@ namespace FendeVio.Data.Services.MSAccess.Migration
             if (oldValue != newValue)
             {
               // Update finish indexes on elevations
-              Execute(string.Format("UPDATE [Elevations] SET [iFinishCol] = {0} WHERE [sFinishColor] = {1}", i, EscapedStringWithQuotes(oldValue))); 
+              Execute(string.Format("UPDATE [Elevations] SET [iFinishCol] = {0} WHERE [sFinishColor] = {1}", i, "'" + oldValue.Replace("'", "''") + "'")); 
               // Remove old spaces.
               finishesWereChanged = true;
             }
@@ -2343,10 +2343,8 @@ namespace FendeVio.Data.Services.MSAccess.Migration
       oUserSettingsService.SaveSetting(iUserId, "ElevationPrintScale", pScale.ToString(), 0);
 
       // Remove all old settings
-      const string sCleanUp = "DELETE FROM UserSettings WHERE sAction = 'optScale1Eight' OR sAction = 'optScale1Qtr' OR sAction = 'optScale3Eight' OR sAction = 'optScale1Half' OR sAction = 'optScale3Qtr' OR sAction = 'optScale1'";
-      // This clears the option rows of every user, not just this one, and keeps optScaleCustom
-      // rows. Users processed later therefore find no options and get 0 unless they had a custom
-      // scale.
+      string sCleanUp = "DELETE FROM UserSettings WHERE UserID = " + iUserId + " AND (sAction = 'optScale1Eight' OR sAction = 'optScale1Qtr' OR sAction = 'optScale3Eight' OR sAction = 'optScale1Half' OR sAction = 'optScale3Qtr' OR sAction = 'optScale1')";
+      // This clears only this user's option rows and keeps optScaleCustom rows.
       Execute(sCleanUp);
     }
 
@@ -2416,6 +2414,7 @@ namespace FendeVio.Data.Services.MSAccess.Migration
       Execute("UPDATE FrameParts SET PartID=2286 WHERE PartID=2287");
       Execute("UPDATE FrameParts SET PartID=3071 WHERE PartID=3072");
       Execute("UPDATE FrameParts SET PartID=3081 WHERE PartID=3082");
+      Execute("UPDATE FrameParts SET PartID=2291 WHERE PartID=2292");
       Execute("UPDATE FrameParts SET PartID=2281 WHERE PartID=2282");
       Execute("UPDATE FrameParts SET PartID=2283 WHERE PartID=2284");
     }
