@@ -67,8 +67,20 @@ namespace FendeVio.Data.Services.MSAccess
                 throw new Exception("Failed to update PartType into the database.");
 
             // The rename of the PartType row runs outside this transaction, so if the reference
-            // updates fail and roll back, the PartType row keeps the new name.
-            UpdateAllReferences(fromPartType, toPartType);
+            // updates fail and roll back, the PartType row is renamed back to the old name.
+            try
+            {
+                UpdateAllReferences(fromPartType, toPartType);
+            }
+            catch
+            {
+                var revert = new Command { ActiveConnection = Connection, CommandText = $"UPDATE [{TableName}] SET [{NameFieldName}] = ? WHERE [{NameFieldName}] = ?" };
+                revert.Parameters.Append(revert.CreateParameter(NameFieldName, DataTypeEnum.adVarWChar, ParameterDirectionEnum.adParamInput, 255, fromPartType.Trim()));
+                revert.Parameters.Append(revert.CreateParameter(NameFieldName, DataTypeEnum.adVarWChar, ParameterDirectionEnum.adParamInput, 255, toPartType));
+                _logger.Debug(revert.CommandText);
+                revert.Execute(out recordsAffected);
+                throw;
+            }
         }
 
         /// <summary>
