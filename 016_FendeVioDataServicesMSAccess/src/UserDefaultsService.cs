@@ -184,41 +184,41 @@ namespace FendeVio.Data.Services.MSAccess
             stringBuilder.Append(", ");
             stringBuilder.Append(JsonDataFieldName);     
             stringBuilder.Append(") VALUES (");
-            // Numbers and booleans are appended with their default string conversion and are not
-            // quoted. Only text and the date go through the quoting helpers.
-            stringBuilder.Append(systemDefaults.AddToStock);
+            // Rates are appended in the invariant culture and booleans with their default string
+            // conversion; neither is quoted. Only text and the date go through the quoting helpers.
+            stringBuilder.Append(systemDefaults.AddToStock.ToString(CultureInfo.InvariantCulture));
             stringBuilder.Append(", ");
-            stringBuilder.Append(systemDefaults.SawCutAllowance);
+            stringBuilder.Append(systemDefaults.SawCutAllowance.ToString(CultureInfo.InvariantCulture));
             stringBuilder.Append(", ");
-            stringBuilder.Append(systemDefaults.AddToArch);
+            stringBuilder.Append(systemDefaults.AddToArch.ToString(CultureInfo.InvariantCulture));
             stringBuilder.Append(", ");
-            stringBuilder.Append(systemDefaults.MetalSurchargeRate);
+            stringBuilder.Append(systemDefaults.MetalSurchargeRate.ToString(CultureInfo.InvariantCulture));
             stringBuilder.Append(", ");
-            stringBuilder.Append(systemDefaults.GlassSurchargeRate);
+            stringBuilder.Append(systemDefaults.GlassSurchargeRate.ToString(CultureInfo.InvariantCulture));
             stringBuilder.Append(", ");
-            stringBuilder.Append(systemDefaults.MetalMarkupRate);
+            stringBuilder.Append(systemDefaults.MetalMarkupRate.ToString(CultureInfo.InvariantCulture));
             stringBuilder.Append(", ");
-            stringBuilder.Append(systemDefaults.DoorMarkupRate);
+            stringBuilder.Append(systemDefaults.DoorMarkupRate.ToString(CultureInfo.InvariantCulture));
             stringBuilder.Append(", ");
-            stringBuilder.Append(systemDefaults.MiscPartsMarkupRate);
+            stringBuilder.Append(systemDefaults.MiscPartsMarkupRate.ToString(CultureInfo.InvariantCulture));
             stringBuilder.Append(", ");
-            stringBuilder.Append(systemDefaults.GlassMarkupRate);
+            stringBuilder.Append(systemDefaults.GlassMarkupRate.ToString(CultureInfo.InvariantCulture));
             stringBuilder.Append(", ");
-            stringBuilder.Append(systemDefaults.LaborMarkupRate);
+            stringBuilder.Append(systemDefaults.LaborMarkupRate.ToString(CultureInfo.InvariantCulture));
             stringBuilder.Append(", ");
-            stringBuilder.Append(systemDefaults.OtherCostsMarkupRate);
+            stringBuilder.Append(systemDefaults.OtherCostsMarkupRate.ToString(CultureInfo.InvariantCulture));
             stringBuilder.Append(", ");
-            stringBuilder.Append(systemDefaults.MetalTaxRate);
+            stringBuilder.Append(systemDefaults.MetalTaxRate.ToString(CultureInfo.InvariantCulture));
             stringBuilder.Append(", ");
-            stringBuilder.Append(systemDefaults.DoorTaxRate);
+            stringBuilder.Append(systemDefaults.DoorTaxRate.ToString(CultureInfo.InvariantCulture));
             stringBuilder.Append(", ");
-            stringBuilder.Append(systemDefaults.MiscPartsTaxRate);
+            stringBuilder.Append(systemDefaults.MiscPartsTaxRate.ToString(CultureInfo.InvariantCulture));
             stringBuilder.Append(", ");
-            stringBuilder.Append(systemDefaults.GlassTaxRate);
+            stringBuilder.Append(systemDefaults.GlassTaxRate.ToString(CultureInfo.InvariantCulture));
             stringBuilder.Append(", ");
-            stringBuilder.Append(systemDefaults.LaborTaxRate);
+            stringBuilder.Append(systemDefaults.LaborTaxRate.ToString(CultureInfo.InvariantCulture));
             stringBuilder.Append(", ");
-            stringBuilder.Append(systemDefaults.OtherCostsTaxRate);
+            stringBuilder.Append(systemDefaults.OtherCostsTaxRate.ToString(CultureInfo.InvariantCulture));
             stringBuilder.Append(", ");
             stringBuilder.Append(systemDefaults.StockLengthCalc);
             stringBuilder.Append(", ");
@@ -252,7 +252,7 @@ namespace FendeVio.Data.Services.MSAccess
             stringBuilder.Append(", ");
             stringBuilder.Append(DateToDbString(systemDefaults.EditDate));
             stringBuilder.Append(", ");
-            stringBuilder.Append(systemDefaults.SurchargeTaxRate);
+            stringBuilder.Append(systemDefaults.SurchargeTaxRate.ToString(CultureInfo.InvariantCulture));
             stringBuilder.Append(", ");
             stringBuilder.Append(EscapedStringWithQuotes(jsonData));
             stringBuilder.Append(")");
@@ -340,71 +340,74 @@ namespace FendeVio.Data.Services.MSAccess
                 throw new InvalidOperationException(string.Format(InvalidConnectionErrorMessage, "Update"));
             }
 
-            var jsonData = JsonConvert.SerializeObject(systemDefaults);
-            // The edit time is captured once. The same value goes into the SQL and, after success,
-            // onto the entity.
+            // The edit time is captured once. The same value goes into the SQL, the JSON and, after
+            // success, onto the entity.
             var editDatePreviousValue = DateTime.Now;
+            var editDateBeforeUpdate = systemDefaults.EditDate;
+            systemDefaults.EditDate = editDatePreviousValue;
+            var jsonData = JsonConvert.SerializeObject(systemDefaults);
+            systemDefaults.EditDate = editDateBeforeUpdate;
             var stringBuilder = new StringBuilder();
             stringBuilder.Append("UPDATE ");
             stringBuilder.Append(SystemDefaultTableName);
             stringBuilder.Append(" SET ");
             stringBuilder.Append(SawCutAllowanceFieldName);
             stringBuilder.Append(" = ");
-            stringBuilder.Append(systemDefaults.SawCutAllowance);
+            stringBuilder.Append(systemDefaults.SawCutAllowance.ToString(CultureInfo.InvariantCulture));
             // AppendLine only adds line breaks inside the statement. The SQL still parses as one
             // statement.
             stringBuilder.AppendLine(", ");
             stringBuilder.Append(AddToArchFieldName);
             stringBuilder.Append(" = ");
-            stringBuilder.Append(systemDefaults.AddToArch);
+            stringBuilder.Append(systemDefaults.AddToArch.ToString(CultureInfo.InvariantCulture));
             stringBuilder.AppendLine(", ");
             stringBuilder.Append(MetalSurchargeRateFieldName);
             stringBuilder.Append(" = ");
-            stringBuilder.Append(systemDefaults.MetalSurchargeRate);
+            stringBuilder.Append(systemDefaults.MetalSurchargeRate.ToString(CultureInfo.InvariantCulture));
             stringBuilder.AppendLine(", ");
             stringBuilder.Append(DefGlassSurchargeRateFieldName);
             stringBuilder.Append(" = ");
-            stringBuilder.Append(systemDefaults.GlassSurchargeRate);
+            stringBuilder.Append(systemDefaults.GlassSurchargeRate.ToString(CultureInfo.InvariantCulture));
             stringBuilder.AppendLine(", ");
             stringBuilder.Append(MetalMarkupRateFieldName);
             stringBuilder.Append(" = ");
-            stringBuilder.Append(systemDefaults.MetalMarkupRate);
+            stringBuilder.Append(systemDefaults.MetalMarkupRate.ToString(CultureInfo.InvariantCulture));
             stringBuilder.AppendLine(", ");
             stringBuilder.Append(MiscPartsMarkupRateFieldName);
             stringBuilder.Append(" = ");
-            stringBuilder.Append(systemDefaults.MiscPartsMarkupRate);
+            stringBuilder.Append(systemDefaults.MiscPartsMarkupRate.ToString(CultureInfo.InvariantCulture));
             stringBuilder.AppendLine(", ");
             stringBuilder.Append(GlassMarkupRateFieldName);
             stringBuilder.Append(" = ");
-            stringBuilder.Append(systemDefaults.GlassMarkupRate);
+            stringBuilder.Append(systemDefaults.GlassMarkupRate.ToString(CultureInfo.InvariantCulture));
             stringBuilder.AppendLine(", ");
             stringBuilder.Append(LaborMarkupRateFieldName);
             stringBuilder.Append(" = ");
-            stringBuilder.Append(systemDefaults.LaborMarkupRate);
+            stringBuilder.Append(systemDefaults.LaborMarkupRate.ToString(CultureInfo.InvariantCulture));
             stringBuilder.AppendLine(", ");
             stringBuilder.Append(OtherCostsMarkupRateFieldName);
             stringBuilder.Append(" = ");
-            stringBuilder.Append(systemDefaults.OtherCostsMarkupRate);
+            stringBuilder.Append(systemDefaults.OtherCostsMarkupRate.ToString(CultureInfo.InvariantCulture));
             stringBuilder.AppendLine(", ");
             stringBuilder.Append(MetalTaxRateFieldName);
             stringBuilder.Append(" = ");
-            stringBuilder.Append(systemDefaults.MetalTaxRate);
+            stringBuilder.Append(systemDefaults.MetalTaxRate.ToString(CultureInfo.InvariantCulture));
             stringBuilder.AppendLine(", ");
             stringBuilder.Append(MiscPartsTaxRateFieldName);
             stringBuilder.Append(" = ");
-            stringBuilder.Append(systemDefaults.MiscPartsTaxRate);
+            stringBuilder.Append(systemDefaults.MiscPartsTaxRate.ToString(CultureInfo.InvariantCulture));
             stringBuilder.AppendLine(", ");
             stringBuilder.Append(GlassTaxRateFieldName);
             stringBuilder.Append(" = ");
-            stringBuilder.Append(systemDefaults.GlassTaxRate);
+            stringBuilder.Append(systemDefaults.GlassTaxRate.ToString(CultureInfo.InvariantCulture));
             stringBuilder.AppendLine(", ");
             stringBuilder.Append(LaborTaxRateFieldName);
             stringBuilder.Append(" = ");
-            stringBuilder.Append(systemDefaults.LaborTaxRate);
+            stringBuilder.Append(systemDefaults.LaborTaxRate.ToString(CultureInfo.InvariantCulture));
             stringBuilder.AppendLine(", ");
             stringBuilder.Append(OtherCostsTaxRateFieldName);
             stringBuilder.Append(" = ");
-            stringBuilder.Append(systemDefaults.OtherCostsTaxRate);
+            stringBuilder.Append(systemDefaults.OtherCostsTaxRate.ToString(CultureInfo.InvariantCulture));
             stringBuilder.AppendLine(", ");
             stringBuilder.Append(ShowFeetFieldName);
             stringBuilder.Append(" = ");
@@ -446,7 +449,7 @@ namespace FendeVio.Data.Services.MSAccess
             stringBuilder.Append(" = ");
             // The JSON column is rewritten on every update, so later reads use this JSON rather
             // than the separate columns.
-            stringBuilder.Append(systemDefaults.SurchargeTaxRate);
+            stringBuilder.Append(systemDefaults.SurchargeTaxRate.ToString(CultureInfo.InvariantCulture));
             stringBuilder.AppendLine(", ");
             stringBuilder.Append(JsonDataFieldName);
             stringBuilder.Append(" = ");
