@@ -102,7 +102,7 @@ namespace FendeVio.Data.Services.MSAccess
         /// </summary>
         protected override VendorSettings CreateEntityFromFields(Fields fields)
         {
-            var data = (string)fields[DataFieldName].Value;
+            var data = fields[DataFieldName].Value as string;
             if (data == null) {return new VendorSettings();}
 
             return JsonConvert.DeserializeObject<VendorSettings>(data, new JsonSerializerSettings
