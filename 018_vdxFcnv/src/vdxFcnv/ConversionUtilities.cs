@@ -1154,8 +1154,10 @@ namespace vdxFcnv
                         // The progress delegate is created from a method named "RaiseProgressEx"
                         // on the top-most document; if no such method matches
                         // RaiseProgressHandler, CreateDelegate throws and the error is reported.
-                        IntPtr pFncCallBack = Marshal.GetFunctionPointerForDelegate(Delegate.CreateDelegate(typeof(RaiseProgressHandler), document.TopMostDocumet, "RaiseProgressEx"));
+                        Delegate progress = Delegate.CreateDelegate(typeof(RaiseProgressHandler), document.TopMostDocumet, "RaiseProgressEx");
+                        IntPtr pFncCallBack = Marshal.GetFunctionPointerForDelegate(progress);
                         Retval = lnx_convert(dwgfilename, dxffilename, version.ToString(), pFncCallBack) == 0;
+                        GC.KeepAlive(progress);
                     }
                     catch (Exception ex)
                     {
@@ -1208,10 +1210,12 @@ namespace vdxFcnv
                 {
                     try
                     {
-                        IntPtr pFncCallBack = Marshal.GetFunctionPointerForDelegate(Delegate.CreateDelegate(typeof(RaiseProgressHandler), document.TopMostDocumet, "RaiseProgressEx"));
+                        Delegate progress = Delegate.CreateDelegate(typeof(RaiseProgressHandler), document.TopMostDocumet, "RaiseProgressEx");
+                        IntPtr pFncCallBack = Marshal.GetFunctionPointerForDelegate(progress);
                         // On Mono the target version comes from the document's ExternalFileVersion
                         // rather than from a parameter.
                         Retval = lnx_convert(dxffilename, dwgfilename, document.FileProperties.ExternalFileVersion, pFncCallBack) == 0;
+                        GC.KeepAlive(progress);
                     }
                     catch (Exception ex)
                     {
