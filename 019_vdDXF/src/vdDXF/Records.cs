@@ -331,7 +331,12 @@ namespace vdDXF
                         case 9:// BinData (310 to 339) Chunks
                             // Data longer than 127 bytes is split into chunks, each followed by a
                             // repeated group code that is skipped.
-                            int length = int.Parse(strL);
+                            int length;
+                            if (!int.TryParse(strL, out length))
+                            {
+                                ret.AddItem(new Recordbin(code, ReadBinData(reader)));
+                                break;
+                            }
                             while (length > 127)
                             {
                                 VectorDraw.Geometry.ByteArray o_Array = new VectorDraw.Geometry.ByteArray(reader.ReadBytes(128));
@@ -350,6 +355,8 @@ namespace vdDXF
                             }
                             break;
                     }
+                    if (code3 != 5 && code3 != 6)
+                        strL = "";
                     code = reader.ReadInt16();
                     code3 = Checkcode2000(code);
                     // Reading stops after the THUMBNAILIMAGE string, and the next-to-last record
