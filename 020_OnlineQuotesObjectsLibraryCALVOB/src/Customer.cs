@@ -117,8 +117,8 @@ namespace OnlineQuotesObjectsLibrary_CALVOBEX
         internal const int ACCOUNT_NUMBER_LEN = 10;
 		private const char DOMAIN_DELIMITER = '\\';
 
-        private const string prodUrl = "http://www.dravinor.com/apps/secure/commitquote8/customerretriever.asmx";
-		private const string testUrl = "http://www.dravinor.com/apps/secure/commitquotetest/customerretriever.asmx";
+        private const string prodUrl = "https://www.dravinor.com/apps/secure/commitquote8/customerretriever.asmx";
+		private const string testUrl = "https://www.dravinor.com/apps/secure/commitquotetest/customerretriever.asmx";
 		private const string debugUrl = "http://localhost:2411/apps/secure/commitquotetest/customerretriever.asmx";
 
 
