@@ -238,7 +238,7 @@ namespace OnlineQuotes_CALVOBEX.CreditCard {
 
     public class creditcard : creditcard0 {
         public creditcard() {
-            Url = "http://www.raltenor.com/SoapServer.pway";
+            Url = "https://www.raltenor.com/SoapServer.pway";
         }
 
         [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://tempuri.org/CreateProfile", RequestNamespace="http://tempuri.org/", ResponseNamespace="http://tempuri.org/", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
