@@ -16,13 +16,13 @@ namespace OnlineQuotes_CALVOBEX
 		private const string commitQuoteUrlEnvVar = "CommitQuote_URL_CALVOBEX";
 		private const string creditcardUrlEnvVar = "CreditCard_URL";
 
-		private string TEST_URL = "http://www.quotes.example/apps/secure/commitquotetest/commitquote.asmx";
+		private string TEST_URL = "https://www.quotes.example/apps/secure/commitquotetest/commitquote.asmx";
 		private string DEBUG_URL = "http://localhost:2411/apps/secure/commitquotetest/commitquote.asmx";
-		private string PROD_URL = "http://www.quotes.example/apps/secure/commitquote8/commitquote.asmx";
+		private string PROD_URL = "https://www.quotes.example/apps/secure/commitquote8/commitquote.asmx";
 
-		private string CC_TEST_URL = "http://www.quotes.example/apps/secure/commitquote8/creditcard.asmx";
-		private string CC_DEBUG_URL = "http://web1.quotes.example/apps/secure/commitquotetest2/creditcard.asmx";
-		private string CC_PROD_URL = "http://www.quotes.example/apps/secure/commitquote8/creditcard.asmx";
+		private string CC_TEST_URL = "https://www.quotes.example/apps/secure/commitquote8/creditcard.asmx";
+		private string CC_DEBUG_URL = "https://web1.quotes.example/apps/secure/commitquotetest2/creditcard.asmx";
+		private string CC_PROD_URL = "https://www.quotes.example/apps/secure/commitquote8/creditcard.asmx";
 
 		internal string m_CCNumber = "";
 		internal string m_CVV = "";
@@ -501,7 +501,7 @@ namespace OnlineQuotes_CALVOBEX
 					CreditCardParameter.email = ShipForm.m_EmailAddress.ToUpper();
 
 
-					string strCreditLimit = m_quote.SalesAmount.ToString("0.00");
+					string strCreditLimit = m_quote.SalesAmount.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture);
 
 					CreditCardParameter.crlmt = Convert.ToInt32(strCreditLimit.Replace(".", ""));
 
@@ -562,7 +562,7 @@ namespace OnlineQuotes_CALVOBEX
 
 					CreditCardParameter.authct = 1;
 					
-					string strSlsamt = m_quote.SalesAmount.ToString("0.00");
+					string strSlsamt = m_quote.SalesAmount.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture);
 					CreditCardParameter.slsamt = Convert.ToInt32(strSlsamt.Replace(".", ""));
 					CreditCardParameter.taxamt = 0;
 					CreditCardParameter.frtamt = 0;
@@ -721,7 +721,7 @@ namespace OnlineQuotes_CALVOBEX
 		internal static string GetCardType(string desc)
 		{
 			string code = "";
-			if (string.Compare(desc, MC.Trim(), true) == 0)
+			if (string.Compare(desc, MC.Trim(), true) == 0 || string.Compare(desc, "MasterCard", true) == 0)
 			{
 				code = "M";
 			}
@@ -729,11 +729,11 @@ namespace OnlineQuotes_CALVOBEX
 			{
 				code = "V";
 			}
-			else if (string.Compare(desc, DISC.Trim(), true) == 0)
+			else if (string.Compare(desc, DISC.Trim(), true) == 0 || string.Compare(desc, "Discover", true) == 0)
 			{
 				code = "D";
 			}
-			else if (string.Compare(desc, AMEX.Trim(), true) == 0)
+			else if (string.Compare(desc, AMEX.Trim(), true) == 0 || string.Compare(desc, "American Express", true) == 0)
 			{
 				code = "A";
 			}

@@ -22,6 +22,7 @@ namespace Estimating.Tests.Mono
             yield return Test("LineWithoutQuantityIsRefused", LineWithoutQuantityIsRefused);
             yield return Test("ShipToIsCheckedAndCompletedByTheService", ShipToIsCheckedAndCompletedByTheService);
             yield return Test("CardPaymentIsDeclined", delegate { CardPaymentIsDeclined(baseUrl); });
+            yield return Test("EachCardTypeOfTheFormHasItsCode", EachCardTypeOfTheFormHasItsCode);
         }
 
         private static void CustomerLookupReturnsTheCustomer()
@@ -110,6 +111,18 @@ namespace Estimating.Tests.Mono
 
             True(answer.m_ErrorCode.Trim() != "100", "the authorisation is declined");
             True(answer.m_ErrorCodeDesc.Length > 0, "a reason is given");
+        }
+
+        /// <summary>
+        /// The card types as CreditCardForm's list offers them, turned into the code the card
+        /// record is sent with.
+        /// </summary>
+        private static void EachCardTypeOfTheFormHasItsCode()
+        {
+            Equal("A", CreditCardForm.GetCardType("American Express"), "American Express");
+            Equal("V", CreditCardForm.GetCardType("Visa"), "Visa");
+            Equal("D", CreditCardForm.GetCardType("Discover"), "Discover");
+            Equal("M", CreditCardForm.GetCardType("MasterCard"), "MasterCard");
         }
 
         private static KeyValuePair<string, Action> Test(string name, Action body)
