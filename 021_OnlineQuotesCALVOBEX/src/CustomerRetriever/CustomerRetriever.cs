@@ -108,7 +108,9 @@ namespace OnlineQuotes_CALVOBEX.CustomerRetriever {
     }
     public class CustomerRetriever : CustomerRetriever0 {
         public CustomerRetriever() {
-            Url = "http://www.raltenor.com/SoapServer.pway";
+            if (string.IsNullOrEmpty(Url)) {
+                Url = "https://www.raltenor.com/SoapServer.pway";
+            }
         }
 
         [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://dravinor.com/LookupCustomer", RequestNamespace="http://dravinor.com/", ResponseNamespace="http://dravinor.com/", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
