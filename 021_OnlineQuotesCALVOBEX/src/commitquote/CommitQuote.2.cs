@@ -7,7 +7,7 @@ using OnlineQuotes_CALVOBEX;
 namespace OnlineQuotes_CALVOBEX.commitquote {
     public class CommitQuote : CommitQuote0 {
         public CommitQuote() {
-            Url = "http://www.raltenor.com/SoapServer.pway";
+            Url = "https://www.raltenor.com/SoapServer.pway";
         }
 
         [SoapDocumentMethodAttribute("http://dravinor.com/SetTakenBy", RequestNamespace="http://dravinor.com/", ResponseNamespace="http://dravinor.com/", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=SoapParameterStyle.Wrapped)]
