@@ -36,8 +36,8 @@ namespace OnlineQuotes_CALVOBEX
 		// Same service addresses and override as ShipForm.
 		private const string testOqEnvVar = "TEST_OQ";
 		private const string commitQuoteUrlEnvVar = "CommitQuote_URL_CALVOBEX";
-		private string TEST_URL = "http://www.dravinor.com/apps/secure/commitquotetest/commitquote.asmx";
-		private string PROD_URL = "http://www.dravinor.com/apps/secure/commitquote8/commitquote.asmx";
+		private string TEST_URL = "https://www.dravinor.com/apps/secure/commitquotetest/commitquote.asmx";
+		private string PROD_URL = "https://www.dravinor.com/apps/secure/commitquote8/commitquote.asmx";
 
 		private List<LineItem> m_LineItems = new List<LineItem>();
 		private List<string> m_Notes = new List<string>();

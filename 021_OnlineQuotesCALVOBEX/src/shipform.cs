@@ -48,9 +48,9 @@ namespace OnlineQuotes_CALVOBEX
 		private System.ComponentModel.IContainer components = null;
 
 		private bool m_IsInternalAccount;
-		private string TEST_URL = "http://www.dravinor.com/apps/secure/commitquote8/commitquote.asmx";
+		private string TEST_URL = "https://www.dravinor.com/apps/secure/commitquote8/commitquote.asmx";
 		private string DEBUG_URL = "http://localhost:2411/apps/secure/commitquotetest/commitquote.asmx"; 
-		private string PROD_URL = "http://www.dravinor.com/apps/secure/commitquote8/commitquote.asmx"; 
+		private string PROD_URL = "https://www.dravinor.com/apps/secure/commitquote8/commitquote.asmx"; 
 
 		private const string COD_CUST_OK = "COD-CUSTOMER CHECK O.K."; 
 		private const string COD_CERT_MO = "COD-CERT.CHECK OR M.O."; 
