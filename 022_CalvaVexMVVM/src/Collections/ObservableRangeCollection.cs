@@ -53,7 +53,7 @@ namespace CalvaVex.Mvvm.Collections
             CheckReentrancy();
 
             // Writes to Items directly so the base class raises no per-item events.
-            foreach (var i in collection)
+            foreach (var i in c)
                 Items.Add(i);
 
             NotifyProperties();
@@ -110,6 +110,8 @@ namespace CalvaVex.Mvvm.Collections
             {
                 OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, removed, -1));
             }
+
+            NotifyProperties();
         }
 
         /// <summary>
@@ -161,7 +163,7 @@ namespace CalvaVex.Mvvm.Collections
                 // Removed immediately, so the next IndexOf sees the shifted positions.
                 this.Items.RemoveAt(index);
 
-                if (!changes.TryGetValue(index - 1, out var list) && !changes.TryGetValue(index, out list))
+                if (!changes.TryGetValue(index, out var list))
                     changes[index] = new List<T>() { i };
                 else
                     list.Add(i);
@@ -213,7 +215,7 @@ namespace CalvaVex.Mvvm.Collections
                 // Clearing Items directly raises nothing; AddRange then sends the Reset and the
                 // property notifications.
                 this.Items.Clear();
-                this.AddRange(collection, NotifyCollectionChangedAction.Reset);
+                this.AddRange(list, NotifyCollectionChangedAction.Reset);
                 return;
             }
             else
