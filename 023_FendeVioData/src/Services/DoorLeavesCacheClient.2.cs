@@ -100,7 +100,7 @@ namespace FendeVio.Data.Services
 
         /// <summary>
         /// Unlike the user collection, no marker is created here, so this may return null. In that
-        /// case the predefined cache is kept as last fetched.
+        /// case the predefined cache is kept as last fetched for the same parent vendor.
         /// </summary>
         private async Task<Update> GetLatestPredefinedUpdate(string parentVendorId)
         {
@@ -125,7 +125,7 @@ namespace FendeVio.Data.Services
         {
             var update = await GetLatestPredefinedUpdate(parentVendorId);
 
-            if (PredefinedUpdate == null || PredefinedUpdate?.CollectionName == null)
+            if (PredefinedUpdate == null || PredefinedUpdate?.CollectionName == null || PredefinedUpdate.VendorId != parentVendorId)
             {
                 PredefinedUpdate = update;
                 PredefinedCache = await _doorLeavesService.GetAllPredefinedByVendorIdAsync(parentVendorId);

@@ -101,7 +101,7 @@ public class DoorLeavesCacheClient : IDoorLeavesService
 
     /// <summary>
     /// Unlike the user path, no record is created here. A null result means the cached predefined
-    /// list is never refreshed until ClearCache is called.
+    /// list for the same parent vendor is never refreshed until ClearCache is called.
     /// </summary>
     private async Task<Update> GetLatestPredefinedUpdate(string parentVendorId) {
         Update update = null;
@@ -124,7 +124,7 @@ public class DoorLeavesCacheClient : IDoorLeavesService
     private async Task<List<DoorLeaf>> CheckPredefinedUpdateAndGetCache(string parentVendorId) {
         var update = await GetLatestPredefinedUpdate(parentVendorId);
 
-        if (PredefinedUpdate == null || PredefinedUpdate?.CollectionName == null) {
+        if (PredefinedUpdate == null || PredefinedUpdate?.CollectionName == null || PredefinedUpdate.VendorId != parentVendorId) {
             PredefinedUpdate = update;
             PredefinedCache = await _doorLeavesService.GetAllPredefinedByVendorIdAsync(parentVendorId);
         }

@@ -82,4 +82,22 @@ public class ApiClientTests
         Assert.Equal("New vendor", (await api.Vendors.GetByIdAsync("v-2")).Name);
         Assert.Equal(4, handler.Requests.Count);
     }
+
+    [Fact]
+    public async Task PredefinedDoorLeavesOfAnotherParentVendorAreThatVendorsOwn()
+    {
+        // Parent p-1 has an update record; p-2 has none (204).
+        var handler = new ApiHandler((request, _) => request.RequestUri.AbsolutePath switch
+        {
+            "/api/LatestUpdates/GetLatestPredefinedUpdate" => ApiHandler.Query(request, "vendorId") == "p-1"
+                ? ApiHandler.Json(new Update { CollectionName = "PredefinedDoorLeaves", VendorId = "p-1", LastUpdated = new DateTime(2024, 5, 1) })
+                : new HttpResponseMessage(HttpStatusCode.NoContent),
+            "/api/DoorLeaves/GetAllPredefinedByVendorId" => ApiHandler.Json(new List<DoorLeaf> { new DoorLeaf { Id = "leaf-of-" + ApiHandler.Query(request, "vendorId") } }),
+            _ => new HttpResponseMessage(HttpStatusCode.NotFound)
+        });
+        var api = Client(handler);
+
+        Assert.Equal("leaf-of-p-1", Assert.Single(await api.DoorLeaves.GetAllPredefinedByVendorIdAsync("p-1")).Id);
+        Assert.Equal("leaf-of-p-2", Assert.Single(await api.DoorLeaves.GetAllPredefinedByVendorIdAsync("p-2")).Id);
+    }
 }
