@@ -160,6 +160,10 @@ namespace FendeVio.Data.Services
             }
             catch (Exception)
             {
+                lock (sourceLock)
+                {
+                    currentPatchTask = null;
+                }
                 throw;
             }
             finally
@@ -194,7 +198,7 @@ namespace FendeVio.Data.Services
             lock (sourceLock)
             {
                 // If a job was canceled/abandoned after this operation was queued but before it was sent, discard it.
-                if (jobToSave != PendingJob && ServerJob != null)
+                if (jobToSave != PendingJob || PendingJob == null || ServerJob == null)
                 {
                     return;
                 }
@@ -217,8 +221,6 @@ namespace FendeVio.Data.Services
                 return;
             }
 
-            Token = newToken;
-
             lock (sourceLock)
             {
                 if (ServerJob == null)
@@ -232,6 +234,7 @@ namespace FendeVio.Data.Services
 
                 // The sent job becomes the new diff base, matching what the server now holds.
                 ServerJob = pendingJob;
+                Token = newToken;
             }
         }
 

@@ -271,8 +271,8 @@ public class JobUpdateDispatcher : IJobPatchClient
     private async Task<bool> _SendOperation(Job jobToSave) {
         Job toSave;
         lock (sourceLock) {
-            // A queued pass whose job was already sent by a flush has nothing to do.
-            if (!ReferenceEquals(jobToSave, PendingJob) && ServerJob != null) {
+            // A queued pass whose job was already sent by a flush, or abandoned, has nothing to do.
+            if (!ReferenceEquals(jobToSave, PendingJob) || PendingJob == null || ServerJob == null) {
                 return true;
             }
 
@@ -287,14 +287,22 @@ public class JobUpdateDispatcher : IJobPatchClient
             currentPatchTask = SendUpdateToApi(toSave, serverJob);
         }
 
-        var token = await currentPatchTask;
+        int token;
+        try {
+            token = await currentPatchTask;
+        }
+        catch (Exception) {
+            lock (sourceLock) {
+                currentPatchTask = null;
+            }
+            throw;
+        }
 
         // -1 means failure. Token and ServerJob stay unchanged, so the next diff still starts from
         // the last accepted state.
         if (token == -1) {
             return false;
         }
-        Token = token;
         lock (sourceLock) {
             // ServerJob can become null only through Stop or StopAndAbandon during the await; the
             // result is then dropped.
@@ -303,6 +311,7 @@ public class JobUpdateDispatcher : IJobPatchClient
                 return true;
             }
             ServerJob = toSave;
+            Token = token;
             _jobReportOwed = true;
         }
         await SendJobReportCore();

@@ -155,4 +155,52 @@ public class JobUpdateDispatcherTests
         Assert.Equal("C", (string)server.Report["Details"]["Name"]);
         Assert.Equal(4, server.ReportToken);
     }
+
+    [Fact]
+    public async Task AfterASaveThatThrowsBeforeItIsSentTheNextEditIsScheduled()
+    {
+        var (handler, dispatcher, _, job) = Start(token: 5);
+        var pending = 0;
+        dispatcher.JobUpdatePending += (_, _) => pending++;
+
+        // An update of another job cannot be diffed against the saved one: the send throws.
+        var other = job.DeepCopy();
+        other.Id = "job-2";
+        await Assert.ThrowsAsync<InvalidOperationException>(() => dispatcher.SaveNowAsync(other));
+        Assert.Empty(handler.Requests);
+
+        var edited = job.DeepCopy();
+        edited.Name = "Storefront, revised";
+        await dispatcher.UpdateJob(edited);
+
+        Assert.Equal(1, pending);
+        dispatcher.StopAndAbandon();
+    }
+
+    [Fact]
+    public async Task AJobAbandonedWhileItsSaveIsInFlightCanBeOpenedAgain()
+    {
+        var job = new Job { Id = "job-1", Name = "Storefront" };
+        var server = new JobServer { Token = 1, Job = JObject.Parse(JsonConvert.SerializeObject(job, ApiHandler.Settings)) };
+        JobUpdateDispatcher dispatcher = null;
+        var handler = new ApiHandler((request, body) =>
+        {
+            // The job is closed without saving while its patch is on the way.
+            dispatcher.StopAndAbandon();
+            return server.Answer(request, body);
+        });
+        var api = new ApiClient("http://127.0.0.1:5080", new HttpClient(handler), new MemoryCache(new MemoryCacheOptions()));
+        dispatcher = (JobUpdateDispatcher)api.JobPatchClient;
+        dispatcher.SetSavedJobState(new JobModel(job) { Token = 1 });
+        var edited = job.DeepCopy();
+        edited.Name = "A";
+
+        Assert.True(await dispatcher.SaveNowAsync(edited));
+        Assert.Equal("A", (string)server.Job["name"]);
+
+        // The answer to the abandoned save is dropped, so the job opens again at the server's token.
+        dispatcher.SetSavedJobState(new JobModel(job) { Token = 2 });
+        Assert.Equal(2, dispatcher.Token);
+        Assert.Equal("Storefront", dispatcher.ServerJob.Name);
+    }
 }
