@@ -35,11 +35,11 @@ namespace FendeVio.Data.Services
                 UserPinsCache = await _userPinsService.GetByUserAsync();
             }
 
-            // The pin goes into the cache before the server call, so if CreateAsync throws, the
-            // cache still holds a pin the server never stored.
-            this.UserPinsCache.Add(userPin);
+            // The pin goes into the cache after the server call, as the server returns it.
+            var createdPin = await _userPinsService.CreateAsync(userPin);
+            this.UserPinsCache.Add(createdPin);
 
-            return await _userPinsService.CreateAsync(userPin);
+            return createdPin;
         }
 
         public async Task DeleteByObjectIdAsync(string objectId)

@@ -32,10 +32,11 @@ public class UserPinsCacheClient : IUserPinsService
 			UserPinsCache = await _userPinsService.GetByUserAsync();
 		}
 
-		// The pin is cached before the server call. The cache keeps the argument, not the pin the
-		// server returns.
-		UserPinsCache.Add(userPin);
-		return await _userPinsService.CreateAsync(userPin);
+		// The pin is cached after the server call returns. The cache keeps the pin the server
+		// returns, not the argument.
+		var createdPin = await _userPinsService.CreateAsync(userPin);
+		UserPinsCache.Add(createdPin);
+		return createdPin;
 	}
 
 	public async Task DeleteByObjectIdAsync(string objectId)
