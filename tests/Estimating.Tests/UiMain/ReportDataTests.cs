@@ -145,6 +145,21 @@ public class ReportDataTests
     }
 
     [Fact]
+    public async Task PartsPerElevationAppliesAPartsMultiplierOnce()
+    {
+        var (job, cache, _, _) = await ProcessedJob();
+        var service = new PartsPerElevationReportDataService(null, new User(), new MemoryLocalSettings());
+        double? SillCost() => Assert.Single(
+            Assert.Single(service.BuildReportFromSelectedElevations(cache.Elevations.Values.ToList(), cache)).ElevationParts,
+            r => r.PartNumber == CoreJobBuilder.Sill).PartCost;
+
+        var single = SillCost();
+        job.Parts.Single(p => p.PartNumber == CoreJobBuilder.Sill).Multiplier = 2;
+
+        Assert.Equal(2 * single!.Value, SillCost()!.Value, 6);
+    }
+
+    [Fact]
     public void OperableWindowRowsFollowTheWindowItems()
     {
         var items = new List<OperableWindowItem>

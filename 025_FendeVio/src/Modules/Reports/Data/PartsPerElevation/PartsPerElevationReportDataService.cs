@@ -88,7 +88,7 @@ public class PartsPerElevationReportDataService : IPartsPerElevationReportDataSe
                     {
                         var totalQuantity = cutByLength.Sum(c => c.Quantity);
 
-                        var grpItemTotal = (decimal)(cutByLength.FirstOrDefault()!.Length / part!.Length) * finish!.Price!.Value * (decimal)part.Multiplier;
+                        var grpItemTotal = (decimal)(cutByLength.FirstOrDefault()!.Length / part!.Length) * finish!.Price!.Value;
                         string fractionalLength = null!;
                         if (showFractions)
                         {
