@@ -1784,8 +1784,8 @@ $"""
 
             AddStock(stocks, partsByPartNumber["168001"], finishName, 4);
             AddStock(stocks, partsByPartNumber["168002"], finishName, 1);
-            AddStock(stocks, partsByPartNumber["12-222"], finishName, 4);
-            AddStock(stocks, partsByPartNumber["INV-001"], finishName, 1, fromInventory: true);
+            AddStock(stocks, partsByPartNumber["12222"], finishName, 4);
+            AddStock(stocks, partsByPartNumber["168001"], finishName, 1, fromInventory: true);
 
             return stocks;
         }
