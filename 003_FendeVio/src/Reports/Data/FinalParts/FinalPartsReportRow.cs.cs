@@ -49,7 +49,7 @@ namespace FendeVio.Reports.Data.FinalParts
 
         public string AlternatePartNumber { get; }
 
-        public string DisplayPartNumber => Part.PartNumber;
+        public string DisplayPartNumber => Part.DisplayPartNumber;
 
         public string FullPartNumber { get; }
 

@@ -38,7 +38,7 @@ namespace FendeVio.Reports.Data.FinalParts
         public double Quantity { get; set; }
         public string PartNumber => Part.PartNumber;
         public string AlternatePartNumber { get; }
-        public string DisplayPartNumber => Part.PartNumber;
+        public string DisplayPartNumber => Part.DisplayPartNumber;
         public string FullPartNumber { get; }
         public string Description => Part.Description;
         public string PartType => Part.Type;
