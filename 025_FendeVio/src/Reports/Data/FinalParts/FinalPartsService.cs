@@ -59,7 +59,7 @@ namespace FendeVio.Reports.Data.FinalParts
                 // Sum quantities (due to groupings)  and fetch a single (first) instance of other values
                 double aggregatedQuantity = finalPart.Sum(p => p.Quantity);
                 ExpandedMiscPartListItem exFinalPart = finalPart.First();
-                int unitsPerPackage = exFinalPart.Part.UnitsPerPackage;
+                int unitsPerPackage = Math.Max(exFinalPart.Part.UnitsPerPackage, 1); // Prevent division by 0
                 decimal packagePrice = exFinalPart.PackagePrice;
                 PartHandling handling = exFinalPart.Part.Handling;
 
@@ -77,8 +77,8 @@ namespace FendeVio.Reports.Data.FinalParts
                         break;
                 }
 
-                // A zero UnitsPerPackage makes the package division produce infinity or NaN before
-                // the int cast.
+                // UnitsPerPackage is taken as at least 1, as in the report, so the package division
+                // stays finite before the int cast.
                 if (handling == PartHandling.Custom && aggregatedQuantity > 0)
                     packagesForOrder = (int)Math.Ceiling(aggregatedQuantity / (exFinalPart.Part.Length * unitsPerPackage));
                 else
