@@ -131,13 +131,13 @@ public static class MarkupReportFactory
         dates.Filters.Add("= Fields.DateLine", FilterOperator.NotEqual, "");
         table.RowGroups.Add(dates);
         var titles = Once("headerContactTitles");
-        // The row shows only when this sum converts to "0", i.e. both contacts are empty; as
-        // written, the contact titles and bodies print only then, and each box is also hidden by
+        // The row is filtered out when this sum converts to "0", i.e. both contacts are empty; the
+        // contact titles and bodies print otherwise, and each box is also hidden by
         // its own Visible binding when its contact is empty.
-        titles.Filters.Add("= Len(Fields.LeftContact) + Len(Fields.RightContact)", FilterOperator.Like, "0");
+        titles.Filters.Add("= Len(Fields.LeftContact) + Len(Fields.RightContact)", FilterOperator.NotLike, "0");
         table.RowGroups.Add(titles);
         var contacts = Once("headerContacts");
-        contacts.Filters.Add("= Len(Fields.LeftContact) + Len(Fields.RightContact)", FilterOperator.Like, "0");
+        contacts.Filters.Add("= Len(Fields.LeftContact) + Len(Fields.RightContact)", FilterOperator.NotLike, "0");
         table.RowGroups.Add(contacts);
 
         var job = HeaderText("= Fields.JobName", HalfWidth, .28);
