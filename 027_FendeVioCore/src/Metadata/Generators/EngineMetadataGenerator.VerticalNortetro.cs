@@ -380,6 +380,7 @@ namespace FendeVio.Core.Metadata.Generators
                         // The run is removed and the first non-empty piece goes back at the same
                         // index. Because i still advances, a piece reinserted at i is not tested
                         // again against this box.
+                        bool reinserted = false;
                         vertical.BackMemberRuns.RemoveAt(i);
                         if (differenceResults.Any())
                         {
@@ -395,6 +396,7 @@ namespace FendeVio.Core.Metadata.Generators
                                     if (k == 0)
                                     {
                                         vertical.BackMemberRuns.Insert(i, new MullionRun(differenceResults[k]));
+                                        reinserted = true;
                                     }
                                     else
                                     {
@@ -402,6 +404,10 @@ namespace FendeVio.Core.Metadata.Generators
                                     }
                                 }
                             }
+                        }
+                        if (!reinserted)
+                        {
+                            i--;
                         }
                     }
                 }
