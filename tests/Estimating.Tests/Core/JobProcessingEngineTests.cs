@@ -152,6 +152,19 @@ public class JobProcessingEngineTests
         Assert.Contains("panel 2 to panel 7", error.Error);
         Assert.NotNull(elevation.Metadata);
     }
+
+    [Fact]
+    public async Task AnEntranceOnPanelZeroIsReportedAsAnInvalidPanel()
+    {
+        var job = CoreJobBuilder.BuildJob(withDoor: false);
+        job.Entrances.Add(CoreJobBuilder.Entrance());
+        job.Elevations[0].Commands.Add(new FendeVio.Models.Commands.EntranceCommand { EntranceId = "en1", Code = "D1", StartPanel = 0 });
+
+        var (_, elevation, _, errors) = await Process(job);
+
+        Assert.Single(errors.JobErrors, e => e.Code == "E008");
+        Assert.Empty(elevation.Metadata.Entrances);
+    }
 }
 
 internal static class DoubleExtensions

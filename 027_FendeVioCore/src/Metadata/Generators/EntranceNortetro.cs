@@ -152,7 +152,7 @@ namespace FendeVio.Core.Metadata.Generators
                     }
                     // The panel range is checked only after sizing, so an out-of-range command may
                     // already have changed the width or height.
-                    if (command.EndPanel > _elevation.NumberOfPanels || command.EndPanel < 0 || command.StartPanel < 0 || command.StartPanel > _elevation.NumberOfPanels)
+                    if (command.EndPanel > _elevation.NumberOfPanels || command.EndPanel < 0 || (command.IsMultiPanel && command.EndPanel < 1) || command.StartPanel < 1 || command.StartPanel > _elevation.NumberOfPanels)
                     {
                         _metadata.AddElevationError(_elevation.Id, "E008", ErrorSeverity.Error, command.StartPanel, command.EndPanel);
                         continue;
@@ -276,7 +276,7 @@ namespace FendeVio.Core.Metadata.Generators
                             Entrance = entrance,
                             Assembly = jambRight,
                             IsDoorJamb = true,
-                            X = panel.X + jambLeft.Profile + entrance.DoorFrame.Width,
+                            X = panel.X + (jambLeft?.Profile ?? 0) + entrance.DoorFrame.Width,
                             Y = panel.Y,
                             TopY = panel.Y + entrance.DoorFrame.Height + horizAssembly.Profile,
                             Height = entrance.DoorFrame.Height + horizAssembly.Profile,
