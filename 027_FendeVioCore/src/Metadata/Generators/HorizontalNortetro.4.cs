@@ -64,7 +64,7 @@ namespace FendeVio.Core.Metadata.Generators
                             topPoints.AddRange(topRegionPoints);
                         }
 
-                        topPoints.OrderBy(p => p.X);
+                        topPoints = topPoints.OrderBy(p => p.X).ToList();
                         NortetroHelpers.RemoveIntermediatePointsWithSameVector(topPoints);
 
                         // The first head becomes the single shared instance for the merged span.
@@ -143,7 +143,7 @@ namespace FendeVio.Core.Metadata.Generators
                             topPoints.AddRange(topRegionPoints);
                         }
 
-                        topPoints.OrderBy(p => p.X);
+                        topPoints = topPoints.OrderBy(p => p.X).ToList();
                         NortetroHelpers.RemoveIntermediatePointsWithSameVector(topPoints);
 
                         // Every head gets the same group and span but stays a separate object.
