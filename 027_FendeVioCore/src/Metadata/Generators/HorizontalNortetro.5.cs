@@ -130,8 +130,8 @@ namespace FendeVio.Core.Metadata.Generators
                                                                   "set the metaHorizontals.TopY property because the maxYValueOfFragments was null");
     }
     /// <summary>
-    /// Every non-TransomHead horizontal in the command takes the Assembly and ParentCommandId of
-    /// the first horizontal flagged IsTransomHeader.
+    /// Every TransomHead horizontal in the command takes the Assembly and ParentCommandId of
+    /// the first Head horizontal, when there is one.
     /// </summary>
     void IfContainsTransomHeadSetAssemblyForEach(List<MetaHorizontal> headHorizontalsInCommand)
     {
@@ -143,10 +143,11 @@ namespace FendeVio.Core.Metadata.Generators
                 headHorizontalsInCommand.FirstOrDefault(h => h.Assembly.Type == AssemblyType.Head);
         MetaHorizontal transomTypeHorizontal = headHorizontalsInCommand.FirstOrDefault(h => h.IsTransomHeader);
 
-        foreach (MetaHorizontal head in headHorizontalsInCommand.Where(head => head.Assembly.Type != AssemblyType.TransomHead))
+        if (headTypeHeadHorizontal != null)
+        foreach (MetaHorizontal head in headHorizontalsInCommand.Where(head => head.Assembly.Type == AssemblyType.TransomHead))
         {
-          head.Assembly = transomTypeHorizontal.Assembly;
-          head.ParentCommandId = transomTypeHorizontal.ParentCommandId;
+          head.Assembly = headTypeHeadHorizontal.Assembly;
+          head.ParentCommandId = headTypeHeadHorizontal.ParentCommandId;
         }
       }
     }
