@@ -63,7 +63,7 @@ namespace FendeVio.Core.Metadata.Generators
                 var panelDlos = GetDayLightOpeningRegionsInPanel(dlos, panel);
 
                 var horizontals = panel.Horizontals.Where(h => h.Assembly.Type != AssemblyType.TransomHeader).ToList();
-                horizontals.OrderBy(h => h.Y).ToList();
+                horizontals = horizontals.OrderBy(h => h.Y).ToList();
                 var dlh = panel.Horizontals.FirstOrDefault(h => h.Assembly.Type == AssemblyType.TransomHeader || h.Assembly.Type == AssemblyType.HeaderComponent);
 
                 // A door's header is appended after the other horizontals, so it becomes the last
@@ -1201,7 +1201,7 @@ namespace FendeVio.Core.Metadata.Generators
                         {
                             lite.NonRectangularGlassDimensions.Add(new GlassSideDimension(Side.Top, deltaVector, thisPoint, nextPoint, prevPoint));
                         }
-                        else if ((angle < 90 && angle >= 0) || (angle > -90 && angle <= -180) || MathEx.AreApproximatelySame(deltaVector.Angle, 0))
+                        else if ((angle < 90 && angle >= 0) || (angle > -90 && angle <= 0) || MathEx.AreApproximatelySame(deltaVector.Angle, 0))
                         {
                             lite.NonRectangularGlassDimensions.Add(new GlassSideDimension(Side.Bottom, deltaVector, thisPoint, nextPoint, prevPoint));
                         }
