@@ -220,6 +220,7 @@ namespace FendeVio.Core.Metadata.Generators
             while (spanStart != _elevation.NumberOfPanels)
             {
                 spanEnd = spanStart;
+                precision = _elevation.Settings.Precision;
                 for (int i = spanStart + 1; i <= _elevation.NumberOfPanels; i++)
                 {
                     var v = _metadata.Verticals[i];
