@@ -464,7 +464,7 @@ namespace FendeVio.Core.Metadata.Generators
             foreach (var panel in _metadata.Panels)
             {
                 // The panel region starts above the bulkhead and runs up to TopY.
-                var linearPathPanel = new LinearPath(panel.X, panel.Y+panel.BulkheadHeight, panel.Width, panel.TopY-panel.BulkheadHeight);
+                var linearPathPanel = new LinearPath(panel.X, panel.Y+panel.BulkheadHeight, panel.Width, panel.TopY-panel.Y-panel.BulkheadHeight);
                 var regionPanel = new Region(linearPathPanel);
                 panel.Region = regionPanel;
                 foreach (var rake in _metadata.Rakes)
