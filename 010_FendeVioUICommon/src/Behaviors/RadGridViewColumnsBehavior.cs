@@ -90,9 +90,10 @@ namespace FendeVio.UI.Common.Behaviors
 
 				if (args.Action == NotifyCollectionChangedAction.Move)
 				{
-                    // The indexes come from the bound collection. They match the grid only when
-                    // the grid has no XAML columns ahead of the bound ones.
-                    dataGrid.Columns.Move(args.OldStartingIndex, args.NewStartingIndex);
+                    // The indexes come from the bound collection, so the move is made from the
+                    // moved column's place in the grid, past any XAML columns ahead of it.
+                    int oldIndex = dataGrid.Columns.IndexOf(args.OldItems[0] as GridViewColumn);
+                    dataGrid.Columns.Move(oldIndex, oldIndex + args.NewStartingIndex - args.OldStartingIndex);
 					return;
 				}
 
@@ -110,9 +111,11 @@ namespace FendeVio.UI.Common.Behaviors
 
 				if (args.Action == NotifyCollectionChangedAction.Replace)
 				{
-                    // Only the first new item is used. The replacement gets no "Added" tag and no
-                    // MinWidth, and the index is subject to the same offset as a Move.
-                    dataGrid.Columns[args.NewStartingIndex] = args.NewItems[0] as GridViewColumn;
+                    // Only the first new item is used. It is tagged "Added" (it gets no MinWidth)
+                    // and takes the replaced column's place in the grid.
+                    var newColumn = args.NewItems[0] as GridViewColumn;
+                    newColumn.Tag = "Added";
+                    dataGrid.Columns[dataGrid.Columns.IndexOf(args.OldItems[0] as GridViewColumn)] = newColumn;
 					return;
 				}
 			};

@@ -98,9 +98,10 @@ namespace FendeVio.Modules.Main.Behaviors
                 }
                 else if (args.Action == NotifyCollectionChangedAction.Move)
                 {
-                    // Indexes come from the bound collection. They match the grid only when no
-                    // other columns come before the bound ones.
-                    dataGrid.Columns.Move(args.OldStartingIndex, args.NewStartingIndex);
+                    // Indexes come from the bound collection, so the move is made from the moved
+                    // column's place in the grid, past any other columns ahead of it.
+                    var oldIndex = dataGrid.Columns.IndexOf(args.OldItems[0] as GridViewColumn);
+                    dataGrid.Columns.Move(oldIndex, oldIndex + args.NewStartingIndex - args.OldStartingIndex);
                 }
                 else if (args.Action == NotifyCollectionChangedAction.Remove)
                 {
@@ -114,9 +115,11 @@ namespace FendeVio.Modules.Main.Behaviors
                 }
                 else if (args.Action == NotifyCollectionChangedAction.Replace)
                 {
-                    // Only the first new item is applied, at the bound collection's index. This
-                    // relies on the same index alignment as Move.
-                    dataGrid.Columns[args.NewStartingIndex] = (args.NewItems[0] as GridViewColumn);
+                    // Only the first new item is applied, tagged "Added", at the replaced column's
+                    // place in the grid.
+                    var replacement = args.NewItems[0] as GridViewColumn;
+                    replacement.Tag = "Added";
+                    dataGrid.Columns[dataGrid.Columns.IndexOf(args.OldItems[0] as GridViewColumn)] = replacement;
                 }
             };
             newColumnsCollection.CollectionChanged += handler;
