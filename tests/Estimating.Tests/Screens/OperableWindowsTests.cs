@@ -25,28 +25,10 @@ public class OperableWindowsTests
             Divide = Orientation.Horizontal,
             WindowPanels = new List<WindowPanel> { new() { Swing = Side.Left }, new() { Swing = Side.None } },
         };
-        var updated = new List<OperableWindowTemplate>();
-        var returned = new List<object?>();
-        var templates = Proxy<IOperableWindowTemplateService>((name, args) =>
-        {
-            if (name == "UpdateAsync") updated.Add((OperableWindowTemplate)args![0]!);
-            return Task.CompletedTask;
-        });
-        var api = Proxy<IApiClient>((name, _) => name == "get_OperableWindowTemplates" ? templates : null);
-        var logger = new UpdatesPanelTests.Logger();
-        var vm = new OperableWindowTemplateAddViewModel(null!, null!, null!, null!, new EventAggregator(), null!, api, logger)
-        {
-            WindowManager = Proxy<IWindowManager>((name, args) =>
-            {
-                if (name == "GoBack") returned.Add(args!.Length > 0 ? args[0] : null);
-                return null;
-            }),
-        };
         var template = new StandardPanelWindowTemplateViewModel(model);
         Assert.Equal("2 Panels: ◁x", template.CharacteristicsDescription);
 
-        var request = new OperableWindowTemplateAddNavigationRequest(ModificationMode.Edit, ObjectScope.Catalog, template);
-        vm.OnNavigatedTo(new NavigationContext(null, null, new NavigationParameters { { "request", request } }));
+        var (vm, updated, returned, logger) = EditCatalogTemplate(template);
 
         Assert.Equal("Edit (Casement pair) - Window Template", vm.Title);
         Assert.Equal(2, vm.NumberOfPanels);
@@ -105,7 +87,22 @@ public class OperableWindowsTests
             Id = "h1",
             WindowPanels = new List<WindowPanel> { new() { Swing = Side.Top }, new() { Swing = Side.Bottom }, new() { Swing = Side.None } },
         };
+        var (vm, updated, _, logger) = EditCatalogTemplate(new HungWindowTemplateViewModel(model));
+
+        vm.NumberOfPanels = 2;
+        vm.SaveCommand.Execute();
+
+        Assert.Empty(logger.Caught);
+        var saved = Assert.IsType<HungWindowTemplate>(Assert.Single(updated));
+        Assert.Equal(new[] { Side.Top, Side.Bottom }, saved.WindowPanels.Select(p => p.Swing));
+    }
+
+    // The add/edit screen opened to edit a catalog template, over a template service that records each update
+    // and a window manager that records what Save goes back with.
+    private static (OperableWindowTemplateAddViewModel, List<OperableWindowTemplate>, List<object?>, UpdatesPanelTests.Logger) EditCatalogTemplate(OperableWindowTemplateViewModel template)
+    {
         var updated = new List<OperableWindowTemplate>();
+        var returned = new List<object?>();
         var templates = Proxy<IOperableWindowTemplateService>((name, args) =>
         {
             if (name == "UpdateAsync") updated.Add((OperableWindowTemplate)args![0]!);
@@ -115,18 +112,15 @@ public class OperableWindowsTests
         var logger = new UpdatesPanelTests.Logger();
         var vm = new OperableWindowTemplateAddViewModel(null!, null!, null!, null!, new EventAggregator(), null!, api, logger)
         {
-            WindowManager = Proxy<IWindowManager>((_, _) => null),
+            WindowManager = Proxy<IWindowManager>((name, args) =>
+            {
+                if (name == "GoBack") returned.Add(args!.Length > 0 ? args[0] : null);
+                return null;
+            }),
         };
-        var template = new HungWindowTemplateViewModel(model);
         var request = new OperableWindowTemplateAddNavigationRequest(ModificationMode.Edit, ObjectScope.Catalog, template);
         vm.OnNavigatedTo(new NavigationContext(null, null, new NavigationParameters { { "request", request } }));
-
-        vm.NumberOfPanels = 2;
-        vm.SaveCommand.Execute();
-
-        Assert.Empty(logger.Caught);
-        var saved = Assert.IsType<HungWindowTemplate>(Assert.Single(updated));
-        Assert.Equal(new[] { Side.Top, Side.Bottom }, saved.WindowPanels.Select(p => p.Swing));
+        return (vm, updated, returned, logger);
     }
 
     private static T Proxy<T>(System.Func<string, object?[]?, object?> handler)

@@ -37,6 +37,25 @@ namespace Estimating.Tests.V15Screens
             return vm;
         }
 
+        // The catalog "Other Metal Vendor", a vendor database of its own holding the finish Bronze.
+        string AddOtherVendorCatalog()
+        {
+            var other = Path.Combine(v15.Root.Folder, "Other Metal Vendor.mdb");
+            DatabaseSchema.CreateVendorDatabase(other, V15Logic.V15Root.AppVersion);
+            var otherConnection = V15Data.V15Databases.Open(other);
+            new FinishService(new VendorConnectionProvider(otherConnection)).Insert(new Finish { Name = "Bronze" });
+            otherConnection.Close();
+            AddCatalog(new Catalog { Name = "Other Metal Vendor", FullPath = other });
+            return other;
+        }
+
+        void AddCatalog(Catalog catalog)
+        {
+            // Insert writes the path with Windows separators; Update writes it as it is.
+            v15.Kernel.Get<ICatalogService>().Insert(catalog);
+            v15.Kernel.Get<ICatalogService>().Update(catalog);
+        }
+
         // Jobs list, Copy: the selected job (one elevation on a copy of the catalog's storefront system) is
         // loaded, exported and imported again as "Copy of ..." with its elevation and framing system, and the
         // new job becomes the selection.
@@ -69,15 +88,7 @@ namespace Estimating.Tests.V15Screens
         public void CopyingTheOpenJobToAnotherVendorCopiesItsFramedElevation()
         {
             var jobId = v15.Root.AddJob("Main St. Storefront");
-            var other = Path.Combine(v15.Root.Folder, "Other Metal Vendor.mdb");
-            DatabaseSchema.CreateVendorDatabase(other, V15Logic.V15Root.AppVersion);
-            var otherConnection = V15Data.V15Databases.Open(other);
-            new FinishService(new VendorConnectionProvider(otherConnection)).Insert(new Finish { Name = "Bronze" });
-            otherConnection.Close();
-            // Insert writes the path with Windows separators; Update writes it as it is.
-            var catalog = new Catalog { Name = "Other Metal Vendor", FullPath = other };
-            v15.Kernel.Get<ICatalogService>().Insert(catalog);
-            v15.Kernel.Get<ICatalogService>().Update(catalog);
+            var other = AddOtherVendorCatalog();
             v15.Kernel.Get<IAppService>().CurrentJob = v15.Root.LoadJob(jobId);
             var navigation = DispatchProxy.Create<IFormNavigationService, DialogUser>();
             ((DialogUser)(object)navigation).Open = (name, parameters) =>
@@ -114,17 +125,8 @@ namespace Estimating.Tests.V15Screens
         public void PickingACatalogThatWillNotOpenClearsTheFinishAndTurnsCopyOff()
         {
             var jobId = v15.Root.AddJob("Main St. Storefront");
-            var other = Path.Combine(v15.Root.Folder, "Other Metal Vendor.mdb");
-            DatabaseSchema.CreateVendorDatabase(other, V15Logic.V15Root.AppVersion);
-            var otherConnection = V15Data.V15Databases.Open(other);
-            new FinishService(new VendorConnectionProvider(otherConnection)).Insert(new Finish { Name = "Bronze" });
-            otherConnection.Close();
-            foreach (var catalog in new[] { new Catalog { Name = "Other Metal Vendor", FullPath = other },
-                                            new Catalog { Name = "Moved Vendor", FullPath = Path.Combine(v15.Root.Folder, "Moved Vendor.mdb") } })
-            {
-                v15.Kernel.Get<ICatalogService>().Insert(catalog);
-                v15.Kernel.Get<ICatalogService>().Update(catalog);
-            }
+            AddOtherVendorCatalog();
+            AddCatalog(new Catalog { Name = "Moved Vendor", FullPath = Path.Combine(v15.Root.Folder, "Moved Vendor.mdb") });
             var dialog = v15.Kernel.Get<CopyJobToVendorViewModel>();
             dialog.OnDialogOpening(new DialogParameters().Add("jobId", jobId));
 
