@@ -141,7 +141,6 @@ namespace FendeVio.Core.Metadata.Generators
       {
         MetaHorizontal headTypeHeadHorizontal =
                 headHorizontalsInCommand.FirstOrDefault(h => h.Assembly.Type == AssemblyType.Head);
-        MetaHorizontal transomTypeHorizontal = headHorizontalsInCommand.FirstOrDefault(h => h.IsTransomHeader);
 
         if (headTypeHeadHorizontal != null)
         foreach (MetaHorizontal head in headHorizontalsInCommand.Where(head => head.Assembly.Type == AssemblyType.TransomHead))
