@@ -931,7 +931,7 @@ namespace FendeVio.Core.Metadata.Generators
                 {
                     bottomPoints.Remove(bottomPoints.FirstOrDefault(t => t.X == x1 && t.Y == y1));
 
-                    if (topPoints.Any(tp1 => tp1.X >= endX))
+                    if (bottomPoints.Any(tp1 => tp1.X >= endX))
                     {
                         bottomPoints.Where(tp => tp.X >= endX).OrderBy(tp2 => tp2.X).First().Y = endY;
                     }
