@@ -90,7 +90,7 @@ namespace FendeVio.Core.Metadata
         /// <summary>
         /// The first vertical of an entrance is the one left of StartPanel, hence the minus one.
         /// </summary>
-        public override bool IsFirstInEntrance => Entrance?.Command.StartPanel == VerticalNumber - 1;
+        public override bool IsFirstInEntrance => Entrance?.Command.StartPanel - 1 == VerticalNumber;
 
         /// <summary>
         /// Merges the span p1.Y to p2.Y into the adaptor runs, replacing every run it touches with
@@ -100,7 +100,7 @@ namespace FendeVio.Core.Metadata
         {
             // Overlap: an end of the span lies inside a run, or the span holds the whole run. This
             // expects p1.Y at or below p2.Y.
-            var runs = AdaptorRuns.Where(a => (p1.Y >= a.Item1 && p1.Y <= a.Item2) || (p2.Y >= a.Item1 && p2.Y <= a.Item2) || (p1.Y >= a.Item2 && p2.Y <= a.Item1)).ToList();
+            var runs = AdaptorRuns.Where(a => (p1.Y >= a.Item1 && p1.Y <= a.Item2) || (p2.Y >= a.Item1 && p2.Y <= a.Item2) || (p1.Y <= a.Item1 && p2.Y >= a.Item2)).ToList();
 
             if (runs.Count == 0)
             {

@@ -49,6 +49,25 @@ public class JobProcessingEngineTests
     }
 
     [Fact]
+    public async Task AFullWidthSsgAdaptorOverTheLitesOfTheNextPanelIsOneRun()
+    {
+        // Panel 2 is three lites, panel 3 one: the mullion between them takes panel 3's adaptor
+        // over all three of panel 2's, one run with no piece left inside it.
+        var job = CoreJobBuilder.BuildJob(withDoor: false, withHorizontal: false);
+        var system = job.FramingSystems[0];
+        system.VerticalSsgAdaptorIsFullWidth = true;
+        ((FramingSystemAssembly)system.Assemblies.Single(a => a.Type == AssemblyType.Vertical)).IsSsg = true;
+        system.SsgGlazingOptions = new[] { new GlazingOption { GlassThickness = system.GlassThickness, InteriorAdaptor = "ADPT" } };
+        job.Parts.Add(new Part("ADPT", "v1") { DisplayPartNumber = "ADPT", Handling = PartHandling.Optimize, Length = 288 });
+        job.Elevations[0].Commands.Add(new FendeVio.Models.Commands.HorizontalCommand { Panels = new[] { 2 }, Y = 30 });
+        job.Elevations[0].Commands.Add(new FendeVio.Models.Commands.HorizontalCommand { Panels = new[] { 2 }, Y = 60 });
+
+        var (_, elevation, _, _) = await Process(job);
+
+        Assert.Single(elevation.CutList, c => c.Label.StartsWith("v2.int-adpt"));
+    }
+
+    [Fact]
     public async Task CutListHasThePartsAndLengthsOfTheFrame()
     {
         var (_, elevation, _, _) = await Process(CoreJobBuilder.BuildJob(withDoor: false));
