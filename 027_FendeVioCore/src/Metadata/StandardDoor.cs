@@ -227,7 +227,7 @@ namespace FendeVio.Core.Metadata
                 DoorSwingRegions.Add(new Region(new LinearPath(new List<Point3D> { p2, bRPoint1, bRPoint2, p1, (Point3D)p2.Clone() })));
 
                 // Leaf outlines
-                LeafOutlines.Add(new LinearPath(new List<Point3D> { p2, bHingePoint, tHingePoint, p1, (Point3D)p2.Clone() }));
+                LeafOutlines.Add(new LinearPath(new List<Point3D> { p2, bRPoint1, bRPoint2, p1, (Point3D)p2.Clone() }));
 
                 // Get Lite Regions Here
                 var OpeningRegionWithoutFrames = GetOpeningRegionMinusCuts(OpeningRegion, RegionWrappers);

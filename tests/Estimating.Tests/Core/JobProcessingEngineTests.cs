@@ -1,5 +1,6 @@
 using FendeVio.Core;
 using FendeVio.Core.Metadata;
+using FendeVio.Core.Metadata.Generators;
 using FendeVio.Core.Processing;
 using FendeVio.Models;
 using FendeVio.Models.Assemblies;
@@ -46,6 +47,19 @@ public class JobProcessingEngineTests
         Assert.Equal(2, metadata.Lites.Count(l => l.Height.AreClose(28.25)));
         Assert.Equal(2, metadata.Lites.Count(l => l.Height.AreClose(66.5)));
         Assert.DoesNotContain(errors.JobErrors, e => e.Severity == ErrorSeverity.Error);
+    }
+
+    [Fact]
+    public async Task TheDoorLeafOutlineRunsFromTheHingeEdgeToTheLockEdge()
+    {
+        var (_, elevation, _, _) = await Process(CoreJobBuilder.BuildJob());
+
+        var leaf = Assert.Single(elevation.Metadata.Entrances).MetaDoorLeaf;
+        var outline = Assert.Single(leaf.LeafOutlines).Vertices;
+        var swing = Assert.Single(leaf.DoorSwingRegions).GetOutline();
+        // The outline is the whole leaf the door swings, not its hinge stile.
+        Assert.Equal(swing.Min(p => p.X), outline.Min(p => p.X), 3);
+        Assert.Equal(swing.Max(p => p.X), outline.Max(p => p.X), 3);
     }
 
     [Fact]
