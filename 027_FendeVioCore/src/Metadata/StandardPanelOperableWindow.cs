@@ -48,9 +48,9 @@ namespace FendeVio.Core.Metadata
                 double halfHeightDeduct = windowTemp.HeightDeduct / 2;
                 double halfWidthDeduct = windowTemp.WidthDeduct / 2;
                 topPoints[0] = new Point3D(topPoints[0].X + halfWidthDeduct, topPoints[0].Y - halfHeightDeduct);
-                topPoints[topPoints.Count - 1] = new Point3D(topPoints[1].X - halfWidthDeduct, topPoints[1].Y - halfHeightDeduct);
+                topPoints[topPoints.Count - 1] = new Point3D(topPoints[topPoints.Count - 1].X - halfWidthDeduct, topPoints[topPoints.Count - 1].Y - halfHeightDeduct);
                 bottomPoints[0] = new Point3D(bottomPoints[0].X + halfWidthDeduct, bottomPoints[0].Y + halfHeightDeduct);
-                bottomPoints[bottomPoints.Count - 1] = new Point3D(bottomPoints[1].X - halfWidthDeduct, bottomPoints[1].Y + halfHeightDeduct);
+                bottomPoints[bottomPoints.Count - 1] = new Point3D(bottomPoints[bottomPoints.Count - 1].X - halfWidthDeduct, bottomPoints[bottomPoints.Count - 1].Y + halfHeightDeduct);
             }
 
             var dloWidth = bottomPoints.First().DistanceTo(bottomPoints.Last());
