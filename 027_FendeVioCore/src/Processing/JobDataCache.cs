@@ -244,11 +244,11 @@ namespace FendeVio.Core.Processing
         public bool EnsurePartIsInJob(Part part)
         {
             // Contains uses Part equality while the lookup uses PartNumber. An equal-numbered but
-            // unequal part makes the dictionary Add throw after Model.Parts has already grown.
+            // unequal part makes the dictionary Add throw before Model.Parts is changed.
             if (!Model.Parts.Contains(part))
             {
-                Model.Parts.Add(part);
                 _partsByPartNumber.Add(part.PartNumber, part);
+                Model.Parts.Add(part);
                 return true;
             }
             return false;
@@ -264,14 +264,17 @@ namespace FendeVio.Core.Processing
             if (part == null)
                 throw new ArgumentNullException(nameof(part));
             Part oldPart;
-            // The part must already exist under the same number and Id. Only the lookup is
-            // replaced, and Model.Parts keeps the old instance.
+            // The part must already exist under the same number and Id. Both the lookup and
+            // Model.Parts are updated to the new instance.
             PartsByPartNumber.TryGetValue(part.PartNumber, out oldPart);
             if (oldPart == null)
                 throw new InvalidOperationException("Cannot update the part '" + part.PartNumber + "' because it is not already defined in the job.");
             if (oldPart.Id != part.Id)
                 throw new ArgumentException("Cannot update the part '" + part.PartNumber + "' because the updated part and the job part do not have the same Id.");
             _partsByPartNumber[part.PartNumber] = part;
+            var partIndex = Model.Parts.IndexOf(oldPart);
+            if (partIndex >= 0)
+                Model.Parts[partIndex] = part;
         }
 
         public void UpdateEntranceDoorFrame(string entranceId, DoorFrame editedDoorFrame)

@@ -198,6 +198,31 @@ public class JobProcessingEngineTests
         Assert.Single(errors.JobErrors, e => e.Code == "E008");
         Assert.Empty(elevation.Metadata.Entrances);
     }
+
+    [Fact]
+    public void AddingAnotherPartUnderANumberAlreadyInTheJobLeavesTheJobPartsAsTheyWere()
+    {
+        var job = CoreJobBuilder.BuildJob(withDoor: false);
+        var cache = new JobDataCache(job);
+        var count = job.Parts.Count;
+
+        Assert.Throws<ArgumentException>(() => cache.EnsurePartIsInJob(new Part(CoreJobBuilder.Mullion, "v1") { DisplayPartNumber = CoreJobBuilder.Mullion }));
+
+        Assert.Equal(count, job.Parts.Count);
+    }
+
+    [Fact]
+    public void UpdatingAPartReplacesItInTheJobPartsToo()
+    {
+        var job = CoreJobBuilder.BuildJob(withDoor: false);
+        var cache = new JobDataCache(job);
+        var edited = new Part(CoreJobBuilder.Mullion, "v1") { DisplayPartNumber = CoreJobBuilder.Mullion, Description = "Edited mullion" };
+
+        cache.UpdatePart(edited);
+
+        Assert.Same(edited, job.Parts.Single(p => p.PartNumber == CoreJobBuilder.Mullion));
+        Assert.Same(edited, cache.PartsByPartNumber[CoreJobBuilder.Mullion]);
+    }
 }
 
 internal static class DoubleExtensions
