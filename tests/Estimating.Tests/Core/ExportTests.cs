@@ -90,6 +90,18 @@ public class ExportTests : IDisposable
     }
 
     [Fact]
+    public async Task GenericExportRefusingNonOptimizedCutsLeavesItsFileClosed()
+    {
+        var (job, cache) = await OptimizedJob();
+        var file = Path.Combine(_folder, "generic-cuts.csv");
+
+        Assert.Throws<NotSupportedException>(() => new GenericCutListCsvExportSerivce().ExportNonOptimizedCutListToFile(job, cache.Elevations["e1"].CutList, file));
+
+        // No writer still holds the file: it opens for exclusive use.
+        using (File.Open(file, FileMode.Open, FileAccess.ReadWrite, FileShare.None)) { }
+    }
+
+    [Fact]
     public void JobExportedToJsonImportsBackWithItsElevationsPartsAndEntrances()
     {
         var job = CoreJobBuilder.BuildJob();

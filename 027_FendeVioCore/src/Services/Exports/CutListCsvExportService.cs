@@ -19,16 +19,15 @@ namespace FendeVio.Core.Services.Exports
         {
             // Creates any missing folders, and File.CreateText overwrites an existing file.
             Directory.CreateDirectory(Path.GetDirectoryName(filePath));
-            var sw = File.CreateText(filePath);
-            // The writer is handed to the subclass, which is responsible for flushing and closing
-            // it.
+            // The writer is handed to the subclass and disposed here once it returns or throws.
+            using var sw = File.CreateText(filePath);
             WriteNonOptimizedCutsToStream(job, items, sw);
         }   
 
         public virtual void ExportOptimizedCutListToFile(Job job, List<StockListItem> optimizedStocks, string filePath)
         {
             Directory.CreateDirectory(Path.GetDirectoryName(filePath));
-            var sw = File.CreateText(filePath);
+            using var sw = File.CreateText(filePath);
             WriteOptimizedCutListToStream(job, optimizedStocks, sw);
 
         }

@@ -21,9 +21,8 @@ namespace FendeVio.Core.Services.Exports
 
             Directory.CreateDirectory(dir);
 
-            // The writer is passed on without being disposed here, so flushing and closing depend
-            // on the override.
-            StreamWriter stream = File.CreateText(filePath);
+            // The writer is passed on to the override and disposed here once it returns or throws.
+            using StreamWriter stream = File.CreateText(filePath);
             WriteNonOptimizedCutsToStream(stream, job, items);
         }
 
@@ -34,7 +33,7 @@ namespace FendeVio.Core.Services.Exports
             CutListExportOptions options,
             CutsInOrder cutLengthOrder)
         {
-            StreamWriter stream = OpenFileWriteStream(filePath);
+            using StreamWriter stream = OpenFileWriteStream(filePath);
             var items = PrepareCutListItems(job, optimizedStocks, options, cutLengthOrder);
             WriteOptimizedCutsToStream(stream, items);
         }

@@ -26,7 +26,7 @@ namespace FendeVio.Services.Exports.CutLists
             Directory.CreateDirectory(Path.GetDirectoryName(filePath));
 
             // writes cut list to non-optimized csv file
-            var sw = File.CreateText(filePath);
+            using var sw = File.CreateText(filePath);
 
             // writes cut list -- method supplied from sub-classes
             WriteNonOptimizedCutListToStream(job, items, sw);
@@ -46,7 +46,7 @@ namespace FendeVio.Services.Exports.CutLists
             Directory.CreateDirectory(Path.GetDirectoryName(filePath));
 
             // writes cut list to optimized csv file
-            var sw = File.CreateText(filePath);
+            using var sw = File.CreateText(filePath);
 
             // writes cut list -- method supplied from sub-classes
             WriteOptimizedCutListToStream(job, optimizedStocks, sw);
