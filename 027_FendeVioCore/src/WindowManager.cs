@@ -27,7 +27,14 @@ namespace FendeVio.Core
         public async void OpenShopDrawingsDialog(User user, Job job, DrawingSettings drawingSettings, string vendorLocation, Connection vendorConnection, Connection masterConnection,
             bool generateOnOpen = false, IntList elevationIds = null)
         {
-            await navigationService.OpenShopDrawingsDialog(user, job, drawingSettings, vendorLocation, vendorConnection, masterConnection, generateOnOpen, elevationIds);
+            try
+            {
+                await navigationService.OpenShopDrawingsDialog(user, job, drawingSettings, vendorLocation, vendorConnection, masterConnection, generateOnOpen, elevationIds);
+            }
+            catch (Exception ex)
+            {
+                System.Diagnostics.Trace.TraceError(ex.ToString());
+            }
         }
 
         /// <summary>
