@@ -35,6 +35,7 @@ namespace Estimating.Tests.V15Root
             yield return Check("A loaded job's drawing and final parts exports write in the job's folder beside the catalog", LoadedJobsExportsWriteInItsFolder);
             yield return Check("A new job has its settings from the user's defaults", NewJobHasSettings);
             yield return Check("The final parts service runs on the connection the host set", FinalPartsServiceRunsAfterSetVendorConnection);
+            yield return Check("A title block is drawn for a job without custom attributes", TitleBlockDrawnWithoutCustomAttributes);
             if (licenceServerUrl != null)
                 yield return Check("A refused licence request shows its status", () => RefusedLicenceRequestShowsItsStatus(licenceServerUrl));
             yield return Check("The composition root's bindings resolve every service the IContainer factories hand out", EveryFactoryResolves);
@@ -181,6 +182,33 @@ namespace Estimating.Tests.V15Root
             var finalParts = Root().GetFinalPartsService().CreateFinalPartsList(job, stocks, miscParts.GeneratedMiscParts, miscParts.AddedMiscParts);
 
             Require(finalParts.Cast<MiscPart>().Single(p => p.PartNumber == "FS-101").Quantity == stocks.Count, "the final parts are not the stocks");
+        }
+
+        private static void TitleBlockDrawnWithoutCustomAttributes()
+        {
+            var titleBlock = Path.Combine(Path.GetTempPath(), "v15title-" + Guid.NewGuid().ToString("N") + ".dxf");
+            WriteLineDxf(titleBlock, 10);
+            var document = new VectorDraw.Professional.vdObjects.vdDocument();
+            var drawing = document.Blocks.AddFromDocument("Front", new VectorDraw.Professional.vdObjects.vdDocument(), true);
+            var elevation = new Elevation { Name = "Front", Job = new Job { Name = "Lobby", XAttributes = null } };
+            var page = new FendeVio.App.Services.ShopDrawings.ElevationShopDrawingPage(elevation, new VectorDraw.Professional.vdFigures.vdInsert(document, drawing, new VectorDraw.Geometry.gPoint(), 0, 1, 1, 1), 1)
+            {
+                TitleBlockFilePath = titleBlock,
+                User = new User { FirstName = "Pat", LastName = "Estimator" },
+                DrawingArea = new VectorDraw.Geometry.Box(new VectorDraw.Geometry.gPoint(), new VectorDraw.Geometry.gPoint(1000, 800)),
+            };
+
+            page.DrawToLayout(document.Model, null);
+
+            Require(document.Model.Entities.OfType<VectorDraw.Professional.vdFigures.vdInsert>().Any(i => i.Block.Name == Path.GetFileNameWithoutExtension(titleBlock)), "the page has no title block");
+        }
+
+        /// <summary>A DXF drawing of one line of the given length.</summary>
+        private static void WriteLineDxf(string path, double length)
+        {
+            var drawing = new VectorDraw.Professional.vdObjects.vdDocument();
+            drawing.Model.Entities.Add(new VectorDraw.Professional.vdFigures.vdLine(drawing, new VectorDraw.Geometry.gPoint(), new VectorDraw.Geometry.gPoint(length, 0, 0)));
+            Require(new vdDXF.vdDXFSAVE().SaveDXF(drawing, path), "no drawing written at " + path);
         }
 
         /// <summary>The licence server answers 404 for an address it does not serve.</summary>

@@ -55,6 +55,10 @@ public class CompositionRootTests
         => Passes("The final parts service runs on the connection the host set");
 
     [Fact]
+    public void Title_block_is_drawn_for_a_job_without_custom_attributes()
+        => Passes("A title block is drawn for a job without custom attributes");
+
+    [Fact]
     public void Refused_licence_request_shows_its_status()
         => Passes("A refused licence request shows its status");
 }

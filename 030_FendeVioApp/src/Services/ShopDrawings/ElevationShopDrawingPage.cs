@@ -93,7 +93,7 @@ namespace FendeVio.App.Services.ShopDrawings
                 // We need to load it into a temporary document and find the block from there, then import it into the destination document.
                 block = AddBlockToDocument(TitleBlockFilePath, layout.Document);
             }
-            if (block == null)
+            if (block == null || Drawings.Count == 0)
             {
                 // The title block file COULD HAVE BEEN provided but we still don't have an appropriate title block to insert.
                 return;
@@ -133,8 +133,9 @@ namespace FendeVio.App.Services.ShopDrawings
             insert.SetAttribValue("ADDRESS2", Company?.AddressLine2 ?? string.Empty);
             insert.SetAttribValue("ADDRESS3", Company?.AddressLine3 ?? string.Empty);
             // Custom attributes are applied after the built-in ones, so one with the same name,
-            // such as JOBNAME, overwrites the built-in value. A null XAttributes throws here, even
-            // though the editor allows it.
+            // such as JOBNAME, overwrites the built-in value. A null XAttributes, which the editor
+            // allows, adds no custom attributes.
+            if (job.XAttributes != null)
             foreach (var keyValuePair in job.XAttributes)
             {
                 insert.SetAttribValue(keyValuePair.Key, keyValuePair.Value ?? string.Empty);
