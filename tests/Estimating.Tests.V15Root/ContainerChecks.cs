@@ -35,6 +35,7 @@ namespace Estimating.Tests.V15Root
             yield return Check("A loaded job's drawing and final parts exports write in the job's folder beside the catalog", LoadedJobsExportsWriteInItsFolder);
             yield return Check("A new job has its settings from the user's defaults", NewJobHasSettings);
             yield return Check("The final parts service runs on the connection the host set", FinalPartsServiceRunsAfterSetVendorConnection);
+            yield return Check("Two systems' details of one file name in different folders keep their own drawings", DetailsOfOneFileNameKeepTheirDrawings);
             yield return Check("A title block is drawn for a job without custom attributes", TitleBlockDrawnWithoutCustomAttributes);
             if (licenceServerUrl != null)
                 yield return Check("A refused licence request shows its status", () => RefusedLicenceRequestShowsItsStatus(licenceServerUrl));
@@ -182,6 +183,27 @@ namespace Estimating.Tests.V15Root
             var finalParts = Root().GetFinalPartsService().CreateFinalPartsList(job, stocks, miscParts.GeneratedMiscParts, miscParts.AddedMiscParts);
 
             Require(finalParts.Cast<MiscPart>().Single(p => p.PartNumber == "FS-101").Quantity == stocks.Count, "the final parts are not the stocks");
+        }
+
+        /// <summary>Head details both named Head.dxf, in a folder per system, as the shop drawings compile them.</summary>
+        private static void DetailsOfOneFileNameKeepTheirDrawings()
+        {
+            var details = Path.Combine(Path.GetTempPath(), "v15details-" + Guid.NewGuid().ToString("N"));
+            var elevations = new List<ElevationModel>();
+            foreach (var system in new[] { "Storefront", "Curtainwall" })
+            {
+                Directory.CreateDirectory(Path.Combine(details, system));
+                var head = Path.Combine(details, system, "Head.dxf");
+                WriteLineDxf(head, elevations.Count + 1);
+                elevations.Add(new ElevationModel { Frame = new FramingSystem { Description = system, HeadDetailFilePath = head, HeadDetailLabel = "Head" } });
+            }
+            var document = new VectorDraw.Professional.vdObjects.vdDocument();
+
+            // Off this thread's (WinForms) context, as the loads resume on the context they started on.
+            var drawings = System.Threading.Tasks.Task.Run(() => new FendeVio.App.Services.ShopDrawings.ShopDrawingService().CompileDetailDrawings(document, elevations)).Result;
+
+            Require(drawings.Count == 2, drawings.Count + " details compiled");
+            Require(drawings.All(d => document.Blocks.FindName(d.Block.Name) == d.Block), "a system's detail is found under its name as the other system's drawing");
         }
 
         private static void TitleBlockDrawnWithoutCustomAttributes()

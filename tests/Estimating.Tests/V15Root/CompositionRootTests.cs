@@ -55,6 +55,10 @@ public class CompositionRootTests
         => Passes("The final parts service runs on the connection the host set");
 
     [Fact]
+    public void Details_of_one_file_name_in_different_folders_keep_their_own_drawings()
+        => Passes("Two systems' details of one file name in different folders keep their own drawings");
+
+    [Fact]
     public void Title_block_is_drawn_for_a_job_without_custom_attributes()
         => Passes("A title block is drawn for a job without custom attributes");
 

@@ -554,8 +554,7 @@ namespace FendeVio.App.Services.ShopDrawings
                 });
 
                 // The block name is added, while DetailFileCacheIsUpToDate looks up the full file
-                // path, so the two match only when a file path equals its own name without
-                // extension.
+                // path, so the two match only when a file path equals its own block name.
                 loadedDetailBlocksSet.Add(block.Name);
             }
         }
@@ -571,7 +570,8 @@ namespace FendeVio.App.Services.ShopDrawings
 
         private string GetBlockNameFromFilePath(string filePath)
         {
-            return Path.GetFileNameWithoutExtension(filePath);
+            var pathWithoutExtension = Path.Combine(Path.GetDirectoryName(filePath) ?? string.Empty, Path.GetFileNameWithoutExtension(filePath));
+            return Regex.Replace(pathWithoutExtension, @"[^A-Za-z0-9_\-]", "_");
         }
 
         private async Task<vdBlock> LoadBlockFromFile(string filePath, vdDocument doc)
@@ -613,9 +613,9 @@ namespace FendeVio.App.Services.ShopDrawings
                 
                 if (fileLoadedSuccessfully)
                 {
-                    // The block takes the file name without extension, so two files with the same
-                    // name in different folders map to one block name.
-                    return doc.Blocks.AddFromDocument(Path.GetFileNameWithoutExtension(filePath), component.Document, true);
+                    // The block name is built from the whole path without extension, so files with
+                    // the same name in different folders map to different block names.
+                    return doc.Blocks.AddFromDocument(GetBlockNameFromFilePath(filePath), component.Document, true);
                 }
             }
 
