@@ -35,9 +35,16 @@ namespace FendeVio.App
 
             // Each rectangle is the strip of one screen that is outside its working area, usually
             // the taskbar.
+            double scaleX = 1.0, scaleY = 1.0;
+            System.Windows.PresentationSource source = System.Windows.PresentationSource.FromVisual(window);
+            if (source != null && source.CompositionTarget != null)
+            {
+                scaleX = source.CompositionTarget.TransformToDevice.M11;
+                scaleY = source.CompositionTarget.TransformToDevice.M22;
+            }
             foreach (Rectangle screenBounds in GetTaskBarLocationPerScreen())
             {
-                Rectangle windowBounds = new Rectangle((int)window.Left, (int)window.Top, (int)window.Width, (int)window.Height);
+                Rectangle windowBounds = new Rectangle((int)(window.Left * scaleX), (int)(window.Top * scaleY), (int)(window.Width * scaleX), (int)(window.Height * scaleY));
                 // Caps the loop at 24 shifts so a window that cannot clear the strip, such as one
                 // taller than the screen, never loops forever.
                 int protector = 25;
@@ -52,34 +59,34 @@ namespace FendeVio.App
                     Rectangle overlapBounds = Rectangle.Intersect(screenBounds, windowBounds);
                     // Shift horizontally only when the strip covers part of the window's width, or
                     // when the window sits wholly inside the strip.
-                    if (overlapBounds.Width < window.Width || screenBounds.Contains(windowBounds))
+                    if (overlapBounds.Width < windowBounds.Width || screenBounds.Contains(windowBounds))
                     {
-                        // A strip starting at x = 0 is taken to be on the left edge, so the window
-                        // moves right; any other strip pushes it left.
-                        if (screenBounds.Left == 0)
+                        // A strip starting at its screen's left edge is taken to be on the left edge,
+                        // so the window moves right; any other strip pushes it left.
+                        if (screenBounds.Left == System.Windows.Forms.Screen.FromRectangle(screenBounds).Bounds.Left)
                         {
-                            window.Left += overlapBounds.Width;
+                            window.Left += overlapBounds.Width / scaleX;
                         }
                         else
                         {
-                            window.Left -= overlapBounds.Width;
+                            window.Left -= overlapBounds.Width / scaleX;
                         }
                     }
-                    if (overlapBounds.Height < window.Height || screenBounds.Contains(windowBounds))
+                    if (overlapBounds.Height < windowBounds.Height || screenBounds.Contains(windowBounds))
                     {
-                        if (screenBounds.Top == 0)
+                        if (screenBounds.Top == System.Windows.Forms.Screen.FromRectangle(screenBounds).Bounds.Top)
                         {
-                            window.Top += overlapBounds.Height;
+                            window.Top += overlapBounds.Height / scaleY;
                         }
                         else
                         {
-                            window.Top -= overlapBounds.Height;
+                            window.Top -= overlapBounds.Height / scaleY;
                         }
                     }
 
                     // Rebuild the bounds after the shift, because Rectangle is a value copy and
                     // does not follow the window.
-                    windowBounds = new Rectangle((int)window.Left, (int)window.Top, (int)window.Width, (int)window.Height);
+                    windowBounds = new Rectangle((int)(window.Left * scaleX), (int)(window.Top * scaleY), (int)(window.Width * scaleX), (int)(window.Height * scaleY));
                 }
             }
         }
