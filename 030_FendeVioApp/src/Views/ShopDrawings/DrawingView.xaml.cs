@@ -93,12 +93,13 @@ namespace FendeVio.App.Views.ShopDrawings
 
         private void OnShopDrawingSettingChanged(object sender, PropertyChangedEventArgs e)
         {
-            // A change to details rebuilds the whole document, while a colour change only redraws.
-            if (e.PropertyName == "IncludeDetails" || e.PropertyName == "IncludeSystemDetail")
+            // A change to details or paper size rebuilds the whole document, while a colour,
+            // printer, orientation or margin change only redraws.
+            if (e.PropertyName == "IncludeDetails" || e.PropertyName == "IncludeSystemDetail" || e.PropertyName == "SelectedPaperSize")
             {
                 ReinitializeDocumentIfSettingsAreReady();
             }
-            else if (e.PropertyName == "SelectedColorOption")
+            else if (e.PropertyName == "SelectedColorOption" || e.PropertyName == "SelectedPrinter" || e.PropertyName == "Orientation" || e.PropertyName == "TopMargin")
             {
                 PostRedraw();
             }
