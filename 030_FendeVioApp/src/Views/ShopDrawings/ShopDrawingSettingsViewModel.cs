@@ -204,7 +204,7 @@ namespace FendeVio.App.Views.ShopDrawings
         public bool UseSplitCallout
         {
             get { return _useSplitCallout; }
-            set { Set(ref _useSplitCallout, false); }
+            set { Set(ref _useSplitCallout, value); }
         }
 
         public ColorOption SelectedColorOption
@@ -506,15 +506,17 @@ namespace FendeVio.App.Views.ShopDrawings
 
         private void UpdateToDefaultPageSettings()
         {
-            var settings = new PrinterSettings();
+            var settings = new PrinterSettings { PrinterName = SelectedPrinter };
 
             // With no printer selected, paper, margin and orientation are left as they are.
             if (SelectedPrinter != null)
             {
-                var defaultPaperSize = settings.DefaultPageSettings.PaperSize;
+                // A printer that is no longer installed has no default page settings (reading them
+                // throws), so no paper is selected for it.
+                var defaultPaperSize = settings.IsValid ? settings.DefaultPageSettings.PaperSize : null;
 
                 // When no entry matches by name, SelectedPaperSize becomes null.
-                SelectedPaperSize = PaperSizes.FirstOrDefault(p => p.PaperName == defaultPaperSize.PaperName);
+                SelectedPaperSize = defaultPaperSize == null ? null : PaperSizes.FirstOrDefault(p => p.PaperName == defaultPaperSize.PaperName);
                 TopMargin = .5;
                 Orientation = "Landscape";
             }
