@@ -44,7 +44,7 @@ namespace CalvaVex.MVVM.Dialogs
         public FixedPanelConflictDialogReturn Result { get; private set; }
 
         public FixedPanelConflictDialog(Window window, string elevationMark, string panelRange, double doorFrameWidth,
-            double fixedPanelsWidth, bool isMetric, bool isFromNortetro)
+            double fixedPanelsWidth, bool isMetric, bool isFromGenerator)
         {
             _window = window;
             string unit = isMetric ? " mm" : "\"";
@@ -58,7 +58,7 @@ namespace CalvaVex.MVVM.Dialogs
             });
             AddButton(panel, "Increase the door/frame to the panels' width", FixedPanelConflictChoice.IncreaseDoorFrame);
             AddButton(panel, "Unfix the panels", FixedPanelConflictChoice.UnfixPanels);
-            if (isFromNortetro)
+            if (isFromGenerator)
             {
                 AddButton(panel, "Check Again Later", FixedPanelConflictChoice.ReCalculate);
             }
@@ -71,7 +71,7 @@ namespace CalvaVex.MVVM.Dialogs
             {
                 Content = "Don't show this message again this session",
                 Margin = new Thickness(0, 12, 0, 0),
-                Visibility = isFromNortetro ? Visibility.Visible : Visibility.Collapsed
+                Visibility = isFromGenerator ? Visibility.Visible : Visibility.Collapsed
             };
             panel.Children.Add(_doNotRemind);
             Content = panel;

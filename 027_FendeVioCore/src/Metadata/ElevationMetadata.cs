@@ -48,7 +48,7 @@ namespace FendeVio.Core.Metadata
         public List<MetaEntrance> Entrances { get; set; } = new List<MetaEntrance>();
         public List<MetaRake> Rakes { get; set; } = new List<MetaRake>();
         public List<MetaOperableWindow> OperableWindows { get; set; } = new List<MetaOperableWindow>();
-        public List<HorizontalNortetro.SpliceCommandMarkers> SpliceMarkers { get; set; } = new List<HorizontalNortetro.SpliceCommandMarkers>();
+        public List<HorizontalGenerator.SpliceCommandMarkers> SpliceMarkers { get; set; } = new List<HorizontalGenerator.SpliceCommandMarkers>();
 
         public MetaReceptor SillReceptor { get; set; }
         public MetaReceptor HeadReceptor { get; set; }
@@ -66,7 +66,7 @@ namespace FendeVio.Core.Metadata
 
         /// <summary>The labor joint count (two for each horizontal group and each back-member run).</summary>
         public int JointCount { get; set; }
-        /// <summary>The joints of the framed elevation, with their configurations (JointNortetro).</summary>
+        /// <summary>The joints of the framed elevation, with their configurations (JointGenerator).</summary>
         public List<MetaJoint> Joints { get; set; } = new List<MetaJoint>();
         /// <summary>Pairs of joints bridged across the member they meet.</summary>
         public List<MetaBridge> Bridges { get; set; } = new List<MetaBridge>();

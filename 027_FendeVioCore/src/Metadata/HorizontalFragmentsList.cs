@@ -34,7 +34,7 @@ namespace FendeVio.Core.Metadata
         /// fragment contains the position.
         /// </summary>
         public bool Splice(double spliceXPosition, double gap, ElevationMetadata metadata, AssemblyBaseWithProfile spliceContainer,
-            HorizontalNortetro.SpliceCommandMarkers spliceCommandMarkers)
+            HorizontalGenerator.SpliceCommandMarkers spliceCommandMarkers)
         {
             var list = this;
 
@@ -85,7 +85,7 @@ namespace FendeVio.Core.Metadata
                 {
                     Vector3D direction = new Vector3D(fragment.Direction.Y, -fragment.Direction.X);
                     Point3D end = (Point3D)iPoint.Clone();
-                    NortetroHelpers.TransformPointOnAngleAxis(direction.Angle, -profile, end);
+                    GeneratorHelpers.TransformPointOnAngleAxis(direction.Angle, -profile, end);
                     return new Line(iPoint, end);
                 }
             }

@@ -19,7 +19,7 @@ namespace FendeVio.Core.Metadata
     public class MetaHorizontal
     {
         /// <summary>
-        /// !!!Do not set this directly!!! Only set from NortetroHelpers.IsHorizontalTopOrBottomEdgeOfDoorLeaf()
+        /// !!!Do not set this directly!!! Only set from GeneratorHelpers.IsHorizontalTopOrBottomEdgeOfDoorLeaf()
         /// </summary>
         [JsonIgnore]
         public bool SerializeHorizontalGroupId { get; set; } = true;
@@ -139,7 +139,7 @@ namespace FendeVio.Core.Metadata
                             // level fragment pointing +X, this is (0, -1).
                             Vector3D direction = new Vector3D(fragment.Direction.Y, -fragment.Direction.X);
                             Point3D end = (Point3D)iPoint.Clone();
-                            NortetroHelpers.TransformPointOnAngleAxis(direction.Angle, -Assembly.Profile, end);
+                            GeneratorHelpers.TransformPointOnAngleAxis(direction.Angle, -Assembly.Profile, end);
                             return new Line(iPoint, end);
                         }
                     }

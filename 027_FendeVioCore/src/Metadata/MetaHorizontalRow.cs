@@ -69,8 +69,8 @@ namespace FendeVio.Core.Metadata
             }
 
             // Removes intermediate collinear points from each edge before the region is built.
-            NortetroHelpers.RemoveIntermediatePointsWithSameVector(topPoints);
-            NortetroHelpers.RemoveIntermediatePointsWithSameVector(bottomPoints);
+            GeneratorHelpers.RemoveIntermediatePointsWithSameVector(topPoints);
+            GeneratorHelpers.RemoveIntermediatePointsWithSameVector(bottomPoints);
 
             var r = RegionExtensions.CreateRegionFromTopBottomPoints(new Region(), topPoints, bottomPoints);
             RowOutline = new LinearPath(r.GetOutline());

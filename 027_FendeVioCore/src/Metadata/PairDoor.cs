@@ -103,7 +103,7 @@ namespace FendeVio.Core.Metadata
 
 		public override void DefineMetadata(Elevation elevation, ElevationMetadata metadata, MetaEntrance entrance, IErrorLogger errorLogger)
 		{
-			var sharedLogic = new SharedNortetro();
+			var sharedLogic = new SharedGenerator();
 			try
 			{
 				if (entrance.DaylightOpeningRegionMinusSubFrame == null)

@@ -92,7 +92,7 @@ namespace FendeVio.Core.Metadata
             // Any failure below, including the explicit checks, goes to errorLogger.Catch2 and is
             // not rethrown, so the leaf can be left with only the regions added before the
             // failure.
-            var sharedNortetro = new SharedNortetro();
+            var sharedGenerator = new SharedGenerator();
             try
             {
                 if (entrance.DaylightOpeningRegionMinusSubFrame == null)
@@ -134,10 +134,10 @@ namespace FendeVio.Core.Metadata
                     ? AssemblyType.LockStile
                     : AssemblyType.HingeStile;
 
-                var hingeStileAssembly = sharedNortetro.GetDefaultDoorLeafAssemblyByType(doorLeaf, hingeType);
-                var lockStileAssembly = sharedNortetro.GetDefaultDoorLeafAssemblyByType(doorLeaf, latchType);
-                var headerAssembly = sharedNortetro.GetDefaultDoorLeafAssemblyByType(doorLeaf, AssemblyType.TopRail);
-                var footAssembly = sharedNortetro.GetDefaultDoorLeafAssemblyByType(doorLeaf, AssemblyType.BottomRail);
+                var hingeStileAssembly = sharedGenerator.GetDefaultDoorLeafAssemblyByType(doorLeaf, hingeType);
+                var lockStileAssembly = sharedGenerator.GetDefaultDoorLeafAssemblyByType(doorLeaf, latchType);
+                var headerAssembly = sharedGenerator.GetDefaultDoorLeafAssemblyByType(doorLeaf, AssemblyType.TopRail);
+                var footAssembly = sharedGenerator.GetDefaultDoorLeafAssemblyByType(doorLeaf, AssemblyType.BottomRail);
 
                 // #3. Start work from member geometry (OuterSW)
                 var p1 = (Point3D)tOLPoints.First().Clone();
@@ -204,7 +204,7 @@ namespace FendeVio.Core.Metadata
                 // #8 Handle MidRail, geometry for Rail
                 if (doorLeaf.HasMidRail)
                 {
-                    var railAssembly = sharedNortetro.GetDefaultDoorLeafAssemblyByType(doorLeaf, AssemblyType.MidRail);
+                    var railAssembly = sharedGenerator.GetDefaultDoorLeafAssemblyByType(doorLeaf, AssemblyType.MidRail);
 
                     // RailCenter is shifted down by half the rail profile to give the rail's lower
                     // edge. The bottom gap and half the height deduct are then added. For example,

@@ -21,14 +21,14 @@ public class RakeMetadataTests
         elevation.Commands.Add(rake);
         var metadata = new ElevationMetadata { ActualRoughOpeningWidth = 48 };
 
-        new NewRakeNortetro(elevation, null!, metadata).CreateRakeRegions();
+        new NewRakeGenerator(elevation, null!, metadata).CreateRakeRegions();
 
         var region = Assert.Single(metadata.Rakes);
         Assert.Equal(rake.Id, region.Id);
         Assert.True(region.IsTopRake);
 
-        Assert.Equal(Side.Right, NewRakeNortetro.GetRakeDirection(new List<Point3D> { new(0, 80), new(48, 96) }));
-        Assert.Equal(Side.Left, NewRakeNortetro.GetRakeDirection(new List<Point3D> { new(48, 80), new(0, 96) }));
-        Assert.Equal(Side.None, NewRakeNortetro.GetRakeDirection(new List<Point3D> { new(0, 80) }));
+        Assert.Equal(Side.Right, NewRakeGenerator.GetRakeDirection(new List<Point3D> { new(0, 80), new(48, 96) }));
+        Assert.Equal(Side.Left, NewRakeGenerator.GetRakeDirection(new List<Point3D> { new(48, 80), new(0, 96) }));
+        Assert.Equal(Side.None, NewRakeGenerator.GetRakeDirection(new List<Point3D> { new(0, 80) }));
     }
 }

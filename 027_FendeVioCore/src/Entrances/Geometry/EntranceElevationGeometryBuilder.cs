@@ -8,7 +8,7 @@ using FendeVio.Models.Assemblies;
 namespace FendeVio.Core.Entrances.Geometry
 {
     public class EntranceElevationGeometryBuilder
-    { private readonly SharedNortetro _sharedNortetro = new SharedNortetro();
+    { private readonly SharedGenerator _sharedGenerator = new SharedGenerator();
         public const double NominalTransomHeight = 12;public const string NominalLabel="nominal";
         public EntranceElevationGeometry Build(EntranceGeometryInput input)
         { var frame=input.Mode==EntranceEditorMode.Leaf?null:input.DoorFrame; var leaf=input.Mode==EntranceEditorMode.Frame?null:input.DoorLeaf;
@@ -117,7 +117,7 @@ namespace FendeVio.Core.Entrances.Geometry
                 if(topRailProfile>0)parts.Add(new EntrancePart(EntrancePartKind.LeafTopRail,innerLeft,leafRect.Top-topRailProfile,innerWidth,topRailProfile,leafIndex,topRail.Name));
                 if(bottomRailProfile>0)parts.Add(new EntrancePart(EntrancePartKind.LeafBottomRail,innerLeft,leafRect.Bottom,innerWidth,bottomRailProfile,leafIndex,bottomRail.Name));}
             var midRails=new List<Opening>();if(leaf.UsesRails)foreach(var mr in MidRailLayout.Resolve(leaf).Drawn)
-            { var assy=_sharedNortetro.GetMidRailAssembly(leaf,mr.Source);double bottomY=leafRect.Bottom+mr.Height-assy.Profile/2.0;var body=new Opening(innerLeft,bottomY,innerRight,bottomY+assy.Profile);midRails.Add(body);
+            { var assy=_sharedGenerator.GetMidRailAssembly(leaf,mr.Source);double bottomY=leafRect.Bottom+mr.Height-assy.Profile/2.0;var body=new Opening(innerLeft,bottomY,innerRight,bottomY+assy.Profile);midRails.Add(body);
                 parts.Add(new EntrancePart(EntrancePartKind.LeafMidRail,body.Left,body.Bottom,body.Width,body.Height,leafIndex,assy.Name));}
             if(!leaf.UsesGlass)return;
             foreach(var band in GetGlazingBands(leafRect,innerLeft,innerRight,topRailProfile,bottomRailProfile,midRails))AddGlazing(parts,leaf,band,leafIndex);
@@ -154,8 +154,8 @@ namespace FendeVio.Core.Entrances.Geometry
             var points=new[]{new EntrancePoint(pullX,leafRect.Bottom),new EntrancePoint(hingeX,mid),new EntrancePoint(pullX,leafRect.Top)};
             return new EntrancePart(EntrancePartKind.SwingIndicator,leafRect.Left,leafRect.Bottom,leafRect.Width,leafRect.Height,leafIndex,null,points);
         }
-        private double FrameProfile(DoorFrame frame,AssemblyType type)=>_sharedNortetro.GetDefaultDoorFrameAssemblyByType(frame,type).Profile;
-        private DoorLeafAssembly LeafAssembly(DoorLeaf leaf,AssemblyType type)=>_sharedNortetro.GetDefaultDoorLeafAssemblyByType(leaf,type);
+        private double FrameProfile(DoorFrame frame,AssemblyType type)=>_sharedGenerator.GetDefaultDoorFrameAssemblyByType(frame,type).Profile;
+        private DoorLeafAssembly LeafAssembly(DoorLeaf leaf,AssemblyType type)=>_sharedGenerator.GetDefaultDoorLeafAssemblyByType(leaf,type);
         /// <summary>
         /// Edge-based rectangle with Y growing upward (Bottom below Top). Width and Height are
         /// derived, so an inverted rectangle gives negative values; callers test Width&gt;0 and

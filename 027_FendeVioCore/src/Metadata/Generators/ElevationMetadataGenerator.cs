@@ -139,7 +139,7 @@ namespace FendeVio.Core.Metadata.Generators
     }
 
     /// <summary>
-    /// Runs the nortetro passes in a fixed order, and each pass reads what earlier passes wrote
+    /// Runs the generator passes in a fixed order, and each pass reads what earlier passes wrote
     /// into the shared metadata, so reordering calls changes results. One instance holds one
     /// metadata object and is overwritten on each call, so it is not reentrant.
     /// </summary>
@@ -195,64 +195,64 @@ namespace FendeVio.Core.Metadata.Generators
             InitializeMetadata(elevation, framingSystem, job.Entrances, job);
 
             //Entrances must go first because they define Sill and Head elevation regions.
-            EntranceNortetro entranceNortetro = new EntranceNortetro(elevation, framingSystem, metadata, job.Entrances);
-            entranceNortetro.DefineEntranceMetadata();
+            EntranceGenerator entranceGenerator = new EntranceGenerator(elevation, framingSystem, metadata, job.Entrances);
+            entranceGenerator.DefineEntranceMetadata();
 
-            VerticalAssembliesNortetro verticalNortetro = new VerticalAssembliesNortetro(elevation, framingSystem, metadata);
-            verticalNortetro.DefineDefaultVerticalAssemblies();
+            VerticalAssembliesGenerator verticalGenerator = new VerticalAssembliesGenerator(elevation, framingSystem, metadata);
+            verticalGenerator.DefineDefaultVerticalAssemblies();
 
-            FixedWidthNortetro fixedWidthNortetro = new FixedWidthNortetro(elevation, metadata);
-            fixedWidthNortetro.DefineFixedWidth();
+            FixedWidthGenerator fixedWidthGenerator = new FixedWidthGenerator(elevation, metadata);
+            fixedWidthGenerator.DefineFixedWidth();
 
-            ColumnCaulkJointsNortetro columnCaulkJointsNortetro = new ColumnCaulkJointsNortetro(elevation, framingSystem, metadata);
-            columnCaulkJointsNortetro.DefineColumnCaulkJointsAndSide();
+            ColumnCaulkJointsGenerator columnCaulkJointsGenerator = new ColumnCaulkJointsGenerator(elevation, framingSystem, metadata);
+            columnCaulkJointsGenerator.DefineColumnCaulkJointsAndSide();
 
             //Space between elevation top and first meta panel.
-            BulkheadNortetro bulkheadNortetro = new BulkheadNortetro(elevation, metadata);
-            bulkheadNortetro.DefineBulkheadMetadata();
+            BulkheadGenerator bulkheadGenerator = new BulkheadGenerator(elevation, metadata);
+            bulkheadGenerator.DefineBulkheadMetadata();
 
             // Panel top Y values depend on the bulkhead space defined just above.
-            PanelNortetro panelNortetro = new PanelNortetro(elevation, metadata);
-            panelNortetro.DefineTopYForPanels();
-            panelNortetro.DefineFixedPanelMetadata();
-            panelNortetro.DefineDefaultPanelWidths();
+            PanelGenerator panelGenerator = new PanelGenerator(elevation, metadata);
+            panelGenerator.DefineTopYForPanels();
+            panelGenerator.DefineFixedPanelMetadata();
+            panelGenerator.DefineDefaultPanelWidths();
 
             // Subframe jambs come after the panel widths because they depend on the panel layout.
-            entranceNortetro.DefineSubframeJambs();
+            entranceGenerator.DefineSubframeJambs();
 
             cancellationToken.ThrowIfCancellationRequested();
 
-            NewRakeNortetro rakeNortetro = new NewRakeNortetro(elevation, framingSystem, metadata);
-            rakeNortetro.CreateRakeRegions();
+            NewRakeGenerator rakeGenerator = new NewRakeGenerator(elevation, framingSystem, metadata);
+            rakeGenerator.CreateRakeRegions();
 
-            RegionNortetro regionNortetro = new RegionNortetro(elevation, framingSystem, metadata);
-            regionNortetro.CreateElevationRegion();
-            regionNortetro.RemoveCaulkRegionFromSillForEntrances();
+            RegionGenerator regionGenerator = new RegionGenerator(elevation, framingSystem, metadata);
+            regionGenerator.CreateElevationRegion();
+            regionGenerator.RemoveCaulkRegionFromSillForEntrances();
 
-            MetaReceptorNortetro metaReceptorNortetro = new MetaReceptorNortetro(elevation, framingSystem, metadata);
-            metaReceptorNortetro.DefineMetaReceptors();
+            MetaReceptorGenerator metaReceptorGenerator = new MetaReceptorGenerator(elevation, framingSystem, metadata);
+            metaReceptorGenerator.DefineMetaReceptors();
 
-            VerticalNortetro verticalNortetro2 = new VerticalNortetro(elevation, framingSystem, metadata, _errorLogger);
-            verticalNortetro2.DefineVerticalYValues();
+            VerticalGenerator verticalGenerator2 = new VerticalGenerator(elevation, framingSystem, metadata, _errorLogger);
+            verticalGenerator2.DefineVerticalYValues();
 
             cancellationToken.ThrowIfCancellationRequested();
 
             // Column regions need the vertical Y values set by DefineVerticalYValues.
-            regionNortetro.CreateRegionsOnMetaColumns();
-            regionNortetro.RemoveRegionsFromMetaColumns();
+            regionGenerator.CreateRegionsOnMetaColumns();
+            regionGenerator.RemoveRegionsFromMetaColumns();
 
-            HorizontalNortetro horizontalNortetro = new HorizontalNortetro(elevation, framingSystem, metadata);
-            horizontalNortetro.DefineHorizontals();
+            HorizontalGenerator horizontalGenerator = new HorizontalGenerator(elevation, framingSystem, metadata);
+            horizontalGenerator.DefineHorizontals();
 
-            AdjustmentNortetro adjustmentNortetro = new AdjustmentNortetro(elevation, framingSystem, metadata);
-            adjustmentNortetro.AdjustVerticalRegionHeightByReceptorTrimValues();
+            AdjustmentGenerator adjustmentGenerator = new AdjustmentGenerator(elevation, framingSystem, metadata);
+            adjustmentGenerator.AdjustVerticalRegionHeightByReceptorTrimValues();
 
             // Back-member runs come after the receptor trim adjustment, so they use the adjusted
             // region heights.
-            verticalNortetro2.DefineBackMemberRuns();
-            verticalNortetro2.CreateBackMemberFragments();
-            verticalNortetro2.CreatePressurePlateFragments();
-            verticalNortetro2.CreateFaceCoverFragments();
+            verticalGenerator2.DefineBackMemberRuns();
+            verticalGenerator2.CreateBackMemberFragments();
+            verticalGenerator2.CreatePressurePlateFragments();
+            verticalGenerator2.CreateFaceCoverFragments();
 
             #region Entrances
             foreach (MetaEntrance metaEntrance in metadata.Entrances)
@@ -295,38 +295,38 @@ namespace FendeVio.Core.Metadata.Generators
             }
             #endregion
 
-            LiteNortetro liteNortetro = new LiteNortetro(elevation, framingSystem, metadata, job, cancellationToken);
-            liteNortetro.DefineLites();
+            LiteGenerator liteGenerator = new LiteGenerator(elevation, framingSystem, metadata, job, cancellationToken);
+            liteGenerator.DefineLites();
 
             // Stops attach to lites that already exist, so this follows DefineLites. The lite
             // regions below are built after the stops.
-            StopAdapterNortetro stopNortetro = new StopAdapterNortetro(elevation, framingSystem, metadata);
-            stopNortetro.AddStopsToMetaLites();
-            stopNortetro.CreateStopFragments();
+            StopAdapterGenerator stopGenerator = new StopAdapterGenerator(elevation, framingSystem, metadata);
+            stopGenerator.AddStopsToMetaLites();
+            stopGenerator.CreateStopFragments();
 
-            liteNortetro.CreateLiteRegionFromDaylightOpeningRegion();
-            liteNortetro.DefineGlazing();
-            liteNortetro.CreatePointsForLites();
-            liteNortetro.DetermineNonRectangularLites();
+            liteGenerator.CreateLiteRegionFromDaylightOpeningRegion();
+            liteGenerator.DefineGlazing();
+            liteGenerator.CreatePointsForLites();
+            liteGenerator.DetermineNonRectangularLites();
 
-            OperableWindowNortetro operableWindowNortetro = new OperableWindowNortetro(elevation, framingSystem, metadata, job, _errorLogger, cancellationToken);
-            operableWindowNortetro.DetermineOperableWindows();
+            OperableWindowGenerator operableWindowGenerator = new OperableWindowGenerator(elevation, framingSystem, metadata, job, _errorLogger, cancellationToken);
+            operableWindowGenerator.DetermineOperableWindows();
 
-            AlternateNortetro alternateNortetro = new AlternateNortetro(elevation, metadata);
-            alternateNortetro.AlternateElements();
+            AlternateGenerator alternateGenerator = new AlternateGenerator(elevation, metadata);
+            alternateGenerator.AlternateElements();
 
-            ExcludeNortetro excludeNortetro = new ExcludeNortetro(elevation, framingSystem, metadata);
-            excludeNortetro.ExcludeElements();
+            ExcludeGenerator excludeGenerator = new ExcludeGenerator(elevation, framingSystem, metadata);
+            excludeGenerator.ExcludeElements();
 
             // Splicing runs last so that fragments removed by the alternate and exclude passes are
             // not joined back in. Head/sill splices go before the face cover and plate splices,
             // whose pass numbers the pieces of both.
-            horizontalNortetro.SpliceHorizontals();
-            horizontalNortetro.SplicePressurePlatesAndFaceCovers();
-            verticalNortetro2.SpliceFragments(); //splices together VIPs and PVs (BackMember, PressurePlate, FaceCover)
-            metaReceptorNortetro.SpliceFragments();
+            horizontalGenerator.SpliceHorizontals();
+            horizontalGenerator.SplicePressurePlatesAndFaceCovers();
+            verticalGenerator2.SpliceFragments(); //splices together VIPs and PVs (BackMember, PressurePlate, FaceCover)
+            metaReceptorGenerator.SpliceFragments();
 
-            liteNortetro.SpliceContinuousAdaptors();
+            liteGenerator.SpliceContinuousAdaptors();
 
             // The region totals below need both regions, and the shown code does not set them
             // itself.
@@ -349,7 +349,7 @@ namespace FendeVio.Core.Metadata.Generators
             metadata.ElevationGlassPerimeter = CalculateGlassPerimeterForElevation(metadata.Lites);
 
             CalculateJoints(metadata, framingSystem);
-            new JointNortetro(elevation, framingSystem, metadata).DefineJoints();
+            new JointGenerator(elevation, framingSystem, metadata).DefineJoints();
 
             WarnIfFixedWidthOrHeightPanelsDoNotMatchElevation(elevation);
 

@@ -17,7 +17,7 @@ namespace FendeVio.Core.Metadata.Generators
     /// Continuous
     /// Regular
     /// </summary>
-    public partial class HorizontalNortetro
+    public partial class HorizontalGenerator
     {
         private void CreateHiddenSillFragments(Point3D leftStartingPoint, Point3D rightStartingPoint, Vector3D prevVector, Vector3D nextVector, AssemblyBaseWithProfile assembly,
             MetaHorizontal metaHorizontal)
@@ -30,13 +30,13 @@ namespace FendeVio.Core.Metadata.Generators
             var profile = assembly.Profile;
             // Vertical offset for the profile along this slope. It is used when there is no
             // neighbour to miter against.
-            var num = NortetroHelpers.GetVerticalShiftLengthFromVector(profile, vector.Angle);
+            var num = GeneratorHelpers.GetVerticalShiftLengthFromVector(profile, vector.Angle);
 
             //Transforms left and right point to thier backside offset
-            if (prevVector != null) NortetroHelpers.TransformPointDownFromTwoVectors(profile, prevVector, vector, leftPointBack);
-            else NortetroHelpers.TransformPointOnAngleAxis(Math.PI / 2, -num, leftPointBack);
-            if (nextVector != null) NortetroHelpers.TransformPointDownFromTwoVectors(profile, vector, nextVector, rightPointBack);
-            else NortetroHelpers.TransformPointOnAngleAxis(Math.PI / 2, -num, rightPointBack);
+            if (prevVector != null) GeneratorHelpers.TransformPointDownFromTwoVectors(profile, prevVector, vector, leftPointBack);
+            else GeneratorHelpers.TransformPointOnAngleAxis(Math.PI / 2, -num, leftPointBack);
+            if (nextVector != null) GeneratorHelpers.TransformPointDownFromTwoVectors(profile, vector, nextVector, rightPointBack);
+            else GeneratorHelpers.TransformPointOnAngleAxis(Math.PI / 2, -num, rightPointBack);
 
             var points = CreateListOfFragmentPoints(leftPointBack, rightPointBack, leftPoint, rightPoint, out TrianglePointDirection direction);
             // The outline is clipped against verticals before storing. Marking the fragments as
@@ -60,7 +60,7 @@ namespace FendeVio.Core.Metadata.Generators
                     throw new MetadataException("Expected _framingSystem to be set.");
                 }
 
-                FramingSystemComponent assembly = _sharedNortetro.GetHorizontalAssemblyOrDefault(_framingSystem, _elevation,
+                FramingSystemComponent assembly = _sharedGenerator.GetHorizontalAssemblyOrDefault(_framingSystem, _elevation,
                     AssemblyType.ExtentionMember, _metadata, startPanelIndex, ((HorizontalCommandBase)command).AssemblyId);
                 // For SSG assemblies, the silicone width is used as the member's height instead of
                 // the profile.
@@ -170,7 +170,7 @@ namespace FendeVio.Core.Metadata.Generators
                 foreach (var panelGroup in panelsForThisRegion.Select(p => p.Number).ToArray().GroupConsecutiveNumbers())
                 {
                     var multiplePanelGroup = _metadata.Panels.Where(p => panelGroup.Contains(p.Number)).OrderBy(p => p.Number).ToList();
-                    var assembly = _sharedNortetro.GetHorizontalAssemblyOrDefault(_framingSystem, _elevation,
+                    var assembly = _sharedGenerator.GetHorizontalAssemblyOrDefault(_framingSystem, _elevation,
                         AssemblyType.ExtentionMember, _metadata, multiplePanelGroup.First().Number, ((HorizontalCommandBase)command).AssemblyId);
                     // A new id per consecutive group ties the members of one continuous run
                     // together. Panels in separate groups never share it.
@@ -228,7 +228,7 @@ namespace FendeVio.Core.Metadata.Generators
                     throw new MetadataException("Expected _framingSystem to be set.");
                 }
 
-                FramingSystemComponent assembly = _sharedNortetro.GetHorizontalAssemblyOrDefault(_framingSystem, _elevation,
+                FramingSystemComponent assembly = _sharedGenerator.GetHorizontalAssemblyOrDefault(_framingSystem, _elevation,
                     AssemblyType.ExtentionMember, _metadata, startPanelIndex);
                 var profile = assembly.IsSsg ? assembly.SiliconeWidth : ((AssemblyBaseWithProfile)assembly).Profile;
                 var commandPanel = _metadata.Panels.FirstOrDefault(p => p.Number == startPanelIndex);

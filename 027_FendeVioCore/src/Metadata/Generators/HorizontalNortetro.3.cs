@@ -13,7 +13,7 @@ using FendeVio.Models.Commands;
 
 namespace FendeVio.Core.Metadata.Generators
 {
-    public partial class HorizontalNortetro
+    public partial class HorizontalGenerator
     {
         /// <summary>
         /// Builds sill and horizontal fragments per HorizontalGroupId. A group holding one
@@ -76,7 +76,7 @@ namespace FendeVio.Core.Metadata.Generators
 
             if (entrance.System.DoorFrame is DoorFrame df)
             {
-                var assy = (DoorFrameComponent)_sharedNortetro.GetDoorFrameAssembly(entrance.System, AssemblyType.DoorHeader, _elevation, entrance.Command.StartPanel);
+                var assy = (DoorFrameComponent)_sharedGenerator.GetDoorFrameAssembly(entrance.System, AssemblyType.DoorHeader, _elevation, entrance.Command.StartPanel);
                 var doorFrameHeight = df.Height;
                 var headerHorizontal = new MetaHorizontal(assy)
                 {
@@ -101,7 +101,7 @@ namespace FendeVio.Core.Metadata.Generators
             if (_elevation.ElevationType == ElevationTypesEnum.PunchedOpeningWithTransom)
             {
                 //assemble transom header at panel TopY - Profile - TopCaulkJoint
-                var transomHeaderAssembly = (DoorFrameComponent)_sharedNortetro.GetDoorFrameAssembly(entrance.System, AssemblyType.TransomHeader, _elevation, entrance.Command.StartPanel);
+                var transomHeaderAssembly = (DoorFrameComponent)_sharedGenerator.GetDoorFrameAssembly(entrance.System, AssemblyType.TransomHeader, _elevation, entrance.Command.StartPanel);
                 // Places the transom header below the panel top, less the profile depth and the
                 // top caulk joint. For example, TopY 120, Profile 4.5 and TopCaulkJoint 0.5 give
                 // 115.
@@ -220,7 +220,7 @@ namespace FendeVio.Core.Metadata.Generators
                         // dropped, or the merged member would zig-zag.
                         points = points.OrderBy(p => p.X).ToList();
                         // Optimize the point list by removing any intermediate points that have the same X and Y coordinates
-                        NortetroHelpers.RemoveIntermediatePointsWithSameVector(points);
+                        GeneratorHelpers.RemoveIntermediatePointsWithSameVector(points);
                         // Update the horizontals to be part of the new group
                         foreach (var horizontal in horizontalsToConsiderAsSill)
                         {
@@ -299,14 +299,14 @@ namespace FendeVio.Core.Metadata.Generators
                     {
                         if (!_framingSystem.WallJambsInterruptSill)
                         {
-                            AdjustmentNortetro.ExtendHorizontalRight(vertical, leftPanel.Horizontals.FirstOrDefault(h => h.Assembly?.Type == AssemblyType.Sill), _metadata);
+                            AdjustmentGenerator.ExtendHorizontalRight(vertical, leftPanel.Horizontals.FirstOrDefault(h => h.Assembly?.Type == AssemblyType.Sill), _metadata);
                         }
                     }
                     else if (leftPanel.BulkheadHeight > rightPanel.BulkheadHeight)
                     {
                         if (!_framingSystem.WallJambsInterruptSill)
                         {
-                            AdjustmentNortetro.ExtendHorizontalLeft(vertical, rightPanel.Horizontals.FirstOrDefault(h => h.Assembly?.Type == AssemblyType.Sill), _metadata);
+                            AdjustmentGenerator.ExtendHorizontalLeft(vertical, rightPanel.Horizontals.FirstOrDefault(h => h.Assembly?.Type == AssemblyType.Sill), _metadata);
                         }
 
                     }
@@ -388,7 +388,7 @@ namespace FendeVio.Core.Metadata.Generators
 
                             points = points.OrderBy(p => p.X).ToList();
 
-                            NortetroHelpers.RemoveIntermediatePointsWithSameVector(points);
+                            GeneratorHelpers.RemoveIntermediatePointsWithSameVector(points);
 
                             //Remove duplicate points it makes the sill go to zero width elseware
                             for (int i = 0; i < points.Count(); i++)
@@ -429,7 +429,7 @@ namespace FendeVio.Core.Metadata.Generators
                             // merged fragment, so none of them crosses the continuous sill.
                             foreach (var bmf in firstHorizontal.BackMemberFragments)
                             {
-                                AdjustmentNortetro.ShortenVerticals(verticalsToShorten, bmf, _metadata, AssemblyType.Head);
+                                AdjustmentGenerator.ShortenVerticals(verticalsToShorten, bmf, _metadata, AssemblyType.Head);
                             }
 
                         }
@@ -465,7 +465,7 @@ namespace FendeVio.Core.Metadata.Generators
                 }
                 else
                 {
-                    AdjustmentNortetro.ExtendHorizontalLeft(vertical, rightPanel.Horizontals.FirstOrDefault(h => h.Assembly.Type == AssemblyType.Sill), _metadata);
+                    AdjustmentGenerator.ExtendHorizontalLeft(vertical, rightPanel.Horizontals.FirstOrDefault(h => h.Assembly.Type == AssemblyType.Sill), _metadata);
                     yes = true;
                 }
             }
@@ -488,7 +488,7 @@ namespace FendeVio.Core.Metadata.Generators
                 }
                 else
                 {
-                    AdjustmentNortetro.ExtendHorizontalRight(vertical, leftPanel.Horizontals.FirstOrDefault(h => h.Assembly.Type == AssemblyType.Sill), _metadata);
+                    AdjustmentGenerator.ExtendHorizontalRight(vertical, leftPanel.Horizontals.FirstOrDefault(h => h.Assembly.Type == AssemblyType.Sill), _metadata);
                     yes = true;
                 }
             }

@@ -10,7 +10,7 @@ using devDept.Geometry;
 
 namespace FendeVio.Core.Metadata.Generators
 {
-    public partial class HorizontalNortetro
+    public partial class HorizontalGenerator
     {
         private void MergeHeadHorizontals(List<MergeCommand> mergeCommands)
         {
@@ -65,7 +65,7 @@ namespace FendeVio.Core.Metadata.Generators
                         }
 
                         topPoints = topPoints.OrderBy(p => p.X).ToList();
-                        NortetroHelpers.RemoveIntermediatePointsWithSameVector(topPoints);
+                        GeneratorHelpers.RemoveIntermediatePointsWithSameVector(topPoints);
 
                         // The first head becomes the single shared instance for the merged span.
                         // Its fragments are cleared so that CreateHeadFragments rebuilds them
@@ -106,7 +106,7 @@ namespace FendeVio.Core.Metadata.Generators
 
             foreach (var entrance in _metadata.Entrances.Where(e => e.Type == AssemblyType.UpAndOver))
             {
-                var doorFrameHead = _sharedNortetro.GetDefaultDoorFrameAssemblyByType(entrance.DoorFrame, AssemblyType.DoorHeader);
+                var doorFrameHead = _sharedGenerator.GetDefaultDoorFrameAssemblyByType(entrance.DoorFrame, AssemblyType.DoorHeader);
                 // Heads are merged only when the door frame head's top, its height plus the head
                 // profile, matches the top of the caulk-trimmed elevation within tolerance,
                 // meaning the up & over frame reaches the top of the elevation.
@@ -144,7 +144,7 @@ namespace FendeVio.Core.Metadata.Generators
                         }
 
                         topPoints = topPoints.OrderBy(p => p.X).ToList();
-                        NortetroHelpers.RemoveIntermediatePointsWithSameVector(topPoints);
+                        GeneratorHelpers.RemoveIntermediatePointsWithSameVector(topPoints);
 
                         // Every head gets the same group and span but stays a separate object.
                         // Only the first is rebuilt, and its fragments are then copied to the
@@ -229,7 +229,7 @@ namespace FendeVio.Core.Metadata.Generators
                                 // The left panel is higher, so its head is extended right across
                                 // the vertical. This happens only when wall jambs do not interrupt
                                 // the head.
-                                AdjustmentNortetro.ExtendHorizontalRight(vertical, leftPanel.GetHorizontalRepresentingHead(), _metadata);
+                                AdjustmentGenerator.ExtendHorizontalRight(vertical, leftPanel.GetHorizontalRepresentingHead(), _metadata);
                             }
                         }
                         else if (!leftRightPanelTopBreaks && rightPanel.TopY > leftPanel.TopY)
@@ -238,7 +238,7 @@ namespace FendeVio.Core.Metadata.Generators
                             {
                                 // The right panel is higher, so its head is extended left across
                                 // the vertical.
-                                AdjustmentNortetro.ExtendHorizontalLeft(vertical, rightPanel.GetHorizontalRepresentingHead(), _metadata);
+                                AdjustmentGenerator.ExtendHorizontalLeft(vertical, rightPanel.GetHorizontalRepresentingHead(), _metadata);
                             }
                         }
                         else
@@ -314,7 +314,7 @@ namespace FendeVio.Core.Metadata.Generators
                                 // points are removed, because the removal works on neighbouring
                                 // points.
                                 topPoints = topPoints.OrderBy(p => p.X).ToList();
-                                NortetroHelpers.RemoveIntermediatePointsWithSameVector(topPoints);
+                                GeneratorHelpers.RemoveIntermediatePointsWithSameVector(topPoints);
 
                                 // Remove overlapping points
                                 for (int i = 0; i < topPoints.Count; i++)
@@ -348,7 +348,7 @@ namespace FendeVio.Core.Metadata.Generators
                                 // each new fragment, so it stops under the head.
                                 foreach (var fragment in firstHorizontal.BackMemberFragments)
                                 {
-                                    AdjustmentNortetro.ShortenVerticals(verticalsToShorten, fragment, _metadata, AssemblyType.Vertical);
+                                    AdjustmentGenerator.ShortenVerticals(verticalsToShorten, fragment, _metadata, AssemblyType.Vertical);
                                 }
                             }
                         }
@@ -384,13 +384,13 @@ namespace FendeVio.Core.Metadata.Generators
                     }
                     else if (adjacentVertical.Assembly?.Type == AssemblyType.LeftJamb && !_framingSystem.WallJambsInterruptHead)
                     {
-                        AdjustmentNortetro.ExtendHorizontalLeft(vertical, rightPanel.GetHorizontalRepresentingHead(), _metadata);
+                        AdjustmentGenerator.ExtendHorizontalLeft(vertical, rightPanel.GetHorizontalRepresentingHead(), _metadata);
                         pathTaken = true;
                     }
                 }
                 else if (adjacentVertical?.Assembly?.Type == AssemblyType.LeftJamb && _framingSystem.WallJambsInterruptHead)
                 {
-                    AdjustmentNortetro.ExtendHorizontalLeft(vertical, rightPanel.GetHorizontalRepresentingHead(), _metadata);
+                    AdjustmentGenerator.ExtendHorizontalLeft(vertical, rightPanel.GetHorizontalRepresentingHead(), _metadata);
                     pathTaken = true;
                 }
             }
@@ -409,13 +409,13 @@ namespace FendeVio.Core.Metadata.Generators
                     }
                     else if (adjacentVertical.Assembly?.Type == AssemblyType.RightJamb && !_framingSystem.WallJambsInterruptHead)
                     {
-                        AdjustmentNortetro.ExtendHorizontalRight(vertical, leftPanel.GetHorizontalRepresentingHead(), _metadata);
+                        AdjustmentGenerator.ExtendHorizontalRight(vertical, leftPanel.GetHorizontalRepresentingHead(), _metadata);
                         pathTaken = true;
                     }
                 }
                 else if (adjacentVertical?.Assembly?.Type == AssemblyType.RightJamb && _framingSystem.WallJambsInterruptHead)
                 {
-                    AdjustmentNortetro.ExtendHorizontalRight(vertical, leftPanel.GetHorizontalRepresentingHead(), _metadata);
+                    AdjustmentGenerator.ExtendHorizontalRight(vertical, leftPanel.GetHorizontalRepresentingHead(), _metadata);
                     pathTaken = true;
                 }
             }

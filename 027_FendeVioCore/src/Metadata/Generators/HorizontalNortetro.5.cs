@@ -12,7 +12,7 @@ using FendeVio.Models.Assemblies;
 
 namespace FendeVio.Core.Metadata.Generators
 {
-  public partial class HorizontalNortetro
+  public partial class HorizontalGenerator
   {
     internal double GetRevealProfile(AssemblyBaseWithProfile horizontalAssembly)
     {
@@ -43,7 +43,7 @@ namespace FendeVio.Core.Metadata.Generators
         {
           throw new MetadataException("Expected _framingSystem to be set.");
         }
-        FramingSystemComponent mullionReceptor = new SharedNortetro().GetReceptorAssemblyOrDefault(_framingSystem, _elevation,
+        FramingSystemComponent mullionReceptor = new SharedGenerator().GetReceptorAssemblyOrDefault(_framingSystem, _elevation,
             receptorType, _metadata);
 
         if (horizontalAssembly.Reveal == null)
@@ -505,7 +505,7 @@ namespace FendeVio.Core.Metadata.Generators
       foreach (Point3D item in leftFragmentPointsInYPlane)
       {
         //rotate each item over and use pythagorean theroem to move it by the hypotenuse of legOfHypotenuse(x) and Y in [XY]
-        NortetroHelpers.TransformPointOnAngleAxis(fragmentDirectionAngle, leftSideOffsetForReceptor, item);
+        GeneratorHelpers.TransformPointOnAngleAxis(fragmentDirectionAngle, leftSideOffsetForReceptor, item);
       }
 
       //-----Right Right(This is for the COMPLETE horizontal. Already did corners one and four from the three point sketch move - p1)-----
@@ -546,7 +546,7 @@ namespace FendeVio.Core.Metadata.Generators
       foreach (Point3D item in rightFragmentPointsInYPlane)
       {
         //rotate each item over and use pythagorean theroem to move it by the hypotenuse of legOfHypotenuse(x) and Y in [XY]
-        NortetroHelpers.TransformPointOnAngleAxis(fragmentDirectionAngle, rightSideOffset, item);
+        GeneratorHelpers.TransformPointOnAngleAxis(fragmentDirectionAngle, rightSideOffset, item);
       }
 
       return new MetaHorizontalFragment(leftFragmentPointsInYPlane, rightFragmentPointsInYPlane);

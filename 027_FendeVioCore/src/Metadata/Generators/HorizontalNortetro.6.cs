@@ -11,7 +11,7 @@ using FendeVio.Models.Commands;
 
 namespace FendeVio.Core.Metadata.Generators
 {
-    public partial class HorizontalNortetro
+    public partial class HorizontalGenerator
     {
         /// <summary>
         /// Applies every Horizontal splice command to the pressure plate and face cover runs,
@@ -217,7 +217,7 @@ namespace FendeVio.Core.Metadata.Generators
                 // along the fragment direction. On a sloped fragment the notch therefore follows
                 // the slope instead of lying flat.
                 var clonedHSplice = (Point3D)hSplice.Clone();
-                NortetroHelpers.TransformPointOnAngleAxis(workingFragment.Direction.Angle, gap, clonedHSplice);
+                GeneratorHelpers.TransformPointOnAngleAxis(workingFragment.Direction.Angle, gap, clonedHSplice);
 
                 //then, move that point down by the extrusion profile of this assembly, located at the angle of the fragment direction - 90°
                 var extrusionDirection = new Vector3D(workingFragment.Direction.Y, -workingFragment.Direction.X);
@@ -225,10 +225,10 @@ namespace FendeVio.Core.Metadata.Generators
                 // Both lower corners are pushed by the profile depth at right angles to the
                 // fragment direction, so the notch spans the member's full depth. The four points,
                 // closed back on hSplice, have to form a simple region for Region.Difference.
-                NortetroHelpers.TransformPointOnAngleAxis(extrusionDirection.Angle, -assemblyProfile, fragmentLowerRight);
+                GeneratorHelpers.TransformPointOnAngleAxis(extrusionDirection.Angle, -assemblyProfile, fragmentLowerRight);
 
                 var fragmentLowerLeft = (Point3D)hSplice.Clone();
-                NortetroHelpers.TransformPointOnAngleAxis(extrusionDirection.Angle, -assemblyProfile, fragmentLowerLeft);
+                GeneratorHelpers.TransformPointOnAngleAxis(extrusionDirection.Angle, -assemblyProfile, fragmentLowerLeft);
 
                 //if we've done our job correctly, this should intersect the relation of the fragment (bottom) at the correct spot
                 var workingSplice = new Region(new LinearPath(new[] { hSplice, clonedHSplice, fragmentLowerRight, fragmentLowerLeft, hSplice }));
@@ -257,7 +257,7 @@ namespace FendeVio.Core.Metadata.Generators
                 var offset = assembly.SpliceConfigurationModel.FaceCoverOffset;
             
                 // Runs for which no splice point can be resolved are skipped without error.
-                if (MetaReceptorNortetro.TryGetSplicePoint(location, gap, out double splicePointX, _metadata))
+                if (MetaReceptorGenerator.TryGetSplicePoint(location, gap, out double splicePointX, _metadata))
                 {
                     SpliceRun(splicePointX, gap, offset, assembly.Profile, thisFcRun.Fragments, spliceCommandMarkers);
                 }
@@ -273,7 +273,7 @@ namespace FendeVio.Core.Metadata.Generators
                 var gap = assembly.SpliceConfigurationModel.PressurePlateGap;
                 var offset = assembly.SpliceConfigurationModel.PressurePlateOffset;
              
-                if (MetaReceptorNortetro.TryGetSplicePoint(location, gap, out double splicePointX, _metadata))
+                if (MetaReceptorGenerator.TryGetSplicePoint(location, gap, out double splicePointX, _metadata))
                 {
                     SpliceRun(splicePointX, gap, offset, assembly.Profile, ppRun.Fragments, spliceCommandMarkers);
                 }
@@ -297,7 +297,7 @@ namespace FendeVio.Core.Metadata.Generators
 
                 if (splice.UsePosition)
                 {
-                    if (MetaReceptorNortetro.SillWasSelectedForSplicing(splice))
+                    if (MetaReceptorGenerator.SillWasSelectedForSplicing(splice))
                     {
                         if (_framingSystem.HasFaceCovers && (splice.SpliceFaceCovers ?? true))
                         {
@@ -350,7 +350,7 @@ namespace FendeVio.Core.Metadata.Generators
                         }
                     }
 
-                    if (MetaReceptorNortetro.HeadWasSelectedForSplicing(splice))
+                    if (MetaReceptorGenerator.HeadWasSelectedForSplicing(splice))
                     {
                         if (_framingSystem.HasFaceCovers && (splice.SpliceFaceCovers ?? true))
                         {
@@ -407,7 +407,7 @@ namespace FendeVio.Core.Metadata.Generators
 
                     foreach (var location in splice.RelativeLocations)
                     {
-                        if (MetaReceptorNortetro.SillWasSelectedForSplicing(splice))
+                        if (MetaReceptorGenerator.SillWasSelectedForSplicing(splice))
                         {
                             var sillRows = _metadata.HorizontalRows
                                 .Where(r => r.Horizontals.Any(h => h.Assembly.Type == AssemblyType.Sill));
@@ -434,7 +434,7 @@ namespace FendeVio.Core.Metadata.Generators
                             // depend on the gap.
                             var gap = 0.0;
                          
-                            if (MetaReceptorNortetro.TryGetSplicePoint(location, gap, out double splicePointX, _metadata))
+                            if (MetaReceptorGenerator.TryGetSplicePoint(location, gap, out double splicePointX, _metadata))
                             {
                                 /* This is a repetition of the pp/fc code above but for back members. It is driven by thes sill/head assemblies.
                                 * Otherwise for simplicity sake it is the same */
@@ -452,7 +452,7 @@ namespace FendeVio.Core.Metadata.Generators
                                         {
                                             gap = assembly.Assembly.SpliceConfigurationModel.BackMemberGap;
 
-                                            if (MetaReceptorNortetro.TryGetSplicePoint(location, gap, out splicePointX, _metadata))
+                                            if (MetaReceptorGenerator.TryGetSplicePoint(location, gap, out splicePointX, _metadata))
                                             {
                                                 SpliceRun(splicePointX, gap, 0, assembly.Assembly.Profile, assembly.BackMemberFragments, spliceCommandMarkers);
                                                 break;
@@ -463,7 +463,7 @@ namespace FendeVio.Core.Metadata.Generators
                             }
                         }
 
-                        if (MetaReceptorNortetro.HeadWasSelectedForSplicing(splice))
+                        if (MetaReceptorGenerator.HeadWasSelectedForSplicing(splice))
                         {
                             var headRows = _metadata.HorizontalRows.Where(r => r.Horizontals.Any(h => h.Assembly.Type == AssemblyType.Head));
 
@@ -485,7 +485,7 @@ namespace FendeVio.Core.Metadata.Generators
 
                             var gap = 0.0;
                          
-                            if (MetaReceptorNortetro.TryGetSplicePoint(location, gap, out double splicePointX, _metadata))
+                            if (MetaReceptorGenerator.TryGetSplicePoint(location, gap, out double splicePointX, _metadata))
                             {
                                 /* This is a repetition of the pp/fc code above but for back members. It is driven by thes head assemblies.
                                 * Otherwise for simplicity sake it is the same */
@@ -499,7 +499,7 @@ namespace FendeVio.Core.Metadata.Generators
                                         {
                                             gap = assembly.Assembly.SpliceConfigurationModel.BackMemberGap;
 
-                                            if (MetaReceptorNortetro.TryGetSplicePoint(location, gap, out splicePointX, _metadata))
+                                            if (MetaReceptorGenerator.TryGetSplicePoint(location, gap, out splicePointX, _metadata))
                                             {
                                                 SpliceRun(splicePointX, gap, 0, assembly.Assembly.Profile, assembly.BackMemberFragments, spliceCommandMarkers);
                                                 break;

@@ -216,9 +216,9 @@ namespace FendeVio.Core.Metadata.Generators
                 return region;
             }
             List<Point3D> newTopPoints = topPoints.ToList();
-            NortetroHelpers.RemoveIntermediatePointsWithSameVector(newTopPoints);
+            GeneratorHelpers.RemoveIntermediatePointsWithSameVector(newTopPoints);
             List<Point3D> newBottomPoints = bottomPoints.ToList();
-            NortetroHelpers.RemoveIntermediatePointsWithSameVector(newBottomPoints);
+            GeneratorHelpers.RemoveIntermediatePointsWithSameVector(newBottomPoints);
             List<Point3D> regionPoints = new();
             // Reversing the top list lets the path run from right to left along the top, then from
             // left to right along the bottom, which gives a single loop.

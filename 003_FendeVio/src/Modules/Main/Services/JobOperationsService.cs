@@ -208,7 +208,7 @@ namespace FendeVio.Modules.Main.Services
         /// </summary>
         private void AddDefaultAssembliesIfMissing(FramingSystem framingSystem)
         {
-            var helper = new NortetroHelpers();
+            var helper = new GeneratorHelpers();
 
             if (framingSystem.Assemblies.FirstOrDefault(a => a.Type == AssemblyType.Mullion) == null)
             {

@@ -544,15 +544,15 @@ namespace FendeVio.Modules.Main.UI.Editor
             // If it's a Set door frame type, add sub-frames and caulk gaps
             if (entrance.DoorFrame.FrameType == DoorFrameType.Set)
             {
-                var sharedNortetro = new SharedNortetro();
+                var sharedGenerator = new SharedGenerator();
 
                 // Get double jamb assemblies (left and right)
-                var leftSubFrameWidth = ((AssemblyBaseWithProfile)sharedNortetro.GetDoorJambAssembly(
+                var leftSubFrameWidth = ((AssemblyBaseWithProfile)sharedGenerator.GetDoorJambAssembly(
                     entrance.DoorFrame,
                     AssemblyType.DoubleJambLeft,
                     elevation)).Profile;
 
-                var rightSubFrameWidth = ((AssemblyBaseWithProfile)sharedNortetro.GetDoorJambAssembly(
+                var rightSubFrameWidth = ((AssemblyBaseWithProfile)sharedGenerator.GetDoorJambAssembly(
                     entrance.DoorFrame,
                     AssemblyType.DoubleJambRight,
                     elevation)).Profile;

@@ -197,7 +197,7 @@ public partial class EditorViewModel
                 doorFrameWidth: args.DoorFrameWidth,
                 fixedPanelsWidth: args.FixedPanelsWidth,
                 isMetric: isMetric,
-                isFromNortetro: true);
+                isFromGenerator: true);
 
             // A cancel leaves the elevation untouched.
             if (result == null || result.Choice == FixedPanelConflictChoice.Cancel)

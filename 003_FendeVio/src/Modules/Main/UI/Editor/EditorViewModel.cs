@@ -485,9 +485,9 @@ public partial class EditorViewModel : BindableBase, INavigationAware, IWindowMa
         // If this is a SubFrame frame, add the subframe assembly widths
         if (entrance.DoorFrame.FrameType == DoorFrameType.Subframe)
         {
-            var nortetro = new SharedNortetro();
-            var doorJambVerticalLeft = nortetro.GetDoorJambAssembly(entrance.DoorFrame, AssemblyType.LeftDoorJamb, elevation);
-            var doorJambVerticalRight = nortetro.GetDoorJambAssembly(entrance.DoorFrame, AssemblyType.RightDoorJamb, elevation);
+            var generator = new SharedGenerator();
+            var doorJambVerticalLeft = generator.GetDoorJambAssembly(entrance.DoorFrame, AssemblyType.LeftDoorJamb, elevation);
+            var doorJambVerticalRight = generator.GetDoorJambAssembly(entrance.DoorFrame, AssemblyType.RightDoorJamb, elevation);
 
             // Both jambs must be profiled assemblies; otherwise these casts throw
             // InvalidCastException.

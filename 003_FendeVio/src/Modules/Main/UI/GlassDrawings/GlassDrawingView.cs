@@ -1526,9 +1526,9 @@ namespace FendeVio.Modules.Main.UI.GlassDrawings {
                             min = min / 2;
                         }
 
-                        NortetroHelpers.TransformPointOnAngleAxis(v2.Angle, min, sv);
+                        GeneratorHelpers.TransformPointOnAngleAxis(v2.Angle, min, sv);
                         var ev = (Point3D)side.StartPoint.Clone();
-                        NortetroHelpers.TransformPointOnAngleAxis(v3.Angle, min, ev);
+                        GeneratorHelpers.TransformPointOnAngleAxis(v3.Angle, min, ev);
                         var line1 = new devDept.Eyeshot.Entities.Line(side.StartPoint, sv);
                         var line2 = new devDept.Eyeshot.Entities.Line(side.StartPoint, ev);
                         var arc = new devDept.Eyeshot.Entities.Arc(side.StartPoint, sv, ev);
@@ -1537,7 +1537,7 @@ namespace FendeVio.Modules.Main.UI.GlassDrawings {
                             // The vector perpendicular to v2 sets the direction of the square
                             // corner.
                             var perpVector = new Vector3D(v2.Y, -v2.X);
-                            NortetroHelpers.TransformPointOnAngleAxis(perpVector.Angle, min, perpPoint);
+                            GeneratorHelpers.TransformPointOnAngleAxis(perpVector.Angle, min, perpPoint);
                             var perpLine = new devDept.Eyeshot.Entities.Line(arc.StartPoint, perpPoint);
                             perpLine.LayerName = "WBP_GlassDimensions";
                             entities.Add(perpLine);

@@ -124,7 +124,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.MeasureTool
                         var bottom = metadata.CaulkJoints.Bottom;
                         var left = metadata.CaulkJoints.Left;
                         var right = metadata.CaulkJoints.Right;
-                        linePath = Core.Metadata.Generators.NortetroHelpers.ExpandPointsForLinearPath(linePath, top, bottom, left, right);
+                        linePath = Core.Metadata.Generators.GeneratorHelpers.ExpandPointsForLinearPath(linePath, top, bottom, left, right);
                     }
 
                     if (snapMid)
@@ -141,7 +141,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.MeasureTool
                             var vertexPoint = linePath.Vertices[v + 1];
                             var quote = new devDept.Geometry.Vector3D(midPoint, vertexPoint);
                             double distance = midPoint.DistanceTo(vertexPoint) / 2d;
-                            Core.Metadata.Generators.NortetroHelpers.TransformPointOnAngleAxis(quote.Angle, distance, midPoint);
+                            Core.Metadata.Generators.GeneratorHelpers.TransformPointOnAngleAxis(quote.Angle, distance, midPoint);
                             AddIfValid(snapPoints, midPoint, objectSnapType.Mid, elevationRegion);
 
                         }
@@ -247,7 +247,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.MeasureTool
                             var segmentEnd = path.Vertices[index + 1];
                             var direction = new devDept.Geometry.Vector3D(segmentMid, segmentEnd);
                             double halfLength = segmentMid.DistanceTo(segmentEnd) / 2d;
-                            Core.Metadata.Generators.NortetroHelpers.TransformPointOnAngleAxis(direction.Angle, halfLength, segmentMid);
+                            Core.Metadata.Generators.GeneratorHelpers.TransformPointOnAngleAxis(direction.Angle, halfLength, segmentMid);
                             AddIfValid(snapPoints, segmentMid, objectSnapType.Mid, elevationRegion);
                         }
                     }

@@ -11,7 +11,7 @@ using FendeVio.Core.Infrastructure;
 using FendeVio.Core.Processing;
 using FendeVio.Models.Commands;
 using FendeVio.Core.Metadata;
-using static FendeVio.Core.Metadata.Generators.HorizontalNortetro;
+using static FendeVio.Core.Metadata.Generators.HorizontalGenerator;
 using FendeVio.Data.Services;
 using FendeVio.UI.Common.Extensions;
 using FendeVio.Modules.Main.UI.Cad;

@@ -353,7 +353,7 @@ namespace FendeVio.UI.Main.UI.Editor.ToolTabs.Arches
             }
 
             var rayPoint = (Point3D)centerPoint.Clone();
-			NortetroHelpers.TransformPointOnAngleAxis(((Vector2D)lineDirection).Angle, distance, rayPoint);
+			GeneratorHelpers.TransformPointOnAngleAxis(((Vector2D)lineDirection).Angle, distance, rayPoint);
 
 			var ceilingPoint = new Point3D(rayPoint.X, ElevationMetadata.RoughOpeningHeight);
 			var rectHeight = rayPoint.DistanceTo(ceilingPoint);
@@ -437,12 +437,12 @@ namespace FendeVio.UI.Main.UI.Editor.ToolTabs.Arches
 			// left to right it points straight down.
 			var angle = ((Vector2D)new Vector3D(((Vector2D)radiusLine.Direction).Y, -((Vector2D)radiusLine.Direction).X)).Angle;
 			var radiusMidPoint = (Point3D)radiusLine.MidPoint.Clone();
-			NortetroHelpers.TransformPointOnAngleAxis(angle, radius, radiusMidPoint);
+			GeneratorHelpers.TransformPointOnAngleAxis(angle, radius, radiusMidPoint);
 
 			var farPoint = (Point3D)radiusLine.MidPoint.Clone();
 			// The fixed length of 6000 only needs to carry the line well past the plate line so
 			// that the two can cross.
-			NortetroHelpers.TransformPointOnAngleAxis(angle, 6000, farPoint);
+			GeneratorHelpers.TransformPointOnAngleAxis(angle, 6000, farPoint);
 
             var buildPlateLine = new LinearPath(new Point3D[]
 				{ new Point3D(0, ElevationMetadata.RoughOpeningHeight),
@@ -595,7 +595,7 @@ namespace FendeVio.UI.Main.UI.Editor.ToolTabs.Arches
 				}
 
 				var rayPoint = (Point3D)centerPoint.Clone();
-				NortetroHelpers.TransformPointOnAngleAxis(((Vector2D)lineDirection).Angle, distance, rayPoint);
+				GeneratorHelpers.TransformPointOnAngleAxis(((Vector2D)lineDirection).Angle, distance, rayPoint);
 
 				var ceilingPoint = new Point3D(rayPoint.X, ElevationMetadata.RoughOpeningHeight);
 				var rectHeight = rayPoint.DistanceTo(ceilingPoint);

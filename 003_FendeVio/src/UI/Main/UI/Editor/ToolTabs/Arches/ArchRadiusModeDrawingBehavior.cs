@@ -261,7 +261,7 @@ public class ArchRadiusModeDrawingBehavior : DrawingSelectionBehavior {
 		Point3D _newStart = (Point3D)topCorner.Clone();
 		// Moves the corner along the normal by the clamped distance to get the center: straight
 		// down for Full, down-right or down-left for the quarter types.
-		NortetroHelpers.TransformPointOnAngleAxis(angle: normal.Angle, lengthToTransform: _xRadiusEst, pointToTransform: _newStart);
+		GeneratorHelpers.TransformPointOnAngleAxis(angle: normal.Angle, lengthToTransform: _xRadiusEst, pointToTransform: _newStart);
 
 		// Calculate center of new radius.
 		var _center = _newStart;
@@ -362,11 +362,11 @@ public class ArchRadiusModeDrawingBehavior : DrawingSelectionBehavior {
 		// Determine perpendicular vectors.
 		var _perpVector = (Vector2D)(new Vector3D(_line.Direction.Y, -_line.Direction.X));
 		var _start = (Point3D)_line.MidPoint.Clone();
-		NortetroHelpers.TransformPointOnAngleAxis((_perpVector).Angle, _lineHalfLength, _start);
+		GeneratorHelpers.TransformPointOnAngleAxis((_perpVector).Angle, _lineHalfLength, _start);
 		var _end = (Point3D)_line.MidPoint.Clone();
 		// Extends a fixed 6000 units along the perpendicular so the guide reaches past the
 		// opening.
-		NortetroHelpers.TransformPointOnAngleAxis((_perpVector).Angle, 6000, _end);
+		GeneratorHelpers.TransformPointOnAngleAxis((_perpVector).Angle, 6000, _end);
 
 		var _topLine = new LinearPath(new[] { new Point3D(0, ElevationMetadata.RoughOpeningHeight), 
 											  new Point3D(ElevationMetadata.ActualRoughOpeningWidth, ElevationMetadata.RoughOpeningHeight) });
@@ -479,7 +479,7 @@ public class ArchRadiusModeDrawingBehavior : DrawingSelectionBehavior {
 
 			//create the new point on the final entity using the WorldLocation (over the existingX)
 			Point3D _newStart = (Point3D)topCorner.Clone();
-			NortetroHelpers.TransformPointOnAngleAxis(angle: normal.Angle, lengthToTransform: _xRadiusEst, pointToTransform: _newStart);
+			GeneratorHelpers.TransformPointOnAngleAxis(angle: normal.Angle, lengthToTransform: _xRadiusEst, pointToTransform: _newStart);
 
 			// Calculate center of new radius.
 			var _center = _newStart;

@@ -22,14 +22,14 @@ namespace FendeVio.UI.Main.UI.Editor.ToolTabs.Entrances
 	{
 		/// <summary>
 		/// Static prop to cache if the "Don't show this message again this session" setting for 
-		/// Nortetro Opening Width > Fixed Panels
+		/// Generator Opening Width > Fixed Panels
 		/// </summary>
 		public static bool DoNotRemindThisSession { get; set; } = false;
 
 		/// <summary>
 		/// Checks if there's a width conflict between Door/Frame and fixed width panels
 		/// </summary>
-		/// <param name="metadata">The nortetro elevation metadata</param>
+		/// <param name="metadata">The generator elevation metadata</param>
 		/// <param name="selectedPanels">Selected panel numbers (1-based)</param>
 		/// <param name="entrance">The entrance being modified</param>
 		/// <param name="elevation">The elevation being modified</param>
@@ -104,7 +104,7 @@ namespace FendeVio.UI.Main.UI.Editor.ToolTabs.Entrances
 			if (entrance.DoorFrame.FrameType == DoorFrameType.Subframe)
 			{
 				// Get frame profiles for left and right subframes
-				SharedNortetro helper = new SharedNortetro();
+				SharedGenerator helper = new SharedGenerator();
 				
 				// Both casts assume the jamb assemblies carry a profile; any other assembly type
 				// throws InvalidCastException here.
@@ -138,8 +138,8 @@ namespace FendeVio.UI.Main.UI.Editor.ToolTabs.Entrances
 		/// <param name="doorFrameWidth">Current Door/Frame width</param>
 		/// <param name="fixedPanelsWidth">Current fixed panels width</param>
 		/// <param name="isMetric">Whether to show metric or imperial units</param>
-		/// <param name="isFromNortetro">Flag for Showing Width Conflict Dialog from Nortetro should include the "Don't show this message again this session" checkbox</param>
-		/// <returns>User's chosen resolution; the Nortetro choice without showing the dialog if called from Nortetro AND the "Don't show this message again this session" checkbox was checked earlier this session</returns>
+		/// <param name="isFromGenerator">Flag for Showing Width Conflict Dialog from Generator should include the "Don't show this message again this session" checkbox</param>
+		/// <returns>User's chosen resolution; the Nortetro choice without showing the dialog if called from Generator AND the "Don't show this message again this session" checkbox was checked earlier this session</returns>
 		public FixedPanelConflictDialogReturn ShowConflictDialog(
 			string elevationMark,
 			int startPanel,
@@ -147,13 +147,13 @@ namespace FendeVio.UI.Main.UI.Editor.ToolTabs.Entrances
 			double doorFrameWidth,
 			double fixedPanelsWidth,
 			bool isMetric,
-			bool isFromNortetro = false)
+			bool isFromGenerator = false)
 		{
-			// The remembered choice only applies to calls from Nortetro; other callers always see
+			// The remembered choice only applies to calls from Generator; other callers always see
 			// the dialog.
-			if (isFromNortetro)
+			if (isFromGenerator)
 			{
-				// Nortetro: Opening Width > Fixed Panels is checked
+				// Generator: Opening Width > Fixed Panels is checked
 				if (DoNotRemindThisSession)
 				{
 					//Do not show dialog, return the Nortetro choice, with "Don't show this message again this session" 
@@ -180,7 +180,7 @@ namespace FendeVio.UI.Main.UI.Editor.ToolTabs.Entrances
 				doorFrameWidth,
 				fixedPanelsWidth,
 				isMetric,
-				isFromNortetro);
+				isFromGenerator);
 
 			window.SetDialogContent(dialog);
 			// Blocks until the user closes the dialog; Result may be null if it was closed without
@@ -188,7 +188,7 @@ namespace FendeVio.UI.Main.UI.Editor.ToolTabs.Entrances
 			window.ShowDialog();
 
 			//update cached setting if dialog needs to be displayed and the state of the checkbox is checked
-			if (isFromNortetro)
+			if (isFromGenerator)
 			{
 				// The flag is only ever set to true, so once set it lasts for the rest of the
 				// process.

@@ -1109,7 +1109,7 @@ public class RakeDrawingBehavior : DrawingSelectionBehavior
         // The points are reversed according to the rake direction, so that the polygon runs from
         // the corners back along the rake without self-crossing. The top and bottom previews
         // reverse for opposite directions.
-        if (NewRakeNortetro.GetRakeDirection(Points) == Side.Left)
+        if (NewRakeGenerator.GetRakeDirection(Points) == Side.Left)
         {
             points.Reverse();
         }
@@ -1141,7 +1141,7 @@ public class RakeDrawingBehavior : DrawingSelectionBehavior
         var bottomRightPoint = new Point3D(rightMostPoint, depth);
         var points = Points.ToList();
 
-        if (NewRakeNortetro.GetRakeDirection(Points) == Side.Right)
+        if (NewRakeGenerator.GetRakeDirection(Points) == Side.Right)
         {
             points.Reverse();
         }

@@ -11,7 +11,7 @@ using System.Linq;
 
 namespace FendeVio.Core.Metadata.Generators
 {
-    public class NortetroHelpers
+    public class GeneratorHelpers
     {
         /// <summary>
         /// The default is the assembly of this type with Order 0. If none exists, a new one is

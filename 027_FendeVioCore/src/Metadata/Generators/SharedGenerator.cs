@@ -18,7 +18,7 @@ namespace FendeVio.Core.Metadata.Generators
     /// geometry used to lay out dimension points where sloped rake edges cut across a rectangular
     /// frame.
     /// </summary>
-    public class SharedNortetro
+    public class SharedGenerator
     {
         /// <summary>
         /// Picks a vertical, left-jamb or right-jamb part in this order: an update-assembly command

@@ -9,12 +9,12 @@ namespace FendeVio.Core.Metadata.Generators
     /// Marks existing metadata members as alternated, one per UpdateAssemblyCommand on the
     /// elevation; it never creates or removes members.
     /// </summary>
-    public class AlternateNortetro
+    public class AlternateGenerator
     {
         private readonly ElevationMetadata _metadata;
         private readonly Elevation _elevation;
 
-        public AlternateNortetro(Elevation elevation, ElevationMetadata metadata)
+        public AlternateGenerator(Elevation elevation, ElevationMetadata metadata)
         {
             _elevation = elevation;
             _metadata = metadata;

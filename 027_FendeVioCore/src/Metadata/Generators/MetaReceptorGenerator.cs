@@ -8,7 +8,7 @@ using FendeVio.Core.Util;
 using FendeVio.Models;
 using FendeVio.Models.Assemblies;
 using FendeVio.Models.Commands;
-using static FendeVio.Core.Metadata.Generators.HorizontalNortetro;
+using static FendeVio.Core.Metadata.Generators.HorizontalGenerator;
 
 namespace FendeVio.Core.Metadata.Generators
 {
@@ -16,23 +16,23 @@ namespace FendeVio.Core.Metadata.Generators
     /// Builds the continuous head and sill receptor runs for one elevation and splits them at
     /// splice commands. Results are written into the shared ElevationMetadata rather than returned.
     /// </summary>
-    public class MetaReceptorNortetro
+    public class MetaReceptorGenerator
     {
         private ElevationMetadata _metadata;
         private Elevation _elevation;
         private FramingSystem _framingSystem;
-        private SharedNortetro _sharedNortetro;
+        private SharedGenerator _sharedGenerator;
 
         /// <summary>
         /// The metadata is held by reference, so every Define and Splice call mutates the caller's
         /// object.
         /// </summary>
-        public MetaReceptorNortetro(Elevation elevation, FramingSystem framingSystem, ElevationMetadata metadata)
+        public MetaReceptorGenerator(Elevation elevation, FramingSystem framingSystem, ElevationMetadata metadata)
         {
             _elevation = elevation;
             _metadata = metadata;
             _framingSystem = framingSystem;
-            _sharedNortetro = new SharedNortetro();
+            _sharedGenerator = new SharedGenerator();
         }
 
         #region Top & Bottom Receptors
@@ -53,14 +53,14 @@ namespace FendeVio.Core.Metadata.Generators
             {
                 // The cast assumes the shared lookup returns a ReceptorAssembly for continuous
                 // head types. Any other type throws here.
-                var headReceptorAssembly = (ReceptorAssembly)_sharedNortetro.GetReceptorAssemblyOrDefault(_framingSystem, _elevation, AssemblyType.ContinuousHead, _metadata);
+                var headReceptorAssembly = (ReceptorAssembly)_sharedGenerator.GetReceptorAssemblyOrDefault(_framingSystem, _elevation, AssemblyType.ContinuousHead, _metadata);
                 DefineHeadReceptors(headReceptorAssembly);
             }
 
             // Define/build the sill meta receptor
             if (_framingSystem.HasContinuousSill)
             {
-                var sillReceptorAssembly = (ReceptorAssembly)_sharedNortetro.GetReceptorAssemblyOrDefault(_framingSystem, _elevation, AssemblyType.ContinuousSill, _metadata);
+                var sillReceptorAssembly = (ReceptorAssembly)_sharedGenerator.GetReceptorAssemblyOrDefault(_framingSystem, _elevation, AssemblyType.ContinuousSill, _metadata);
                 DefineSillReceptors(sillReceptorAssembly);
             }
         }
@@ -96,14 +96,14 @@ namespace FendeVio.Core.Metadata.Generators
                 var lastAngle = new Vector3D(secondLastTopPoint, lastTopPoint);
 
                 // Find the distance to shift the line depending on angle & shift
-                var firstShift = NortetroHelpers.GetVerticalShiftLengthFromVector(firstVertical.Profile, firstAngle.Angle);
-                var lastShift = NortetroHelpers.GetVerticalShiftLengthFromVector(lastVertical.Profile, lastAngle.Angle);
+                var firstShift = GeneratorHelpers.GetVerticalShiftLengthFromVector(firstVertical.Profile, firstAngle.Angle);
+                var lastShift = GeneratorHelpers.GetVerticalShiftLengthFromVector(lastVertical.Profile, lastAngle.Angle);
 
                 // Shift end points
-                NortetroHelpers.TransformPointOnAngleAxis(firstAngle.Angle, firstShift, firstTopPoint);
+                GeneratorHelpers.TransformPointOnAngleAxis(firstAngle.Angle, firstShift, firstTopPoint);
                 // The shift is negated so the right end moves back along its segment toward the
                 // inside of the opening, mirroring the left end.
-                NortetroHelpers.TransformPointOnAngleAxis(lastAngle.Angle, -lastShift, lastTopPoint);
+                GeneratorHelpers.TransformPointOnAngleAxis(lastAngle.Angle, -lastShift, lastTopPoint);
             }
 
             for (int i = 0; i < topPoints.Length; i++)
@@ -198,7 +198,7 @@ namespace FendeVio.Core.Metadata.Generators
                     var polygon = new Region(new LinearPath(pointTopLeft, pointTopRight, caulkPointTopRight, caulkPointTopLeft, pointTopLeft));
 
                     // Remove the extra shaved caulk region that is created based on the framing system's setting
-                    RegionNortetro.RemoveRegionFromCaulkRegions(_metadata.CaulkRegions, polygon);
+                    RegionGenerator.RemoveRegionFromCaulkRegions(_metadata.CaulkRegions, polygon);
                     continue;
                 }
 
@@ -343,7 +343,7 @@ namespace FendeVio.Core.Metadata.Generators
                 var angle = vectorBetweenCurrentTopPointAndNextPoint.Angle;
 
                 // Pitch shift, assume nothing to either side
-                var shift = NortetroHelpers.GetVerticalShiftLengthFromVector(profile, vectorBetweenCurrentTopPointAndNextPoint.Angle);
+                var shift = GeneratorHelpers.GetVerticalShiftLengthFromVector(profile, vectorBetweenCurrentTopPointAndNextPoint.Angle);
 
                 if (previousTopPoint != null)
                 {

@@ -21,20 +21,20 @@ namespace FendeVio.Core.Metadata.Generators
     /// pressure-plate and face-cover pieces that follow those runs. The methods build on each
     /// other's results, so their call order matters.
     /// </summary>
-    public class VerticalNortetro
+    public class VerticalGenerator
     {
         private ElevationMetadata _metadata;
         private Elevation _elevation;
         private FramingSystem? _framingSystem;
-        private SharedNortetro _sharedNortetro;
+        private SharedGenerator _sharedGenerator;
         private readonly IErrorLogger _errorLogger;
 
-        public VerticalNortetro(Elevation elevation, FramingSystem? framingSystem, ElevationMetadata metadata, IErrorLogger errorLogger)
+        public VerticalGenerator(Elevation elevation, FramingSystem? framingSystem, ElevationMetadata metadata, IErrorLogger errorLogger)
         {
             _elevation = elevation;
             _metadata = metadata;
             _framingSystem = framingSystem;
-            _sharedNortetro = new SharedNortetro();
+            _sharedGenerator = new SharedGenerator();
             _errorLogger = errorLogger;
         }
 

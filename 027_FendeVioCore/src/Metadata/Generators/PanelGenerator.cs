@@ -7,12 +7,12 @@ using FendeVio.Models.Commands;
 
 namespace FendeVio.Core.Metadata.Generators
 {
-    public class PanelNortetro
+    public class PanelGenerator
     {
         private ElevationMetadata _metadata;
         private Elevation _elevation;
 
-        public PanelNortetro(Elevation elevation, ElevationMetadata metadata)
+        public PanelGenerator(Elevation elevation, ElevationMetadata metadata)
         {
             _elevation = elevation;
             _metadata = metadata;
@@ -119,7 +119,7 @@ namespace FendeVio.Core.Metadata.Generators
                 // added to the space to fill.
                 if (entrance.DoorFrame.FrameType == DoorFrameType.Subframe)
                 {
-                    var sm = new SharedNortetro();
+                    var sm = new SharedGenerator();
                     double leftProfile = ((AssemblyBaseWithProfile) sm.GetDoorJambAssembly(entrance.System.DoorFrame,AssemblyType.LeftDoorJamb,_elevation)).Profile;
                     double rightProfile = ((AssemblyBaseWithProfile) sm.GetDoorJambAssembly(entrance.System.DoorFrame,AssemblyType.RightDoorJamb,_elevation)).Profile;
                     totalPanelWidthWithMods += leftProfile + rightProfile;

@@ -11,12 +11,12 @@ namespace FendeVio.Core.Metadata.Generators
     /// Copies bulkhead heights from bulkhead commands onto panels, then derives each vertical's
     /// height from the panels beside it.
     /// </summary>
-    public class BulkheadNortetro
+    public class BulkheadGenerator
     {
         private ElevationMetadata _metadata;
         private Elevation _elevation;
 
-        public BulkheadNortetro(Elevation elevation, ElevationMetadata metadata)
+        public BulkheadGenerator(Elevation elevation, ElevationMetadata metadata)
         {
             _elevation = elevation;
             _metadata = metadata;

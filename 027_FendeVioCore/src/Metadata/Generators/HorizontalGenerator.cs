@@ -20,20 +20,20 @@ using Vector2D = devDept.Geometry.Vector2D;
 
 namespace FendeVio.Core.Metadata.Generators;
 
-public partial class HorizontalNortetro
+public partial class HorizontalGenerator
 {
     private ElevationMetadata _metadata;
     private Elevation _elevation;
     private FramingSystem _framingSystem;
-    private SharedNortetro _sharedNortetro;
+    private SharedGenerator _sharedGenerator;
     private int _labelNumber;
 
-    public HorizontalNortetro(Elevation elevation, FramingSystem framingSystem, ElevationMetadata metadata)
+    public HorizontalGenerator(Elevation elevation, FramingSystem framingSystem, ElevationMetadata metadata)
     {
         _elevation = elevation;
         _metadata = metadata;
         _framingSystem = framingSystem;
-        _sharedNortetro = new SharedNortetro();
+        _sharedGenerator = new SharedGenerator();
     }
 
     /// <summary>
@@ -74,8 +74,8 @@ public partial class HorizontalNortetro
         CreateBackMemberRuns();
         // Jamb interrupt values are adjusted only after back-member runs exist and before rows are
         // grouped.
-        var adjustmentNortetro = new AdjustmentNortetro(_elevation, _framingSystem, _metadata);
-        adjustmentNortetro.AdjustingJambYInterruptValues();
+        var adjustmentGenerator = new AdjustmentGenerator(_elevation, _framingSystem, _metadata);
+        adjustmentGenerator.AdjustingJambYInterruptValues();
         GroupHorizontalRows();
         CreatePressurePlateRows();
         CreateFaceCoverRows();
@@ -208,7 +208,7 @@ public partial class HorizontalNortetro
             {
                 throw new MetadataException("Expected _framingSystem to be set.");
             }
-            var metaDataSharedMethods = new SharedNortetro();
+            var metaDataSharedMethods = new SharedGenerator();
             AssemblyBaseWithProfile headAssembly = metaDataSharedMethods.GetHorizontalAssemblyOrDefault(_framingSystem, _elevation, AssemblyType.Head, _metadata, panel.Number);
             // The assembly is looked up before the width check. A zero-width panel gets no head
             // and uses no label number.
@@ -237,8 +237,8 @@ public partial class HorizontalNortetro
                     && _metadata.HeadReceptor != null
                     && panel.Entrance.DoorFrame.FrameType != DoorFrameType.Subframe)
                 {
-                    var doorFrameSharedNortetro = new SharedNortetro();
-                    var entranceTopFrame = doorFrameSharedNortetro.GetDefaultDoorFrameAssemblyByType(panel.Entrance.DoorFrame, AssemblyType.DoorHeader);
+                    var doorFrameSharedGenerator = new SharedGenerator();
+                    var entranceTopFrame = doorFrameSharedGenerator.GetDefaultDoorFrameAssemblyByType(panel.Entrance.DoorFrame, AssemblyType.DoorHeader);
                     var doorFrameHeightWithCrossMemberOrDrip = 
                         panel.Entrance.DoorFrame.Height + entranceTopFrame.Profile;
                     var receptorFragments = _metadata.HeadReceptor.ReceptorRuns.SelectMany(r => r.ReceptorFragments);
@@ -275,8 +275,8 @@ public partial class HorizontalNortetro
                 if(!isHeadHorizontalAdjustedToEntrance
                     && panel.Entrance.DoorFrame.FrameType != DoorFrameType.Subframe)
                 {
-                    var doorFrameSharedNortetro = new SharedNortetro();
-                    var entranceTopFrame = doorFrameSharedNortetro.GetDefaultDoorFrameAssemblyByType(panel.Entrance.DoorFrame, AssemblyType.DoorHeader);
+                    var doorFrameSharedGenerator = new SharedGenerator();
+                    var entranceTopFrame = doorFrameSharedGenerator.GetDefaultDoorFrameAssemblyByType(panel.Entrance.DoorFrame, AssemblyType.DoorHeader);
                     var panelHeightWithoutCaulk = _metadata.ElevationMinusCaulkRegion.GetMaxY();
                     if((panel.Entrance.DoorFrame.Height + entranceTopFrame.Profile).AreApproximatelySame(panelHeightWithoutCaulk))
                     {
@@ -292,7 +292,7 @@ public partial class HorizontalNortetro
                 if(!isHeadHorizontalAdjustedToEntrance
                     && panel.Entrance.System.DoorFrame.FrameType == DoorFrameType.FrameWithTransomHeader)
                 {
-                    headAssembly = _sharedNortetro.GetDoorFrameAssembly(panel.Entrance.System, AssemblyType.TransomHeader, _elevation, panel.Number);
+                    headAssembly = _sharedGenerator.GetDoorFrameAssembly(panel.Entrance.System, AssemblyType.TransomHeader, _elevation, panel.Number);
                     topHorizontal.Assembly = headAssembly;
                     topHorizontal.IsTransomHeader = true;
                 }
@@ -336,18 +336,18 @@ public partial class HorizontalNortetro
                 var hypotenuseVector = new Vector3D(firstPoint, secondPoint);
                 // This is the vertical drop that gives the piece the profile thickness on a sloped
                 // segment. On a flat segment it equals the profile.
-                var lengthToMove = NortetroHelpers.GetVerticalShiftLengthFromVector(profile, hypotenuseVector.Angle);
+                var lengthToMove = GeneratorHelpers.GetVerticalShiftLengthFromVector(profile, hypotenuseVector.Angle);
                 if(prevVector != null)
                 {
                     var prevPointVectorMagnitude = profile;
-                    NortetroHelpers.TransformPointDownFromTwoVectors(prevPointVectorMagnitude, hypotenuseVector, prevVector, firstPointCopy);
+                    GeneratorHelpers.TransformPointDownFromTwoVectors(prevPointVectorMagnitude, hypotenuseVector, prevVector, firstPointCopy);
                 }else
                 {
                     firstPointCopy.Y -= lengthToMove;
                 }
                 if(nextVector != null)
                 {
-                    NortetroHelpers.TransformPointDownFromTwoVectors(profile, nextVector, hypotenuseVector, secondPointCopy);
+                    GeneratorHelpers.TransformPointDownFromTwoVectors(profile, nextVector, hypotenuseVector, secondPointCopy);
                 }else
                 {
                     secondPointCopy.Y -= lengthToMove;
@@ -407,21 +407,21 @@ public partial class HorizontalNortetro
         var firstPointCopy = firstPoint.Clone() as Point3D;
         var secondPointCopy = secondPoint.Clone() as Point3D;
         var assemblyProfile = assembly.Profile;
-        var lengthToMove = NortetroHelpers.GetVerticalShiftLengthFromVector(assemblyProfile, hypotenuseVector.Angle);
+        var lengthToMove = GeneratorHelpers.GetVerticalShiftLengthFromVector(assemblyProfile, hypotenuseVector.Angle);
         if(prevVector != null)
         {
-            NortetroHelpers.TransformPointUpFromTwoVectors(assemblyProfile, prevVector, hypotenuseVector, firstPointCopy);
+            GeneratorHelpers.TransformPointUpFromTwoVectors(assemblyProfile, prevVector, hypotenuseVector, firstPointCopy);
         }else
         {
             
-            NortetroHelpers.TransformPointOnAngleAxis(Math.PI * 0.5, lengthToMove, firstPointCopy);
+            GeneratorHelpers.TransformPointOnAngleAxis(Math.PI * 0.5, lengthToMove, firstPointCopy);
         }
         if(nextVector != null)
         {
-            NortetroHelpers.TransformPointUpFromTwoVectors(assemblyProfile, hypotenuseVector, nextVector, secondPointCopy);
+            GeneratorHelpers.TransformPointUpFromTwoVectors(assemblyProfile, hypotenuseVector, nextVector, secondPointCopy);
         }else
         {
-            NortetroHelpers.TransformPointOnAngleAxis(Math.PI * 0.5, lengthToMove, secondPointCopy);
+            GeneratorHelpers.TransformPointOnAngleAxis(Math.PI * 0.5, lengthToMove, secondPointCopy);
         }
         
         var listOfPoints = CreateListOfFragmentPoints(firstPoint, secondPoint, firstPointCopy, secondPointCopy, out var fragmentPointDirection);
@@ -450,7 +450,7 @@ public partial class HorizontalNortetro
             {
                 throw new MetadataException("Expected _framingSystem to be set.");
             }
-            var metaDataSharedMethods = new SharedNortetro();
+            var metaDataSharedMethods = new SharedGenerator();
             AssemblyBaseWithProfile sillAssembly = metaDataSharedMethods.GetHorizontalAssemblyOrDefault(_framingSystem, _elevation, AssemblyType.Sill, _metadata, panel.Number);
             if (!panel.IsPartOfEntrance)
             {
@@ -470,7 +470,7 @@ public partial class HorizontalNortetro
                     HorizontalGroupId = ObjectId.GenerateNewId().ToString()
                 };
                 var bottomHorizontalPoints = panel.RegionMinusReceptors.GetTopBottomPoints().Item2;
-                NortetroHelpers.RemoveIntermediatePointsWithSameVector(bottomHorizontalPoints);
+                GeneratorHelpers.RemoveIntermediatePointsWithSameVector(bottomHorizontalPoints);
                 CreateSillFragments(bottomHorizontalPoints, sillAssembly, bottomHorizontal);
                 panel.Horizontals.Add(bottomHorizontal);
                 continue;
@@ -482,9 +482,9 @@ public partial class HorizontalNortetro
                 continue;
             }
             var doorFrame = panel.Entrance.DoorFrame ?? throw new NullReferenceException("panel.Entrance.DoorFrame is unexpectedly null");
-            var doorTopFrame = _sharedNortetro.GetDoorFrameAssembly(panel.Entrance.System, AssemblyType.DoorHeader, _elevation, panel.Entrance.PanelNumber);
-            var doorLeftJamb = _sharedNortetro.GetDoorJambAssembly(doorFrame, AssemblyType.LeftDoorJamb, _elevation);
-            var doorRightJamb = _sharedNortetro.GetDoorJambAssembly(doorFrame, AssemblyType.RightDoorJamb, _elevation);
+            var doorTopFrame = _sharedGenerator.GetDoorFrameAssembly(panel.Entrance.System, AssemblyType.DoorHeader, _elevation, panel.Entrance.PanelNumber);
+            var doorLeftJamb = _sharedGenerator.GetDoorJambAssembly(doorFrame, AssemblyType.LeftDoorJamb, _elevation);
+            var doorRightJamb = _sharedGenerator.GetDoorJambAssembly(doorFrame, AssemblyType.RightDoorJamb, _elevation);
             MetaHorizontal doorHeader = null;
             if (panel.Number == panel.Entrance.Command.StartPanel)
             {
@@ -523,7 +523,7 @@ public partial class HorizontalNortetro
                     var subframeHeader = doorHeader;
                     subframeHeader.X += doorLeftJamb.Profile;
                     panel.Entrance.SubframeHeader = subframeHeader;
-                    var subframeHeaderSillAssembly = _sharedNortetro.GetHorizontalAssemblyOrDefault(_framingSystem, _elevation, AssemblyType.ExtentionMember, _metadata, panel.Number);
+                    var subframeHeaderSillAssembly = _sharedGenerator.GetHorizontalAssemblyOrDefault(_framingSystem, _elevation, AssemblyType.ExtentionMember, _metadata, panel.Number);
                     doorHeader = new MetaHorizontal(subframeHeaderSillAssembly)
                     {
                         X = panel.X,
@@ -575,11 +575,11 @@ public partial class HorizontalNortetro
                 var firstPointCopy = firstPoint.Clone() as Point3D;
                 var secondPointCopy = secondPoint.Clone() as Point3D;
                 var hypotenuseVector = new Vector3D(firstPoint, secondPoint);
-                var lengthToMove = NortetroHelpers.GetVerticalShiftLengthFromVector(profile, hypotenuseVector.Angle);
+                var lengthToMove = GeneratorHelpers.GetVerticalShiftLengthFromVector(profile, hypotenuseVector.Angle);
                 if(prevVector != null)
                 {
                     var prevPointVectorMagnitude = profile;
-                    NortetroHelpers.TransformPointUpFromTwoVectors(prevPointVectorMagnitude, hypotenuseVector, prevVector, firstPointCopy);
+                    GeneratorHelpers.TransformPointUpFromTwoVectors(prevPointVectorMagnitude, hypotenuseVector, prevVector, firstPointCopy);
                 }else
                 {
                     // At an open end the point is moved straight up by the vertical shift that
@@ -588,7 +588,7 @@ public partial class HorizontalNortetro
                 }
                 if(nextVector != null)
                 {
-                    NortetroHelpers.TransformPointUpFromTwoVectors(profile, nextVector, hypotenuseVector, secondPointCopy);
+                    GeneratorHelpers.TransformPointUpFromTwoVectors(profile, nextVector, hypotenuseVector, secondPointCopy);
                 }else
                 {
                     secondPointCopy.Y += lengthToMove;

@@ -3,14 +3,14 @@ using FendeVio.Models;
 
 namespace FendeVio.Core.Metadata.Generators
 {
-    public class VerticalAssembliesNortetro
+    public class VerticalAssembliesGenerator
     {
 
         private ElevationMetadata _metadata;
         private Elevation _elevation;
         private FramingSystem _framingSystem;
 
-        public VerticalAssembliesNortetro(Elevation elevation, FramingSystem framingSystem, ElevationMetadata metadata)
+        public VerticalAssembliesGenerator(Elevation elevation, FramingSystem framingSystem, ElevationMetadata metadata)
         {
             _elevation = elevation;
             _metadata = metadata;
@@ -32,15 +32,15 @@ namespace FendeVio.Core.Metadata.Generators
                     {
                         if (index == 0)
                         {
-                            vertical.Assembly = new SharedNortetro().GeVerticalAssemblyByTypeOrDefault(_framingSystem, _elevation, Models.Assemblies.AssemblyType.LeftJamb, _metadata, index);
+                            vertical.Assembly = new SharedGenerator().GeVerticalAssemblyByTypeOrDefault(_framingSystem, _elevation, Models.Assemblies.AssemblyType.LeftJamb, _metadata, index);
                         }
                         else if (index == _elevation.NumberOfPanels)
                         {
-                            vertical.Assembly = new SharedNortetro().GeVerticalAssemblyByTypeOrDefault(_framingSystem, _elevation, Models.Assemblies.AssemblyType.RightJamb, _metadata, index);
+                            vertical.Assembly = new SharedGenerator().GeVerticalAssemblyByTypeOrDefault(_framingSystem, _elevation, Models.Assemblies.AssemblyType.RightJamb, _metadata, index);
                         }
                         else
                         {
-                            vertical.Assembly = new SharedNortetro().GeVerticalAssemblyByTypeOrDefault(_framingSystem, _elevation, Models.Assemblies.AssemblyType.Vertical, _metadata, index);
+                            vertical.Assembly = new SharedGenerator().GeVerticalAssemblyByTypeOrDefault(_framingSystem, _elevation, Models.Assemblies.AssemblyType.Vertical, _metadata, index);
                         }
                     }
                 }
@@ -59,7 +59,7 @@ namespace FendeVio.Core.Metadata.Generators
 
         private Models.Assemblies.DoorFrameAssembly GetAssemblyPunchOpening(Models.Assemblies.AssemblyType assemblyType)
         {
-            var helper = new SharedNortetro();
+            var helper = new SharedGenerator();
             // Both jambs come from a single entrance's door frame, so zero or several entrances
             // throw before any vertical is changed.
             if (_metadata.Entrances.Count != 1)

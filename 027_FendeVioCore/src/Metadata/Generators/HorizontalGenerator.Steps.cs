@@ -14,7 +14,7 @@ namespace FendeVio.Core.Metadata.Generators
     /// horizontals one group, shape fragments against the head and rakes, number the rows and
     /// build back-member runs.
     /// </summary>
-    public partial class HorizontalNortetro
+    public partial class HorizontalGenerator
     {
         /// <summary>
         /// The elevation's merge commands that still fit the metadata, as copies. A merge joins

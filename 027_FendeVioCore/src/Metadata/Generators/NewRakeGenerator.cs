@@ -12,13 +12,13 @@ namespace FendeVio.Core.Metadata.Generators
     /// Turns each NewRakeCommand into a sloped region on the elevation and marks the panels and
     /// verticals it covers as raked.
     /// </summary>
-    public class NewRakeNortetro
+    public class NewRakeGenerator
     {
         private Elevation _elevation;
         private FramingSystem _framingSystem;
         private ElevationMetadata _metadata;
 
-        public NewRakeNortetro(Elevation elevation, FramingSystem framingSystem, ElevationMetadata metadata)
+        public NewRakeGenerator(Elevation elevation, FramingSystem framingSystem, ElevationMetadata metadata)
         {
             _elevation = elevation;
             _framingSystem = framingSystem;

@@ -12,14 +12,14 @@ namespace FendeVio.Core.Metadata.Generators
     /// Places entrances on panels, sizes single-panel and punched openings around the door frame,
     /// and reports height and profile errors.
     /// </summary>
-    public class EntranceNortetro
+    public class EntranceGenerator
     {
         private readonly ElevationMetadata _metadata;
         private readonly Dictionary<string, Entrance> _entranceSystemsById;
         private readonly Elevation _elevation;
         private readonly FramingSystem _framingSystem;
 
-        public EntranceNortetro(
+        public EntranceGenerator(
             Elevation elevation,
             FramingSystem framingSystem,
             ElevationMetadata metadata,
@@ -38,7 +38,7 @@ namespace FendeVio.Core.Metadata.Generators
             var originalPanels = _metadata.Panels;
             // Commands are handled in start panel order.
             var commands = _elevation.Commands.OfType<EntranceCommand>().OrderBy(e => e.StartPanel).ToList();
-            var shared = new SharedNortetro();
+            var shared = new SharedGenerator();
 
             foreach (var command in commands)
             {
@@ -238,7 +238,7 @@ namespace FendeVio.Core.Metadata.Generators
         internal void DefineSubframeJambs()
         {
             var originalPanels = _metadata.Panels;
-            var shared = new SharedNortetro();
+            var shared = new SharedGenerator();
             var entrances = _metadata.Entrances.Where(e => e.DoorFrame.FrameType == DoorFrameType.Subframe);
 
             foreach (MetaEntrance entrance in entrances)

@@ -11,13 +11,13 @@ namespace FendeVio.Core.Metadata.Generators
     /// <summary>
     /// Class containing methods for performing calculations related to the meta panel regions.
     /// </summary>
-    public class RegionNortetro
+    public class RegionGenerator
     {
         private Elevation _elevation = null;
         private FramingSystem _framingSystem = null;
         private ElevationMetadata _metadata = null;
 
-        public RegionNortetro(Elevation elevation, FramingSystem framingSystem, ElevationMetadata metadata)
+        public RegionGenerator(Elevation elevation, FramingSystem framingSystem, ElevationMetadata metadata)
         {
             _elevation = elevation;
             _framingSystem = framingSystem;

@@ -12,22 +12,22 @@ namespace FendeVio.Core.Metadata.Generators
     /// Attaches operable windows to the glass lites that each OperableWindowCommand names by
     /// location label.
     /// </summary>
-    public class OperableWindowNortetro
+    public class OperableWindowGenerator
     {
         private ElevationMetadata _metadata;
         private Elevation _elevation;
         private FramingSystem _framingSystem;
-        private SharedNortetro _sharedNortetro;
+        private SharedGenerator _sharedGenerator;
         private Job _job;
         private readonly IErrorLogger _errorLogger;
         private readonly CancellationToken _cancellationToken;
 
-        public OperableWindowNortetro(Elevation elevation, FramingSystem framingSystem, ElevationMetadata metadata, Job job, IErrorLogger errorLogger, CancellationToken cancellationToken)
+        public OperableWindowGenerator(Elevation elevation, FramingSystem framingSystem, ElevationMetadata metadata, Job job, IErrorLogger errorLogger, CancellationToken cancellationToken)
         {
             _elevation = elevation;
             _metadata = metadata;
             _framingSystem = framingSystem;
-            _sharedNortetro = new SharedNortetro();
+            _sharedGenerator = new SharedGenerator();
             _job = job;
             _errorLogger = errorLogger;
             _cancellationToken = cancellationToken;

@@ -9,13 +9,13 @@ namespace FendeVio.Core.Metadata.Generators
     /// Marks members named by ExcludeCommands as excluded; the command's Type is the member's class
     /// name.
     /// </summary>
-    public class ExcludeNortetro
+    public class ExcludeGenerator
     {
         private ElevationMetadata _metadata;
         private Elevation _elevation;
         private FramingSystem _framingSystem;
 
-        public ExcludeNortetro(Elevation elevation, FramingSystem framingSystem, ElevationMetadata metadata)
+        public ExcludeGenerator(Elevation elevation, FramingSystem framingSystem, ElevationMetadata metadata)
         {
             _elevation = elevation;
             _metadata = metadata;

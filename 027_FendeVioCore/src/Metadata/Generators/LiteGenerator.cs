@@ -13,21 +13,21 @@ using FendeVio.Models.Commands;
 
 namespace FendeVio.Core.Metadata.Generators
 {
-    public class LiteNortetro
+    public class LiteGenerator
     {
         private ElevationMetadata _metadata;
         private Elevation _elevation;
         private FramingSystem _framingSystem;
-        private SharedNortetro _sharedNortetro;
+        private SharedGenerator _sharedGenerator;
         private Job _job;
         private readonly CancellationToken _cancellationToken;
 
-        public LiteNortetro(Elevation elevation, FramingSystem framingSystem, ElevationMetadata metadata, Job job, CancellationToken cancellationToken)
+        public LiteGenerator(Elevation elevation, FramingSystem framingSystem, ElevationMetadata metadata, Job job, CancellationToken cancellationToken)
         {
             _elevation = elevation;
             _metadata = metadata;
             _framingSystem = framingSystem;
-            _sharedNortetro = new SharedNortetro();
+            _sharedGenerator = new SharedGenerator();
             _job = job;
             this._cancellationToken = cancellationToken;
         }
@@ -152,7 +152,7 @@ namespace FendeVio.Core.Metadata.Generators
                 {
                     // The daylight opening is grown outward by the four glass bites to give the
                     // outline of the glass itself.
-                    var liteReg = NortetroHelpers.ExpandPoints(lite.DaylightOpeningRegion, lite.TopGlassBite, lite.BottomGlassBite, lite.LeftGlassBite, lite.RightGlassBite, _metadata.ErrorCircles);
+                    var liteReg = GeneratorHelpers.ExpandPoints(lite.DaylightOpeningRegion, lite.TopGlassBite, lite.BottomGlassBite, lite.LeftGlassBite, lite.RightGlassBite, _metadata.ErrorCircles);
                     if (liteReg.Vertices == null)
                     {
                         // The expanded region may not have vertices yet. Regen builds them,
@@ -192,7 +192,7 @@ namespace FendeVio.Core.Metadata.Generators
                     RoughOpeningHeight = lite.LiteRegion.BoxSize.Y;
                 }
 
-                _sharedNortetro.CreateDimensionPoints(startPoints, endPoints, RoughOpeningX, RoughOpeningY, RoughOpeningX + RoughOpeningWidth, RoughOpeningY + RoughOpeningHeight);
+                _sharedGenerator.CreateDimensionPoints(startPoints, endPoints, RoughOpeningX, RoughOpeningY, RoughOpeningX + RoughOpeningWidth, RoughOpeningY + RoughOpeningHeight);
 
                 // The four corners are added as startPoints[0], endPoints[0], endPoints[1],
                 // startPoints[1], in the order CreateDimensionPoints fills them.
@@ -244,7 +244,7 @@ namespace FendeVio.Core.Metadata.Generators
 
         private void ApplyFullWidthContinouousVerticalAdaptor(MetaVertical vertical, double vATD)
         {
-            var adaptorRuns = new List<LiteNortetro.AdaptorRun>();
+            var adaptorRuns = new List<LiteGenerator.AdaptorRun>();
             foreach (var lite in _metadata.Lites.Where(l => l.RightVertical == vertical && !l.IsDoorLeafLite).OrderBy(l => l.Y).ToList())
             {
                 var glassThickness = lite.GlassProduct?.Thickness ?? _framingSystem.GlassThickness;

@@ -12,18 +12,18 @@ using FendeVio.Core.Util;
 
 namespace FendeVio.Core.Metadata.Generators
 {
-    public class StopAdapterNortetro
+    public class StopAdapterGenerator
     {
         private Elevation _elevation;
         private FramingSystem _framingSystem;
         private ElevationMetadata _metadata;
-        private SharedNortetro _sharedNortetro;
-        public StopAdapterNortetro(Elevation elevation, FramingSystem framingSystem, ElevationMetadata metadata)
+        private SharedGenerator _sharedGenerator;
+        public StopAdapterGenerator(Elevation elevation, FramingSystem framingSystem, ElevationMetadata metadata)
         {
             _elevation = elevation;
             _framingSystem = framingSystem;
             _metadata = metadata;
-            _sharedNortetro = new SharedNortetro();
+            _sharedGenerator = new SharedGenerator();
         }
 
         internal void AddStopsToMetaLites()
@@ -289,9 +289,9 @@ namespace FendeVio.Core.Metadata.Generators
                 // Inner joints are moved using both neighbouring segments, so the strips of next
                 // segments meet without a gap or overlap.
                 if (vectorOnLeft != null)
-                    NortetroHelpers.TransformPointDownFromTwoVectors(stopProfile, vectorToRight, vectorOnLeft, pointLowLeft);
+                    GeneratorHelpers.TransformPointDownFromTwoVectors(stopProfile, vectorToRight, vectorOnLeft, pointLowLeft);
                 else
-                    NortetroHelpers.TransformPointOnAngleAxis(angleAxis1, lengthAtAngle1, pointLowLeft);
+                    GeneratorHelpers.TransformPointOnAngleAxis(angleAxis1, lengthAtAngle1, pointLowLeft);
 
 
                 //Corners
@@ -307,9 +307,9 @@ namespace FendeVio.Core.Metadata.Generators
                 }
 
                 if (vectorOnRight != null)
-                    NortetroHelpers.TransformPointDownFromTwoVectors(stopProfile, vectorOnRight, vectorToRight, pointLowRight);
+                    GeneratorHelpers.TransformPointDownFromTwoVectors(stopProfile, vectorOnRight, vectorToRight, pointLowRight);
                 else
-                    NortetroHelpers.TransformPointOnAngleAxis(angleAxis2, lengthAtAngle2, pointLowRight);
+                    GeneratorHelpers.TransformPointOnAngleAxis(angleAxis2, lengthAtAngle2, pointLowRight);
 
                 // The ring is the two moved points, then the original points in reverse, then the
                 // first point again to close the path.
@@ -350,7 +350,7 @@ namespace FendeVio.Core.Metadata.Generators
                 double angleAxis1 = -(Math.PI / 2);
                 // Each end moves straight down by a length taken from the segment's slope, so the
                 // strip on a sloped top keeps the stop's profile as its thickness.
-                double lengthAtAngle1 = NortetroHelpers.GetVerticalShiftLengthFromVector(stopProfile, vectorToRight.Angle);
+                double lengthAtAngle1 = GeneratorHelpers.GetVerticalShiftLengthFromVector(stopProfile, vectorToRight.Angle);
                 //if left side of daylightOpeningRegion has not been added to yet
                 if (i == 0 && topPoints[0] == bottomPoints[0])
                 {
@@ -360,13 +360,13 @@ namespace FendeVio.Core.Metadata.Generators
                 }
 
                 if (vectorOnLeft != null)
-                    NortetroHelpers.TransformPointDownFromTwoVectors(stopProfile, vectorToRight, vectorOnLeft, pointTopLeft);
+                    GeneratorHelpers.TransformPointDownFromTwoVectors(stopProfile, vectorToRight, vectorOnLeft, pointTopLeft);
                 else
-                    NortetroHelpers.TransformPointOnAngleAxis(angleAxis1, lengthAtAngle1, pointTopLeft);
+                    GeneratorHelpers.TransformPointOnAngleAxis(angleAxis1, lengthAtAngle1, pointTopLeft);
 
 
                 //Corners
-                double lengthAtAngle2 = NortetroHelpers.GetVerticalShiftLengthFromVector(stopProfile, vectorToRight.Angle);
+                double lengthAtAngle2 = GeneratorHelpers.GetVerticalShiftLengthFromVector(stopProfile, vectorToRight.Angle);
                 double angleAxis2 = -(Math.PI / 2);
                 if (i == pointToWorkWith.Count - 2 && topPoints.Last() == bottomPoints.Last())
                 {
@@ -376,9 +376,9 @@ namespace FendeVio.Core.Metadata.Generators
                 }
 
                 if (vectorOnRight != null)
-                    NortetroHelpers.TransformPointDownFromTwoVectors(stopProfile, vectorOnRight, vectorToRight, pointTopRight);
+                    GeneratorHelpers.TransformPointDownFromTwoVectors(stopProfile, vectorOnRight, vectorToRight, pointTopRight);
                 else
-                    NortetroHelpers.TransformPointOnAngleAxis(angleAxis2, lengthAtAngle2, pointTopRight);
+                    GeneratorHelpers.TransformPointOnAngleAxis(angleAxis2, lengthAtAngle2, pointTopRight);
 
                 Region re1gion = new Region(new LinearPath(new List<Point3D>() { pointTopLeft, pointTopRight, (Point3D)pointToWorkWith[i + 1].Clone(), (Point3D)pointToWorkWith[i].Clone(), (Point3D)pointTopLeft.Clone() }));
                 var mfT = new MetaHorizontalFragment(re1gion, vectorToRight, TrianglePointDirection.NotATriangle);
@@ -438,15 +438,15 @@ namespace FendeVio.Core.Metadata.Generators
                 {
                     // The top point moves along the top edge's slope, so the strip's top corner
                     // stays on that edge. The bottom point moves straight across.
-                    double verticalShiftLength = NortetroHelpers.GetVerticalShiftLengthFromVector(stopProfile, sideVec.Angle);
+                    double verticalShiftLength = GeneratorHelpers.GetVerticalShiftLengthFromVector(stopProfile, sideVec.Angle);
                     verticalShiftLength *= -1;
-                    NortetroHelpers.TransformPointOnAngleAxis(sideVec.Angle, verticalShiftLength, pointTopLeft);
+                    GeneratorHelpers.TransformPointOnAngleAxis(sideVec.Angle, verticalShiftLength, pointTopLeft);
                 }
                 else
                 {
-                    NortetroHelpers.TransformPointOnAngleAxis(angleAxis, stopProfile, pointTopLeft);
+                    GeneratorHelpers.TransformPointOnAngleAxis(angleAxis, stopProfile, pointTopLeft);
                 }
-                NortetroHelpers.TransformPointOnAngleAxis(angleAxis, stopProfile, pointTopRight);
+                GeneratorHelpers.TransformPointOnAngleAxis(angleAxis, stopProfile, pointTopRight);
 
                 var points = new List<Point3D>() { pointTopLeft, pointTopRight, (Point3D)pointToWorkWith[i + 1].Clone(), (Point3D)pointToWorkWith[i].Clone(), (Point3D)pointTopLeft.Clone() };
                 Region stopRegion;

@@ -16,7 +16,7 @@ namespace FendeVio.Core.Metadata.Generators
     /// ends meeting one member straight across from each other (bridges). Each joint takes the
     /// first joint configuration of the framing system whose join and meet selections fit it.
     /// </summary>
-    public class JointNortetro
+    public class JointGenerator
     {
         private const double Tolerance = 0.01;
 
@@ -26,7 +26,7 @@ namespace FendeVio.Core.Metadata.Generators
         /// <summary>The depth of the member each joint meets, to find the end on its other side.</summary>
         private readonly Dictionary<MetaJoint, double> _meetDepths = new Dictionary<MetaJoint, double>();
 
-        public JointNortetro(Elevation elevation, FramingSystem framingSystem, ElevationMetadata metadata)
+        public JointGenerator(Elevation elevation, FramingSystem framingSystem, ElevationMetadata metadata)
         {
             _elevation = elevation;
             _framingSystem = framingSystem;

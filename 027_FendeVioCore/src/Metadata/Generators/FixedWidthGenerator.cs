@@ -9,12 +9,12 @@ namespace FendeVio.Core.Metadata.Generators
     /// <summary>
     /// Applies fixed widths from commands to panels and flags them afterwards.
     /// </summary>
-    public class FixedWidthNortetro
+    public class FixedWidthGenerator
     {
         private ElevationMetadata _metadata;
         private Elevation _elevation;
 
-        public FixedWidthNortetro(Elevation elevation, ElevationMetadata metadata)
+        public FixedWidthGenerator(Elevation elevation, ElevationMetadata metadata)
         {
             _elevation = elevation;
             _metadata = metadata;

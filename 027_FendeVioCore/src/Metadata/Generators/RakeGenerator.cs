@@ -10,13 +10,13 @@ namespace FendeVio.Core.Metadata.Generators
     /// Holds the metadata, elevation and framing system for rake processing. DefineRakes makes no
     /// changes to them.
     /// </summary>
-    public class RakeNortetro
+    public class RakeGenerator
     {
         private ElevationMetadata _metadata;
         private Elevation _elevation;
         private FramingSystem _framingSystem;
        
-        public RakeNortetro(ElevationMetadata metadata, Elevation elevation, FramingSystem framingSystem)
+        public RakeGenerator(ElevationMetadata metadata, Elevation elevation, FramingSystem framingSystem)
         {
             _metadata = metadata;
             _elevation = elevation;

@@ -9,7 +9,7 @@ using FendeVio.Core;
 
 namespace FendeVio.Core.Metadata.Generators
 {
-    public class AdjustmentNortetro
+    public class AdjustmentGenerator
     {
 
         private ElevationMetadata _metadata;
@@ -17,7 +17,7 @@ namespace FendeVio.Core.Metadata.Generators
         private FramingSystem _framingSystem;
 
 
-        public AdjustmentNortetro(Elevation elevation, FramingSystem framingSystem, ElevationMetadata metadata)
+        public AdjustmentGenerator(Elevation elevation, FramingSystem framingSystem, ElevationMetadata metadata)
         {
             _elevation = elevation;
             _metadata = metadata;
@@ -120,12 +120,12 @@ namespace FendeVio.Core.Metadata.Generators
                 Vector3D vector = new Vector3D(fragment.LeftPoints[0], fragment.RightPoints[0]);
                 // For example, profiles of 2 and 2.5 give a combined 4.5. On a level head this
                 // moves every left point 4.5 outward.
-                double sillToWallLength = NortetroHelpers.GetVerticalShiftLengthFromVector(combinedVertProfile, vector.Angle);
+                double sillToWallLength = GeneratorHelpers.GetVerticalShiftLengthFromVector(combinedVertProfile, vector.Angle);
 
                 foreach (var point in fragment.LeftPoints)
                 {
                     // A negative distance moves the left points outward along the head direction.
-                    NortetroHelpers.TransformPointOnAngleAxis(vector.Angle, -(sillToWallLength), point);
+                    GeneratorHelpers.TransformPointOnAngleAxis(vector.Angle, -(sillToWallLength), point);
                 }
 
 
@@ -142,7 +142,7 @@ namespace FendeVio.Core.Metadata.Generators
 
                     foreach (var point in firstRevealedFragment.LeftPoints)
                     {
-                        NortetroHelpers.TransformPointOnAngleAxis(vector.Angle, -(sillToWallLength), point);
+                        GeneratorHelpers.TransformPointOnAngleAxis(vector.Angle, -(sillToWallLength), point);
                     }
 
                     firstRevealedFragment.Region = firstRevealedFragment.Region.CreateRegionFromLeftRightPoints(new Region(), firstRevealedFragment.LeftPoints, firstRevealedFragment.RightPoints);
@@ -173,11 +173,11 @@ namespace FendeVio.Core.Metadata.Generators
             {
                 // Create a vector from the first vertical's left region
                 Vector3D vector = new Vector3D(fragment.LeftPoints[0], fragment.RightPoints[0]);
-                double sillToWallLength = NortetroHelpers.GetVerticalShiftLengthFromVector(combinedVertProfile, vector.Angle);
+                double sillToWallLength = GeneratorHelpers.GetVerticalShiftLengthFromVector(combinedVertProfile, vector.Angle);
 
                 foreach (var point in fragment.RightPoints)
                 {
-                    NortetroHelpers.TransformPointOnAngleAxis(vector.Angle, (sillToWallLength), point);
+                    GeneratorHelpers.TransformPointOnAngleAxis(vector.Angle, (sillToWallLength), point);
                 }
 
 
@@ -192,7 +192,7 @@ namespace FendeVio.Core.Metadata.Generators
 
                     foreach (var point in lastRevealedFragment.RightPoints)
                     {
-                        NortetroHelpers.TransformPointOnAngleAxis(vector.Angle, (sillToWallLength), point);
+                        GeneratorHelpers.TransformPointOnAngleAxis(vector.Angle, (sillToWallLength), point);
                     }
 
                     lastRevealedFragment.Region = lastRevealedFragment.Region.CreateRegionFromLeftRightPoints(new Region(), lastRevealedFragment.LeftPoints, lastRevealedFragment.RightPoints);
@@ -411,7 +411,7 @@ namespace FendeVio.Core.Metadata.Generators
             Vector3D vector = new Vector3D(fragment.LeftPoints[0], fragment.RightPoints[0]);
             // The shift is derived from the summed profile of all the end verticals and the slope
             // of the fragment. A level sill moves by the full combined profile.
-            double sillToWallLength = NortetroHelpers.GetVerticalShiftLengthFromVector(combinedVertProfile, vector.Angle);
+            double sillToWallLength = GeneratorHelpers.GetVerticalShiftLengthFromVector(combinedVertProfile, vector.Angle);
 
             var pointsModify = fragment.RightPoints;
 
@@ -425,7 +425,7 @@ namespace FendeVio.Core.Metadata.Generators
 
             foreach (var point in pointsModify)
             {
-                NortetroHelpers.TransformPointOnAngleAxis(vector.Angle, sillToWallLength, point);
+                GeneratorHelpers.TransformPointOnAngleAxis(vector.Angle, sillToWallLength, point);
             }
 
             fragment.Region = fragment.Region.CreateRegionFromLeftRightPoints(fragment.Region, fragment.LeftPoints, fragment.RightPoints);
@@ -448,7 +448,7 @@ namespace FendeVio.Core.Metadata.Generators
 
                 foreach (var point in revealedFragmentPoints)
                 {
-                    NortetroHelpers.TransformPointOnAngleAxis(vector.Angle, sillToWallLength, point);
+                    GeneratorHelpers.TransformPointOnAngleAxis(vector.Angle, sillToWallLength, point);
                 }
 
                 revealedFragment.Region = revealedFragment.Region.CreateRegionFromLeftRightPoints(new Region(), revealedFragment.LeftPoints, revealedFragment.RightPoints);
@@ -500,7 +500,7 @@ namespace FendeVio.Core.Metadata.Generators
             }
 
             // Update Region for the assocaited framing rundown
-            HorizontalNortetro.UpdateBackMemberRun(horizontal, _metadata);
+            HorizontalGenerator.UpdateBackMemberRun(horizontal, _metadata);
         }
 
         /// <summary>
@@ -653,14 +653,14 @@ namespace FendeVio.Core.Metadata.Generators
                         if (previousPoint != null && nextPoint != null)
                         {
                             Vector3D vect2 = new Vector3D(previousPoint, point);
-                            NortetroHelpers.TransformPointDownFromTwoVectors(trim, vect, vect2, newPoint);
+                            GeneratorHelpers.TransformPointDownFromTwoVectors(trim, vect, vect2, newPoint);
                         }
                         else
                         {
                             // The vertical drop is derived from the trim and the slope of the
                             // edge. On a level top it equals the trim.
-                            double topToSillLength = NortetroHelpers.GetVerticalShiftLengthFromVector(trim, vect.Angle);
-                            NortetroHelpers.TransformPointOnAngleAxis(-Math.PI / 2, topToSillLength, newPoint);
+                            double topToSillLength = GeneratorHelpers.GetVerticalShiftLengthFromVector(trim, vect.Angle);
+                            GeneratorHelpers.TransformPointOnAngleAxis(-Math.PI / 2, topToSillLength, newPoint);
                         }
 
                         newPoints.Add(newPoint);
@@ -712,13 +712,13 @@ namespace FendeVio.Core.Metadata.Generators
                     // The first two bottom points give the slope, so the bottom must have at least
                     // two points.
                     Vector3D vector = new Vector3D(bottomPoints[0], bottomPoints[1]);
-                    var wallToSillLength = NortetroHelpers.GetVerticalShiftLengthFromVector(trim, vector.Angle);
+                    var wallToSillLength = GeneratorHelpers.GetVerticalShiftLengthFromVector(trim, vector.Angle);
 
                     foreach (var point in bottomPoints)
                     {
                         // The negative distance along -π/2 raises the bottom points by the derived
                         // length, which shortens the vertical from below.
-                        NortetroHelpers.TransformPointOnAngleAxis(-Math.PI / 2, -(wallToSillLength), point);
+                        GeneratorHelpers.TransformPointOnAngleAxis(-Math.PI / 2, -(wallToSillLength), point);
                     }
 
                     vertical.Region = vertical.Region.CreateRegionFromTopBottomPoints(new Region(), topBottomPoints.Item1, bottomPoints);
@@ -755,11 +755,11 @@ namespace FendeVio.Core.Metadata.Generators
 
             // Create a vector from the first vertical's left region
             Vector3D vector = new Vector3D(firstFragment.LeftPoints[0], firstFragment.RightPoints[0]);
-            double sillToWallLength = NortetroHelpers.GetVerticalShiftLengthFromVector(vertical.Profile, vector.Angle);
+            double sillToWallLength = GeneratorHelpers.GetVerticalShiftLengthFromVector(vertical.Profile, vector.Angle);
 
             foreach (var point in firstFragment.LeftPoints)
             {
-                NortetroHelpers.TransformPointOnAngleAxis(vector.Angle, -(sillToWallLength), point);
+                GeneratorHelpers.TransformPointOnAngleAxis(vector.Angle, -(sillToWallLength), point);
             }
 
 
@@ -772,7 +772,7 @@ namespace FendeVio.Core.Metadata.Generators
 
                 foreach (var point in firstRevealedFragment.LeftPoints)
                 {
-                    NortetroHelpers.TransformPointOnAngleAxis(vector.Angle, -(sillToWallLength), point);
+                    GeneratorHelpers.TransformPointOnAngleAxis(vector.Angle, -(sillToWallLength), point);
                 }
 
                 firstRevealedFragment.Region = firstRevealedFragment.Region.CreateRegionFromLeftRightPoints(new Region(), firstRevealedFragment.LeftPoints, firstRevealedFragment.RightPoints);
@@ -813,11 +813,11 @@ namespace FendeVio.Core.Metadata.Generators
 
             // Create a vector from the first vertical's left region
             Vector3D vector = new Vector3D(lastFragment.LeftPoints[0], lastFragment.RightPoints[0]);
-            double sillToWallLength = NortetroHelpers.GetVerticalShiftLengthFromVector(vertical.Profile, vector.Angle);
+            double sillToWallLength = GeneratorHelpers.GetVerticalShiftLengthFromVector(vertical.Profile, vector.Angle);
 
             foreach (var point in lastFragment.RightPoints)
             {
-                NortetroHelpers.TransformPointOnAngleAxis(vector.Angle, (sillToWallLength), point);
+                GeneratorHelpers.TransformPointOnAngleAxis(vector.Angle, (sillToWallLength), point);
             }
 
 
@@ -830,7 +830,7 @@ namespace FendeVio.Core.Metadata.Generators
 
                 foreach (var point in lastRevealedFragment.RightPoints)
                 {
-                    NortetroHelpers.TransformPointOnAngleAxis(vector.Angle, (sillToWallLength), point);
+                    GeneratorHelpers.TransformPointOnAngleAxis(vector.Angle, (sillToWallLength), point);
                 }
 
                 lastRevealedFragment.Region = lastRevealedFragment.Region.CreateRegionFromLeftRightPoints(new Region(), lastRevealedFragment.LeftPoints, lastRevealedFragment.RightPoints);

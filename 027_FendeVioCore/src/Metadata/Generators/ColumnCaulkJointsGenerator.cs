@@ -5,13 +5,13 @@ namespace FendeVio.Core.Metadata.Generators
     /// <summary>
     /// Resolves the edge sealant gaps and the frame size left after taking them off the opening.
     /// </summary>
-    public class ColumnCaulkJointsNortetro
+    public class ColumnCaulkJointsGenerator
     {
         private ElevationMetadata _metadata;
         private Elevation _elevation;
         private FramingSystem _framingSystem;
 
-        public ColumnCaulkJointsNortetro(Elevation elevation, FramingSystem framingSystem, ElevationMetadata metadata)
+        public ColumnCaulkJointsGenerator(Elevation elevation, FramingSystem framingSystem, ElevationMetadata metadata)
         {
             _elevation = elevation;
             _metadata = metadata;
