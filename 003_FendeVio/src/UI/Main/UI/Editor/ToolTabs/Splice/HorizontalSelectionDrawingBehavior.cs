@@ -354,7 +354,7 @@ namespace FendeVio.UI.Main.UI.Editor.ToolTabs.Splice
                 ActiveDrawing,
                 xPositions: selected.Select(p => p.X).Concat(bandXs),
                 pointY: selected.Average(p => p.Y),
-                offsetY: -15,
+                offsetY: -DIM_LINE_OFFSET,
                 color: System.Drawing.Color.HotPink,
                 formatDistance: FormatDistance,
                 textHeight: 2.5);
