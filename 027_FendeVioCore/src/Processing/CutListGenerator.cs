@@ -420,7 +420,7 @@ namespace FendeVio.Core.Processing
 			cutLength += (cutLength / 12 * framingSystem.GasketAllowance);
 			// The fallback gasket length is rounded to 4 decimal places after the allowance is
 			// added.
-			cutLength = MathEx.RoundToPrecision(cutLength, 4);
+			cutLength = MathEx.RoundToPrecision(cutLength, PRECISION_SIXTEENTH);
 
 			foreach (var linealPart in gasketComponent.Parts)
 			{
@@ -1160,7 +1160,7 @@ namespace FendeVio.Core.Processing
 						var bottomY = fragment.BottomPoints.Min(p => p.Y);
 						// The spaced count for each fragment uses its height rounded to 4 decimal
 						// places. The counts are summed into one cut item for the whole vertical.
-						var topY = MathEx.RoundToPrecision(fragment.TopPoints.Max(p => p.Y) - bottomY, 4);
+						var topY = MathEx.RoundToPrecision(fragment.TopPoints.Max(p => p.Y) - bottomY, PRECISION_SIXTEENTH);
 						qty += GetQuantityForSpacedPart(ap, topY);
 					}
 
@@ -1475,7 +1475,7 @@ namespace FendeVio.Core.Processing
 			}
 
 			// The span is rounded to 4 decimal places.
-			return MathEx.RoundToPrecision(max, 4);
+			return MathEx.RoundToPrecision(max, PRECISION_SIXTEENTH);
 		}
 
 		private void CalculateQuantityForCountTypeAndCreatePart(double length, List<MiscPartListItem> miscParts, AssemblyPart assemblyPart, Part partInfo)
@@ -2365,7 +2365,7 @@ namespace FendeVio.Core.Processing
 			{
 				AssemblyType = assemblyType,
 				Quantity = 1,
-				Length = MathEx.RoundToPrecision(length, 4),
+				Length = MathEx.RoundToPrecision(length, PRECISION_SIXTEENTH),
 			};
 			return part;
 		}
