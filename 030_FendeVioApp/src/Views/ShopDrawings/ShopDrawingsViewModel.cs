@@ -488,8 +488,8 @@ namespace FendeVio.App.Views.ShopDrawings
             // Block size on paper. The scale is in model units per paper inch and the paper is 100
             // units per inch, so a 120-unit wide block at scale 0.0208 is about 250 paper units
             // (2.5 inches).
-            var blockWidthOnPaper = bBox.Width * desiredScale * 100;
-            var blockHeightOnPaper = bBox.Height * desiredScale * 100;
+            var blockWidthOnPaper = bBox.Width * desiredScale * PAPER_UNITS_PER_INCH;
+            var blockHeightOnPaper = bBox.Height * desiredScale * PAPER_UNITS_PER_INCH;
 
             double scale;
             // A scale of zero, or a block that would overflow the printable area at the chosen
@@ -501,11 +501,11 @@ namespace FendeVio.App.Views.ShopDrawings
                     // Fit scale. A 900 paper-unit tall area and a 300-unit tall block give 900 /
                     // 300 / 100 = 0.03, which the insert multiplies back by 100 to fill the
                     // height.
-                    scale = printableArea.Height / bBox.Height / 100;
+                    scale = printableArea.Height / bBox.Height / PAPER_UNITS_PER_INCH;
                 }
                 else
                 {
-                    scale = printableArea.Width / bBox.Width / 100;
+                    scale = printableArea.Width / bBox.Width / PAPER_UNITS_PER_INCH;
                 }
             }
             else
@@ -517,14 +517,14 @@ namespace FendeVio.App.Views.ShopDrawings
             // own midpoint scaled to paper, and Z is pushed down by the scaled ZMax so the top of
             // the block sits at Z = 0.
             var pageCenter = printableArea.MidPoint;
-            var scaledXCorrection = bBox.MidPoint.x * scale * 100;
-            var scaledYCorrection = bBox.MidPoint.y * scale * 100;
+            var scaledXCorrection = bBox.MidPoint.x * scale * PAPER_UNITS_PER_INCH;
+            var scaledYCorrection = bBox.MidPoint.y * scale * PAPER_UNITS_PER_INCH;
             var insertionPoint = new gPoint(pageCenter.x - scaledXCorrection,
                                             pageCenter.y - scaledYCorrection,
-                                            -(bBox.ZMax * scale * 100));
+                                            -(bBox.ZMax * scale * PAPER_UNITS_PER_INCH));
             // The X and Y scale carry the factor of 100 so that one model unit maps onto paper
             // units at the chosen scale. Z stays at 1.
-            return new vdInsert(doc, elevationBlock, insertionPoint, 0, scale * 100, scale * 100, 1);
+            return new vdInsert(doc, elevationBlock, insertionPoint, 0, scale * PAPER_UNITS_PER_INCH, scale * PAPER_UNITS_PER_INCH, 1);
         }
 
         private bool BlockIsTooBigForPintableArea(Box printableArea, double blockWidthOnPaper, double blockHeightOnPaper)
@@ -553,7 +553,7 @@ namespace FendeVio.App.Views.ShopDrawings
             // Print scale is 25.4 to 100, which matches the 100 paper units per inch convention
             // used in CalculatePrintableArea.
             printer.PrintScale.Numerator = 25.4;
-            printer.PrintScale.Denumerator = 100;
+            printer.PrintScale.Denumerator = PAPER_UNITS_PER_INCH;
             printer.LandScape = settings.IsLandscape;
             printer.SetTotalMargin(settings.TopMargin);
             return layout;
@@ -631,7 +631,7 @@ namespace FendeVio.App.Views.ShopDrawings
                 printer.LandScape = settings.IsLandscape;
                 printer.ColorPalette = (vdRender.ColorDisplay)settings.ColorDisplay;
                 printer.PrintScale.Numerator = 25.4;
-                printer.PrintScale.Denumerator = 100;
+                printer.PrintScale.Denumerator = PAPER_UNITS_PER_INCH;
                 printer.SetTotalMargin(settings.TopMargin);
 
                 var printableArea = CalculatePrintableArea(layout);
