@@ -418,7 +418,7 @@ namespace FendeVio.Core.Processing
 			// The gasket allowance is applied per 12 units of length. A 120 run with allowance 0.5
 			// gains 120 / 12 × 0.5 = 5, giving 125.
 			cutLength += (cutLength / 12 * framingSystem.GasketAllowance);
-			// The fallback gasket length is rounded to 4 decimal places after the allowance is
+			// The fallback gasket length is rounded to a sixteenth after the allowance is
 			// added.
 			cutLength = MathEx.RoundToPrecision(cutLength, PRECISION_SIXTEENTH);
 
@@ -1158,8 +1158,8 @@ namespace FendeVio.Core.Processing
 					foreach (var fragment in fragments)
 					{
 						var bottomY = fragment.BottomPoints.Min(p => p.Y);
-						// The spaced count for each fragment uses its height rounded to 4 decimal
-						// places. The counts are summed into one cut item for the whole vertical.
+						// The spaced count for each fragment uses its height rounded to a
+						// sixteenth. The counts are summed into one cut item for the whole vertical.
 						var topY = MathEx.RoundToPrecision(fragment.TopPoints.Max(p => p.Y) - bottomY, PRECISION_SIXTEENTH);
 						qty += GetQuantityForSpacedPart(ap, topY);
 					}
@@ -1474,7 +1474,7 @@ namespace FendeVio.Core.Processing
 				}
 			}
 
-			// The span is rounded to 4 decimal places.
+			// The span is rounded to a sixteenth.
 			return MathEx.RoundToPrecision(max, PRECISION_SIXTEENTH);
 		}
 
