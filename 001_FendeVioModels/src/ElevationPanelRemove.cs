@@ -365,7 +365,7 @@ public static class ElevationPanelRemove
                 {
                     // A Target of 0 marks a panel-numbered location; any other value is treated as
                     // a vertical number.
-                    var remapped = (int)location.Target == 0
+                    var remapped = location.Target == 0
                         ? RemapPanel((int)location.TargetNumber, removePanel)
                         : RemapVertical((int)location.TargetNumber, removePanel);
 

@@ -287,7 +287,7 @@ namespace FendeVio.Models
                 if (UnitsPerPackage == 0)
                     return PackagePrice / ((decimal)Length / 12.0M);
                 else
-                    return ((PackagePrice / ((decimal)Length / 12.0M)) / (decimal)UnitsPerPackage);
+                    return ((PackagePrice / ((decimal)Length / 12.0M)) / UnitsPerPackage);
             }
 
             // Other handlings divide by the units: 50 for 10 units gives 5.
