@@ -757,13 +757,13 @@ namespace FendeVioReportingDemo
                 if(partHandling == PartHandling.Count)
                 {
                     // total material cost
-                    var totalMaterialCost = partFinishToUse.Price.Value / (decimal)(part.UnitsPerPackage);   
+                    var totalMaterialCost = partFinishToUse.Price.Value / part.UnitsPerPackage;   
                     
                     // Dropped material is calculated using the quantity the user needs to order minus the quantity the jobs need
                     var nonNormalizedDroppedMaterialValue = ((finalPartsReportItem.PackagesToOrder * finalPartsReportItem.UnitsPerPackage) - finalPartsReportItem.Quantity);                  
 
                     // extended dropped value
-                    var droppedMaterialValue = (decimal)nonNormalizedDroppedMaterialValue * totalMaterialCost;
+                    var droppedMaterialValue = nonNormalizedDroppedMaterialValue * totalMaterialCost;
 
                     // elevation percent allocation
                     var elevationQuantity = miscPartModel.Sum(mp => mp.Quantity);
@@ -1028,7 +1028,7 @@ namespace FendeVioReportingDemo
                 var cutCost = (decimal)((double)cutItem.Length * cutItem.Quantity / partPackageLengthInInches) * price * (decimal)part.Multiplier;
 
                 // cost per cut instance divided by elevation quantity
-                var elevationCutCostEach = ((decimal)cutItem.Length * ((decimal)cutItem.Quantity / (decimal)elevation.Model.Quantity)) / (decimal)partPackageLengthInInches * price * (decimal)part.Multiplier;
+                var elevationCutCostEach = ((decimal)cutItem.Length * (cutItem.Quantity / (decimal)elevation.Model.Quantity)) / (decimal)partPackageLengthInInches * price * (decimal)part.Multiplier;
 
                 var reportDataItem = new ElevationPartReportDataItem(
                     cutItem.Quantity,
@@ -1083,10 +1083,10 @@ namespace FendeVioReportingDemo
                 {
                     // Count-based cost. For example, 12 units from packages of 4 is 3 packages at
                     // the price.
-                    cost = ((decimal)miscPart.Quantity / (decimal)part.UnitsPerPackage) * price * (decimal)part.Multiplier;
+                    cost = ((decimal)miscPart.Quantity / part.UnitsPerPackage) * price * (decimal)part.Multiplier;
                 }
                 // misc parts cost is only added to the report once
-                var elevationCutCostEach = cost / (decimal)elevation.Model.Quantity;
+                var elevationCutCostEach = cost / elevation.Model.Quantity;
 
                 var reportDataItem = new ElevationPartReportDataItem(
                     (int)miscPart.Quantity,

@@ -18,6 +18,6 @@ public static class ValidatorExtensions
         var context = new ValidationContext<T>(instance, new PropertyChain(),
             new FluentValidatorCompositeValidatorSelector(new[] { memberNameSelector, ruleSetSelector }));
 
-        return ((IValidator)@this).Validate(context);
+        return @this.Validate(context);
     }
 }

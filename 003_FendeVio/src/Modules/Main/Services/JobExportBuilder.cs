@@ -480,7 +480,7 @@ public sealed class JobExportBuilder
             // Cost is the share of a package used, times the package price, times the multiplier.
             // For example, 2 cuts of 60 against 240×1 package units is 0.5 of a package. Zero
             // package units give zero cost instead of dividing by zero.
-            var packageUnits = (decimal)part.Length * (decimal)part.UnitsPerPackage;
+            var packageUnits = (decimal)part.Length * part.UnitsPerPackage;
             var cost = packageUnits == 0m
                 ? 0m
                 : ((decimal)cutListItem.Length * cutListItem.Quantity / packageUnits) * pricePerPackage * (decimal)part.Multiplier;
@@ -504,7 +504,7 @@ public sealed class JobExportBuilder
             // at zero. Other handlings are priced by count per package.
             if (part.Handling == PartHandling.Measure)
             {
-                var packageUnits = (decimal)part.Length * (decimal)part.UnitsPerPackage;
+                var packageUnits = (decimal)part.Length * part.UnitsPerPackage;
                 cost = miscItem.Length.HasValue && packageUnits != 0m
                     ? ((decimal)miscItem.Length.Value * (decimal)miscItem.Quantity / packageUnits) * pricePerPackage * (decimal)part.Multiplier
                     : 0m;
@@ -513,7 +513,7 @@ public sealed class JobExportBuilder
             {
                 cost = part.UnitsPerPackage == 0
                     ? 0m
-                    : ((decimal)miscItem.Quantity / (decimal)part.UnitsPerPackage) * pricePerPackage * (decimal)part.Multiplier;
+                    : ((decimal)miscItem.Quantity / part.UnitsPerPackage) * pricePerPackage * (decimal)part.Multiplier;
             }
 
             rows.Add(CreatePartRow(part, finish.Name, null, miscItem.Length,

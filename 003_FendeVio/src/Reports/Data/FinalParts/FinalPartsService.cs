@@ -274,13 +274,13 @@ namespace FendeVio.Reports.Data.FinalParts
                 decimal packagePrice = firstFinalPart.PackagePrice;
                 // Clamping UnitsPerPackage to at least 1 prevents division by zero in both the
                 // package count and the unit total.
-                var unitsPerPackage = Math.Max(part.UnitsPerPackage, (int)1);
+                var unitsPerPackage = Math.Max(part.UnitsPerPackage, 1);
                 var handling = part.Handling;
                 var unitPrice = part.GetUnitPrice(packagePrice);
 
                 var packagesNeeded = 0;
                 if (handling == PartHandling.Measure && netOrderedQty > 0)
-                    packagesNeeded = (int)Math.Ceiling(netOrderedQty / part.Length / (double)unitsPerPackage);
+                    packagesNeeded = (int)Math.Ceiling(netOrderedQty / part.Length / unitsPerPackage);
                 else
                     packagesNeeded = (int)Math.Ceiling((double)netOrderedQty / unitsPerPackage);
 
@@ -435,7 +435,7 @@ namespace FendeVio.Reports.Data.FinalParts
                         }
                         else
                         {
-                            unitPrice = item.PricePerPackage / (decimal)Math.Max(item.UnitsPerPackage, 1);
+                            unitPrice = item.PricePerPackage / Math.Max(item.UnitsPerPackage, 1);
                             unitTotal = Math.Max(0, (decimal)item.Quantity) * unitPrice * (decimal)item.Multiplier;
                         }
 

@@ -61,7 +61,7 @@ namespace FendeVio.Modules.Main.UI.Accessories
         {
             // A blank row starts with a null part number. The list logic uses a null part number
             // to recognise the empty row.
-            Model = new AccessoryPart((string)null, (string)null);
+            Model = new AccessoryPart(null, null);
         }
 
         public AccessoryListPartViewModel(AccessoryPart part)

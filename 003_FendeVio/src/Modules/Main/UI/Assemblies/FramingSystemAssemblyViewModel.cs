@@ -81,7 +81,7 @@ public class FramingSystemAssemblyViewModel<T> : AssemblyViewModelBase<T>, IFram
     /// </summary>
     public bool IsSsg
     {
-        get => (Model as FramingSystemAssembly).IsSsg;
+        get => Model.IsSsg;
         set
         {
             // Only these six types take the flag; for any other type the set is dropped and the

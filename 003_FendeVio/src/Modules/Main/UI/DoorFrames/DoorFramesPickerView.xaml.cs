@@ -88,7 +88,7 @@ namespace FendeVio.Modules.Main.UI.DoorFrames
                 _skipOpeningFilters = true;
 
             var viewModel = (DoorFramesPickerViewModel)DataContext;
-            (viewModel.Items as ObservableCollection<DoorFramePickerRow>).CollectionChanged += ItemsCollectionChanged;
+            viewModel.Items.CollectionChanged += ItemsCollectionChanged;
             viewModel.PropertyChanged += ViewModel_PropertyChanged;
             // Grid layout is saved here, and column visibility and order are saved in
             // PickerView_Unloaded, which is wired in XAML. Both run on unload.

@@ -868,7 +868,7 @@ namespace FendeVio.Modules.Main.UI.DoorLeaves
                 if (sender is RadButton button)
                 {
                     var currentDoor = (DoorLeafPickerRow)button.DataContext;
-                    vm.PinCommand.Execute(currentDoor as DoorLeafPickerRow);
+                    vm.PinCommand.Execute(currentDoor);
                 }
                 // The initial door filter is re-applied after pinning. It adds the initial values
                 // back even if the user cleared them.

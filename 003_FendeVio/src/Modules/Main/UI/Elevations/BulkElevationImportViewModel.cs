@@ -100,8 +100,8 @@ namespace FendeVio.Modules.Main.UI.Elevations
             set
             {
                 SetProperty(ref _selectedFilePath, value);
-                ((DelegateCommandBase)ImportSelectedCommand).RaiseCanExecuteChanged();
-                ((DelegateCommandBase)ImportAllCommand).RaiseCanExecuteChanged();
+                ImportSelectedCommand.RaiseCanExecuteChanged();
+                ImportAllCommand.RaiseCanExecuteChanged();
                 // Setting the path reloads the file synchronously, so each browse replaces every
                 // row and discards any framing, finish or labor assignments already made.
                 LoadElevationsFromFile();
@@ -126,8 +126,8 @@ namespace FendeVio.Modules.Main.UI.Elevations
             set
             {
                 SetProperty(ref _isBusy, value);
-                ((DelegateCommandBase)ImportSelectedCommand).RaiseCanExecuteChanged();
-                ((DelegateCommandBase)ImportAllCommand).RaiseCanExecuteChanged();
+                ImportSelectedCommand.RaiseCanExecuteChanged();
+                ImportAllCommand.RaiseCanExecuteChanged();
             }
         }
 
@@ -143,8 +143,8 @@ namespace FendeVio.Modules.Main.UI.Elevations
             set
             {
                 SetProperty(ref _framingSystemSelection, value);
-                ((DelegateCommandBase)ImportSelectedCommand).RaiseCanExecuteChanged();
-                ((DelegateCommandBase)ImportAllCommand).RaiseCanExecuteChanged();
+                ImportSelectedCommand.RaiseCanExecuteChanged();
+                ImportAllCommand.RaiseCanExecuteChanged();
                 // Setting to null only clears the combo box. It does not clear framing already
                 // applied to rows.
                 if (value != null)
@@ -216,8 +216,8 @@ namespace FendeVio.Modules.Main.UI.Elevations
                     _selectedElevations.CollectionChanged += SelectedElevations_CollectionChanged;
                 }
 
-                ((DelegateCommandBase)ImportSelectedCommand).RaiseCanExecuteChanged();
-                ((DelegateCommandBase)ImportAllCommand).RaiseCanExecuteChanged();
+                ImportSelectedCommand.RaiseCanExecuteChanged();
+                ImportAllCommand.RaiseCanExecuteChanged();
             }
         }
 
@@ -722,8 +722,8 @@ namespace FendeVio.Modules.Main.UI.Elevations
             SelectedFinish = FinishSelections.FirstOrDefault(f => string.IsNullOrEmpty(f.Id));
             _suppressFinishComboReaction = false;
             
-            ((DelegateCommandBase)ImportSelectedCommand).RaiseCanExecuteChanged();
-            ((DelegateCommandBase)ImportAllCommand).RaiseCanExecuteChanged();
+            ImportSelectedCommand.RaiseCanExecuteChanged();
+            ImportAllCommand.RaiseCanExecuteChanged();
             UpdateSelectedCountText();
         }
 

@@ -161,7 +161,7 @@ namespace FendeVio.Modules.Main.UI.Elevations
                 // MetaColumn or this throws.
                 if (elevationCacheValue.Model.IsPunchOpening)
                 {
-                    var entrance = ((MetaColumn)metadata.Panels[0]).Entrance;
+                    var entrance = metadata.Panels[0].Entrance;
                     // without a system description the door frame and leaf descriptions are combined
                     if (!string.IsNullOrWhiteSpace(entrance.System.Description))
                     {

@@ -171,7 +171,7 @@ namespace FendeVio.Modules.Main.UI.Entrances
             // The command is executed when the data is confirmed (edit ended) AND the new data is different from the old one (to avoid unnecessary saves when the user focus is lost without changes).
             if (args.EditAction != GridViewEditAction.Commit || ReferenceEquals(args.OldData, args.NewData)) return;
 
-            ((EntrancesListViewModel)DataContext).SaveCommand.Execute((EntranceDataRow)((FrameworkElement)args.Cell).DataContext);
+            ((EntrancesListViewModel)DataContext).SaveCommand.Execute((EntranceDataRow)args.Cell.DataContext);
         } // End OnCellEditEnded routine.
         private void OnFilterOperatorsLoading(object sender, FilterOperatorsLoadingEventArgs args)
         {

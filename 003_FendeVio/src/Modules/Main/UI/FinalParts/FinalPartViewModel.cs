@@ -210,7 +210,7 @@ namespace FendeVio.Modules.Main.UI.FinalParts
                     // For measured parts UnitsNeeded is total inches, so it is first divided by
                     // stock length to get pieces; 300 inches of 144 inch stock at 1 per package
                     // gives 3.
-                    unitsNeeded = (double)UnitsNeeded / (double)Part.Length / UnitsPerPackage;
+                    unitsNeeded = UnitsNeeded / (double)Part.Length / UnitsPerPackage;
                     if (UnitsNeeded < 0)
                     {
                         return (int)Math.Floor(unitsNeeded);
@@ -220,7 +220,7 @@ namespace FendeVio.Modules.Main.UI.FinalParts
                         return (int)Math.Ceiling(unitsNeeded);
                     }
                 }
-                unitsNeeded = (double)UnitsNeeded / (double)UnitsPerPackage;
+                unitsNeeded = UnitsNeeded / (double)UnitsPerPackage;
                 if (UnitsNeeded < 0)
                 {
                     return (int)Math.Floor(unitsNeeded);
@@ -240,7 +240,7 @@ namespace FendeVio.Modules.Main.UI.FinalParts
                 if (Part == null) return 0m;
                 // Negative package counts are clamped to zero, and the result is truncated, not
                 // rounded, to cents: 12.349 becomes 12.34.
-                return Math.Truncate(100 * PackagePrice * (decimal)Math.Max(0, PackagesToOrder) * (decimal)Multiplier) / 100;
+                return Math.Truncate(100 * PackagePrice * Math.Max(0, PackagesToOrder) * (decimal)Multiplier) / 100;
             }
         }
 
@@ -253,11 +253,11 @@ namespace FendeVio.Modules.Main.UI.FinalParts
                 {
                     // Inches are converted to feet to match the per-foot UnitPrice; negative
                     // quantities count as zero and the result is truncated to cents.
-                    return Math.Truncate(100 * (Math.Max(0m, UnitsNeeded) / 12) * (decimal)UnitPrice * (decimal)Multiplier) / 100;
+                    return Math.Truncate(100 * (Math.Max(0m, UnitsNeeded) / 12) * UnitPrice * (decimal)Multiplier) / 100;
                 }
                 else
                 {
-                    return Math.Truncate(100 * (Math.Max(0m, UnitsNeeded)) * (decimal)UnitPrice * (decimal)Multiplier) / 100;
+                    return Math.Truncate(100 * (Math.Max(0m, UnitsNeeded)) * UnitPrice * (decimal)Multiplier) / 100;
                 }
             }
         }

@@ -231,7 +231,7 @@ namespace FendeVio.Modules.Main.UI.FinalParts
                     // A final part holding any generated adjustment is set to zero instead of
                     // removed, because generated entries cannot be deleted.
                     var containsGeneratedAdjustment = (from a in vm.Adjustments
-                                                       where ((FinalPartAdjustment)a).Source ==
+                                                       where a.Source ==
                                                               MiscPartSource.Generated
                                                        select a)
                         .Any();
@@ -239,7 +239,7 @@ namespace FendeVio.Modules.Main.UI.FinalParts
                     {
                         viewModel.AdjustListItemTo0(vm);
                     }
-                    else if ((from a in vm.Adjustments where ((FinalPartAdjustment)a).Source == MiscPartSource.Inventory select a).Any())
+                    else if ((from a in vm.Adjustments where a.Source == MiscPartSource.Inventory select a).Any())
                     {
                         viewModel.ShowMessageCannotRemoveInventory();
                     }

@@ -49,7 +49,7 @@ namespace FendeVio.Modules.Main.UI.FramingSystems
                 else
                 {
                     var bom = (FramingSystemAssemblyDetailViewModel)DataContext;
-                    var rowData = (AssemblyPartViewModel)((FrameworkElement)args.Cell).DataContext;
+                    var rowData = (AssemblyPartViewModel)args.Cell.DataContext;
                     // A cleared part number leaves the row with no part. If this row is still the
                     // one being edited, the add is cancelled.
                     if (rowData.PartNumber == null)
@@ -130,7 +130,7 @@ namespace FendeVio.Modules.Main.UI.FramingSystems
                 }
                 if (row.Cells != null && row.Cells.Count > 0)
                 {
-                    var memberTypeCell = row.Cells.FirstOrDefault(c => c.Column.UniqueName == "MemberTypeName") as GridViewCell;
+                    var memberTypeCell = row.Cells.FirstOrDefault(c => c.Column.UniqueName == "MemberTypeName");
 
                     if (memberTypeCell == null || memberTypeCell.Value == null)
                     {
@@ -319,7 +319,7 @@ namespace FendeVio.Modules.Main.UI.FramingSystems
         private void PartsGridView_RowEditEnded(object sender, GridViewRowEditEndedEventArgs e)
         {
             var senderGrid = (RadGridView)sender;
-            if (((AssemblyPartViewModel)((FrameworkElement)e.Row).DataContext)?.PartNumber == null)
+            if (((AssemblyPartViewModel)e.Row.DataContext)?.PartNumber == null)
             {
                 senderGrid.Items.Remove(e.NewData);
             }
@@ -328,7 +328,7 @@ namespace FendeVio.Modules.Main.UI.FramingSystems
         private void SplicesGridView_RowEditEnded(object sender, GridViewRowEditEndedEventArgs e)
         {
             var senderGrid = (RadGridView)sender;
-            if (((AssemblyPartViewModel)((FrameworkElement)e.Row).DataContext)?.PartNumber == null)
+            if (((AssemblyPartViewModel)e.Row.DataContext)?.PartNumber == null)
             {
                 senderGrid.Items.Remove(e.NewData);
             }
@@ -423,7 +423,7 @@ namespace FendeVio.Modules.Main.UI.FramingSystems
         private void EndDamPartsGridView_RowEditEnded(object sender, GridViewRowEditEndedEventArgs e)
         {
             var senderGrid = (RadGridView)sender;
-            var row = (AssemblyPartViewModel)((FrameworkElement)e.Row).DataContext!;
+            var row = (AssemblyPartViewModel)e.Row.DataContext!;
             if (row?.PartNumber == null)
             {
                 senderGrid.Items.Remove(row);

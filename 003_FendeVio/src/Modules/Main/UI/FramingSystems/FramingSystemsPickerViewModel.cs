@@ -559,7 +559,7 @@ namespace FendeVio.Modules.Main.UI.FramingSystems
                 {
                     // The user id is the "sub" claim of the thread principal. Without a signed-in
                     // principal the pin is refused by the throw below.
-                    string userId = (string)(System.Threading.Thread.CurrentPrincipal as System.Security.Claims.ClaimsPrincipal)
+                    string userId = (System.Threading.Thread.CurrentPrincipal as System.Security.Claims.ClaimsPrincipal)
                         ?.Claims.FirstOrDefault(c => c.Type == "sub")?.Value;
 
                     if (string.IsNullOrEmpty(userId))

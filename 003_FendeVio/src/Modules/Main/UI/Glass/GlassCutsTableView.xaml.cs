@@ -147,8 +147,8 @@ public partial class GlassCutsTableView : UserControl
         if (DataContext is null || args.EditAction != GridViewEditAction.Commit) return;
 
         var viewModel = (GlassCutsTableViewModel)DataContext;
-        string uniqueName = ((GridViewCell)args.Cell).DataColumn.UniqueName;
-        GlassCutsDataRow row = (GlassCutsDataRow)((GridViewCell)args.Cell).DataContext;
+        string uniqueName = args.Cell.DataColumn.UniqueName;
+        GlassCutsDataRow row = (GlassCutsDataRow)args.Cell.DataContext;
 
         // Description is forwarded before the unchanged-value check, so picking the same product
         // again still reaches the command, under the name "SelectedGlassProduct" rather than the
@@ -199,7 +199,7 @@ public partial class GlassCutsTableView : UserControl
 
         // Rows in the grouped grid are report list items, not GlassCutsDataRow, so this cast
         // differs from the full-list handler.
-        ViewModel.UpdateGlassProduct((FinalGlassReportListItem)((GridViewCell)args.Cell).DataContext);
+        ViewModel.UpdateGlassProduct((FinalGlassReportListItem)args.Cell.DataContext);
     }
 
     private void OnGridViewLoaded(object? sender, RoutedEventArgs args)
@@ -226,14 +226,14 @@ public partial class GlassCutsTableView : UserControl
         // The print command gets the grid of the current view mode at click time, so printing
         // follows a mode switch.
         PrintListMenuItem.CommandParameter = ActiveGrid;
-        ((FrameworkElement)((Button)sender).ContextMenu).DataContext = ((Button)sender).DataContext;
+        ((Button)sender).ContextMenu.DataContext = ((Button)sender).DataContext;
         ((Button)sender).ContextMenu!.PlacementTarget = (Control)sender;
         ((Button)sender).ContextMenu!.IsOpen = true;
     }
 
     private void ExportButton_OnClick(object sender, RoutedEventArgs e)
     {
-        ((FrameworkElement)((Button)sender).ContextMenu).DataContext = ((Button)sender).DataContext;
+        ((Button)sender).ContextMenu.DataContext = ((Button)sender).DataContext;
         ((Button)sender).ContextMenu!.PlacementTarget = (Control)sender;
         ((Button)sender).ContextMenu!.IsOpen = true;
     }

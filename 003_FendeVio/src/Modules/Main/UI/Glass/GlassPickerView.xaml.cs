@@ -123,7 +123,7 @@ namespace FendeVio.Modules.Main.UI.Glass
 
             var viewModel = ((GlassPickerViewModel)DataContext);
             // The row's DataContext is passed through as the save parameter.
-            viewModel.SaveCommand.Execute(((Control)args.Cell).DataContext);
+            viewModel.SaveCommand.Execute(args.Cell.DataContext);
         }
 
         private void OnGridViewLoaded(object sender, RoutedEventArgs args)

@@ -143,7 +143,7 @@ namespace FendeVio.Modules.Main.UI.Glass
             {
                 // Enum.Parse throws on null or on a name that is not a Panes member, so a bad
                 // value never reaches the model; numeric strings parse even when undefined.
-                Panes panesEnum = (Panes)Enum.Parse(typeof(Panes), (string)value);
+                Panes panesEnum = (Panes)Enum.Parse(typeof(Panes), value);
                 SetModelProperty(
                     getter: () => Model.Panes,
                     setter: x => Model.Panes = (int)panesEnum,

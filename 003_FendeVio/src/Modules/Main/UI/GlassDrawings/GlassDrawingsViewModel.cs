@@ -538,7 +538,7 @@ public class GlassDrawingsViewModel : BindableBase,
     {
         // With fraction display on, the scale is passed as a fraction built by Fract.MakeFraction;
         // otherwise the raw SelectedScale value is passed.
-        var result = WindowManager.ShowDialog("JobAttributesView", new NavigationParameters{{"titleBlockPath", UserGlassDrawingSettings.TitleBlockFilePath}, {"scale" , IsFraction ? Fract.MakeFraction(UserGlassDrawingSettings.SelectedScale) : (object)UserGlassDrawingSettings.SelectedScale}});
+        var result = WindowManager.ShowDialog("JobAttributesView", new NavigationParameters{{"titleBlockPath", UserGlassDrawingSettings.TitleBlockFilePath}, {"scale" , IsFraction ? Fract.MakeFraction(UserGlassDrawingSettings.SelectedScale) : UserGlassDrawingSettings.SelectedScale}});
         // Anything other than an explicit true, including null from a dialog closed without a
         // choice, leaves the pages as they are.
         if (result is not true)

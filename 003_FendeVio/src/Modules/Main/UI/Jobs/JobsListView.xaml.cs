@@ -280,7 +280,7 @@ namespace FendeVio.Modules.Main.UI.Jobs
         private async void RadGridView_LoadingRowDetails(object sender, GridViewRowDetailsEventArgs e)
         {
             // e.Row is the GridViewRow being loaded
-            var row = e.Row as GridViewRow;
+            var row = e.Row;
             
             var job = row?.DataContext as JobListItem;
             

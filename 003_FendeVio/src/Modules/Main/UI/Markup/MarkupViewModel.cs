@@ -3806,7 +3806,7 @@ namespace FendeVio.Modules.Main.UI.Markup
                 {
                     // Each elevation's perimeter is multiplied by its quantity. For example, a 240
                     // perimeter with quantity 3 adds 720.
-                    totalPerimeter += (decimal)(c.Metadata.ElevationRegion?.GetPerimeter() ?? 0.0) * (decimal)c.Model.Quantity;
+                    totalPerimeter += (decimal)(c.Metadata.ElevationRegion?.GetPerimeter() ?? 0.0) * c.Model.Quantity;
                 }
             }
 

@@ -748,7 +748,7 @@ namespace FendeVio.Modules.Main.UI.Parts
 
         private void ApplyPickerTemplate(GridLayoutService.GridLayout picker)
         {
-            var liveColumns = ((System.Collections.IEnumerable)PickerViewGridView.Columns).Cast<Telerik.Windows.Controls.GridViewColumn>().ToList();
+            var liveColumns = PickerViewGridView.Columns.Cast<Telerik.Windows.Controls.GridViewColumn>().ToList();
             var byName = ColumnsByUniqueName(liveColumns);
 
             var pickerOrdered = OrderedLayoutColumns(picker);
@@ -812,7 +812,7 @@ namespace FendeVio.Modules.Main.UI.Parts
 
         private void ApplySavedColumnOrder(GridLayoutService.GridLayout saved)
         {
-            var liveColumns = ((System.Collections.IEnumerable)PickerViewGridView.Columns).Cast<Telerik.Windows.Controls.GridViewColumn>().ToList();
+            var liveColumns = PickerViewGridView.Columns.Cast<Telerik.Windows.Controls.GridViewColumn>().ToList();
             var byName = ColumnsByUniqueName(liveColumns);
 
             var ordered = new List<Telerik.Windows.Controls.GridViewColumn>();
@@ -847,7 +847,7 @@ namespace FendeVio.Modules.Main.UI.Parts
 
         private void PlaceFinishColumnsBeforeLength()
         {
-            var columns = ((System.Collections.IEnumerable)PickerViewGridView.Columns).Cast<Telerik.Windows.Controls.GridViewColumn>().OrderBy(column => column.DisplayIndex).ToList();
+            var columns = PickerViewGridView.Columns.Cast<Telerik.Windows.Controls.GridViewColumn>().OrderBy(column => column.DisplayIndex).ToList();
             var finish = columns.Where(IsFinishColumn).OrderBy(FinishTag).ToList();
             var others = columns.Where(column => !IsFinishColumn(column)).ToList();
 

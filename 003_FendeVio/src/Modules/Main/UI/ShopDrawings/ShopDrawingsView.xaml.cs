@@ -150,7 +150,7 @@ public partial class ShopDrawingsView : UserControl, IDisposable, IToasterAware
 			_errorLogger.Catch2(ex, false, LogTailContext.BuildLogTailData("ShopDrawings.Export.DXF"));
 			// ex.Message is checked for null before falling back to InnerException, so the toast
 			// shows the exception's own message whenever it has one.
-			Toaster.ShowError($"The drawings failed to export.\r\nError Message:{((ex.Message == null) ? ((object)ex.InnerException) : ((object)ex.Message))}");
+			Toaster.ShowError($"The drawings failed to export.\r\nError Message:{((ex.Message == null) ? ex.InnerException : ex.Message)}");
 		}
 	}
 
@@ -166,7 +166,7 @@ public partial class ShopDrawingsView : UserControl, IDisposable, IToasterAware
 		catch (Exception ex)
 		{
 			_errorLogger.Catch2(ex, false, LogTailContext.BuildLogTailData("ShopDrawings.Export.DWG"));
-			Toaster.ShowError($"The drawings failed to export.\r\nError Message:{((ex.Message == null) ? ((object)ex.InnerException) : ((object)ex.Message))}");
+			Toaster.ShowError($"The drawings failed to export.\r\nError Message:{((ex.Message == null) ? ex.InnerException : ex.Message)}");
 		}
 	}
 }

@@ -552,7 +552,7 @@ namespace FendeVio.Modules.Main.UI.ShopDrawings
             var result = WindowManager.ShowDialog("JobAttributesView", new NavigationParameters
             {
                 { "titleBlockPath", ShopDrawingSettingsViewModel.TitleBlockFilePath },
-                { "scale", IsFraction ? Fract.MakeFraction(ShopDrawingSettings.SelectedScale) : (object)ShopDrawingSettings.SelectedScale }
+                { "scale", IsFraction ? Fract.MakeFraction(ShopDrawingSettings.SelectedScale) : ShopDrawingSettings.SelectedScale }
             });
             // Pages are thrown away only when the dialog returns true; a cancelled dialog leaves
             // the generated pages in place.

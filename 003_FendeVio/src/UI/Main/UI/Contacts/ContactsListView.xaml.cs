@@ -102,7 +102,7 @@ namespace FendeVio.UI.Main.UI.Contacts
             }
 
             var cl_ViewModel = (ContactsListViewModel)DataContext;
-            var contactViewModel = (ContactViewModel)((Telerik.Windows.Controls.GridView.GridViewCellBase)args.Cell).ParentRow.Item;
+            var contactViewModel = (ContactViewModel)args.Cell.ParentRow.Item;
 
             // Rows with no id have never been stored, so there is nothing to update on the server.
             if(contactViewModel.Id == null)

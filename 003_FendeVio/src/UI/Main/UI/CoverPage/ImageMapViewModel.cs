@@ -85,7 +85,7 @@ namespace FendeVio.UI.Main.UI.CoverPage
                     var img = TryGetImageFromBytes(bytes);
 
                     if(img != null)
-                        Options.Add(img as BitmapImage);
+                        Options.Add(img);
                 }
 
                 if (job.Developer != null)
@@ -95,7 +95,7 @@ namespace FendeVio.UI.Main.UI.CoverPage
                     var img = TryGetImageFromBytes(bytes);
 
                     if (img != null)
-                        Options.Add(img as BitmapImage);
+                        Options.Add(img);
                 }
 
                 if (job.Architect != null)
@@ -105,7 +105,7 @@ namespace FendeVio.UI.Main.UI.CoverPage
                     var img = TryGetImageFromBytes(bytes);
 
                     if (img != null)
-                        Options.Add(img as BitmapImage);
+                        Options.Add(img);
                 }
             }
 

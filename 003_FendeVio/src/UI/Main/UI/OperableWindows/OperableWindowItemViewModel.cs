@@ -88,7 +88,7 @@ public class OperableWindowItemViewModel : BindableBase
     /// Display-only text built from the backing fields; it raises no change notification of its
     /// own, so editing Width or Height does not refresh bindings to it.
     /// </summary>
-    public string WidthXHeight => $"{(_isFraction ? Fract.MakeFraction(_width) : (object)_width)} x {(_isFraction ? Fract.MakeFraction(_height) : (object)_height)}";
+    public string WidthXHeight => $"{(_isFraction ? Fract.MakeFraction(_width) : _width)} x {(_isFraction ? Fract.MakeFraction(_height) : _height)}";
     
     /// <summary>
     /// Goes through the property setters, so each assignment raises PropertyChanged while the view

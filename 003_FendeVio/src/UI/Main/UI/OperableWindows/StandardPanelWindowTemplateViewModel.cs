@@ -81,7 +81,7 @@ public class StandardPanelWindowTemplateViewModel : OperableWindowTemplateViewMo
         {
             // Panel numbers start at 1 in model order. IndexOf returns the first match, so a
             // duplicate panel instance repeats an earlier number.
-            WindowPanels.Add(new WindowPanelViewModel(wp, swt.WindowPanels.IndexOf(wp) + 1, ((OperableWindowTemplate)swt).Type));
+            WindowPanels.Add(new WindowPanelViewModel(wp, swt.WindowPanels.IndexOf(wp) + 1, swt.Type));
         }
 
         // The summary is built before base.FromModel, because base.FromModel sets Type, which

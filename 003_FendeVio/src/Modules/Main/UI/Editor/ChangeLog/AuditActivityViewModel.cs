@@ -1192,7 +1192,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ChangeLog
             // picked at UTC+2 starts at 22:00 UTC on the previous day.
             return SinceDate.HasValue
                 ? DateTime.SpecifyKind(SinceDate.Value, DateTimeKind.Local).ToUniversalTime()
-                : (DateTime?)null;
+                : null;
         }
 
         private static string BlankToNull(string value)

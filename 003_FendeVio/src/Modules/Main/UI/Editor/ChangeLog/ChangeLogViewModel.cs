@@ -289,9 +289,9 @@ public static class ChangeLogActorResolver
 
         // Members are reached through a cast to NewCompany. This throws InvalidCastException for
         // any other Company subtype.
-        if (((NewCompany)company).Members is not null)
+        if (company.Members is not null)
         {
-            foreach (CompanyMember member in ((NewCompany)company).Members!)
+            foreach (CompanyMember member in company.Members!)
             {
                 // Later entries overwrite earlier ones with the same id, so a member record
                 // replaces the owner's formatted name.

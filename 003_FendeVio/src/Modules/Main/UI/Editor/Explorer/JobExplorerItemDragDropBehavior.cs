@@ -74,7 +74,7 @@ namespace FendeVio.Modules.Main.UI.Editor.Explorer
             tlv.QueryContinueDrag += OnQueryContinueDrag;
             tlv.Drop += OnDrop;
             tlv.DragOver += OnDragOver;
-            ((TreeListView)tlv).DragLeave += OnDragLeave;
+            tlv.DragLeave += OnDragLeave;
             tlv.DataContextChanged += OnTreeListviewDataContextChanged;
         }
 
@@ -417,7 +417,7 @@ namespace FendeVio.Modules.Main.UI.Editor.Explorer
             T frameworkElement = parent as T;
             if (frameworkElement != null && frameworkElement.Name == name)
             {
-                return (T)frameworkElement;
+                return frameworkElement;
             }
 
             int numYChildren = System.Windows.Media.VisualTreeHelper.GetChildrenCount(parent);

@@ -150,7 +150,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs
                 return;
             }
 
-            ((DoorsToolTabViewModel)DataContext).SaveDescriptionCommand.Execute(((FrameworkElement)args.Cell).DataContext);
+            ((DoorsToolTabViewModel)DataContext).SaveDescriptionCommand.Execute(args.Cell.DataContext);
         }
 
         /// <summary>
@@ -218,7 +218,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs
                 }
 
                 // Apply to the in-memory row resolved by id, then persist its command.
-                var entity = viewModel.Entrances.FirstOrDefault(e2 => ((ElevationCommand)e2.Command).Id == ((ElevationCommand)wrapped.Command).Id);
+                var entity = viewModel.Entrances.FirstOrDefault(e2 => e2.Command.Id == wrapped.Command.Id);
                 if (entity == null)
                 {
                     return;

@@ -148,7 +148,7 @@ public partial class GlassToolTabView : UserControl
 
         // The cell's DataContext is the row item; it is passed to the save command as the item to
         // persist. The second grid shares this handler, so its edits also go through this command.
-        viewModel.SaveEditToGlassProductCommand.Execute(((FrameworkElement)args.Cell).DataContext);
+        viewModel.SaveEditToGlassProductCommand.Execute(args.Cell.DataContext);
     }
     private async void PickerViewGridView_Deleted(object sender, GridViewDeletedEventArgs e)
     {

@@ -23,7 +23,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs
         {
             HeightBox.Focus();
             var viewmodel = (HorizontalToolTabAddViewModel)DataContext;
-            _wrapper = (HorizontalPositionWrapper)viewmodel.HorizontalWrapper;
+            _wrapper = viewmodel.HorizontalWrapper;
 
             if (_wrapper != null)
             {

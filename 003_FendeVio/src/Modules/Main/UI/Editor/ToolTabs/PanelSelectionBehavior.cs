@@ -379,8 +379,8 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs
                         DebugTracer.Write(DebugCategory.MetaPanel, 
                             () => $"GetPanelNumberAtPoint: Error checking panel {panel.Number}: {ex.Message}");
                         // Fallback to bounding box check
-                        if (point.X >= ((MetaColumn)panel).X && point.X <= ((MetaColumn)panel).X + panel.Width &&
-                            point.Y >= panel.Y && point.Y <= ((MetaColumn)panel).TopY)
+                        if (point.X >= panel.X && point.X <= panel.X + panel.Width &&
+                            point.Y >= panel.Y && point.Y <= panel.TopY)
                         {
                             return panel.Number;
                         }
@@ -411,10 +411,10 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs
                     try
                     {
                         // The panel is a rectangle LinearPath; use the metadata bounds of its panel
-                        double actualLeft = ((MetaColumn)entityPanel).X;
-                        double actualRight = ((MetaColumn)entityPanel).X + entityPanel.Width;
+                        double actualLeft = entityPanel.X;
+                        double actualRight = entityPanel.X + entityPanel.Width;
                         double actualBottom = entityPanel.Y;
-                        double actualTop = ((MetaColumn)entityPanel).TopY;
+                        double actualTop = entityPanel.TopY;
                         
                         bool actualIntersects = !(dragRight < actualLeft || dragLeft > actualRight || 
                                                  dragTop < actualBottom || dragBottom > actualTop);
@@ -434,10 +434,10 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs
             
             // Fallback to metadata calculations if entity bounds not available
             // Get panel bounds from metadata
-            double panelLeft = ((MetaColumn)panel).X;
-            double panelRight = ((MetaColumn)panel).X + panel.Width;
+            double panelLeft = panel.X;
+            double panelRight = panel.X + panel.Width;
             double panelBottom = panel.Y;
-            double panelTop = ((MetaColumn)panel).TopY;
+            double panelTop = panel.TopY;
             
             // Check for intersection using AABB (Axis-Aligned Bounding Box) intersection
             // Two rectangles don't intersect if one is completely to the left, right, above, or below the other
@@ -563,10 +563,10 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs
                     var panel = panelSelection.Panel;
 
                     // Check if click point intersects with panel
-                    if (((MetaColumn)panel).X < worldPoint.X &&
+                    if (panel.X < worldPoint.X &&
                         panel.Y < worldPoint.Y &&
-                        ((MetaColumn)panel).X + panel.Width > worldPoint.X &&
-                        ((MetaColumn)panel).TopY > worldPoint.Y)
+                        panel.X + panel.Width > worldPoint.X &&
+                        panel.TopY > worldPoint.Y)
                     {
                         // In single-select mode the clicked panel is always left selected, never
                         // toggled off, and every other panel is cleared first, so at most one
@@ -775,9 +775,9 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs
                 panelOutline.LineWeight = (float)adjustedLineWeight;
 
                 // Create yarn removal point indicator circle
-                double entityX = ((MetaColumn)panel).X + panel.Width / 2;
+                double entityX = panel.X + panel.Width / 2;
                 double entityY = panel.Y +
-                                 (((MetaColumn)panel).TopY - panel.Y) / 3;
+                                 (panel.TopY - panel.Y) / 3;
                 Point2D center = new Point2D(entityX, entityY);
                 // Fixed radius in world units, so the marker does not scale with the panel size.
                 var circleRegion = devDept.Eyeshot.Entities.Region.CreateCircle(devDept.Geometry.Plane.XY, center, 2.5);

@@ -39,7 +39,7 @@ public partial class AssemblyToolTabView
             return;
         }
 
-        ((AssemblyToolTabViewModel)DataContext).SaveCommand.Execute(((FrameworkElement)args.Cell).DataContext);
+        ((AssemblyToolTabViewModel)DataContext).SaveCommand.Execute(args.Cell.DataContext);
     }
 
     /// <summary>

@@ -21,7 +21,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Merge
             if (args.EditAction == GridViewEditAction.Cancel) { return; }
             // Unchanged values are ignored to avoid a redundant save.
             if (args.OldData == args.NewData) { return; }
-            ((MergeToolTabViewModel)DataContext).SaveMerge((MergeDataRow)((Control)args.Cell).DataContext);
+            ((MergeToolTabViewModel)DataContext).SaveMerge((MergeDataRow)args.Cell.DataContext);
         }
 
         private void MergesGridView_LostFocus(object sender, RoutedEventArgs e)

@@ -116,7 +116,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Panel
         /// Inserting at vertical N makes the new panel number N+1. For example, vertical 3 gives
         /// panel 4.
         /// </summary>
-        public int? InsertAtPanel => SelectedVerticalNumber.HasValue ? SelectedVerticalNumber.Value + 1 : (int?)null;
+        public int? InsertAtPanel => SelectedVerticalNumber.HasValue ? SelectedVerticalNumber.Value + 1 : null;
 
         public string PreviewText
         {
@@ -500,7 +500,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Panel
             // Zero or several verticals clear the selection, which disables Apply.
             SelectedVerticalNumber = e.VerticalNumbers.Count == 1
                 ? e.VerticalNumbers[0]
-                : (int?)null;
+                : null;
         }
 
         private void PanelSelectionBehavior_SelectedEntitiesChanged(object sender, PanelSelectionEventArgs e)

@@ -302,7 +302,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Rake
                         DrawPositionMark(SnappedWorldLocation, renderContext);
                         // Decimal mode truncates to two places rather than rounding. Example:
                         // 12.349 shows as 12.34.
-                        ActiveDrawing.DrawTextOutlined((int)snappedScreenLocation.X + 10, (int)snappedScreenLocation.Y + 10, "X = " + (IsFraction ? ConvertDoubleToInches(SnappedWorldLocation.X) : (object)(Math.Truncate(SnappedWorldLocation.X * 100.0) / 100.0)) + ", Y = " + (IsFraction ? ConvertDoubleToInches(SnappedWorldLocation.Y) : (object)(Math.Truncate(SnappedWorldLocation.Y * 100.0) / 100.0)), new Font("Tahoma", 14), Color.White, Color.Black, 2, ContentAlignment.BottomLeft);
+                        ActiveDrawing.DrawTextOutlined((int)snappedScreenLocation.X + 10, (int)snappedScreenLocation.Y + 10, "X = " + (IsFraction ? ConvertDoubleToInches(SnappedWorldLocation.X) : Math.Truncate(SnappedWorldLocation.X * 100.0) / 100.0) + ", Y = " + (IsFraction ? ConvertDoubleToInches(SnappedWorldLocation.Y) : Math.Truncate(SnappedWorldLocation.Y * 100.0) / 100.0), new Font("Tahoma", 14), Color.White, Color.Black, 2, ContentAlignment.BottomLeft);
                     }
                     renderContext.SetColorWireframe(Color.LightGray);
                 }

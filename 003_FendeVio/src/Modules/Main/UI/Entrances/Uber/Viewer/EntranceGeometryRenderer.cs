@@ -60,7 +60,7 @@ namespace FendeVio.Modules.Main.UI.Entrances.Uber.Viewer
                 {
                     entities.Add(CreateGlassFill(part, fillPattern));
                 }
-                entities.Add(CreateOutline(part, highlight.Contains(part.Kind) ? highlightColor : (Color?)null));
+                entities.Add(CreateOutline(part, highlight.Contains(part.Kind) ? highlightColor : null));
             }
 
             foreach (Entity dimension in _dimensions.Build(geometry, settings, isMetric))

@@ -108,8 +108,8 @@ namespace FendeVio.UI.Main.UI.Editor.ToolTabs.Entrances
 				
 				// Both casts assume the jamb assemblies carry a profile; any other assembly type
 				// throws InvalidCastException here.
-				double leftFrameProfile = ((AssemblyBaseWithProfile)helper.GetDoorJambAssembly(entrance.DoorFrame, AssemblyType.LeftDoorJamb, elevation)).Profile;
-				double rightFrameProfile = ((AssemblyBaseWithProfile)helper.GetDoorJambAssembly(entrance.DoorFrame, AssemblyType.RightDoorJamb, elevation)).Profile;
+				double leftFrameProfile = helper.GetDoorJambAssembly(entrance.DoorFrame, AssemblyType.LeftDoorJamb, elevation).Profile;
+				double rightFrameProfile = helper.GetDoorJambAssembly(entrance.DoorFrame, AssemblyType.RightDoorJamb, elevation).Profile;
 				
 				// Example: opening 36 with 2 left and 2 right profiles and 0.25 caulk each side
 				// gives 40.5.

@@ -38,7 +38,7 @@ namespace FendeVio.UI.Main.UI.Editor.ToolTabs.OperableWindows
             var dataContext = (OperableWindowToolTabViewModel)DataContext;
             // The edited row's template is taken from the cell's DataContext, so the grid must be
             // bound to OperableWindowTemplateViewModel items.
-            var updatedObj = (OperableWindowTemplateViewModel)((FrameworkElement)args.Cell).DataContext;
+            var updatedObj = (OperableWindowTemplateViewModel)args.Cell.DataContext;
 
             dataContext.SaveCommand.Execute(updatedObj);
         }
