@@ -89,7 +89,7 @@ namespace FendeVio.ViewModels
             if(f == null || !f.IsSupported) return null;
 
             // An unsupported finish gives null, while a supported one with no price gives 0.
-            return f.UnitPrice.GetValueOrDefault() / (decimal)(PackageQuantity > 0 ? PackageQuantity : 1);
+            return f.UnitPrice.GetValueOrDefault() / (PackageQuantity > 0 ? PackageQuantity : 1);
         }
 
         #region Model

@@ -88,7 +88,7 @@ namespace FendeVio.ViewModels
         {
             var finish = Finishes.FirstOrDefault(fp => fp.Index == index);
 
-            return finish == null || finish.IsSupported == false ? (decimal?)null : finish.UnitPrice.GetValueOrDefault() / (PackageQuantity > 0 ? PackageQuantity : 1);
+            return finish == null || finish.IsSupported == false ? null : finish.UnitPrice.GetValueOrDefault() / (PackageQuantity > 0 ? PackageQuantity : 1);
         }
 
         public Part ToModel()
