@@ -147,7 +147,7 @@ namespace FendeVio.Controls.CatalogFinishes
         {
             try
             {
-                string OldFinishName = (string)((System.Collections.Generic.IDictionary<string, object>)e.OldValues)["Name"];
+                string OldFinishName = (string)e.OldValues["Name"];
                 FinishViewModel vm = (FinishViewModel)e.NewData;
                 if(vm == null)
                 {

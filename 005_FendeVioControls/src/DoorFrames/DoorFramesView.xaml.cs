@@ -244,7 +244,7 @@ namespace FendeVio.Controls.DoorFrames
                 // the grid refilters once with the new value.
                 OperatorValueFilterDescriptorBase c = filterDescriptor.FieldFilter.Filter1;
                 c.Operator = FilterOperator.IsEqualTo;
-                c.Value = radioButtonContent as object;
+                c.Value = radioButtonContent;
             }
             catch (Exception ex)
             {
@@ -296,11 +296,11 @@ namespace FendeVio.Controls.DoorFrames
                 // Use the mapping if it is provided, otherwise use the content of the button
                 if (contentToFilterMapping != null && contentToFilterMapping.ContainsKey(radioButtonContent))
                 {
-                    c.Value = contentToFilterMapping[radioButtonContent] as object;
+                    c.Value = contentToFilterMapping[radioButtonContent];
                 }
                 else
                 {
-                    c.Value = radioButtonContent as object;
+                    c.Value = radioButtonContent;
                 }
             }
             catch (Exception ex)

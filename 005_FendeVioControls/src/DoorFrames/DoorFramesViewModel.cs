@@ -468,7 +468,7 @@ namespace FendeVio.Controls.DoorFrames
             {
                 if (e.EditOperationType == Telerik.Windows.Controls.GridView.GridViewEditOperationType.Edit)
                 {
-                    var doorFrame = (DoorFrame)((RadRowItem)e.Row).Item;
+                    var doorFrame = (DoorFrame)e.Row.Item;
 
                     if (String.IsNullOrWhiteSpace(doorFrame.Description))
                     {

@@ -281,7 +281,7 @@ namespace FendeVio.Controls.Doors
             // Columns are looked up by unique name, which here equals the Door property name.
             // Renaming a binding path breaks this lookup.
             IColumnFilterDescriptor columnFilter = SystemsGrid.Columns[columnName].ColumnFilterDescriptor;
-            ((ISuspendNotifications)columnFilter).SuspendNotifications();
+            columnFilter.SuspendNotifications();
             try
             {
                 // Content that is not a float ends the method before Clear, so the column keeps
@@ -304,7 +304,7 @@ namespace FendeVio.Controls.Doors
             { }
             finally
             {
-                ((ISuspendNotifications)columnFilter).ResumeNotifications();
+                columnFilter.ResumeNotifications();
             }
         }
 
@@ -322,7 +322,7 @@ namespace FendeVio.Controls.Doors
         private void SetFilter(string columnName, RadRadioButton checkedRadioButton, Dictionary<string,string> contentToFilterMapping = null)
         {
             IColumnFilterDescriptor columnFilter = SystemsGrid.Columns[columnName].ColumnFilterDescriptor;
-            ((ISuspendNotifications)columnFilter).SuspendNotifications();
+            columnFilter.SuspendNotifications();
             try
             {
                 // Only string content is used; anything else leaves the existing filter in place.
@@ -350,7 +350,7 @@ namespace FendeVio.Controls.Doors
             { }
             finally
             {
-                ((ISuspendNotifications)columnFilter).ResumeNotifications();
+                columnFilter.ResumeNotifications();
             }
         }
 

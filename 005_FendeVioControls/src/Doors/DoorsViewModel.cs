@@ -356,7 +356,7 @@ namespace FendeVio.Controls.Doors
                 {
                     // The row's Item is the new Door being entered. All rules below run, so every
                     // failing field is reported at once instead of only the first.
-                    var newItem = (Door)((RadRowItem)e.Row).Item;
+                    var newItem = (Door)e.Row.Item;
 
                     // description must not be empty
                     if (string.IsNullOrWhiteSpace(newItem.Description))

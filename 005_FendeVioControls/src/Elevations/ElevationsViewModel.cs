@@ -421,7 +421,7 @@ namespace FendeVio.Controls.Elevations
             {
                 if (e.EditOperationType == GridViewEditOperationType.Edit)
                 {
-                    var elevation = (ElevationModel)(e.Row as RadRowItem).Item;
+                    var elevation = (ElevationModel)e.Row.Item;
 
                     if (string.IsNullOrWhiteSpace(elevation.Name))
                     {

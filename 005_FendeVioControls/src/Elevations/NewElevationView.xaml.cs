@@ -27,10 +27,10 @@ namespace FendeVio.Controls.Elevations
         {
             // Focus is deferred to ContextIdle so it runs after layout and the hosting dialog have
             // finished taking focus, which would otherwise steal it back.
-            Dispatcher.BeginInvoke((Action) (() =>
+            Dispatcher.BeginInvoke(() =>
             {
                 this.DescriptionTextBox.Focus();
-            }), DispatcherPriority.ContextIdle);
+            }, DispatcherPriority.ContextIdle);
         }
 
         private void TextBox_IsKeyboardFocusedChanged(object sender, DependencyPropertyChangedEventArgs e)

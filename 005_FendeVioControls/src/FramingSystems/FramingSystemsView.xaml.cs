@@ -73,10 +73,10 @@ namespace FendeVio.Controls.FramingSystems
                 // Scrolling is queued on the dispatcher so it runs after the grid has finished
                 // handling the selection change. The selected item is read again when the queued
                 // call runs, not captured now.
-                this.SystemsGrid.Dispatcher.BeginInvoke((Action)(() =>
+                this.SystemsGrid.Dispatcher.BeginInvoke(() =>
                 {
                     this.SystemsGrid.ScrollIntoViewAsync(this.SystemsGrid.SelectedItem, null);
-                }));
+                });
             }
         }
     }

@@ -163,7 +163,7 @@ namespace FendeVio.Controls.Hardware
             {
                 // Scrolling is deferred through the dispatcher so it runs after the selection
                 // change has finished.
-                HardwareGrid.Dispatcher.BeginInvoke((Action)(() => HardwareGrid.ScrollIntoViewAsync(HardwareGrid.SelectedItem)));
+                HardwareGrid.Dispatcher.BeginInvoke(() => HardwareGrid.ScrollIntoViewAsync(HardwareGrid.SelectedItem));
             }
         }
 

@@ -93,10 +93,10 @@ namespace FendeVio.Controls.Parts
                 System.ComponentModel.DataAnnotations.ValidationResult result;
 
                 if (e.EditOperationType == GridViewEditOperationType.Insert)
-                    result = viewModel.ValidationNewPartType(((PartTypeListItem) ((RadRowItem) e.Row).Item).PartType);
+                    result = viewModel.ValidationNewPartType(((PartTypeListItem) e.Row.Item).PartType);
                 else
                 {
-                    var newPartType = ((PartTypeListItem) ((RadRowItem) e.Row).Item).PartType;
+                    var newPartType = ((PartTypeListItem) e.Row.Item).PartType;
                     var oldPartType = (string) e.OldValues["PartType"];
 
                     if (oldPartType == newPartType) return;
