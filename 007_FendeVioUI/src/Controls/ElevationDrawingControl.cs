@@ -407,10 +407,10 @@ namespace FendeVio.UI.Controls
             {
                 // Pan and measure are deferred with BeginInvoke so the toolbar click finishes
                 // before the interactive command starts waiting for input.
-                this.BeginInvoke((Action)(() =>
+                this.BeginInvoke(() =>
                 {
                     Document.CommandAction.Pan();
-                }));
+                });
             }
             else if (itemName == "zoomToFitButton")
             {
@@ -437,14 +437,14 @@ namespace FendeVio.UI.Controls
             }
             else if (itemName == "measureButton")
             {
-                this.BeginInvoke((Action)(() =>
+                this.BeginInvoke(() =>
                 {
                     var pt = (gPoint)Document.Model.ActionUtility.getUserPoint();
                     // A cancelled point pick gives null, in which case no distance is asked for
                     // and no message is shown.
                     double? result = pt != null ? Document.Model.ActionUtility.getUserDist(pt) as double? : null;
                     if(result != null) MessageBox.Show(result.ToString());
-                }));
+                });
             }
             else if (e.ClickedItem.GetType().Name == "ToolStripSplitButton")
             { /* do nothing, marker */ }

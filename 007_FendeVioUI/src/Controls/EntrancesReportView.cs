@@ -463,7 +463,7 @@ namespace FendeVio.UI.Controls
 			// 
 			// CloseButton
 			// 
-			this.CloseButton.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right)));
+			this.CloseButton.Anchor = (System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right);
 			this.CloseButton.Location = new System.Drawing.Point(597, 373);
 			this.CloseButton.Name = "CloseButton";
 			this.CloseButton.Size = new System.Drawing.Size(90, 25);
@@ -473,9 +473,9 @@ namespace FendeVio.UI.Controls
 			// 
 			// radGridView1
 			// 
-			this.radGridView1.Anchor = ((System.Windows.Forms.AnchorStyles)((((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom) 
+			this.radGridView1.Anchor = (((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom) 
             | System.Windows.Forms.AnchorStyles.Left) 
-            | System.Windows.Forms.AnchorStyles.Right)));
+            | System.Windows.Forms.AnchorStyles.Right);
 			this.radGridView1.AutoScroll = true;
 			this.radGridView1.BackColor = System.Drawing.SystemColors.Control;
 			this.radGridView1.Cursor = System.Windows.Forms.Cursors.Default;
@@ -568,7 +568,7 @@ namespace FendeVio.UI.Controls
 			// 
 			// EditDoorFrameButton
 			// 
-			this.EditDoorFrameButton.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left)));
+			this.EditDoorFrameButton.Anchor = (System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left);
 			this.EditDoorFrameButton.Location = new System.Drawing.Point(6, 373);
 			this.EditDoorFrameButton.Name = "EditDoorFrameButton";
 			this.EditDoorFrameButton.Size = new System.Drawing.Size(121, 23);
@@ -578,7 +578,7 @@ namespace FendeVio.UI.Controls
 			// 
 			// EditDoorButton
 			// 
-			this.EditDoorButton.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left)));
+			this.EditDoorButton.Anchor = (System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left);
 			this.EditDoorButton.Location = new System.Drawing.Point(133, 373);
 			this.EditDoorButton.Name = "EditDoorButton";
 			this.EditDoorButton.Size = new System.Drawing.Size(121, 23);

@@ -1184,9 +1184,9 @@ namespace FendeVio.UI.Controls
         public void SelectPart(string partNumber) {
             // Selection is posted to the UI thread and runs after pending messages, such as a grid
             // rebind, have been handled.
-            this.BeginInvoke((Action)(() => {
+            this.BeginInvoke(() => {
                 this._selectPart(partNumber);
-            }));
+            });
         }
 
         private void _selectPart(string partNumber) {

@@ -546,9 +546,9 @@ namespace FendeVio.UI.Controls
 			// 
 			// radGridView1
 			// 
-			this.radGridView1.Anchor = ((System.Windows.Forms.AnchorStyles)((((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom) 
+			this.radGridView1.Anchor = (((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom) 
             | System.Windows.Forms.AnchorStyles.Left) 
-            | System.Windows.Forms.AnchorStyles.Right)));
+            | System.Windows.Forms.AnchorStyles.Right);
 			this.radGridView1.BackColor = System.Drawing.SystemColors.Control;
 			this.radGridView1.Cursor = System.Windows.Forms.Cursors.Default;
 			this.radGridView1.Font = new System.Drawing.Font("Segoe UI", 8.25F);
@@ -746,7 +746,7 @@ namespace FendeVio.UI.Controls
 			// 
 			// ExportButton
 			// 
-			this.ExportButton.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left)));
+			this.ExportButton.Anchor = (System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left);
 			this.ExportButton.Location = new System.Drawing.Point(0, 430);
 			this.ExportButton.Name = "ExportButton";
 			this.ExportButton.Size = new System.Drawing.Size(125, 25);
@@ -757,7 +757,7 @@ namespace FendeVio.UI.Controls
 			// 
 			// DeleteStockButton
 			// 
-			this.DeleteStockButton.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left)));
+			this.DeleteStockButton.Anchor = (System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left);
 			this.DeleteStockButton.Location = new System.Drawing.Point(207, 430);
 			this.DeleteStockButton.Name = "DeleteStockButton";
 			this.DeleteStockButton.Size = new System.Drawing.Size(90, 25);
@@ -768,7 +768,7 @@ namespace FendeVio.UI.Controls
 			// 
 			// AddStockButton
 			// 
-			this.AddStockButton.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left)));
+			this.AddStockButton.Anchor = (System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left);
 			this.AddStockButton.Location = new System.Drawing.Point(303, 430);
 			this.AddStockButton.Name = "AddStockButton";
 			this.AddStockButton.Size = new System.Drawing.Size(90, 25);
@@ -779,7 +779,7 @@ namespace FendeVio.UI.Controls
 			// 
 			// CloseButton
 			// 
-			this.CloseButton.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right)));
+			this.CloseButton.Anchor = (System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right);
 			this.CloseButton.Location = new System.Drawing.Point(901, 430);
 			this.CloseButton.Name = "CloseButton";
 			this.CloseButton.Size = new System.Drawing.Size(90, 25);
@@ -790,7 +790,7 @@ namespace FendeVio.UI.Controls
 			// 
 			// PrintReportsButton
 			// 
-			this.PrintReportsButton.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right)));
+			this.PrintReportsButton.Anchor = (System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right);
 			this.PrintReportsButton.Items.AddRange(new Telerik.WinControls.RadItem[] {
             this.radMenuItem1,
             this.PrintLinealReportButton});
@@ -816,7 +816,7 @@ namespace FendeVio.UI.Controls
 			// 
 			// OpenSettingsButton
 			// 
-			this.OpenSettingsButton.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right)));
+			this.OpenSettingsButton.Anchor = (System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right);
 			this.OpenSettingsButton.Location = new System.Drawing.Point(589, 430);
 			this.OpenSettingsButton.Name = "OpenSettingsButton";
 			this.OpenSettingsButton.Size = new System.Drawing.Size(90, 25);

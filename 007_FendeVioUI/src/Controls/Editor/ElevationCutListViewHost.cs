@@ -63,7 +63,7 @@ namespace FendeVio.UI.Controls.Editor
             kernel = diProxy.Kernel;
 
             _view = kernel.Get<ElevationCutListView>();
-            elementHost1.Child = (System.Windows.UIElement)_view;
+            elementHost1.Child = _view;
             _viewModel = kernel.Get<ElevationCutListViewModel>();
             _view.DataContext = _viewModel;  
         }

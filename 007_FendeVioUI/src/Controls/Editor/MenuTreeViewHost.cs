@@ -57,7 +57,7 @@ namespace FendeVio.UI.Controls.Editor
             kernel = kernelProxy.Kernel;
             
             _view = kernel.Get<MenuTreeView>();
-            elementHost1.Child = (System.Windows.UIElement)_view;
+            elementHost1.Child = _view;
             _viewModel = kernel.Get<MenuTreeViewModel>();
             _view.DataContext = _viewModel;
             _viewModel.MenuItemClicked += _viewModel_MenuItemClicked;

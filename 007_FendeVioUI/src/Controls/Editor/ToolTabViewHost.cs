@@ -86,7 +86,7 @@ namespace FendeVio.UI.Controls.Editor
                 // The view is reused across calls, and only the view model is replaced.
                 if (_view == null)
                     _view = kernel.Get<EntrancesToolTabView>();
-                elementHost1.Child = (System.Windows.UIElement)_view;
+                elementHost1.Child = _view;
             }
             else
             {
