@@ -53,7 +53,7 @@ namespace FendeVio.UI.Common.Behaviors
 
 			NotifyCollectionChangedEventHandler handler = (sender, e2) =>
 			{
-				var args = e2 as NotifyCollectionChangedEventArgs;
+				var args = e2;
 
 				if (args.Action == NotifyCollectionChangedAction.Reset)
 				{

@@ -593,7 +593,7 @@ public class WindowNavigationService : IWindowNavigationService
 			return;
 		}
 
-		(value.Window as System.Windows.Window).Close();
+		value.Window.Close();
 	}
 
 	private void SetWindowManager(FrameworkElement view, IWindowManager windowManager)

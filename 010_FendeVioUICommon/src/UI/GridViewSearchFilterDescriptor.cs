@@ -63,7 +63,7 @@ namespace FendeVio.UI.Common.UI
                     // DisplayPartNumber column is assumed.
                     displayPartNumberFilterDescriptor = new CompositeFilterDescriptor { LogicalOperator = FilterCompositionLogicalOperator.Or };
                     displayPartNumberFilterDescriptor.FilterDescriptors.Add(new FilterDescriptor(member, FilterOperator.Contains, value));
-                    displayPartNumberFilterDescriptor.FilterDescriptors.Add(new FilterDescriptor(member, FilterOperator.Contains, value is string ? (object)Part.InvalidPartNumberRe.Replace((string)value, string.Empty) : OperatorValueFilterDescriptorBase.UnsetValue));
+                    displayPartNumberFilterDescriptor.FilterDescriptors.Add(new FilterDescriptor(member, FilterOperator.Contains, value is string ? Part.InvalidPartNumberRe.Replace((string)value, string.Empty) : OperatorValueFilterDescriptorBase.UnsetValue));
 
                     this.FilterDescriptors.Add(displayPartNumberFilterDescriptor);
                 }
