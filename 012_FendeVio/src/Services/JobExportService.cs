@@ -94,7 +94,7 @@ namespace FendeVio.Services
         {
             // attach list of Plant-On Finishes in the job
             if (!isBackupDB)
-                job.Finishes = (List<Finish>)_finishService.Find();
+                job.Finishes = _finishService.Find();
 
             // load master Labor
             job.LaborLineItems = jobLaborService.FindListByJobId(job.Id);

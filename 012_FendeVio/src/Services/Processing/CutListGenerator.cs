@@ -70,7 +70,7 @@ namespace FendeVio.Services.Processing
                     // LengthX is preferred, and LengthY is used only when LengthX is not positive.
                     // A non-positive result adds no items.
                     var length = jobCut.LengthX > 0 ? jobCut.LengthX : jobCut.LengthY;
-                    length = MathEx.RoundDownToPrecision(length, (int)elevation.Settings.Precision);
+                    length = MathEx.RoundDownToPrecision(length, elevation.Settings.Precision);
                     int j = 1;
                     // A cut longer than usable stock is split into bar-sized pieces, e.g. 300 on
                     // 288 stock with 2 of cleanup becomes 286 and 14.
