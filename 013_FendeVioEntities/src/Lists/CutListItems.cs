@@ -39,7 +39,7 @@ namespace FendeVio.Entities.Lists
 
         IEnumerator ICutListItems.GetEnumerator()
         {
-            return (IEnumerator)GetEnumerator();
+            return GetEnumerator();
         }
 
         /// <summary>

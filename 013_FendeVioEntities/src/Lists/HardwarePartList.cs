@@ -29,7 +29,7 @@ namespace FendeVio.Entities.Lists
         /// </summary>
         IEnumerator IHardwarePartList.GetEnumerator()
         {
-            return (IEnumerator)GetEnumerator();
+            return GetEnumerator();
         }
 
 

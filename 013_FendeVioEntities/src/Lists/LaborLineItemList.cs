@@ -32,7 +32,7 @@ namespace FendeVio.Entities.Lists
         /// </summary>
         IEnumerator ILaborLineItemList.GetEnumerator()
         {
-            return (IEnumerator)GetEnumerator();
+            return GetEnumerator();
         }
 
 

@@ -37,7 +37,7 @@ namespace FendeVio.Entities.Lists
         /// </summary>
         IEnumerator IMiscPartList.GetEnumerator()
         {
-            return (IEnumerator)GetEnumerator();
+            return GetEnumerator();
         }
     }
 }

@@ -37,7 +37,7 @@ namespace FendeVio.Entities.Lists
         /// </summary>
         IEnumerator IObjectList.GetEnumerator()
         {
-            return (IEnumerator)GetEnumerator();
+            return GetEnumerator();
         }
     }
 }

@@ -66,7 +66,7 @@ namespace FendeVio.Entities.Lists
 
         IEnumerator IPartList.GetEnumerator()
         {
-            return (IEnumerator)GetEnumerator();
+            return GetEnumerator();
         }
 
     }

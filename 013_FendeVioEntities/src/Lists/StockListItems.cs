@@ -30,7 +30,7 @@ namespace FendeVio.Entities.Lists
         /// </summary>
         IEnumerator IStockListItems.GetEnumerator()
         {
-            return (IEnumerator)GetEnumerator();
+            return GetEnumerator();
         }
     }
 }

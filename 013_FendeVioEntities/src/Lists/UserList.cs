@@ -36,7 +36,7 @@ namespace FendeVio.Entities.Lists
         /// </summary>
         IEnumerator IUserList.GetEnumerator()
         {
-            return (IEnumerator)GetEnumerator();
+            return GetEnumerator();
         }
     }
 }
