@@ -178,10 +178,10 @@ namespace ValvoTec.Controls.Input
             var tb = this;
             // Selection is queued on the dispatcher because selecting inside the focus handler can
             // be undone by the click that gave focus.
-            Dispatcher.BeginInvoke((Action)(() =>
+            Dispatcher.BeginInvoke(() =>
             {
                 tb.SelectAll();
-            }));
+            });
 
             base.OnGotFocus(e);
         }

@@ -171,10 +171,10 @@ namespace ValvoTec.Controls.Input
         protected override void OnGotFocus(RoutedEventArgs e)
         {
             var tb = this;
-            Dispatcher.BeginInvoke((Action)(() =>
+            Dispatcher.BeginInvoke(() =>
             {
                 tb.SelectAll();
-            }));
+            });
 
             base.OnGotFocus(e);
         }
