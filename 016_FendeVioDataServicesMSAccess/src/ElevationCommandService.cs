@@ -341,8 +341,8 @@ namespace FendeVio.Data.Services.MSAccess
                 CommandName = (string)f[ComTypeFieldName].Value,
                 Index = (int)f[ComIndexFieldName].Value,
                 Label = f[LabelFieldName].Value as string ?? string.Empty,
-                Panel = (int)(f[Pan1FieldName].Value as short?).GetValueOrDefault(),
-                EndPanel = (int)(f[Pan2FieldName].Value as short?).GetValueOrDefault(),
+                Panel = (f[Pan1FieldName].Value as short?).GetValueOrDefault(),
+                EndPanel = (f[Pan2FieldName].Value as short?).GetValueOrDefault(),
                 Quantity = (short)f[QuantityFieldName].Value,
             };
 

@@ -160,7 +160,7 @@ namespace FendeVio.Data.Services.MSAccess
             var finishes = new Finishes();
             // The FinishID column comes back as a boxed short, so it is unboxed as short first.
             // Casting it straight to int would throw InvalidCastException.
-            finishes.Id = (int)(short)f[FinishIdFieldName].Value;
+            finishes.Id = (short)f[FinishIdFieldName].Value;
 
             // The list always holds ten entries, with Index running from 0 to 9, so code that
             // reads finishes[0] to finishes[9] can count on it.

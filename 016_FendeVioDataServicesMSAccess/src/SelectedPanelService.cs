@@ -91,11 +91,11 @@ namespace FendeVio.Data.Services.MSAccess
             {
                 JobId = (int) f[JobIdFieldName].Value,
                 ElevationId = (int) f[ElevationIdFieldName].Value,
-                PartId = (int) (f[PartIdFieldName].Value as int?).GetValueOrDefault(),
+                PartId = (f[PartIdFieldName].Value as int?).GetValueOrDefault(),
                 CommandName = (string) f[ComTypeFieldName].Value,
                 Index = (int) f[ComIndexFieldName].Value,
-                PanelNumber = (short) (f[PanNoFieldName].Value as short?).GetValueOrDefault(),
-                Quantity = (int) (f[QuantityFieldName].Value as int?).GetValueOrDefault(),
+                PanelNumber = (f[PanNoFieldName].Value as short?).GetValueOrDefault(),
+                Quantity = (f[QuantityFieldName].Value as int?).GetValueOrDefault(),
                 LengthAdjustment = (float) (f[PlusMinusFieldName].Value as float?).GetValueOrDefault()
             };
 

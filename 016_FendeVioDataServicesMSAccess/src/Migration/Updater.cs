@@ -105,7 +105,7 @@ namespace FendeVio.Data.Services.MSAccess.Migration
         else
         {
           // A NULL or non-integer iValue counts as 0, which also re-runs every legacy step.
-          versionNumber = (int)(oMasterRS.Fields["iValue"].Value as int? ?? 0);
+          versionNumber = oMasterRS.Fields["iValue"].Value as int? ?? 0;
         }
 
         // The same Recordset object is opened again in RunLegacyMasterMigrations when the version

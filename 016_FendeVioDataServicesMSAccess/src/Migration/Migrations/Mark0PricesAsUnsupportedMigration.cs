@@ -130,7 +130,7 @@ namespace FendeVio.Data.Services.MSAccess.Migration.Migrations
                 }
                 // A null price also counts as not equal to 0, but by then the null flag already
                 // rejects the row.
-                if (curPrice != (decimal)0)
+                if (curPrice != 0)
                 {
                     anyFinishColumnIsNon0Price = true;
                 }
@@ -160,7 +160,7 @@ namespace FendeVio.Data.Services.MSAccess.Migration.Migrations
                 int finishIndex = supportedFinishIndices[idx];
                 string finishColumn = $"pPrice{finishIndex}";
                 decimal? curPrice = rs.Fields[finishColumn].Value as decimal?;
-                if (curPrice.HasValue && curPrice == (decimal)0)
+                if (curPrice.HasValue && curPrice == 0)
                 {
                     setZeroNulllStatements.Add($"[{finishColumn}] = NULL");
                 }
