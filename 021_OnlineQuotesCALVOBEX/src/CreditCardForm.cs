@@ -1001,7 +1001,7 @@ namespace OnlineQuotes_CALVOBEX
 			// 
 			// lblHeading
 			// 
-			this.lblHeading.Font = new System.Drawing.Font("Microsoft Sans Serif", 9.25F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
+			this.lblHeading.Font = new System.Drawing.Font("Microsoft Sans Serif", 9.25F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, 0);
 			this.lblHeading.Location = new System.Drawing.Point(19, 16);
 			this.lblHeading.Name = "lblHeading";
 			this.lblHeading.Size = new System.Drawing.Size(168, 23);
