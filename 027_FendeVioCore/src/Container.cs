@@ -913,7 +913,7 @@ namespace FendeVio.Core
 
         public NavigationWrapper GetNavigationWrapper()
         {
-            return (NavigationWrapper)Instance.Get<NavigationWrapper>();
+            return Instance.Get<NavigationWrapper>();
         }
 
         public CatalogUpdateService GetCatalogUpdateService()
@@ -982,7 +982,7 @@ namespace FendeVio.Core
 
         public VendorBackupService CreateVendorBackupService()
         {
-            return (VendorBackupService)Instance.Get<VendorBackupService>();
+            return Instance.Get<VendorBackupService>();
         }
 
         public Updater CreateUpdater()
@@ -1008,7 +1008,7 @@ namespace FendeVio.Core
         {
             // Built directly with the given cut values, because Ninject cannot supply the four
             // primitive constructor arguments.
-            return (StockListItem)(new StockListItem(length, cleanupFromStart, cleanupFromEnd, sawBladeKerf));
+            return new StockListItem(length, cleanupFromStart, cleanupFromEnd, sawBladeKerf);
         }
 
         public LinealReportData CreateLinealReportData()

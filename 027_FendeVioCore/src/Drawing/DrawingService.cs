@@ -743,12 +743,12 @@ namespace FendeVio.Core.Drawing
                 var leftGlass = glassDims.FirstOrDefault(d => d.Side == Side.Left);
                 if (leftGlass != null)
                 {
-                    infoStr += $"L: {(_isFraction ? Fract.MakeFraction(leftGlass.Length) : (object)leftGlass.Length)} ";
+                    infoStr += $"L: {(_isFraction ? Fract.MakeFraction(leftGlass.Length) : leftGlass.Length)} ";
                 }
                 var rightGlass = glassDims.FirstOrDefault(d => d.Side == Side.Right);
                 if (rightGlass != null)
                 {
-                    infoStr += $"\r\nR: {(_isFraction ? Fract.MakeFraction(rightGlass.Length) : (object)rightGlass.Length)} ";
+                    infoStr += $"\r\nR: {(_isFraction ? Fract.MakeFraction(rightGlass.Length) : rightGlass.Length)} ";
                 }
                 var bottoms = glassDims.Where(d => d.Side == Side.Bottom).OrderBy(d => d.StartPointX);
                 // Where never returns null, so this check is always true. An empty bottom set
@@ -757,14 +757,14 @@ namespace FendeVio.Core.Drawing
                 {
                     if (bottoms.Count() == 1)
                     {
-                        infoStr += $"\r\nW: {(_isFraction ? Fract.MakeFraction(bottoms.First().Length) : (object)bottoms.First().Length)} ";
+                        infoStr += $"\r\nW: {(_isFraction ? Fract.MakeFraction(bottoms.First().Length) : bottoms.First().Length)} ";
                     }
                     else
                     {
                         int i = 1;
                         foreach (var b in bottoms)
                         {
-                            infoStr += ($"\r\nB{i}: {(_isFraction ? Fract.MakeFraction(b.Length) : (object)b.Length)}");
+                            infoStr += ($"\r\nB{i}: {(_isFraction ? Fract.MakeFraction(b.Length) : b.Length)}");
                             i++;
                         }
                     }
