@@ -210,7 +210,7 @@ namespace ADODB
                             var declared = row["type"] as string;
                             var type = JetTypes.FromDeclared(declared) ?? DataTypeEnum.adVarWChar;
                             rs.AddRow(null, null, t, name, (int)(long)row["cid"] + 1, (long)row["notnull"] == 0, (int)type,
-                                type == DataTypeEnum.adVarWChar ? (object)JetTypes.DefinedSize(declared, type) : DBNull.Value, row["dflt_value"]);
+                                type == DataTypeEnum.adVarWChar ? JetTypes.DefinedSize(declared, type) : DBNull.Value, row["dflt_value"]);
                         }
                     }
                     return rs.Ready();

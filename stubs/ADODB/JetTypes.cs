@@ -70,7 +70,7 @@ namespace ADODB
         public static object ToClr(object raw, DataTypeEnum type)
         {
             // A Yes/No field is never Null in Jet: an unset one reads as No.
-            if (raw == null || raw is DBNull) return type == DataTypeEnum.adBoolean ? (object)false : DBNull.Value;
+            if (raw == null || raw is DBNull) return type == DataTypeEnum.adBoolean ? false : DBNull.Value;
             var inv = CultureInfo.InvariantCulture;
             try
             {
@@ -97,7 +97,7 @@ namespace ADODB
                         return Convert.ToString(raw, inv);
                 }
             }
-            catch (FormatException) { return raw is long lg ? (object)(int)lg : raw; }
+            catch (FormatException) { return raw is long lg ? (int)lg : raw; }
             catch (InvalidCastException) { return raw; }
             catch (OverflowException) { return raw; }
         }

@@ -280,7 +280,7 @@ namespace ADODB
             var op = m.Groups[2].Value.ToUpperInvariant();
             var literal = m.Groups[3].Value;
             object wanted = literal.StartsWith("'") || literal.StartsWith("#")
-                ? (object)literal.Trim('\'', '#').Replace("''", "'")
+                ? literal.Trim('\'', '#').Replace("''", "'")
                 : double.Parse(literal, CultureInfo.InvariantCulture);
             int step = SearchDirection == SearchDirectionEnum.adSearchBackward ? -1 : 1;
             for (int p = position + SkipRecords * step; p >= 0 && p < Rows.Count; p += step)

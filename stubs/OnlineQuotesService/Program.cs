@@ -30,7 +30,7 @@ app.MapPost("/{**path}", async (HttpContext context) =>
         var call = Soap.Read(body);
         (object? result, Type type) = call.Operation switch
         {
-            "LookupCustomer" => ((object?)customers.LookupCustomer(call.Text("AuthCode"), call.Text("Lookup")), typeof(CommitQuoteCustomer)),
+            "LookupCustomer" => (customers.LookupCustomer(call.Text("AuthCode"), call.Text("Lookup")), typeof(CommitQuoteCustomer)),
             "SetTakenBy" => (commitQuote.SetTakenBy(call.Text("CallingApp")), typeof(ApplicationID)),
             "ProcessCalvobexQuote" or "ProcessQuote" => (commitQuote.ProcessQuote(call.Object<Quote>("Quote"), call.Text("ApplicationExe")), typeof(Quote)),
             "QuoteStatus" => (commitQuote.QuoteStatus(call.Text("QuoteNo"), call.Bool("HeaderOnly")), typeof(Quote)),

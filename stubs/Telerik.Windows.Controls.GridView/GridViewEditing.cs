@@ -51,7 +51,7 @@ namespace Telerik.Windows.Controls.GridView
 
         public bool IsSynchronized => false;
 
-        public int Add(object value) => ((IList)_items).Add(value);
+        public int Add(object value) => _items.Add(value);
 
         public void Clear() => _items.Clear();
 
@@ -63,7 +63,7 @@ namespace Telerik.Windows.Controls.GridView
 
         public void RemoveAt(int index) => _items.RemoveAt(index);
 
-        public void CopyTo(Array array, int index) => ((ICollection)_items).CopyTo(array, index);
+        public void CopyTo(Array array, int index) => _items.CopyTo(array, index);
 
         public int Count => _items.Count;
 
