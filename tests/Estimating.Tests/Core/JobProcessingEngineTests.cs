@@ -70,7 +70,7 @@ public class JobProcessingEngineTests
         var job = CoreJobBuilder.BuildJob(withDoor: false, withHorizontal: false);
         var system = job.FramingSystems[0];
         system.VerticalSsgAdaptorIsFullWidth = true;
-        ((FramingSystemAssembly)system.Assemblies.Single(a => a.Type == AssemblyType.Vertical)).IsSsg = true;
+        system.Assemblies.Single(a => a.Type == AssemblyType.Vertical).IsSsg = true;
         system.SsgGlazingOptions = new[] { new GlazingOption { GlassThickness = system.GlassThickness, InteriorAdaptor = "ADPT" } };
         job.Parts.Add(new Part("ADPT", "v1") { DisplayPartNumber = "ADPT", Handling = PartHandling.Optimize, Length = 288 });
         job.Elevations[0].Commands.Add(new FendeVio.Models.Commands.HorizontalCommand { Panels = new[] { 2 }, Y = 30 });

@@ -41,7 +41,7 @@ public class GlassProductBuilderTests
         });
         var api = Proxy<IApiClient>((name, _) => name switch
         {
-            "get_GlassTypes" => (object)glassTypes,
+            "get_GlassTypes" => glassTypes,
             "get_JobPatchClient" => patch,
             _ => null,
         });

@@ -40,7 +40,7 @@ public class GlassTests
         });
         var api = DispatchProxy<IApiClient>((name, _) => name switch
         {
-            "get_GlassTypes" => (object)glassTypes,
+            "get_GlassTypes" => glassTypes,
             "get_GlassProducts" => glassProducts,
             _ => null,
         });

@@ -25,7 +25,7 @@ public class NewElevationTests
     {
         var fresh = new DoorFrame("Fresh") { Id = "f1", DatasetId = "d1" };
         var frames = Fake.Of<IDoorFramesService>(out var framesFake);
-        framesFake.On(nameof(IDoorFramesService.GetByIdAsync), args => Task.FromResult((DoorFrame)((string)args![0]! == "f1" ? fresh : null!)));
+        framesFake.On(nameof(IDoorFramesService.GetByIdAsync), args => Task.FromResult((string)args![0]! == "f1" ? fresh : null!));
         var api = Fake.Of<IApiClient>(out var apiFake);
         apiFake.On("get_DoorFrames", _ => frames);
         var windows = Fake.Of<IWindowManager>(out var windowsFake);

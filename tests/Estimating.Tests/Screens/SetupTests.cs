@@ -42,7 +42,7 @@ public class SetupTests
             {
                 "GetPredefinedAsync" => Task.FromResult(predefined),
                 "GetAllAsync" => Task.FromResult(new List<Vendor> { existing }),
-                "CopyPredefinedAsync" => Task.FromResult(new Vendor((string)Record(copied, (string)a![0]!)! + "-copy", "copy")),
+                "CopyPredefinedAsync" => Task.FromResult(new Vendor(Record(copied, (string)a![0]!)! + "-copy", "copy")),
                 _ => null,
             })
             : null);

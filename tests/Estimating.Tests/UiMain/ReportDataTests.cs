@@ -125,7 +125,7 @@ public class ReportDataTests
         // 120" x 100" is 12,000 sq in; the service divides the rounded inches by 144 as integers.
         Assert.Equal(83, service.CalculateArea(cache));
         Assert.True(service.CalculateFramePerimeter(cache) > 0);
-        Assert.Equal(cache.StockList.Count * PackagePrice, (decimal)report.StockMaterialCost);
+        Assert.Equal(cache.StockList.Count * PackagePrice, report.StockMaterialCost);
         Assert.Equal(0, report.GlassArea);
     }
 
