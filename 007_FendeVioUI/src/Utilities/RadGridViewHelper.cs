@@ -54,7 +54,7 @@ namespace FendeVio.UI.Utilities
 
         private void DisableUpDownIncrementFeature(GridSpinEditor spinEditor)
         {
-            var editorElement = spinEditor.EditorElement;
+            var editorElement = (RadSpinEditorElement)spinEditor.EditorElement;
             editorElement.ShowUpDownButtons = false;
             // With arrow keys no longer changing the number, Up and Down are free to move between
             // rows.

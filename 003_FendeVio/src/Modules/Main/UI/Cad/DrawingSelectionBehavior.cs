@@ -1078,19 +1078,19 @@ namespace FendeVio.Modules.Main.UI.Cad
 
       var origin = ActiveDrawing.WorldToScreen(current);
       var direction = ActiveDrawing.WorldToScreen(current.X - 1, current.Y, 0);
-      var dirVect = devDept.Geometry.Vector2D.Subtract(direction, origin);
+      var dirVect = devDept.Geometry.Vector2D.Subtract(direction, (Point2D)origin);
       dirVect.Normalize();
       direction = origin + dirVect * crossSide;
 
-      var area = origin - dirVect * crossSide;
+      var area = (Point2D)origin - dirVect * crossSide;
       renderContext.DrawLine(direction, area);
 
       direction = ActiveDrawing.WorldToScreen(current.X, current.Y - 1, 0);
-      var dirVect1 = devDept.Geometry.Vector2D.Subtract(direction, origin);
+      var dirVect1 = devDept.Geometry.Vector2D.Subtract(direction, (Point2D)origin);
       dirVect1.Normalize();
-      direction = origin + (dirVect1 * crossSide);
+      direction = (Point2D)origin + (dirVect1 * crossSide);
 
-      area = origin - dirVect1 * crossSide;
+      area = (Point2D)origin - dirVect1 * crossSide;
       renderContext.DrawLine(direction, area);
     }
 

@@ -804,8 +804,8 @@ namespace FendeVio.Modules.Main.UI.Cad
 			p2 = WorldToScreen(current.X - 1, current.Y, 0);
 			v = devDept.Geometry.Vector2D.Subtract(p2, screenPoint);
 			v.Normalize();
-			p2 = screenPoint + v * length;
-			Point2D p3 = screenPoint - v * length;
+			p2 = screenPoint + v * (float)length;
+			Point2D p3 = screenPoint - v * (float)length;
 			RenderContext.SetLineSize(2, true);
 			RenderContext.DrawLine(p2, p3);
 
@@ -814,8 +814,8 @@ namespace FendeVio.Modules.Main.UI.Cad
 			p2 = WorldToScreen(current.X, current.Y - 1, 0);
 			v = devDept.Geometry.Vector2D.Subtract(p2, screenPoint);
 			v.Normalize();
-			p2 = screenPoint + v * length;
-			p3 = screenPoint - v * length;
+			p2 = screenPoint + v * (float)length;
+			p3 = screenPoint - v * (float)length;
 			RenderContext.DrawLine(p2, p3);
 		}
 

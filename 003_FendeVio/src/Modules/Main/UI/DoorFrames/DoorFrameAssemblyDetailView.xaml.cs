@@ -103,7 +103,7 @@ namespace FendeVio.Modules.Main.UI.DoorFrames
 
       if (row.Cells != null && row.Cells.Count > 0)
       {
-        var memberTypeCell = row.Cells.First(c => c.Column.UniqueName == "MemberTypeName");
+        var memberTypeCell = (GridViewCell)row.Cells.First(c => c.Column.UniqueName == "MemberTypeName");
         // Matches the member type by its name (e.g. "FC" for Face Cap); an empty or unmatched value shows "null".
         var memberTypeValue = memberTypeCell.Value?.ToString();
         string description = string.IsNullOrEmpty(memberTypeValue) ? "null" : viewModel.MemberTypes.FirstOrDefault(x => x.Value.ToString() == memberTypeValue)?.Description ?? "null";

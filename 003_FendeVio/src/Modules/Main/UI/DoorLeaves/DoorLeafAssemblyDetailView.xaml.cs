@@ -59,7 +59,7 @@ public partial class DoorLeafAssemblyDetailView : UserControl
             // First throws when no cell has the unique name "MemberTypeName", so that column's
             // UniqueName must stay in step with the XAML.
             var memberTypeCell =
-                gridRow.Cells.First(c => c.Column.UniqueName == "MemberTypeName");
+                (GridViewCell)gridRow.Cells.First(c => c.Column.UniqueName == "MemberTypeName");
             // The member type is matched only on the first character of the cell text against each
             // description's start, so the first description sharing that letter wins. No match
             // shows "null".

@@ -130,7 +130,7 @@ namespace FendeVio.Modules.Main.UI.FramingSystems
                 }
                 if (row.Cells != null && row.Cells.Count > 0)
                 {
-                    var memberTypeCell = row.Cells.FirstOrDefault(c => c.Column.UniqueName == "MemberTypeName");
+                    var memberTypeCell = row.Cells.FirstOrDefault(c => c.Column.UniqueName == "MemberTypeName") as GridViewCell;
 
                     if (memberTypeCell == null || memberTypeCell.Value == null)
                     {

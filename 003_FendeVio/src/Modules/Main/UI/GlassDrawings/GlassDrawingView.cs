@@ -154,7 +154,7 @@ namespace FendeVio.Modules.Main.UI.GlassDrawings {
             this.printDocument1.EndPrint += new System.Drawing.Printing.PrintEventHandler(this.printDocument1_EndPrint);
             this.ViewportLayout2.CreateControl();
             // Opaque white paper (255,255,255,255) so sheets preview as white pages.
-            this.ViewportLayout2.PaperColor = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromArgb(255, 255, 255, 255));
+            this.ViewportLayout2.PaperColor = (System.Windows.Media.Brush)(new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromArgb(((byte)(255)), ((byte)(255)), ((byte)(255)), ((byte)(255)))));
             // Line types at scale 1 for the empty viewport. OnModelReady clears them and registers
             // them again at the chosen drawing scale.
             FendeVio.Modules.Main.Services.Drawings.DrawingHelpers.SetLineTypes(this.ViewportLayout2.LineTypes, this.ViewportLayout2.HatchPatterns, 1F);
@@ -589,7 +589,7 @@ namespace FendeVio.Modules.Main.UI.GlassDrawings {
             
             var blockReferences = new List<BlockReference>();
             foreach (var glassData in listGlassData) {
-                var glassBlock = new Block(glassData.BlockName, this.ViewportLayout2.ActiveSheet.Units);
+                var glassBlock = new Block(glassData.BlockName, (devDept.Geometry.linearUnitsType)this.ViewportLayout2.ActiveSheet.Units);
                 glassBlock.Entities.AddRange(glassData.Entities);
                 this.ViewportLayout2.Blocks.Add(glassBlock);
                 
@@ -769,7 +769,7 @@ namespace FendeVio.Modules.Main.UI.GlassDrawings {
                 this.ViewportLayout2.ActiveSheet = sheet;
 
                 // create block and put entities in - this block is a valid viewport
-                var glassBlock = new Block(glassData.BlockName, this.ViewportLayout2.ActiveSheet.Units);
+                var glassBlock = new Block(glassData.BlockName, (devDept.Geometry.linearUnitsType)this.ViewportLayout2.ActiveSheet.Units);
                 glassBlock.Entities.AddRange(glassData.Entities);
                 this.ViewportLayout2.Blocks.Add(glassBlock);
 
@@ -859,7 +859,7 @@ namespace FendeVio.Modules.Main.UI.GlassDrawings {
             // GenerateMultiGlassPerPage; adding a duplicate name would throw.
             if (!this.ViewportLayout2.Blocks.Contains(glassData.BlockName)) {
                 // create block and put entities in - this block is a valid viewport
-                var glassBlock = new Block(glassData.BlockName, this.ViewportLayout2.ActiveSheet.Units);
+                var glassBlock = new Block(glassData.BlockName, (devDept.Geometry.linearUnitsType)this.ViewportLayout2.ActiveSheet.Units);
                 glassBlock.Entities.AddRange(glassData.Entities);
                 this.ViewportLayout2.Blocks.Add(glassBlock);
             }

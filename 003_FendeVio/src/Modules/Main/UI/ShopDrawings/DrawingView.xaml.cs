@@ -686,9 +686,9 @@ namespace FendeVio.Modules.Main.UI.ShopDrawings
                     var linesList = new List<Entity>();
                     foreach (var obj in nonFilledObjects)
                     {
-                        var line = new LinearPath(obj.Vertices[0].X, obj.Vertices[0].Y,
-                           obj.Vertices[2].X - obj.Vertices[0].X,
-                           obj.Vertices[1].Y - obj.Vertices[0].Y);
+                        var line = new LinearPath(((Point)obj.Vertices[0]).X, ((Point)obj.Vertices[0]).Y,
+                           ((Point)obj.Vertices[2]).X - ((Point)obj.Vertices[0]).X,
+                           ((Point)obj.Vertices[1]).Y - ((Point)obj.Vertices[0]).Y);
                         linesList.Add(line);
                     }
                     // Union also removes entities that compare equal.
@@ -1785,7 +1785,7 @@ namespace FendeVio.Modules.Main.UI.ShopDrawings
         {
             foreach (BlockReference block in ViewportLayout1.Entities.OfType<BlockReference>().ToList())
             {
-                ViewportLayout1.Entities.Add(new LinearPath(Plane.XY, block.BoxMin, block.BoxMax) { ColorMethod = colorMethodType.byEntity, Color = Color.Black });
+                ViewportLayout1.Entities.Add(new LinearPath(Plane.XY, (Point2D)block.BoxMin, (Point2D)block.BoxMax) { ColorMethod = colorMethodType.byEntity, Color = Color.Black });
             }
 
         }

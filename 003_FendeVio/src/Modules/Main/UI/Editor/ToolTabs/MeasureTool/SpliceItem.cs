@@ -338,7 +338,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.MeasureTool
             {
                 foreach (var candidate in vertexSnaps)
                 {
-                    double screenDistance = activeDrawing.WorldToScreen(candidate).DistanceTo(onScreen);
+                    double screenDistance = activeDrawing.WorldToScreen((devDept.Geometry.Point3D)candidate).DistanceTo(onScreen);
                     // Mid and Center snaps use their own aperture when one is supplied.
                     double appertureToUse = vertexAperture;
                     // Mid and Center candidates may be given their own radius, which can be larger
@@ -377,7 +377,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.MeasureTool
             var nearestOnEntities = GetNearestPointOnEntities(worldLocation, nearestEntities);
             if (nearestOnEntities != null)
             {
-                double entityScreenDistance = activeDrawing.WorldToScreen(nearestOnEntities).DistanceTo(onScreen);
+                double entityScreenDistance = activeDrawing.WorldToScreen((devDept.Geometry.Point3D)nearestOnEntities).DistanceTo(onScreen);
                 if (entityScreenDistance <= nearestAperture)
                 {
                     nearestOverall = nearestOnEntities;
@@ -388,7 +388,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.MeasureTool
             var nearestOnOutline = GetNearestPointOnOutline(worldLocation, nearestOutline);
             if (nearestOnOutline != null)
             {
-                double outlineScreenDistance = activeDrawing.WorldToScreen(nearestOnOutline).DistanceTo(onScreen);
+                double outlineScreenDistance = activeDrawing.WorldToScreen((devDept.Geometry.Point3D)nearestOnOutline).DistanceTo(onScreen);
                 // The outline point must be strictly closer to replace an entity hit. On a tie,
                 // the entity point is kept.
                 if (outlineScreenDistance <= nearestAperture && outlineScreenDistance < nearestOverallScreenDistance)
@@ -477,7 +477,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.MeasureTool
                 return null;
             }
             // The outline is treated as closed by the overload below.
-            return GetNearestPointOnOutline(worldPoint, region.GetOutline());
+            return GetNearestPointOnOutline(worldPoint, (IList<devDept.Geometry.Point3D>)region.GetOutline());
         }
 
         /// <summary>
