@@ -287,8 +287,6 @@ public static class ChangeLogActorResolver
             Add(names, company.Owner.Id, company.Owner.FirstName, company.Owner.LastName, company.Owner.Email);
         }
 
-        // Members are reached through a cast to NewCompany. This throws InvalidCastException for
-        // any other Company subtype.
         if (company.Members is not null)
         {
             foreach (CompanyMember member in company.Members!)
