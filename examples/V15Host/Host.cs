@@ -83,7 +83,7 @@ namespace V15Host
             stockList.StockListItemService = container.GetStockListItemService();
             stockList.StockListItems = stocks;
 
-            // The job's final parts: the optimised stocks and the job's misc parts, in 007's final parts control.
+            // The job's final parts: the optimised stocks and the job's misc parts, in FendeVio.UI's final parts control.
             var finalParts = new FinalPartsListControl { Dock = DockStyle.Fill };
             split.Panel2.Controls.Add(finalParts);
             finalParts.MiscJobPartService = container.GetMiscJobPartService();
@@ -107,7 +107,7 @@ namespace V15Host
                 };
                 timer.Start();
             }
-            Console.WriteLine("Showing the stock list and the final parts in 007's StockListControl and FinalPartsListControl");
+            Console.WriteLine("Showing the stock list and the final parts in FendeVio.UI's StockListControl and FinalPartsListControl");
             Application.Run(form);
             container.Shutdown();
             return 0;

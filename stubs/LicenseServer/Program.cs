@@ -1,5 +1,5 @@
 // Stand-in for the licence server (get-license-token, refresh-license-token) the licence client of
-// 026 posts its form to. It always refuses: every answer is HTTP 200 with no token and an error
+// ValvoTec.FendeVio.Licensing posts its form to. It always refuses: every answer is HTTP 200 with no token and an error
 // message, the shape the client reads. It holds no key and signs nothing, so it can grant nothing.
 using Microsoft.AspNetCore.Hosting.Server;
 using Microsoft.AspNetCore.Hosting.Server.Features;

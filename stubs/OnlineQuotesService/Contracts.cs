@@ -1,4 +1,4 @@
-// Stand-in for the supplier's online-quote web services: the messages as the clients of 020/021
+// Stand-in for the supplier's online-quote web services: the messages as the clients of OnlineQuotesObjectsLibrary_CALVOBEX/OnlineQuotes_CALVOBEX
 // declare them (element names, order and XML namespaces of their serializable classes).
 using System.Xml.Serialization;
 

@@ -1,6 +1,6 @@
 // Stand-in for the supplier's CustomerRetriever web service: LookupCustomer(AuthCode, Lookup).
 // AuthCode is "nnnnnnn~PASSWORD~<UTC time, format u>" encrypted with ElraVan.Crypto, as
-// Customer.LookupCustomer (020) sends it; the stand-in decrypts it with the configured key phrase.
+// Customer.LookupCustomer (OnlineQuotesObjectsLibrary_CALVOBEX) sends it; the stand-in decrypts it with the configured key phrase.
 using System.Globalization;
 using ElraVan;
 

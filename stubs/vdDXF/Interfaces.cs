@@ -1,4 +1,4 @@
-// Stand-in for VectorDraw's vdDXF library: the types its DXF reader fragment (019) names that are not
+// Stand-in for VectorDraw's vdDXF library: the types its DXF reader fragment (vdDXF) names that are not
 // in the tree, written from its use.
 using System.Runtime.InteropServices;
 

@@ -7,7 +7,7 @@ using OnlineQuotesObjectsLibrary_CALVOBEX;
 namespace Estimating.Tests.Mono
 {
     /// <summary>
-    /// The jobs of 020 and 021 against the stand-in service: customer lookup, commit of a quote,
+    /// The jobs of OnlineQuotesObjectsLibrary_CALVOBEX and OnlineQuotes_CALVOBEX against the stand-in service: customer lookup, commit of a quote,
     /// card payment.
     /// </summary>
     internal static class OnlineQuoteTests

@@ -68,7 +68,7 @@ namespace Estimating.Tests.Mono
                 }
             }
 
-            // The v15 WinForms controls (007) and forms, filled from jobs the tests build.
+            // The v15 WinForms controls (FendeVio.UI) and forms, filled from jobs the tests build.
             foreach (KeyValuePair<string, Action> test in V15WinForms.StockListControlTests.All().Concat(V15WinForms.FinalPartsListControlTests.All()).Concat(V15WinForms.CoverPageTests.All()).Concat(V15WinForms.SizeSelectionTests.All()))
             {
                 try

@@ -7,7 +7,7 @@ namespace Estimating.Tests.Mono
 {
     /// <summary>
     /// --show-form [seconds]: starts the stand-in service, commits a quote and converts it to an
-    /// order, which shows 021's "Shipping Information" dialog (then, for card payment, the card
+    /// order, which shows OnlineQuotes_CALVOBEX's "Shipping Information" dialog (then, for card payment, the card
     /// dialog). With seconds, the open dialogs are listed and closed after that time (for Xvfb).
     /// </summary>
     internal static class ShowForm

@@ -11,7 +11,7 @@ using ValvoTec.FendeVio.Licensing.Web;
 namespace Estimating.Tests.V15Root
 {
     /// <summary>
-    /// 026's LicenseManager needs WindowsBase's DispatcherTimer, which Mono has and .NET on Linux lacks.
+    /// ValvoTec.FendeVio.Licensing's LicenseManager needs WindowsBase's DispatcherTimer, which Mono has and .NET on Linux lacks.
     /// </summary>
     internal static class LicenseManagerChecks
     {

@@ -6,7 +6,7 @@ using FendeVioCore;
 namespace Estimating.Tests.Mono.V15WinForms
 {
     /// <summary>
-    /// 029's cover page: the texts of the cover page editor drawn over the sheet template and saved
+    /// FendeVioCore's cover page: the texts of the cover page editor drawn over the sheet template and saved
     /// into the job folder as a DXF (the VectorDraw stand-in's DXF writer).
     /// </summary>
     internal static class CoverPageTests

@@ -13,8 +13,8 @@ using Telerik.WinControls.UI;
 namespace Estimating.Tests.Mono.V15WinForms
 {
     /// <summary>
-    /// 007's final parts control, filled from a job as the host fills it: the job's optimized stocks
-    /// and its stored manual adjustments, through 012's misc part generator and final parts service.
+    /// FendeVio.UI's final parts control, filled from a job as the host fills it: the job's optimized stocks
+    /// and its stored manual adjustments, through FendeVio.V15's misc part generator and final parts service.
     /// </summary>
     internal static class FinalPartsListControlTests
     {

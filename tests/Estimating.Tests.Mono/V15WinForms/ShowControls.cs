@@ -12,8 +12,8 @@ using FendeVio.UI.Controls;
 namespace Estimating.Tests.Mono.V15WinForms
 {
     /// <summary>
-    /// --show-v15 [seconds]: shows 007's stock list and final parts controls filled from a job the
-    /// program builds, its elevation drawing control (empty), then 024's size picker. With seconds, each window is listed and closed after that time (for Xvfb).
+    /// --show-v15 [seconds]: shows FendeVio.UI's stock list and final parts controls filled from a job the
+    /// program builds, its elevation drawing control (empty), then ExtraMethods's size picker. With seconds, each window is listed and closed after that time (for Xvfb).
     /// </summary>
     internal static class ShowControls
     {

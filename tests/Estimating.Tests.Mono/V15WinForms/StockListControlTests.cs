@@ -13,7 +13,7 @@ using Telerik.WinControls.UI;
 namespace Estimating.Tests.Mono.V15WinForms
 {
     /// <summary>
-    /// 007's stock list control, filled from a job's cut list through 012's optimizer, as the host
+    /// FendeVio.UI's stock list control, filled from a job's cut list through FendeVio.V15's optimizer, as the host
     /// fills it (Initialize, then StockListItems).
     /// </summary>
     internal static class StockListControlTests

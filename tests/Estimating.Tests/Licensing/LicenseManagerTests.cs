@@ -4,7 +4,7 @@ using Xunit;
 namespace Estimating.Tests.Licensing;
 
 /// <summary>
-/// 026's LicenseManager needs WindowsBase's DispatcherTimer, which .NET on Linux lacks: it runs under
+/// ValvoTec.FendeVio.Licensing's LicenseManager needs WindowsBase's DispatcherTimer, which .NET on Linux lacks: it runs under
 /// Mono (<see cref="MonoHarness"/>), pointed at the licence server stand-in this test starts.
 /// </summary>
 [Collection(LicenceTokenFile.Name)]

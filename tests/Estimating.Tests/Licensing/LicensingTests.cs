@@ -12,7 +12,7 @@ using Xunit;
 namespace Estimating.Tests.Licensing;
 
 /// <summary>
-/// The licence client (026) against the licence server stand-in, which refuses every request. The
+/// The licence client (ValvoTec.FendeVio.Licensing) against the licence server stand-in, which refuses every request. The
 /// tests share the per-user token file, so they run one after another (one collection).
 /// </summary>
 [Collection(LicenceTokenFile.Name)]

@@ -8,7 +8,7 @@ namespace Estimating.Tests.UIFramework;
 
 public class ValidatableViewModelTests
 {
-    // Shaped like the 005 bulk-edit view models: annotated properties plus a rule of its own.
+    // Shaped like the FendeVio.Controls bulk-edit view models: annotated properties plus a rule of its own.
     private class BulkEdit : ValidatableViewModel
     {
         private string _partType;

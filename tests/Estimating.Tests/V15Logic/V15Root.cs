@@ -17,7 +17,7 @@ using Ninject;
 namespace Estimating.Tests.V15Logic
 {
     /// <summary>
-    /// The v15 services joined as 027's Container joins them (the same interface-to-class bindings and
+    /// The v15 services joined as FendeVio.Core's Container joins them (the same interface-to-class bindings and
     /// mappers, in a Ninject kernel), over a master and a vendor catalog made from the shipped schema.
     /// Like the Container, it is the IConnectionManager. A job with one elevation is put in the catalog
     /// by <see cref="AddJob"/>: 102 x 84, two panels and a horizontal at 40 across both, on a 2" x 4.5"

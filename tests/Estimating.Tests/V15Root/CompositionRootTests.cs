@@ -4,7 +4,7 @@ using Xunit;
 namespace Estimating.Tests.V15Root;
 
 /// <summary>
-/// The v15 composition root (027's Container) cannot start on .NET here: it reads the registry and
+/// The v15 composition root (FendeVio.Core's Container) cannot start on .NET here: it reads the registry and
 /// installs a WindowsBase dispatcher context, which .NET on Linux lacks. Its checks run under Mono
 /// (<see cref="MonoHarness"/>), with WPF resolving to assemblies that hold no code, so no WPF runs.
 /// The root's kernel lives once per process: the checks run in one harness run, set up as the example

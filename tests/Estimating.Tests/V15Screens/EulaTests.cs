@@ -9,7 +9,7 @@ namespace Estimating.Tests.V15Screens
 {
     public class EulaTests
     {
-        // The EULA gate as 027 binds it: LicenseAgreementService and EulaViewModel over the user settings store.
+        // The EULA gate as FendeVio.Core binds it: LicenseAgreementService and EulaViewModel over the user settings store.
         [Fact]
         public void TheEulaCountsAsAcceptedOnlyAfterTheUserAgreesAndRefusingWithdrawsIt()
         {

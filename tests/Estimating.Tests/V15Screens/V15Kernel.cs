@@ -17,7 +17,7 @@ using Ninject;
 namespace Estimating.Tests.V15Screens
 {
     /// <summary>
-    /// The v15 services as 027's Container joins them (<see cref="V15Logic.V15Root"/>), with what the Container binds
+    /// The v15 services as FendeVio.Core's Container joins them (<see cref="V15Logic.V15Root"/>), with what the Container binds
     /// for the dialogs on top: the dialog framework, settings stores, the configurators' mapper and
     /// component part services, and a signed-in user on the catalog. The WPF message box is no option
     /// here: the dialogs get one that records what it is shown (<see cref="Shown"/>) and answers No.
