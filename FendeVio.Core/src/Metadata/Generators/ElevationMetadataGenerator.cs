@@ -462,13 +462,13 @@ namespace FendeVio.Core.Metadata.Generators
                     if (entrance.DoorFrame.FrameType == DoorFrameType.Subframe)
                     {
                         #region Get Profile of Face Cover Assembly and Update Rough Opening Height
-                        var faceCoverComponent = (DoorFrameComponent)entrance.DoorFrame.Assemblies.FirstOrDefault(a => a.Type == AssemblyType.DoorFaceCover);
+                        var faceCoverComponent = entrance.DoorFrame.Assemblies.FirstOrDefault(a => a.Type == AssemblyType.DoorFaceCover);
 
                         double faceCoverProfile;
 
                         if (faceCoverComponent != null)
                         {
-                            faceCoverProfile = ((AssemblyBaseWithProfile)entrance.DoorFrame.Assemblies.FirstOrDefault(a => a.Type == AssemblyType.DoorFaceCover)).Profile;
+                            faceCoverProfile = entrance.DoorFrame.Assemblies.FirstOrDefault(a => a.Type == AssemblyType.DoorFaceCover).Profile;
                         }
                         else
                         {

@@ -54,25 +54,25 @@ namespace FendeVio.Core.Metadata.Generators
             {
                 // Panel 1 is assumed when the command lists no panels. That panel decides which
                 // assembly and profile are used for every panel.
-                int startPanelIndex = ((HorizontalCommandBase)command).Panels?.FirstOrDefault() ?? 1;
+                int startPanelIndex = command.Panels?.FirstOrDefault() ?? 1;
                 if (_framingSystem == null)
                 {
                     throw new MetadataException("Expected _framingSystem to be set.");
                 }
 
                 FramingSystemComponent assembly = _sharedGenerator.GetHorizontalAssemblyOrDefault(_framingSystem, _elevation,
-                    AssemblyType.ExtentionMember, _metadata, startPanelIndex, ((HorizontalCommandBase)command).AssemblyId);
+                    AssemblyType.ExtentionMember, _metadata, startPanelIndex, command.AssemblyId);
                 // For SSG assemblies, the silicone width is used as the member's height instead of
                 // the profile.
-                var profile = assembly.IsSsg ? assembly.SiliconeWidth : ((AssemblyBaseWithProfile)assembly).Profile;
+                var profile = assembly.IsSsg ? assembly.SiliconeWidth : assembly.Profile;
 
-                if (((HorizontalCommandBase)command).IsContinuous)
+                if (command.IsContinuous)
                 {
                     AddContinuousHorizontals(command, profile);
                 }
                 else
                 {
-                    var panels = _metadata.Panels.Where(p => ((HorizontalCommandBase)command).AddToAllPanels || ((HorizontalCommandBase)command).Panels.Contains(p.Number));
+                    var panels = _metadata.Panels.Where(p => command.AddToAllPanels || command.Panels.Contains(p.Number));
                     foreach (var panel in panels)
                     {
                         var horizontalRegion = TempHorizontal(panel, profile, command);
@@ -103,8 +103,8 @@ namespace FendeVio.Core.Metadata.Generators
         {
             // A null panel list is treated as all panels, so continuous runs cover the whole
             // elevation.
-            int[] numbers = (command.AddToAllPanels || ((HorizontalCommandBase)command).Panels == null) ?
-                            _metadata.Panels.Select(p => p.Number).ToArray() : ((HorizontalCommandBase)command).Panels.ToArray();
+            int[] numbers = (command.AddToAllPanels || command.Panels == null) ?
+                            _metadata.Panels.Select(p => p.Number).ToArray() : command.Panels.ToArray();
             var numbersAsGroups = numbers.GroupConsecutiveNumbers();
 
             foreach (var group in numbersAsGroups)
@@ -171,7 +171,7 @@ namespace FendeVio.Core.Metadata.Generators
                 {
                     var multiplePanelGroup = _metadata.Panels.Where(p => panelGroup.Contains(p.Number)).OrderBy(p => p.Number).ToList();
                     var assembly = _sharedGenerator.GetHorizontalAssemblyOrDefault(_framingSystem, _elevation,
-                        AssemblyType.ExtentionMember, _metadata, multiplePanelGroup.First().Number, ((HorizontalCommandBase)command).AssemblyId);
+                        AssemblyType.ExtentionMember, _metadata, multiplePanelGroup.First().Number, command.AssemblyId);
                     // A new id per consecutive group ties the members of one continuous run
                     // together. Panels in separate groups never share it.
                     var groupId = MongoDB.Bson.ObjectId.GenerateNewId().ToString();
@@ -222,7 +222,7 @@ namespace FendeVio.Core.Metadata.Generators
             var commands = _elevation.Commands.OfType<SpacedHorizontalCommand>().ToList();
             foreach (var command in commands)
             {
-                int startPanelIndex = ((HorizontalCommandBase)command).Panels?.FirstOrDefault() ?? 1;
+                int startPanelIndex = command.Panels?.FirstOrDefault() ?? 1;
                 if (_framingSystem == null)
                 {
                     throw new MetadataException("Expected _framingSystem to be set.");
@@ -230,7 +230,7 @@ namespace FendeVio.Core.Metadata.Generators
 
                 FramingSystemComponent assembly = _sharedGenerator.GetHorizontalAssemblyOrDefault(_framingSystem, _elevation,
                     AssemblyType.ExtentionMember, _metadata, startPanelIndex);
-                var profile = assembly.IsSsg ? assembly.SiliconeWidth : ((AssemblyBaseWithProfile)assembly).Profile;
+                var profile = assembly.IsSsg ? assembly.SiliconeWidth : assembly.Profile;
                 var commandPanel = _metadata.Panels.FirstOrDefault(p => p.Number == startPanelIndex);
                 // Spacing is measured between the top of the lowest member and the bottom of the
                 // highest member on the start panel. The panel must exist and already hold
@@ -240,11 +240,11 @@ namespace FendeVio.Core.Metadata.Generators
                 // Free height minus the members being added, split into Count + 1 equal gaps.
                 // Example: minY 2, maxY 102, Count 3, profile 2 gives length 94 and gap 23.5. That
                 // puts members at 25.5, 51 and 76.5.
-                var length = maxY - minY - (command.Count * ((AssemblyBaseWithProfile)assembly).Profile);
+                var length = maxY - minY - (command.Count * assembly.Profile);
                 // Rounded down so that rounding up can never push the last member into the top
                 // member.
                 var spaceBetween = MathEx.RoundDownToPrecision(length / (command.Count + 1), -4);
-                var panels = _metadata.Panels.Where(p => ((HorizontalCommandBase)command).AddToAllPanels || ((HorizontalCommandBase)command).Panels.Contains(p.Number));
+                var panels = _metadata.Panels.Where(p => command.AddToAllPanels || command.Panels.Contains(p.Number));
                 foreach (var panel in panels)
                 {
                     if (panel.Width == 0) { continue; }
@@ -270,15 +270,15 @@ namespace FendeVio.Core.Metadata.Generators
                             var h = new HorizontalCommand
                             {
                                 Y = MathEx.RoundTo32nd(y),
-                                AssemblyId = ((HorizontalCommandBase)command).AssemblyId,
-                                IsContinuous = ((HorizontalCommandBase)command).IsContinuous,
-                                Panels = ((HorizontalCommandBase)command).Panels,
+                                AssemblyId = command.AssemblyId,
+                                IsContinuous = command.IsContinuous,
+                                Panels = command.Panels,
                             };
                             AddHorizontalIfClear(h, panel, assembly);
                         }
                         // Moves to the next slot: one gap plus one member profile. The unrounded y
                         // is kept, so the 1/32 rounding does not build up.
-                        y += spaceBetween + ((AssemblyBaseWithProfile)assembly).Profile;
+                        y += spaceBetween + assembly.Profile;
                     }
                 }
             }
@@ -300,7 +300,7 @@ namespace FendeVio.Core.Metadata.Generators
                 Number = _labelNumber,
                 ParentCommandId = command.Id.ToString(),
                 StartPanelNumber = panel.Number,
-                HorizontalGroupId = command.IsContinuous ? ((HorizontalCommandBase)command).HorizontalGroupId : MongoDB.Bson.ObjectId.GenerateNewId().ToString()
+                HorizontalGroupId = command.IsContinuous ? command.HorizontalGroupId : MongoDB.Bson.ObjectId.GenerateNewId().ToString()
             };
             panel.Horizontals.Add(horizontal);
             return horizontal;

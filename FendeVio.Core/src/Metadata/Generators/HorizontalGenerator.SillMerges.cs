@@ -76,7 +76,7 @@ namespace FendeVio.Core.Metadata.Generators
 
             if (entrance.System.DoorFrame is DoorFrame df)
             {
-                var assy = (DoorFrameComponent)_sharedGenerator.GetDoorFrameAssembly(entrance.System, AssemblyType.DoorHeader, _elevation, entrance.Command.StartPanel);
+                var assy = _sharedGenerator.GetDoorFrameAssembly(entrance.System, AssemblyType.DoorHeader, _elevation, entrance.Command.StartPanel);
                 var doorFrameHeight = df.Height;
                 var headerHorizontal = new MetaHorizontal(assy)
                 {
@@ -101,7 +101,7 @@ namespace FendeVio.Core.Metadata.Generators
             if (_elevation.ElevationType == ElevationTypesEnum.PunchedOpeningWithTransom)
             {
                 //assemble transom header at panel TopY - Profile - TopCaulkJoint
-                var transomHeaderAssembly = (DoorFrameComponent)_sharedGenerator.GetDoorFrameAssembly(entrance.System, AssemblyType.TransomHeader, _elevation, entrance.Command.StartPanel);
+                var transomHeaderAssembly = _sharedGenerator.GetDoorFrameAssembly(entrance.System, AssemblyType.TransomHeader, _elevation, entrance.Command.StartPanel);
                 // Places the transom header below the panel top, less the profile depth and the
                 // top caulk joint. For example, TopY 120, Profile 4.5 and TopCaulkJoint 0.5 give
                 // 115.

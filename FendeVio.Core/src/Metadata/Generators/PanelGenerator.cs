@@ -120,8 +120,8 @@ namespace FendeVio.Core.Metadata.Generators
                 if (entrance.DoorFrame.FrameType == DoorFrameType.Subframe)
                 {
                     var sm = new SharedGenerator();
-                    double leftProfile = ((AssemblyBaseWithProfile) sm.GetDoorJambAssembly(entrance.System.DoorFrame,AssemblyType.LeftDoorJamb,_elevation)).Profile;
-                    double rightProfile = ((AssemblyBaseWithProfile) sm.GetDoorJambAssembly(entrance.System.DoorFrame,AssemblyType.RightDoorJamb,_elevation)).Profile;
+                    double leftProfile = sm.GetDoorJambAssembly(entrance.System.DoorFrame,AssemblyType.LeftDoorJamb,_elevation).Profile;
+                    double rightProfile = sm.GetDoorJambAssembly(entrance.System.DoorFrame,AssemblyType.RightDoorJamb,_elevation).Profile;
                     totalPanelWidthWithMods += leftProfile + rightProfile;
                 }
 

@@ -488,7 +488,7 @@ namespace FendeVio.Core.Metadata.Generators
             // The default stop is the GlassStop assembly with Order 0. When there is none, a new
             // one with profile 0 is made, so every side using it triggers the E020 warning and is
             // not drawn.
-            var stopAssembly = (FramingSystemComponent)framingSystem.Assemblies.FirstOrDefault(a => a.Type == AssemblyType.GlassStop && a.Order == 0);
+            var stopAssembly = framingSystem.Assemblies.FirstOrDefault(a => a.Type == AssemblyType.GlassStop && a.Order == 0);
             if (stopAssembly == null)
             {
                 stopAssembly = (FramingSystemComponent)AssemblyFactory.Create(AssemblyType.GlassStop);

@@ -115,7 +115,7 @@ namespace FendeVio.Core.Metadata.Generators
                 if (vertical.IsExtendingEntrance)
                 {
                     var doorFrame = vertical.Entrance!.DoorFrame;
-                    double translateDistance = doorFrame.Assemblies.FirstOrDefault(a => a.Type == AssemblyType.DoorHeader) != null ? ((AssemblyBaseWithProfile)doorFrame.Assemblies.FirstOrDefault(a => a.Type == AssemblyType.DoorHeader)!).Profile : doorFrame.DefaultProfile;
+                    double translateDistance = doorFrame.Assemblies.FirstOrDefault(a => a.Type == AssemblyType.DoorHeader) != null ? doorFrame.Assemblies.FirstOrDefault(a => a.Type == AssemblyType.DoorHeader)!.Profile : doorFrame.DefaultProfile;
                     vertical.Y = doorFrame.Height + translateDistance;
                     vertical.BottomCaulkJoint = 0;
                 }
@@ -167,11 +167,11 @@ namespace FendeVio.Core.Metadata.Generators
                 component = (FramingSystemComponent) AssemblyFactory.Create(assemblyType);
                 if (assemblyType == AssemblyType.Sill)
                 {
-                    ((AssemblyBaseWithProfile)component).Profile = 0;
+                    component.Profile = 0;
                 }
                 else
                 {
-                    ((AssemblyBaseWithProfile)component).Profile = framingSystem.Profile;
+                    component.Profile = framingSystem.Profile;
                 }
             }
             return component;
@@ -344,7 +344,7 @@ namespace FendeVio.Core.Metadata.Generators
                     continue;
                 }
                 var fromHorizontalY = panel.Horizontals[mergeCommand.FromHorizontal].Y;
-                var toHorizontal = panel.Horizontals[mergeCommand.ToHorizontal] as MetaHorizontal;
+                var toHorizontal = panel.Horizontals[mergeCommand.ToHorizontal];
                 var toHorizontalMaxY = panel.Horizontals[mergeCommand.ToHorizontal].MaxY;
 
                 Point3D a = new Point3D(vertical.X, fromHorizontalY);
