@@ -471,7 +471,7 @@ namespace FendeVio.Services
         private double Round16th(Elevation oElevation, double pValue)
         {
             // Values are rounded down, never up, to the elevation's precision setting.
-            return Utilities.MathEx.RoundDownToPrecision(pValue, (int)oElevation.Settings.Precision);
+            return Utilities.MathEx.RoundDownToPrecision(pValue, oElevation.Settings.Precision);
         }
 
         #region Fillers calculation

@@ -571,7 +571,7 @@ namespace FendeVio.Services
                             // The split width from Alt1 is parsed with the invariant culture and
                             // rounded down to the elevation precision. Each opening advances c by
                             // its width plus this split width.
-                            panelOpeningWidth = MathEx.RoundDownToPrecision(double.Parse(split.Alt1, CultureInfo.InvariantCulture), (int)oElevation.Settings.Precision);
+                            panelOpeningWidth = MathEx.RoundDownToPrecision(double.Parse(split.Alt1, CultureInfo.InvariantCulture), oElevation.Settings.Precision);
 
                             splitOpenings = CalculateWidthsOfSplitPanelOpenings(totalLength, panelOpeningWidth, numberOfSplitPanels, oElevation.Settings.Precision);
                         }

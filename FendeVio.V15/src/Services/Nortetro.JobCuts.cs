@@ -553,7 +553,7 @@ namespace FendeVio.Services
                     }
                     jobCut.Profile = assemblyCut.Profile;
                     jobCut.PanelNumber = assemblyCut.PanelNumber;
-                    jobCut.Visibility = (int)assemblyCut.Visibility;
+                    jobCut.Visibility = assemblyCut.Visibility;
 
                     elevation.JobCuts.Add(jobCut);
                 }
@@ -640,7 +640,7 @@ namespace FendeVio.Services
                 double pTHeightSl;
                 pTHeightSl = assemblyCut.Slope * assemblyCut.Profile + 0.001953125;
 
-                pTHeight = MathEx.RoundDownToPrecision(pTHeight + pTHeightSl, (int)elevation.Settings.Precision);
+                pTHeight = MathEx.RoundDownToPrecision(pTHeight + pTHeightSl, elevation.Settings.Precision);
             }
 
 
@@ -720,7 +720,7 @@ namespace FendeVio.Services
 
                     jobCut.Profile = assemblyCut.Profile;
                     jobCut.PanelNumber = assemblyCut.PanelNumber;
-                    jobCut.Visibility = (int)assemblyCut.Visibility;
+                    jobCut.Visibility = assemblyCut.Visibility;
                     // The quantity is per elevation: the elevation's quantity times the part's
                     // quantity.
                     jobCut.ElevationQuantity = elevation.Quantity * part.Quantity;

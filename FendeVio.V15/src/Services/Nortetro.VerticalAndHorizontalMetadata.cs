@@ -899,7 +899,7 @@ namespace FendeVio.Services
                     {
                         if (command.CommandName == "horizht")
                         {
-                            AddHoriz(panel, MathEx.RoundDownToPrecision(command.EndY, (int)elevation.Settings.Precision), horizProfile, componentType, splitCommands, frame);
+                            AddHoriz(panel, MathEx.RoundDownToPrecision(command.EndY, elevation.Settings.Precision), horizProfile, componentType, splitCommands, frame);
                         }
                         else
                         {

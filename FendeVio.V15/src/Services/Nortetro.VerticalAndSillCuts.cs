@@ -120,7 +120,7 @@ namespace FendeVio.Services
                 pMaxLen = GetLongestStockLengthInComponent(oElevation.Settings.AddToStockLength, vertComp.ComponentParts, dJobParts);
                 // The start is rounded down to the elevation's precision, so the first piece never
                 // begins above the true start.
-                pVerFirstY = MathEx.RoundDownToPrecision(pVerBeginY, (int)oElevation.Settings.Precision);
+                pVerFirstY = MathEx.RoundDownToPrecision(pVerBeginY, oElevation.Settings.Precision);
                 k = 1;
 
                 // Each pass emits one piece and advances pVerFirstY; a pass ends early when less
