@@ -692,7 +692,7 @@ public partial class EditorViewModel : BindableBase, INavigationAware, IWindowMa
     private void OnJobOpened(Job job) // when any job is opened by any means
     {
         // Navigation is posted to the UI dispatcher so this handler can be called from any thread.
-        Application.Current.Dispatcher.BeginInvoke((Action)(() => { RegionManager.RequestNavigate("DocumentsRegion", "ElevationToolTabView", _ => { }); }));
+        Application.Current.Dispatcher.BeginInvoke(() => { RegionManager.RequestNavigate("DocumentsRegion", "ElevationToolTabView", _ => { }); });
         // Marks the job data cache as still to be set up; JobClosedHandler clears the flag again.
         _pendingJobDataCacheInitialization = true;
         RefreshJobReadOnlyMenu();

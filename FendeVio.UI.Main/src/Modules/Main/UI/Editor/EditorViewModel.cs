@@ -491,8 +491,8 @@ public partial class EditorViewModel : BindableBase, INavigationAware, IWindowMa
 
             // Both jambs must be profiled assemblies; otherwise these casts throw
             // InvalidCastException.
-            var leftProfile = ((AssemblyBaseWithProfile)doorJambVerticalLeft).Profile;
-            var rightProfile = ((AssemblyBaseWithProfile)doorJambVerticalRight).Profile;
+            var leftProfile = doorJambVerticalLeft.Profile;
+            var rightProfile = doorJambVerticalRight.Profile;
 
             // Example: a 36 wide frame with 1.75 jamb profiles each side and 0.25 caulk on the
             // left only gives 36 + 1.75 + 1.75 + 0.25 = 39.75.
