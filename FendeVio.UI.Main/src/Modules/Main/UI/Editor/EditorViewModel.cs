@@ -489,8 +489,6 @@ public partial class EditorViewModel : BindableBase, INavigationAware, IWindowMa
             var doorJambVerticalLeft = generator.GetDoorJambAssembly(entrance.DoorFrame, AssemblyType.LeftDoorJamb, elevation);
             var doorJambVerticalRight = generator.GetDoorJambAssembly(entrance.DoorFrame, AssemblyType.RightDoorJamb, elevation);
 
-            // Both jambs must be profiled assemblies; otherwise these casts throw
-            // InvalidCastException.
             var leftProfile = doorJambVerticalLeft.Profile;
             var rightProfile = doorJambVerticalRight.Profile;
 
