@@ -106,8 +106,6 @@ namespace FendeVio.UI.Main.UI.Editor.ToolTabs.Entrances
 				// Get frame profiles for left and right subframes
 				SharedGenerator helper = new SharedGenerator();
 				
-				// Both casts assume the jamb assemblies carry a profile; any other assembly type
-				// throws InvalidCastException here.
 				double leftFrameProfile = helper.GetDoorJambAssembly(entrance.DoorFrame, AssemblyType.LeftDoorJamb, elevation).Profile;
 				double rightFrameProfile = helper.GetDoorJambAssembly(entrance.DoorFrame, AssemblyType.RightDoorJamb, elevation).Profile;
 				
