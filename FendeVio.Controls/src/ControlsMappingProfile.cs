@@ -5,7 +5,7 @@ using FendeVio.ViewModels;
 namespace FendeVio.Controls
 {
     /// <summary>
-    /// The maps the configurators use (027 builds the plain IMapper from this profile alone): the door,
+    /// The maps the configurators use (FendeVio.Core builds the plain IMapper from this profile alone): the door,
     /// door frame and framing system entities to their editing view models and back.
     /// </summary>
     public class ControlsMappingProfile : Profile

@@ -9,7 +9,7 @@ namespace FendeVio.Entities
         /// Records whether a cut line was produced automatically, edited, or entered by hand.
         /// </summary>
         Generated, Modified, Added, Deleted,
-        // The state 005's cut list views give a row being inserted.
+        // The state FendeVio.Controls' cut list views give a row being inserted.
         Insert
     }
 }

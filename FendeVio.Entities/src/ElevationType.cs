@@ -27,7 +27,7 @@ namespace FendeVio.Entities
         /// Elevation that is not of the standard commands
         /// </summary>
         NonStandard = 4,
-        // Members the v15 dialogs (005) use.
+        // Members the v15 dialogs (FendeVio.Controls) use.
         Unknown = 5,
         CutList = 6,
         SingleDoor = 9,

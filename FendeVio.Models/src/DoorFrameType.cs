@@ -13,7 +13,7 @@ namespace FendeVio.Models
         [Description("Transom (w/ Transom Header)")]
         FrameWithTransomHeader,
         Subframe,
-        // Members the v16 engine (027) uses.
+        // Members the v16 engine (FendeVio.Core) uses.
         Matted,
         NORMAL,
         None,

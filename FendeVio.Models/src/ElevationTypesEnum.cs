@@ -11,7 +11,7 @@ namespace FendeVio.Models
         Standard,
         PunchedOpening,
         PunchedOpeningWithTransom,
-        // Members the v16 engine (027) uses.
+        // Members the v16 engine (FendeVio.Core) uses.
         Storefront,
         /// <summary>An elevation customized from a punched opening.</summary>
         Customization,

@@ -19,7 +19,7 @@ namespace FendeVio.Models
 		Dotted = 4,
 		[Description("Outline")]
 		Outline = 5,
-		// Members the v16 engine (027) uses.
+		// Members the v16 engine (FendeVio.Core) uses.
 		NotAssigned,
 	}
 }

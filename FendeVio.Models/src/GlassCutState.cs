@@ -9,7 +9,7 @@ namespace FendeVio.Models {
         Modified,
         Added,
         Excluded,
-        // Members the v16 engine (027) uses.
+        // Members the v16 engine (FendeVio.Core) uses.
         Preserved,
     }
 }

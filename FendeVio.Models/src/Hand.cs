@@ -16,7 +16,7 @@ public enum Hand
     Pair = 2,
     [Description("Other")]
     Other = 3,
-    // Members the v16 engine (027) uses.
+    // Members the v16 engine (FendeVio.Core) uses.
     LH,
     LHR,
     RH,

@@ -59,7 +59,7 @@ namespace FendeVio.Models
         PerEdgeJoint,
         PerReceptorJoint,
         PerBridge,
-        // The v16 engine (027) reads the values above; this one no screen offers.
+        // The v16 engine (FendeVio.Core) reads the values above; this one no screen offers.
         VMemberFabbing,
     }
 }

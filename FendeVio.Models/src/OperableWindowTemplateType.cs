@@ -12,7 +12,7 @@ namespace FendeVio.Models
         Standard,
         Hung,
         Sliding,
-        // Members the v16 engine (027) uses.
+        // Members the v16 engine (FendeVio.Core) uses.
         SlidingWindow,
     }
 }

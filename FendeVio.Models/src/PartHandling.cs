@@ -19,7 +19,7 @@ namespace FendeVio.Models
         /// Standardizes length
         /// </summary>
         Optimize,
-        // Members the v16 engine (027) uses.
+        // Members the v16 engine (FendeVio.Core) uses.
         PAINT,
         SCREEN,
         // Members the screens use.

@@ -36,7 +36,7 @@ namespace FendeVio.Models
         /// </summary>
         [Description("Bottom")]
         Bottom,
-        // Members the v16 engine (027) uses.
+        // Members the v16 engine (FendeVio.Core) uses.
         East,
         West,
         // Members the screens use.

@@ -4,7 +4,7 @@ using System.Windows;
 namespace FendeVio.Controls.Vendors
 {
     /// <summary>
-    /// The catalog downloader in a window of its own (opened by 030's WindowNavigationService): the view model
+    /// The catalog downloader in a window of its own (opened by FendeVio.App's WindowNavigationService): the view model
     /// loads the list when the window opens, closes it through RequestClose, and may hold it open while a
     /// download runs.
     /// </summary>

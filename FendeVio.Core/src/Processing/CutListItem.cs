@@ -69,7 +69,7 @@ namespace FendeVio.Core.Processing
 
         /// <summary>
         /// A member cut to follow a raked (sloped) panel edge, and the length added to it for the
-        /// slope. 027's generator cuts members square, so these stay false and null.
+        /// slope. FendeVio.Core's generator cuts members square, so these stay false and null.
         /// </summary>
         public bool IsRaked { get; set; }
         public double? RakeDropAdded { get; set; }

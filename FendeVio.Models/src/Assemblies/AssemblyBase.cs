@@ -127,7 +127,7 @@ public abstract class AssemblyBase : MongoModel, ISupportInitialize
 		       assemblyType == AssemblyType.MeetingStile ||
 		       assemblyType == AssemblyType.MidRail || 
 		       assemblyType == AssemblyType.LeafStop ||
-		       // The door leaf members the v16 engine (027) asks for.
+		       // The door leaf members the v16 engine (FendeVio.Core) asks for.
 		       assemblyType == AssemblyType.Stile ||
 		       assemblyType == AssemblyType.OpeningLeft ||
 		       assemblyType == AssemblyType.OpeningRight ||
@@ -197,7 +197,7 @@ public abstract class AssemblyBase : MongoModel, ISupportInitialize
 		       assemblyType == AssemblyType.SsgLiteGlassStop || 
 		       assemblyType == AssemblyType.DoorGlassStabilizing || 
 		       assemblyType == AssemblyType.H_Reinforcement ||
-		       // The door frame members the v16 engine (027) asks for.
+		       // The door frame members the v16 engine (FendeVio.Core) asks for.
 		       assemblyType == AssemblyType.EntranceLeftJamb ||
 		       assemblyType == AssemblyType.EntranceRightJamb ||
 		       assemblyType == AssemblyType.EntranceHead ||

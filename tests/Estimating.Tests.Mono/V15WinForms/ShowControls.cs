@@ -13,7 +13,7 @@ namespace Estimating.Tests.Mono.V15WinForms
 {
     /// <summary>
     /// --show-v15 [seconds]: shows FendeVio.UI's stock list and final parts controls filled from a job the
-    /// program builds, its elevation drawing control (empty), then ExtraMethods's size picker. With seconds, each window is listed and closed after that time (for Xvfb).
+    /// program builds, its elevation drawing control (empty), then ExtraMethods' size picker. With seconds, each window is listed and closed after that time (for Xvfb).
     /// </summary>
     internal static class ShowControls
     {

@@ -7,7 +7,7 @@ using ExtraMethods;
 namespace Estimating.Tests.Mono.V15WinForms
 {
     /// <summary>
-    /// ExtraMethods's size picker: the size it returns when it closes, from the preset list or typed by hand.
+    /// ExtraMethods' size picker: the size it returns when it closes, from the preset list or typed by hand.
     /// </summary>
     internal static class SizeSelectionTests
     {

@@ -29,7 +29,7 @@ namespace FendeVio.Core.Entrances.Geometry
         PlanLeaf,
         PlanLeafOpen,
         PlanSwingArc,
-        // Members the v16 engine (027) uses.
+        // Members the v16 engine (FendeVio.Core) uses.
         PlanFixedPanel,
         PlanLeafPanel,
         WrapLeft,
