@@ -2350,24 +2350,24 @@ namespace FendeVio.Core.Drawing
             var frameMaxYLine = GetFirstIntersectingPointHorizontallyRight(new Point3D(0, frameMaxY), metadata);
 
             // Extension points snap to the outline at the frame's bottom and top heights.
-            var iWillReachOverTheBarAndGetYou = new LinearDim(LeftDimensionPlane, frameMinYLine, frameMaxYLine, new Point3D(_leftDimensionX * DimensionScaleX, (frameMinY + frameMaxY) / 2), DIMENSION_TEXT_HEIGHT)
+            var frameHeightDimension = new LinearDim(LeftDimensionPlane, frameMinYLine, frameMaxYLine, new Point3D(_leftDimensionX * DimensionScaleX, (frameMinY + frameMaxY) / 2), DIMENSION_TEXT_HEIGHT)
             {
                 ExtLineOffset = GAP_BETWEEN_ELEVATION_AND_DIMENSIONS
             };
 
             if (_isMetric)
             {
-                iWillReachOverTheBarAndGetYou.TextSuffix = " mm";
+                frameHeightDimension.TextSuffix = " mm";
             }
-            DimensionFractionOrDecimalFormat(iWillReachOverTheBarAndGetYou);
-            iWillReachOverTheBarAndGetYou.Precision = DIMENSION_PRECISION;
-            iWillReachOverTheBarAndGetYou.LeftArrowhead = arrowheadType.ArrowTick;
-            iWillReachOverTheBarAndGetYou.RightArrowhead = arrowheadType.ArrowTick;
-            iWillReachOverTheBarAndGetYou.ArrowheadSize = ARROW_SIZE;
-            iWillReachOverTheBarAndGetYou.LayerName = "WBP_Dimensions";
+            DimensionFractionOrDecimalFormat(frameHeightDimension);
+            frameHeightDimension.Precision = DIMENSION_PRECISION;
+            frameHeightDimension.LeftArrowhead = arrowheadType.ArrowTick;
+            frameHeightDimension.RightArrowhead = arrowheadType.ArrowTick;
+            frameHeightDimension.ArrowheadSize = ARROW_SIZE;
+            frameHeightDimension.LayerName = "WBP_Dimensions";
 
-            entities.Add(iWillReachOverTheBarAndGetYou);
-            AddDimensionLabel(entities, iWillReachOverTheBarAndGetYou, _settings.FrameDimenionLabel);
+            entities.Add(frameHeightDimension);
+            AddDimensionLabel(entities, frameHeightDimension, _settings.FrameDimenionLabel);
             IncrementLeftDimensionStep();
         }
         private void DrawRoughOpeningHeightDimension(IList<Entity> entities, ElevationMetadata metadata)
@@ -2717,13 +2717,13 @@ namespace FendeVio.Core.Drawing
             // of 0.75 × width.
             xLocation = metadata.ActualRoughOpeningWidth <= 100 ? (metadata.ActualRoughOpeningWidth - 100) / 2 : metadata.ActualRoughOpeningWidth / 8;
 
-            var fuckLord = (metadata.ActualRoughOpeningWidth * .75);
+            var wideOpeningTextWidth = (metadata.ActualRoughOpeningWidth * .75);
 
-            var justJesusIsEnough = metadata.ActualRoughOpeningWidth <= 100 ? 100 : fuckLord;
+            var textWidth = metadata.ActualRoughOpeningWidth <= 100 ? 100 : wideOpeningTextWidth;
 
-            int awfulYLocationHack = -20;
+            int yLocation = -20;
 
-            var text1 = new MultilineText(xLocation, awfulYLocationHack, resultString, justJesusIsEnough, 2.75, 5)
+            var text1 = new MultilineText(xLocation, yLocation, resultString, textWidth, 2.75, 5)
             {
                 Wrap = true,
                 Color = Color.White,

@@ -634,18 +634,18 @@ namespace FendeVio.Core.Metadata.Generators
             var m2 = (y3 - y2) / (x3 - x2);
             var d2 = y2 - m2 * x2;
 
-            var udelyi = distance * Math.Sqrt(m1 * m1 + 1);
-            var aexyi = distance * Math.Sqrt(m2 * m2 + 1);
+            var verticalShift1 = distance * Math.Sqrt(m1 * m1 + 1);
+            var verticalShift2 = distance * Math.Sqrt(m2 * m2 + 1);
 
             // Special case: when y = mx + d is on the same as the perpendicular line at that intersection, m2 and m1 will no longer be perpendicular to each other
-            if (Math.Abs(udelyi - aexyi) < 0.00001)
+            if (Math.Abs(verticalShift1 - verticalShift2) < 0.00001)
             {
-                return new Point3D { X = x2, Y = y2 + udelyi };
+                return new Point3D { X = x2, Y = y2 + verticalShift1 };
             }
 
-            var d2Plus = d1 + udelyi; //E + b
-            // The shifted lines y = m1·x + d2Plus and y = m2·x + d2 + aexyi meet at this x.
-            double x4 = (d2 + aexyi - d2Plus) / (m1 - m2);
+            var d2Plus = d1 + verticalShift1; //E + b
+            // The shifted lines y = m1·x + d2Plus and y = m2·x + d2 + verticalShift2 meet at this x.
+            double x4 = (d2 + verticalShift2 - d2Plus) / (m1 - m2);
             double y4 = m1 * x4 + d2Plus;
 
             return new Point3D { X = x4, Y = y4 };

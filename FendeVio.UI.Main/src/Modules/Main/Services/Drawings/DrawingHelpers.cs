@@ -50,13 +50,13 @@ namespace FendeVio.Modules.Main.Services.Drawings
             var topCap = new Arc(new Point3D(left, top - 0.5), 0.5, -Math.PI / 2, Math.PI / 2);
             // The curves are listed in the order they join, tracing the outline as one closed
             // composite curve.
-            var doorIntercourse = new CompositeCurve(new ICurve[]
+            var doorHandleOutline = new CompositeCurve(new ICurve[]
             {
                 topEdge, topOuterArc, outerEdge, bottomOuterArc, bottomEdge, bottomCap,
                 bottomInnerEdge, bottomInnerArc, innerEdge, topInnerArc, topInnerEdge, topCap
             });
-            doorIntercourse.LayerName = "WBP_Door";
-            doorHandleBlock.Entities.Add(doorIntercourse);
+            doorHandleOutline.LayerName = "WBP_Door";
+            doorHandleBlock.Entities.Add(doorHandleOutline);
 
             blocks.Add(doorHandleBlock);
         }

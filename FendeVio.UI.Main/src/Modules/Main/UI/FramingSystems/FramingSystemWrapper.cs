@@ -916,9 +916,9 @@ namespace FendeVio.Modules.Main.UI.FramingSystems
 
             foreach (var go in Model.GlazingOptions)
             {
-                var npgovml = new GlazingOptionViewModel();
-                npgovml.UpdateFromModel(go, partsByPartNumber);
-                GlazingOptions.Add(npgovml);
+                var glazingOptionViewModel = new GlazingOptionViewModel();
+                glazingOptionViewModel.UpdateFromModel(go, partsByPartNumber);
+                GlazingOptions.Add(glazingOptionViewModel);
             }
 
             SsgGlazingOptions.Clear();
@@ -930,9 +930,9 @@ namespace FendeVio.Modules.Main.UI.FramingSystems
 
             foreach (var go in Model.SsgGlazingOptions)
             {
-                var npgovml = new GlazingOptionViewModel();
-                npgovml.UpdateFromModel(go, partsByPartNumber);
-                SsgGlazingOptions.Add(npgovml);
+                var glazingOptionViewModel = new GlazingOptionViewModel();
+                glazingOptionViewModel.UpdateFromModel(go, partsByPartNumber);
+                SsgGlazingOptions.Add(glazingOptionViewModel);
             }
 
             VerticalAdatporATD = Model.VerticalAdatporATD;

@@ -180,20 +180,20 @@ namespace FendeVio.UI.Main.UI.CoverPage
 		{
 			var test = new PrinterSettings { PrinterName = SelectedPrinter };
 			PrinterSettings.PaperSizeCollection papers = test.PaperSizes;
-			var sizezzz = new List<PaperSizeViewModel>();
+			var paperSizeViewModels = new List<PaperSizeViewModel>();
 			var printerPaperSizes = papers;
 			foreach (PaperSize size in printerPaperSizes)
 			{
-				sizezzz.Add(new PaperSizeViewModel(size));
+				paperSizeViewModels.Add(new PaperSizeViewModel(size));
 			}
 			if (PaperSizes != null)
 			{
 				PaperSizes.Clear();
-				PaperSizes.AddRange(sizezzz);
+				PaperSizes.AddRange(paperSizeViewModels);
 			}
 			else
 			{
-				PaperSizes = new ObservableCollection<PaperSizeViewModel>(sizezzz);
+				PaperSizes = new ObservableCollection<PaperSizeViewModel>(paperSizeViewModels);
 			}
 			
 		}
