@@ -152,11 +152,11 @@ namespace FendeVio.App.Services.ShopDrawings
         {
             using (vdDocumentComponent component = new vdDocumentComponent())
             {
-                vdDocument humpty = component.Document;
-                humpty.ClearAll();
+                vdDocument temporaryDocument = component.Document;
+                temporaryDocument.ClearAll();
                 // Open errors are suppressed, so a bad file shows up only as a false result.
-                humpty.Openflags = humpty.Openflags | vdDocument.OpenFlagsEnum.Opensilentnoerror;
-                humpty.Openflags = humpty.Openflags | vdDocument.OpenFlagsEnum.Opennohide;
+                temporaryDocument.Openflags = temporaryDocument.Openflags | vdDocument.OpenFlagsEnum.Opensilentnoerror;
+                temporaryDocument.Openflags = temporaryDocument.Openflags | vdDocument.OpenFlagsEnum.Opennohide;
                 bool result = false;
                 string extension = Path.GetExtension(filePath);
                 if (string.Equals(extension, ".dwg", StringComparison.OrdinalIgnoreCase))

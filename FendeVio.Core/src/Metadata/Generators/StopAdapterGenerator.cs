@@ -380,11 +380,11 @@ namespace FendeVio.Core.Metadata.Generators
                 else
                     GeneratorHelpers.TransformPointOnAngleAxis(angleAxis2, lengthAtAngle2, pointTopRight);
 
-                Region re1gion = new Region(new LinearPath(new List<Point3D>() { pointTopLeft, pointTopRight, (Point3D)pointToWorkWith[i + 1].Clone(), (Point3D)pointToWorkWith[i].Clone(), (Point3D)pointTopLeft.Clone() }));
-                var mfT = new MetaHorizontalFragment(re1gion, vectorToRight, TrianglePointDirection.NotATriangle);
+                Region stopRegion = new Region(new LinearPath(new List<Point3D>() { pointTopLeft, pointTopRight, (Point3D)pointToWorkWith[i + 1].Clone(), (Point3D)pointToWorkWith[i].Clone(), (Point3D)pointTopLeft.Clone() }));
+                var mfT = new MetaHorizontalFragment(stopRegion, vectorToRight, TrianglePointDirection.NotATriangle);
                 stops.TopStopFragments.Add(mfT);
 
-                var withoutStops = Region.Difference(lite.DaylightOpeningRegion, re1gion);
+                var withoutStops = Region.Difference(lite.DaylightOpeningRegion, stopRegion);
                 if (withoutStops.Length != 0)
                     lite.DaylightOpeningRegion = withoutStops[0];
             }

@@ -307,8 +307,8 @@ namespace FendeVio.Modules.Main.UI.Jobs
             if (originalSender.ParentOfType<RadGridView>() != RadGridView)
                 return;
 
-            var rowad = originalSender.ParentOfType<GridViewRow>();
-            if (rowad?.DataContext is not JobListItem item)
+            var clickedRow = originalSender.ParentOfType<GridViewRow>();
+            if (clickedRow?.DataContext is not JobListItem item)
                 return;
             var vm = (JobsListViewModel)RadGridView.DataContext;
             vm.SelectedJob = item;
