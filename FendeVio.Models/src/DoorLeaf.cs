@@ -6,6 +6,7 @@ using FendeVio.Models.Assemblies;
 using FendeVio.Models.Json;
 using System.Linq;
 using MongoDB.Bson;
+using System.Runtime.Serialization;
 
 namespace FendeVio.Models;
 
@@ -264,7 +265,13 @@ public class DoorLeaf : MongoModel, IVendorObject, ISystemOfParts, ISupportIniti
     // Lets check various versions and make any upgrades here.
     public void BeginInit()
     {
+        // A stored leaf without a version field predates versioning, so the constructor's latest
+        // version is cleared before the stored fields are read.
+        Version = null;
     }
+
+    [OnDeserializing]
+    private void OnDeserializing(StreamingContext context) => BeginInit();
 
     public void EndInit()
     {

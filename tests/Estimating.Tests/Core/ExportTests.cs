@@ -121,6 +121,19 @@ public class ExportTests : IDisposable
     }
 
     [Fact]
+    public void LegacyInSwingDoorLeafWithoutVersionIsFlaggedForReviewOnImport()
+    {
+        var job = CoreJobBuilder.BuildJob();
+        job.Entrances[0].DoorLeaf1!.Swing = Swing.In;
+        var json = Newtonsoft.Json.Linq.JObject.Parse(new JobExportService(null).ExportJobToJson(job, new Version(16, 2, 3)));
+        ((Newtonsoft.Json.Linq.JObject)json["job"]!["entrances"]![0]!["doorLeaf1"]!).Remove("version");
+
+        var back = new JobImportService(null).ImportJobFromJson(json.ToString());
+
+        Assert.True(back.Entrances[0].DoorLeaf1!.NeedsReview);
+    }
+
+    [Fact]
     public void EntranceValidatorRejectsAFrameAndLeafThatDoNotMatch()
     {
         var entrance = CoreJobBuilder.Entrance();
