@@ -185,12 +185,17 @@ namespace FendeVio.Entities
         }
 
         /// <summary>
-        /// Shallow copy: the copy shares the same Finishes list and finish objects, so price edits
-        /// on either one show in both.
+        /// The copy gets its own Finishes list and finish objects, so price edits on either one do
+        /// not show in the other.
         /// </summary>
         public HardwarePart DeepCopy()
         {
             var copy = (HardwarePart)MemberwiseClone();
+            copy.Finishes = new List<HardwarePartFinish>();
+            foreach (var finish in this.Finishes)
+            {
+                copy.Finishes.Add(finish.DeepCopy());
+            }
             return copy;
         }
     }

@@ -194,5 +194,16 @@ namespace Estimating.Tests.V15Data
                 hardware.Close();
             }
         }
+
+        [Fact]
+        public void RepricingADeepCopyOfAHardwarePartLeavesTheOriginalsPrice()
+        {
+            var pull = new HardwarePart { PartNumber = "PULL-10" };
+            pull.Finishes.Add(new HardwarePartFinish { Index = 0, UnitPrice = 12.5m });
+
+            pull.DeepCopy().SetPrice(0, 15m);
+
+            Assert.Equal(12.5m, pull.GetPrice(0));
+        }
     }
 }
