@@ -24,7 +24,7 @@ namespace FendeVio.Entities
         /// <summary>
         /// Index here is the splice Index value, which can be fractional, such as 31.5.
         /// </summary>
-        double GetPositionByIndex(int index);
-        SpliceCommand GetCommandByIndex(int index);
+        double GetPositionByIndex(double index);
+        SpliceCommand GetCommandByIndex(double index);
     }
 }

@@ -35,15 +35,15 @@ namespace FendeVio.Entities
             Add(command);
         }
 
-        public double GetPositionByIndex(int index)
+        public double GetPositionByIndex(double index)
         {
             // A missing command and a command at position 0 both return 0.
             return GetCommandByIndex(index)?.Position ?? 0;
         }
 
-        public SpliceCommand GetCommandByIndex(int index)
+        public SpliceCommand GetCommandByIndex(double index)
         {
-            // Index is a double, so the int argument is compared exactly as a whole number.
+            // Index is compared exactly, so 31.5 finds only a splice whose Index is 31.5.
             return this.FirstOrDefault(c => c.Index == index);
         }
     }

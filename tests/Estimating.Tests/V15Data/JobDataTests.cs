@@ -200,5 +200,14 @@ namespace Estimating.Tests.V15Data
 
             Assert.Equal("Sill 2", jobParts.FindOne(7, job.Id).DetailName);
         }
+
+        [Fact]
+        public void ASpliceAtAHalfOffsetIndexIsFoundByItsIndex()
+        {
+            var elevation = new ElevationModel();
+            elevation.Splices.Add(new SpliceCommand { Index = 31.5, Position = 12 });
+
+            Assert.Equal(12, elevation.Splices.GetPositionByIndex(31.5));
+        }
     }
 }
