@@ -1,4 +1,7 @@
 using FendeVio.CommonModels;
+using FendeVio.Core.Processing;
+using FendeVio.Models;
+using FendeVio.Print.ReportServices;
 using FendeVio.Reports.Data;
 using FendeVio.Reports.Data.FinalParts;
 using FendeVio.Reports.Data.Markup;
@@ -70,6 +73,20 @@ public class ExportAndMarkupTests : IDisposable
         Assert.Equal("Quantity,PartNumber,Description,PartType,UnitPrice,Multiplier,Total,Finish", rows[0]);
         Assert.Equal(data.Count, rows.Length - 1);
         Assert.All(data, d => Assert.Contains(rows, r => r.Contains("," + d.PartNumber + ",")));
+    }
+
+    [Fact]
+    public void LinealPartsExportAppliesTheMultiplierToTheTotal()
+    {
+        var part = new Part("p1", "v1") { DisplayPartNumber = "P1", Type = "Screw", Handling = PartHandling.Count, Multiplier = 2 };
+        var row = new FinalPartsReportRow(part, new ExpandedMiscPartListItem(part, new Finish("f1", "v1", "Clear")), PartSuffixStyle.None, "Lobby", "Supply", "Clear", "Added")
+            { Quantity = 3, UnitPrice = 5m };
+        var path = Path.Combine(_dir, "lineal.csv");
+
+        new LinealPartsReportService().ExportCsv(new object[] { row }, path, new Notifier(_ => { }));
+
+        // 3 at 5.00 with a multiplier of 2.
+        Assert.EndsWith(",5,2,30", Rows(path)[1]);
     }
 
     [Fact]

@@ -92,10 +92,9 @@ namespace FendeVio.Print.ReportServices
                             
                         csv.WriteField(unitPrice);
                         csv.WriteField(row.Multiplier);
-                        // Total is quantity × adjusted unit price; Multiplier is written but never
-                        // applied. With quantity 3 and a lineal price of 0.50 the total is 3 ×
-                        // 6.00 = 18.
-                        csv.WriteField(quantity * unitPrice);
+                        // Total is quantity × adjusted unit price × Multiplier. With quantity 3, a
+                        // lineal price of 0.50 and a multiplier of 1 the total is 3 × 6.00 = 18.
+                        csv.WriteField(quantity * unitPrice * row.Multiplier);
                         csv.NextRecord();
                     }
                 }

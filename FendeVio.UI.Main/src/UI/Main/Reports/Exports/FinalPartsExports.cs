@@ -43,9 +43,8 @@ namespace FendeVio.UI.Main.Reports.Exports
                         }
                         csvWriter.WriteField(price);
                         csvWriter.WriteField(item.Multiplier);
-                        // Total is quantity times the possibly scaled price. Multiplier is written
-                        // as a column but is not applied to Total.
-                        csvWriter.WriteField(quantity * price);
+                        // Total is quantity times the possibly scaled price times Multiplier.
+                        csvWriter.WriteField(quantity * price * item.Multiplier);
                         csvWriter.WriteField(item.FinishName);
 
                         csvWriter.NextRecord();
