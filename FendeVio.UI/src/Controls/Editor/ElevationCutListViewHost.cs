@@ -146,10 +146,10 @@ namespace FendeVio.UI.Controls.Editor
             // 
             this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
+            this.ControlAdded += new System.Windows.Forms.ControlEventHandler(this.ElevationCutListViewHost_ControlAdded);
             this.Controls.Add(this.elementHost1);
             this.Name = "ElevationCutListViewHost";
             this.Size = new System.Drawing.Size(472, 397);
-            this.ControlAdded += new System.Windows.Forms.ControlEventHandler(this.ElevationCutListViewHost_ControlAdded);
             this.ResumeLayout(false);
 
         }
