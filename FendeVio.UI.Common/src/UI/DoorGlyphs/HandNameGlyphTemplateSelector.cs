@@ -13,14 +13,15 @@ namespace FendeVio.UI.Common.UI.DoorGlyphs
         {
             string resourceKey;
             // Matching is exact and case-sensitive; null or a non-string item falls to the
-            // placeholder.
+            // placeholder. An inward swing flips facing, as in HandingGlyphTemplateSelector, so
+            // Left selects the right-facing glyph.
             switch (item as string)
             {
                 case "Left":
-                    resourceKey = "DoorGlyph_L_In";
+                    resourceKey = "DoorGlyph_R_In";
                     break;
                 case "Right":
-                    resourceKey = "DoorGlyph_R_In";
+                    resourceKey = "DoorGlyph_L_In";
                     break;
                 case "Pair":
                     resourceKey = "DoorGlyph_Pair_In";
