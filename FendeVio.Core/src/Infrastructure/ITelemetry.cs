@@ -52,11 +52,8 @@ namespace FendeVio.Core.Infrastructure
         [Description("Edit Job Labor")] EditJobLabor,
         [Description("Final Parts")] FinalParts,
         [Description("Final Glass")] FinalGlass,
-        /// <summary>
-        /// Proposal carries the label "Markup", and Markup carries "Proposal".
-        /// </summary>
-        [Description("Markup")] Proposal,
-        [Description("Proposal")] Markup,
+        [Description("Proposal")] Proposal,
+        [Description("Markup")] Markup,
         [Description("Cut List")] CutList,
         [Description("Print Cut List")] PrintCutList,
         [Description("Stock Parts")] StockParts,
