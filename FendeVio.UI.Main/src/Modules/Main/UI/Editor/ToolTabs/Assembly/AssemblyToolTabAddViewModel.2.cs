@@ -563,9 +563,10 @@ public class AssemblyToolTabAddViewModel : ActiveToolViewModel, IRegionManagerAw
                     {
                         foreach(var entranceCommand in ActiveElevation.ElevationCommands.OfType<EntranceCommand>())
                         {
-                            // If the panel contains the door header, set the meta column number
-                            // to the panel number. This is important for OMG DXF assembly file linking.
-                            bool containsDoorHeader = panel.Horizontals
+                            // If the entrance's start panel contains the door header, set the meta column number
+                            // to that panel number. This is important for OMG DXF assembly file linking.
+                            var entrancePanel = cache.Metadata.Panels.FirstOrDefault(p => p.Number == entranceCommand.StartPanel);
+                            bool containsDoorHeader = entrancePanel != null && entrancePanel.Horizontals
                                 .Any(h =>
                                     h.HorizontalGroupId == horizontal.HorizontalGroupId &&
                                     h.X == horizontal.X &&
@@ -573,7 +574,7 @@ public class AssemblyToolTabAddViewModel : ActiveToolViewModel, IRegionManagerAw
                                 );
                             if (containsDoorHeader)
                             {
-                                command.MetaColumnNumber = panel.Number;
+                                command.MetaColumnNumber = entranceCommand.StartPanel;
                                 break;
                             }
                         }
