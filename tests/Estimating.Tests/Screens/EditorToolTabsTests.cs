@@ -216,6 +216,25 @@ public class EditorToolTabsTests
     }
 
     [Fact]
+    public async Task Deleting_a_door_before_any_drawing_keeps_the_elevations_centerlines_where_they_were()
+    {
+        var door = new EntranceCommand { EntranceId = "EN1", StartPanel = 2, EndPanel = 2 };
+        var elevation = new Elevation { Id = "E1" };
+        elevation.Commands.Add(door);
+        elevation.CenterLines.Add(new CenterLine { VerticalNumber = 1, Position = 40, OriginalPosition = 40 });
+        var wrapper = new ElevationWrapper(elevation);
+        var (app, _, api, _) = Services(new Job(), wrapper);
+        var viewModel = DoorsToolTab(app, api, wrapper);
+
+        // No drawing has reported its verticals to the tab yet.
+        viewModel.DeleteEntranceCommand.Execute(2);
+        await Task.Yield();
+
+        Assert.Equal(40, Assert.Single(elevation.CenterLines).OriginalPosition);
+        Assert.Empty(elevation.Commands);
+    }
+
+    [Fact]
     public async Task Editing_a_door_drops_the_generated_splices_of_its_verticals_only()
     {
         var door = new EntranceCommand { EntranceId = "EN1", StartPanel = 3, EndPanel = 4 };

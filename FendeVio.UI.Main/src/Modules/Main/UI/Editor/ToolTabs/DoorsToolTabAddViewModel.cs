@@ -876,7 +876,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs
             foreach (CenterLine centerLine in notInDrawingCls)
             {
                 // Update the original position of the centerlines since there might have been changes to a flooded vertical 
-                centerLine.OriginalPosition = Verticals.FirstOrDefault(x => x.VerticalNumber == centerLine.VerticalNumber).CenterX;
+                centerLine.OriginalPosition = Verticals?.FirstOrDefault(x => x.VerticalNumber == centerLine.VerticalNumber)?.CenterX ?? centerLine.OriginalPosition;
             }
             _appService.ActiveElevation.Model.CenterLines.AddRange(clonedCenterLines);
             await _appService.ProcessElevation(_appService.ActiveElevation.Model);

@@ -795,9 +795,8 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs
             foreach (var centerLine in onlyInDrawingVerticals)
             {
                 // The vertical positions come from the most recent DrawingFinishedEvent. If no
-                // vertical with that number exists, FirstOrDefault returns null and this line
-                // throws.
-                var vm = Verticals.FirstOrDefault(x => x.VerticalNumber == centerLine.VerticalNumber).CenterX;
+                // vertical with that number exists, the line keeps its position.
+                var vm = Verticals.FirstOrDefault(x => x.VerticalNumber == centerLine.VerticalNumber)?.CenterX ?? centerLine.OriginalPosition;
                 centerLine.OriginalPosition = vm;
             }
 
