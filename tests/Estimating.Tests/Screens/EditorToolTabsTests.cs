@@ -79,6 +79,39 @@ public class EditorToolTabsTests
         Assert.Contains(patchCalls.Calls, c => c.Name == nameof(IJobPatchClient.UpdateJob) && c.Args![0] == job);
     }
     [Fact]
+    public async Task Adding_a_horizontal_above_the_highest_horizontal_of_a_panel_with_only_its_sill_and_head_measures_from_the_frame_bottom()
+    {
+        var assembly = new FramingSystemAssembly { Id = "H1", Type = AssemblyType.ExtentionMember, Name = "Horizontal" };
+        var framingSystem = new FramingSystem();
+        framingSystem.Assemblies.Add(assembly);
+        var elevation = new Elevation { Id = "E1" };
+        var wrapper = new ElevationWrapper(elevation) { FramingSystem = framingSystem };
+        var metadata = new ElevationMetadata { FrameHeight = 100 };
+        var panel = new MetaPanel { Number = 1, Y = 0, TopY = 100 };
+        panel.Horizontals.Add(new MetaHorizontal(new FramingSystemAssembly { Type = AssemblyType.Sill, Profile = 4 }) { Y = 0 });
+        panel.Horizontals.Add(new MetaHorizontal(new FramingSystemAssembly { Type = AssemblyType.Head, Profile = 2 }) { Y = 98 });
+        metadata.Panels.Add(panel);
+        var (app, appFake, api, _) = Services(new Job { Vendor = new Vendor("V1", "Vendor") }, wrapper);
+        appFake.On("get_CurrentElevationMetadata", _ => metadata);
+        var permissions = Fake.Of<IEditorPermissionContext>(out var permissionFake);
+        permissionFake.On("get_CanEditActiveJob", _ => true);
+        var viewModel = new HorizontalToolTabAddViewModel(app, new EventAggregator(), new RecordingMessageDialog(),
+            Fake.Of<IDrawingBehaviorsService>(), new MemoryLocalSettings(), api, Fake.Of<IErrorLogger>(), permissions,
+            Fake.Of<IErrorContext>());
+        viewModel.Activate();
+        viewModel.OnNavigatedTo(new NavigationContext(null!, null!, new NavigationParameters()));
+        viewModel.SelectedPanels.Add(1);
+        viewModel.PointOfOrigin = "above the highest horizontal";
+        viewModel.HorizontalWrapper.Position = 36;
+
+        viewModel.AddHorizontalCommand.Execute();
+        await Task.Yield();
+
+        // The panel has no horizontal between its tracks, so the origin is 0, not the sill's top.
+        Assert.Equal(36, Assert.Single(elevation.Commands.OfType<HorizontalCommand>()).Y);
+    }
+
+    [Fact]
     public async Task Deleting_equally_spaced_horizontals_keeps_the_glass_of_the_bottom_row_in_its_row_and_saves_the_job()
     {
         var spaced = new SpacedHorizontalCommand { Count = 2, AssemblyId = "H1" };

@@ -543,12 +543,12 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs
                     {
                         foreach (var panel in panels)
                         {
-                            if (panel.Horizontals.Count >= 2)
+                            if (panel.Horizontals.Count >= 2 && panel.Horizontals[panel.Horizontals.Count - 2].Assembly.Type != AssemblyType.Sill)
                             {
                                 // The second-to-last entry in Horizontals is taken as the highest
                                 // interior horizontal, and its Y plus its Profile is the top edge.
-                                // Panels with fewer than two horizontals add nothing, so y stays 0
-                                // when none qualify.
+                                // Panels with fewer than two horizontals, or with only the sill
+                                // below the head, add nothing, so y stays 0 when none qualify.
                                 var horizontal = panel.Horizontals[panel.Horizontals.Count - 2];
 
                                 y = Math.Max(horizontal.Y + horizontal.Profile, y);

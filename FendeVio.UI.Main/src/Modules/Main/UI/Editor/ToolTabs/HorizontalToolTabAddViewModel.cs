@@ -627,7 +627,7 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs
                     {
                         foreach (var panel in panels)
                         {
-                            if (panel.Horizontals.Count < 2)
+                            if (panel.Horizontals.Count < 2 || panel.Horizontals[panel.Horizontals.Count - 2].Assembly.Type == AssemblyType.Sill)
                             { // We don't want to consider top or bottom tracks.
                                 continue;
                             }
