@@ -206,4 +206,21 @@ public class ElevationImportTests
         Assert.Equal("g1", Assert.Single(saved.GlassProducts).Id);
         Assert.Equal("NL100", Assert.Single(saved.Parts).PartNumber);
     }
+
+    [Fact]
+    public void A_browsed_shape_file_enables_Import_All_once_its_openings_are_listed()
+    {
+        var file = System.IO.Path.GetTempFileName();
+        System.IO.File.WriteAllText(file, "{\"openings\":[{\"mark\":\"A1\",\"width\":36,\"height\":84,\"quantity\":1}]}");
+        var vm = new BulkElevationImportViewModel(null!, new UpdatesPanelTests.Logger(), Fake.Of<IAppService>(), null!, null!, null!, null!, null!);
+        // The button asks the command again each time it reports a change.
+        var enabled = false;
+        vm.ImportAllCommand.CanExecuteChanged += (_, _) => enabled = vm.ImportAllCommand.CanExecute();
+
+        try { vm.SelectedFilePath = file; }
+        finally { System.IO.File.Delete(file); }
+
+        Assert.Equal("A1", Assert.Single(vm.ElevationsToImport).Mark);
+        Assert.True(enabled);
+    }
 }

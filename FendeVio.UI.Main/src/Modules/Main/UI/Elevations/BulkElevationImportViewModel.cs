@@ -100,11 +100,11 @@ namespace FendeVio.Modules.Main.UI.Elevations
             set
             {
                 SetProperty(ref _selectedFilePath, value);
-                ImportSelectedCommand.RaiseCanExecuteChanged();
-                ImportAllCommand.RaiseCanExecuteChanged();
                 // Setting the path reloads the file synchronously, so each browse replaces every
                 // row and discards any framing, finish or labor assignments already made.
                 LoadElevationsFromFile();
+                ImportSelectedCommand.RaiseCanExecuteChanged();
+                ImportAllCommand.RaiseCanExecuteChanged();
             }
         }
 
