@@ -131,6 +131,36 @@ public class FinalPartsTests
         Assert.Empty(logger.Caught);
     }
 
+    [Fact]
+    public async Task A_part_opened_for_edit_in_the_Add_Part_dialog_shows_its_values_and_saves_over_itself()
+    {
+        var (job, cache, _, _) = await ReportDataTests.ProcessedJob();
+        var mullion = job.Parts.Single(p => p.PartNumber == CoreJobBuilder.Mullion);
+        cache.AddOrUpdateFinalPartAdjustment(new MiscPartListItem { PartId = mullion.Id, PartNumber = mullion.PartNumber, Quantity = 3, Reason = "spare closers", FinishId = job.Finish.Id }, mullion);
+        var stored = Assert.Single(job.FinalPartAdjustments);
+        var app = Fake.Of<IAppService>(out var appFake);
+        appFake.On("get_Job", _ => job).On("get_JobDataCache", _ => cache);
+        var partTypes = Fake.Of<IPartTypesService>(out var typesFake);
+        typesFake.On(nameof(IPartTypesService.GetStandardAndDatasetPartTypesAsync), _ => Task.FromResult(new List<string> { "Extrusion" }));
+        var api = Fake.Of<IApiClient>(out var apiFake);
+        apiFake.On("get_PartTypes", _ => partTypes).On("get_JobPatchClient", _ => Fake.Of<IJobPatchClient>());
+        var catalogClient = Fake.Of<IDataCacheClient>(out var catalogFake);
+        catalogFake.On(nameof(IDataCacheClient.GetParts), _ => Task.FromResult(new List<Part>()));
+        var logger = new UpdatesPanelTests.Logger();
+        var editor = new AddFinalPartViewModel(null, new RecordingMessageDialog(), app, null, null, api, logger, catalogClient) { WindowManager = Fake.Of<IWindowManager>() };
+
+        editor.OnNavigatedTo(new NavigationContext(null, new Uri("AddFinalPartView", UriKind.Relative),
+            new NavigationParameters { { WindowManager.RequestParameterName, new AddFinalPartNavigationRequest(stored) } }));
+        var form = editor.MiscPart;
+        Assert.Equal((CoreJobBuilder.Mullion, 3, "spare closers", job.Finish.Id), (form.Part?.PartNumber, form.Quantity, form.Reason, form.Finish?.Id));
+        form.Quantity = 5;
+        editor.SaveCommand.Execute();
+
+        var saved = Assert.Single(job.FinalPartAdjustments);
+        Assert.Equal((stored.Id, 5.0), (saved.Id, saved.Quantity));
+        Assert.Empty(logger.Caught);
+    }
+
     /// <summary>The Add Part dialog filled as the user fills it: the part, its quantity and a reason (the part's one finish is picked for it).</summary>
     private static Action<AddFinalPartViewModel> Filled(string partNumber, int quantity, string reason) => d =>
     {

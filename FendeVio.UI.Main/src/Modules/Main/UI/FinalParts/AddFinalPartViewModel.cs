@@ -197,6 +197,11 @@ public class AddFinalPartViewModel : BindableBase, IWindowManagerAware, INavigat
             else if (Mode == ModificationMode.Edit)
             {
                 Title = "Edit Final Part";
+                MiscPart.Id = request.MiscPart.Id;
+                MiscPart.Part = Parts.FirstOrDefault((p) => p.PartNumber == request.MiscPart.PartNumber);
+                MiscPart.Quantity = (int)request.MiscPart.Quantity;
+                MiscPart.Reason = request.MiscPart.Reason;
+                MiscPart.Finish = MiscPart.SupportedFinishes.FirstOrDefault((f) => f.Id == request.MiscPart.FinishId);
             }
 
         }
