@@ -357,8 +357,8 @@ namespace FendeVio.Modules.Main.UI.Jobs
 
                 switch (Mode)
                 {
-                    // Add without a source id is a fresh job; the case below, Add with a source
-                    // id, is a copy.
+                    // Add without a source id is a fresh job; the case below, any mode with a
+                    // source id, is a copy.
                     case ModificationMode.Create when CopyToVendorOldJobId == null:
                         {
                             var account = _appService.Dataset;
@@ -391,7 +391,7 @@ namespace FendeVio.Modules.Main.UI.Jobs
                             WindowManager.GoBack(NewJob.Model.Id);
                             break;
                         }
-                    case ModificationMode.Create:
+                    case ModificationMode _ when CopyToVendorOldJobId != null:
                         {
                             // A copy sends only the source id, target vendor, finish and name; the
                             // other defaults are not applied.

@@ -316,9 +316,9 @@ public class NewJobViewModel : BindableBase, IWindowManagerAware, INavigationAwa
             if (NewJob == null || !NewJob.Validate()) {return;}
 
             IsBusy = true;
-            // Only Edit mode is handled; any other mode is rejected here even though navigation
-            // can set one.
-            if (Mode != ModificationMode.Edit) throw new NotImplementedException("View is only capable of creating new jobs or copying a job to another vendor.");
+            // Edit mode creates or copies; any other mode is handled only as a copy, which is how
+            // navigation opens it.
+            if (Mode != ModificationMode.Edit && CopyToVendorOldJobId == null) throw new NotImplementedException("View is only capable of creating new jobs or copying a job to another vendor.");
             if (CopyToVendorOldJobId == null)
             {
                 var datasetName = _appService.Dataset;
