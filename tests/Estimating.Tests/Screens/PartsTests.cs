@@ -68,6 +68,16 @@ public class PartsTests
         Assert.False(SeriesTagFilter.Matches(tagged, null!));
     }
 
+    [Fact]
+    public void A_metric_part_form_checks_the_loaded_length_against_the_metric_limit()
+    {
+        var part = new FendeVio.Models.Part(null, "v1") { Handling = FendeVio.Models.PartHandling.Optimize, Length = 50000f };
+
+        var form = new PartFormViewModel(part, true);
+
+        Assert.Empty(form.GetErrors(nameof(PartFormViewModel.Length)).Cast<string>());
+    }
+
     private static Task Record(List<List<string>> sent, List<string> types)
     {
         sent.Add(types.ToList());

@@ -41,8 +41,8 @@ namespace FendeVio.Modules.Main.UI.Parts
 
         public PartFormViewModel(Part part, bool useMetricValidation)
         {
-            FromModel(part);
             UseMetricValidation = useMetricValidation;
+            FromModel(part);
         }
 
         public string? Id

@@ -222,8 +222,8 @@ namespace FendeVio.Modules.Main.UI.Parts
 
         public PartFormViewModel(Part part, bool useMetricValidation)
         {
-            FromModel(part);
             UseMetricValidation = useMetricValidation;
+            FromModel(part);
         }
 
         protected override ValidationResult ValidateProperty(string propertyName)
