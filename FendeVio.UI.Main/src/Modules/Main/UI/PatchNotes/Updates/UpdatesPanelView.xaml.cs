@@ -1,3 +1,4 @@
+using System.ComponentModel;
 using System.IO;
 using System.Threading.Tasks;
 using System.Windows;
@@ -81,6 +82,19 @@ namespace FendeVio.Modules.Main.UI.PatchNotes.Updates
             // A new selected post: drop image bytes cached for the previous post and retarget the resolver.
             markdownView.ClearMediaCache();
             markdownView.MediaResolver = (e.NewValue as UpdatesPanelViewModel)?.MediaResolver;
+            if (e.OldValue is UpdatesPanelViewModel oldViewModel)
+                oldViewModel.PropertyChanged -= OnViewModelPropertyChanged;
+            if (e.NewValue is UpdatesPanelViewModel newViewModel)
+                newViewModel.PropertyChanged += OnViewModelPropertyChanged;
+        }
+
+        /// <summary>
+        /// Another post shown by the same view model: its media must not come from the previous post's cache.
+        /// </summary>
+        private void OnViewModelPropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == nameof(UpdatesPanelViewModel.CurrentPost))
+                markdownView.ClearMediaCache();
         }
     }
 }
