@@ -104,6 +104,24 @@ public class SetupTests
         Assert.Equal("No connection", Assert.Single(dialog.Shown).Message);
     }
 
+    [Fact]
+    public void Finishing_the_wizard_with_a_sample_job_closes_it_and_asks_to_open_that_job()
+    {
+        var cleared = new List<string>();
+        var regions = Proxy<IRegionManager>((name, a) => name == "get_Regions"
+            ? Proxy<IRegionCollection>((n, ra) => Proxy<IRegion>((rn, _) => { if (rn == "RemoveAll") cleared.Add((string)ra![0]!); return null; }))
+            : null);
+        var events = new EventAggregator();
+        var opened = new List<string>();
+        events.GetEvent<FendeVio.Modules.Main.UI.PatchNotes.RequestOpenJobEvent>().Subscribe(r => opened.Add(r.JobId));
+        var complete = new SetupCompleteViewModel(regions, null!, events) { SampleJobId = "sample1", HasSampleJob = true };
+
+        complete.FinishCommand.Execute();
+
+        Assert.Equal(new[] { "EditorPopUpRegion" }, cleared);
+        Assert.Equal(new[] { "sample1" }, opened);
+    }
+
     private static T Record<T>(List<T> list, T item)
     {
         list.Add(item);

@@ -1,4 +1,5 @@
 using Prism.Commands;
+using Prism.Events;
 using Prism.Mvvm;
 using Prism.Regions;
 using System;
@@ -6,6 +7,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using FendeVio.Data.Services;
 using FendeVio.Models;
+using FendeVio.Modules.Main.UI.PatchNotes;
 
 namespace FendeVio.Modules.Main.UI.Setup
 {
@@ -16,6 +18,7 @@ namespace FendeVio.Modules.Main.UI.Setup
     {
         private readonly IRegionManager regionManager;
         private readonly IApiClient apiClient;
+        private readonly IEventAggregator eventAggregator;
 
         private bool _hasSampleJob;
         public bool HasSampleJob
@@ -40,10 +43,11 @@ namespace FendeVio.Modules.Main.UI.Setup
             set { SetProperty(ref _messageText, value); }
         }
 
-        public SetupCompleteViewModel(IRegionManager regionManager, IApiClient apiClient)
+        public SetupCompleteViewModel(IRegionManager regionManager, IApiClient apiClient, IEventAggregator eventAggregator)
         {
             this.regionManager = regionManager;
             this.apiClient = apiClient;
+            this.eventAggregator = eventAggregator;
         }
 
         private void UpdateMessageText()
@@ -102,9 +106,11 @@ namespace FendeVio.Modules.Main.UI.Setup
         {
             // Remove this view from the popup region
             var popupRegion = regionManager.Regions["EditorPopUpRegion"];
-            // Clearing the popup region closes this wizard view; nothing here opens the sample
-            // job.
+            // Clearing the popup region closes this wizard view; the sample job, when there is
+            // one, is then opened as the message promised.
             popupRegion.RemoveAll();
+            if (HasSampleJob && SampleJobId != null)
+                eventAggregator.GetEvent<RequestOpenJobEvent>().Publish(new RequestOpenJobEventArgs("OpenJob", SampleJobId));
         }
     }
 }
