@@ -98,6 +98,22 @@ public class GlassProductBuilderTests
     }
 
     [Fact]
+    public void The_glass_types_bound_when_the_builder_opens_include_the_catalog_types()
+    {
+        var glassTypes = Proxy<IGlassTypesService>((name, _) =>
+            name == "GetAllAsync" ? Task.FromResult(new List<GlassType> { new("Insulating") { Id = "t1" } }) : null);
+        var api = Proxy<IApiClient>((name, _) => name == "get_GlassTypes" ? glassTypes : null);
+        var vm = new GlassProductBuilderViewModel(api, Proxy<IAppService>((_, _) => null), new UpdatesPanelTests.Logger(), new SessionSettings(), null!);
+        var bound = new List<object>();
+        vm.PropertyChanged += (_, e) => { if (e.PropertyName == nameof(vm.GlassTypes)) bound = vm.GlassTypes.Select(t => t.Value).ToList(); };
+
+        var request = new AddGlassNavigationRequest(ModificationMode.Create, null, false, ObjectScope.Catalog);
+        vm.OnNavigatedTo(new NavigationContext(null, null, new NavigationParameters { { "request", request } }));
+
+        Assert.Contains("t1", bound);
+    }
+
+    [Fact]
     public void A_lite_is_deleted_with_the_spacer_beside_it_and_a_spacer_cannot_be_deleted_alone()
     {
         var vm = new GlassProductBuilderViewModel(null!, null!, null!, new SessionSettings(), null!)

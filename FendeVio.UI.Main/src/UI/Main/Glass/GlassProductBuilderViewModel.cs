@@ -573,9 +573,9 @@ public class GlassProductBuilderViewModel : BindableBase, INavigationAware, IWin
 
         var _globalGlassTypes = await _apiClient.GlassTypes.GetAllAsync();
 
-        // Catalog glass types are appended after the predefined ones. A new list is not assigned,
-        // so bindings to GlassTypes get no change notification for these items.
-        GlassTypes.AddRange(_globalGlassTypes.Select(gt => new DropdownItem(gt.Id, gt.GlassTypeName)));
+        // Catalog glass types are appended after the predefined ones. A new list is assigned, so
+        // bindings to GlassTypes are told of these items.
+        GlassTypes = GlassTypes.Concat(_globalGlassTypes.Select(gt => new DropdownItem(gt.Id, gt.GlassTypeName))).ToList();
 
         if (Mode == ModificationMode.Create)
         {

@@ -154,12 +154,9 @@ namespace FendeVio.Modules.Main.UI.Glass
                 }
 
                 // Types from the API are appended after the predefined entries, so the predefined
-                // ones always come first.
+                // ones always come first. A new list is assigned so bindings are told of them.
                 var glassTypes = await _apiClient.GlassTypes.GetAllAsync();
-                foreach (var item in glassTypes)
-                {
-                    GlassTypeList.Add(new DropdownItem(item.Id, item.GlassTypeName));
-                }
+                GlassTypeList = GlassTypeList.Concat(glassTypes.Select(item => new DropdownItem(item.Id, item.GlassTypeName))).ToList();
 
                 PanesTypes.Clear();
                 foreach (var enumItem in typeof(Panes).ToList())
