@@ -385,9 +385,8 @@ namespace FendeVio.Modules.Main.UI.Cad
             }
 
             // This is refreshed on every overlay draw and read by OnMouseDown, so a click acts on
-            // the point nearest the cursor at the last repaint. With no max distance passed, some
-            // point is always chosen while any exist.
-            currentSnapPoint = FindClosestPoint(SnapPoints, mouseScreenLocation, ActiveDrawing);
+            // the point nearest the cursor at the last repaint, and only within 20 px of it.
+            currentSnapPoint = FindClosestPoint(SnapPoints, mouseScreenLocation, ActiveDrawing, maxSnapDistance: 20);
 
             if (currentSnapPoint != null)
             {
