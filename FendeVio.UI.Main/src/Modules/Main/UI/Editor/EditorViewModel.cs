@@ -383,6 +383,7 @@ public partial class EditorViewModel : BindableBase, INavigationAware, IWindowMa
                         {
                             // Declining stops the whole pass, including the remaining elevations,
                             // not just this one.
+                            _autoSpliceCurrentlyRunning = false;
                             return;
                         }
                         // Receptor splices are applied before vertical ones when both are needed.
@@ -402,6 +403,7 @@ public partial class EditorViewModel : BindableBase, INavigationAware, IWindowMa
         catch (Exception ex)
         {
             // Errors are logged and shown in the errors window, not rethrown.
+            _autoSpliceCurrentlyRunning = false;
             await _errorLogger.Catch(ex, true);
         }
     }
