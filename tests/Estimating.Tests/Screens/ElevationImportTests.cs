@@ -223,4 +223,49 @@ public class ElevationImportTests
         Assert.Equal("A1", Assert.Single(vm.ElevationsToImport).Mark);
         Assert.True(enabled);
     }
+
+    [Fact]
+    public async Task Importing_an_elevation_whose_entrance_needs_a_part_missing_from_the_catalogue_reports_the_part_instead_of_crashing()
+    {
+        await using var server = await StandIn.StartAsync();
+        var (api, _) = await server.SessionAsync("team-a", "session-1");
+        var vendor = await api.Vendors.CreateAsync(new Vendor(null, "Northline Glass"));
+        var frame = new DoorFrame("Narrow stile") { Id = "df1", VendorId = vendor.Id };
+        frame.AccessoryLists.Add(new AccessoryList { Type = AccessoryType.PerDoorFrame, AccessoryParts = new List<AccessoryPart> { new("NL100", null) } });
+        var source = new Job { Name = "Clinic", Vendor = vendor, VendorId = vendor.Id };
+        source.Entrances.Add(new Entrance { Id = "ent1", VendorId = vendor.Id, DoorFrame = frame, DoorFrameId = "df1" });
+        var entry = new Elevation { Id = "e1", Code = "A", Name = "Entry", ElevationType = ElevationTypesEnum.PunchedOpening };
+        entry.Commands.Add(new EntranceCommand { EntranceId = "ent1", StartPanel = 1, EndPanel = 1 });
+        source.Elevations.Add(entry);
+        await api.Jobs.CreateAsync(source);
+        var target = await api.Jobs.CreateAsync(new Job { Name = "Lobby", Vendor = vendor, VendorId = vendor.Id });
+        var job = (await api.Jobs.GetByJobIdAsync(target.Id)).Job;
+        var cache = new JobDataCache(job);
+        var app = Fake.Of<IAppService>(out var appFake);
+        appFake.On("get_Job", _ => job).On("get_JobDataCache", _ => cache);
+        var events = new EventAggregator();
+        var logger = new UpdatesPanelTests.Logger();
+        var vm = new ImportElevationViewModel(app, api, events, logger, Fake.Of<IUserSettingsService>(), Fake.Of<FendeVio.UI.Main.Reports.IReportService>(),
+            new JobOperationsService(events, app, api, Fake.Of<IDataCacheClient>()));
+        var loaded = new TaskCompletionSource();
+        vm.PropertyChanged += (_, e) => { if (e.PropertyName == nameof(vm.IsBusy) && !vm.IsBusy) loaded.TrySetResult(); };
+        vm.LoadJobsData();
+        await loaded.Task;
+        vm.SelectedJob = Assert.Single(vm.AllJobsCollection);
+        vm.SelectedItems.Add(Assert.Single(vm.SelectedJob.ElevationItems));
+
+        var ui = new UiThread();
+        SynchronizationContext.SetSynchronizationContext(ui);
+        try
+        {
+            vm.ImportCommand.Execute();
+            ui.RunUntil(Task.Run(async () => { while (logger.Caught.Count == 0) await Task.Delay(10); }).WaitAsync(TimeSpan.FromSeconds(30)));
+        }
+        finally
+        {
+            SynchronizationContext.SetSynchronizationContext(null);
+        }
+
+        Assert.Contains("NL100", Assert.Single(logger.Caught).Message);
+    }
 }

@@ -292,7 +292,16 @@ public class ImportElevationViewModel
             if (listItem.Model is not null)
             {
                 var newElevation = CopyElevation(listItem.Model, listItem.Name);
-                await AddCommandReferencesToCurrentJob(newElevation);
+                try
+                {
+                    await AddCommandReferencesToCurrentJob(newElevation);
+                }
+                catch (Exception ex)
+                {
+                    // An item or part the import can't bring over stops it, shown as an error.
+                    await _errorLogger.Catch(ex);
+                    return;
+                }
 
                 // Punch openings keep whatever FrameId came with the copy, and no framing system
                 // is brought over for them.
