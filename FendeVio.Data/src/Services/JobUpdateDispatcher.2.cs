@@ -195,6 +195,7 @@ namespace FendeVio.Data.Services
         {
             int newToken;
             Job pendingJob;
+            Job serverJob;
             lock (sourceLock)
             {
                 // If a job was canceled/abandoned after this operation was queued but before it was sent, discard it.
@@ -203,9 +204,10 @@ namespace FendeVio.Data.Services
                     return;
                 }
 
-                var serverJob = ServerJob;
+                serverJob = ServerJob;
                 pendingJob = PendingJob;
                 // Clearing before the send lets edits arriving mid-flight set a fresh PendingJob.
+                // A failed send with no newer edit restores it.
                 PendingJob = null;
 
                 currentPatchTask = SendUpdateToApi(pendingJob, serverJob);
@@ -218,6 +220,13 @@ namespace FendeVio.Data.Services
             if (newToken == -1)
             {
                 // Patch failed
+                lock (sourceLock)
+                {
+                    if (PendingJob == null && ReferenceEquals(ServerJob, serverJob))
+                    {
+                        PendingJob = pendingJob;
+                    }
+                }
                 return;
             }
 

@@ -270,18 +270,19 @@ public class JobUpdateDispatcher : IJobPatchClient
     // Locking must be applied at caller.
     private async Task<bool> _SendOperation(Job jobToSave) {
         Job toSave;
+        Job serverJob;
         lock (sourceLock) {
             // A queued pass whose job was already sent by a flush, or abandoned, has nothing to do.
             if (!ReferenceEquals(jobToSave, PendingJob) || PendingJob == null || ServerJob == null) {
                 return true;
             }
 
-            var serverJob = ServerJob;
+            serverJob = ServerJob;
 
             // Pending gets set to null BEFORE SendUpdateToApi so that during the async call, a new update can be made.
             toSave = PendingJob;
-            // If the send fails, the job is not restored. Its edits reach the server only through
-            // a later PendingJob, which is diffed against the unchanged ServerJob.
+            // If the send fails and no newer edit came in, the job is restored as pending so it is
+            // sent again.
             PendingJob = null;
 
             currentPatchTask = SendUpdateToApi(toSave, serverJob);
@@ -301,6 +302,11 @@ public class JobUpdateDispatcher : IJobPatchClient
         // -1 means failure. Token and ServerJob stay unchanged, so the next diff still starts from
         // the last accepted state.
         if (token == -1) {
+            lock (sourceLock) {
+                if (PendingJob == null && ReferenceEquals(ServerJob, serverJob)) {
+                    PendingJob = toSave;
+                }
+            }
             return false;
         }
         lock (sourceLock) {

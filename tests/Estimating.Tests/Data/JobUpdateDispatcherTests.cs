@@ -119,6 +119,23 @@ public class JobUpdateDispatcherTests
     }
 
     [Fact]
+    public async Task AnEditWhoseSaveFailedIsSentByTheNextFlush()
+    {
+        var (handler, dispatcher, server, job) = Start(token: 3);
+        server.Token = 4; // the save is refused
+        var edited = job.DeepCopy();
+        edited.Name = "Storefront, revised";
+        Assert.False(await dispatcher.SaveNowAsync(edited));
+
+        server.Token = 3;
+        Assert.True(await dispatcher.FlushAsync());
+
+        Assert.Equal(2, handler.Requests.Count);
+        Assert.Equal("Storefront, revised", (string)server.Job["name"]);
+        Assert.Equal(4, dispatcher.Token);
+    }
+
+    [Fact]
     public async Task AfterASaveTheJobReportGoesWholeThenAsAPatchAndWholeAgainWhenThePatchCannotApply()
     {
         var (handler, dispatcher, server, job) = Start(token: 1);
