@@ -232,9 +232,9 @@ namespace FendeVio.Data.Services
 
             lock (sourceLock)
             {
-                if (ServerJob == null)
+                if (!ReferenceEquals(ServerJob, serverJob))
                 {
-                    // A Stop may have been called before the response is received or the patch may have failed.
+                    // A Stop (or a Stop and a new SetSavedJobState) may have been called before the response is received or the patch may have failed.
                     // Either way, do not set the saved job state to a job state that we raced the server on.
                     // 
                     // Re-opening the job should resolve all race conditions.

@@ -310,10 +310,10 @@ public class JobUpdateDispatcher : IJobPatchClient
             return false;
         }
         lock (sourceLock) {
-            // ServerJob can become null only through Stop or StopAndAbandon during the await; the
-            // result is then dropped.
-            if (ServerJob == null) {
-                // Stopped while the save was in flight.
+            // ServerJob is nulled or replaced during the await only by Stop, StopAndAbandon,
+            // SetSavedJobState or RebaseSavedJobState; the result is then dropped.
+            if (!ReferenceEquals(ServerJob, serverJob)) {
+                // Stopped or reset while the save was in flight.
                 return true;
             }
             ServerJob = toSave;

@@ -220,4 +220,29 @@ public class JobUpdateDispatcherTests
         Assert.Equal(2, dispatcher.Token);
         Assert.Equal("Storefront", dispatcher.ServerJob.Name);
     }
+
+    [Fact]
+    public async Task AJobOpenedAgainWhileTheAbandonedSaveIsInFlightKeepsItsOwnState()
+    {
+        var job = new Job { Id = "job-1", Name = "Storefront" };
+        var server = new JobServer { Token = 1, Job = JObject.Parse(JsonConvert.SerializeObject(job, ApiHandler.Settings)) };
+        JobUpdateDispatcher dispatcher = null;
+        var handler = new ApiHandler((request, body) =>
+        {
+            // The job is abandoned and opened again at a newer token while its patch is on the way.
+            dispatcher.StopAndAbandon();
+            dispatcher.SetSavedJobState(new JobModel(job) { Token = 5 });
+            return server.Answer(request, body);
+        });
+        var api = new ApiClient("http://127.0.0.1:5080", new HttpClient(handler), new MemoryCache(new MemoryCacheOptions()));
+        dispatcher = (JobUpdateDispatcher)api.JobPatchClient;
+        dispatcher.SetSavedJobState(new JobModel(job) { Token = 1 });
+        var edited = job.DeepCopy();
+        edited.Name = "A";
+
+        Assert.True(await dispatcher.SaveNowAsync(edited));
+
+        Assert.Equal(5, dispatcher.Token);
+        Assert.Equal("Storefront", dispatcher.ServerJob.Name);
+    }
 }
