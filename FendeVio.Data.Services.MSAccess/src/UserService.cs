@@ -34,10 +34,13 @@ namespace FendeVio.Data.Services.MSAccess
         private const string LicenseEmailFieldName = "LicenseEmail";
 
         /// <summary>
-        /// COM creation needs a public parameterless constructor. An instance made this way has no
-        /// validation provider and no connection until they are assigned.
+        /// COM creation needs a public parameterless constructor. An instance made this way
+        /// validates users with UserValidator and has no connection until one is assigned.
         /// </summary>
-        public UserService() : base(LogManager.GetLogger("UserService")) { }
+        public UserService() : base(LogManager.GetLogger("UserService"))
+        {
+            _validationProvider = new ValidationProvider(type => new UserValidator());
+        }
 
         private readonly IValidationProvider _validationProvider;
 

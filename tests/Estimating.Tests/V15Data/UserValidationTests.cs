@@ -35,5 +35,23 @@ namespace Estimating.Tests.V15Data
                 master.Close();
             }
         }
+
+        [Fact]
+        public void AServiceMadeTheComWayValidatesAndSavesAUser()
+        {
+            var master = V15Databases.Open(dbs.NewMaster());
+            try
+            {
+                var users = new UserService { Connection = master };
+
+                Assert.Throws<ValidationException>(() => users.Insert(new User { FirstName = "Ann" }));
+                users.Insert(new User { FirstName = "Bob", LicenseEmail = "bob@example.com" });
+                Assert.Equal("bob", users.FindOneByLicenseEmail("bob@example.com").UserName);
+            }
+            finally
+            {
+                master.Close();
+            }
+        }
     }
 }
