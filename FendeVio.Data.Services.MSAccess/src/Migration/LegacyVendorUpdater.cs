@@ -61,8 +61,8 @@ namespace FendeVio.Data.Services.MSAccess.Migration
 					if (!FieldExistsInTable(m_connection, "JobParts", "iHardwareCat"))
 					{
 						// The PartID index is created only together with iHardwareCat. If the
-						// index already exists without that column, this statement fails and the
-						// outer catch stops all remaining updates.
+						// index already exists without that column, this statement fails, which
+						// stops all remaining updates and reaches the caller.
 						Execute("CREATE INDEX PartID ON JobParts (PartID)");
 
 						Execute("ALTER TABLE JobParts ADD COLUMN iHardwareCat Long");
@@ -350,6 +350,7 @@ namespace FendeVio.Data.Services.MSAccess.Migration
 			}
 			catch
 			{
+				throw;
 			}
 		}
 

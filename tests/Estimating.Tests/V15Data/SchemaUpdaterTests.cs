@@ -50,5 +50,21 @@ namespace Estimating.Tests.V15Data
                 hardware.Close();
             }
         }
+
+        [Fact]
+        public void AFailedLegacyUpdateReachesTheCaller()
+        {
+            var vendor = V15Databases.Open(dbs.NewVendor());
+            try
+            {
+                vendor.Execute("DROP TABLE [VendorInfo]", out _);
+
+                Assert.ThrowsAny<Exception>(() => new LegacyVendorUpdater(new Log()).RunUpdates(vendor));
+            }
+            finally
+            {
+                vendor.Close();
+            }
+        }
     }
 }
