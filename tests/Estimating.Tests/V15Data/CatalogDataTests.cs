@@ -171,6 +171,27 @@ namespace Estimating.Tests.V15Data
             }
         }
 
+        /// <summary>Whether this process still holds the file open (Linux: a /proc/self/fd link names it).</summary>
+        static bool IsHeldOpen(string path) =>
+            System.IO.Directory.GetFiles("/proc/self/fd").Any(fd =>
+            {
+                try { return new System.IO.FileInfo(fd).LinkTarget == path; }
+                catch (System.IO.IOException) { return false; }
+            });
+
+        [Fact]
+        public void CopyAllPartsToVendorLeavesNeitherCatalogOpen()
+        {
+            var fromPath = dbs.NewVendor("From");
+            var toPath = dbs.NewVendor("To");
+
+            NoWpfOnThisMachine.Install();
+            new PartCopyService().CopyAllPartsToVendor(fromPath, toPath);
+
+            Assert.False(IsHeldOpen(fromPath));
+            Assert.False(IsHeldOpen(toPath));
+        }
+
         [Fact]
         public void AHardwarePartWhoseNumberIsChangedIsUpdatedInItsOwnRow()
         {

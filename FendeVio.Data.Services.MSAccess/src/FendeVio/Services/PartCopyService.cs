@@ -33,28 +33,38 @@ namespace FendeVio.Services
             fromConnection.Open(fromConnectionString);
             var toConnectionString = $"Provider=Microsoft.Jet.OLEDB.4.0;Data Source={toFilePath}";
             Connection toConnection = new ADODB.Connection();
-            toConnection.Open(toConnectionString);
-            var fromProvider = new VendorConnectionProvider(fromConnection);
-            var toProvider = new VendorConnectionProvider(toConnection);
-            // Returning here leaves both connections open and nothing copied; the user declined
-            // after a finish mismatch.
-            if (!FinishesAreCompatible(fromProvider, toProvider)) return;
-
-            // Finishes are replaced before parts so that copied parts land in a target whose
-            // finish list already matches the source.
-            toConnection.BeginTrans();
+            // Both connections are closed in the finally below, whatever the outcome, so neither
+            // file stays locked.
             try
             {
-                CopyFinishes(fromProvider, toProvider);
-                CopyParts(fromProvider, toProvider);
-                toConnection.CommitTrans();
+                toConnection.Open(toConnectionString);
+                var fromProvider = new VendorConnectionProvider(fromConnection);
+                var toProvider = new VendorConnectionProvider(toConnection);
+                // Returning here copies nothing; the user declined after a finish mismatch.
+                if (!FinishesAreCompatible(fromProvider, toProvider)) return;
+
+                // Finishes are replaced before parts so that copied parts land in a target whose
+                // finish list already matches the source.
+                toConnection.BeginTrans();
+                try
+                {
+                    CopyFinishes(fromProvider, toProvider);
+                    CopyParts(fromProvider, toProvider);
+                    toConnection.CommitTrans();
+                }
+                catch (Exception e)
+                {
+                    // Any failure in either copy step undoes both, so the target never keeps new
+                    // finishes with old parts.
+                    toConnection.RollbackTrans();
+                    throw e;
+                }
             }
-            catch (Exception e)
+            finally
             {
-                // Any failure in either copy step undoes both, so the target never keeps new
-                // finishes with old parts.
-                toConnection.RollbackTrans();
-                throw e;
+                if (toConnection.State != (int)ObjectStateEnum.adStateClosed)
+                    toConnection.Close();
+                fromConnection.Close();
             }
         }
 
