@@ -390,11 +390,11 @@ namespace ValvoTec.Controls.Input
                 negativeFlag = -1;
             }
 
-            // Millimetre input is converted and rounded to the nearest 1/16 inch; the sign taken
-            // off above is not applied to this result.
+            // Millimetre input is converted and rounded to the nearest 1/16 inch, with the sign
+            // taken off above applied to it.
             if (measurementStr.Contains("mm"))
             {
-                result = MilimetersToInches(ParseMillimeters(measurementStr));
+                result = MilimetersToInches(ParseMillimeters(measurementStr)) * negativeFlag;
                 return RoundTo16th(result);
             }
 

@@ -39,6 +39,12 @@ public class MeasurementUtilsTests
         Assert.Equal(1, MeasurementUtils.ParseToInches("25.4mm"));
     }
 
+    [Fact]
+    public void NegativeMillimetresParseToNegativeInches()
+    {
+        Assert.Equal(-1, MeasurementUtils.ParseToInches("-25.4mm"));
+    }
+
     [Theory]
     [InlineData("5 3")]      // two whole numbers with no fraction after the first
     [InlineData("5.5 3")]    // a decimal that is not the last part
