@@ -276,7 +276,7 @@ public class ExtensionInstaller : IExtensionInstaller
                 Directory.Delete(pendingFolder, true);
             }
             Directory.CreateDirectory(Path.GetDirectoryName(pendingFolder)!);
-            Directory.Move(extractedPath, pendingFolder);
+            ZipFile.ExtractToDirectory(archivePath, pendingFolder);
 
             _logger.LogInformation(
                 "Staged extension {Name} for install on next startup: {Path}", candidate.DisplayName, pendingFolder);
