@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Estimating.Tests.UiMain;
+using CalvaVex.MVVM.Dialogs;
 using FendeVio.Core.Infrastructure;
 using FendeVio.Core.Metadata;
 using FendeVio.Core.Processing;
@@ -20,6 +21,7 @@ using FendeVio.Modules.Main.UI.Editor.ToolTabs.Labor;
 using FendeVio.Modules.Main.UI.Editor.ToolTabs.Merge;
 using FendeVio.Modules.Main.UI.Editor.ToolTabs.Panel;
 using FendeVio.Modules.Main.UI.Labor;
+using FendeVio.UI.Common.Prism;
 using Estimating.Tests.Server;
 using Prism.Events;
 using Prism.Regions;
@@ -285,6 +287,46 @@ public class EditorToolTabsTests
 
         Assert.Equal(new ElevationCommand[] { beyondDoor, door }, elevation.Commands);
         Assert.True(Saved(patch, job));
+    }
+
+    [Fact]
+    public async Task Editing_a_shared_door_leaf_into_a_copy_for_this_elevation_resizes_the_copys_frame_only()
+    {
+        var shared = new Entrance
+        {
+            Id = "EN1", Description = "Pair",
+            DoorFrame = new DoorFrame("Frame") { Id = "F1", Height = 84, Width = 72 },
+            DoorLeaf1 = new DoorLeaf { Id = "L1", OpeningHeight = 84, OpeningWidth = 72 },
+        };
+        var door = new EntranceCommand { EntranceId = "EN1", StartPanel = 1, EndPanel = 1 };
+        var elevation = new Elevation { Id = "E1" };
+        elevation.Commands.Add(door);
+        var other = new Elevation { Id = "E2" };
+        other.Commands.Add(new EntranceCommand { EntranceId = "EN1", StartPanel = 1, EndPanel = 1 });
+        var job = new Job { VendorId = "V1", Elevations = { elevation, other }, Entrances = { shared } };
+        var cache = new JobDataCache(job);
+        foreach (var cached in cache.Elevations.Values)
+            cached.Metadata = new ElevationMetadata { Entrances = { new MetaEntrance(door, shared) } };
+        var wrapper = new ElevationWrapper(elevation);
+        var (app, appFake, api, _) = Services(job, wrapper);
+        appFake.On("get_JobDataCache", _ => cache);
+        var dialog = Fake.Of<IMessageDialog>(out var dialogFake);
+        dialogFake.On(nameof(IMessageDialog.PromptModal), _ => ModalReturn.Yes);
+        var windows = Fake.Of<IWindowManager>(out var windowsFake);
+        windowsFake.On(nameof(IWindowManager.ShowDialog), _ => new DoorLeaf { Id = "L1", OpeningHeight = 96, OpeningWidth = 72 });
+        var logger = new UpdatesPanelTests.Logger();
+        var viewModel = new DoorsToolTabViewModel(app, new EventAggregator(), new MemoryLocalSettings(), dialog,
+            Fake.Of<IJobOperationsService>(), logger, api, Fake.Of<IDrawingBehaviorsService>(),
+            Fake.Of<IEditorPermissionContext>(), Fake.Of<IUserSettingsService>())
+        { ActiveElevation = wrapper, WindowManager = windows };
+
+        viewModel.EditDoorLeafCommand.Execute(1);
+        await Task.Yield();
+
+        Assert.Empty(logger.Caught);
+        Assert.NotEqual("EN1", door.EntranceId);
+        Assert.Equal(96, job.Entrances.Single(e => e.Id == door.EntranceId).DoorFrame!.Height);
+        Assert.Equal(84, shared.DoorFrame.Height);
     }
 
     private static DoorsToolTabViewModel DoorsToolTab(IAppService app, IApiClient api, ElevationWrapper wrapper) =>

@@ -589,6 +589,11 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs
                         {
                             return;
                         }
+                        // After Yes the command points at the copy, whose frame is the one to resize.
+                        if (result == ModalReturn.Yes)
+                        {
+                            entranceSystem = _appService.Job.Entrances.FirstOrDefault(en => en.Id == entranceCommand.EntranceId);
+                        }
 
                         // resize the opening per the new door leave sizes, if the user opted to save the changes applied to the door leaf
                         if (entranceSystem.DoorFrame.Height != editedDoorLeaf.OpeningHeight || entranceSystem.DoorFrame.Width != editedDoorLeaf.OpeningWidth)
