@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
@@ -229,6 +230,26 @@ public class EditorToolTabsTests
         var saved = await api.Jobs.GetByJobIdAsync(job.Id);
         Assert.Empty(saved.Job.Elevations[0].Commands);
         Assert.Contains(appFake.Calls, c => c.Name == nameof(IAppService.ProcessElevation));
+    }
+
+    [Fact]
+    public async Task Deleting_an_assembly_assignment_whose_reprocess_fails_tells_the_user()
+    {
+        await using var server = await StandIn.StartAsync();
+        var assignment = new UpdateAssemblyCommand { AssemblyId = "A2", Type = AssemblyType.Mullion, MetaColumnNumber = 1 };
+        var (api, _, job) = await OpenOnStandInAsync(server, assignment);
+        var app = Fake.Of<IAppService>(out var appFake);
+        appFake.On("get_Job", _ => job)
+            .On(nameof(IAppService.ProcessElevation), _ => throw new InvalidOperationException("The framing system is missing."));
+        var toaster = new ToastNotifications.Notifier(_ => { });
+        var viewModel = new AssemblyToolTabViewModel(app, new EventAggregator(), api, new MemoryLocalSettings(),
+            Fake.Of<IDrawingBehaviorsService>(), Fake.Of<IEditorPermissionContext>())
+        { ActiveElevation = new ElevationWrapper(job.Elevations[0]), QuickToaster = toaster };
+
+        viewModel.DeleteElementCommand.Execute(assignment.Id);
+        await Task.Yield();
+
+        Assert.Equal("The framing system is missing.", Assert.Single(toaster.Notifications).Message);
     }
 
     [Fact]

@@ -177,6 +177,11 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Assembly
             IsEnabledAddCommand = true;
         }
 
+        protected override void OnActionFailed(Exception exception)
+        {
+            QuickToaster?.ShowError(exception.GetBaseException().Message);
+        }
+
         /// <summary>
         /// Publishes ActiveElevationChangedEvent, which comes back through OnActiveElevationChanged
         /// and reloads the list with the new framing system's assemblies.

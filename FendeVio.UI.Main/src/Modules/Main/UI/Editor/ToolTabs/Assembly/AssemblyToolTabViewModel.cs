@@ -291,6 +291,15 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Assembly
             IsEnabledAddCommand = true;
         }
 
+        /// <summary>
+        /// A failed reprocess or save is shown to the user: ExecuteAsyncAction reports it here
+        /// instead of letting it reach the caller's catch.
+        /// </summary>
+        protected override void OnActionFailed(Exception exception)
+        {
+            QuickToaster?.ShowError(exception.GetBaseException().Message);
+        }
+
         private void OnFramingSystemUpdated(FramingSystem framingSystem)
         {
             if (ActiveElevation is null)
