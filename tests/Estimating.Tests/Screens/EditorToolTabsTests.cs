@@ -378,6 +378,31 @@ public class EditorToolTabsTests
     }
 
     [Fact]
+    public void Selecting_every_free_panel_between_two_fixed_centerlines_blocks_width_editing()
+    {
+        var elevation = new Elevation { Id = "E1", NumberOfPanels = 3 };
+        var wrapper = new ElevationWrapper(elevation);
+        var metadata = new ElevationMetadata();
+        for (var i = 0; i <= 3; i++)
+            metadata.Verticals.Add(new MetaVertical { VerticalNumber = i, IsFixed = i == 1, X = i * 40, Assembly = new FramingSystemAssembly { Profile = 2 } });
+        metadata.Panels.AddRange(new[] { 1, 2, 3 }.Select(n => new MetaPanel { Number = n }));
+        var job = new Job { Vendor = new Vendor("V1", "Vendor") };
+        var (app, appFake, api, _) = Services(job, wrapper);
+        appFake.On("get_CurrentElevationMetadata", _ => metadata).On("get_JobDataCache", _ => new JobDataCache(job));
+        var logger = new UpdatesPanelTests.Logger();
+        var viewModel = new PanelToolTabAddViewModel(app, new EventAggregator(), new MemoryLocalSettings(), api,
+            Fake.Of<IDrawingBehaviorsService>(), logger, Fake.Of<IEditorPermissionContext>(), Fake.Of<IErrorContext>());
+        viewModel.Activate();
+        viewModel.SelectedSubCommand = "Width";
+
+        // Panel 1 is the only free panel between centerlines 0 and 1.
+        viewModel.SelectedPanels.Add(1);
+
+        Assert.Empty(logger.Caught);
+        Assert.False(viewModel.PanelsWrapper!.CanEditWidth);
+    }
+
+    [Fact]
     public async Task Removing_the_labor_ruleset_of_an_elevation_clears_it_and_saves_the_job()
     {
         var elevation = new Elevation { Id = "E1", Labor = new ElevationLaborRules { RulesetId = "R1" } };

@@ -539,6 +539,11 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Panel
                     PanelsWrapper.CanEditBulk = ValidationMessage == null;
                 }
 
+                if (ValidationMessage == null)
+                {
+                    ValidateSelectionForWidth();
+                }
+
                 RefreshErrorScope();
             }
             catch (Exception ex)

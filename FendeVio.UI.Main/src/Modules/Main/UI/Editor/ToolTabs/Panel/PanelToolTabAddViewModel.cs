@@ -497,6 +497,11 @@ namespace FendeVio.Modules.Main.UI.Editor.ToolTabs.Panel
                     PanelsWrapper.CanEditBulk = ValidationMessage == null;
                 }
 
+                // The section and entrance rules run after the flags above, which would otherwise
+                // re-enable width and bulkhead for a selection those rules block.
+                if (ValidationMessage == null)
+                    ValidateSelectionForWidth();
+
                 RefreshErrorScope();
             }
             catch (Exception e)
