@@ -14,6 +14,7 @@ using FendeVio.Models;
 using FendeVio.Modules.Main.Services;
 using FendeVio.Modules.Main.UI.CutList;
 using FendeVio.Reports.Data;
+using FendeVio.UI.Common.Prism;
 using FendeVio.UI.Main.Reports;
 using Prism.Events;
 using Prism.Regions;
@@ -125,5 +126,22 @@ public class JobCutListTests
         Assert.All(pieces, p => Assert.Equal((1, oldLength - 1), (p.Quantity, p.Length)));
         Assert.Contains(s.Engine.Calls, c => c.Name == "OptimizePart" && (string)c.Args![0]! == CoreJobBuilder.Mullion);
         Assert.Contains(s.Patch.Calls, c => c.Name == "UpdateJob");
+    }
+
+    [Fact]
+    public async Task A_cut_added_in_the_dialog_for_a_part_missing_from_the_catalog_is_not_listed()
+    {
+        var s = await Open();
+        var rows = s.Vm.CutListItems.Count;
+        var windows = Fake.Of<IWindowManager>(out var windowsFake);
+        windowsFake.On(nameof(IWindowManager.ShowDialog), _ => new CutListItemViewModel
+            { Part = new Part("x1", "v1") { DisplayPartNumber = "THD13" }, ElevationId = "e1", Length = 36, Quantity = 1 });
+        s.Vm.WindowManager = windows;
+
+        s.Vm.OpenAddCutViewCommand.Execute();
+
+        Assert.Single(s.Logger.Caught);
+        Assert.Empty(s.Job.CutListModifications);
+        Assert.Equal(rows, s.Vm.CutListItems.Count);
     }
 }

@@ -936,9 +936,9 @@ public class JobCutListViewModel : FractionViewModel, INavigationAware, IJobAwar
                     _assemblyTypeToDescriptionMap);
 
                 // Each cut is written to the job and processed before it appears in the grid, one
-                // cut at a time.
-                await AddCutListItemToJob(newItem);
-                CutListItems.Add(newItem);
+                // cut at a time. A cut that did not reach the job is not listed.
+                if (await AddCutListItemToJob(newItem))
+                    CutListItems.Add(newItem);
             }
 
             // The last grid row, which is the last added cut, becomes the selection. That also
@@ -974,8 +974,12 @@ public class JobCutListViewModel : FractionViewModel, INavigationAware, IJobAwar
         await AddCutListItemToJob(itemViewModel);
     }
 
-    private async Task AddCutListItemToJob(CutListGridItemViewModel itemViewModel)
+    /// <summary>
+    /// Returns whether the cut was added to the job's cut list modifications.
+    /// </summary>
+    private async Task<bool> AddCutListItemToJob(CutListGridItemViewModel itemViewModel)
     {
+        var added = false;
         try
         {
             if (_appService.JobDataCache is null)
@@ -1059,6 +1063,7 @@ public class JobCutListViewModel : FractionViewModel, INavigationAware, IJobAwar
             // A cut added by the user is always stored with state Added.
             cutListMod.State = CutListItemState.Added;
             cutListModifications.Add(cutListMod);
+            added = true;
 
             var cutListItem = CutListItemMapping.FromModification(cutListMod, finish, elevationCache.Model);
             // The unexpanded list keeps the cut as one entry with its quantity.
@@ -1080,6 +1085,7 @@ public class JobCutListViewModel : FractionViewModel, INavigationAware, IJobAwar
         {
             _errorLogger.Catch2(ex, true);
         }
+        return added;
     }
 
     private static void UpdateElevationCutList(ElevationDataCache elevation, CutListItem cutListItem)
