@@ -161,6 +161,26 @@ public class FinalPartsTests
         Assert.Empty(logger.Caught);
     }
 
+    [Fact]
+    public async Task An_edit_of_the_adjustment_that_set_a_generated_row_to_zero_reaches_the_job()
+    {
+        var (job, cache, _, _) = await ReportDataTests.ProcessedJob();
+        var logger = new UpdatesPanelTests.Logger();
+        var vm = Opened(job, cache, logger: logger);
+        var row = vm.FinalParts.OfType<FinalPartViewModel>().First();
+        var generated = row.UnitsNeeded;
+        vm.AdjustListItemTo0(row);
+
+        var adjustment = row.Adjustments.Last();
+        adjustment.Quantity = 1 - generated;
+        adjustment.Reason = "one kept";
+
+        var stored = Assert.Single(job.FinalPartAdjustments);
+        Assert.Equal((1.0 - generated, "one kept"), (stored.Quantity, stored.Reason));
+        Assert.Equal(1, row.UnitsNeeded);
+        Assert.Empty(logger.Caught);
+    }
+
     /// <summary>The Add Part dialog filled as the user fills it: the part, its quantity and a reason (the part's one finish is picked for it).</summary>
     private static Action<AddFinalPartViewModel> Filled(string partNumber, int quantity, string reason) => d =>
     {

@@ -1069,6 +1069,7 @@ namespace FendeVio.Modules.Main.UI.FinalParts
                 // The adjustment is added to the row here. Saving the pending change to the job is
                 // left to the caller.
                 item.AddAdjustment(newAdjustment);
+                newAdjustment.PropertyChanged += OnAdjustmentChanged;
             }
             catch (Exception ex)
             {
