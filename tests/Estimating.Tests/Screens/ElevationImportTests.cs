@@ -268,4 +268,46 @@ public class ElevationImportTests
 
         Assert.Contains("NL100", Assert.Single(logger.Caught).Message);
     }
+
+    [Fact]
+    public async Task Importing_from_a_job_with_two_elevations_of_the_same_code_reports_the_duplicate_instead_of_crashing()
+    {
+        await using var server = await StandIn.StartAsync();
+        var (api, _) = await server.SessionAsync("team-a", "session-1");
+        var vendor = await api.Vendors.CreateAsync(new Vendor(null, "Northline Glass"));
+        var source = new Job { Name = "Clinic", Vendor = vendor, VendorId = vendor.Id };
+        source.Elevations.Add(new Elevation { Id = "e1", Code = "A", Name = "Entry", ElevationType = ElevationTypesEnum.PunchedOpening });
+        source.Elevations.Add(new Elevation { Id = "e2", Code = "A", Name = "Side", ElevationType = ElevationTypesEnum.PunchedOpening });
+        await api.Jobs.CreateAsync(source);
+        var target = await api.Jobs.CreateAsync(new Job { Name = "Lobby", Vendor = vendor, VendorId = vendor.Id });
+        var job = (await api.Jobs.GetByJobIdAsync(target.Id)).Job;
+        var cache = new JobDataCache(job);
+        var app = Fake.Of<IAppService>(out var appFake);
+        appFake.On("get_Job", _ => job).On("get_JobDataCache", _ => cache);
+        var events = new EventAggregator();
+        var logger = new UpdatesPanelTests.Logger();
+        var vm = new ImportElevationViewModel(app, api, events, logger, Fake.Of<IUserSettingsService>(), Fake.Of<FendeVio.UI.Main.Reports.IReportService>(),
+            new JobOperationsService(events, app, api, Fake.Of<IDataCacheClient>()));
+        var loaded = new TaskCompletionSource();
+        vm.PropertyChanged += (_, e) => { if (e.PropertyName == nameof(vm.IsBusy) && !vm.IsBusy) loaded.TrySetResult(); };
+        vm.LoadJobsData();
+        await loaded.Task;
+        vm.SelectedJob = Assert.Single(vm.AllJobsCollection);
+        vm.SelectedItems.Add(vm.SelectedJob.ElevationItems[0]);
+
+        var ui = new UiThread();
+        SynchronizationContext.SetSynchronizationContext(ui);
+        try
+        {
+            vm.ImportCommand.Execute();
+            ui.RunUntil(Task.Run(async () => { while (logger.Caught.Count == 0) await Task.Delay(10); }).WaitAsync(TimeSpan.FromSeconds(30)));
+        }
+        finally
+        {
+            SynchronizationContext.SetSynchronizationContext(null);
+        }
+
+        Assert.Contains("Duplicate elevation names", Assert.Single(logger.Caught).Message);
+        Assert.Empty(job.Elevations);
+    }
 }

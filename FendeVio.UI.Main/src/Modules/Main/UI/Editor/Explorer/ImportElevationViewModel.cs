@@ -275,84 +275,83 @@ public class ImportElevationViewModel
             return;
         }
 
-        await UpdateDetailedJobData(SelectedJob);
-
-        // UpdateDetailedJobData sets JobModel or throws, so this only fires if the server returned
-        // no job.
-        if (SelectedJob.JobModel == null)
-            throw new NullReferenceException("SelectedJob.JobModel cannot be null");
-
-        var importedElevations = new List<Elevation>();
-        // Maps a source framing system id to the id of its copy in the current job. Several
-        // selected elevations that share one source system then point to a single copy, so the
-        // system is not added once per elevation.
-        var frameIdMap = new Dictionary<string, string>();
-        foreach (var listItem in SelectedItems)
+        try
         {
-            if (listItem.Model is not null)
+            await UpdateDetailedJobData(SelectedJob);
+
+            // UpdateDetailedJobData sets JobModel or throws, so this only fires if the server returned
+            // no job.
+            if (SelectedJob.JobModel == null)
+                throw new NullReferenceException("SelectedJob.JobModel cannot be null");
+
+            var importedElevations = new List<Elevation>();
+            // Maps a source framing system id to the id of its copy in the current job. Several
+            // selected elevations that share one source system then point to a single copy, so the
+            // system is not added once per elevation.
+            var frameIdMap = new Dictionary<string, string>();
+            foreach (var listItem in SelectedItems)
             {
-                var newElevation = CopyElevation(listItem.Model, listItem.Name);
-                try
+                if (listItem.Model is not null)
                 {
+                    var newElevation = CopyElevation(listItem.Model, listItem.Name);
                     await AddCommandReferencesToCurrentJob(newElevation);
-                }
-                catch (Exception ex)
-                {
-                    // An item or part the import can't bring over stops it, shown as an error.
-                    await _errorLogger.Catch(ex);
-                    return;
-                }
 
-                // Punch openings keep whatever FrameId came with the copy, and no framing system
-                // is brought over for them.
-                if (!newElevation.IsPunchOpening)
-                {
-                    var sourceFrameId = listItem.Model.FrameId;
-                    if (sourceFrameId is null)
+                    // Punch openings keep whatever FrameId came with the copy, and no framing system
+                    // is brought over for them.
+                    if (!newElevation.IsPunchOpening)
                     {
-                       // An elevation whose source has no frame id skips the rest of the loop. It
-                       // is never added to the current job and is left out of the published list.
-                       continue;
-                    }
+                        var sourceFrameId = listItem.Model.FrameId;
+                        if (sourceFrameId is null)
+                        {
+                           // An elevation whose source has no frame id skips the rest of the loop. It
+                           // is never added to the current job and is left out of the published list.
+                           continue;
+                        }
                     
-                    if (frameIdMap.TryGetValue(sourceFrameId, out var existingNewId))
-                    {
-                        newElevation.FrameId = existingNewId;
+                        if (frameIdMap.TryGetValue(sourceFrameId, out var existingNewId))
+                        {
+                            newElevation.FrameId = existingNewId;
+                        }
+                        else
+                        {
+                            var importedFramingSystem = await EnsureFramingSystemExistsInTargetJob(SelectedJob.JobModel, sourceFrameId, frameIdMap);
+                            newElevation.FrameId = importedFramingSystem.Id;
+                        }
                     }
-                    else
-                    {
-                        var importedFramingSystem = await EnsureFramingSystemExistsInTargetJob(SelectedJob.JobModel, sourceFrameId, frameIdMap);
-                        newElevation.FrameId = importedFramingSystem.Id;
-                    }
-                }
 
-                // Marked dirty so the ProcessElevations call below treats the imported elevation
-                // as changed.
-                newElevation.IsDirty = true;
+                    // Marked dirty so the ProcessElevations call below treats the imported elevation
+                    // as changed.
+                    newElevation.IsDirty = true;
                 
-                _jobOperationsService.AddNewElevation(_appService.JobDataCache,newElevation);
-                importedElevations.Add(newElevation);
+                    _jobOperationsService.AddNewElevation(_appService.JobDataCache,newElevation);
+                    importedElevations.Add(newElevation);
+                }
             }
-        }
         
        
-       // Elevations are processed before the job is sent to the server, so the saved job holds the
-       // processed results of the imports.
-       await _appService.ProcessElevations(0,false);
-       await _apiClient.JobPatchClient.UpdateJob(_appService.Job);
+           // Elevations are processed before the job is sent to the server, so the saved job holds the
+           // processed results of the imports.
+           await _appService.ProcessElevations(0,false);
+           await _apiClient.JobPatchClient.UpdateJob(_appService.Job);
        
-        // ElevationAddedEvent is published per elevation and only after the save has been awaited.
-        // ElevationsImportedEvent then carries the whole batch.
-        foreach (var elevation in importedElevations)
+            // ElevationAddedEvent is published per elevation and only after the save has been awaited.
+            // ElevationsImportedEvent then carries the whole batch.
+            foreach (var elevation in importedElevations)
+            {
+                _eventAggregator.GetEvent<ElevationAddedEvent>().Publish(elevation.Id);
+            }
+        
+            SelectedItems.Clear();
+            // Clearing the job also clears SelectedItems through its setter, which resets the preview
+            // message and the import command.
+            SelectedJob = null;
+            _eventAggregator.GetEvent<ElevationsImportedEvent>().Publish(importedElevations);
+        }
+        catch (Exception ex)
         {
-            _eventAggregator.GetEvent<ElevationAddedEvent>().Publish(elevation.Id);
+            // A repeated elevation code, or an item or part the import can't bring over, stops it, shown as an error.
+            await _errorLogger.Catch(ex);
         }
-        
-        SelectedItems.Clear();
-        // Clearing the job also clears SelectedItems through its setter, which resets the preview
-        // message and the import command.
-        SelectedJob = null;
-        _eventAggregator.GetEvent<ElevationsImportedEvent>().Publish(importedElevations);
     }
 
     private async Task AddCommandReferencesToCurrentJob(Elevation elevation)
