@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using FendeVio.Api.Models;
 using FendeVio.Core.Infrastructure;
 using FendeVio.Data.Contracts;
 using FendeVio.Data.Services;
@@ -56,6 +57,33 @@ public class CadTests
         vm.FilesToUpload.Add(new FileUploadEntry("/details/C3.dwg", ""));
         vm.BaseUploadPath = null;
         Assert.Equal("C3", vm.FilesToUpload[0].ResourceName);
+    }
+
+    [Fact]
+    public async Task An_uploaded_dxf_file_is_sent_labelled_as_dxf()
+    {
+        var file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), System.Guid.NewGuid() + ".dxf");
+        System.IO.File.WriteAllText(file, "0\nEOF\n");
+        var sent = new TaskCompletionSource<UploadCadDetailRequest>();
+        var cadDetails = DispatchProxy<ICadDetailsService>((name, args) =>
+        {
+            if (name != "CreateAsync") return null;
+            sent.TrySetResult((UploadCadDetailRequest)args![0]!);
+            return Task.FromResult<CadDetailHeader>(null!);
+        });
+        var api = DispatchProxy<IApiClient>((name, _) => name == "get_CadDetails" ? cadDetails : null);
+        var vm = new CadDetailsViewModel(api, new Estimating.Tests.UiMain.RecordingMessageDialog(), new UpdatesPanelTests.Logger(), null!) { VendorId = "v1" };
+        vm.FilesToUpload.Add(new FileUploadEntry(file, "B2"));
+
+        try
+        {
+            vm.BeginUploadCommand.Execute();
+            Assert.Equal(CadFileType.Dxf, (await sent.Task.WaitAsync(System.TimeSpan.FromSeconds(10))).FileType);
+        }
+        finally
+        {
+            System.IO.File.Delete(file);
+        }
     }
 
     private static T DispatchProxy<T>(System.Func<string, object?[]?, object?> handler)

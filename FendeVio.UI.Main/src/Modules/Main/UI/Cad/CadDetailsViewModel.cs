@@ -451,9 +451,9 @@ namespace FendeVio.Modules.Main.UI.Cad
                     {
                         var fileBytes = await File.ReadAllBytesAsync(fileEntry.FilePath);
 
-                        // Every file is sent as Dwg, DXF ones included.
+                        // A .dxf file is sent as Dxf, every other file as Dwg.
                         var uploadCadDetailRequest = new UploadCadDetailRequest(
-                            CadFileType.Dwg,
+                            Path.GetExtension(fileEntry.FilePath).Equals(".dxf", StringComparison.InvariantCultureIgnoreCase) ? CadFileType.Dxf : CadFileType.Dwg,
                             new FendeVioResourceName(
                                 ResourceOwnerType.CALVOBEX,
                                 "detail",
