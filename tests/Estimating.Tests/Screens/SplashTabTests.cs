@@ -64,4 +64,31 @@ public class SplashTabTests
         var request = Assert.Single(requests);
         Assert.Equal("j9", request.JobId);
     }
+
+    [Fact]
+    public void A_failed_news_request_still_shows_the_saved_startup_choice_and_saves_a_later_change()
+    {
+        var jobsService = Fake.Of<IJobsService>(out var jobsFake);
+        jobsFake.On("GetByDatasetIdJobMetadataAsync", _ => Task.FromResult(new List<JobMetadata>()));
+        var news = Fake.Of<INewsFeedService>(out var newsFake);
+        newsFake.On("GetAllAsync", _ => Task.FromException<List<FeedPost>>(new System.Net.Http.HttpRequestException("No network")));
+        var api = Fake.Of<IApiClient>(out var apiFake);
+        apiFake.On("get_Jobs", _ => jobsService).On("get_NewsFeed", _ => news);
+        var settings = new RoamingUserSettings("me");
+        settings.EditorSettings.ShowSplashTabOnStartup = false;
+        var userSettings = Fake.Of<IUserSettingsService>(out var settingsFake);
+        settingsFake.On("get_RoamingUserSettings", _ => settings);
+        var logger = new UpdatesPanelTests.Logger();
+        var vm = new SplashTabViewModel(new EventAggregator(), new RecordingMessageDialog(), api, userSettings, logger);
+
+        vm.Opening();
+
+        Assert.Equal("No network", Assert.Single(logger.Caught).Message);
+        Assert.True(vm.HideWelcomeTab);
+
+        vm.HideWelcomeTab = false;
+
+        var saved = (RoamingUserSettings)settingsFake.Calls.Single(c => c.Name == "SaveRoamingUserSettings").Args![0]!;
+        Assert.True(saved.EditorSettings.ShowSplashTabOnStartup);
+    }
 }

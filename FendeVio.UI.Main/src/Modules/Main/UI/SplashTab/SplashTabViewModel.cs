@@ -273,9 +273,14 @@ namespace FendeVio.Modules.Main.UI.SplashTab
         {
             try
             {
-                // If anything below throws, IsInitilizing stays true and later checkbox changes
-                // are no longer saved.
+                // IsInitilizing is held only while the saved setting is loaded, so a failed news or
+                // tips request below still leaves the setting shown and later checkbox changes saved.
                 IsInitilizing = true;
+
+                // Pull startup setting and set for binding
+                HideWelcomeTab = !_userSettingsService.RoamingUserSettings.EditorSettings.ShowSplashTabOnStartup;
+
+                IsInitilizing = false;
 
                 Title = "Welcome";
 
@@ -295,11 +300,6 @@ namespace FendeVio.Modules.Main.UI.SplashTab
                 // FirstOrDefault gives null for an empty list; the SelectedQuickTip setter then
                 // returns without touching media.
                 SelectedQuickTip = QuickTips.FirstOrDefault();
-
-                // Pull startup setting and set for binding
-                HideWelcomeTab = !_userSettingsService.RoamingUserSettings.EditorSettings.ShowSplashTabOnStartup;
-
-                IsInitilizing = false;
             }
             catch (Exception e)
             {
