@@ -1070,9 +1070,9 @@ namespace FendeVio.Modules.Main.UI.Parts
 
             if (!items.Any()) return;
 
-            if (vm.ChangeMulitpliersCommand.CanExecute(items))
+            if (vm.SyncCalvobexCatalogPartsToUserCatalogCommand.CanExecute())
             {
-                vm.ChangeMulitpliersCommand.Execute(items);
+                vm.SyncCalvobexCatalogPartsToUserCatalogCommand.Execute();
             }
         }
 
