@@ -124,6 +124,27 @@ public class JobProcessingEngineTests
     }
 
     [Fact]
+    public async Task ASillMergedAcrossAZeroWidthPanelRunsUnderThePanelBeyondIt()
+    {
+        // Panel 2 is 0" wide and the mullion right of it does not interrupt the sill: one sill runs
+        // under panels 1 and 3.
+        var job = CoreJobBuilder.BuildJob(withDoor: false, withHorizontal: false);
+        var mullion = CoreJobBuilder.Assembly(AssemblyType.Vertical, CoreJobBuilder.Mullion, 1.75);
+        mullion.Id = "through-sill";
+        ((VerticalAssembly)mullion).DoesNotInterruptSill = true;
+        job.FramingSystems[0].Assemblies.Add(mullion);
+        job.Elevations[0].Commands.Add(new FendeVio.Models.Commands.FixedWidthCommand { Panels = new[] { 2 }, Width = 0 });
+        job.Elevations[0].Commands.Add(new FendeVio.Models.Commands.UpdateAssemblyCommand { Type = AssemblyType.Vertical, MetaColumnNumber = 2, AssemblyId = mullion.Id });
+
+        var (_, elevation, _, _) = await Process(job);
+
+        var panels = elevation.Metadata.Panels;
+        var sill = Assert.Single(panels[0].Horizontals, h => h.Assembly.Type == AssemblyType.Sill);
+        Assert.Same(sill, Assert.Single(panels[2].Horizontals, h => h.Assembly.Type == AssemblyType.Sill));
+        Assert.Single(elevation.CutList, c => c.PartNumber == CoreJobBuilder.Sill);
+    }
+
+    [Fact]
     public async Task OptimizerPacksCutsOntoStockLengths()
     {
         var job = CoreJobBuilder.BuildJob(withDoor: false);

@@ -321,15 +321,15 @@ namespace FendeVio.Core.Metadata.Generators
 
                             //get the points of the sill in the region
                             //change the Regions to be equivalent to any insersections creates by vertical
-                            MetaPanel pl = leftPanel;
-                            MetaPanel pr = rightPanel;
+                            MetaPanel pl = panelsToMerge.First();
+                            MetaPanel pr = panelsToMerge.Last();
                             // Reusing an existing group id means that successive verticals across
                             // a run of panels put every sill into one group, rather than one group
                             // per vertical.
                             firstHorizontal.HorizontalGroupId = firstHorizontal.HorizontalGroupId ?? ObjectId.GenerateNewId().ToString();//Ensures it gets assigned only once not once per vertical between them
                             sillHorizontallsToMerge.Last().HorizontalGroupId = firstHorizontal.HorizontalGroupId;
 
-                            var subPanels = _metadata.Panels.Where(p => p.Number >= pl.Number && p.Number <= pr.Number);
+                            var subPanels = _metadata.Panels.Where(p => p.Number >= pl.Number && p.Number <= pr.Number && p.Width != 0);
                             var points = new List<Point3D>();
 
                             Point3D leftPoint;
@@ -379,8 +379,8 @@ namespace FendeVio.Core.Metadata.Generators
                             }
 
                             // Bottom points of every panel between the two sides are included, so
-                            // the merged sill follows the region outline, including any zero-width
-                            // panel added to the range.
+                            // the merged sill follows the region outline, including the panel added
+                            // beyond a zero-width one. The zero-width panel itself has no outline.
                             foreach (var p in subPanels)
                             {
                                 points.AddRange(RegionExtensions.GetTopBottomPoints(p.RegionMinusReceptors).bottom);
@@ -405,7 +405,7 @@ namespace FendeVio.Core.Metadata.Generators
                             }
 
 
-                            var subPanelsToMerge = _metadata.Panels.Where(p => p.Number >= pl.Number && p.Number <= pr.Number);
+                            var subPanelsToMerge = _metadata.Panels.Where(p => p.Number >= pl.Number && p.Number <= pr.Number && p.Width != 0);
                             firstHorizontal.HasMerge = true;
                             firstHorizontal.BackMemberFragments.Clear();
                             firstHorizontal.BackMemberRevealedFragments.Clear();
