@@ -145,6 +145,28 @@ public class JobProcessingEngineTests
     }
 
     [Fact]
+    public async Task AHeadMergedAcrossAZeroWidthPanelIsOneHead()
+    {
+        // Panel 2 is 0" wide and the mullions either side of it do not interrupt the head.
+        var job = CoreJobBuilder.BuildJob(withDoor: false, withHorizontal: false);
+        var mullion = CoreJobBuilder.Assembly(AssemblyType.Vertical, CoreJobBuilder.Mullion, 1.75);
+        mullion.Id = "through-head";
+        ((VerticalAssembly)mullion).DoesNotInterruptHead = true;
+        job.FramingSystems[0].Assemblies.Add(mullion);
+        job.Elevations[0].Commands.Add(new FendeVio.Models.Commands.FixedWidthCommand { Panels = new[] { 2 }, Width = 0 });
+        foreach (var vertical in new[] { 1, 2 })
+        {
+            job.Elevations[0].Commands.Add(new FendeVio.Models.Commands.UpdateAssemblyCommand { Type = AssemblyType.Vertical, MetaColumnNumber = vertical, AssemblyId = mullion.Id });
+        }
+
+        var (_, elevation, _, _) = await Process(job);
+
+        var panels = elevation.Metadata.Panels;
+        var head = Assert.Single(panels[0].Horizontals, h => h.Assembly.Type == AssemblyType.Head);
+        Assert.Same(head, Assert.Single(panels[2].Horizontals, h => h.Assembly.Type == AssemblyType.Head));
+    }
+
+    [Fact]
     public async Task OptimizerPacksCutsOntoStockLengths()
     {
         var job = CoreJobBuilder.BuildJob(withDoor: false);

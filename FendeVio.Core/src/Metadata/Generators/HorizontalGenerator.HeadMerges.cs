@@ -327,7 +327,7 @@ namespace FendeVio.Core.Metadata.Generators
                                     }
                                 }
 
-                                var surroundingPanels = _metadata.Panels.Where(p => p.Number >= firstHorizontal.StartPanel.Number && p.Number <= lastHorizontal.EndPanel.Number);
+                                var surroundingPanels = _metadata.Panels.Where(p => p.Number >= firstHorizontal.StartPanel.Number && p.Number <= lastHorizontal.EndPanel.Number && p.Width != 0);
                                 firstHorizontal.HasMerge = true;
                                 firstHorizontal.BackMemberFragments = new List<MetaHorizontalFragment>();
                                 firstHorizontal.BackMemberRevealedFragments = new List<MetaHorizontalFragment>();
