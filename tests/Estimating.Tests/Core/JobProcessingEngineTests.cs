@@ -167,6 +167,28 @@ public class JobProcessingEngineTests
     }
 
     [Fact]
+    public async Task AHeadDkUnderAContinuousHeadShowsItsProfileBelowTheHeadReceptor()
+    {
+        // Panel 2's head is a 1.5" Head_DK in the continuous head's 1" receptor, which takes the
+        // opening's top down to 99".
+        var job = CoreJobBuilder.BuildJob(withDoor: false);
+        var system = job.FramingSystems[0];
+        system.HasContinuousHead = true;
+        system.Assemblies.Add(CoreJobBuilder.Assembly(AssemblyType.ContinuousHead, "R100", 1));
+        var headDk = CoreJobBuilder.Assembly(AssemblyType.Head_DK, CoreJobBuilder.Head, 1.5);
+        headDk.Id = "head-dk";
+        system.Assemblies.Add(headDk);
+        job.Elevations[0].Commands.Add(new FendeVio.Models.Commands.UpdateAssemblyCommand { Type = AssemblyType.Head, MetaColumnNumber = 2, AssemblyId = headDk.Id });
+
+        var (_, elevation, _, errors) = await Process(job);
+
+        var head = Assert.Single(elevation.Metadata.Panels[1].Horizontals, h => h.Assembly.Type == AssemblyType.Head_DK);
+        Assert.Single(head.BackMemberRevealedFragments);
+        Assert.Equal(99 - 1.5, head.MaxY, 3);
+        Assert.DoesNotContain(errors.JobErrors, e => e.Code == "E025");
+    }
+
+    [Fact]
     public async Task OptimizerPacksCutsOntoStockLengths()
     {
         var job = CoreJobBuilder.BuildJob(withDoor: false);

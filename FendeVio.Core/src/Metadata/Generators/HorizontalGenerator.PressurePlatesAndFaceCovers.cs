@@ -33,9 +33,10 @@ namespace FendeVio.Core.Metadata.Generators
               : horizontalAssembly.Type == AssemblyType.Sill ? _framingSystem.HasContinuousSill
                   : false)
       {
-        // Only Head and TransomHeader use the ContinuousHead receptor. Every other type that reaches
-        // here, Head_DK included, looks up the ContinuousSill receptor.
-        AssemblyType receptorType = horizontalAssembly.Type == AssemblyType.Head || horizontalAssembly.Type == AssemblyType.TransomHeader
+        // Head, TransomHeader and Head_DK use the ContinuousHead receptor. The sill, the only other
+        // type that reaches here, looks up the ContinuousSill receptor.
+        AssemblyType receptorType = horizontalAssembly.Type == AssemblyType.Head || horizontalAssembly.Type == AssemblyType.TransomHeader ||
+          horizontalAssembly.Type == AssemblyType.Head_DK
             ? AssemblyType.ContinuousHead
             : AssemblyType.ContinuousSill;
 
