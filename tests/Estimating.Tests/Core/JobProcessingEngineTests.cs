@@ -189,6 +189,21 @@ public class JobProcessingEngineTests
     }
 
     [Fact]
+    public async Task AHeadRakedFromFullHeightJoinsTheFlatHeadsInOneRakedRow()
+    {
+        // The top falls from 100" at 60" (inside panel 2) to 70" at the right: panel 2's raked head
+        // is as high as panel 1's flat one, and panel 3's shares its rake.
+        var job = CoreJobBuilder.BuildJob(withDoor: false);
+        job.Elevations[0].Commands.Add(new FendeVio.Models.Commands.NewRakeCommand { StartX = 60, StartY = 100, EndX = 120, EndY = 70, IsTopRake = true });
+
+        var (_, elevation, _, _) = await Process(job);
+
+        var headRow = Assert.Single(elevation.Metadata.HorizontalRows, r => r.Horizontals.Any(h => h.Assembly.Type == AssemblyType.Head));
+        Assert.True(headRow.IsRaked);
+        Assert.Equal(3, headRow.Horizontals.Count);
+    }
+
+    [Fact]
     public async Task OptimizerPacksCutsOntoStockLengths()
     {
         var job = CoreJobBuilder.BuildJob(withDoor: false);

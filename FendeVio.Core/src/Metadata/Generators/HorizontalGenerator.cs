@@ -120,10 +120,10 @@ public partial class HorizontalGenerator
                         }
                     }
                 }
-                // Any horizontal, raked or not, whose MaxY approximately matches an existing row
-                // joins that row first.
+                // A non-raked horizontal whose MaxY approximately matches an existing row joins
+                // that row. Raked ones are placed below.
                 var rowWithMatchingMaxY = metaHorizontalRows.FirstOrDefault(r => r.MaxY.AreApproximatelySame(horizontal.MaxY));
-                if (rowWithMatchingMaxY != null)
+                if (rowWithMatchingMaxY != null && !horizontal.IsRaked)
                 {
                     rowWithMatchingMaxY.Horizontals.Add(horizontal);
                     continue;
