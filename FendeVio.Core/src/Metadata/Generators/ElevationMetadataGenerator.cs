@@ -448,6 +448,7 @@ namespace FendeVio.Core.Metadata.Generators
             }
 
             metadata.FramingSystemColor = job.Finish.Name;
+            metadata.RoughOpeningHeight = elevation.OriginalHeight;
 
             if (elevation.IsPunchOpening)
             {
@@ -475,8 +476,6 @@ namespace FendeVio.Core.Metadata.Generators
                             faceCoverProfile = entrance.DoorFrame.DefaultProfile;
                         }
                         
-                        // Any height set here is overwritten by the assignment to
-                        // RoughOpeningHeight after the if/else.
                         metadata.RoughOpeningHeight = elevation.OriginalHeight + faceCoverProfile;
                         #endregion
                     }
@@ -500,7 +499,6 @@ namespace FendeVio.Core.Metadata.Generators
                 }
             }
 
-            metadata.RoughOpeningHeight = elevation.OriginalHeight;
             metadata.RoughOpeningWidth = elevation.OriginalWidth;
             metadata.IsPunchOpening = elevation.IsPunchOpening;
 
