@@ -224,61 +224,13 @@ public class ElevationImportTests
         Assert.True(enabled);
     }
 
-    [Fact]
-    public async Task Importing_an_elevation_whose_entrance_needs_a_part_missing_from_the_catalogue_reports_the_part_instead_of_crashing()
+    /// <summary>Imports the source job's first elevation into an empty job of the same vendor, on a UI thread, and returns that job and what the error logger caught.</summary>
+    private static async Task<(Job Target, Exception Caught)> ImportFirstElevationOfAsync(Func<Vendor, Job> makeSource)
     {
         await using var server = await StandIn.StartAsync();
         var (api, _) = await server.SessionAsync("team-a", "session-1");
         var vendor = await api.Vendors.CreateAsync(new Vendor(null, "Northline Glass"));
-        var frame = new DoorFrame("Narrow stile") { Id = "df1", VendorId = vendor.Id };
-        frame.AccessoryLists.Add(new AccessoryList { Type = AccessoryType.PerDoorFrame, AccessoryParts = new List<AccessoryPart> { new("NL100", null) } });
-        var source = new Job { Name = "Clinic", Vendor = vendor, VendorId = vendor.Id };
-        source.Entrances.Add(new Entrance { Id = "ent1", VendorId = vendor.Id, DoorFrame = frame, DoorFrameId = "df1" });
-        var entry = new Elevation { Id = "e1", Code = "A", Name = "Entry", ElevationType = ElevationTypesEnum.PunchedOpening };
-        entry.Commands.Add(new EntranceCommand { EntranceId = "ent1", StartPanel = 1, EndPanel = 1 });
-        source.Elevations.Add(entry);
-        await api.Jobs.CreateAsync(source);
-        var target = await api.Jobs.CreateAsync(new Job { Name = "Lobby", Vendor = vendor, VendorId = vendor.Id });
-        var job = (await api.Jobs.GetByJobIdAsync(target.Id)).Job;
-        var cache = new JobDataCache(job);
-        var app = Fake.Of<IAppService>(out var appFake);
-        appFake.On("get_Job", _ => job).On("get_JobDataCache", _ => cache);
-        var events = new EventAggregator();
-        var logger = new UpdatesPanelTests.Logger();
-        var vm = new ImportElevationViewModel(app, api, events, logger, Fake.Of<IUserSettingsService>(), Fake.Of<FendeVio.UI.Main.Reports.IReportService>(),
-            new JobOperationsService(events, app, api, Fake.Of<IDataCacheClient>()));
-        var loaded = new TaskCompletionSource();
-        vm.PropertyChanged += (_, e) => { if (e.PropertyName == nameof(vm.IsBusy) && !vm.IsBusy) loaded.TrySetResult(); };
-        vm.LoadJobsData();
-        await loaded.Task;
-        vm.SelectedJob = Assert.Single(vm.AllJobsCollection);
-        vm.SelectedItems.Add(Assert.Single(vm.SelectedJob.ElevationItems));
-
-        var ui = new UiThread();
-        SynchronizationContext.SetSynchronizationContext(ui);
-        try
-        {
-            vm.ImportCommand.Execute();
-            ui.RunUntil(Task.Run(async () => { while (logger.Caught.Count == 0) await Task.Delay(10); }).WaitAsync(TimeSpan.FromSeconds(30)));
-        }
-        finally
-        {
-            SynchronizationContext.SetSynchronizationContext(null);
-        }
-
-        Assert.Contains("NL100", Assert.Single(logger.Caught).Message);
-    }
-
-    [Fact]
-    public async Task Importing_from_a_job_with_two_elevations_of_the_same_code_reports_the_duplicate_instead_of_crashing()
-    {
-        await using var server = await StandIn.StartAsync();
-        var (api, _) = await server.SessionAsync("team-a", "session-1");
-        var vendor = await api.Vendors.CreateAsync(new Vendor(null, "Northline Glass"));
-        var source = new Job { Name = "Clinic", Vendor = vendor, VendorId = vendor.Id };
-        source.Elevations.Add(new Elevation { Id = "e1", Code = "A", Name = "Entry", ElevationType = ElevationTypesEnum.PunchedOpening });
-        source.Elevations.Add(new Elevation { Id = "e2", Code = "A", Name = "Side", ElevationType = ElevationTypesEnum.PunchedOpening });
-        await api.Jobs.CreateAsync(source);
+        await api.Jobs.CreateAsync(makeSource(vendor));
         var target = await api.Jobs.CreateAsync(new Job { Name = "Lobby", Vendor = vendor, VendorId = vendor.Id });
         var job = (await api.Jobs.GetByJobIdAsync(target.Id)).Job;
         var cache = new JobDataCache(job);
@@ -307,7 +259,39 @@ public class ElevationImportTests
             SynchronizationContext.SetSynchronizationContext(null);
         }
 
-        Assert.Contains("Duplicate elevation names", Assert.Single(logger.Caught).Message);
-        Assert.Empty(job.Elevations);
+        return (job, Assert.Single(logger.Caught));
+    }
+
+    [Fact]
+    public async Task Importing_an_elevation_whose_entrance_needs_a_part_missing_from_the_catalogue_reports_the_part_instead_of_crashing()
+    {
+        var (_, caught) = await ImportFirstElevationOfAsync(vendor =>
+        {
+            var frame = new DoorFrame("Narrow stile") { Id = "df1", VendorId = vendor.Id };
+            frame.AccessoryLists.Add(new AccessoryList { Type = AccessoryType.PerDoorFrame, AccessoryParts = new List<AccessoryPart> { new("NL100", null) } });
+            var source = new Job { Name = "Clinic", Vendor = vendor, VendorId = vendor.Id };
+            source.Entrances.Add(new Entrance { Id = "ent1", VendorId = vendor.Id, DoorFrame = frame, DoorFrameId = "df1" });
+            var entry = new Elevation { Id = "e1", Code = "A", Name = "Entry", ElevationType = ElevationTypesEnum.PunchedOpening };
+            entry.Commands.Add(new EntranceCommand { EntranceId = "ent1", StartPanel = 1, EndPanel = 1 });
+            source.Elevations.Add(entry);
+            return source;
+        });
+
+        Assert.Contains("NL100", caught.Message);
+    }
+
+    [Fact]
+    public async Task Importing_from_a_job_with_two_elevations_of_the_same_code_reports_the_duplicate_instead_of_crashing()
+    {
+        var (target, caught) = await ImportFirstElevationOfAsync(vendor =>
+        {
+            var source = new Job { Name = "Clinic", Vendor = vendor, VendorId = vendor.Id };
+            source.Elevations.Add(new Elevation { Id = "e1", Code = "A", Name = "Entry", ElevationType = ElevationTypesEnum.PunchedOpening });
+            source.Elevations.Add(new Elevation { Id = "e2", Code = "A", Name = "Side", ElevationType = ElevationTypesEnum.PunchedOpening });
+            return source;
+        });
+
+        Assert.Contains("Duplicate elevation names", caught.Message);
+        Assert.Empty(target.Elevations);
     }
 }
