@@ -144,4 +144,18 @@ public class JobCutListTests
         Assert.Empty(s.Job.CutListModifications);
         Assert.Equal(rows, s.Vm.CutListItems.Count);
     }
+
+    [Fact]
+    public async Task A_cut_inserted_in_the_grid_for_a_part_missing_from_the_catalog_is_taken_off_the_grid()
+    {
+        var s = await Open();
+        var cut = new CutListItemViewModel { Part = new Part("x1", "v1") { DisplayPartNumber = "THD13" }, ElevationId = "e1", Length = 36, Quantity = 1 };
+        var row = new CutListGridItemViewModel(new CutListItem(cut.ToModel()), cut.Part, s.Vm.ElevationsById!, s.Vm._assemblyTypeToDescriptionMap);
+        s.Vm.CutListItems.Add(row);
+
+        s.Vm.AddCutCommand.Execute(row);
+
+        Assert.Single(s.Logger.Caught);
+        Assert.DoesNotContain(row, s.Vm.CutListItems);
+    }
 }

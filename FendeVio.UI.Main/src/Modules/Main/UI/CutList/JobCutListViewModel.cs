@@ -971,7 +971,10 @@ public class JobCutListViewModel : FractionViewModel, INavigationAware, IJobAwar
 
     private async void AddCut(CutListGridItemViewModel itemViewModel)
     {
-        await AddCutListItemToJob(itemViewModel);
+        // The grid lists a new row before it reports it, so a cut that did not reach the job is
+        // taken off again.
+        if (!await AddCutListItemToJob(itemViewModel))
+            CutListItems.Remove(itemViewModel);
     }
 
     /// <summary>
