@@ -206,6 +206,22 @@ public class LaborTests
     }
 
     [Fact]
+    public void An_elevation_line_items_restore_and_delete_buttons_are_told_when_its_state_changes()
+    {
+        var item = new ElevationLaborLineItemViewModel { OriginalMinutes = 10, Minutes = 10, LineItemState = LaborLineItemState.Unmodified };
+        var restoreChanged = 0;
+        var deleteChanged = 0;
+        item.RestoreCommand.CanExecuteChanged += (_, _) => restoreChanged++;
+        item.DeleteCommand.CanExecuteChanged += (_, _) => deleteChanged++;
+
+        item.Minutes = 15;
+        Assert.Equal((1, 1), (restoreChanged, deleteChanged));
+
+        item.DeleteCommand.Execute();
+        Assert.Equal((2, 2), (restoreChanged, deleteChanged));
+    }
+
+    [Fact]
     public void An_elevations_labor_is_its_ruleset_overlaid_with_its_own_changes()
     {
         var rulesets = new List<LaborRuleset>

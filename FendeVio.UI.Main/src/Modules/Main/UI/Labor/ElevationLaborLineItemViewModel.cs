@@ -96,6 +96,8 @@ namespace FendeVio.Modules.Main.UI.Labor
                     RaisePropertyChanged(nameof(IsActive));
                     RaisePropertyChanged(nameof(IsOverridden));
                     RaisePropertyChanged(nameof(State));
+                    _restoreCommand?.RaiseCanExecuteChanged();
+                    _deleteCommand?.RaiseCanExecuteChanged();
                 }
             }
         }
@@ -106,8 +108,7 @@ namespace FendeVio.Modules.Main.UI.Labor
             IsTemplateItem ? "Remove this line item (can be restored)" : "Delete this line item";
 
         /// <summary>
-        /// Nothing here calls RaiseCanExecuteChanged, so the enabled state is refreshed only when
-        /// the command manager or the view asks again.
+        /// A change of LineItemState raises CanExecuteChanged, so the enabled state follows the item.
         /// </summary>
         public DelegateCommand RestoreCommand => _restoreCommand ??=
             new DelegateCommand(Restore, CanRestore);
