@@ -116,6 +116,46 @@ public class LaborTests
     }
 
     [Fact]
+    public void Syncing_the_open_job_to_the_defaults_shows_the_defaults_as_the_server_stored_them()
+    {
+        var job = new Job { Name = "Lobby", Elevations = new List<Elevation>() };
+        var app = Screens.Fake.Of<IAppService>(out var appFake);
+        appFake.On("get_Job", _ => job).On("get_DatasetId", _ => "ds");
+        LaborSettings? stored = null;
+        var create = new TaskCompletionSource<LaborSettings>();
+        var defaults = Screens.Fake.Of<FendeVio.Data.Contracts.IDefaultLaborSettingsService>(out var defaultsFake);
+        defaultsFake.On("CreateAsync", _ => create.Task).On("GetByLocaleAsync", _ => Task.FromResult(stored));
+        var api = Screens.Fake.Of<IApiClient>(out var apiFake);
+        apiFake.On("get_DefaultJobLaborConfigurations", _ => defaults).On("get_JobPatchClient", _ => Screens.Fake.Of<IJobPatchClient>())
+            .On("get_LaborConfigurations", _ => Screens.Fake.Of<FendeVio.Data.Contracts.ILaborRulesetsService>());
+        var settings = Screens.Fake.Of<IUserSettingsService>(out var settingsFake);
+        settingsFake.On("GetRoamingUserSettings", _ => Task.FromResult(new RoamingUserSettings("u1")));
+        var dialog = Screens.Fake.Of<IMessageDialog>(out var dialogFake);
+        dialogFake.On("Prompt", _ => true);
+        var logger = new UpdatesPanelTests.Logger();
+        var vm = new LaborConfigurationsViewModel(logger, app, api, new EventAggregator(), settings, dialog) { Toaster = new Notifier(_ => { }) };
+        vm.JobLaborDefaults = new JobLaborConfigurationViewModel(new LaborSettings { WeightLimitPerLaborer = 75 });
+
+        // The server answers the create only later; awaits resume on this thread when it does.
+        var context = System.Threading.SynchronizationContext.Current;
+        System.Threading.SynchronizationContext.SetSynchronizationContext(null);
+        try
+        {
+            vm.SyncJobLaborSettingsCommand.Execute(true);
+            stored = (LaborSettings)Assert.Single(defaultsFake.Calls, c => c.Name == "CreateAsync").Args![0]!;
+            stored.Id = "d1";
+            create.SetResult(stored);
+        }
+        finally
+        {
+            System.Threading.SynchronizationContext.SetSynchronizationContext(context);
+        }
+
+        Assert.Empty(logger.Caught);
+        Assert.Equal(("d1", 75d), (vm.JobLaborDefaults.Id, vm.JobLaborDefaults.WeightLimitPerLaborer));
+    }
+
+    [Fact]
     public void The_labor_hub_opens_on_the_tab_it_was_asked_for()
     {
         Job? job = new Job { Name = "Lobby", Vendor = new Vendor("v1", "Vendor"), LaborRulesets = new List<LaborRuleset> { Ruleset("r1", "Crew A"), Ruleset("r2", "Crew B") } };

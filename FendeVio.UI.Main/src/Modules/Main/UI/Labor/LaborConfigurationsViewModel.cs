@@ -404,8 +404,8 @@ namespace FendeVio.Modules.Main.UI.Labor
 				if (sync == true)
 				{
 					// Runs only after the job was updated and recalculated. The defaults are saved
-					// by a separate async void call that this method does not wait for.
-					SaveJobDefaults();
+					// before the reload below, so the reload shows them as stored.
+					await SaveJobDefaults();
 				}
 
 				// Reloads so that OpenJobLaborSettings and OpenJobLaborConfiguration reflect the
@@ -425,8 +425,8 @@ namespace FendeVio.Modules.Main.UI.Labor
 
 		public DelegateCommand<bool?> SyncJobLaborSettingsCommand => _syncJobLaborSettingsCommand ?? (_syncJobLaborSettingsCommand = new DelegateCommand<bool?>(SaveOpenJobDefaults));
 
-		public DelegateCommand SaveJobDefaultsCommand => _saveJobDefaultsCommand ?? (_saveJobDefaultsCommand = new DelegateCommand(SaveJobDefaults));
-		private async void SaveJobDefaults()
+		public DelegateCommand SaveJobDefaultsCommand => _saveJobDefaultsCommand ?? (_saveJobDefaultsCommand = new DelegateCommand(async () => await SaveJobDefaults()));
+		private async Task SaveJobDefaults()
 		{
 
 			try
