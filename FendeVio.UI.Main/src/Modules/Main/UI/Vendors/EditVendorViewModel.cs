@@ -237,14 +237,17 @@ namespace FendeVio.Modules.Main.UI.Vendors
                 if (_appService.Job != null)
                     _appService.Job.Vendor = Vendor.Model;
 
-                // The saved model is passed back to the previous view. IsBusy is not reset when an
-                // exception is thrown.
+                // The saved model is passed back to the previous view. IsBusy is reset in finally,
+                // so it is also cleared when an exception is thrown.
                 WindowManager.GoBack(Vendor.Model);
-                IsBusy = false;
             }
             catch (Exception ex)
             {
                 _errorLogger.Catch(ex, showMessage: true);
+            }
+            finally
+            {
+                IsBusy = false;
             }
         }
 
