@@ -79,6 +79,36 @@ public class GlassTests
     }
 
     [Fact]
+    public void Editing_a_glass_product_reprices_only_the_open_job_elevations_that_use_it()
+    {
+        var product = new GlassProduct("1in IG Clear", "t1", false)
+        {
+            Id = "g1", Thickness = 1, TotalMaterialThickness = 0.5, Panes = 2, PricePerSquareMeterOrFoot = 10m,
+        };
+        var usesIt = new Elevation { Commands = { new GlassCommand(0, 0, "g1", true, false) }, GlassPricePerSquareFoot = 10m };
+        var usesOther = new Elevation { Commands = { new GlassCommand(0, 0, "g2", true, false) }, GlassPricePerSquareFoot = 30m };
+        var job = new Job { Elevations = new List<Elevation> { usesIt, usesOther } };
+        var glassTypes = Fake.Of<IGlassTypesService>(out var typesFake);
+        typesFake.On("GetAllAsync", _ => Task.FromResult(new List<GlassType>()));
+        var api = Fake.Of<IApiClient>(out var apiFake);
+        apiFake.On("get_GlassTypes", _ => glassTypes).On("get_GlassProducts", _ => Fake.Of<IGlassProductsService>());
+        var app = Fake.Of<IAppService>(out var appFake);
+        appFake.On("get_Job", _ => job);
+
+        var vm = new AddGlassProductViewModel(new EventAggregator(), new MemoryLocalSettings(), api, app, new UpdatesPanelTests.Logger())
+        {
+            WindowManager = Fake.Of<IWindowManager>(),
+        };
+        vm.OnNavigatedTo(new NavigationContext(null, null,
+            new NavigationParameters { { "request", new AddGlassNavigationRequest(ModificationMode.Edit, null, false, product) } }));
+        vm.Glass.PricePerSquareFoot = 12.5m;
+        vm.SaveCommandExecute();
+
+        Assert.Equal(12.5m, usesIt.GlassPricePerSquareFoot);
+        Assert.Equal(30m, usesOther.GlassPricePerSquareFoot);
+    }
+
+    [Fact]
     public void The_validator_checks_thickness_by_the_unit_rule_set_and_lite_thickness_against_overall()
     {
         var validator = new GlassProductValidator();

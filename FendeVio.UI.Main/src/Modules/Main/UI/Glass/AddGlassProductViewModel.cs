@@ -6,6 +6,7 @@ using FendeVio.CommonModels;
 using FendeVio.Core.Infrastructure;
 using FendeVio.Data.Services;
 using FendeVio.Models;
+using FendeVio.Models.Commands;
 using FendeVio.Modules.Main.BaseViewModel;
 using FendeVio.Modules.Main.Services;
 using FendeVio.UI.Common.Extensions;
@@ -259,9 +260,10 @@ namespace FendeVio.Modules.Main.UI.Glass
                 {
                     if (_appService.Job != null)
                     {
-                        // On edit, the product's price is copied to every elevation of the open
-                        // job, whichever glass those elevations use.
-                        foreach (var elevation in _appService.Job.Elevations)
+                        // On edit, the product's price is copied to the elevations of the open
+                        // job whose glass commands use this product.
+                        foreach (var elevation in _appService.Job.Elevations.Where(e =>
+                            e.Commands.OfType<GlassCommand>().Any(gc => gc.GlassId == Glass.Model.Id)))
                         {
                             elevation.GlassPricePerSquareFoot = Glass.PricePerSquareFoot;
                         }
