@@ -91,13 +91,14 @@ namespace FendeVio.UI.Common.UI
                     if (gridViewColumn is DummyGridColumn)
                         continue;
 
-                    // Columns are matched by the header's ToString text, so two columns with equal
-                    // header text share one saved entry; columns absent from the file keep their
-                    // current visibility.
-                    if (loadGridViewVisibilityRows.FirstOrDefault(x => x.ColumnName == (gridViewColumn.Header?.ToString() ?? string.Empty)) != null)
+                    // Columns are matched by the header text the menu shows (a TextBlock's text,
+                    // the UniqueName for other element headers), so two columns with equal text
+                    // share one saved entry; columns absent from the file keep their current
+                    // visibility.
+                    if (loadGridViewVisibilityRows.FirstOrDefault(x => x.ColumnName == (MenuHeaderText(gridViewColumn)?.ToString() ?? string.Empty)) != null)
                     {
                         gridViewColumn.IsVisible = loadGridViewVisibilityRows.FirstOrDefault(x =>
-                            x.ColumnName == (gridViewColumn.Header?.ToString() ?? string.Empty))?.IsVisible ?? false;
+                            x.ColumnName == (MenuHeaderText(gridViewColumn)?.ToString() ?? string.Empty))?.IsVisible ?? false;
                     }
                 }
             }
@@ -122,7 +123,7 @@ namespace FendeVio.UI.Common.UI
 						
 						// The processed set stops a column from being matched twice when several
 						// saved rows carry the same name.
-						if (!processed.Contains(gridViewColumn) && rower.ColumnName == (gridViewColumn.Header?.ToString() ?? string.Empty))
+						if (!processed.Contains(gridViewColumn) && rower.ColumnName == (MenuHeaderText(gridViewColumn)?.ToString() ?? string.Empty))
 						{
 							if (i < gridView.Columns.Count)
 							{
@@ -226,7 +227,7 @@ namespace FendeVio.UI.Common.UI
                 {
                     if (column.Header != null)
                     {
-                        gridViewVisibility?.VisibilityRows.Add(new GridViewVisibilityRows { ColumnName = column.Header.ToString(), IsVisible = column.IsVisible });
+                        gridViewVisibility?.VisibilityRows.Add(new GridViewVisibilityRows { ColumnName = MenuHeaderText(column).ToString(), IsVisible = column.IsVisible });
                     }
                     else
                     {
@@ -237,15 +238,15 @@ namespace FendeVio.UI.Common.UI
                 {
                     if (column.Header != null)
                     {
-                        if (gridViewVisibility?.VisibilityRows.FirstOrDefault(x => x.ColumnName == column.Header.ToString()) == null)
+                        if (gridViewVisibility?.VisibilityRows.FirstOrDefault(x => x.ColumnName == MenuHeaderText(column).ToString()) == null)
                         {
-                            gridViewVisibility?.VisibilityRows.Add(new GridViewVisibilityRows { ColumnName = column.Header.ToString(), IsVisible = column.IsVisible });
+                            gridViewVisibility?.VisibilityRows.Add(new GridViewVisibilityRows { ColumnName = MenuHeaderText(column).ToString(), IsVisible = column.IsVisible });
                         }
                         else
                         {
                             if (gridViewVisibility.VisibilityRows.Any())
                             {
-                                gridViewVisibility.VisibilityRows.First(x => x.ColumnName == column.Header.ToString()).IsVisible = column.IsVisible;
+                                gridViewVisibility.VisibilityRows.First(x => x.ColumnName == MenuHeaderText(column).ToString()).IsVisible = column.IsVisible;
                             }
                         }
                     }
@@ -346,7 +347,7 @@ namespace FendeVio.UI.Common.UI
                 if (!_gridViewColumnsOrder.Exists(x => x.GridViewName == viewName))
                 {
                     GridViewColumnsOrderRow row = new GridViewColumnsOrderRow();
-                    row.ColumnName = column.Header?.ToString() ?? string.Empty;
+                    row.ColumnName = MenuHeaderText(column)?.ToString() ?? string.Empty;
                     row.Order = column.DisplayIndex;
 
                     if ((double)column.Width.Value > MINIMUM_COLUMN_WIDTH)
@@ -362,11 +363,11 @@ namespace FendeVio.UI.Common.UI
                     // columns no longer in the grid are kept.
                     if (column.Header != null)
                     {
-                        GridViewColumnsOrderRow? row = gridViewOrder.OrderRows.FirstOrDefault(x => x.ColumnName == column.Header.ToString());
+                        GridViewColumnsOrderRow? row = gridViewOrder.OrderRows.FirstOrDefault(x => x.ColumnName == MenuHeaderText(column).ToString());
                         if (row == null)
                         {
                             row = new GridViewColumnsOrderRow();
-                            row.ColumnName = column.Header?.ToString() ?? string.Empty;
+                            row.ColumnName = MenuHeaderText(column)?.ToString() ?? string.Empty;
                             gridViewOrder.OrderRows.Add(row);
                         }
                         row.Order = column.DisplayIndex;
