@@ -90,6 +90,21 @@ public class ExportTests : IDisposable
     }
 
     [Fact]
+    public void GenericExportKeepsTheCutsInTheirPlaceOnTheBarUnlessLongestFirstIsAskedFor()
+    {
+        var job = CoreJobBuilder.BuildJob(withDoor: false);
+        var bar = new StockListItem(job.Parts.Single(p => p.PartNumber == CoreJobBuilder.Mullion));
+        bar.AddCut(new CutListItem(CoreJobBuilder.Mullion, null, "short") { Length = 40, Quantity = 1 }, job.SawBladeThickness);
+        bar.AddCut(new CutListItem(CoreJobBuilder.Mullion, null, "long") { Length = 60, Quantity = 1 }, job.SawBladeThickness);
+        var file = Path.Combine(_folder, "generic-order.csv");
+        // The 40" piece was placed on the bar first; only longest-first reorders the pieces.
+
+        new GenericCutListCsvExportSerivce().ExportOptimizedCutListToFile(job, new List<StockListItem> { bar }, file, new CutListExportOptions { IncludeDropCut = false }, CutsInOrder.ShortestToLongest);
+
+        Assert.Equal(new[] { "1,40,", "1,60," }, File.ReadAllLines(file).Skip(1).Select(r => r.Substring(0, 5)));
+    }
+
+    [Fact]
     public async Task GenericExportRefusingNonOptimizedCutsLeavesItsFileClosed()
     {
         var (job, cache) = await OptimizedJob();

@@ -88,8 +88,8 @@ namespace FendeVio.Core.Services.Exports
                 {
                     var part = partsLookup[stock.PartNumber];
 
-                    // This reorders the stock in place. The piece loop below still sorts
-                    // longest-first regardless of this setting.
+                    // This reorders the stock in place. Otherwise the pieces keep the order
+                    // they were placed on the stock, and the piece loop below follows either.
                     if (cutLengthOrder == CutsInOrder.LongestToShortest)
                         stock.PutCutsInOrderLongestToShortest();
 
@@ -111,7 +111,7 @@ namespace FendeVio.Core.Services.Exports
                     }
 
                     // Export each cut piece in the stock
-                    foreach (var piece in stock.Pieces.OrderByDescending(x => x.Length))
+                    foreach (var piece in stock.Pieces)
                     {
                         var item = new OptimizedStockCutExportItem(piece.AssemblyType.ToString(), piece.PartNumber, stock.Description, piece.Label)
                         {
