@@ -352,9 +352,12 @@ namespace FendeVio.UI.Main.UI.Editor.ToolTabs.Splice
                         if (b.Length > maxLength)
                         {
                             double minY = b.Region.GetMinY();
-                            // There is one splice per whole usable length of the back-member run.
-                            // For example, a run of 300 with a maxLength of 144 gives 2 splices.
-                            double numSplicesOver = Math.Floor(b.Length / maxLength.Value);
+                            // There is one splice per whole step (usable length less the
+                            // splice-edge offset) past the offset, so no piece of the run is left
+                            // longer than the usable length. For example, a run of 300 with a
+                            // maxLength of 144 gives 2 splices, and so does a run of 286 with an
+                            // offset of 2.75.
+                            double numSplicesOver = Math.Floor((b.Length - offset) / (maxLength.Value - offset));
                             double currentY = minY;
 
                             for (int i = 1; i <= numSplicesOver; i++)
