@@ -102,6 +102,18 @@ public class JobCutListTests
     }
 
     [Fact]
+    public async Task A_reload_whose_vendor_fetch_fails_leaves_the_cut_list_no_longer_busy()
+    {
+        var s = await Open();
+        s.Job.Vendor = null;
+
+        await s.Vm.LoadItems();
+
+        Assert.Single(s.Logger.Caught);
+        Assert.False(s.Vm.IsBusy);
+    }
+
+    [Fact]
     public async Task Shortening_a_generated_cut_stores_a_modification_and_replaces_the_cut_in_the_elevation_cut_lists()
     {
         var s = await Open();

@@ -359,11 +359,12 @@ public class JobCutListViewModel : FractionViewModel, INavigationAware, IJobAwar
 
             RefreshJobCutList(_appService.JobDataCache);
 
-            // IsBusy is reset only on success. After an exception it stays true.
             IsBusy = false;
         }
         catch (Exception ex)
         {
+            // A failed load also clears IsBusy, so the view is not left stuck in its busy state.
+            IsBusy = false;
             _errorLogger.Catch(ex, showMessage: false);
         }
     }
