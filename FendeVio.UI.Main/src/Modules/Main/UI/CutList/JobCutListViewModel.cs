@@ -1141,18 +1141,20 @@ public class JobCutListViewModel : FractionViewModel, INavigationAware, IJobAwar
             }
 
             var partNumbersToOptimize = new HashSet<string>();
+            var stopped = false;
 
             foreach (var cut in cutsToDelete)
             {
                 if (cut.IsAddedByUser)
                 {
                     // Each cut added by the user asks its own Yes/No question. Answering No stops
-                    // the whole delete, and cuts already removed in this loop stay removed without
-                    // optimization or save.
+                    // the rest of the delete, and cuts already removed in this loop are still
+                    // optimized and saved below.
                     var result = System.Windows.Forms.MessageBox.Show($"User added cut {cut.PartNumber} will be deleted. Proceed?", "Warning", System.Windows.Forms.MessageBoxButtons.YesNo);
                     if (result is System.Windows.Forms.DialogResult.No)
                     {
-                        return;
+                        stopped = true;
+                        break;
                     }
 
                     CutListItems.Remove(cut);
@@ -1172,12 +1174,13 @@ public class JobCutListViewModel : FractionViewModel, INavigationAware, IJobAwar
             }
 
             // Added cuts are handled above, so the second pass works on the remaining
-            // SelectedItems, not on cutsToDelete.
-            SelectedItems?.RemoveAll(x => x.IsAddedByUser);
+            // SelectedItems, not on cutsToDelete. After a No it deletes nothing.
+            if (!stopped)
+                SelectedItems?.RemoveAll(x => x.IsAddedByUser);
 
             foreach (var cut in SelectedItems!)
             {
-                if (_appService.JobDataCache.Elevations.ContainsKey(cut.ElevationId))
+                if (!stopped && _appService.JobDataCache.Elevations.ContainsKey(cut.ElevationId))
                 {
                     List<CutListModification> cutModifications = _appService.Job!.CutListModifications;
                     if (cut.IsModifiedByUser)
