@@ -606,19 +606,18 @@ public partial class JobProcessingEngine : IJobProcessingEngine
             // Iterate through the glass cuts to calculate glazing minutes
             var glazingMinutes = 0.0;
 
-            // This returns from the whole method, not just this cache. Any remaining caches keep
-            // the empty summary assigned at the top of their loop and never get line items or
-            // glazing.
+            // This skips only the rest of this cache (its hourly rates and glazing). The remaining
+            // caches still get their line items, and each finds the job error already reported.
             if (jobLaborConfig == null)
             {
                 _errorListService.EnsureJobError("L001");
-                return;
+                continue;
             }
 
             if (jobLaborConfig.WeightLimitPerLaborer <= 0)
             {
                 _errorListService.EnsureJobError("L002");
-                return;
+                continue;
             }
 
             // The elevation's hourly rates: the job's rates for its frame category.

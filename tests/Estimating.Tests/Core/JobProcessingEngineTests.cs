@@ -280,6 +280,23 @@ public class JobProcessingEngineTests
     }
 
     [Fact]
+    public void WithoutJobLaborSettingsEveryElevationStillGetsItsLaborLineItems()
+    {
+        var job = CoreJobBuilder.BuildJob(withDoor: false);
+        job.Elevations.Add(new Elevation { Id = "e2", Code = "B" });
+        var ruleset = new LaborRuleset("r1", "ds", "Crew A") { LineItems = new List<LaborRule> { new("Set frame", LaborCategory.Installation, LaborApplication.PerElevation, 10) } };
+        foreach (var e in job.Elevations) e.Labor = new ElevationLaborRules { RulesetId = ruleset.Id };
+        var (engine, errors, _) = CoreJobBuilder.Engine();
+        var caches = new JobDataCache(job).Elevations.Values.ToList();
+        caches.ForEach(c => c.Metadata = new ElevationMetadata());
+
+        engine.UpdateElevationLaborSummaries(caches, null, new[] { ruleset });
+
+        Assert.All(caches, c => Assert.Equal(10, Assert.Single(c.LaborListItems).Minutes));
+        Assert.Single(errors.JobErrors, e => e.Code == "L001");
+    }
+
+    [Fact]
     public void AddingAnotherPartUnderANumberAlreadyInTheJobLeavesTheJobPartsAsTheyWere()
     {
         var job = CoreJobBuilder.BuildJob(withDoor: false);
