@@ -249,9 +249,9 @@ public partial class JobProcessingEngine : IJobProcessingEngine
         var completedTask = await Task.WhenAny(processingTask, timeoutTask);
 
         // Task.WhenAny only returns a task that has finished, and the delay task never ends
-        // cancelled, so in practice the entry is always removed here. A newer call for the same
-        // elevation may have replaced it by now, and that newer entry is removed as well.
-        if (completedTask.IsCanceled == false)
+        // cancelled, so in practice this run's entry is removed here. A newer call for the same
+        // elevation may have replaced it by now; that newer entry is left for later calls to cancel.
+        if (completedTask.IsCanceled == false && CurrentTasks.TryGetValue(elevationId, out var currentCts) && currentCts == cts)
         {
             CurrentTasks.Remove(elevationId);
         }

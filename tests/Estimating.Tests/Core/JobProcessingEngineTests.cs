@@ -1,3 +1,5 @@
+using System.Collections.Concurrent;
+using System.Reflection;
 using FendeVio.Core;
 using FendeVio.Core.Metadata;
 using FendeVio.Core.Metadata.Generators;
@@ -277,6 +279,40 @@ public class JobProcessingEngineTests
 
         Assert.Single(errors.JobErrors, e => e.Code == "E008");
         Assert.Empty(elevation.Metadata.Entrances);
+    }
+
+    /// <summary>A UI thread's queue: work posted to it waits until the test runs it.</summary>
+    private sealed class UiThread : SynchronizationContext
+    {
+        public BlockingCollection<Action> Work { get; } = new();
+        public override void Post(SendOrPostCallback d, object? state) => Work.Add(() => d(state));
+    }
+
+    [Fact]
+    public void AnEarlierMetadataRunEndingAfterANewerOneLeavesTheNewerRunCancellable()
+    {
+        var job = CoreJobBuilder.BuildJob();
+        var (engine, _, _) = CoreJobBuilder.Engine();
+        var running = (Dictionary<string, CancellationTokenSource>)typeof(JobProcessingEngine).GetProperty("CurrentTasks", BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(engine)!;
+        Task Request() => engine.GenerateElevationMetadata(new ElevationDataCache(job.Elevations[0]), job.FramingSystems[0], job);
+        var ui = new UiThread();
+        var previous = SynchronizationContext.Current;
+        SynchronizationContext.SetSynchronizationContext(ui);
+        try
+        {
+            _ = Request();
+            var earlierRunEnds = ui.Work.Take();
+            _ = Request();
+            var newerRun = running["e1"];
+            earlierRunEnds();
+            _ = Request();
+
+            Assert.True(newerRun.IsCancellationRequested);
+        }
+        finally
+        {
+            SynchronizationContext.SetSynchronizationContext(previous);
+        }
     }
 
     [Fact]
