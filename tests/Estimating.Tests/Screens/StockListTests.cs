@@ -20,7 +20,7 @@ namespace Estimating.Tests.Screens;
 /// <summary>
 /// The stock list's rows over an optimized job, as LoadItems wraps them (the view model's
 /// constructor takes a grid command, so it needs WPF and is not built here), and the inventory
-/// dialog its Inventory window opens.
+/// dialog its Inventory window opens, and the stock item dialog.
 /// </summary>
 public class StockListTests
 {
@@ -54,8 +54,8 @@ public class StockListTests
         });
     }
 
-    [Fact]
-    public void A_new_inventory_bar_saves_only_with_a_part_number_and_goes_back_as_typed()
+    /// <summary>A job with a vendor and finish, the app service and catalog that hand it out.</summary>
+    private static (Job job, IAppService app, IDataCacheClient catalog) DialogJob()
     {
         var job = CoreJobBuilder.BuildJob(withDoor: false);
         job.Vendor = new Vendor("v1", "Acme Glass");
@@ -66,6 +66,13 @@ public class StockListTests
         appFake.On("get_Job", _ => job).On("get_DatasetId", _ => "d1");
         var catalog = Fake.Of<IDataCacheClient>(out var catalogFake);
         catalogFake.On("GetParts", _ => Task.FromResult(new List<Part>(job.Parts)));
+        return (job, app, catalog);
+    }
+
+    [Fact]
+    public void A_new_inventory_bar_saves_only_with_a_part_number_and_goes_back_as_typed()
+    {
+        var (job, app, catalog) = DialogJob();
         var windows = Fake.Of<IWindowManager>(out var windowsFake);
         var vm = new AddInventoryItemViewModel(null!, null!, new RecordingMessageDialog(), app,
             Fake.Of<IJobOperationsService>(), new EventAggregator(), new MemoryLocalSettings(), catalog) { WindowManager = windows };
@@ -87,5 +94,25 @@ public class StockListTests
         var item = Assert.IsType<InventoryItemWrapper>(windowsFake.Calls.Single(c => c.Name == "GoBack").Args![0]);
         Assert.Same(vm.InventoryItem, item);
         Assert.Equal((CoreJobBuilder.Mullion, 240f, "rack 3"), (item.Model.PartNumber, item.Model.Length, item.Model.Note));
+    }
+
+    [Fact]
+    public void A_stock_item_opened_for_edit_shows_that_item_and_saves_it_back()
+    {
+        var (job, app, catalog) = DialogJob();
+        var windows = Fake.Of<IWindowManager>(out var windowsFake);
+        var vm = new AddStockItemViewModel(null!, new RecordingMessageDialog(), app, null!,
+            Fake.Of<IJobOperationsService>(), new EventAggregator(), new MemoryLocalSettings(), catalog) { WindowManager = windows };
+        var bar = new StockItemWrapper(new StockListItem(CoreJobBuilder.Mullion, 240.0, 0, 0));
+
+        vm.OnNavigatedTo(new NavigationContext(null!, new Uri("AddStockItemView", UriKind.Relative), new NavigationParameters
+        {
+            { "request", new AddStockItemNavigationRequest("v1", new ObservableCollection<Elevation>(job.Elevations), bar) }
+        }));
+
+        Assert.Same(bar, vm.StockItem);
+        Assert.True(vm.SaveCommand.CanExecute());
+        vm.SaveCommand.Execute();
+        Assert.Same(bar, windowsFake.Calls.Single(c => c.Name == "GoBack").Args![0]);
     }
 }

@@ -200,14 +200,17 @@ namespace FendeVio.Modules.Main.UI.CutList
                 });
 
                 this.Elevations = request.Elevations;
-                // Only Create sets StockItem here; in Edit mode the StockItem from the request
-                // is not read, so StockItem stays as before.
+                // Create starts a new StockItem; Edit shows the StockItem from the request.
                 if (Mode == ModificationMode.Create)
                 {
                     Title = "Create Stock Item";
                     IsPartEditable = true;
                     // A new item starts at length 0.0.
                     StockItem = new StockItemWrapper(new StockListItem(null, 0.0, 0, 0));
+                }
+                else if (Mode == ModificationMode.Edit)
+                {
+                    StockItem = request.StockItem;
                 }
             }
             catch (Exception ex)
