@@ -262,8 +262,7 @@ namespace OnlineQuotesObjectsLibrary_CALVOBEX
 
             if (retr != ReturnCode.cOK)
             {
-                this.Error = retr;
-                return Error;
+                return retr;
             }
             
             this.Address1 = i.Addr1;

@@ -18,6 +18,7 @@ namespace Estimating.Tests.Mono
         {
             yield return Test("CustomerLookupReturnsTheCustomer", CustomerLookupReturnsTheCustomer);
             yield return Test("InternalLookupOfAnUnknownAccountIsNotFound", InternalLookupOfAnUnknownAccountIsNotFound);
+            yield return Test("InternalLookupAfterAnUnknownAccountFindsTheNextCustomer", InternalLookupAfterAnUnknownAccountFindsTheNextCustomer);
             yield return Test("QuoteWithTwoLinesCommitsWithTheServicePrices", QuoteWithTwoLinesCommitsWithTheServicePrices);
             yield return Test("LineWithoutQuantityIsRefused", LineWithoutQuantityIsRefused);
             yield return Test("ShipToIsCheckedAndCompletedByTheService", ShipToIsCheckedAndCompletedByTheService);
@@ -43,6 +44,16 @@ namespace Estimating.Tests.Mono
             customer.Initialize("PELDAVEL123");
 
             Equal(Customer.ReturnCode.cNotFound, customer.LookupCustomer("9999999999"), "LookupCustomer");
+        }
+
+        private static void InternalLookupAfterAnUnknownAccountFindsTheNextCustomer()
+        {
+            Customer customer = new Customer();
+            customer.Initialize("PELDAVEL123");
+            customer.LookupCustomer("9999999999");
+
+            Equal(Customer.ReturnCode.cOK, customer.LookupCustomer(Account), "LookupCustomer");
+            Equal("Example Glass Co", customer.CompanyName, "CompanyName");
         }
 
         private static void QuoteWithTwoLinesCommitsWithTheServicePrices()
