@@ -20,7 +20,7 @@ namespace OnlineQuotes_CALVOBEX
 		private string DEBUG_URL = "http://localhost:2411/apps/secure/commitquotetest/commitquote.asmx";
 		private string PROD_URL = "https://www.quotes.example/apps/secure/commitquote8/commitquote.asmx";
 
-		private string CC_TEST_URL = "https://www.quotes.example/apps/secure/commitquote8/creditcard.asmx";
+		private string CC_TEST_URL = "https://www.quotes.example/apps/secure/commitquotetest/creditcard.asmx";
 		private string CC_DEBUG_URL = "https://web1.quotes.example/apps/secure/commitquotetest2/creditcard.asmx";
 		private string CC_PROD_URL = "https://www.quotes.example/apps/secure/commitquote8/creditcard.asmx";
 

@@ -48,7 +48,7 @@ namespace OnlineQuotes_CALVOBEX
 		private System.ComponentModel.IContainer components = null;
 
 		private bool m_IsInternalAccount;
-		private string TEST_URL = "https://www.dravinor.com/apps/secure/commitquote8/commitquote.asmx";
+		private string TEST_URL = "https://www.dravinor.com/apps/secure/commitquotetest/commitquote.asmx";
 		private string DEBUG_URL = "http://localhost:2411/apps/secure/commitquotetest/commitquote.asmx"; 
 		private string PROD_URL = "https://www.dravinor.com/apps/secure/commitquote8/commitquote.asmx"; 
 

@@ -23,6 +23,7 @@ namespace Estimating.Tests.Mono
             yield return Test("LineWithoutQuantityIsRefused", LineWithoutQuantityIsRefused);
             yield return Test("ShipToIsCheckedAndCompletedByTheService", ShipToIsCheckedAndCompletedByTheService);
             yield return Test("CardPaymentIsDeclined", delegate { CardPaymentIsDeclined(baseUrl); });
+            yield return Test("TestModeCardFormDoesNotCallTheLiveCardService", TestModeCardFormDoesNotCallTheLiveCardService);
             yield return Test("EachCardTypeOfTheFormHasItsCode", EachCardTypeOfTheFormHasItsCode);
         }
 
@@ -122,6 +123,49 @@ namespace Estimating.Tests.Mono
 
             True(answer.m_ErrorCode.Trim() != "100", "the authorisation is declined");
             True(answer.m_ErrorCodeDesc.Length > 0, "a reason is given");
+        }
+
+        /// <summary>
+        /// With TEST_OQ=true and no CreditCard_URL, the card form's first call (the stored card) goes to
+        /// the test card service; the calls are caught before they leave the machine.
+        /// </summary>
+        private static void TestModeCardFormDoesNotCallTheLiveCardService()
+        {
+            string cardUrl = Environment.GetEnvironmentVariable("CreditCard_URL");
+            List<Uri> calls = new List<Uri>();
+            System.Net.WebRequest.RegisterPrefix("https://www.quotes.example/", new RecordingRequests(calls));
+            Environment.SetEnvironmentVariable("CreditCard_URL", null);
+            Environment.SetEnvironmentVariable("TEST_OQ", "true");
+            try
+            {
+                OnlineQuotes_CALVOBEX.commitquote.Quote quote = new OnlineQuotes_CALVOBEX.commitquote.Quote();
+                quote.AccountNumber = Account;
+                new CreditCardForm(false, null, quote).Dispose();
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("TEST_OQ", null);
+                Environment.SetEnvironmentVariable("CreditCard_URL", cardUrl);
+            }
+
+            Equal(1, calls.Count, "calls");
+            True(!calls[0].AbsolutePath.Contains("/commitquote8/"), "a test address, not " + calls[0]);
+        }
+
+        private sealed class RecordingRequests : System.Net.IWebRequestCreate
+        {
+            private readonly List<Uri> calls;
+
+            public RecordingRequests(List<Uri> calls)
+            {
+                this.calls = calls;
+            }
+
+            public System.Net.WebRequest Create(Uri uri)
+            {
+                calls.Add(uri);
+                throw new System.Net.WebException("not sent: " + uri);
+            }
         }
 
         /// <summary>
