@@ -51,7 +51,7 @@ namespace ElraVan
                         transform = rm.CreateEncryptor();
                         crystream = new CryptoStream(mem, transform, CryptoStreamMode.Write);
 
-                        byte[] tmp = ASCIIEncoding.ASCII.GetBytes(this.stripNulls(EncryptThis));
+                        byte[] tmp = UTF8Encoding.UTF8.GetBytes(this.stripNulls(EncryptThis));
                         crystream.Write(tmp, 0, tmp.Length);
                         crystream.FlushFinalBlock();
                         return Convert.ToBase64String(mem.ToArray());                        
@@ -97,7 +97,7 @@ namespace ElraVan
                     int read, total = 0;
                     while ((read = crystream.Read(tmp1, total, tmp1.Length - total)) > 0) total += read;
 
-                    return this.stripNulls(ASCIIEncoding.ASCII.GetString(tmp1));
+                    return this.stripNulls(UTF8Encoding.UTF8.GetString(tmp1));
 
                 }
                 catch

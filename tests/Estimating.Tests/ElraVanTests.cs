@@ -16,4 +16,13 @@ public class ElraVanTests
         Assert.NotEqual(text, sealedText);
         Assert.Equal(text, crypto.Decrypt(sealedText));
     }
+
+    [Fact]
+    public void EncryptThenDecryptKeepsAccentedLetters()
+    {
+        var crypto = new Crypto { KeyPhrase = "phrase" };
+        var text = "Vitrerie Côté, Zürich";
+
+        Assert.Equal(text, crypto.Decrypt(crypto.Encrypt(text)));
+    }
 }
