@@ -1,4 +1,3 @@
-using System.Collections.Concurrent;
 using System.Reflection;
 using FendeVio.Core;
 using FendeVio.Core.Metadata;
@@ -279,13 +278,6 @@ public class JobProcessingEngineTests
 
         Assert.Single(errors.JobErrors, e => e.Code == "E008");
         Assert.Empty(elevation.Metadata.Entrances);
-    }
-
-    /// <summary>A UI thread's queue: work posted to it waits until the test runs it.</summary>
-    private sealed class UiThread : SynchronizationContext
-    {
-        public BlockingCollection<Action> Work { get; } = new();
-        public override void Post(SendOrPostCallback d, object? state) => Work.Add(() => d(state));
     }
 
     [Fact]

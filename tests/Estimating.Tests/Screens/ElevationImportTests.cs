@@ -1,9 +1,9 @@
 using System;
-using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using Estimating.Tests.Core;
 using Estimating.Tests.Server;
 using FendeVio.Data.Services;
 using FendeVio.Models;
@@ -22,20 +22,6 @@ namespace Estimating.Tests.Screens;
 /// <summary>Elevations imported into a job: shape-exchange openings the way the bulk import creates them, and elevations copied from another job.</summary>
 public class ElevationImportTests
 {
-    /// <summary>A UI thread's queue: work posted to it runs on the thread that pumps it, in order.</summary>
-    private sealed class UiThread : SynchronizationContext
-    {
-        private readonly BlockingCollection<Action> _work = new();
-
-        public override void Post(SendOrPostCallback d, object? state) => _work.Add(() => d(state));
-
-        public void RunUntil(Task task)
-        {
-            task.ContinueWith(_ => _work.Add(() => { }), TaskScheduler.Default);
-            while (!task.IsCompleted) _work.Take()();
-        }
-    }
-
     private static Job JobWithSystem()
     {
         var system = new FramingSystem { Id = "fs1", Description = "Storefront 451", Profile = 2 };
